@@ -1,0 +1,1582 @@
+using ArchiveX;
+using Microsoft.DirectX;
+using System;
+using System.Globalization;
+using System.IO;
+using System.Windows.Forms;
+namespace ARchive_neXt
+{
+	internal class ArchiveAssetImporter
+	{
+		internal static string createDDS(TreeNode tNode)
+		{
+			byte[] array = new byte[0];
+			string[] array2 = new string[]
+			{
+				"D",
+				"D",
+				"S",
+				" "
+			};
+			string[] array3 = new string[]
+			{
+				"D",
+				"X"
+			};
+			string[] array4 = new string[]
+			{
+				","
+			};
+			string empty = string.Empty;
+			string[] tagParts = tNode.Tag.ToString().Split(array4, StringSplitOptions.None);
+			empty = common.returnExtension(tNode);
+			string text2 = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + empty;
+			string text3 = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Text + "." + tagParts[1];
+			int num = tNode.ImageIndex;
+			long num2;
+			if (num == 25)
+			{
+				num2 = Convert.ToInt64(tagParts[2]) + 11L;
+			}
+			else
+			{
+				num2 = Convert.ToInt64(tagParts[2]) + 15L;
+			}
+			int num3 = 0;
+			int num4 = 0;
+			int value = 0;
+			int value2 = 0;
+			int num5 = 0;
+			FileStream input = new FileStream(text2, FileMode.Open, FileAccess.Read, FileShare.None);
+			BinaryReader binaryReader = new BinaryReader(input);
+			try
+			{
+				binaryReader.BaseStream.Position = num2;
+				num3 = binaryReader.ReadInt32();
+				num4 = binaryReader.ReadInt32();
+				binaryReader.BaseStream.Position += 4L;
+				value = binaryReader.ReadInt32();
+				binaryReader.BaseStream.Position += 8L;
+				value2 = binaryReader.ReadInt32();
+				if (num == 25)
+				{
+					binaryReader.BaseStream.Position += 48L;
+				}
+				else
+				{
+					binaryReader.BaseStream.Position += 117L;
+				}
+				num5 = binaryReader.ReadInt32();
+				array = new byte[num5];
+				array = binaryReader.ReadBytes(num5);
+			}
+			catch (Exception ex)
+			{
+				MessageBox.Show("Error reading the image file!\n\n" + ex.Message + "\n\n" + ex.StackTrace, "Image Read Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+			}
+			binaryReader.Close();
+			input.Close();
+			FileStream output = new FileStream(text3, FileMode.Create, FileAccess.Write, FileShare.None);
+			BinaryWriter binaryWriter = new BinaryWriter(output);
+			try
+			{
+				for (int i = 0; i < array2.Length; i++)
+				{
+					binaryWriter.Write(Convert.ToChar(array2[i]));
+				}
+				binaryWriter.Write(124);
+				binaryWriter.Write(659463);
+				binaryWriter.Write(num4);
+				binaryWriter.Write(num3);
+				binaryWriter.Write(num5);
+				binaryWriter.Write(0);
+				binaryWriter.Write(value2);
+				for (int i = 0; i < 11; i++)
+				{
+					binaryWriter.Write(0);
+				}
+				binaryWriter.Write(32);
+				if (value == 0 || value == 7)
+				{
+					binaryWriter.Write(64);
+				}
+				else
+				{
+					binaryWriter.Write(4);
+				}
+				array3 = common.returnDXT(value);
+				for (int i = 0; i < array3.Length; i++)
+				{
+					binaryWriter.Write(Convert.ToChar(array3[i]));
+				}
+				for (int i = 0; i < 5; i++)
+				{
+					binaryWriter.Write(0);
+				}
+				binaryWriter.Write(4198408);
+				for (int i = 0; i < 4; i++)
+				{
+					binaryWriter.Write(0);
+				}
+				binaryWriter.Write(array);
+			}
+			catch (Exception ex2)
+			{
+				MessageBox.Show("Error writing the image file!\n\n" + ex2.Message + "\n\n" + ex2.StackTrace, "Image Write Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+			}
+			binaryWriter.Flush();
+			binaryWriter.Close();
+			output.Close();
+			tNode.ImageKey = tNode.Tag.ToString();
+			tNode.Tag = tNode.Parent.Name + "," + text3;
+			return text3;
+		}
+
+		internal static void expandDatafile(string strPath, TreeNode tNode)
+		{
+			Archive_XLZO archive_XLZO = new Archive_XLZO();
+			string[] array = new string[]
+			{
+				","
+			};
+			string s = tNode.Tag.ToString().Split(array, StringSplitOptions.None)[0];
+			long num = Convert.ToInt64(s);
+			int imageIndex = tNode.ImageIndex;
+			FileStream input = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.None);
+			BinaryReader binaryReader = new BinaryReader(input);
+			string left = "";
+			string str = "";
+			string text = "";
+			if (!arxForm.preLoad)
+			{
+				arxWaiting.updateMessageLabel("Decompressing datafile ...");
+			}
+			try
+			{
+				if (imageIndex == 25)
+				{
+					num += 440L;
+				}
+				binaryReader.BaseStream.Position = num;
+				int num2 = binaryReader.ReadInt32();
+				if (imageIndex == 25)
+				{
+					num2 *= 8;
+				}
+				binaryReader.BaseStream.Position += (long)num2;
+				left = string.Format(CultureInfo.InvariantCulture, "{0:X8}", binaryReader.ReadInt64()).PadLeft(16, '0');
+				if (left != "1004FA9957FBAA33")
+				{
+					if (!arxForm.preLoad)
+					{
+						arxForm.waitForm.Invoke(new Action(arxForm.waitForm.Close));
+						arxForm.waitForm.Dispose();
+						arxForm.waitForm = null;
+					}
+					binaryReader.Close();
+					input.Close();
+					MessageBox.Show("This is not a compressed DATAFILE, and its contents are unknown.", "Not a Compressed DATAFILE", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+					return;
+				}
+				while (left == "1004FA9957FBAA33")
+				{
+					binaryReader.BaseStream.Position += 2L;
+					byte b = binaryReader.ReadByte();
+					int num3 = (int)binaryReader.ReadInt16();
+					int num4 = (int)binaryReader.ReadInt16();
+					int num5 = (int)binaryReader.ReadInt16();
+					ushort[] array2 = new ushort[num5];
+					ushort[] array3 = new ushort[num5];
+					for (int i = 0; i < num5; i++)
+					{
+						array3[i] = binaryReader.ReadUInt16();
+						array2[i] = binaryReader.ReadUInt16();
+					}
+					if (str == "")
+					{
+						str = tNode.Text;
+					}
+					str = common.returnFilename(str);
+					text = arxForm.tempDir + "\\" + tNode.Parent.Text + "\\" + str + ".ac3";
+					if (!Directory.Exists(arxForm.tempDir + "\\" + tNode.Parent.Text))
+					{
+						Directory.CreateDirectory(arxForm.tempDir + "\\" + tNode.Parent.Text);
+					}
+					int num6 = 0;
+					FileStream output = new FileStream(text, FileMode.Append, FileAccess.Write, FileShare.None);
+					BinaryWriter binaryWriter = new BinaryWriter(output);
+					for (int j = 0; j < num5; j++)
+					{
+						byte[] array4 = new byte[(int)array2[j]];
+						byte[] value = new byte[(int)array3[j]];
+						int num7 = binaryReader.ReadInt32();
+						array4 = binaryReader.ReadBytes((int)array2[j]);
+						if (array2[j] != array3[j])
+						{
+							value = archive_XLZO.Decompress((short)b, array4, array3[j]);
+						}
+						else
+						{
+							value = array4;
+						}
+						binaryWriter.Write(value);
+						if (arxForm.pgMeter)
+						{
+							num6++;
+							if (num6 == arxForm.pgRefresh)
+							{
+								if (j + 1 != num5)
+								{
+									int num8 = (int)((double)(j + 1) / (double)num5 * 360.0);
+									if (arxForm.waitForm != null)
+									{
+										arxWaiting.updateProgress(num8);
+									}
+									num6 = 0;
+								}
+							}
+						}
+					}
+					left = string.Format(CultureInfo.InvariantCulture, "{0:X8}", binaryReader.ReadInt64()).PadLeft(16, '0');
+					binaryWriter.Flush();
+					binaryWriter.Close();
+					output.Close();
+				}
+				tNode.Tag = 0;
+				tNode.Name = "ac3";
+				tNode.Nodes.RemoveAt(0);
+			}
+			catch (Exception ex)
+			{
+				MessageBox.Show("Error expanding DATAFILE\n\n" + ex.Message + "\n\n" + ex.StackTrace, "DATAFILE Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+			}
+			binaryReader.Close();
+			input.Close();
+		}
+
+		internal static string[] findMaterial(TreeNode tNode)
+		{
+			string[] array = new string[]
+			{
+				"NULL",
+				"NULL",
+				"NULL"
+			};
+			string[] array2 = new string[]
+			{
+				","
+			};
+			string empty = string.Empty;
+			string empty2 = string.Empty;
+			string walks = string.Empty;
+			empty2 = common.returnExtension(tNode);
+			TreeNode parent = common.returnRoot(tNode);
+			TreeNode[] array3 = new TreeNode[3];
+			string[] tagParts = tNode.Tag.ToString().Split(array2, StringSplitOptions.None);
+			int imageIndex = tNode.ImageIndex;
+			empty = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + empty2;
+			long num;
+			if (imageIndex == 25)
+			{
+				num = Convert.ToInt64(tagParts[2]) + 19L;
+			}
+			else
+			{
+				num = Convert.ToInt64(tagParts[2]) + 27L;
+			}
+			TreeNode[] array4;
+			using (FileStream fileStream = new FileStream(empty, FileMode.Open, FileAccess.Read, FileShare.None))
+			{
+				BinaryReader binaryReader = new BinaryReader(fileStream);
+				binaryReader.BaseStream.Position = num;
+				if (imageIndex == 25)
+				{
+					walks = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+				}
+				else
+				{
+					walks = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt64()).PadLeft(16, '0');
+				}
+				array4 = parent.Nodes.Find(walks, true);
+				if (array4.Length != 0)
+				{
+					arxForm.arxTexSetName = array4[0].Text;
+					tagParts = array4[0].Tag.ToString().Split(array2, StringSplitOptions.None);
+					if (imageIndex == 25)
+					{
+						num = Convert.ToInt64(tagParts[2]) + 13L;
+					}
+					else
+					{
+						num = Convert.ToInt64(tagParts[2]) + 17L;
+					}
+					binaryReader.BaseStream.Position = num;
+					for (int i = 0; i < 3; i++)
+					{
+						if (imageIndex == 25)
+						{
+							array[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+						}
+						else
+						{
+							array[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt64()).PadLeft(16, '0');
+						}
+						binaryReader.BaseStream.Position += 2L;
+					}
+					for (int j = 0; j < 3; j++)
+					{
+						if (!(array[j] == "00000000"))
+						{
+							if (!(array[j] == "NULL"))
+							{
+								array4 = parent.Nodes.Find(array[j], true);
+								if (array4.Length != 0)
+								{
+									array4 = parent.Nodes.Find(array[j], true);
+									if (array4.Length != 0)
+									{
+										array[j] = array4[0].Text;
+										array3[j] = array4[0];
+									}
+									else
+									{
+										array[j] = "NULL";
+									}
+								}
+								else
+								{
+									array[j] = "NULL";
+								}
+							}
+						}
+					}
+				}
+			}
+			for (int k = 0; k < 3; k++)
+			{
+				string path;
+				if (!(array[k] == "NULL"))
+				{
+					if (!(array[k] == "00000000"))
+					{
+						path = arxForm.tempDir + "\\" + array3[k].Parent.Parent.Parent.Text + "\\" + array[k] + ".dds";
+						array[k] = ((!File.Exists(path)) ? createDDS(array3[k]) : path);
+					}
+				}
+			}
+			return array;
+		}
+
+		internal static void readDatafile(string strPath, TreeNode tNode)
+		{
+			int imageIndex = tNode.ImageIndex;
+			if (File.Exists(strPath))
+			{
+				FileStream input = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.None);
+				BinaryReader binaryReader = new BinaryReader(input);
+				if (!arxForm.preLoad)
+				{
+					arxWaiting.updateMessageLabel("Reading datafile information ...");
+				}
+				try
+				{
+					short num = binaryReader.ReadInt16();
+					if (num == 0)
+					{
+						ContextMenuStrip contextMenuStrip = new ContextMenuStrip();
+						string text = "";
+						string tag = "";
+						string[] separator = new string[]
+						{
+							"\\",
+							"."
+						};
+						string[] array = strPath.Split(separator, StringSplitOptions.None);
+						TreeNode treeNode = new TreeNode();
+						for (int i = 0; i < 4; i++)
+						{
+							text += binaryReader.ReadChar().ToString();
+						}
+						tag = text;
+						treeNode.Nodes.Add(text, array[array.Length - 2]);
+						treeNode.LastNode.Tag = tag;
+						string name = treeNode.Name;
+						if (name != null)
+						{
+							if (!(name == "DDS"))
+							{
+								if (!(name == "MDL"))
+								{
+									if (!(name == "MDL_2"))
+									{
+										if (!(name == "SKEL"))
+										{
+											contextMenuStrip = arxForm.arxExport;
+										}
+										else
+										{
+											contextMenuStrip = arxForm.arxSkeletons;
+										}
+									}
+									else
+									{
+										contextMenuStrip = arxForm.arxModels;
+									}
+								}
+								else
+								{
+									contextMenuStrip = arxForm.arxModels;
+								}
+							}
+							else
+							{
+								contextMenuStrip = arxForm.arxImages;
+							}
+						}
+						treeNode.LastNode.ContextMenuStrip = contextMenuStrip;
+					}
+					else
+					{
+						int num2 = 0;
+						int num3 = 0;
+						string[] array2 = new string[(int)num];
+						arxForm.dataStructs = new arxForm.acDataStruct[(int)num];
+						for (int j = 0; j < (int)num; j++)
+						{
+							if (imageIndex == 25)
+							{
+								array2[j] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+							}
+							else
+							{
+								array2[j] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt64()).PadLeft(16, '0');
+							}
+							binaryReader.BaseStream.Position += 6L;
+							if (arxForm.pgMeter)
+							{
+								num2++;
+								if (num2 == arxForm.pgRefresh)
+								{
+									if (j + 1 != (int)num)
+									{
+										int num5 = (int)((double)(j + 1) / (double)num * 360.0);
+										if (arxForm.waitForm != null)
+										{
+											arxWaiting.updateProgress(num5);
+										}
+										num2 = 0;
+									}
+								}
+							}
+						}
+						if (imageIndex == 25)
+						{
+							int num6 = binaryReader.ReadInt32();
+							binaryReader.BaseStream.Position += (long)num6;
+						}
+						for (int k = 0; k < (int)num; k++)
+						{
+							arxForm.dataStructs[k] = default(arxForm.acDataStruct);
+							arxForm.dataStructs[k].forgeID = imageIndex;
+							arxForm.dataStructs[k].dsFileID = array2[k];
+							arxForm.dataStructs[k].dsDataID = binaryReader.ReadInt32();
+							arxForm.dataStructs[k].dsDataSize = binaryReader.ReadInt32();
+							arxForm.dataStructs[k].dsFileNameSize = binaryReader.ReadInt32();
+							arxForm.dataStructs[k].dsFileName = "";
+							for (int l = 0; l < arxForm.dataStructs[k].dsFileNameSize; l++)
+							{
+								char value = binaryReader.ReadChar();
+								arxForm.dataStructs[k].dsFileName += value.ToString();
+							}
+							if (arxForm.dataStructs[k].dsFileName == "")
+							{
+								arxForm.dataStructs[k].dsFileName = "Unnamed_" + num3.ToString().PadLeft(4, '0');
+								num3++;
+							}
+							arxForm.dataStructs[k].dsFileName = common.returnFilename(arxForm.dataStructs[k].dsFileName);
+							arxForm.dataStructs[k].dsDataPointer = binaryReader.BaseStream.Position - 1L;
+							if (binaryReader.ReadByte() == 1)
+							{
+								binaryReader.BaseStream.Position += 3L;
+								int num7 = binaryReader.ReadInt32();
+								binaryReader.BaseStream.Position += (long)(12 * num7);
+							}
+							binaryReader.BaseStream.Position += (long)arxForm.dataStructs[k].dsDataSize;
+							if (arxForm.pgMeter)
+							{
+								num2++;
+								if (num2 == arxForm.pgRefresh)
+								{
+									if (k + 1 != (int)num)
+									{
+										int num8 = (int)((double)(k + 1) / (double)num * 360.0);
+										if (arxForm.waitForm != null)
+										{
+											arxWaiting.updateProgress(num8);
+										}
+										num2 = 0;
+									}
+								}
+							}
+						}
+					}
+				}
+				catch (Exception ex)
+				{
+					MessageBox.Show("Error reading the DATFILE!\n\n" + ex.Message + "\n\n" + ex.StackTrace, "DATAFILE Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+				}
+				binaryReader.Close();
+				input.Close();
+				return;
+			}
+			MessageBox.Show("DATAFILE missing!", "Missing File", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+		}
+
+		internal static void readForge(string strPath, TreeNode tNode)
+		{
+			FileStream input = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.None);
+			BinaryReader binaryReader = new BinaryReader(input);
+			if (!arxForm.preLoad)
+			{
+				arxWaiting.updateMessageLabel("Reading forge file ...");
+			}
+			try
+			{
+				string text = "";
+				char c;
+				while ((c = binaryReader.ReadChar()) != '\0')
+				{
+					text += c.ToString();
+				}
+				if (text.ToLower() == "scimitar")
+				{
+					int num = binaryReader.ReadInt32();
+					long position = binaryReader.ReadInt64();
+					binaryReader.BaseStream.Position = position;
+					int num2 = binaryReader.ReadInt32();
+					if (num == 25)
+					{
+						binaryReader.BaseStream.Position += 28L;
+					}
+					else
+					{
+						binaryReader.BaseStream.Position += 32L;
+					}
+					long num3 = binaryReader.ReadInt64();
+					arxForm.fileStructs = new arxForm.acFileStruct[num2];
+					while (num3 != -1L)
+					{
+						binaryReader.BaseStream.Position = num3;
+						int num4 = binaryReader.ReadInt32();
+						binaryReader.BaseStream.Position += 4L;
+						long num5 = binaryReader.ReadInt64();
+						num3 = binaryReader.ReadInt64();
+						int num6 = binaryReader.ReadInt32();
+						int num7 = binaryReader.ReadInt32();
+						long num8 = binaryReader.ReadInt64();
+						binaryReader.BaseStream.Position = num5;
+						int num9 = 0;
+						for (int i = num6; i < num6 + num4; i++)
+						{
+							arxForm.fileStructs[i] = default(arxForm.acFileStruct);
+							arxForm.fileStructs[i].forgeID = num;
+							arxForm.fileStructs[i].fileDataPointer = binaryReader.ReadInt64();
+							if (num == 25)
+							{
+								arxForm.fileStructs[i].fileDataID = (long)binaryReader.ReadInt32();
+							}
+							else
+							{
+								arxForm.fileStructs[i].fileDataID = binaryReader.ReadInt64();
+							}
+							arxForm.fileStructs[i].fileDataSize = binaryReader.ReadInt32();
+							if (arxForm.pgMeter)
+							{
+								num9++;
+								if (num9 == arxForm.pgRefresh)
+								{
+									if (i + 1 != num6 + num4)
+									{
+										int num10 = (int)((double)(i + 1) / (double)(num6 + num4) * 360.0);
+										if (arxForm.waitForm != null)
+										{
+											arxWaiting.updateProgress(num10);
+										}
+										num9 = 0;
+									}
+								}
+							}
+						}
+						binaryReader.BaseStream.Position = num8;
+						num9 = 0;
+						for (int j = num7; j < num7 + num4; j++)
+						{
+							binaryReader.BaseStream.Position += 4L;
+							arxForm.fileStructs[j].fileID = binaryReader.ReadInt64();
+							binaryReader.BaseStream.Position += 28L;
+							arxForm.fileStructs[j].timeStamp = binaryReader.ReadInt32();
+							long num11;
+							if (num == 25)
+							{
+								num11 = binaryReader.BaseStream.Position + 144L;
+							}
+							else
+							{
+								num11 = binaryReader.BaseStream.Position + 148L;
+							}
+							arxForm.fileStructs[j].fileName = "";
+							while ((c = binaryReader.ReadChar()) != '\0')
+							{
+								arxForm.fileStructs[j].fileName += c.ToString();
+							}
+							if (arxForm.fileStructs[j].fileName == "")
+							{
+								string[] separator = new string[]
+								{
+									"\\",
+									".",
+									","
+								};
+								string[] array2 = strPath.Split(separator, StringSplitOptions.None);
+								arxForm.fileStructs[j].fileName = array2[array2.Length - 2] + "_" + string.Format(CultureInfo.InvariantCulture, "{0:X4}", arxForm.fileStructs[j].fileDataID);
+							}
+							arxForm.fileStructs[j].fileName = common.returnFilename(arxForm.fileStructs[j].fileName);
+							binaryReader.BaseStream.Position = num11;
+							if (arxForm.pgMeter)
+							{
+								num9++;
+								if (num9 == arxForm.pgRefresh)
+								{
+									if (j + 1 != num7 + num4)
+									{
+										int num12 = (int)((double)(j + 1) / (double)(num7 + num4) * 360.0);
+										if (arxForm.waitForm != null)
+										{
+											arxWaiting.updateProgress(num12);
+										}
+										num9 = 0;
+									}
+								}
+							}
+						}
+					}
+				}
+				else
+				{
+					MessageBox.Show("Not a valid forge file!", "Not a Valid File", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+				}
+			}
+			catch (Exception ex)
+			{
+				MessageBox.Show("Error reading the forge file!\n\n" + ex.Message + "\n\n" + ex.StackTrace, "Forge File Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+			}
+			binaryReader.Close();
+			input.Close();
+		}
+		internal static void readMaterial(TreeNode tNode)
+		{
+			string[] array = new string[]
+			{
+				","
+			};
+			string empty = string.Empty;
+			empty = common.returnExtension(tNode);
+			string path = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + empty;
+			string[] tagParts = tNode.Tag.ToString().Split(array, StringSplitOptions.None);
+			int imageIndex = tNode.ImageIndex;
+			long position = Convert.ToInt64(tagParts[2]);
+			FileStream input = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.None);
+			BinaryReader binaryReader = new BinaryReader(input);
+			binaryReader.BaseStream.Position = position + 3L;
+			if (imageIndex == 25)
+			{
+				arxForm.matStruct.fileID = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+				arxForm.matStruct.resType = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+				binaryReader.BaseStream.Position += 2L;
+				arxForm.matStruct.shaderRef = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+				binaryReader.BaseStream.Position += 2L;
+				arxForm.matStruct.matSetRefA = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+				arxForm.matStruct.matSetRefB = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+				arxForm.matStruct.unkRefA = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+				binaryReader.BaseStream.Position += 41L;
+				arxForm.matStruct.unkRefB = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+				binaryReader.BaseStream.Position += 12L;
+				arxForm.matStruct.unkRefH = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+				binaryReader.BaseStream.Position += 4L;
+				arxForm.matStruct.unkCount = binaryReader.ReadInt32();
+				arxForm.matStruct.instruction = new short[arxForm.matStruct.unkCount];
+				arxForm.matStruct.unkRefC = new string[arxForm.matStruct.unkCount];
+				arxForm.matStruct.unkRefD = new string[arxForm.matStruct.unkCount];
+				arxForm.matStruct.unkFloat = new float[arxForm.matStruct.unkCount];
+				arxForm.matStruct.unkVector4_1 = new Vector4[arxForm.matStruct.unkCount];
+				arxForm.matStruct.unkVector4_2 = new Vector4[arxForm.matStruct.unkCount];
+				arxForm.matStruct.unkRefE = new string[arxForm.matStruct.unkCount];
+				arxForm.matStruct.unkRefF = new string[arxForm.matStruct.unkCount];
+				arxForm.matStruct.unkIntA = new int[arxForm.matStruct.unkCount];
+				arxForm.matStruct.unkIntB = new int[arxForm.matStruct.unkCount];
+				arxForm.matStruct.unkIntC = new int[arxForm.matStruct.unkCount];
+				arxForm.matStruct.unkIntD = new int[arxForm.matStruct.unkCount];
+				arxForm.matStruct.unkRefG = new string[arxForm.matStruct.unkCount];
+				arxForm.matStruct.unkRefI = new string[arxForm.matStruct.unkCount];
+				for (int i = 0; i < arxForm.matStruct.unkCount; i++)
+				{
+					arxForm.matStruct.unkRefC[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+					arxForm.matStruct.unkRefD[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+					binaryReader.BaseStream.Position += 2L;
+					arxForm.matStruct.instruction[i] = binaryReader.ReadInt16();
+					switch (arxForm.matStruct.instruction[i])
+					{
+					case 10:
+						arxForm.matStruct.unkFloat[i] = binaryReader.ReadSingle();
+						break;
+					case 13:
+					case 14:
+						arxForm.matStruct.unkVector4_1[i].X = binaryReader.ReadSingle();
+						arxForm.matStruct.unkVector4_1[i].Y = binaryReader.ReadSingle();
+						arxForm.matStruct.unkVector4_1[i].Z = binaryReader.ReadSingle();
+						arxForm.matStruct.unkVector4_1[i].W = binaryReader.ReadSingle();
+						break;
+					case 19:
+						if (!(arxForm.matStruct.unkRefD[i] == "7D08460D"))
+						{
+							if (arxForm.matStruct.unkRefD[i] == "C52E2125")
+							{
+								arxForm.matStruct.unkRefE[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+								arxForm.matStruct.unkRefF[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+								arxForm.matStruct.unkVector4_1[i].X = binaryReader.ReadSingle();
+								arxForm.matStruct.unkVector4_1[i].Y = binaryReader.ReadSingle();
+								arxForm.matStruct.unkVector4_1[i].Z = binaryReader.ReadSingle();
+								arxForm.matStruct.unkVector4_1[i].W = binaryReader.ReadSingle();
+								arxForm.matStruct.unkVector4_2[i].X = binaryReader.ReadSingle();
+								arxForm.matStruct.unkVector4_2[i].Y = binaryReader.ReadSingle();
+								arxForm.matStruct.unkVector4_2[i].Z = binaryReader.ReadSingle();
+								arxForm.matStruct.unkVector4_2[i].W = binaryReader.ReadSingle();
+								arxForm.matStruct.unkIntA[i] = (int)binaryReader.ReadInt16();
+							}
+						}
+						else
+						{
+							binaryReader.BaseStream.Position += 1L;
+							arxForm.matStruct.unkRefE[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+							arxForm.matStruct.unkRefF[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+							arxForm.matStruct.unkIntA[i] = binaryReader.ReadInt32();
+							arxForm.matStruct.unkIntB[i] = binaryReader.ReadInt32();
+							arxForm.matStruct.unkIntC[i] = (int)binaryReader.ReadInt16();
+							arxForm.matStruct.unkRefG[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+							arxForm.matStruct.unkIntD[i] = (int)binaryReader.ReadInt16();
+							arxForm.matStruct.unkRefI[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+						}
+						break;
+					default:
+						MessageBox.Show("New Instruction Found - " + arxForm.matStruct.instruction[i].ToString(CultureInfo.InvariantCulture), "New Instruction", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+						binaryReader.Close();
+						input.Close();
+						return;
+					}
+				}
+			}
+			else
+			{
+				arxForm.matStruct.fileID = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt64()).PadLeft(16, '0');
+				arxForm.matStruct.resType = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+				binaryReader.BaseStream.Position += 2L;
+				arxForm.matStruct.shaderRef = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt64()).PadLeft(16, '0');
+				binaryReader.BaseStream.Position += 2L;
+				arxForm.matStruct.matSetRefA = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt64()).PadLeft(16, '0');
+				binaryReader.BaseStream.Position += 4L;
+				arxForm.matStruct.matSetRefB = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+				arxForm.matStruct.unkRefA = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+				binaryReader.BaseStream.Position += 51L;
+				arxForm.matStruct.unkRefB = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+				binaryReader.BaseStream.Position += 12L;
+				arxForm.matStruct.unkRefH = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+				binaryReader.BaseStream.Position += 4L;
+				arxForm.matStruct.unkCount = binaryReader.ReadInt32();
+				arxForm.matStruct.instruction = new short[arxForm.matStruct.unkCount];
+				arxForm.matStruct.unkRefC = new string[arxForm.matStruct.unkCount];
+				arxForm.matStruct.unkRefD = new string[arxForm.matStruct.unkCount];
+				arxForm.matStruct.unkFloat = new float[arxForm.matStruct.unkCount];
+				arxForm.matStruct.unkVector4_1 = new Vector4[arxForm.matStruct.unkCount];
+				arxForm.matStruct.unkVector4_2 = new Vector4[arxForm.matStruct.unkCount];
+				arxForm.matStruct.unkRefE = new string[arxForm.matStruct.unkCount];
+				arxForm.matStruct.unkRefF = new string[arxForm.matStruct.unkCount];
+				arxForm.matStruct.unkIntA = new int[arxForm.matStruct.unkCount];
+				arxForm.matStruct.unkIntB = new int[arxForm.matStruct.unkCount];
+				arxForm.matStruct.unkIntC = new int[arxForm.matStruct.unkCount];
+				arxForm.matStruct.unkIntD = new int[arxForm.matStruct.unkCount];
+				arxForm.matStruct.unkRefG = new string[arxForm.matStruct.unkCount];
+				arxForm.matStruct.unkRefI = new string[arxForm.matStruct.unkCount];
+				for (int j = 0; j < arxForm.matStruct.unkCount; j++)
+				{
+					arxForm.matStruct.unkRefC[j] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+					arxForm.matStruct.unkRefD[j] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+					binaryReader.BaseStream.Position += 2L;
+					arxForm.matStruct.instruction[j] = binaryReader.ReadInt16();
+					switch (arxForm.matStruct.instruction[j])
+					{
+					case 10:
+						arxForm.matStruct.unkIntA[j] = binaryReader.ReadInt32();
+						arxForm.matStruct.unkFloat[j] = binaryReader.ReadSingle();
+						break;
+					case 13:
+						arxForm.matStruct.unkIntA[j] = binaryReader.ReadInt32();
+						arxForm.matStruct.unkVector4_1[j].X = binaryReader.ReadSingle();
+						arxForm.matStruct.unkVector4_1[j].Y = binaryReader.ReadSingle();
+						arxForm.matStruct.unkVector4_1[j].Z = binaryReader.ReadSingle();
+						arxForm.matStruct.unkVector4_1[j].W = binaryReader.ReadSingle();
+						break;
+					case 14:
+						MessageBox.Show("New Instruction Found - " + arxForm.matStruct.instruction[j].ToString(CultureInfo.InvariantCulture), "New Instruction", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+						binaryReader.Close();
+						input.Close();
+						return;
+					case 19:
+						if (!(arxForm.matStruct.unkRefD[j] == "7D08460D"))
+						{
+							MessageBox.Show("New Block Type - " + arxForm.matStruct.unkRefD[j], "New Block Type", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+							binaryReader.Close();
+							input.Close();
+							return;
+						}
+						binaryReader.BaseStream.Position += 9L;
+						arxForm.matStruct.unkRefE[j] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+						arxForm.matStruct.unkRefF[j] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+						binaryReader.BaseStream.Position += 4L;
+						arxForm.matStruct.unkIntA[j] = binaryReader.ReadInt32();
+						arxForm.matStruct.unkIntB[j] = binaryReader.ReadInt32();
+						arxForm.matStruct.unkIntC[j] = (int)binaryReader.ReadInt16();
+						arxForm.matStruct.unkRefG[j] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt64()).PadLeft(16, '0');
+						arxForm.matStruct.unkIntD[j] = (int)binaryReader.ReadInt16();
+						arxForm.matStruct.unkRefI[j] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt64()).PadLeft(16, '0');
+						break;
+					default:
+						MessageBox.Show("New Instruction Found - " + arxForm.matStruct.instruction[j].ToString(CultureInfo.InvariantCulture), "New Instruction", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+						binaryReader.Close();
+						input.Close();
+						return;
+					}
+				}
+			}
+			binaryReader.Close();
+			input.Close();
+		}
+
+		internal static void readModel(TreeNode tNode)
+		{
+			string[] array = new string[]
+			{
+				","
+			};
+			string empty = string.Empty;
+			empty = common.returnExtension(tNode);
+			string text = string.Empty;
+			string empty2 = string.Empty;
+			arxForm.acModel = default(arxForm.acModelStruct);
+			arxForm.acModel.modelScale = 1f;
+			arxForm.acModel.typeSwitch = 3;
+			string[] array2 = tNode.Tag.ToString().Split(array, StringSplitOptions.None);
+			int imageIndex = tNode.ImageIndex;
+			long num;
+			if (imageIndex == 25)
+			{
+				num = Convert.ToInt64(array2[2]) + 11L;
+			}
+			else
+			{
+				num = Convert.ToInt64(array2[2]) + 15L;
+			}
+			empty2 = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + empty;
+			FileStream input = new FileStream(empty2, FileMode.Open, FileAccess.Read, FileShare.None);
+			BinaryReader binaryReader = new BinaryReader(input);
+			try
+			{
+				binaryReader.BaseStream.Position = num;
+				arxForm.acModel.modelType = binaryReader.ReadInt32();
+				string a = array2[1].ToLower();
+				int num2;
+				if (a == "mdl")
+				{
+					binaryReader.BaseStream.Position += 1L;
+					arxForm.acModel.aCount = binaryReader.ReadInt32();
+					if (arxForm.acModel.aCount > 0)
+					{
+						binaryReader.BaseStream.Position += 1L;
+						for (num2 = 0; num2 < 2; num2++)
+						{
+							binaryReader.BaseStream.Position += 12L;
+							int num8 = binaryReader.ReadInt32();
+							if (num8 > 0)
+							{
+								if (imageIndex != 25)
+								{
+									MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+									return;
+								}
+								binaryReader.BaseStream.Position += (long)(num8 * 4);
+							}
+							num8 = binaryReader.ReadInt32();
+							binaryReader.BaseStream.Position += (long)(num8 * 4);
+							num8 = binaryReader.ReadInt32();
+							if (num8 > 0)
+							{
+								MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+								return;
+							}
+							num8 = binaryReader.ReadInt32();
+							binaryReader.BaseStream.Position += (long)(num8 * 4);
+							num8 = binaryReader.ReadInt32();
+							binaryReader.BaseStream.Position += (long)num8;
+							num8 = binaryReader.ReadInt32();
+							binaryReader.BaseStream.Position += (long)(num8 * 12);
+							num8 = binaryReader.ReadInt32();
+							binaryReader.BaseStream.Position += (long)(num8 * 12);
+							num8 = binaryReader.ReadInt32();
+							binaryReader.BaseStream.Position += (long)(num8 * 12);
+							num8 = binaryReader.ReadInt32();
+							binaryReader.BaseStream.Position += (long)(num8 * 12);
+							num8 = binaryReader.ReadInt32();
+							if (num8 > 0)
+							{
+								MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+								return;
+							}
+							num8 = binaryReader.ReadInt32();
+							binaryReader.BaseStream.Position += (long)(num8 * 4);
+							num8 = binaryReader.ReadInt32();
+							if (num8 > 0)
+							{
+								if (imageIndex != 25)
+								{
+									MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+									return;
+								}
+								binaryReader.BaseStream.Position += (long)(num8 * 4);
+							}
+							num8 = binaryReader.ReadInt32();
+							if (num8 > 0)
+							{
+								if (imageIndex != 25)
+								{
+									MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+									return;
+								}
+								binaryReader.BaseStream.Position += (long)(num8 * 16);
+							}
+							num8 = binaryReader.ReadInt32();
+							if (num8 > 0)
+							{
+								if (imageIndex != 25)
+								{
+									MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+									return;
+								}
+								binaryReader.BaseStream.Position += (long)num8;
+							}
+							num8 = binaryReader.ReadInt32();
+							if (num8 > 0)
+							{
+								MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+								return;
+							}
+							num8 = binaryReader.ReadInt32();
+							if (num8 > 0)
+							{
+								if (imageIndex != 25)
+								{
+									MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+									return;
+								}
+								binaryReader.BaseStream.Position += (long)(num8 * 13);
+							}
+							num8 = binaryReader.ReadInt32();
+							if (num8 > 0)
+							{
+								if (imageIndex != 25)
+								{
+									MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+									return;
+								}
+								binaryReader.BaseStream.Position += (long)(num8 * 8);
+							}
+							num8 = binaryReader.ReadInt32();
+							if (num8 > 0)
+							{
+								if (imageIndex != 25)
+								{
+									MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+									return;
+								}
+								binaryReader.BaseStream.Position += (long)(num8 * 4);
+							}
+							if (imageIndex == 25)
+							{
+								binaryReader.BaseStream.Position += 8L;
+							}
+							else
+							{
+								binaryReader.BaseStream.Position += 6L;
+							}
+						}
+					}
+					arxForm.acModel.boneCount = binaryReader.ReadInt32();
+					if (arxForm.acModel.boneCount > 0)
+					{
+						for (int num9 = 0; num9 < arxForm.acModel.boneCount; num9++)
+						{
+							if (imageIndex == 25)
+							{
+								binaryReader.BaseStream.Position += 40L;
+							}
+							else
+							{
+								binaryReader.BaseStream.Position += 48L;
+							}
+						}
+					}
+					if (imageIndex == 25)
+					{
+						binaryReader.BaseStream.Position += 5L;
+					}
+					else
+					{
+						binaryReader.BaseStream.Position += 9L;
+					}
+					text = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+					if (text == "FC9E1595")
+					{
+						if (imageIndex == 25)
+						{
+							binaryReader.BaseStream.Position += 14L;
+						}
+						else
+						{
+							binaryReader.BaseStream.Position += 18L;
+						}
+						arxForm.acModel.vertTableSize = (int)binaryReader.ReadByte();
+						arxForm.acModel.meshCount = binaryReader.ReadInt32();
+						arxForm.acModel.meshData = new arxForm.acMeshStruct[arxForm.acModel.meshCount];
+						for (int num10 = 0; num10 < arxForm.acModel.meshCount; num10++)
+						{
+							if (imageIndex == 25)
+							{
+								binaryReader.BaseStream.Position += 8L;
+							}
+							else
+							{
+								binaryReader.BaseStream.Position += 12L;
+							}
+							arxForm.acModel.meshData[num10].meshTable.X = binaryReader.ReadInt32();
+							binaryReader.BaseStream.Position += 4L;
+							arxForm.acModel.meshData[num10].meshTable.Y = binaryReader.ReadInt32();
+							arxForm.acModel.meshData[num10].meshTable.Z = binaryReader.ReadInt32();
+							arxForm.acModel.meshData[num10].meshTable.W = binaryReader.ReadInt32();
+							binaryReader.BaseStream.Position += 4L;
+						}
+						arxForm.acModel.shadowCount = binaryReader.ReadInt32();
+						arxForm.acModel.shadowData = new arxForm.acMeshStruct[arxForm.acModel.shadowCount];
+						for (int num11 = 0; num11 < arxForm.acModel.shadowCount; num11++)
+						{
+							if (imageIndex == 25)
+							{
+								binaryReader.BaseStream.Position += 8L;
+							}
+							else
+							{
+								binaryReader.BaseStream.Position += 12L;
+							}
+							arxForm.acModel.shadowData[num11].meshTable.X = binaryReader.ReadInt32();
+							binaryReader.BaseStream.Position += 4L;
+							arxForm.acModel.shadowData[num11].meshTable.Y = binaryReader.ReadInt32();
+							arxForm.acModel.shadowData[num11].meshTable.Z = binaryReader.ReadInt32();
+							arxForm.acModel.shadowData[num11].meshTable.W = binaryReader.ReadInt32();
+							binaryReader.BaseStream.Position += 4L;
+						}
+						int num12 = binaryReader.ReadInt32();
+						arxForm.acModel.vertCount = num12 / arxForm.acModel.vertTableSize;
+						arxForm.acModel.vertData = new arxForm.acVertStruct[arxForm.acModel.vertCount];
+						for (int num13 = 0; num13 < arxForm.acModel.vertCount; num13++)
+						{
+							switch (arxForm.acModel.vertTableSize)
+							{
+							case 16:
+							{
+								arxForm.acModel.vertData[num13].vertex.X = (float)binaryReader.ReadInt16();
+								arxForm.acModel.vertData[num13].vertex.Y = (float)binaryReader.ReadInt16();
+								arxForm.acModel.vertData[num13].vertex.Z = (float)binaryReader.ReadInt16();
+								float num14 = (float)binaryReader.ReadInt16();
+								arxForm.acModel.vertData[num13].vertex.X /= num14;
+								arxForm.acModel.vertData[num13].vertex.Y /= num14;
+								arxForm.acModel.vertData[num13].vertex.Z /= num14;
+								binaryReader.BaseStream.Position += 4L;
+								arxForm.acModel.vertData[num13].tVert.X = (float)binaryReader.ReadInt16();
+								arxForm.acModel.vertData[num13].tVert.Y = (float)binaryReader.ReadInt16();
+								break;
+							}
+							case 20:
+							{
+								arxForm.acModel.vertData[num13].vertex.X = (float)binaryReader.ReadInt16();
+								arxForm.acModel.vertData[num13].vertex.Y = (float)binaryReader.ReadInt16();
+								arxForm.acModel.vertData[num13].vertex.Z = (float)binaryReader.ReadInt16();
+								float num15 = (float)binaryReader.ReadInt16();
+								if (imageIndex != 25)
+								{
+									arxForm.acModel.vertData[num13].vertex.X /= num15;
+									arxForm.acModel.vertData[num13].vertex.Y /= num15;
+									arxForm.acModel.vertData[num13].vertex.Z /= num15;
+								}
+								arxForm.acModel.vertData[num13].normals.X = (float)binaryReader.ReadInt16();
+								arxForm.acModel.vertData[num13].normals.Y = (float)binaryReader.ReadInt16();
+								arxForm.acModel.vertData[num13].normals.Z = (float)binaryReader.ReadInt16();
+								binaryReader.BaseStream.Position += 2L;
+								arxForm.acModel.vertData[num13].tVert.X = (float)binaryReader.ReadInt16();
+								arxForm.acModel.vertData[num13].tVert.Y = (float)binaryReader.ReadInt16();
+								break;
+							}
+							case 24:
+							{
+								arxForm.acModel.vertData[num13].vertex.X = (float)binaryReader.ReadInt16();
+								arxForm.acModel.vertData[num13].vertex.Y = (float)binaryReader.ReadInt16();
+								arxForm.acModel.vertData[num13].vertex.Z = (float)binaryReader.ReadInt16();
+								float num16 = (float)binaryReader.ReadInt16();
+								if (imageIndex != 25)
+								{
+									arxForm.acModel.vertData[num13].vertex.X /= num16;
+									arxForm.acModel.vertData[num13].vertex.Y /= num16;
+									arxForm.acModel.vertData[num13].vertex.Z /= num16;
+								}
+								arxForm.acModel.vertData[num13].normals.X = (float)binaryReader.ReadInt16();
+								arxForm.acModel.vertData[num13].normals.Y = (float)binaryReader.ReadInt16();
+								arxForm.acModel.vertData[num13].normals.Z = (float)binaryReader.ReadInt16();
+								binaryReader.BaseStream.Position += 6L;
+								arxForm.acModel.vertData[num13].tVert.X = (float)binaryReader.ReadInt16();
+								arxForm.acModel.vertData[num13].tVert.Y = (float)binaryReader.ReadInt16();
+								break;
+							}
+							case 28:
+							{
+								arxForm.acModel.vertData[num13].vertex.X = (float)binaryReader.ReadInt16();
+								arxForm.acModel.vertData[num13].vertex.Y = (float)binaryReader.ReadInt16();
+								arxForm.acModel.vertData[num13].vertex.Z = (float)binaryReader.ReadInt16();
+								float num17 = (float)binaryReader.ReadInt16();
+								arxForm.acModel.vertData[num13].vertex.X /= num17;
+								arxForm.acModel.vertData[num13].vertex.Y /= num17;
+								arxForm.acModel.vertData[num13].vertex.Z /= num17;
+								binaryReader.BaseStream.Position += 6L;
+								arxForm.acModel.vertData[num13].normals.X = (float)binaryReader.ReadInt16();
+								arxForm.acModel.vertData[num13].normals.Y = (float)binaryReader.ReadInt16();
+								arxForm.acModel.vertData[num13].normals.Z = (float)binaryReader.ReadInt16();
+								arxForm.acModel.vertData[num13].tVert.X = binaryReader.ReadSingle();
+								arxForm.acModel.vertData[num13].tVert.Y = binaryReader.ReadSingle();
+								break;
+							}
+							case 32:
+							{
+								arxForm.acModel.vertData[num13].vertex.X = (float)binaryReader.ReadInt16();
+								arxForm.acModel.vertData[num13].vertex.Y = (float)binaryReader.ReadInt16();
+								arxForm.acModel.vertData[num13].vertex.Z = (float)binaryReader.ReadInt16();
+								binaryReader.BaseStream.Position += 2L;
+								arxForm.acModel.vertData[num13].normals.X = (float)binaryReader.ReadInt16();
+								arxForm.acModel.vertData[num13].normals.Y = (float)binaryReader.ReadInt16();
+								arxForm.acModel.vertData[num13].normals.Z = (float)binaryReader.ReadInt16();
+								binaryReader.BaseStream.Position += 6L;
+								arxForm.acModel.vertData[num13].tVert.X = (float)binaryReader.ReadInt16();
+								arxForm.acModel.vertData[num13].tVert.Y = (float)binaryReader.ReadInt16();
+								arxForm.acModel.vertData[num13].boneNum.X = (int)binaryReader.ReadByte();
+								arxForm.acModel.vertData[num13].boneNum.Y = (int)binaryReader.ReadByte();
+								arxForm.acModel.vertData[num13].boneNum.Z = (int)binaryReader.ReadByte();
+								arxForm.acModel.vertData[num13].boneNum.W = (int)binaryReader.ReadByte();
+								arxForm.acModel.vertData[num13].boneWgt.X = (int)binaryReader.ReadByte();
+								arxForm.acModel.vertData[num13].boneWgt.Y = (int)binaryReader.ReadByte();
+								arxForm.acModel.vertData[num13].boneWgt.Z = (int)binaryReader.ReadByte();
+								arxForm.acModel.vertData[num13].boneWgt.W = (int)binaryReader.ReadByte();
+								break;
+							}
+							case 36:
+							{
+								arxForm.acModel.vertData[num13].vertex.X = (float)binaryReader.ReadInt16();
+								arxForm.acModel.vertData[num13].vertex.Y = (float)binaryReader.ReadInt16();
+								arxForm.acModel.vertData[num13].vertex.Z = (float)binaryReader.ReadInt16();
+								binaryReader.BaseStream.Position += 2L;
+								arxForm.acModel.vertData[num13].normals.X = (float)binaryReader.ReadInt16();
+								arxForm.acModel.vertData[num13].normals.Y = (float)binaryReader.ReadInt16();
+								arxForm.acModel.vertData[num13].normals.Z = (float)binaryReader.ReadInt16();
+								binaryReader.BaseStream.Position += 6L;
+								arxForm.acModel.vertData[num13].tVert.X = (float)binaryReader.ReadInt16();
+								arxForm.acModel.vertData[num13].tVert.Y = (float)binaryReader.ReadInt16();
+								binaryReader.BaseStream.Position += 4L;
+								arxForm.acModel.vertData[num13].boneNum.X = (int)binaryReader.ReadByte();
+								arxForm.acModel.vertData[num13].boneNum.Y = (int)binaryReader.ReadByte();
+								arxForm.acModel.vertData[num13].boneNum.Z = (int)binaryReader.ReadByte();
+								arxForm.acModel.vertData[num13].boneNum.W = (int)binaryReader.ReadByte();
+								arxForm.acModel.vertData[num13].boneWgt.X = (int)binaryReader.ReadByte();
+								arxForm.acModel.vertData[num13].boneWgt.Y = (int)binaryReader.ReadByte();
+								arxForm.acModel.vertData[num13].boneWgt.Z = (int)binaryReader.ReadByte();
+								arxForm.acModel.vertData[num13].boneWgt.W = (int)binaryReader.ReadByte();
+								break;
+							}
+							default:
+								MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize.ToString(CultureInfo.InvariantCulture), "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+								return;
+							}
+						}
+						int num18 = binaryReader.ReadInt32();
+						arxForm.acModel.faceCount = num18 / 6;
+						arxForm.acModel.faceData = new arxForm.acFaceStruct[arxForm.acModel.faceCount];
+						for (int num19 = 0; num19 < arxForm.acModel.faceCount; num19++)
+						{
+							arxForm.acModel.faceData[num19].faceIndex.Y = (int)binaryReader.ReadUInt16();
+							arxForm.acModel.faceData[num19].faceIndex.X = (int)binaryReader.ReadUInt16();
+							arxForm.acModel.faceData[num19].faceIndex.Z = (int)binaryReader.ReadUInt16();
+						}
+					}
+					else
+					{
+						MessageBox.Show("Error reading model file!", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+						return;
+					}
+					if (imageIndex == 25)
+					{
+						binaryReader.BaseStream.Position += 16L;
+					}
+					else
+					{
+						binaryReader.BaseStream.Position += 8L;
+					}
+					num2 = binaryReader.ReadInt32();
+					if (num2 > 0)
+					{
+						if (imageIndex == 25)
+						{
+							for (int num20 = 0; num20 < num2; num20++)
+							{
+								binaryReader.BaseStream.Position += 14L;
+								if (binaryReader.ReadByte() == 1)
+								{
+									binaryReader.BaseStream.Position += 4L;
+								}
+								binaryReader.BaseStream.Position += 42L;
+							}
+						}
+						else
+						{
+							binaryReader.BaseStream.Position += (long)(num2 * 69);
+						}
+					}
+					binaryReader.BaseStream.Position += 8L;
+					if (imageIndex != 25)
+					{
+						arxForm.acModel.modelScale = binaryReader.ReadSingle();
+					}
+					arxForm.acModel.materialCount = binaryReader.ReadInt32();
+					arxForm.acModel.materialId = new string[arxForm.acModel.materialCount];
+					arxForm.materialStruct.materials = new string[arxForm.acModel.materialCount][];
+					for (int num21 = 0; num21 < arxForm.acModel.materialCount; num21++)
+					{
+						arxForm.materialStruct.materials[num21] = new string[3];
+						binaryReader.BaseStream.Position += 2L;
+						if (imageIndex == 25)
+						{
+							arxForm.acModel.materialId[num21] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+						}
+						else
+						{
+							arxForm.acModel.materialId[num21] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt64()).PadLeft(16, '0');
+						}
+					}
+				}
+				else if (a == "mdl_s")
+				{
+					arxForm.acModel.softBody = 1;
+					arxForm.acModel.softMesh = default(arxForm.acSoftMeshStruct);
+					binaryReader.BaseStream.Position += 2L;
+					if (imageIndex == 25)
+					{
+						arxForm.acModel.softMesh.HeaderId1 = (long)binaryReader.ReadInt32();
+					}
+					else
+					{
+						arxForm.acModel.softMesh.HeaderId1 = binaryReader.ReadInt64();
+					}
+					arxForm.acModel.softMesh.HeaderType1 = binaryReader.ReadInt32();
+					binaryReader.BaseStream.Position += 2L;
+					if (imageIndex == 25)
+					{
+						arxForm.acModel.softMesh.ObjectId1 = (long)binaryReader.ReadInt32();
+					}
+					else
+					{
+						arxForm.acModel.softMesh.ObjectId1 = binaryReader.ReadInt64();
+					}
+					arxForm.acModel.softMesh.UnknownInt = binaryReader.ReadInt32();
+					binaryReader.BaseStream.Position += 1L;
+					if (imageIndex == 25)
+					{
+						arxForm.acModel.softMesh.HeaderId2 = (long)binaryReader.ReadInt32();
+					}
+					else
+					{
+						arxForm.acModel.softMesh.HeaderId2 = binaryReader.ReadInt64();
+					}
+					arxForm.acModel.softMesh.HeaderType2 = binaryReader.ReadInt32();
+					binaryReader.BaseStream.Position += 2L;
+					if (imageIndex == 25)
+					{
+						arxForm.acModel.softMesh.ObjectId2 = (long)binaryReader.ReadInt32();
+					}
+					else
+					{
+						arxForm.acModel.softMesh.ObjectId2 = binaryReader.ReadInt64();
+					}
+					arxForm.acModel.softMesh.Count1 = binaryReader.ReadInt32();
+					arxForm.acModel.softMesh.Vector3Array1 = new Vector3[arxForm.acModel.softMesh.Count1];
+					for (int i = 0; i < arxForm.acModel.softMesh.Count1; i++)
+					{
+						arxForm.acModel.softMesh.Vector3Array1[i].X = binaryReader.ReadSingle();
+						arxForm.acModel.softMesh.Vector3Array1[i].Y = binaryReader.ReadSingle();
+						arxForm.acModel.softMesh.Vector3Array1[i].Z = binaryReader.ReadSingle();
+					}
+					arxForm.acModel.softMesh.Count2 = binaryReader.ReadInt32();
+					arxForm.acModel.softMesh.Vector3Array2 = new Vector3[arxForm.acModel.softMesh.Count2];
+					for (int j = 0; j < arxForm.acModel.softMesh.Count2; j++)
+					{
+						arxForm.acModel.softMesh.Vector3Array2[j].X = binaryReader.ReadSingle();
+						arxForm.acModel.softMesh.Vector3Array2[j].Y = binaryReader.ReadSingle();
+						arxForm.acModel.softMesh.Vector3Array2[j].Z = binaryReader.ReadSingle();
+					}
+					arxForm.acModel.softMesh.Count3 = binaryReader.ReadInt32();
+					arxForm.acModel.softMesh.ByteBlock3 = new byte[arxForm.acModel.softMesh.Count3];
+					for (int k = 0; k < arxForm.acModel.softMesh.Count3; k++)
+					{
+						arxForm.acModel.softMesh.ByteBlock3[k] = binaryReader.ReadByte();
+					}
+					arxForm.acModel.softMesh.Count4 = binaryReader.ReadInt32();
+					arxForm.acModel.softMesh.FloatArray4 = new float[arxForm.acModel.softMesh.Count4];
+					for (int l = 0; l < arxForm.acModel.softMesh.Count4; l++)
+					{
+						arxForm.acModel.softMesh.FloatArray4[l] = binaryReader.ReadSingle();
+					}
+					arxForm.acModel.softMesh.Count5 = binaryReader.ReadInt32();
+					arxForm.acModel.softMesh.FloatArray5 = new float[arxForm.acModel.softMesh.Count5];
+					for (int m = 0; m < arxForm.acModel.softMesh.Count5; m++)
+					{
+						arxForm.acModel.softMesh.FloatArray5[m] = binaryReader.ReadSingle();
+					}
+					arxForm.acModel.softMesh.Count6 = binaryReader.ReadInt32();
+					arxForm.acModel.softMesh.UShortArray6 = new ushort[arxForm.acModel.softMesh.Count6];
+					for (int n = 0; n < arxForm.acModel.softMesh.Count6; n++)
+					{
+						arxForm.acModel.softMesh.UShortArray6[n] = binaryReader.ReadUInt16();
+					}
+					arxForm.acModel.softMesh.Count7 = binaryReader.ReadInt32();
+					arxForm.acModel.softMesh.SoftMeshDataBlocks = new arxForm.acSoftMeshBlock20Struct[arxForm.acModel.softMesh.Count7];
+					for (int num3 = 0; num3 < arxForm.acModel.softMesh.Count7; num3++)
+					{
+						if (imageIndex == 25)
+						{
+							arxForm.acModel.softMesh.SoftMeshDataBlocks[num3].blockID = (long)binaryReader.ReadInt32();
+						}
+						else
+						{
+							arxForm.acModel.softMesh.SoftMeshDataBlocks[num3].blockID = binaryReader.ReadInt64();
+						}
+						arxForm.acModel.softMesh.SoftMeshDataBlocks[num3].blockType = binaryReader.ReadInt32();
+						arxForm.acModel.softMesh.SoftMeshDataBlocks[num3].unkShort_1 = binaryReader.ReadInt16();
+						arxForm.acModel.softMesh.SoftMeshDataBlocks[num3].unkShort_2 = binaryReader.ReadInt16();
+						arxForm.acModel.softMesh.SoftMeshDataBlocks[num3].unkFloat_1 = binaryReader.ReadSingle();
+						if (imageIndex == 25)
+						{
+							arxForm.acModel.softMesh.SoftMeshDataBlocks[num3].unkID = (long)binaryReader.ReadInt32();
+						}
+						else
+						{
+							binaryReader.BaseStream.Position += 1L;
+							arxForm.acModel.softMesh.SoftMeshDataBlocks[num3].unkID = (long)binaryReader.ReadInt16();
+						}
+					}
+					arxForm.acModel.softMesh.Count8 = binaryReader.ReadInt32();
+					arxForm.acModel.softMesh.SoftMeshExtendedBlocks8 = new arxForm.acSoftMeshBlock31Struct[arxForm.acModel.softMesh.Count8];
+					arxForm.acModel.softMesh.vertSpan = 31;
+					for (int num4 = 0; num4 < arxForm.acModel.softMesh.Count8; num4++)
+					{
+						if (imageIndex == 25)
+						{
+							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].blockID = (long)binaryReader.ReadInt32();
+						}
+						else
+						{
+							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].blockID = binaryReader.ReadInt64();
+						}
+						arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].blockType = binaryReader.ReadInt32();
+						arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].unkByte_1 = binaryReader.ReadByte();
+						if (imageIndex == 27)
+						{
+							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].unkShort_1 = binaryReader.ReadInt16();
+						}
+						arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].unkFloat_1 = binaryReader.ReadSingle();
+						arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].unkUShort_1.X = binaryReader.ReadUInt16();
+						arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].unkUShort_1.Y = binaryReader.ReadUInt16();
+						arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].unkUShort_1.Z = binaryReader.ReadUInt16();
+						if (imageIndex == 25)
+						{
+							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].unkFloat_2.X = binaryReader.ReadSingle();
+							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].unkFloat_2.Y = binaryReader.ReadSingle();
+							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].unkFloat_2.Z = binaryReader.ReadSingle();
+						}
+						else
+						{
+							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].unkFloat_2.X = (float)binaryReader.ReadInt16();
+							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].unkFloat_2.Y = (float)binaryReader.ReadInt16();
+							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].unkFloat_2.Z = (float)binaryReader.ReadInt16();
+						}
+					}
+					arxForm.acModel.softMesh.Count9 = binaryReader.ReadInt32();
+					arxForm.acModel.softMesh.UShortArray9 = new ushort[arxForm.acModel.softMesh.Count9];
+					for (int num5 = 0; num5 < arxForm.acModel.softMesh.Count9; num5++)
+					{
+						arxForm.acModel.softMesh.UShortArray9[num5] = binaryReader.ReadUInt16();
+					}
+					arxForm.acModel.softMesh.Count10 = binaryReader.ReadInt32();
+					arxForm.acModel.softMesh.Vector2Array10 = new Vector2[arxForm.acModel.softMesh.Count10];
+					for (int num6 = 0; num6 < arxForm.acModel.softMesh.Count10; num6++)
+					{
+						arxForm.acModel.softMesh.Vector2Array10[num6].X = binaryReader.ReadSingle();
+						arxForm.acModel.softMesh.Vector2Array10[num6].Y = binaryReader.ReadSingle();
+					}
+					arxForm.acModel.softMesh.Count11 = binaryReader.ReadInt32();
+					arxForm.acModel.softMesh.IntArray11 = new int[arxForm.acModel.softMesh.Count11];
+					for (int num7 = 0; num7 < arxForm.acModel.softMesh.Count11; num7++)
+					{
+						arxForm.acModel.softMesh.IntArray11[num7] = binaryReader.ReadInt32();
+					}
+					arxForm.acModel.softMesh.Count12 = binaryReader.ReadInt32();
+					if (arxForm.acModel.softMesh.Count12 > 0)
+					{
+						MessageBox.Show("Count 12 greater than zero!", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+					}
+					arxForm.acModel.softMesh.Count13 = binaryReader.ReadInt32();
+					if (arxForm.acModel.softMesh.Count13 > 0)
+					{
+						MessageBox.Show("Count 13 greater than zero!", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+					}
+					binaryReader.BaseStream.Position += 1L;
+					if (imageIndex == 25)
+					{
+						arxForm.acModel.softMesh.ObjectId3 = (long)binaryReader.ReadInt32();
+					}
+					else
+					{
+						arxForm.acModel.softMesh.ObjectId3 = binaryReader.ReadInt64();
+					}
+					binaryReader.BaseStream.Position += 1L;
+				}
+			}
+			finally
+			{
+				binaryReader.Close();
+				input.Close();
+			}
+		}
+		internal static void readSkeleton(TreeNode tNode)
+		{
+			string[] array = new string[]
+			{
+				","
+			};
+			string text = string.Empty;
+			string empty = string.Empty;
+			string s = string.Empty;
+			string text2 = string.Empty;
+			text = common.returnExtension(tNode);
+			empty = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + text;
+			string[] array2 = tNode.Tag.ToString().Split(array, StringSplitOptions.None);
+			int imageIndex = tNode.ImageIndex;
+			long num = Convert.ToInt64(array2[2]);
+			FileStream input = new FileStream(empty, FileMode.Open, FileAccess.Read, FileShare.None);
+			BinaryReader binaryReader = new BinaryReader(input);
+			binaryReader.BaseStream.Position = num + 15L;
+			if (imageIndex != 25)
+			{
+				binaryReader.BaseStream.Position += 4L;
+			}
+			int num2 = binaryReader.ReadInt32();
+			arxForm.skeletonStruct = new arxForm.acSkeletonStruct[num2];
+			long[] array3 = new long[num2];
+			for (int i = 0; i < num2; i++)
+			{
+				text2 = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+				while (text2 != "95741049")
+				{
+					binaryReader.BaseStream.Position -= 3L;
+					text2 = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+				}
+				array3[i] = binaryReader.BaseStream.Position - 8L;
+				if (imageIndex != 25)
+				{
+					array3[i] -= 4L;
+				}
+			}
+			int num3 = 0;
+			long[] array4 = array3;
+			for (int j = 0; j < array4.Length; j++)
+			{
+				long position = array4[j];
+				binaryReader.BaseStream.Position = position;
+				arxForm.skeletonStruct[num3].boneID = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+				if (imageIndex != 25)
+				{
+					binaryReader.BaseStream.Position += 4L;
+				}
+				s = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+				arxForm.skeletonStruct[num3].linkTo = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+				if (!(s == "95741049"))
+				{
+					MessageBox.Show("Skeleton error at " + (binaryReader.BaseStream.Position - 4L).ToString(CultureInfo.InvariantCulture), "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+					binaryReader.Close();
+					input.Close();
+					return;
+				}
+				byte b = binaryReader.ReadByte();
+				if (b != 3)
+				{
+					arxForm.skeletonStruct[num3].parent = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+					if (imageIndex != 25)
+					{
+						binaryReader.BaseStream.Position += 4L;
+					}
+				}
+				else
+				{
+					arxForm.skeletonStruct[num3].parent = "ROOT";
+				}
+				b = binaryReader.ReadByte();
+				if (b == 2)
+				{
+					binaryReader.BaseStream.Position += 4L;
+					if (imageIndex != 25)
+					{
+						binaryReader.BaseStream.Position += 4L;
+					}
+				}
+				arxForm.skeletonStruct[num3].boneMatrix.M11 = binaryReader.ReadSingle();
+				arxForm.skeletonStruct[num3].boneMatrix.M12 = binaryReader.ReadSingle();
+				arxForm.skeletonStruct[num3].boneMatrix.M13 = binaryReader.ReadSingle();
+				arxForm.skeletonStruct[num3].boneMatrix.M14 = binaryReader.ReadSingle();
+				arxForm.skeletonStruct[num3].boneMatrix.M21 = binaryReader.ReadSingle();
+				arxForm.skeletonStruct[num3].boneMatrix.M22 = binaryReader.ReadSingle();
+				arxForm.skeletonStruct[num3].boneMatrix.M23 = binaryReader.ReadSingle();
+				arxForm.skeletonStruct[num3].boneMatrix.M24 = binaryReader.ReadSingle();
+				arxForm.skeletonStruct[num3].boneMatrix.M31 = binaryReader.ReadSingle();
+				arxForm.skeletonStruct[num3].boneMatrix.M32 = binaryReader.ReadSingle();
+				arxForm.skeletonStruct[num3].boneMatrix.M33 = binaryReader.ReadSingle();
+				arxForm.skeletonStruct[num3].boneMatrix.M34 = binaryReader.ReadSingle();
+				arxForm.skeletonStruct[num3].boneMatrix.M41 = binaryReader.ReadSingle();
+				arxForm.skeletonStruct[num3].boneMatrix.M42 = binaryReader.ReadSingle();
+				arxForm.skeletonStruct[num3].boneMatrix.M43 = binaryReader.ReadSingle();
+				arxForm.skeletonStruct[num3].boneMatrix.M44 = binaryReader.ReadSingle();
+				num3++;
+			}
+			binaryReader.Close();
+			input.Close();
+		}
+	}
+}

@@ -1,0 +1,868 @@
+using System;
+using System.Windows.Forms;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using Microsoft.DirectX;
+using Microsoft.DirectX.Direct3D;
+
+using ArchiveX;
+
+namespace ARchive_neXt
+{
+    internal class DatafileReader
+    {
+        // extract and convert image in memory to DDS
+        // this has to be done for all image files because we don't know in advance if they are compressed
+        internal static string createDDS(TreeNode tNode)
+        {
+            bool dx9convert = false;
+
+            byte[] imgData = new byte[0], imgBuffer = new byte[0];
+            int  imgWidth = 0, imgHeight = 0, imgSwitch = 0, imgType = 0, imgLength = 0;
+
+            long imgPointer;
+
+            string ext, imgSrc, imgDst;
+
+            string[] ddsHB = {"D", "D", "S", " "};
+            string[] dxtHB = {"D", "X"};
+            string[] sep = {","};
+       
+
+            ext = common.returnExtension(tNode);
+            string[] endNode;
+            TreeNode root = common.returnRoot(tNode);
+
+            endNode = tNode.Tag.ToString().Split(sep,StringSplitOptions.None);
+            imgSrc = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + ext;
+
+            // temp location for the ddsImg image
+            imgDst = tempPath(arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Text + "." + endNode[1]);
+
+            imgPointer = Convert.ToInt64(endNode[2]);
+            FileStream fs = new FileStream(imgSrc, FileMode.Open, FileAccess.Read, FileShare.None);
+            BinaryReader br = new BinaryReader(fs);
+
+            try
+            {
+                // read image datafile
+                switch (endNode[1].ToLower())
+                {
+                    // read only needed image header information for DDS and TGA
+                    case "dds":
+                        br.BaseStream.Position = imgPointer + 17;
+
+                        imgType = br.ReadInt32();
+
+                        br.BaseStream.Position += 72;
+
+                        imgLength = br.ReadInt32();
+                        imgData = new byte[imgLength];
+                        imgData = br.ReadBytes(imgLength);
+                        imgWidth = br.ReadInt32();
+                        imgHeight = br.ReadInt32();
+
+                        br.BaseStream.Position += 12;
+
+                        imgSwitch = br.ReadInt32();
+                        break;
+                    case "dds_2":
+                        br.BaseStream.Position = imgPointer + 37;
+
+                        imgLength = br.ReadInt32();
+                        imgData = new byte[imgLength];
+                        imgData = br.ReadBytes(imgLength);
+
+                        imgWidth = br.ReadInt32();
+                        imgHeight = br.ReadInt32();
+
+                        br.BaseStream.Position += 12;
+
+                        imgSwitch = br.ReadInt32();
+
+                        br.BaseStream.Position += 9;
+
+                        imgType = br.ReadInt32();
+                        break;                    
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Error reading the image file!\n\n" + ex.Message + "\n\n" + ex.StackTrace, "Image Read Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+            }
+
+            br.Close();
+            fs.Close();
+
+            if (!dx9convert)
+            {
+                // let's create the uncompressed DDS image 
+                // we need to build a complete DDS header
+                FileStream fs2 = new FileStream(imgDst, FileMode.Create, FileAccess.Write, FileShare.None);
+                BinaryWriter bw = new BinaryWriter(fs2);
+                try
+                {
+                    //DDSImg header 1
+                    for (int i = 0; i < ddsHB.Length; i++)
+                    {
+                        bw.Write(Convert.ToChar(ddsHB[i]));
+                    }
+                    bw.Write(124);
+                    bw.Write(659463);
+                    bw.Write(imgHeight);
+                    bw.Write(imgWidth);
+                    bw.Write(imgLength);
+
+                    bw.Write(0);
+
+                    bw.Write(imgSwitch);
+
+                    // header padding
+                    for (int i = 0; i < 11; i++) { bw.Write(0); }
+
+                    bw.Write(32);
+
+                    if ((imgType == 0) || (imgType == 7))
+                    { bw.Write(64); }
+                    else { bw.Write(4); }
+
+                    dxtHB = common.returnDXT(imgType);
+
+                    for (int i = 0; i < dxtHB.Length; i++)
+                    {
+                        bw.Write(Convert.ToChar(dxtHB[i]));
+                    }
+
+
+                    // header padding
+                    for (int i = 0; i < 5; i++) { bw.Write(0); }
+
+                    bw.Write(4198408);
+
+                    // header padding
+                    for (int i = 0; i < 4; i++) { bw.Write(0); }
+
+
+                    // use DX10 formats
+                    switch (imgType)
+                    {
+                        case 16:  // DXT5
+                            // DDSImg header 2
+                            bw.Write(98);
+                            bw.Write(3);
+                            bw.Write(0);
+                            bw.Write(1);
+                            bw.Write(0);
+
+                            break;
+
+                        default:
+                            break;
+                    }
+
+                    bw.Write(imgData);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show("Error writing the image file!\n\n" + ex.Message + "\n\n" + ex.StackTrace, "Image Write Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                }
+
+                bw.Flush();
+                bw.Close();
+                fs2.Close();
+
+                // we need to run the DXT5 DDSImg through texconv
+                if (imgType == 16)
+                {
+                    string exePath = Application.StartupPath + "\\texconv.exe";
+                    string args = "";
+                    string argsCmd = "-fl 9.1 -px ";
+                    string argsOut = "";
+                    string argsEnd = " -f BC3_UNORM \"" + imgDst + "\"";
+
+                    argsOut = "\"" + arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\dx9_\"";
+                    imgDst = tempPath(arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\dx9_" + tNode.Text + "." + endNode[1]);
+                    args = argsCmd + argsOut + argsEnd;
+
+                    Process.Start(exePath, args);
+                    Thread.Sleep(1000);
+                }
+            }
+
+            tNode.ImageKey = tNode.Tag.ToString();
+            tNode.Tag = tNode.Parent.Name + "," + imgDst;
+
+            return imgDst;
+        }
+
+        // makes sure a path built from archive names resolves inside the temp directory
+        private static string tempPath(string path)
+        {
+            string baseDir = Path.GetFullPath(string.IsNullOrEmpty(arxForm.tempDir) ? "\\" : arxForm.tempDir).TrimEnd('\\', '/') + "\\";
+            string fullPath = Path.GetFullPath(path);
+
+            if (!fullPath.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase))
+            {
+                throw new IOException("Path lies outside of the temp directory: " + path);
+            }
+
+            return path;
+        }
+
+        // expands the compressed datafiles
+        internal static void expandDatafile(string strPath, TreeNode tNode)
+        {
+            // don't forget to include Archive_X dll file
+
+            Archive_XLZO arxLZO = new Archive_XLZO();
+            int iMeter;
+
+            long x;
+
+            string xFilename = "";
+            string testFileID, xFile;
+
+            string[] sep = { "," };
+            string[] bPos = tNode.Tag.ToString().Split(sep, StringSplitOptions.None);
+
+            x = Convert.ToInt64(bPos[0]);
+
+            FileStream fs = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.Read);
+            BinaryReader Path = new BinaryReader(fs);
+
+            if (!arxForm.preLoad) { arxWaiting.updateMessageLabel("Decompressing datafile ..."); }
+
+            try
+            {
+                Path.BaseStream.Position = x;
+                testFileID = (string.Format("{0:X8}", Path.ReadInt64())).PadLeft(16, '0');
+
+                if (testFileID != "1004FA9957FBAA33")
+                {
+                    if (!arxForm.preLoad) 
+                    {
+                        arxForm.waitForm.Invoke(new Action(arxForm.waitForm.Close));
+                        arxForm.waitForm.Dispose();
+                        arxForm.waitForm = null;
+                    }
+
+                    Path.Close();
+                    fs.Close();
+                    MessageBox.Show("This is not a compressed DATAFILE, and its contents are unknown.", "Not a Compressed DATAFILE", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                    return;
+                }
+
+                while ((testFileID == "1004FA9957FBAA33") && (Path.BaseStream.Position < Convert.ToInt64(bPos[0]) + Convert.ToInt64(bPos[2])))
+                {
+                    Path.BaseStream.Position += 2;
+                    byte alg = Path.ReadByte();
+
+                    short ida = Path.ReadInt16();
+                    short prefixa = Path.ReadInt16();
+                    int Data_FN_Num2 = Path.ReadInt16();
+
+                    ushort[] bCLen = new ushort[Data_FN_Num2];
+                    ushort[] CLen = new ushort[Data_FN_Num2];
+                    for (int i = 0; i < Data_FN_Num2; i++)
+                    {
+                        CLen[i] = Path.ReadUInt16();
+                        bCLen[i] = Path.ReadUInt16();
+                    }
+
+                    if (xFilename == "") { xFilename = tNode.Text; }                 
+                    xFilename = common.returnFilename(xFilename);
+
+                    xFile = tempPath(arxForm.tempDir + "\\" + tNode.Parent.Text + "\\" + xFilename + ".fh");
+                    if (!Directory.Exists(arxForm.tempDir + "\\" + tNode.Parent.Text))
+                    {
+                        Directory.CreateDirectory(arxForm.tempDir + "\\" + tNode.Parent.Text);
+                    }
+
+                    iMeter = 0;
+
+                    FileStream fs2 = new FileStream(xFile, FileMode.Append, FileAccess.Write, FileShare.None);
+                    BinaryWriter Path2 = new BinaryWriter(fs2);
+
+                    for (int i = 0; i < Data_FN_Num2; i++)
+                    {
+                        byte[] Dij1 = new byte[(int)bCLen[i]];
+                        byte[] Dij2 = new byte[(int)CLen[i]];
+
+                        int itestb = Path.ReadInt32();
+
+                        Dij1 = Path.ReadBytes((int)(bCLen[i]));
+
+                        if (bCLen[i] != CLen[i])
+                        {
+                            Dij2 = arxLZO.Decompress((short)alg, Dij1, CLen[i]);
+                        }
+                        else
+                        {
+                            Dij2 = Dij1;
+                        }
+
+                        Path2.Write(Dij2);
+
+                        // let's handle the progress bar now
+                        if (arxForm.pgMeter)
+                        {
+                            iMeter += 1;
+
+                            // did we hit the refresh point?
+                            if (iMeter == arxForm.pgRefresh)
+                            {
+                                // exit if it's the end of the read
+                                if (i + 1 != Data_FN_Num2)
+                                {
+                                    int pgNow = (int)(((i + 1.0) / (1.0 * Data_FN_Num2)) * 360.0);
+                                    if (arxForm.waitForm != null) { arxWaiting.updateProgress(pgNow); }
+                                    iMeter = 0;
+                                }
+                            }
+                        }
+                    }
+
+                    testFileID = (string.Format("{0:X8}", Path.ReadInt64())).PadLeft(16, '0');
+
+                    Path2.Flush();
+                    Path2.Close();
+                    fs2.Close();
+                }
+
+                // ignore compressDatafile and expandDatafile values
+                tNode.Tag = 0;
+
+                // replace node name to disable context menus
+                tNode.Name = "fh";
+
+                // remove the dummy subnode
+                tNode.Nodes.RemoveAt(0);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Error expanding DATAFILE\n\n" + ex.Message + "\n\n" + ex.StackTrace, "DATAFILE Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+            }
+
+            Path.Close();
+            fs.Close();
+        }
+
+        // reads the datafile or *.fh file data in structures
+        internal static void readDatafile(string strPath, TreeNode tNode)
+        {
+            char tstchar;
+
+            int rootIndex = tNode.ImageIndex;
+
+            if (File.Exists(strPath))
+            {
+                int iMeter;
+
+                short dataCount;
+
+                FileStream fs = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.None);
+                BinaryReader br = new BinaryReader(fs);
+
+                if (!arxForm.preLoad) { arxWaiting.updateMessageLabel("Reading datafile information ..."); }
+
+                try
+                {
+                    dataCount = br.ReadInt16();
+
+                    if (dataCount == 0)
+                    {
+                        // this is a single type file
+                        ContextMenuStrip newMS = new ContextMenuStrip();
+
+                        string acID = "";
+                        string endNode = "";
+                        string[] sep = { "\\", "." };
+                        string[] acFile;
+
+                        TreeNode newNode  = new TreeNode();
+
+                        for (int i = 0; i < 4; i++)
+                        {
+                            acID = acID + Convert.ToString(br.ReadChar());
+                        }
+
+                        acFile = strPath.Split(sep, StringSplitOptions.None);
+                        endNode = acID;
+
+                        newNode.Nodes.Add(acID, acFile[acFile.Length - 2]);
+                        newNode.LastNode.Tag = endNode;
+
+                        switch (newNode.Name)
+                        {
+                            case "DDS":
+                            case "TGA":
+                                newMS = arxForm.arxImages;
+                                break;
+                            case "HDMDL":
+                            case "MDL":
+                            case "MDL_2":
+                                newMS = arxForm.arxModels;
+                                break;
+                            case "SKEL":
+                                newMS = arxForm.arxSkeletons;
+                                break;
+                            default:
+                                newMS = arxForm.arxExport;
+                                break;
+                        }
+
+                        newNode.LastNode.ContextMenuStrip = newMS;
+                    }
+                    else
+                    {
+                        // this appears to be a datafile
+                        // read the available data and pointers now
+                        int iCounter = 0;
+
+                        iMeter = 0;
+
+                        string[] testID = new string[dataCount];
+                        arxForm.dataStructs = new arxForm.acDataStruct[dataCount];
+
+                        for (int i = 0; i < dataCount; i++)
+                        {
+                            testID[i] = (string.Format("{0:X4}", br.ReadInt64())).PadLeft(16, '0');
+                            br.BaseStream.Position += 4;
+
+                            // let's handle the progress bar now
+                            if (arxForm.pgMeter)
+                            {
+                                iMeter += 1;
+
+                                // did we hit the refresh point?
+                                if (iMeter == arxForm.pgRefresh)
+                                {
+                                    // exit if it's the end of the read
+                                    if (i + 1 != dataCount)
+                                    {
+                                        int pgNow = (int)(((i + 1.0) / (1.0 * dataCount)) * 360.0);
+                                        if (arxForm.waitForm != null) { arxWaiting.updateProgress(pgNow); }
+                                        iMeter = 0;
+                                    }
+                                }
+                            }
+                        }
+
+                        for (int i = 0; i < dataCount; i++)
+                        {
+                            arxForm.dataStructs[i] = new arxForm.acDataStruct();
+                            arxForm.dataStructs[i].dsFileID = testID[i];
+                            arxForm.dataStructs[i].dsDataID = br.ReadInt32();
+                            arxForm.dataStructs[i].dsDataSize = br.ReadInt32();
+                            arxForm.dataStructs[i].dsFileNameSize = br.ReadInt32();
+                            arxForm.dataStructs[i].dsFileName = "";
+
+                            for (int j = 0; j < arxForm.dataStructs[i].dsFileNameSize; j++)
+                            {
+                                tstchar = br.ReadChar();
+                                arxForm.dataStructs[i].dsFileName += tstchar.ToString();
+                            }
+
+                            // Some files don't have names.
+                            // Count them and provide them with a default name + count.
+                            if (arxForm.dataStructs[i].dsFileName == "")
+                            {
+                                arxForm.dataStructs[i].dsFileName = "Unnamed_" + iCounter.ToString().PadLeft(4, '0');
+                                iCounter += 1;
+                            }
+
+
+                            arxForm.dataStructs[i].dsFileName = common.returnFilename(arxForm.dataStructs[i].dsFileName);
+
+                            // set the datapointer and skip over the data for now
+                            arxForm.dataStructs[i].dsDataPointer = br.BaseStream.Position - 1;
+                            br.BaseStream.Position += arxForm.dataStructs[i].dsDataSize;
+
+                            // let's handle the progress bar now
+                            if (arxForm.pgMeter)
+                            {
+                                iMeter += 1;
+
+                                // did we hit the refresh point?
+                                if (iMeter == arxForm.pgRefresh)
+                                {
+                                    // exit if it's the end of the read
+                                    if (i+1 != dataCount)
+                                    {
+                                        int pgNow = (int)(((i + 1.0) / (1.0 * dataCount)) * 360.0);
+                                        if (arxForm.waitForm != null) { arxWaiting.updateProgress(pgNow); }
+                                        iMeter = 0;
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show("Error reading the DATFILE!\n\n" + ex.Message + "\n\n" + ex.StackTrace, "DATAFILE Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                }
+
+                br.Close();
+                fs.Close();
+            }
+            else
+            {
+                // The datafile is missing.
+                MessageBox.Show("DATAFILE missing!", "Missing File", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+            }
+        }
+
+        // reads the Scimitar data to find all the TOC references
+        // the end result should be an association between the datafile and the file IDs
+        // we don't have metadata means filenames though. they need to be extracted later.
+        internal static void readForge(string strPath, TreeNode tNode)
+        {
+            char tstchar;
+
+            int chnk_Num, did_X_Num, did_X_WrtNum, did_Num, did_i, did_Start_Num, DS_Name_Num, Time_Num, cPiD;
+
+            long Data_FP_CP, Data_FP_DF, Data_FP_DID, Data_FP_CH, Data_FP_Databits;
+
+            string testMode = "";
+
+            FileStream fs = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.None);
+            BinaryReader forgePath = new BinaryReader(fs);
+
+            if (!arxForm.preLoad) { arxWaiting.updateMessageLabel("Reading forge file ..."); }
+
+            try
+            {
+                while ((tstchar = forgePath.ReadChar()) != 0)
+                {
+                    testMode += tstchar.ToString();
+                }
+
+                // we only support this type of forge file
+                if (testMode.ToLower() == "scimitar")
+                {
+                    chnk_Num = forgePath.ReadInt32();
+                    Data_FP_Databits = forgePath.ReadInt64();
+                    forgePath.BaseStream.Position = Data_FP_Databits;
+                    cPiD = forgePath.ReadInt32();
+                    forgePath.BaseStream.Position += 32;
+                    Data_FP_CH = forgePath.ReadInt64();
+
+                    arxForm.fileStructs = new arxForm.acFileStruct[cPiD];
+
+                    while (Data_FP_CH != -1)
+                    {
+                        forgePath.BaseStream.Position = Data_FP_CH;
+
+                        did_Num = forgePath.ReadInt32();
+
+                        forgePath.BaseStream.Position += 4;
+
+                        Data_FP_DF = forgePath.ReadInt64();
+                        Data_FP_CH = forgePath.ReadInt64();
+
+                        did_Start_Num = forgePath.ReadInt32();
+
+                        did_i = forgePath.ReadInt32();
+
+                        Data_FP_DID = forgePath.ReadInt64();
+
+                        forgePath.BaseStream.Position = Data_FP_DF;
+                        did_X_WrtNum = 0;
+                        for (int did_Cnt_Num = did_Start_Num; did_Cnt_Num < did_Start_Num + did_Num; did_Cnt_Num++)
+                        {
+                            arxForm.fileStructs[did_Cnt_Num] = new arxForm.acFileStruct();
+                            arxForm.fileStructs[did_Cnt_Num].forgeID = chnk_Num;
+                            arxForm.fileStructs[did_Cnt_Num].fileDataPointer = forgePath.ReadInt64();
+                            arxForm.fileStructs[did_Cnt_Num].fileDataID = forgePath.ReadInt64();
+                            arxForm.fileStructs[did_Cnt_Num].fileDataSize = forgePath.ReadInt32();
+
+                            if (arxForm.pgMeter)
+                            {
+                                did_X_WrtNum += 1;
+
+                                // did we hit the refresh point?
+                                if (did_X_WrtNum == arxForm.pgRefresh)
+                                {
+                                    // exit if it's the end of the read
+                                    if (did_Cnt_Num + 1 != did_Start_Num + did_Num)
+                                    {
+                                        int pgNow = (int)(((did_Cnt_Num + 1.0) / (1.0 * (did_Start_Num + did_Num))) * 360.0);
+                                        if (arxForm.waitForm != null) { arxWaiting.updateProgress(pgNow); }
+                                        did_X_WrtNum = 0;
+                                    }
+                                }
+                            }
+                        }
+
+                        forgePath.BaseStream.Position = Data_FP_DID;
+                        did_X_WrtNum = 0;
+                        for (int did_Cnt_Num = did_Start_Num; did_Cnt_Num < did_Start_Num + did_Num; did_Cnt_Num++)
+                        {
+                            forgePath.BaseStream.Position += 4;
+                            arxForm.fileStructs[did_Cnt_Num].fileID = forgePath.ReadInt64();
+                            forgePath.BaseStream.Position += 16;
+
+                            DS_Name_Num = forgePath.ReadInt32();
+                            did_X_Num = forgePath.ReadInt32();
+
+                            forgePath.BaseStream.Position += 4;
+                            Time_Num = forgePath.ReadInt32();
+                            arxForm.fileStructs[did_Cnt_Num].timeStamp = Time_Num;
+                            Data_FP_CP = forgePath.BaseStream.Position + 148;
+                            arxForm.fileStructs[did_Cnt_Num].fileName = "";
+
+                            // is there any filename data?
+                            if ((DS_Name_Num == -1) && (did_X_Num == -1))
+                            {
+                                cPiD -= 1;
+                            }
+                            else
+                            {
+                                while ((tstchar = forgePath.ReadChar()) != 0)
+                                {
+                                    arxForm.fileStructs[did_Cnt_Num].fileName += tstchar.ToString();
+                                }
+
+                                // some files don't have filename data that we can locate
+                                // let's give them a filename by the name of the forge + data ID
+                                if (arxForm.fileStructs[did_Cnt_Num].fileName == "")
+                                {
+                                    string[] acFile;
+                                    string[] sep = { "\\", ".", "," };
+
+                                    acFile = strPath.Split(sep, StringSplitOptions.None);
+                                    arxForm.fileStructs[did_Cnt_Num].fileName = acFile[acFile.Length - 2] + "_" + string.Format("{0:X4}", arxForm.fileStructs[did_Cnt_Num].fileDataID);
+                                }
+
+                                arxForm.fileStructs[did_Cnt_Num].fileName = common.returnFilename(arxForm.fileStructs[did_Cnt_Num].fileName);
+
+                            }
+
+                            forgePath.BaseStream.Position = Data_FP_CP;
+
+                            if (arxForm.pgMeter)
+                            {
+                                did_X_WrtNum += 1;
+
+                                // did we hit the refresh point?
+                                if (did_X_WrtNum == arxForm.pgRefresh)
+                                {
+                                    // exit if it's the end of the read
+                                    if (did_Cnt_Num + 1 != did_Start_Num + did_Num)
+                                    {
+                                        int pgNow = (int)(((did_Cnt_Num + 1.0) / (1.0 * (did_Start_Num + did_Num))) * 360.0);
+                                        if (arxForm.waitForm != null) { arxWaiting.updateProgress(pgNow); }
+                                        did_X_WrtNum = 0;
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+                else
+                {
+                    MessageBox.Show("Not a valid forge file!", "Not a Valid File", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Error reading the forge file!\n\n" + strPath + "\n\n" + ex.Message + "\n\n" + ex.StackTrace, "Forge File Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+            }
+
+            forgePath.Close();
+            fs.Close();
+        }
+
+        // extracts the model information
+        internal static void readModel(TreeNode tNode)
+        {
+            short switchSize;
+
+            int headerSize = 0;
+            int meshWriter, meshReader = 0;
+            int bVar, cSize, dSize, eSize, fSize, gSize, hSize, iSize, jSize, kSize, endSize, testVar, uVar, pVar, qVar, rVar, sVar, tVar, zVar;
+
+            long endPointer;
+
+            string pathStart, modelPath, vartest, modelType, xTest;
+
+            string ext, acSrc;
+            string[] endNode;
+
+            string[] sep = { "," };
+
+            ext = common.returnExtension(tNode);
+            TreeNode root = common.returnRoot(tNode);
+
+
+            // make a new acModel
+            arxForm.acModel = new arxForm.acModelStruct();
+            arxForm.acModel.modelScale = 1.0f;
+            arxForm.acModel.typeSwitch = 3;
+
+            endNode = tNode.Tag.ToString().Split(sep,StringSplitOptions.None);
+            modelType = endNode[1];
+            endPointer = Convert.ToInt64(endNode[2]) + 1;
+            modelPath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + ext;
+
+            FileStream fs = new FileStream(modelPath, FileMode.Open, FileAccess.Read, FileShare.None);
+            BinaryReader br = new BinaryReader(fs);
+
+            // pull some data from the start of the model file
+            br.BaseStream.Position = endPointer;
+            arxForm.acModel.fileID = (string.Format("{0:X4}", br.ReadInt64())).PadLeft(16, '0');
+            arxForm.acModel.fileType = (string.Format("{0:X4}", br.ReadInt32())).PadLeft(8, '0');
+
+            switch (endNode[1].ToLower())
+            {
+                case "mdl":
+                    arxForm.acModel.aCount = br.ReadInt32();
+
+                    // cut loose if there is any A data, because I don't know how to deal with it
+                    if (arxForm.acModel.aCount != 0)
+                    {
+                        br.Close();
+                        fs.Close();
+                        MessageBox.Show("There will be an error viewing this model.\n\nBlock A count is greater than zero.", "Model Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                        return;
+                    }
+                    break;
+                default:
+                    br.Close();
+                    fs.Close();
+                    MessageBox.Show("There will be an error viewing this modxel.\n\nNew model type found: " + endNode[1], "Model Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    return;
+            }
+
+            arxForm.acModel.boneCount = br.ReadInt32();
+
+            // if any bones are found, break up the data further
+            if (arxForm.acModel.boneCount > 0)
+            {
+                arxForm.acModel.boneStruct = new arxForm.acBoneStruct[arxForm.acModel.boneCount];
+
+                for (int i = 0; i < arxForm.acModel.boneCount; i++)
+                {
+                    arxForm.acModel.boneStruct[i].boneID = (string.Format("{0:X8}", br.ReadInt64())).PadLeft(16, '0');
+                    arxForm.acModel.boneStruct[i].boneType = (string.Format("{0:X4}", br.ReadInt32())).PadLeft(8, '0');
+                    arxForm.acModel.boneStruct[i].boneName = (string.Format("{0:X4}", br.ReadInt32())).PadLeft(8, '0');
+                    arxForm.acModel.boneStruct[i].transMatrix.M11 = br.ReadSingle();
+                    arxForm.acModel.boneStruct[i].transMatrix.M12 = br.ReadSingle();
+                    arxForm.acModel.boneStruct[i].transMatrix.M13 = br.ReadSingle();
+                    arxForm.acModel.boneStruct[i].transMatrix.M14 = br.ReadSingle();
+                    arxForm.acModel.boneStruct[i].transMatrix.M21 = br.ReadSingle();
+                    arxForm.acModel.boneStruct[i].transMatrix.M22 = br.ReadSingle();
+                    arxForm.acModel.boneStruct[i].transMatrix.M23 = br.ReadSingle();
+                    arxForm.acModel.boneStruct[i].transMatrix.M24 = br.ReadSingle();
+                    arxForm.acModel.boneStruct[i].transMatrix.M31 = br.ReadSingle();
+                    arxForm.acModel.boneStruct[i].transMatrix.M32 = br.ReadSingle();
+                    arxForm.acModel.boneStruct[i].transMatrix.M33 = br.ReadSingle();
+                    arxForm.acModel.boneStruct[i].transMatrix.M34 = br.ReadSingle();
+                    arxForm.acModel.boneStruct[i].transMatrix.M41 = br.ReadSingle();
+                    arxForm.acModel.boneStruct[i].transMatrix.M42 = br.ReadSingle();
+                    arxForm.acModel.boneStruct[i].transMatrix.M43 = br.ReadSingle();
+                    arxForm.acModel.boneStruct[i].transMatrix.M44 = br.ReadSingle();
+
+                    // Matrix transformations will use the inverted version of this stored data
+                    arxForm.acModel.boneStruct[i].transMatrix.Invert();
+                }
+            }
+
+            // let's jump to the mesh data
+            arxForm.acModel.typeSwitch = br.ReadByte();
+            xTest = (string.Format("{0:X8}", br.ReadInt64())).PadLeft(16, '0');
+            br.BaseStream.Position += 10;
+            vartest = (string.Format("{0:X4}", br.ReadInt32())).PadLeft(8, '0');
+
+            if (vartest == "FC9E1595")
+            {
+                switch (arxForm.acModel.typeSwitch)
+                {
+                    case 3:
+                        pathStart = br.ReadInt32() + (br.BaseStream.Position) + "";
+                        br.BaseStream.Position += 8;
+                        arxForm.acModel.vertTableSize = br.ReadInt32();
+                        bVar = br.ReadInt32();
+                        cSize = br.ReadInt32();
+                        dSize = br.ReadInt32();
+                        eSize = br.ReadInt32();
+                        fSize = br.ReadInt32();
+                        br.BaseStream.Position += 16;
+                        gSize = br.ReadInt32();
+                        hSize = br.ReadInt32();
+                        iSize = br.ReadInt32();
+                        arxForm.acModel.meshCount = br.ReadInt32();
+                        arxForm.acModel.shadowCount = br.ReadInt32();
+                        br.BaseStream.Position += 12;
+
+                        jSize = br.ReadInt32() + (int)(br.BaseStream.Position);
+                        kSize = (int)(br.BaseStream.Position);
+
+                        br.BaseStream.Position += bVar + cSize + dSize + eSize + fSize;
+
+                        // build the mesh table structures
+                        arxForm.acModel.meshData = new arxForm.acMeshStruct[arxForm.acModel.meshCount * hSize];
+
+                        for (int i = 0; i < arxForm.acModel.meshCount * hSize; i++)
+                        {
+                            br.BaseStream.Position += 4;
+                            arxForm.acModel.meshData[i].meshTable.X = br.ReadInt32();
+                            arxForm.acModel.meshData[i].meshTable.Y = br.ReadInt32();
+                            arxForm.acModel.meshData[i].meshTable.Z = br.ReadInt32();
+                            arxForm.acModel.meshData[i].meshTable.W = br.ReadInt32();
+                            arxForm.acModel.meshData[i].textureIndex = br.ReadInt32();
+                            br.BaseStream.Position += 8;
+                        }
+
+                        // skip the vertDAT pointers
+                        for (int i = 0; i < arxForm.acModel.meshCount; i++)
+                        {
+                            br.BaseStream.Position += 28;
+                        }
+
+                        // build the mesh table structures
+                        arxForm.acModel.shadowData = new arxForm.acMeshStruct[arxForm.acModel.shadowCount * hSize];
+                        for (int i = 0; i < arxForm.acModel.shadowCount * hSize; i++)
+                        {
+                            br.BaseStream.Position += 4;
+                            arxForm.acModel.shadowData[i].meshTable.X = br.ReadInt32();
+                            arxForm.acModel.shadowData[i].meshTable.Y = br.ReadInt32();
+                            arxForm.acModel.shadowData[i].meshTable.Z = br.ReadInt32();
+                            arxForm.acModel.shadowData[i].meshTable.W = br.ReadInt32();
+                            arxForm.acModel.shadowData[i].textureIndex = br.ReadInt32();
+                            br.BaseStream.Position += 8;
+                        }
+
+                        // skip the vertDAT pointers
+                        for (int i = 0; i < arxForm.acModel.shadowCount; i++)
+                        {
+                            br.BaseStream.Position += 28;
+                        }
+
+                        br.BaseStream.Position = kSize;
+
+                        break;
+
+                    default:
+                        br.Close();
+                        fs.Close();
+                        MessageBox.Show("There will be an error viewing this model.\n\nNew switchType found: " + arxForm.acModel.typeSwitch, "Model Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                        return;
+                }
+
+            }
+            else
+            {
+                br.Close();
+                fs.Close();
+                MessageBox.Show("Error reading model file!", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                return;
+            }
+
+            br.Close();
+            fs.Close();
+        }
+    }
+}

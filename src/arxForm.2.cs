@@ -1,0 +1,1053 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Microsoft.DirectX;
+using Microsoft.DirectX.Direct3D;
+using Microsoft.Win32;
+
+namespace ARchive_neXt
+{
+    public partial class arxForm : Form
+    {
+        /// <summary>
+        /// Writes the OBJ for the model currently held in acModel, then an MTL beside it when the
+        /// first mesh names a material. Both files take their names from the tree node text.
+        /// </summary>
+        private void arxExportOBJ(TreeNode tNode, string savePath)
+        {
+            float vertexScale;
+            int baseStart = 0,
+                mtlAdd = 0,
+                numTris,
+                posStart = 0,
+                total;
+            string mdlExt = "";                      // Model file extension/type - Used to locate the diffuse map
+            string ddsPath = "";                     // Candidate path of the extracted dx9 DDS image
+            string copyPath = "";                    // Destination path of the texture copied beside the model
+            string matPath = "";                     // Holds the material directory path
+            string mtlPath = "";                     // Source path of the texture to copy
+            string tName = "";                       // Holds the current texture name - Used to locate the diffuse maps
+            string[] argBLPs;
+            string[] pathTest;                       // Array to split the path's by "\"
+            string[] exportTypes = { "," };
+            string[] exportPath = tNode.Tag.ToString().Split(exportTypes, StringSplitOptions.None);   // Table of stings created by spliting the node's tag
+            TreeNode rootNode;
+
+            mdlExt = common.returnExtension(tNode);
+            rootNode = common.returnRoot(tNode);
+
+            
+            // When exporting everything, savePath arrives as a folder, so the file name is built
+            // from the node text.
+            if (exportAll) { savePath = savePath + @"\" + tNode.Text + ".obj"; }
+            pathTest = savePath.Split('\\');
+
+            // iterate to get to the last folder to set export directory for MTL
+            for (int i = 0; i < pathTest.Length - 1; i++)
+            {
+                // Keeps the trailing backslash, so "C:\out\m.obj" gives "C:\out\". The MTL file
+                // and the copied textures are written here.
+                matPath = matPath + pathTest[i] + @"\";
+            }
+
+            // Set the vertex scale to scale the model
+            if (acModel.typeSwitch == 3)
+            {
+                // Positions are divided by this value. A grw X of 16384 becomes 1.000000; other
+                // type 3 models are divided by 0.00305, which enlarges them about 328 times; all
+                // other types shrink by 100.
+                if (mdlExt == "grw") { vertexScale = 16384; } 
+                else { vertexScale = 0.00305f; }
+            } 
+            else                        { vertexScale = 100; }
+
+            // Write the OBJ file
+            FileStream fs = new FileStream(savePath, FileMode.Create, FileAccess.Write, FileShare.None);
+            StreamWriter sw = new StreamWriter(fs);
+            {
+                // Write the OBJ file header information
+                sw.WriteLine(@"#Wavefront Object File");
+                sw.WriteLine(@"#Exported by ARchive_neXt v" + Application.ProductVersion + @" on " + System.DateTime.Now);
+                // Export material first to check if there is one in the model header before writing object header
+                try
+                {
+                    // An empty or null materialId array throws here. The catch leaves mtlAdd at 0,
+                    // so no mtllib line and no MTL file are written.
+                    if (acModel.materialId[0] != "NULL") 
+                    { 
+                        // This name must match the file written later at matPath + tNode.Text +
+                        // ".mtl".
+                        sw.WriteLine(@"mtllib " + tNode.Text + ".mtl");
+                        mtlAdd = 1;
+                    }
+                    else
+                    {
+                        mtlAdd = 0;
+                    }
+                }
+                catch { }
+                sw.WriteLine();
+                // Write the vertex data
+                for (int i = 0; i < acModel.vertData.Length ; i++)
+                {
+                    sw.WriteLine("v " + (acModel.vertData[i].vertex.X / vertexScale).ToString("F6") + " " +
+                                        (acModel.vertData[i].vertex.Y / vertexScale).ToString("F6") + " " +
+                                        (acModel.vertData[i].vertex.Z / vertexScale).ToString("F6"));
+                }
+                sw.WriteLine(@"# " + acModel.vertData.Length + @" vertices");
+                sw.WriteLine();
+
+                // Write the texture data / vertex UV's which are normalized by a per-game divisor
+                switch (mdlExt)
+                {
+                    // Divisor for the UVs. With grw, a tVert of 16384 becomes 0.5. V is divided by
+                    // the negative value, which flips it vertically. pop and tfs use 1, so their
+                    // coordinates pass through unchanged.
+                    case "grw": baseStart = 32768; break;
+                    case "pop":
+                    case "tfs": baseStart = 1; break;       // Prince of Persia & POP:TFS
+                    default: baseStart = 2048; break;
+                }
+                // One vt is written per vertex in the same order, so a face can use the same index
+                // for v and vt.
+                for (int i = 0; i < acModel.vertData.Length; i++)
+                {
+                    sw.WriteLine("vt " + (acModel.vertData[i].tVert.X / baseStart).ToString("F6") + " " +
+                                            (acModel.vertData[i].tVert.Y / -baseStart).ToString("F6"));
+                }
+                sw.WriteLine(@"# " + acModel.vertData.Length + @" texture coordinates");
+                sw.WriteLine();
+
+                // used to keep track of the face blocks
+                total = 0;
+                // order of writing: 
+                //  + vert-
+                //  + face mesh-    To write group tag "g"
+                //  + material?-    To identify material being used, if any
+                //  - use all existing vert
+                //  - faces will use (X,X,X) where X is indices found within
+                for (int i = 0; i < acModel.meshData.Length; i++)
+                {
+                    // Both values are reset for each mesh. Only total carries over between meshes.
+                    numTris = 0;
+                    posStart = 0;
+                    // confirm the number of faces to write
+                    numTris = (int)acModel.meshData[i].meshTable.W;
+                    // divide the starting position of faces by 3
+                    posStart = (int)acModel.meshData[i].meshTable.Z / 3;
+                        
+                    if (acModel.typeSwitch == 0)
+                    {
+                        // For acu and acs models whose face count disagrees with faces used, mesh
+                        // starts come from the running sum of face blocks of 64 triangles each.
+                        // With blocks [2,3], mesh 1 starts at face 128. Mesh 0 keeps the start
+                        // from its table.
+                        if (acModel.faceCount != acModel.facesUsed && (mdlExt == "acu" | mdlExt == "acs"))
+                        {
+                            if (i > 0)
+                            {
+                                posStart = total * 64;
+                                total = total + acModel.meshFaceBlocks[i];
+                            }
+                            else
+                            {
+                                total = acModel.meshFaceBlocks[i];
+                            }
+                        }
+                    }
+
+                    // the "g" line
+                    sw.WriteLine(@"g " + tNode.Text + "_" + i);
+
+                    // Check to see if there is a materials table in the model header and if so write material name line
+                    try
+                    {
+                        // A materialId shorter than meshData throws here. The catch lets the group
+                        // be written without a usemtl line.
+                        argBLPs = arxFindMaterial(acModel.materialId[i]);
+                        if (argBLPs[0] != "NULL")
+                        {
+                            TreeNode[] matNode = rootNode.Nodes.Find(acModel.materialId[i], true);
+                            // usemtl is written only when the material node exists, which keeps it
+                            // in step with the newmtl names written below.
+                            if (matNode.Length != 0) sw.WriteLine(@"usemtl " + matNode[0].Text);
+                        }
+                    }
+                    catch { }
+
+                    // NOTE: vertex indices [ v vt ] start at 1 n+1
+                    // f 3011/3011   2/2   3/3 <-- faces mapped as V/VT
+
+                    // smoothing
+                    sw.WriteLine(@"s 0");
+
+                    // Models of type 3 other than grw use no vertex offset
+                    if (acModel.typeSwitch == 3 && mdlExt != "grw") { baseStart = 0; }
+                    else { baseStart = (int)acModel.meshData[i].meshTable.X; }
+
+                    // write the faces
+                    for (int j = posStart; j < numTris + posStart; j++)
+                    {
+                        // OBJ indices start at 1, hence the +1. baseStart now holds the mesh
+                        // vertex offset, not the UV divisor, so it must be set after the UV loop.
+                        // Y, X, Z order reverses the stored winding.
+                        sw.WriteLine("f " + (acModel.faceData[j].faceIndex.Y + 1 + baseStart) + "/" + (acModel.faceData[j].faceIndex.Y + 1 + baseStart) + " " +
+                                            (acModel.faceData[j].faceIndex.X + 1 + baseStart) + "/" + (acModel.faceData[j].faceIndex.X + 1 + baseStart) + " " +
+                                            (acModel.faceData[j].faceIndex.Z + 1 + baseStart) + "/" + (acModel.faceData[j].faceIndex.Z + 1 + baseStart));
+                    }
+                    // The triangle count comes from the table, not from the faces actually
+                    // written.
+                    sw.WriteLine(@"# " + numTris + @" triangles");
+                    sw.WriteLine();
+                }
+                sw.Flush(); sw.Close();
+            }
+            fs.Close();
+            // Write the MTL file
+            if (mtlAdd == 1)
+            {
+                // Reopens the writer variables for the material library that the mtllib line
+                // points to.
+                fs = new FileStream(matPath + tNode.Text + ".mtl", FileMode.Create, FileAccess.Write, FileShare.None);
+                sw = new StreamWriter(fs);
+                {
+                    sw.WriteLine(@"# Material Library");
+                    sw.WriteLine(@"# Exported by ARchive_neXt v" + Application.ProductVersion + @" on " + System.DateTime.Now);
+                    sw.WriteLine();
+                    for (int i = 0; i < acModel.meshData.Length; i++)
+                    {
+                        // Unlike the face pass, this loop has no catch, so a missing materialId
+                        // entry ends the export with an exception after the OBJ is already
+                        // written.
+                        argBLPs = arxFindMaterial(acModel.materialId[i]);
+                        if (argBLPs[0] != "NULL")
+                        {
+                            TreeNode[] matNode = rootNode.Nodes.Find(acModel.materialId[i], true);
+                            // If the node is not found, the Ka, Kd and Ks lines still follow
+                            // without a newmtl header.
+                            if (matNode.Length != 0) sw.WriteLine(@"newmtl " + matNode[0].Text);
+                            sw.WriteLine(@"Ka 1.000 1.000 1.000");
+                            sw.WriteLine(@"Kd 1.000 1.000 1.000");
+                            sw.WriteLine(@"Ks 0.000 0.000 0.000");
+                            sw.WriteLine(@"Ns 0.000");
+
+                            // Add additional Texture Maps / 0 Diffuse - 1 Bump - 2 Specular - 
+                            int argCounter = 0;
+                            foreach (string argBLP in argBLPs)
+                            {
+                                // Skipped slots still advance argCounter below, so slot 0 stays
+                                // diffuse, 1 bump and 2 specular.
+                                if (argBLP != "NULL" && argBLP != "00000000")
+                                {
+                                    switch (argCounter)
+                                    {
+                                        case 0: sw.Write(@"map_Kd "); break;
+                                        case 1: sw.Write(@"bump -bm 0.300 "); break;
+                                        case 2: sw.Write(@"map_Ks "); break;
+                                    }
+
+                                    // For ArchiveX when extracting texture maps of Creed games, there is a dds_tga folder that contains TGA images.
+                                    // When ArchiveX is tasked to extract to DDS, 3 folders are created BLP-All-Levels + dds_tga and dx9_LVL1
+                                    // Prefer the dx9 DDS image when it exists.
+                                    if (mdlExt == "acu" | mdlExt == "act" | mdlExt == "acs" | mdlExt == "grw")
+                                    {
+                                        // Splitting on both '\' and '.' assumes one dot in the
+                                        // file name and one in its folder. For
+                                        // "D:\t\Game\name.ext\file.blp", tName is "file" and the
+                                        // DDS looked for is "D:\t\Game\name.ext\dx9_file.dds".
+                                        pathTest = argBLP.Split('\\', '.');
+                                        tName = pathTest[pathTest.Length - 2];
+                                        ddsPath = "";
+                                        for (int j = 0; j < pathTest.Length - 4; j++)
+                                        {
+                                            ddsPath = ddsPath + pathTest[j] + @"\";
+                                        }
+                                        ddsPath = ddsPath + pathTest[pathTest.Length - 4] + "." + pathTest[pathTest.Length - 3] + @"\dx9_" + tName + ".dds";
+                                        if (File.Exists(ddsPath)) { mtlPath = ddsPath; }
+                                        else { mtlPath = argBLP; }
+                                        copyPath = matPath + tName + ".dds";
+                                        // The MTL always names the copy beside the model, even
+                                        // when neither source exists.
+                                        sw.WriteLine(tName + ".dds");
+                                    }
+                                    else
+                                    {
+                                        sw.WriteLine(argBLP + ".dds");
+                                        // Requires the model node to have three ancestors. The
+                                        // third one's text is the game folder under tempDir.
+                                        mtlPath = arxForm.tempDir + @"\" + tNode.Parent.Parent.Parent.Text + @"\" + argBLP + ".dds";
+                                        copyPath = matPath + argBLP + ".dds";
+                                    }
+
+                                    // Check to see if the DDS exists and copy it to the model folder to make it easy to load material into model
+                                    if (File.Exists(mtlPath) && !File.Exists(copyPath))
+                                    {
+                                        File.Copy(mtlPath, copyPath);
+                                    }
+                                }
+                                argCounter++;
+                            }
+                            sw.WriteLine();
+                        }
+                    }
+                    sw.Flush(); sw.Close();
+                }
+                fs.Close();
+            }
+        }
+
+        /// <summary>
+        /// Exports skeletons either for every child of the selected group node or for the selected
+        /// node only. "arxs" is the only format handled.
+        /// </summary>
+        private void arxExportSkeletons(String fileExt)
+        {
+            int argCounter = 0,
+                fileNum = 0;
+            string argPath = "",
+                   exportPath = "";
+            string[] pathTest;
+            TreeNode arxNode = tvwMain.SelectedNode;
+
+            // If export all then create an array of TreeNode's
+            if (exportAll)
+            {
+                exportPath = tempDir + arxNode.Parent.Text + "." + arxNode.Parent.Name;
+                TreeNodeCollection arxNodes = arxNode.Nodes;
+                
+                // Launch a folder dialog to get the directory to save the files to
+                if (fbdBrowseFolders.ShowDialog() == DialogResult.OK)
+                {
+                    // If the dialog is cancelled, argPath stays empty and the loop still runs.
+                    argPath = fbdBrowseFolders.SelectedPath;
+                }
+                
+                //
+                // Start waiting form, we need to spin this off to an anonymous thread to keep it responsive
+                //
+                Thread waitThread = new Thread(() =>
+                {
+                    // The wait form runs its own message loop on a separate STA thread so it keeps
+                    // repainting while this thread exports.
+                    waitForm = new arxWaiting();
+                    Application.Run(waitForm);
+                });
+                waitThread.SetApartmentState(ApartmentState.STA);
+                waitThread.Start();
+
+                // We'll sleep while the thread gets warmed up.
+                Thread.Sleep(100);
+                
+                // The 100 ms sleep above gives the form time to exist before messages are sent to
+                // it.
+                arxWaiting.updateMessageLabel("Saving skeletons ...");
+                //
+                // ~Start waiting form
+                //
+
+                // Loop through the nodes and export the skeletons
+                fileNum = 0;
+                foreach (TreeNode node in arxNodes)
+                {
+                    // Loads the skeleton into shared state, which the export call that follows
+                    // reads.
+                    arxReadSkeleton(node);
+                    switch (fileExt.ToLower())
+                    {
+                        case "arxs":
+                            arxExportARXS(node, argPath);
+                            break;
+                    }
+
+                    if (pgMeter)
+                    {
+                        argCounter++;
+                        fileNum++;
+                        if (fileNum == pgRefresh && argCounter != arxNodes.Count)
+                        {
+                            // Progress runs on a 0 to 360 scale, so 50 of 200 nodes gives 90. It
+                            // updates only every pgRefresh files and is skipped on the last one.
+                            int progResult = (int)(((double)argCounter / arxNodes.Count) * 360);
+                            if (waitForm != null) arxWaiting.updateProgress(progResult);
+                            fileNum = 0;
+                        }
+                    }
+                }
+
+                // Close the thread
+                waitForm.Invoke(new System.Action(waitForm.Close));
+                // The form belongs to the wait thread, so Close was marshalled there with Invoke
+                // before it is released here.
+                waitForm.Dispose();
+                waitForm = null;
+            }
+
+            // Export only data file as selected
+            else
+            {
+                sfdSaveFile.FileName = arxNode.Text;
+                switch (fileExt)
+                {
+                    case "arxs":
+                        sfdSaveFile.Filter = "(.ARXS) Archive X Skeleton File|*.arxs";
+                        sfdSaveFile.Title = "Save As Archive X Skeleton File";
+                        break;
+                }
+
+                // Launch a file save dialog to set the name and location of the file to be saved
+                if (sfdSaveFile.ShowDialog() == DialogResult.OK)
+                {
+                    // argPath becomes the folder without a trailing backslash, but the export
+                    // itself is given the full file name.
+                    pathTest = sfdSaveFile.FileName.Split('\\');
+                    for (int i = 0; i < pathTest.Length - 1; i++)
+                    {
+                        argPath += pathTest[i];
+                        if (i < pathTest.Length - 2) { argPath += @"\"; }
+                    }
+
+                    switch (fileExt.ToLower())
+                    {
+                        case "arxs":
+                            arxExportARXS(arxNode, sfdSaveFile.FileName);
+                            break;
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// The five arrays are parallel and indexed by argCounter, so an entry added to one must be
+        /// added at the same position in all of them. Two names can map to one node and code,
+        /// covering different registry layouts of the same game.
+        /// </summary>
+        private void arxFindGames()
+        {
+            short argCounter = 0;
+            // Open registry sub-tree at HKEY_LOCAL_MACHINE\SOFTWARE\Ubisoft
+            RegistryKey argKey = Registry.LocalMachine.OpenSubKey("SOFTWARE").OpenSubKey("Ubisoft");
+            string argPath = "";
+            string[] argCodeName = new string[] { "ac1", "ac1", "ac2", "acb", "acr", "ac3", "acl", "ac4", "acu", "act", "pop", "pop", "tfs" }; // this is the default values
+            string[] argGameName = new string[] { "Assassin's Creed", "Assassins Creed Directors Cut", "Assassin's Creed II", "Assassin's Creed Brotherhood", "Assassin's Creed Revelations", "Assassin's Creed 3", "Assassin's Creed Liberation HD", "Assassin's Creed IV Black Flag", "Assassin's Creed Unity", "Assassin's Creed Rogue", "Prince of Persia", "Prince Of Persia", "Prince of Persia - The Forgotten Sands" };
+            string[] argGameNodes = new string[] { "Assassin's Creed", "Assassin's Creed", "Assassin's Creed II", "AC: Brotherhood", "AC: Revelations", "Assassin's Creed III", "AC III: Liberation", "AC IV: Black Flag", "Assassin's Creed Unity", "Assassin's Creed Rogue", "Prince of Persia (2008)", "Prince of Persia (2008)", "POP: The Forgotten Sands" };
+            string[] argGameRegKeys = new string[] { "InstallDir", "InstallPath", "InstallDir", "InstallDir", "InstallDir", "InstallDir", "installdir", "installdir", "installdir", "InstallDir", "InstallDir", "InstallPath", "InstallDir" };
+            string[] argTagGames = new string[] { "*.forge", "*.forge", "*.forge", "*.forge", "*.forge", "*.forge", "*.forge", "*.forge", "*.forge", "*.forge", "*.forge", "*.forge", "*.forge" };
+            
+            lstGames = new List<string>();
+
+            // Search the registry
+            foreach (string objGameName in argGameName)
+            {
+                try
+                {
+                    // A missing game key or value throws. The catch clears argPath so the game is
+                    // skipped.
+                    argPath = argKey.OpenSubKey(objGameName).GetValue(argGameRegKeys[argCounter]).ToString();
+                }
+                catch
+                {
+                    argPath = "";
+                }
+                
+                if (argPath != "")
+                {
+                    tsslProgressMessage.Text = "Searching for Games... Found " + argGameNodes[argCounter];
+                    arxAddGame(argPath, argGameNodes[argCounter], argTagGames[argCounter], argCodeName[argCounter]);
+                    // Same "enabled,path,code" format that arxLoadPrefs stores in lstGames.
+                    lstGames.Add("True," + argPath + "," + argCodeName[argCounter]);
+                }
+                argCounter++;
+            }
+        }
+
+        /// <summary>
+        /// Returns three texture references, diffuse, bump and specular, with "NULL" meaning none.
+        /// The source is chosen by the extension of the selected node's game. The result is the
+        /// shared dnsID field, so callers see later overwrites.
+        /// </summary>
+        private string[] arxFindMaterial(string matID)
+        {
+            string arxSig;               // To determine the game of which the model came from so we can send back correct BLP textures
+            TreeNode dLinks = tvwMain.SelectedNode;
+            TreeNode dRoot;
+
+            // These resets let a type with no lookup, or a matID with no node, return all "NULL".
+            dnsID[0] = "NULL";
+            dnsID[1] = "NULL";
+            dnsID[2] = "NULL";
+            arxSig = common.returnExtension(dLinks);
+            dRoot = common.returnRoot(dLinks);
+            arxMatInfoName = "";
+            arxTexMapName = "";
+            arxTexSetName = "";
+
+            // run this first because of the "GRW" signature
+            switch (arxSig)
+            {
+                // grw is resolved from the ID and selected node directly, before the node search
+                // that the other types need.
+                case "grw":
+                    dnsID = ArchiveAssetReader.findMaterial(matID, dLinks);
+                    break;
+            }
+
+            // Other games need the material node itself. The search runs only when grw found
+            // nothing.
+            if (dnsID[0] == "NULL")
+            {
+                TreeNode[] argNode = dRoot.Nodes.Find(matID, true);
+                if (argNode.Length != 0)
+                {
+                    switch (arxSig)
+                    {
+                        case "ac1":
+                            dnsID = ArchiveExtractor.findMaterial(argNode[0]);
+                            break;
+                        case "ac2":
+                            dnsID = ResourceLoader.findMaterial(argNode[0]);
+                            break;
+                        case "ac3":
+                            dnsID = ArchiveAssetImporter.findMaterial(argNode[0]);
+                            break;
+                        case "ac4":
+                            dnsID = AssetReader.findMaterial(argNode[0]);
+                            break;
+                        case "acb":
+                            dnsID = ResourceExtractor.findMaterial(argNode[0]);
+                            break;
+                        case "acl":
+                            dnsID = AssetExtractor.findMaterial(argNode[0]);
+                            break;
+                        case "acr":
+                            dnsID = AssetReader2.findMaterial(argNode[0]);
+                            break;
+                        case "acs":
+                            dnsID = ArchiveExtractor2.findMaterial(argNode[0]);
+                            break;
+                        case "act":
+                            dnsID = AssetExtractor2.findMaterial(argNode[0]);
+                            break;
+                        case "acu":
+                            dnsID = ArchiveExtractor3.findMaterial(argNode[0]);
+                            break;
+                        case "pop":
+                            dnsID = ArchiveLoader.findMaterial(argNode[0]);
+                            break;
+                        case "tfs":
+                            dnsID = ArchiveExtractor4.findMaterial(argNode[0]);
+                            break;
+                    }
+                }
+            }
+
+            // Hack to display string containing the texture set name
+            if (arxTexSetName == "") { arxTexSetName = "Not Found!"; }
+            // arxTexSetName is set to "Not Found!" above only when no reader filled it in.
+            return dnsID;
+        }
+
+        /// <summary>
+        /// Returns the text of the first node with the given key under the selected node's root, or
+        /// "Not Found".
+        /// </summary>
+        private string arxFindNode(string nodeRef)
+        {
+            string nodeText;
+            TreeNode arxRoot = common.returnRoot(tvwMain.SelectedNode);
+
+            TreeNode[] arxNode= arxRoot.Nodes.Find(nodeRef, true);
+            if (arxNode.Length != 0)
+            {
+                nodeText = arxNode[0].Text;
+            }
+            else
+            {
+                nodeText = "Not Found";
+            }
+            return nodeText;
+        }
+
+        private void arxInitializeGraphics(string mdlFile)
+        {
+            // Local Variables
+            string mdlExt = "";
+            // This local hides the static tempDir field. The field is reached below through
+            // arxForm.tempDir.
+            string tempDir = "";
+            TreeNode imNode,
+                     tNode = tvwMain.SelectedNode;
+
+            // Model type
+            mdlExt = common.returnExtension(tNode);
+
+            // Root node
+            imNode = common.returnRoot(tNode);
+
+            // Initialize Stuff //
+            // Camera Aspect Ratio
+            arxCameraAspectRatio = (float)pbxModelViewer.Width / (float)pbxModelViewer.Height;
+            // 45 degree vertical field of view.
+            arxCameraFoV = (float)(Math.PI / 4);
+            // The camera is centred on the model's average X and Z, at the height held in arxYCP.
+            arxCameraPosition = new Vector3(arxVertexAvg.X, arxYCP, arxVertexAvg.Z);
+
+            // Camera Rotation
+            arxAngle = 90f;
+            arxAxis = new Vector3();
+
+            try
+            {
+                // Pass the parameters to the Device object to perform rendering calculations
+                arxParams = new PresentParameters();
+                arxParams.Windowed = true;
+                // Windowed rendering into the picture box. Discard lets the driver drop the back
+                // buffer after each present.
+                arxParams.SwapEffect = SwapEffect.Discard;
+
+                // Using a 16 bit depth buffer
+                arxParams.AutoDepthStencilFormat = DepthFormat.D16;
+                arxParams.EnableAutoDepthStencil = true;
+                // Adapter 0 with hardware rasterising but software vertex processing.
+                arxDevice = new Device(0, DeviceType.Hardware, pbxModelViewer, CreateFlags.SoftwareVertexProcessing, arxParams);
+
+                // Initialize the lights
+                arxDevice.RenderState.CullMode = Cull.None;
+                arxDevice.RenderState.Lighting = true;
+
+                // Light A, using the lOnePos variable
+                arxDevice.Lights[0].Type = LightType.Point;
+                arxDevice.Lights[0].Diffuse = Color.White;
+                // Direction is ignored by Direct3D for point lights. Position and range set their
+                // effect.
+                arxDevice.Lights[0].Direction = arxVertexAvg;
+                arxDevice.Lights[0].Position = lOnePos;
+                arxDevice.Lights[0].Attenuation0 = .2f;
+                arxDevice.Lights[0].Range = 100000.0f;
+                arxDevice.Lights[0].Enabled = true;
+
+                // Light B
+                arxDevice.Lights[1].Type = LightType.Point;
+                arxDevice.Lights[1].Diffuse = Color.White;
+                arxDevice.Lights[1].Direction = arxVertexAvg;
+                arxDevice.Lights[1].Position = lTwoPos;
+                arxDevice.Lights[1].Attenuation0 = .2f;
+                arxDevice.Lights[1].Range = 100000.0f;
+                arxDevice.Lights[1].Enabled = true;
+
+                // Light C
+                arxDevice.Lights[2].Type = LightType.Point;
+                arxDevice.Lights[2].Diffuse = Color.White;
+                arxDevice.Lights[2].Direction = arxVertexAvg;
+                arxDevice.Lights[2].Position = lThreePos;
+                arxDevice.Lights[2].Attenuation0 = .2f;
+                arxDevice.Lights[2].Range = 100000.0f;
+                arxDevice.Lights[2].Enabled = true;
+
+                // Light D
+                arxDevice.Lights[3].Type = LightType.Point;
+                arxDevice.Lights[3].Diffuse = Color.White;
+                arxDevice.Lights[3].Direction = arxVertexAvg;
+                arxDevice.Lights[3].Position = lFourPos;
+                arxDevice.Lights[3].Attenuation0 = 0.2f;
+                arxDevice.Lights[3].Range = 100000.0f;
+                arxDevice.Lights[3].Enabled = true;
+
+                // set Ambient light
+                arxDevice.RenderState.Ambient = Color.AntiqueWhite;
+
+                // set the default rendering style to gouraud shading
+                arxDevice.RenderState.ShadeMode = ShadeMode.Gouraud;
+
+                // Load the mesh object as a managed mesh
+                arxMesh = Mesh.FromFile(mdlFile, MeshFlags.Managed, arxDevice, out arxExtMats);
+
+                // The Texture Class will load the file using D3DX and do proper resource management for us
+                if (arxExtMats != null && arxExtMats.Length != 0)
+                {
+                    // Material and texture arrays share the index of the extended materials, so
+                    // subset i uses slot i. A slot whose material has no texture name stays null.
+                    arxMeshMaterials = new Material[arxExtMats.Length];
+                    arxMeshTextures = new Texture[arxExtMats.Length];
+
+                    for (int i = 0; i < arxExtMats.Length; i++)
+                    {
+                        // Copy the material generated during "conversion"
+                        arxMeshMaterials[i] = arxExtMats[i].Material3D;
+                        // Textures are looked up in the extracted temp folder of the model's game,
+                        // three levels up the tree.
+                        tempDir = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + arxExtMats[i].TextureFilename;
+
+                        // To load the file, we're going to use the texture loader class and D3DX - Includes a hack in the event that a texture fails to load
+                        if (arxExtMats[i].TextureFilename != null && arxExtMats[i].TextureFilename != string.Empty)
+                        {
+                            try
+                            {
+                                arxMeshTextures[i] = TextureLoader.FromFile(arxDevice, tempDir);
+                            }
+                            // bad image, load a placeholder instead
+                            catch
+                            {
+                                // A texture that fails to load is replaced by badimage.png from
+                                // the program folder. If that also fails, the outer catch reports
+                                // the error.
+                                arxMeshTextures[i] = TextureLoader.FromFile(arxDevice, Application.StartupPath + "\\badimage.png");
+                            }
+                            
+                        }
+                    }
+                }
+            }
+            catch (Exception exc)
+            {
+                MessageBox.Show("Error viewing the model!\n\n" + exc.Message + "\n\n" + exc.StackTrace, "View Model Error", System.Windows.Forms.MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+        }
+
+        /// <summary>
+        /// Adds one child per data file under tNode, grouped into one node per type ID. Entries are
+        /// sorted by dsDataID so each group fills in order.
+        /// </summary>
+        public static void arxPopData(TreeNode tNode)
+        {
+            bool arxUnknown;
+            int argCounter = 0,
+                arxRow,                                     // row in the data file extension list
+                arxShow = 0;                                // check whether the data file extension is known/unknown if KnownOnly is TRUE
+            int fileNum;
+            string arxDescription,
+                arxExtension,
+                arxFound;                                   // ID found in the data file extension list
+            // create a class of the TreeNode to be populated and a class of tag
+            ContextMenuStrip arxCon;
+            TreeNode arxTree = new TreeNode();
+            TreeNode[] arxNode;
+            
+            // Create a LINQ query to sort the dataStructs by dsDataId
+            IEnumerable<acDataStruct> query = dataStructs.OrderBy(dS => dS.dsDataID);
+            arxWaiting.updateMessageLabel("Populating datafiles ...");
+
+            fileNum = 0;
+            foreach (acDataStruct objdataStructs in query)
+            {
+                // An unknown ID is appended to all three lists with itself as extension and
+                // description. The second pass then finds it and breaks, so the loop always ends
+                // on that pass.
+                while (true == true)
+                {
+                    arxUnknown = false;
+                    arxCon = new ContextMenuStrip();
+                    arxShow = 0;
+
+                    // create a 4-byte signature for node text and look up its description
+                    arxFound = null;
+                    // The ID as hex padded to 8 digits, so 0x1A2B becomes "00001A2B". This must
+                    // match the ID column of fileExt.arx.
+                    arxExtension = string.Format("{0:X4}", objdataStructs.dsDataID).PadLeft(8, '0');
+                    arxRow = lstIDs.IndexOf(arxExtension);
+                    
+                    if (arxRow > -1)
+                    {
+                        arxFound = lstIDs[arxRow];
+                        arxExtension = lstExtns[arxRow];
+                        arxDescription = lstTypes[arxRow];
+                        // An ID equal to its own extension means no known type. With showKnown,
+                        // such files are left out of the tree.
+                        if(arxFound == arxExtension && showKnown) { arxShow = 1; }
+                        break;
+                    }
+                    else
+                    {
+                        lstIDs.Add(arxExtension);
+                        lstExtns.Add(arxExtension);
+                        lstTypes.Add(arxExtension);
+                    }
+                }
+                
+                if (arxShow == 0)
+                {
+                    arxNode = tNode.Nodes.Find(arxExtension, true);
+                    if (arxNode.Length != 0)
+                    {
+                        arxTree = arxNode[0];
+                    }
+                    else
+                    {
+                        // An empty description shows the raw ID and marks the group yellow.
+                        if (arxDescription == "")
+                        {
+                            arxDescription = arxExtension;
+                            arxUnknown = true;
+                        }
+                        tNode.Nodes.Add(arxExtension, arxDescription);
+                        arxTree = tNode.LastNode;
+                        arxTree.Tag = 0;
+
+                        if (arxUnknown) arxTree.BackColor = Color.Yellow;
+
+                        // attach context menu strip
+                        switch (arxExtension.ToLower())
+                        {
+                            case "dds": arxTree.ContextMenuStrip = arxAllImages;
+                                break;
+                            case "hdmdl":
+                            case "mdl":
+                            case "mdl_2": arxTree.ContextMenuStrip = arxAllModels;
+                                break;
+                            case "skel": arxTree.ContextMenuStrip = arxAllSkeletons;
+                                break;
+                        }
+                    }
+
+                    // add data node and set it's Tag property as csv and set it's image indexes
+                    arxTree.Nodes.Add(objdataStructs.dsFileID, objdataStructs.dsFileName);
+                    // The tag is comma separated: root name, extension, pointer, size and ID.
+                    // Readers split it by position, so the field order must not change.
+                    arxTree.LastNode.Tag = (tNode.Name).ToLower() + "," + arxExtension + "," + objdataStructs.dsDataPointer + "," + objdataStructs.dsDataSize + "," + objdataStructs.dsDataID;
+                    
+                    // The forge index doubles as the image list index.
+                    arxTree.LastNode.ImageIndex = objdataStructs.forgeID;
+
+                    // attach context menu strips
+                    switch (arxExtension)
+                    {
+                        case "DDS":
+                            arxCon = arxImages;
+                            break;
+                        case "HDMDL":
+                        case "MDL":
+                        case "MDL_2":
+                            arxCon = arxModels;
+                            break;
+                        case "SKEL":
+                            arxCon = arxSkeletons;
+                            break;
+                        default:
+                            arxCon = arxExport;
+                            break;
+                    }
+                    arxTree.LastNode.ContextMenuStrip = arxCon;
+                }
+
+                if (pgMeter)
+                {
+                    argCounter++;
+                    fileNum++;
+                    if (fileNum == pgRefresh && argCounter != dataStructs.Length)
+                    {
+                        int progResult = (int)(((double)argCounter / dataStructs.Length) * 360);
+                        if (waitForm != null) arxWaiting.updateProgress(progResult);
+                        fileNum = 0;
+                    }
+                }
+            }
+        }
+
+        private void arxLoadExts()
+        {
+            // Each line is "ID;extension;description". Lines without a ';' are skipped. A line
+            // needs three fields.
+            string tc_arg = Application.StartupPath + @"\fileExt.arx";
+            string[] arg = new string[] { ";" };
+
+            FileStream fs;
+            StreamReader sr;
+
+            if (File.Exists(tc_arg))
+            {
+                fs = new FileStream(tc_arg, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+                sr = new StreamReader(fs);
+                {
+                    // The three lists stay parallel: the same index gives a type's ID, extension
+                    // and description.
+                    lstExtns = new List<string>();
+                    lstIDs = new List<string>();
+                    lstTypes = new List<string>();
+
+                    string[] argArray;                            // string Table to hold the three arguments from the lines in fileExt.arx
+                    while (sr.EndOfStream != true)
+                    {
+                        argArray = sr.ReadLine().Split(arg, StringSplitOptions.None);
+                        if (argArray.Length > 1)
+                        {
+                            lstExtns.Add(argArray[1]);
+                            lstIDs.Add(argArray[0]);
+                            lstTypes.Add(argArray[2]);
+                        }
+                    }
+                    sr.Close();
+                }
+                fs.Close();
+            }
+            else
+            {
+                MessageBox.Show("Fatal Error!\nThe file extension data file is missing.\nRe-installing the program may solve this problem.", "Fatal Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                Application.Exit();
+            }
+        }
+
+        private void arxLoadIndex()
+        {
+            int tCounter = 0;                                                // For the list - "versionNo"
+            string arxDataDir = Application.StartupPath + @"\Data";
+            string tString;
+            // Index files are paired with gameList by position, in the order GetFiles returns
+            // them.
+            string[] idxFiles = Directory.GetFiles(arxDataDir, "mini*.arx");
+
+            lstData = new List<string>[idxFiles.Length];
+
+            foreach (string idxFile in idxFiles)
+            {
+                lstData[tCounter] = new List<string>();
+                arxWaiting.updateMessageLabel("Loading " + gameList[tCounter] + " Search Index ... Please wait");
+                FileStream fs = new FileStream(idxFile, FileMode.Open, FileAccess.Read, FileShare.None);
+                StreamReader sr = new StreamReader(fs);
+                {
+                    while (sr.EndOfStream == false)
+                    {
+                        tString = sr.ReadLine();
+                        lstData[tCounter].Add(tString);
+                    }
+                    sr.Close();
+                }
+                fs.Close();
+                tCounter++;
+            }
+        }
+
+        private void arxLoadPrefs()
+        {
+            string prefsPath = "";
+            string[] arxArray;
+            string arg = "", matArray = "";
+            string[] tc_arg = new string[] { "," };
+
+            // Line forms: "G,enabled,node text,path,code", "T,key,value" for the temp folder and
+            // its cleanup, and "V,key,values" for view settings.
+            prefsPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\TBotR\ARchive_neXt\prefs.arx";
+            if (File.Exists(prefsPath))
+            {
+                lstGames = new List<string>();
+
+                FileStream fs = new FileStream(prefsPath, FileMode.Open, FileAccess.Read, FileShare.None);
+                StreamReader sr = new StreamReader(fs);
+                {
+                    while (sr.EndOfStream == false)
+                    {
+                        matArray = sr.ReadLine();
+                        arxArray = matArray.Split(tc_arg, StringSplitOptions.None);
+                        switch (arxArray[0])
+                        {
+                            case "G":
+                                // Disabled games are not added to the tree, but they are kept in
+                                // lstGames so they are written back.
+                                if (arxArray[1] == "True") { arxAddGame(arxArray[3], arxArray[2], "*.forge", arxArray[4].ToLower()); }
+                                lstGames.Add(arxArray[1] + "," + arxArray[3] + "," + arxArray[4]);
+                                break;
+                            case "T":
+                                switch (arxArray[1])
+                                {
+                                    case "1":
+                                        tempDir = arxArray[2];
+                                        // A folder is not a file, so this always calls
+                                        // CreateDirectory, which does nothing when the folder
+                                        // exists.
+                                        if (!File.Exists(tempDir)) { Directory.CreateDirectory(tempDir); }
+                                        break;
+                                    case "2":
+                                        delTemp = Convert.ToBoolean(arxArray[2]);
+                                        break;
+                                }
+                                break;
+                            case "V":
+                                switch (arxArray[1])
+                                {
+                                    case "2":
+                                        showKnown = Convert.ToBoolean(arxArray[2]);
+                                        break;
+                                    case "3":
+                                        // Alpha, red, green, blue. The default is 255,100,149,237.
+                                        backColor = Color.FromArgb(Convert.ToInt32(arxArray[2]),
+                                                                    Convert.ToInt32(arxArray[3]),
+                                                                    Convert.ToInt32(arxArray[4]),
+                                                                    Convert.ToInt32(arxArray[5]));
+                                        pbxImageViewer.BackColor = backColor;
+                                        pbxModelViewer.BackColor = backColor;
+                                        spcMain.Panel2.BackColor = backColor;
+                                        break;
+                                    case "6":
+                                        pgMeter = Convert.ToBoolean(arxArray[2]);
+                                        break;
+                                    case "7":
+                                        pgRefresh = Convert.ToInt32(arxArray[2]);
+                                        break;
+                                }
+                                break;
+                        }
+                    }
+                    sr.Close();
+                }
+                fs.Close();
+            }
+            else
+            {
+                // With no prefs file, defaults are written, and games found in the registry fill
+                // the tree first so they can be saved.
+                tempDir = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\TBotR\ARchive_neXt\Temp";
+                arxFindGames();
+                Directory.CreateDirectory(tempDir);
+                FileStream fs = new FileStream(prefsPath, FileMode.Create, FileAccess.Write, FileShare.None);
+                StreamWriter sw = new StreamWriter(fs);
+                {
+                    sw.WriteLine(@"T,1," + tempDir);
+                    sw.WriteLine(@"T,2,True");
+                    sw.WriteLine(@"V,2,True");
+                    sw.WriteLine(@"V,3,255,100,149,237");
+                    sw.WriteLine(@"V,6,True");
+                    sw.WriteLine(@"V,7,5");
+                    foreach (TreeNode argNode in tvwMain.Nodes)
+                    {
+                        arg = "";
+                        matArray = argNode.Tag.ToString();
+                        arxArray = matArray.Split(tc_arg, StringSplitOptions.None);
+                        // The code comes from the second tag field and must stay the fifth field,
+                        // which is read as arxArray[4].
+                        arg = @"G,True," + argNode.Text + @"," + argNode.Name + @"," + arxArray[1].ToUpper(); // must be last argument
+                        sw.WriteLine(arg);
+                    }
+                    sw.Flush(); sw.Close();
+                }
+                fs.Close();
+            }
+
+            // Summon Preferences for User to set location of games
+            if (tvwMain.Nodes.Count == 0)
+            {
+                // With no games in the tree, the preferences dialog is shown. If it requests a
+                // reload, prefs are read again from scratch.
+                Form argform = new arxPrefs();
+                argform.ShowDialog();
+
+                if (reload == true)
+                {
+                    reload = false;
+                    tvwMain.Nodes.Clear();
+                    arxLoadPrefs();
+                }
+            }
+            else
+            {
+                if (reload == true)
+                {
+                    // Otherwise an existing tree is rebuilt only when a reload was requested.
+                    arxPopTree();
+                    reload = false;
+                }
+            }
+        }
+    }
+}
