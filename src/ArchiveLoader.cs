@@ -358,7 +358,7 @@ namespace ARchive_neXt
                 arxForm.arxTexSetName = tMatName[0].Text;
 
                 // Read info pointer for material node
-                infoParse = tMatName[0].Tag.ToString().Split(infoParse, StringSplitOptions.None);
+                infoParse = tMatName[0].Tag.ToString().Split(',');
                 infoPointer = Convert.ToInt64(infoParse[2]) + 10;
                 thisReader.BaseStream.Position = infoPointer;
                 for (int i = 0; i < 3; i++)
@@ -386,7 +386,7 @@ namespace ARchive_neXt
                             if (tMatName[0].Parent.Text.ToLower() == "material info")
                             {
                                 // Read info pointer for material info node
-                                infoParse = tMatName[0].Tag.ToString().Split(infoParse, StringSplitOptions.None);
+                                infoParse = tMatName[0].Tag.ToString().Split(',');
                                 infoPointer = Convert.ToInt64(infoParse[2]) + 96;
                                 thisReader.BaseStream.Position = infoPointer;
                                 matList[i] = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');

@@ -3,11 +3,14 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 using Microsoft.Win32;
+using FreeImageAPI;
 
 namespace ARchive_neXt
 {
@@ -44,7 +47,7 @@ namespace ARchive_neXt
             // When exporting everything, savePath arrives as a folder, so the file name is built
             // from the node text.
             if (exportAll) { savePath = savePath + @"\" + tNode.Text + ".obj"; }
-            pathTest = savePath.Split('\\');
+            pathTest = savePath.Split('\\', '/');
 
             // iterate to get to the last folder to set export directory for MTL
             for (int i = 0; i < pathTest.Length - 1; i++)
@@ -252,36 +255,15 @@ namespace ARchive_neXt
 
                                     // For ArchiveX when extracting texture maps of Creed games, there is a dds_tga folder that contains TGA images.
                                     // When ArchiveX is tasked to extract to DDS, 3 folders are created BLP-All-Levels + dds_tga and dx9_LVL1
-                                    // Prefer the dx9 DDS image when it exists.
-                                    if (mdlExt == "acu" | mdlExt == "act" | mdlExt == "acs" | mdlExt == "grw")
-                                    {
-                                        // Splitting on both '\' and '.' assumes one dot in the
-                                        // file name and one in its folder. For
-                                        // "D:\t\Game\name.ext\file.blp", tName is "file" and the
-                                        // DDS looked for is "D:\t\Game\name.ext\dx9_file.dds".
-                                        pathTest = argBLP.Split('\\', '.');
-                                        tName = pathTest[pathTest.Length - 2];
-                                        ddsPath = "";
-                                        for (int j = 0; j < pathTest.Length - 4; j++)
-                                        {
-                                            ddsPath = ddsPath + pathTest[j] + @"\";
-                                        }
-                                        ddsPath = ddsPath + pathTest[pathTest.Length - 4] + "." + pathTest[pathTest.Length - 3] + @"\dx9_" + tName + ".dds";
-                                        if (File.Exists(ddsPath)) { mtlPath = ddsPath; }
-                                        else { mtlPath = argBLP; }
-                                        copyPath = matPath + tName + ".dds";
-                                        // The MTL always names the copy beside the model, even
-                                        // when neither source exists.
-                                        sw.WriteLine(tName + ".dds");
-                                    }
-                                    else
-                                    {
-                                        sw.WriteLine(argBLP + ".dds");
-                                        // Requires the model node to have three ancestors. The
-                                        // third one's text is the game folder under tempDir.
-                                        mtlPath = arxForm.tempDir + @"\" + tNode.Parent.Parent.Parent.Text + @"\" + argBLP + ".dds";
-                                        copyPath = matPath + argBLP + ".dds";
-                                    }
+                                    // argBLP is the path of the DDS the reader built; prefer the dx9 DDS beside it when it exists.
+                                    tName = Path.GetFileNameWithoutExtension(argBLP.Replace('\\', '/'));
+                                    ddsPath = argBLP.Substring(0, argBLP.LastIndexOfAny(new char[] { '\\', '/' }) + 1) + "dx9_" + tName + ".dds";
+                                    if (File.Exists(ddsPath)) { mtlPath = ddsPath; }
+                                    else { mtlPath = argBLP; }
+                                    copyPath = matPath + tName + ".dds";
+                                    // The MTL always names the copy beside the model, even
+                                    // when neither source exists.
+                                    sw.WriteLine(tName + ".dds");
 
                                     // Check to see if the DDS exists and copy it to the model folder to make it easy to load material into model
                                     if (File.Exists(mtlPath) && !File.Exists(copyPath))
@@ -461,6 +443,309 @@ namespace ARchive_neXt
                     lstGames.Add("True," + argPath + "," + argCodeName[argCounter]);
                 }
                 argCounter++;
+            }
+        }
+
+        /// <summary>
+        /// Adds a game's root node. Its Tag "filter,code" gives the forge filter and the game code
+        /// that common.returnExtension reads.
+        /// </summary>
+        private void arxAddGame(string gamePath, string gameName, string gameFilter, string gameCode)
+        {
+            TreeNode gameNode = tvwMain.Nodes.Add(gamePath, gameName);
+            gameNode.Tag = gameFilter + "," + gameCode;
+        }
+
+        /// <summary>
+        /// Fills each game node that is still empty from its folder: sub-folders, forge files
+        /// (with a placeholder so they can expand) and the loose files a viewer opens by path.
+        /// </summary>
+        private void arxPopTree()
+        {
+            tvwMain.BeginUpdate();
+            foreach (TreeNode gameNode in tvwMain.Nodes)
+            {
+                if (gameNode.Nodes.Count == 0 && Directory.Exists(gameNode.Name))
+                    arxPopFolder(gameNode, gameNode.Name, gameNode.Tag.ToString().Split(',')[0]);
+            }
+            tvwMain.EndUpdate();
+        }
+
+        private void arxPopFolder(TreeNode tNode, string folderPath, string forgeFilter)
+        {
+            string[] looseExts = { "bik", "bk2", "pdf", "txt", "ini", "rtf", "xml", "bmp", "dds", "ico", "jpg", "png", "tga" };
+            string fileExt;
+
+            foreach (string subFolder in Directory.GetDirectories(folderPath).OrderBy(f => f))
+            {
+                TreeNode folderNode = new TreeNode(Path.GetFileName(subFolder));
+                folderNode.Name = subFolder;
+                folderNode.Tag = "dir";
+                arxPopFolder(folderNode, subFolder, forgeFilter);
+                if (folderNode.Nodes.Count != 0) tNode.Nodes.Add(folderNode);
+            }
+            foreach (string forgeFile in Directory.GetFiles(folderPath, forgeFilter).OrderBy(f => f))
+            {
+                TreeNode forgeNode = tNode.Nodes.Add(forgeFile, Path.GetFileName(forgeFile));
+                forgeNode.Tag = "forge";
+                forgeNode.Nodes.Add("", "...").Tag = 0;
+            }
+            foreach (string looseFile in Directory.GetFiles(folderPath).OrderBy(f => f))
+            {
+                fileExt = Path.GetExtension(looseFile).TrimStart('.').ToLower();
+                if (looseExts.Contains(fileExt))
+                    tNode.Nodes.Add(looseFile, Path.GetFileName(looseFile)).Tag = fileExt;
+            }
+        }
+
+        /// <summary>
+        /// The reader class of a game code; rss and stp have none.
+        /// </summary>
+        internal static Type arxReader(string gameCode)
+        {
+            switch (gameCode)
+            {
+                case "ac1": return typeof(ArchiveExtractor);
+                case "ac2": return typeof(ResourceLoader);
+                case "ac3": return typeof(ArchiveAssetImporter);
+                case "ac4": return typeof(AssetReader);
+                case "acb": return typeof(ResourceExtractor);
+                case "acl": return typeof(AssetExtractor);
+                case "acr": return typeof(AssetReader2);
+                case "acs": return typeof(ArchiveExtractor2);
+                case "act": return typeof(AssetExtractor2);
+                case "acu": return typeof(ArchiveExtractor3);
+                case "fh": return typeof(DatafileReader);
+                case "grw": return typeof(ArchiveAssetReader);
+                case "pop": return typeof(ArchiveLoader);
+                case "tfs": return typeof(ArchiveExtractor4);
+                default: return null;
+            }
+        }
+
+        /// <summary>
+        /// Runs a method of the node's game reader, e.g. readModel(tNode) or readForge(path, tNode).
+        /// Returns false when the game's reader has no such method.
+        /// </summary>
+        internal static bool arxRunReader(TreeNode tNode, string readerMethod, params object[] readerArgs)
+        {
+            Type reader = arxReader(common.returnExtension(tNode));
+            MethodInfo method = reader == null ? null : reader.GetMethod(readerMethod, BindingFlags.Static | BindingFlags.NonPublic, null,
+                readerArgs.Select(a => a.GetType()).ToArray(), null);
+            if (method == null) return false;
+            try
+            {
+                method.Invoke(null, readerArgs);
+            }
+            catch (TargetInvocationException e)
+            {
+                ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Reads a forge node into datafile nodes, or expands a datafile node into its entries.
+        /// </summary>
+        private void arxBeforeExpand(TreeNode tNode)
+        {
+            string gameCode = common.returnExtension(tNode);
+            string[] nodeTag = tNode.Tag.ToString().Split(',');
+            bool isForge = nodeTag[0] == "forge";
+
+            if (!isForge && nodeTag.Length != 3) return;
+            if (arxReader(gameCode) == null)
+            {
+                MessageBox.Show("Not yet implemented!", "Not Yet Implemented", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                return;
+            }
+
+            Thread th = new Thread(() =>
+            {
+                waitForm = new arxWaiting();
+                Application.Run(waitForm);
+            });
+            th.SetApartmentState(ApartmentState.STA);
+            th.Start();
+            Thread.Sleep(100);
+
+            tvwMain.BeginUpdate();
+            if (isForge)
+            {
+                fileStructs = null;
+                arxRunReader(tNode, "readForge", tNode.Name, tNode);
+                if (fileStructs != null)
+                {
+                    tNode.Nodes.Clear();
+                    foreach (acFileStruct fileStruct in fileStructs)
+                    {
+                        if (string.IsNullOrEmpty(fileStruct.fileName)) continue;
+                        TreeNode dataNode = tNode.Nodes.Add("", fileStruct.fileName);
+                        dataNode.Tag = fileStruct.fileDataPointer + "," + fileStruct.fileDataID + "," + fileStruct.fileDataSize;
+                        dataNode.ImageIndex = fileStruct.forgeID;
+                        dataNode.Nodes.Add("", "...").Tag = 0;
+                    }
+                    tNode.Tag = 0;
+                }
+            }
+            else
+            {
+                string dataPath = tempDir + "\\" + tNode.Parent.Text + "\\" + common.returnFilename(tNode.Text) + "." + gameCode;
+                // expandDatafile appends to its output, so a copy left by an earlier run goes first
+                if (File.Exists(dataPath)) File.Delete(dataPath);
+                arxRunReader(tNode, "expandDatafile", tNode.Parent.Name, tNode);
+                if (tNode.Tag.ToString() == "0")
+                {
+                    dataStructs = new acDataStruct[0];
+                    arxRunReader(tNode, "readDatafile", dataPath, tNode);
+                    arxPopData(tNode);
+                }
+            }
+            tvwMain.EndUpdate();
+
+            if (waitForm != null)
+            {
+                waitForm.Invoke(new Action(waitForm.Close));
+                waitForm.Dispose();
+                waitForm = null;
+            }
+        }
+
+        /// <summary>
+        /// Reads a model entry into acModel. A viewed entry keeps its original Tag in ImageKey,
+        /// which is the one the readers parse.
+        /// </summary>
+        private void arxReadModel(TreeNode tNode)
+        {
+            string viewedTag = tNode.Tag.ToString();
+
+            if (viewedTag.Split(',').Length < 5 && tNode.ImageKey.Split(',').Length >= 5) tNode.Tag = tNode.ImageKey;
+            acModel = new acModelStruct();
+            if (!arxRunReader(tNode, "readModel", tNode))
+                MessageBox.Show("Not yet implemented!", "Not Yet Implemented", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+            tNode.Tag = viewedTag;
+        }
+
+        private void arxReadMaterial(TreeNode tNode)
+        {
+            // The readers fill only the fields they find, so the previous material is cleared
+            matStruct = new acMatStruct();
+            if (!arxRunReader(tNode, "readMaterial", tNode))
+                MessageBox.Show("Not yet implemented!", "Not Yet Implemented", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+        }
+
+        private void arxReadSkeleton(TreeNode tNode)
+        {
+            notYetImplemented = !arxRunReader(tNode, "readSkeleton", tNode);
+            if (notYetImplemented)
+                MessageBox.Show("Not yet implemented!", "Not Yet Implemented", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+        }
+
+        /// <summary>
+        /// Shows an image entry or a loose image file. A forge entry is first written out by its
+        /// game's createDDS (createTGA for TGA entries where the reader has it), which rewrites the
+        /// Tag to "parent,path".
+        /// </summary>
+        private void arxViewImage(TreeNode tNode, string imgType)
+        {
+            string imgPath = tNode.Name;
+            string[] imgTag = tNode.Tag.ToString().Split(',');
+
+            if (!File.Exists(imgPath))
+            {
+                if (imgTag.Length != 2 || !File.Exists(imgTag[1]))
+                {
+                    if (!(imgType.ToLower() == "tga" && arxRunReader(tNode, "createTGA", tNode)))
+                        arxRunReader(tNode, "createDDS", tNode);
+                    imgTag = tNode.Tag.ToString().Split(',');
+                }
+                imgPath = imgTag[imgTag.Length - 1];
+                // texconv writes a "dx9_" copy only of the formats it can convert
+                if (!File.Exists(imgPath) && Path.GetFileName(imgPath).StartsWith("dx9_"))
+                    imgPath = Path.Combine(Path.GetDirectoryName(imgPath), Path.GetFileName(imgPath).Substring(4));
+            }
+
+            if (showImg != null) showImg.Dispose();
+            try
+            {
+                showImg = FreeImageBitmap.FromFile(imgPath);
+            }
+            catch
+            {
+                showImg = FreeImageBitmap.FromFile(Application.StartupPath + "\\badimage.png");
+            }
+            imgFile = imgPath;
+
+            pbxImageViewer.Image = (Bitmap)showImg;
+            pbxImageViewer.BackColor = backColor;
+            pbxImageViewer.Visible = true;
+            pbxImageViewer.BringToFront();
+            pbxImageViewer.Left = Math.Max(0, (spcMain.Panel2.Width - showImg.Width) / 2);
+            pbxImageViewer.Top = Math.Max(0, (spcMain.Panel2.Height - showImg.Height) / 2);
+
+            tsslImgHeight.Text = showImg.Height.ToString();
+            tsslImgWidth.Text = "x " + showImg.Width;
+            tsslImgHeight.Visible = true;
+            tsslImgWidth.Visible = true;
+            tsddZoom.Text = "Zoom 100%";
+            tsddZoom.Visible = true;
+            tsslProgressMessage.Text = "Viewing... " + tNode.Text;
+        }
+
+        /// <summary>
+        /// Shows the material just read into matStruct in the text view, with the textures that
+        /// arxFindMaterial resolves for it.
+        /// </summary>
+        private void arxViewMaterial(TreeNode tNode)
+        {
+            string[] texSlots = { "Diffuse", "Bump", "Specular" };
+            string[] texFound = (string[])arxFindMaterial(tNode.Name).Clone();
+            string materialText;
+
+            tbcMain.Visible = true;
+            tbcMain.Dock = DockStyle.Fill;
+            tbcMain.TabPages[0].Text = tNode.Parent.Text + "/" + tNode.Text;
+
+            materialText = "File ID: " + matStruct.fileID + "\n";
+            materialText += "File Type: " + matStruct.resType + "\n";
+            materialText += "Shader: " + matStruct.shaderRef + " - " + arxFindNode(matStruct.shaderRef ?? "NULL") + "\n";
+            materialText += "Material Set A: " + matStruct.matSetRefA + "\n";
+            materialText += "Material Set B: " + matStruct.matSetRefB + "\n";
+            materialText += "References: " + string.Join(", ", new[] { matStruct.unkRefA, matStruct.unkRefB, matStruct.unkRefH }.Where(r => r != null)) + "\n";
+            foreach (string[] refList in new[] { matStruct.unkRefC, matStruct.unkRefD, matStruct.unkRefE, matStruct.unkRefF, matStruct.unkRefG, matStruct.unkRefI })
+                if (refList != null) materialText += "  " + string.Join(", ", refList) + "\n";
+            foreach (int[] intList in new[] { matStruct.unkIntA, matStruct.unkIntB, matStruct.unkIntC, matStruct.unkIntD })
+                if (intList != null) materialText += "Values: " + string.Join(", ", intList) + "\n";
+            if (matStruct.instruction != null) materialText += "Instructions: " + string.Join(", ", matStruct.instruction) + "\n";
+            if (matStruct.unkFloat != null) materialText += "Floats: " + string.Join(", ", matStruct.unkFloat.Select(f => f.ToString("0.000000"))) + "\n";
+            foreach (Vector4[] vecList in new[] { matStruct.unkVector4_1, matStruct.unkVector4_2 })
+                if (vecList != null)
+                    foreach (Vector4 vec in vecList)
+                        materialText += "\t" + vec.X.ToString("0.000000") + " " + vec.Y.ToString("0.000000") + " " + vec.Z.ToString("0.000000") + " " + vec.W.ToString("0.000000") + "\n";
+
+            materialText += "\nTexture Set: " + arxTexSetName + "\n";
+            materialText += "Material Info: " + arxMatInfoName + "\n";
+            materialText += "Texture Map: " + arxTexMapName + "\n";
+            for (int i = 0; i < texSlots.Length; i++)
+                materialText += texSlots[i] + ": " + texFound[i] + "\n";
+            rtbTextViewer.Text = materialText;
+        }
+
+        /// <summary>
+        /// Releases the 3D view and, when the preferences ask for it, deletes the forge folders
+        /// unpacked under the temp folder.
+        /// </summary>
+        private void arxClose()
+        {
+            if (viewModel)
+            {
+                viewModel = false;
+                arxDevice.Dispose();
+            }
+            if (delTemp && Directory.Exists(tempDir))
+            {
+                foreach (string forgeDir in Directory.GetDirectories(tempDir, "*.forge"))
+                    Directory.Delete(forgeDir, true);
             }
         }
 
@@ -894,9 +1179,9 @@ namespace ARchive_neXt
             int tCounter = 0;                                                // For the list - "versionNo"
             string arxDataDir = Application.StartupPath + @"\Data";
             string tString;
-            // Index files are paired with gameList by position, in the order GetFiles returns
-            // them.
+            // Index files are paired with gameList by position, in the order of their names.
             string[] idxFiles = Directory.GetFiles(arxDataDir, "mini*.arx");
+            Array.Sort(idxFiles, StringComparer.Ordinal);
 
             lstData = new List<string>[idxFiles.Length];
 
@@ -947,6 +1232,9 @@ namespace ARchive_neXt
                                 // lstGames so they are written back.
                                 if (arxArray[1] == "True") { arxAddGame(arxArray[3], arxArray[2], "*.forge", arxArray[4].ToLower()); }
                                 lstGames.Add(arxArray[1] + "," + arxArray[3] + "," + arxArray[4]);
+                                break;
+                            case "S":
+                                if (arxArray[1] == "1") { preLoad = Convert.ToBoolean(arxArray[2]); }
                                 break;
                             case "T":
                                 switch (arxArray[1])

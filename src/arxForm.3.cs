@@ -17,8 +17,8 @@ namespace ARchive_neXt
         {
             string modelMessage = "";
             string modelName = "";
-            // The tag is a comma-separated list, and only index 1 is read. Before extraction it
-            // holds the format key, such as "acu". After extraction, line 215 rewrites the tag so
+            // The tag is a comma-separated list. Before extraction index 0 holds the game code,
+            // such as "acu", and index 1 the extension. After extraction the tag is rewritten so
             // index 1 holds the extracted .x path.
             string[] model = tNode.Tag.ToString().Split(new string[] { "," }, StringSplitOptions.None);
             if (acModel.softBody == 1)
@@ -31,7 +31,7 @@ namespace ARchive_neXt
                 string type_2Hex = "";
                 string meshID_2Hex = "";
 
-                switch (model[1].ToLower())
+                switch (model[0].ToLower())
                 {
                     case "acu":
                         // "X4" gives at least four hex digits and PadLeft widens the result to 16,
@@ -271,11 +271,11 @@ namespace ARchive_neXt
                 arxMessage2b = new arxMessage(arxDevice, arxSize, FontWeight.Bold, "Courier New",
                     "  Light 1: " + arxDevice.Lights[0].Enabled.ToString(), new Point(20, pbxModelViewer.Height - 58), Color.Yellow);
                 arxMessage2c = new arxMessage(arxDevice, arxSize, FontWeight.Bold, "Courier New",
-                    "  Light 2: " + arxDevice.Lights[0].Enabled.ToString(), new Point(20, pbxModelViewer.Height - 46), Color.Yellow);
+                    "  Light 2: " + arxDevice.Lights[1].Enabled.ToString(), new Point(20, pbxModelViewer.Height - 46), Color.Yellow);
                 arxMessage2d = new arxMessage(arxDevice, arxSize, FontWeight.Bold, "Courier New",
-                    "  Light 3: " + arxDevice.Lights[0].Enabled.ToString(), new Point(20, pbxModelViewer.Height - 32), Color.Yellow);
+                    "  Light 3: " + arxDevice.Lights[2].Enabled.ToString(), new Point(20, pbxModelViewer.Height - 32), Color.Yellow);
                 arxMessage2e = new arxMessage(arxDevice, arxSize, FontWeight.Bold, "Courier New",
-                    "  Light 4: " + arxDevice.Lights[0].Enabled.ToString(), new Point(20, pbxModelViewer.Height - 20), Color.Yellow);
+                    "  Light 4: " + arxDevice.Lights[3].Enabled.ToString(), new Point(20, pbxModelViewer.Height - 20), Color.Yellow);
 
 
                 // Invalidate queues OnPaint, which draws the first frame. Focus moves keyboard
@@ -285,6 +285,157 @@ namespace ARchive_neXt
                 tsslProgressMessage.Text = "Viewing... " + tNode.Text;
             }
 
+        }
+
+        /// <summary>
+        /// Writes acModel as a DirectX .x text file in the forge's temp folder, with the geometry
+        /// of arxExportOBJ, and sets the view's centre, start radius, dolly limit and lights.
+        /// </summary>
+        private string arxCreateModel(TreeNode tNode)
+        {
+            string mdlExt = common.returnExtension(tNode);
+            string forgeDir = tempDir + "\\" + tNode.Parent.Parent.Parent.Text;
+            string xPath = forgeDir + "\\" + tNode.Text + ".x";
+            string texPath;
+            acVertStruct[] verts = acModel.vertData ?? new acVertStruct[0];
+            acMeshStruct[] meshes = acModel.meshData ?? new acMeshStruct[0];
+            acFaceStruct[] faces = acModel.faceData ?? new acFaceStruct[0];
+            System.Globalization.CultureInfo inv = System.Globalization.CultureInfo.InvariantCulture;
+            // Position and UV divisors, face ranges and index base as in arxExportOBJ
+            float vertexScale = acModel.typeSwitch != 3 ? 100f : (mdlExt == "grw" ? 16384f : 0.00305f);
+            float uvScale = mdlExt == "grw" ? 32768f : (mdlExt == "pop" || mdlExt == "tfs" ? 1f : 2048f);
+            float extent, radius;
+            int nFaces = 0, total = 0, numTris, posStart, baseStart, a, b, c;
+            Vector3[] pos = new Vector3[verts.Length];
+            Vector3 vMin = new Vector3(), vMax = new Vector3(), avg = new Vector3();
+            StringWriter xFaces = new StringWriter(inv), xMatIds = new StringWriter(inv), xMats = new StringWriter(inv);
+
+            Directory.CreateDirectory(forgeDir);
+            for (int i = 0; i < verts.Length; i++)
+            {
+                pos[i] = new Vector3(verts[i].vertex.X / vertexScale, verts[i].vertex.Y / vertexScale, verts[i].vertex.Z / vertexScale);
+                if (i == 0) { vMin = pos[0]; vMax = pos[0]; }
+                vMin = new Vector3(Math.Min(vMin.X, pos[i].X), Math.Min(vMin.Y, pos[i].Y), Math.Min(vMin.Z, pos[i].Z));
+                vMax = new Vector3(Math.Max(vMax.X, pos[i].X), Math.Max(vMax.Y, pos[i].Y), Math.Max(vMax.Z, pos[i].Z));
+                avg = new Vector3(avg.X + pos[i].X / verts.Length, avg.Y + pos[i].Y / verts.Length, avg.Z + pos[i].Z / verts.Length);
+            }
+
+            for (int i = 0; i < meshes.Length; i++)
+            {
+                numTris = (int)meshes[i].meshTable.W;
+                posStart = (int)meshes[i].meshTable.Z / 3;
+                // acu/acs face-block fix-up: mesh i > 0 starts after 64 faces per preceding block
+                if (acModel.typeSwitch == 0 && acModel.faceCount != acModel.facesUsed && (mdlExt == "acu" || mdlExt == "acs"))
+                {
+                    if (i > 0) { posStart = total * 64; }
+                    total += acModel.meshFaceBlocks[i];
+                }
+                baseStart = (acModel.typeSwitch == 3 && mdlExt != "grw") ? 0 : (int)meshes[i].meshTable.X;
+                for (int j = posStart; j < numTris + posStart && j < faces.Length; j++)
+                {
+                    a = (int)faces[j].faceIndex.X + baseStart;
+                    b = (int)faces[j].faceIndex.Y + baseStart;
+                    c = (int)faces[j].faceIndex.Z + baseStart;
+                    if (Math.Max(a, Math.Max(b, c)) >= verts.Length || Math.Min(a, Math.Min(b, c)) < 0) continue;
+                    xFaces.Write((nFaces > 0 ? ",\r\n" : "") + "3;" + a + "," + b + "," + c + ";");
+                    xMatIds.Write((nFaces > 0 ? ",\r\n" : "") + i);
+                    nFaces++;
+                }
+
+                // One material per mesh; its texture must lie in the forge's temp folder
+                texPath = "NULL";
+                try { texPath = arxFindMaterial(acModel.materialId[i])[0]; }
+                catch { }
+                xMats.WriteLine("Material {\r\n1.0;1.0;1.0;1.0;;\r\n0.0;\r\n0.0;0.0;0.0;;\r\n0.0;0.0;0.0;;");
+                if (texPath != "NULL" && texPath != "00000000" && texPath != "")
+                {
+                    string texName = Path.GetFileName(texPath.Replace('\\', '/'));
+                    if (File.Exists(texPath) && texPath.Replace('\\', '/') != (forgeDir + "\\" + texName).Replace('\\', '/'))
+                    {
+                        File.Copy(texPath, forgeDir + "\\" + texName, true);
+                    }
+                    xMats.WriteLine("TextureFilename {\r\n\"" + texName + "\";\r\n}");
+                }
+                xMats.WriteLine("}");
+            }
+
+            using (StreamWriter sw = new StreamWriter(xPath, false))
+            {
+                sw.WriteLine("xof 0303txt 0032");
+                sw.WriteLine("Mesh {");
+                sw.WriteLine(verts.Length + ";");
+                for (int i = 0; i < verts.Length; i++)
+                {
+                    sw.WriteLine(pos[i].X.ToString("F6", inv) + ";" + pos[i].Y.ToString("F6", inv) + ";" + pos[i].Z.ToString("F6", inv) + ";" + (i < verts.Length - 1 ? "," : ""));
+                }
+                sw.WriteLine(";\r\n" + nFaces + ";\r\n" + xFaces + ";");
+                sw.WriteLine("MeshNormals {\r\n" + verts.Length + ";");
+                for (int i = 0; i < verts.Length; i++)
+                {
+                    Vector3 n = verts[i].normals;
+                    float len = (float)Math.Sqrt(n.X * n.X + n.Y * n.Y + n.Z * n.Z);
+                    if (len == 0) { n = new Vector3(0.0f, 0.0f, 1.0f); len = 1; }
+                    sw.WriteLine((n.X / len).ToString("F6", inv) + ";" + (n.Y / len).ToString("F6", inv) + ";" + (n.Z / len).ToString("F6", inv) + ";" + (i < verts.Length - 1 ? "," : ""));
+                }
+                sw.WriteLine(";\r\n" + nFaces + ";\r\n" + xFaces + ";\r\n}");
+                sw.WriteLine("MeshTextureCoords {\r\n" + verts.Length + ";");
+                for (int i = 0; i < verts.Length; i++)
+                {
+                    sw.WriteLine((verts[i].tVert.X / uvScale).ToString("F6", inv) + ";" + (verts[i].tVert.Y / uvScale).ToString("F6", inv) + ";" + (i < verts.Length - 1 ? "," : ""));
+                }
+                sw.WriteLine(";\r\n}");
+                sw.WriteLine("MeshMaterialList {\r\n" + meshes.Length + ";\r\n" + nFaces + ";\r\n" + xMatIds + ";");
+                sw.Write(xMats);
+                sw.WriteLine("}\r\n}");
+            }
+
+            // The eye starts at (avg.X, arxYCP, avg.Z), i.e. at angle 90 on the orbit around the centre
+            extent = Math.Max(vMax.X - vMin.X, Math.Max(vMax.Y - vMin.Y, vMax.Z - vMin.Z));
+            radius = extent > 0 ? 2 * extent : 1f;
+            arxVertexAvg = avg;
+            arxYCP = avg.Y + radius;
+            arxMinRadius = radius / 20;
+            lOnePos = new Vector3(avg.X + radius, avg.Y, avg.Z + radius);
+            lTwoPos = new Vector3(avg.X - radius, avg.Y, avg.Z + radius);
+            lThreePos = new Vector3(avg.X, avg.Y + radius, avg.Z + radius);
+            lFourPos = new Vector3(avg.X, avg.Y - radius, avg.Z + radius);
+            return xPath;
+        }
+
+        /// <summary>
+        /// Projection and a Z-up view from arxCameraPosition to the model centre.
+        /// </summary>
+        private void arxCamera()
+        {
+            arxDevice.Transform.Projection = Matrix.PerspectiveFovLH(arxCameraFoV, arxCameraAspectRatio, 0.1f, 100000.0f);
+            arxDevice.Transform.View = Matrix.LookAtLH(arxCameraPosition, arxVertexAvg, new Vector3(0.0f, 0.0f, 1.0f));
+        }
+
+        /// <summary>
+        /// The point at the given angle (degrees) on the circle of the given radius around centre,
+        /// in the X/Y plane at centre's Z.
+        /// </summary>
+        private Vector3 arxUpdateCamera(float radius, float degrees, Vector3 centre)
+        {
+            double angle = degrees * Math.PI / 180.0;
+            return new Vector3(centre.X + radius * (float)Math.Cos(angle), centre.Y + radius * (float)Math.Sin(angle), centre.Z);
+        }
+
+        private void arxDrawMesh()
+        {
+            if (arxMesh == null) return;
+            // A mesh whose file declares no materials is drawn as subset 0
+            if (arxExtMats == null || arxExtMats.Length == 0 || arxMeshMaterials == null)
+            {
+                arxMesh.DrawSubset(0);
+                return;
+            }
+            for (int i = 0; i < arxMeshMaterials.Length; i++)
+            {
+                arxDevice.Material = arxMeshMaterials[i];
+                arxDevice.SetTexture(0, arxMeshTextures[i]);
+                arxMesh.DrawSubset(i);
+            }
         }
 
         #endregion

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Drawing.Imaging;
@@ -82,10 +83,10 @@ namespace ARchive_neXt
             public float[] unkFloat;
             public short[] instruction;
             public int unkCount;
-            public int[] UnknownIntsA;
-            public int[] UnknownIntsB;
-            public int[] UnknownIntsC;
-            public int[] UnknownIntsD;
+            public int[] unkIntA;
+            public int[] unkIntB;
+            public int[] unkIntC;
+            public int[] unkIntD;
             public string fileID;
             public string matSetRefA;
             public string matSetRefB;
@@ -189,7 +190,7 @@ namespace ARchive_neXt
         {
             public float unkFloat_1;
             public int blockType;
-            public int unkID;
+            public long unkID;
             public long blockID;
             public short unkShort_1;
             public short unkShort_2;
@@ -286,5 +287,61 @@ namespace ARchive_neXt
         /// assigned.
         /// </summary>
         public static string[] dnsID = new string[] { "NULL", "NULL", "NULL" };
+        public static acModelStruct acModel;
+        public static acMatStruct matStruct;
+        public static acMaterialStruct materialStruct;
+        public static acSkeletonStruct[] skeletonStruct;
+        public static acDataStruct[] dataStructs;
+        public static acFileStruct[] fileStructs;
+        public static string tempDir;
+        public static List<string> lstIDs;
+        public static List<string> lstExtns;
+        public static List<string> lstTypes;
+        public static List<string> lstGames;
+        public static List<string>[] lstData;
+        public static TreeView treeView;
+        public static ContextMenuStrip arxImages;
+        public static ContextMenuStrip arxModels;
+        public static ContextMenuStrip arxSkeletons;
+        public static ContextMenuStrip arxExport;
+        public static ContextMenuStrip arxAllImages;
+        public static ContextMenuStrip arxAllModels;
+        public static ContextMenuStrip arxAllSkeletons;
+        public static string arxTexSetName;
+        public static string arxTexMapName;
+        public static string arxMatInfoName;
+        /// <summary>
+        /// Display names of the search indexes in Data\mini*.arx, in the order of their file names.
+        /// </summary>
+        private string[] gameList;
+        private List<string> boneList;
+        private FreeImageBitmap showImg;
+        private string imgFile;
+        private bool exportAll;
+        private bool exportAs;
+        private bool viewModel;
+        private bool notYetImplemented;
+        private Device arxDevice;
+        private PresentParameters arxParams;
+        private Mesh arxMesh;
+        private ExtendedMaterial[] arxExtMats;
+        private Material[] arxMeshMaterials;
+        private Texture[] arxMeshTextures;
+        private Sprite arxSprite;
+        private Size arxSize;
+        private float arxCameraAspectRatio;
+        private float arxCameraFoV;
+        private float arxAngle;
+        private float arxYCP;
+        private float arxMinRadius;
+        private Vector3 arxCameraPosition;
+        private Vector3 arxAxis;
+        private Vector3 arxVertexAvg;
+        private Vector3 lOnePos;
+        private Vector3 lTwoPos;
+        private Vector3 lThreePos;
+        private Vector3 lFourPos;
+        private arxMessage arxMessage1a, arxMessage1b, arxMessage1c, arxMessage1d;
+        private arxMessage arxMessage2a, arxMessage2b, arxMessage2c, arxMessage2d, arxMessage2e;
     }
 }

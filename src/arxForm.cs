@@ -14,6 +14,28 @@ namespace ARchive_neXt {
     /// for the program.
     /// </summary>
     public partial class arxForm : Form {
+        public arxForm()
+        {
+            InitializeComponent();
+
+            // The readers reach the tree and the entry menus through these statics
+            treeView = tvwMain;
+            arxImages = cmsImages;
+            arxModels = cmsModels;
+            arxSkeletons = cmsSkeletons;
+            arxExport = cmsExport;
+            arxAllImages = cmsAllImages;
+            arxAllModels = cmsAllModels;
+            arxAllSkeletons = cmsAllSkeletons;
+
+            // One name per Data\mini<code>.arx search index, in the order of their file names
+            gameList = new string[] { "Assassin's Creed", "Assassin's Creed II", "Assassin's Creed III", "Assassin's Creed IV:Black Flag",
+                "Assassin's Creed:Brotherhood", "Assassin's Creed:Liberation", "Assassin's Creed:Revelations", "Assassin's Creed:Syndicate",
+                "Assassin's Creed:Rogue", "Assassin's Creed:Unity", "For Honor", "Ghost Recon:Wildlands", "Prince of Persia",
+                "Rainbow Six Siege", "Steep", "PoP: The Forgotten Sands" };
+            arxSize = new Size(6, 12);
+        }
+
         /// <summary>
         /// Writes the current model in acModel as an ARX_V5 binary file. Layout: 6 magic chars,
         /// model scale, mesh count, a (vertex count, face count) pair per mesh, then per mesh the
@@ -33,7 +55,7 @@ namespace ARchive_neXt {
             string mainFile = "";
             string mainDir = "";
             string[] fileSplit;
-            string[] lSplit = { "\\" };
+            string[] lSplit = { "\\", "/" };
             string[] ySplit = { "," };
             string[] elemTag = tNode.Tag.ToString().Split(ySplit, StringSplitOptions.None);
             fileExt = common.returnExtension(tNode);
@@ -195,41 +217,20 @@ namespace ARchive_neXt {
                             {
                                 if (fPath != "NULL" && fPath != "00000000")
                                 {
-                                    string[] mainSplit;
                                     string qFixPath = "";
-                                    // For these formats, fPath is split on both backslash and dot.
-                                    // The second-to-last piece is the texture name, and the prefix
-                                    // is rebuilt as a folder path ending in "\dx9_<name>.dds".
-                                    // When that converted DDS exists it is preferred over fPath.
-                                    if (fileExt == "acu" || fileExt == "act" || fileExt == "acs" || fileExt == "grw") 
+                                    // fPath is the path of the DDS the reader built. The texture name is its
+                                    // file name, and "dx9_<name>.dds" beside it is preferred when it exists.
+                                    texFileN = Path.GetFileNameWithoutExtension(fPath.Replace('\\', '/'));
+                                    mainPath = fPath.Substring(0, fPath.LastIndexOfAny(new char[] { '\\', '/' }) + 1) + "dx9_" + texFileN + ".dds";
+                                    if (File.Exists(mainPath))
                                     {
-                                        mainSplit = fPath.Split(new string[] { "\\", "." }, StringSplitOptions.None);
-                                        texFileN = mainSplit[mainSplit.Length - 2];
-                                        mainPath = "";
-                                        for (int j = 0; j < mainSplit.Length - 4; j++)
-                                        {
-                                            mainPath = mainPath + mainSplit[j] + "\\";
-                                        }
-                                        mainPath = mainPath + mainSplit[mainSplit.Length - 4] + "." + mainSplit[mainSplit.Length - 3] + "\\dx9_" + texFileN + ".dds";
-                                        if (File.Exists(mainPath))
-                                        {
-                                            qFixPath = mainPath;
-                                        }
-                                        else
-                                        {
-                                            qFixPath = fPath;
-                                        }
-                                        texPath = mainDir + texFileN + ".dds";
+                                        qFixPath = mainPath;
                                     }
                                     else
                                     {
-                                        // Other formats store a bare texture name, and the DDS is
-                                        // expected in the extracted temp folder named after the
-                                        // great-grandparent tree node.
-                                        texFileN = fPath;
-                                        qFixPath = tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + texFileN + ".dds";
-                                        texPath = mainDir + texFileN + ".dds";
+                                        qFixPath = fPath;
                                     }
+                                    texPath = mainDir + texFileN + ".dds";
                                     writeOut.Write(texFileN.Length);
                                     foreach (char c in texFileN)
                                     {
@@ -401,6 +402,10 @@ namespace ARchive_neXt {
             elemTag = tNode.Tag.ToString().Split(elemTag, StringSplitOptions.None);
             switch (elemTag[0].ToLower())
             {
+                case "245f5ca5":
+                case "415d9568":
+                case "53cec390":
+                case "a2b7e917":
                 case "dds":
                 case "dds_2":
                 case "hdmdl":
@@ -518,11 +523,11 @@ namespace ARchive_neXt {
                     string exportFile = "";
                     string extFile = "";
                     string[] tagSplit = imgNode.Tag.ToString().Split(elemTag, StringSplitOptions.None);
-                    // The first tag field is a path to a ready image file. If it does not exist, a
+                    // The second tag field is a path to a ready image file. If it does not exist, a
                     // DDS is built by the converter that matches the archive extension. Formats
                     // with no converter, or non-image tags, leave exportFile empty, which makes
                     // the later load fail silently.
-                    if (!File.Exists(tagSplit[0]))
+                    if (!File.Exists(tagSplit[1]))
                     {
                         extFile =  tagSplit[1].ToLower();
                         switch (extFile)
@@ -571,7 +576,6 @@ namespace ARchive_neXt {
                                         exportFile = ArchiveLoader.createDDS(imgNode);
                                         break;
                                     case "rss":
-                                        exportFile = RssDdsConverter.createDDS(imgNode);
                                         break;
                                     case "stp":
                                         break;
@@ -584,7 +588,7 @@ namespace ARchive_neXt {
                     }
                     else
                     {
-                        exportFile = tagSplit[0];
+                        exportFile = tagSplit[1];
                     }
                     try
                     {

@@ -235,9 +235,8 @@ namespace ARchive_neXt
     /// </summary>
     private void btnSave_Click(object sender, System.EventArgs e)
     {
-      // The PeldeVex\ARchive_neXt folder under Documents must already exist. The FileStream
-      // constructor throws DirectoryNotFoundException if it does not.
-      string tmpPrefsFile    = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\PeldeVex\\ARchive_neXt\\prefs.arx";
+      // The file arxForm.arxLoadPrefs reads; its folder is made when the main window first starts.
+      string tmpPrefsFile    = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\TBotR\\ARchive_neXt\\prefs.arx";
       // FileMode.Create truncates an existing file, so any line not written below is lost.
       // FileShare.None blocks other readers until the stream is closed.
       FileStream arxPrefs    = new FileStream(tmpPrefsFile, FileMode.Create, FileAccess.Write, FileShare.None);
@@ -496,7 +495,7 @@ namespace ARchive_neXt
                           MessageBoxIcon.Error);
         }
       }
-      foreach (Control tmpCont in gbxGameLoc.Controls)
+      foreach (Control tmpCont in new Control[] { gbxGameLoc })
       {
         foreach (Control tmpBox in tmpCont.Controls)
         {
