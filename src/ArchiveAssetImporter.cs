@@ -609,7 +609,7 @@ namespace ARchive_neXt
 						}
 						binaryReader.BaseStream.Position = num8;
 						num9 = 0;
-						for (int j = num7; j < num7 + num4; j++)
+						for (int j = num6; j < num6 + num4; j++)
 						{
 							binaryReader.BaseStream.Position += 4L;
 							arxForm.fileStructs[j].fileID = binaryReader.ReadInt64();
@@ -647,9 +647,9 @@ namespace ARchive_neXt
 								num9++;
 								if (num9 == arxForm.pgRefresh)
 								{
-									if (j + 1 != num7 + num4)
+									if (j + 1 != num6 + num4)
 									{
-										int num12 = (int)((double)(j + 1) / (double)(num7 + num4) * 360.0);
+										int num12 = (int)((double)(j + 1) / (double)(num6 + num4) * 360.0);
 										if (arxForm.waitForm != null)
 										{
 											arxWaiting.updateProgress(num12);

@@ -15,7 +15,7 @@ namespace ARchive_neXt
         /// <summary>
         /// Confines every output path to the temporary folder. Both sides are resolved with
         /// Path.GetFullPath, so ".." segments and relative parts are collapsed before the prefix
-        /// test. The root always ends in exactly one backslash, so a sibling folder such as
+        /// test. The root always ends in exactly one directory separator, so a sibling folder such as
         /// "C:\tmp2\x" does not pass as being under "C:\tmp". An empty or null tempDir falls back
         /// to "\", which is the root of the current drive. The path is returned as it was given,
         /// not in its resolved form. Anything outside the root throws IOException before a file is
@@ -23,7 +23,7 @@ namespace ARchive_neXt
         /// </summary>
         private static string checkTempPath(string path)
         {
-            string root = Path.GetFullPath(string.IsNullOrEmpty(arxForm.tempDir) ? "\\" : arxForm.tempDir).TrimEnd('\\', '/') + "\\";
+            string root = Path.GetFullPath(string.IsNullOrEmpty(arxForm.tempDir) ? "\\" : arxForm.tempDir).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
             string full = Path.GetFullPath(path);
             // The comparison ignores case because Windows paths are case-insensitive. Without
             // this, the same folder spelled in a different case would be rejected.

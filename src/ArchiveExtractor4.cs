@@ -16,10 +16,10 @@ namespace ARchive_neXt
 		// Make sure a path built from archive names stays inside the temporary folder
 		private static string checkTempPath(string filePath)
 		{
-			string basePath = Path.GetFullPath(arxForm.tempDir + "\\").TrimEnd('\\') + "\\";
+			string basePath = Path.GetFullPath(arxForm.tempDir + "\\").TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
 			string fullPath = Path.GetFullPath(filePath);
 			if (!fullPath.StartsWith(basePath, StringComparison.OrdinalIgnoreCase) &&
-				!String.Equals(fullPath.TrimEnd('\\') + "\\", basePath, StringComparison.OrdinalIgnoreCase))
+				!String.Equals(fullPath.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, basePath, StringComparison.OrdinalIgnoreCase))
 			{
 				throw new IOException("Path is outside the temporary folder: " + filePath);
 			}

@@ -475,7 +475,7 @@ namespace ARchive_neXt {
 
             char tmpChar;
             int totalFiles, tableCount, l, k, tableOffset;
-            long tableOfs, idOfs, lastTableOfs, ddataOfs;
+            long tableOfs, idOfs, nameOfs, lastTableOfs, ddataOfs;
             string strCheck = "";
 
             #endregion
@@ -564,7 +564,7 @@ namespace ARchive_neXt {
 
                             arxForm.fileStructs[i].timeStamp = reader.ReadInt32();
 
-                            idOfs = reader.BaseStream.Position + 148;
+                            nameOfs = reader.BaseStream.Position + 148;
 
                             arxForm.fileStructs[i].fileName = "";
                             while ((tmpChar = reader.ReadChar()) != '\0') {
@@ -583,7 +583,7 @@ namespace ARchive_neXt {
                             arxForm.fileStructs[i].fileName = common.returnFilename(arxForm.fileStructs[i].fileName);
 
                             // Jump to the next entry in the table
-                            reader.BaseStream.Position = idOfs;
+                            reader.BaseStream.Position = nameOfs;
 
                             if (arxForm.pgMeter) {
                                 counter++;

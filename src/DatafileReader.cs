@@ -199,7 +199,7 @@ namespace ARchive_neXt
         // makes sure a path built from archive names resolves inside the temp directory
         private static string tempPath(string path)
         {
-            string baseDir = Path.GetFullPath(string.IsNullOrEmpty(arxForm.tempDir) ? "\\" : arxForm.tempDir).TrimEnd('\\', '/') + "\\";
+            string baseDir = Path.GetFullPath(string.IsNullOrEmpty(arxForm.tempDir) ? "\\" : arxForm.tempDir).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
             string fullPath = Path.GetFullPath(path);
 
             if (!fullPath.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase))

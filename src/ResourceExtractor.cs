@@ -301,12 +301,12 @@ namespace ARchive_neXt
                         int unkBYTE = acbREAD.ReadInt32();
                         
                         // Get the block data
-                        ddTemp = acbREAD.ReadBytes(blockOrigin[i]);
+                        ddTemp = acbREAD.ReadBytes(blockSize[i]);
 
                         // Expand it if the stored size differs from the expanded size
                         if (blockOrigin[i] != blockSize[i])
                         {
-                            ddExp = DECMP.Decompress(chunkCount, ddTemp, blockSize[i]);
+                            ddExp = DECMP.Decompress(chunkCount, ddTemp, blockOrigin[i]);
                         }
                         else
                         {

@@ -123,23 +123,35 @@ namespace ARchive_neXt.Tests
         }
 
         /// <summary>
-        /// Runs an action and closes every message box it opens, returning their captions and
-        /// texts ("caption: text").
+        /// Runs an action and answers every dialog it opens: message boxes are closed and their
+        /// "caption: text" returned; a save or open dialog is given fileName and accepted; a folder
+        /// dialog is accepted with the SelectedPath it was given.
         /// </summary>
-        public static List<string> Answering(Action action)
+        public static List<string> Answering(Action action, string fileName = null)
         {
             List<string> shown = new List<string>();
+            HashSet<Form> answered = new HashSet<Form>();
             Timer timer = new Timer { Interval = 100 };
             timer.Tick += (s, e) =>
             {
                 foreach (Form open in Application.OpenForms.Cast<Form>().ToArray())
                 {
+                    if (answered.Contains(open)) continue;
                     if (open.GetType().Name.Contains("MessageBox"))
                     {
+                        answered.Add(open);
                         FieldInfo textField = open.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
-                        string text = textField == null ? "" : (string)textField.GetValue(open);
-                        shown.Add(open.Text + ": " + text);
-                        open.Close();
+                        shown.Add(open.Text + ": " + (textField == null ? "" : (string)textField.GetValue(open)));
+                        open.BeginInvoke(new Action(open.Close));
+                    }
+                    else if (open.GetType().Name == "DialogForm")
+                    {
+                        answered.Add(open);
+                        object owner = open.GetType().GetField("owner", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(open);
+                        if (owner is FileDialog)
+                            ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner)).Text = fileName;
+                        Button accept = open.Controls.OfType<Button>().First(b => b.Text == "OK" || b.Text == "Save" || b.Text == "Open");
+                        open.BeginInvoke(new Action(accept.PerformClick));
                     }
                 }
             };

@@ -1,0 +1,81 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+using static ARchive_neXt.Tests.Ac1Ac2AcbForge;
+
+namespace ARchive_neXt.Tests
+{
+    /// <summary>The ac2 reader (ResourceLoader), driven through the main window's own paths.</summary>
+    [Collection("forms")]
+    public class Ac2ReaderTests : IDisposable
+    {
+        private static readonly byte[] Pixels = Enumerable.Range(1, 24).Select(i => (byte)i).ToArray();
+
+        public void Dispose() { CleanUp(); }
+
+        /// <summary>The ac2 skin record: 9 bytes, bone count, 9 bytes, the bone numbers, 42 - count bytes.</summary>
+        private static void Skin(BinaryWriter w)
+        {
+            w.Write(new byte[9]); w.Write((byte)2); w.Write(new byte[9]); w.Write(new byte[] { 0, 1 }); w.Write(new byte[40]);
+        }
+
+        private static Entry[] Entries()
+        {
+            return new[]
+            {
+                new Entry(0x00000201, Texture, "tex1", TexturePayload(9, 44, 8, 4, 1, 2, Pixels)),
+                new Entry(0x00000202, Model, "mesh1", ModelPayload(true, Skin)),
+                new Entry(0x00000203, Skeleton, "skel1", SkeletonPayload()),
+                new Entry(0x00000204, Material, "mat1", MaterialPayload(false)),
+            };
+        }
+
+        [Fact]
+        public void Browse_lists_the_datafiles_of_both_index_tables_and_groups_the_entries_by_type()
+        {
+            Entry[] entries = Entries();
+            byte[] datafile = Datafile(6, entries);
+            Browsed b = Browse("ac2", datafile, true, 2, secondTable: true);
+
+            Assert.Equal(b.Pointer + ",2," + b.Stored.Length, b.ListedTag);
+            Assert.Equal(datafile, File.ReadAllBytes(b.Expanded));
+            AssertGroups(b, "ac2", entries);
+        }
+
+        [Fact]
+        public void Entries_read_as_texture_model_skeleton_and_material()
+        {
+            Browsed b = Browse("ac2", Datafile(6, Entries()), true, 2);
+
+            AssertTexture(TestSupport.Find(b.Datafile, "tex1"), ResourceLoader.createDDS, 8, 4, 2, Pixels);
+
+            TestSupport.Call(b.Form, "arxReadModel", TestSupport.Find(b.Datafile, "mesh1"));
+            arxForm.acModelStruct m = arxForm.acModel;
+            Assert.Equal(new[] { 1, 3, 1 }, new[] { m.meshCount, m.vertCount, m.faceCount });
+            Assert.Equal("A0000001", m.fileID);
+            Assert.Equal(new[] { 0.5f, -1f, 2f, 10f, 20f, 1f, 200f }, new[] { m.vertData[0].vertex.X, m.vertData[0].vertex.Y, m.vertData[0].vertex.Z,
+                m.vertData[0].tVert.X, m.vertData[0].tVert.Y, m.vertData[0].boneNum.X, m.vertData[0].boneWgt.X });
+            Assert.Equal(new[] { 1f, 0f, 2f }, new[] { m.faceData[0].faceIndex.X, m.faceData[0].faceIndex.Y, m.faceData[0].faceIndex.Z });
+            Assert.Equal(new byte[] { 0, 1 }, m.skinData[0].boneNo);
+            Assert.Equal(new[] { "85000001", "85000002" }, m.materialId);
+
+            TestSupport.Call(b.Form, "arxReadSkeleton", TestSupport.Find(b.Datafile, "skel1"));
+            AssertSkeleton();
+
+            TestSupport.Call(b.Form, "arxReadMaterial", TestSupport.Find(b.Datafile, "mat1"));
+            AssertMaterial(false);
+        }
+
+        [Fact]
+        public void A_datafile_without_the_chunk_marker_after_its_table_is_reported_and_left_unexpanded()
+        {
+            TreeNode forge;
+            var shown = BrowseBad("ac2", p => Forge(p, "data1", new byte[0x200]), out forge);
+
+            Assert.Equal(new[] { "Not a Compressed DATAFILE: This is not a compressed DATAFILE, and its contents are unknown." }, shown);
+            AssertUnexpanded(TestSupport.Find(forge, "data1"), "ac2");
+        }
+    }
+}

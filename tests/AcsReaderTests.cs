@@ -1,0 +1,245 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+using static ARchive_neXt.Tests.AcsPopTfsForge;
+
+namespace ARchive_neXt.Tests
+{
+    /// <summary>The acs reader (ArchiveExtractor2), driven through the window's tree.</summary>
+    [Collection("forms")]
+    public class AcsReaderTests
+    {
+        private const long TexId = 0x0000ABCD0000EF01, PicId = 0x0000ABCD0000EF02, BodyId = 0x0000ABCD0000EF03,
+                           RigId = 0x0000ABCD0000EF04, SkinId = 0x0000ABCD0000EF05, NormId = 0x0000ABCD0000EF06,
+                           TopId = 0x0000ABCD0000EF07;
+        private static readonly byte[] Pixels = Enumerable.Range(1, 16).Select(i => (byte)(i * 3)).ToArray();
+        private static readonly byte[] TopPixels = { 0xA1, 0xA2, 0xA3, 0xA4, 0xA5, 0xA6 };
+
+        private readonly AcsPopTfsForge forge = new AcsPopTfsForge("acs");
+        private readonly Entry tex, pic, body, rig, skin, norm;
+
+        public AcsReaderTests()
+        {
+            tex = forge.Add(TexId, Dds, "Rock_Diff", w => Texture(w, 8, 4, 5, 0, Pixels));
+            norm = forge.Add(NormId, Dds, "Rock_Norm", w => Texture(w, 4, 4, 1, TopId, new byte[] { 1, 2, 3 }));
+            pic = forge.Add(PicId, Tga, "Logo", w => { Pad(w, 24); w.Write(5); w.Write(new byte[] { 9, 8, 7, 6, 5 }); });
+            body = forge.Add(BodyId, Mdl, "Crate", w =>
+            {
+                w.Write((short)1); Pad(w, 1); w.Write(0);                                   // model type, no A block
+                w.Write(1); w.Write(0x0000B0B0000000B1L); w.Write(0x11); w.Write(0x12);    // one bone
+                Floats(w, 2, 0, 0, 0, 0, 2, 0, 0, 0, 0, 2, 0, 0, 0, 0, 1); Pad(w, 1);
+                Pad(w, 41); w.Write(0xFC9E1595); Pad(w, 4); w.Write(3); Pad(w, 11); w.Write((byte)20); // type switch 3
+                w.Write(1); Pad(w, 12); w.Write(0); Pad(w, 4); w.Write(3); w.Write(0); w.Write(1); Pad(w, 4); // mesh: X, Y, Z, W
+                w.Write(0);                                                                 // no shadow meshes
+                w.Write(3 * 20);
+                Vertex20(w, 4, 8, -12, 4, 100, 200);
+                Vertex20(w, 2, 0, 0, 1, 101, 201);
+                Vertex20(w, 0, 2, 0, 1, 102, 202);
+                w.Write(6); w.Write((ushort)1); w.Write((ushort)0); w.Write((ushort)2);    // face (0, 1, 2) stored 2nd, 1st, 3rd
+                w.Write(0); Pad(w, 8); w.Write(1.5f);                                      // no skin blocks, scale
+                w.Write(1); Pad(w, 2); w.Write(SkinId);                                    // material IDs
+            });
+            rig = forge.Add(RigId, Skel, "Crate_Rig", w =>
+            {
+                Pad(w, 4); w.Write(2);
+                Bone(w, 0x0A01, null, 1f);
+                Bone(w, 0x0A02, 0x0A01, 2.5f);
+            });
+            skin = forge.Add(SkinId, Mtl, "Crate_Mat", w =>
+            {
+                Pad(w, 2); w.Write(0x0000000012345678L); Pad(w, 2); w.Write(0x00000000CAFE0001L); Pad(w, 4); // shader, set A
+                w.Write(0x0B0B); w.Write(0x0C0C); Pad(w, 56); w.Write(0x0D0D); Pad(w, 12); w.Write(0x0E0E);
+                w.Write(3);                                                                 // three records
+                Record(w, 0x21, 0x31, 10); w.Write(7); w.Write(0.25f);
+                Record(w, 0x22, 0x32, 13); w.Write(8); Floats(w, 1, 2, 3, 4);
+                Record(w, 0x23, unchecked((int)0xB4CD5B35), 19);
+                Pad(w, 12); w.Write(0x0E01); w.Write(9); w.Write(0x00000000F00DF00DL); Pad(w, 2); w.Write((short)10); w.Write(11); w.Write(12);
+            });
+            forge.NextDatafile("Rock_Norm_TopMip");
+            forge.Add(TopId, Dds, "Rock_Norm_Top", w => { w.Write(TopPixels.Length); w.Write(TopPixels); Pad(w, 9); });
+        }
+
+        /// <summary>Texture payload: first int, second int, 4 bytes, format, 8 bytes, mips, 12 bytes, top mip ID, 61 bytes, size, pixels.</summary>
+        private static void Texture(BinaryWriter w, int first, int second, int format, long topMip, byte[] pixels)
+        {
+            w.Write(first); w.Write(second); Pad(w, 4); w.Write(format); Pad(w, 8); w.Write(1); Pad(w, 12);
+            w.Write(topMip); Pad(w, 61); w.Write(pixels.Length); w.Write(pixels);
+        }
+
+        private static void Vertex20(BinaryWriter w, short x, short y, short z, short divisor, short u, short v)
+        {
+            w.Write(x); w.Write(y); w.Write(z); w.Write(divisor);
+            w.Write((short)0); w.Write((short)0); w.Write((short)127); Pad(w, 2);
+            w.Write(u); w.Write(v);
+        }
+
+        /// <summary>A skeleton bone: ID, 4 bytes, marker, link, root flag 3 or parent + 4 bytes, 0, matrix.</summary>
+        private static void Bone(BinaryWriter w, int id, int? parent, float scale)
+        {
+            w.Write(id); Pad(w, 4); w.Write(0x95741049); w.Write(id + 0x100);
+            if (parent == null) w.Write((byte)3);
+            else { w.Write((byte)0); w.Write(parent.Value); Pad(w, 4); }
+            w.Write((byte)0);
+            Floats(w, scale, 0, 0, 0, 0, scale, 0, 0, 0, 0, scale, 0, 5, 6, 7, 1);
+        }
+
+        /// <summary>The head of a material record: two IDs, 2 bytes, instruction.</summary>
+        private static void Record(BinaryWriter w, int c, int d, short instruction)
+        {
+            w.Write(c); w.Write(d); Pad(w, 2); w.Write(instruction);
+        }
+
+        [Fact]
+        public void Browse_ListsTheEntriesOfACompressedDatafileByType()
+        {
+            Tree t = forge.Browse();
+
+            Assert.Empty(t.Shown);
+            Assert.Equal(0, t.Forge.Tag);
+            Assert.Equal(new[] { "Props", "Rock_Norm_TopMip" }, t.Forge.Nodes.Cast<TreeNode>().Select(n => n.Text));
+            Assert.Equal(ForgeVersion, t.Datafile.ImageIndex);
+            Assert.Equal("acs", t.Datafile.Name);
+            Assert.Equal(0, t.Datafile.Tag);
+            Assert.Equal(forge.Expanded, File.ReadAllBytes(arxForm.tempDir + @"\DataPC.forge\Props.acs"));
+            Assert.Equal(new[] { "MTL:Material", "TGA:Texture (TGA)", "MDL:Model", "DDS:Texture", "SKEL:Skeleton" },
+                         t.Datafile.Nodes.Cast<TreeNode>().Select(g => g.Name + ":" + g.Text));
+            foreach (var e in new[] { Tuple.Create(tex, "DDS"), Tuple.Create(pic, "TGA"), Tuple.Create(body, "MDL"),
+                                      Tuple.Create(rig, "SKEL"), Tuple.Create(skin, "MTL") })
+            {
+                TreeNode node = t.Node(e.Item1);
+                Assert.Equal(e.Item2, node.Parent.Name);
+                Assert.Equal(e.Item1.Id.ToString("X16"), node.Name);
+                Assert.Equal(forge.EntryTag(e.Item1, e.Item2), node.Tag);
+            }
+        }
+
+        [Fact]
+        public void CreateDDS_WritesTheTextureWithItsHeader()
+        {
+            Tree t = forge.Browse();
+            TreeNode node = t.Node(tex);
+            string oldTag = node.Tag.ToString();
+
+            string path = null;
+            Quietly(() => path = ArchiveExtractor2.createDDS(node));
+
+            Assert.Equal(arxForm.tempDir + @"\DataPC.forge\Rock_Diff.DDS", path);
+            Assert.Equal("DDS," + path, node.Tag);
+            Assert.Equal(oldTag, node.ImageKey);
+            byte[] dds = File.ReadAllBytes(path);
+            Assert.Equal("DDS ", System.Text.Encoding.ASCII.GetString(dds, 0, 4));
+            Assert.Equal(4, BitConverter.ToInt32(dds, 12));   // height: the second int
+            Assert.Equal(8, BitConverter.ToInt32(dds, 16));   // width: the first int
+            Assert.Equal(Pixels.Length, BitConverter.ToInt32(dds, 20));
+            Assert.Equal(1, BitConverter.ToInt32(dds, 28));
+            Assert.Equal(4, BitConverter.ToInt32(dds, 80));
+            Assert.Equal("DXT5", System.Text.Encoding.ASCII.GetString(dds, 84, 4));
+            Assert.Equal(Pixels, dds.Skip(128).ToArray());
+        }
+
+        [Fact]
+        public void CreateDDS_PutsTheTopMipFromItsOwnDatafileFirst()
+        {
+            Tree t = forge.Browse();
+            TreeNode topDatafile = TestSupport.Find(t.Forge, "Rock_Norm_TopMip");
+            string path = null;
+
+            Quietly(() => path = ArchiveExtractor2.createDDS(t.Node(norm)));
+
+            Assert.Equal("acs", topDatafile.Name);
+            Assert.Equal("Rock_Norm_Top", topDatafile.Nodes["DDS"].Nodes[0].Text);
+            byte[] dds = File.ReadAllBytes(path);
+            Assert.Equal(TopPixels.Length + 3, BitConverter.ToInt32(dds, 20));
+            Assert.Equal(TopPixels.Concat(new byte[] { 1, 2, 3 }), dds.Skip(128));
+        }
+
+        [Fact]
+        public void CreateTGA_WritesTheImageBytes()
+        {
+            Tree t = forge.Browse();
+            TreeNode node = t.Node(pic);
+
+            string path = null;
+            Quietly(() => path = ArchiveExtractor2.createTGA(node));
+
+            Assert.Equal(arxForm.tempDir + @"\DataPC.forge\Logo.TGA", path);
+            Assert.Equal(new byte[] { 9, 8, 7, 6, 5 }, File.ReadAllBytes(path));
+            Assert.Equal("TGA," + path, node.Tag);
+        }
+
+        [Fact]
+        public void ReadModel_FillsMeshesVerticesFacesAndMaterials()
+        {
+            Tree t = forge.Browse();
+
+            Quietly(() => TestSupport.Call(t.Form, "arxReadModel", t.Node(body)));
+
+            arxForm.acModelStruct m = arxForm.acModel;
+            Assert.Equal(BodyId.ToString("X16"), m.fileID);
+            Assert.Equal(1, m.boneCount);
+            Assert.Equal("0000B0B0000000B1", m.boneStruct[0].boneID);
+            Assert.Equal(0.5f, m.boneStruct[0].transMatrix.M11);
+            Assert.Equal(20, m.vertTableSize);
+            Assert.Equal(1, m.meshCount);
+            Assert.Equal(3, m.vertCount);
+            Assert.Equal(1, m.faceCount);
+            Assert.Equal(new float[] { 1, 2, -3, 100, 200 },
+                         new[] { m.vertData[0].vertex.X, m.vertData[0].vertex.Y, m.vertData[0].vertex.Z, m.vertData[0].tVert.X, m.vertData[0].tVert.Y });
+            Assert.Equal(new float[] { 0, 1, 2 }, new[] { m.faceData[0].faceIndex.X, m.faceData[0].faceIndex.Y, m.faceData[0].faceIndex.Z });
+            Assert.Equal(new float[] { 0, 3, 0, 1 }, new[] { m.meshData[0].meshTable.X, m.meshData[0].meshTable.Y, m.meshData[0].meshTable.Z, m.meshData[0].meshTable.W });
+            Assert.Equal(1.5f, m.modelScale);
+            Assert.Equal(new[] { SkinId.ToString("X16") }, m.materialId);
+        }
+
+        [Fact]
+        public void ReadSkeleton_FindsEachBoneByItsMarker()
+        {
+            Tree t = forge.Browse();
+
+            Quietly(() => TestSupport.Call(t.Form, "arxReadSkeleton", t.Node(rig)));
+
+            Assert.Equal(new[] { "00000A01", "00000A02" }, arxForm.skeletonStruct.Select(b => b.boneID));
+            Assert.Equal(new[] { "ROOT", "00000A01" }, arxForm.skeletonStruct.Select(b => b.parent));
+            Assert.Equal(new[] { "00000B01", "00000B02" }, arxForm.skeletonStruct.Select(b => b.linkTo));
+            Assert.Equal(2.5f, arxForm.skeletonStruct[1].boneMatrix.M22);
+            Assert.Equal(6f, arxForm.skeletonStruct[1].boneMatrix.M42);
+        }
+
+        [Fact]
+        public void ReadMaterial_FillsTheReferencesAndEachInstruction()
+        {
+            Tree t = forge.Browse();
+
+            Quietly(() => TestSupport.Call(t.Form, "arxReadMaterial", t.Node(skin)));
+
+            arxForm.acMatStruct m = arxForm.matStruct;
+            Assert.Equal(SkinId.ToString("X16"), m.fileID);
+            Assert.Equal("85C817C3", m.resType);
+            Assert.Equal("0000000012345678", m.shaderRef);
+            Assert.Equal("00000000CAFE0001", m.matSetRefA);
+            Assert.Equal(new[] { "00000B0B", "00000C0C", "00000D0D", "00000E0E" }, new[] { m.matSetRefB, m.unkRefA, m.unkRefB, m.unkRefH });
+            Assert.Equal(new short[] { 10, 13, 19 }, m.instruction);
+            Assert.Equal(new[] { "00000021", "00000022", "00000023" }, m.unkRefC);
+            Assert.Equal(0.25f, m.unkFloat[0]);
+            Assert.Equal(new[] { 7, 8, 9 }, m.unkIntA);
+            Assert.Equal(4f, m.unkVector4_1[1].W);
+            Assert.Equal("00000E01", m.unkRefE[2]);
+            Assert.Equal("00000000F00DF00D", m.unkRefF[2]);
+            Assert.Equal(new[] { 10, 11, 12 }, new[] { m.unkIntB[2], m.unkIntC[2], m.unkIntD[2] });
+        }
+
+        [Fact]
+        public void NotAForge_IsReported()
+        {
+            AssertNotAForgeIsReported("acs");
+        }
+
+        [Fact]
+        public void UncompressedDatafile_IsReported()
+        {
+            AssertUncompressedDatafileIsReported("acs");
+        }
+    }
+}
