@@ -359,7 +359,7 @@ namespace ARchive_neXt
 				{
 					if (!(array[k] == "00000000"))
 					{
-						path = arxForm.tempDir + "\\" + array3[k].Parent.Parent.Parent.Text + "\\" + array[k] + ".dds";
+						path = arxForm.tempDir + "\\" + array3[k].Parent.Parent.Parent.Text + "\\" + array[k] + ".DDS";
 						array[k] = ((!File.Exists(path)) ? createDDS(array3[k]) : path);
 					}
 				}

@@ -682,7 +682,7 @@ namespace ARchive_neXt
                 {
                     if (texNodes[ctrt] != null)
                     {
-                        ddsFile = arxForm.tempDir + "\\" + texNodes[ctrt].Parent.Parent.Parent.Text + "\\" + matStrings[ctrt] + ".dds";
+                        ddsFile = arxForm.tempDir + "\\" + texNodes[ctrt].Parent.Parent.Parent.Text + "\\" + matStrings[ctrt] + ".DDS";
                         if (!File.Exists(ddsFile))
                             matStrings[ctrt] = createDDS(texNodes[ctrt]);                   // create "old school" dds files for already extracted trueTex files
                         else

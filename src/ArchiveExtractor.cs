@@ -445,7 +445,7 @@ namespace ARchive_neXt
                 // nodeMat[q] is set exactly when the slot is not "NULL", so it is not null here.
                 if (returnTex[q] != "NULL" && returnTex[q] != "00000000")
                 {
-                    ddsPath = arxForm.tempDir + "\\" + nodeMat[q].Parent.Parent.Parent.Text + "\\" + returnTex[q] + ".dds";
+                    ddsPath = arxForm.tempDir + "\\" + nodeMat[q].Parent.Parent.Parent.Text + "\\" + returnTex[q] + ".DDS";
                     // An existing DDS with the same name is reused rather than rebuilt.
                     if (!File.Exists(ddsPath))
                         returnTex[q] = createDDS(nodeMat[q]);

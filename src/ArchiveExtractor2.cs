@@ -416,7 +416,7 @@ namespace ARchive_neXt
             {
                 if (matRefs[i] != "NULL" && matRefs[i] != "00000000")
                 {
-                    matPath = arxForm.tempDir + "\\" + imgNode[i].Parent.Parent.Parent.Text + "\\" + matRefs[i] + ".dds";
+                    matPath = arxForm.tempDir + "\\" + imgNode[i].Parent.Parent.Parent.Text + "\\" + matRefs[i] + ".DDS";
                     if (!File.Exists(matPath))
                     {
                         matRefs[i] = createDDS(imgNode[i]);

@@ -538,10 +538,10 @@ namespace ARchive_neXt
             {
                 if ((strText[y] != "NULL") && (strText[y] != "00000000"))
                 {
-                    // The expected file name is "<texture node text>.dds" in the texture's folder.
+                    // The expected file name is "<texture node text>.DDS" in the texture's folder.
                     // When it already exists it is reused, and the texture node's Tag is left
                     // unchanged.
-                    outFile = arxForm.tempDir + "\\" + tnodes[y].Parent.Parent.Parent.Text + "\\" + strText[y] + ".dds";
+                    outFile = arxForm.tempDir + "\\" + tnodes[y].Parent.Parent.Parent.Text + "\\" + strText[y] + ".DDS";
                     if (!(File.Exists(outFile)))
                     {
                         // createDDS rewrites the texture node's Tag. Later lookups of that node

@@ -441,7 +441,7 @@ namespace ARchive_neXt
 				if ((matFileID[i] != "NULL") && (matFileID[i] != "00000000"))
 				{
 					// Check to see if we've already created the DDS file
-					ddsPath = arxForm.tempDir + "\\" + matNodes[i].Parent.Parent.Parent.Text + "\\" + matFileID[i] + ".dds";
+					ddsPath = arxForm.tempDir + "\\" + matNodes[i].Parent.Parent.Parent.Text + "\\" + matFileID[i] + ".DDS";
 					if (!File.Exists(ddsPath))
 					{
 						matFileID[i] = createDDS(matNodes[i]);

@@ -428,7 +428,7 @@ namespace ARchive_neXt
             {
                 if (matList[i] != "NULL" && matList[i] != "00000000")
                 {
-                    texFile = arxForm.tempDir + "\\" + mNodes[i].Parent.Parent.Parent.Text + "\\" + matList[i] + ".dds";
+                    texFile = arxForm.tempDir + "\\" + mNodes[i].Parent.Parent.Parent.Text + "\\" + matList[i] + ".DDS";
                     if (!File.Exists(texFile))
                     {
                         matList[i] = createDDS(mNodes[i]);

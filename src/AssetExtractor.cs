@@ -318,7 +318,7 @@ namespace ARchive_neXt {
 
             for (int i = 0; i < 3; i++) {
                 if (matIDs[i] != "NULL" && matIDs[i] != "00000000") {
-                    string ddsFile = arxForm.tempDir + @"\" + foundNodes[i].Parent.Parent.Parent.Text + @"\" + matIDs[i] + ".dds";
+                    string ddsFile = arxForm.tempDir + @"\" + foundNodes[i].Parent.Parent.Parent.Text + @"\" + matIDs[i] + ".DDS";
                     if (!File.Exists(ddsFile)) {
                         matIDs[i] = createDDS(foundNodes[i]);
                     } else {

@@ -546,7 +546,7 @@ namespace ARchive_neXt
             {
                 if (textures[i] != "NULL" && textures[i] != "00000000")
                 {
-                    textureFile = arxForm.tempDir + "\\" + textureNodes[i].Parent.Parent.Parent.Text + "\\" + textures[i] + ".dds";
+                    textureFile = arxForm.tempDir + "\\" + textureNodes[i].Parent.Parent.Parent.Text + "\\" + textures[i] + ".DDS";
                     if (!System.IO.File.Exists(textureFile))
                         textures[i] = createDDS(textureNodes[i]);
                     else

@@ -379,7 +379,7 @@ namespace ARchive_neXt
             {
                 if (texsMatFiles[i] != "NULL" && texsMatFiles[i] != "00000000")
                 {
-                    imageFilepath = arxForm.tempDir + "\\" + tNodes[i].Parent.Parent.Parent.Text + "\\" + texsMatFiles[i] + ".dds";
+                    imageFilepath = arxForm.tempDir + "\\" + tNodes[i].Parent.Parent.Parent.Text + "\\" + texsMatFiles[i] + ".DDS";
 
                     if (!File.Exists(imageFilepath))
                         texsMatFiles[i] = createDDS(tNodes[i]);

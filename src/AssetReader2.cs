@@ -375,7 +375,7 @@ namespace ARchive_neXt
             {
                 if (texSetRef[i] != "NULL" && texSetRef[i] != "00000000")
                 {
-                    temp = arxForm.tempDir + "\\" + texID[i].Parent.Parent.Parent.Text + "\\" + texSetRef[i] + ".dds";
+                    temp = arxForm.tempDir + "\\" + texID[i].Parent.Parent.Parent.Text + "\\" + texSetRef[i] + ".DDS";
                     if (!File.Exists(temp))
                     {
                         texSetRef[i] = createDDS(texID[i]);

@@ -432,7 +432,7 @@ namespace ARchive_neXt
             // Expand the DDS files since we've located them
             for(int i = 0; i < 3; i++) {
                 if(texStruct[i] != "NULL" && texStruct[i] != "00000000") {
-                    ddsPath = arxForm.tempDir + "\\" + matchNodes[i].Parent.Parent.Parent.Text + "\\" + texStruct[i] + ".dds";
+                    ddsPath = arxForm.tempDir + "\\" + matchNodes[i].Parent.Parent.Parent.Text + "\\" + texStruct[i] + ".DDS";
                     if(!File.Exists(ddsPath)) {
                         texStruct[i] = ResourceExtractor.createDDS(matchNodes[i]);
                     } else {

@@ -382,7 +382,7 @@ namespace ARchive_neXt
             {
                 if (strTexRef[i] != "NULL" && strTexRef[i] != "00000000")
                 {
-                    string strSavPath = arxForm.tempDir + "\\" + nFound[i].Parent.Parent.Parent.Text + "\\" + strTexRef[i] + ".dds";
+                    string strSavPath = arxForm.tempDir + "\\" + nFound[i].Parent.Parent.Parent.Text + "\\" + strTexRef[i] + ".DDS";
 
                     if (!(File.Exists(strSavPath)))
                     {

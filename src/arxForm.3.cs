@@ -232,7 +232,8 @@ namespace ARchive_neXt
                 // is the format key, the file check fails, and the model is extracted.
                 if (File.Exists(model[1])) //has already been extracted
                 {
-                    modelName = model[1];
+                    // written again: arxCreateModel also sets the centre, radius and lights of this model
+                    modelName = arxCreateModel(tNode);
                 }
                 else
                 {

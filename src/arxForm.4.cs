@@ -553,12 +553,10 @@ namespace ARchive_neXt
                 case "mdl_s":
                     if (op.ToLower() != "mdl_s")
                     {
-                        // Here temp[1] is used as a path; the model is read only when no file
-                        // exists there, and the view is always built afterwards.
-                        if (!File.Exists(temp[1]))
-                        {
-                            arxReadModel(e.Node);
-                        }
+                        // The model is read again on every view: acModel is shared, and the
+                        // overlay counts and the exports read it (arxReadModel parses the
+                        // original Tag that a first view kept in ImageKey).
+                        arxReadModel(e.Node);
 
                         arxViewModel(e.Node);
                     }

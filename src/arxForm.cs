@@ -440,6 +440,11 @@ namespace ARchive_neXt {
                         {
                             offset = offset - 1;
                         }
+                        // The readers store the offset one byte before the flag byte (fh has no flag).
+                        else if (ext != "fh")
+                        {
+                            offset = offset + 1;
+                        }
                         readIn.BaseStream.Position = offset;
                         gZip = readIn.ReadByte();
                         // A flag of 1 means a header precedes the data: 3 padding bytes, an int

@@ -1,0 +1,135 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Windows.Forms;
+using Microsoft.DirectX;
+using Xunit;
+using static ARchive_neXt.Tests.Ac1Ac2AcbForge;
+using static ARchive_neXt.Tests.Ac1FormForge;
+using static ARchive_neXt.Tests.TestSupport;
+
+namespace ARchive_neXt.Tests
+{
+    /// <summary>Viewing and exporting model entries through the main window. The ac1 reader divides the
+    /// Int16 positions by 2000 (1000 → 0.5); a type-3 model is then divided by 0.00305 for .x and OBJ,
+    /// by 0.0000305 for ARX; UVs by 2048.</summary>
+    [Collection("forms")]
+    public class ModelFormTests : IDisposable
+    {
+        public void Dispose() { CleanUp(); }
+
+        private static string F(float v) { return v.ToString("F6"); }
+
+        private static Browsed ViewMesh1()
+        {
+            Browsed b = Browse();
+            Assert.Empty(Answering(() => Select(b.Form, Find(b.Datafile, "mesh1"))));
+            return b;
+        }
+
+        private static string Built(string name) { return arxForm.tempDir + "\\x.forge\\" + name; }
+
+        [Fact]
+        public void Selecting_a_model_writes_its_x_file_with_the_texture_its_material_leads_to()
+        {
+            Browsed b = Browse();
+            TreeNode mesh = Find(b.Datafile, "mesh1");
+            string listed = mesh.Tag.ToString();
+            Assert.Empty(Answering(() => Select(b.Form, mesh)));
+
+            string x = Built("mesh1.x");
+            Assert.Equal("MDL," + x + "|" + listed, mesh.Tag + "|" + mesh.ImageKey);
+            string[] lines = File.ReadAllLines(x);
+            Assert.Equal(new[] { "3;", string.Join(";", F(0.5f / 0.00305f), F(-1f / 0.00305f), F(2f / 0.00305f)) + ";,", "1;", "3;1,0,2;;" },
+                         new[] { lines[2], lines[3], lines[7], lines[8] });
+            string texture = Regex.Match(File.ReadAllText(x), "TextureFilename {\\s*\"([^\"]*)\"").Groups[1].Value;
+            Assert.Equal("tex1.DDS", texture);
+            Assert.True(File.Exists(Built(texture)));
+            Assert.Equal(new[] { "No. of Meshes: 1", " No. of Verts: 3", " No. of Faces: 1" },
+                         new[] { "1b", "1c", "1d" }.Select(m => Get<arxMessage>(b.Form, "arxMessage" + m).Text));
+        }
+
+        [Fact]
+        public void Selecting_a_model_again_after_another_views_and_exports_its_own_model()
+        {
+            Browsed b = Browse();
+            TreeNode mesh1 = Find(b.Datafile, "mesh1");
+            string obj = Path.Combine(NewDir(), "out.obj");
+            Assert.Empty(Answering(() => { Select(b.Form, mesh1); Select(b.Form, Find(b.Datafile, "mesh2")); Select(b.Form, mesh1); }));
+
+            Assert.Equal((0.5f + 0 + 1) / 3 / 0.00305f, Get<Vector3>(b.Form, "arxVertexAvg").X, 3);
+            Assert.Empty(Click(b.Form, "tsmiModelsExportAs", "tsmiExportAs_Click_Hover", "tsmiOBJ", "tsmiExportModels_Click", obj));
+            Assert.StartsWith("v " + F(0.5f / 0.00305f) + " ", File.ReadAllLines(obj).First(l => l.StartsWith("v ")));
+        }
+
+        [Fact]
+        public void Export_OBJ_writes_vertices_uvs_faces_and_an_MTL_naming_the_texture_copied_beside_it()
+        {
+            Browsed b = ViewMesh1();
+            string dir = NewDir(), obj = Path.Combine(dir, "out.obj");
+
+            Assert.Empty(Click(b.Form, "tsmiModelsExportAs", "tsmiExportAs_Click_Hover", "tsmiOBJ", "tsmiExportModels_Click", obj));
+            string uv = "vt " + F(10 / 2048f) + " " + F(20 / -2048f);
+            Assert.Equal(new[] { "mtllib mesh1.mtl", "v " + F(0.5f / 0.00305f) + " " + F(-1f / 0.00305f) + " " + F(2f / 0.00305f), "v 0.000000 0.000000 0.000000",
+                                 "v " + F(1f / 0.00305f) + " 0.000000 0.000000", uv, uv, uv, "g mesh1_0", "usemtl mat1", "f 1/1 2/2 3/3" },
+                         File.ReadAllLines(obj).Where(l => Regex.IsMatch(l, "^(mtllib|v|vt|g|usemtl|f) ")));
+            Assert.Equal(new[] { "newmtl mat1", "map_Kd tex1.dds" }, File.ReadAllLines(Path.Combine(dir, "mesh1.mtl")).Where(l => Regex.IsMatch(l, "^(newmtl|map_)")));
+            Assert.Equal(File.ReadAllBytes(Built("tex1.DDS")), File.ReadAllBytes(Path.Combine(dir, "tex1.dds")));
+        }
+
+        [Fact]
+        public void Export_ARX_writes_header_meshes_and_material_names()
+        {
+            Browsed b = ViewMesh1();
+            string dir = NewDir(), arx = Path.Combine(dir, "out.arx");
+
+            Assert.Empty(Click(b.Form, "tsmiModelsExportAs", "tsmiExportAs_Click_Hover", "tsmiARX", "tsmiExportModels_Click", arx));
+            using (BinaryReader r = new BinaryReader(File.OpenRead(arx)))
+            {
+                Func<string> name = () => Encoding.ASCII.GetString(r.ReadBytes(r.ReadInt32()));
+                Assert.Equal("ARX_V5", Encoding.ASCII.GetString(r.ReadBytes(6)));
+                Assert.Equal(new float[] { 1, 1, 3, 1 }, new float[] { r.ReadSingle(), r.ReadInt32(), r.ReadInt32(), r.ReadInt32() });
+                float[] v = Enumerable.Range(0, 9 + 6).Select(i => r.ReadSingle()).ToArray();
+                Assert.Equal(new[] { 0.5f / 0.0000305f, -1f / 0.0000305f, 2f / 0.0000305f, 0, 0, 0, 1f / 0.0000305f, 0, 0 }, v.Take(9));
+                Assert.Equal(new[] { 10 / 2048f, 20 / 2048f }, v.Skip(9).Take(2));
+                Assert.Equal(new[] { 1, 2, 3 }, new int[] { r.ReadUInt16(), r.ReadUInt16(), r.ReadUInt16() });
+                Assert.Equal(new[] { "mat1", "tex1", "NULL", "NULL" }, new[] { name(), name(), name(), name() });
+                Assert.Equal(r.BaseStream.Length, r.BaseStream.Position);
+            }
+            Assert.True(File.Exists(Path.Combine(dir, "tex1.dds")));
+        }
+
+        [Fact]
+        public void Export_all_as_OBJ_writes_one_file_per_model_of_the_group_also_one_viewed_before()
+        {
+            Browsed b = ViewMesh1();
+            string dir = NewDir();
+            Get<FolderBrowserDialog>(b.Form, "fbdBrowseFolders").SelectedPath = dir;
+            Select(b.Form, Find(b.Datafile, "mesh1").Parent);
+
+            Assert.Empty(Click(b.Form, "tsmiModelsExportAllAs", "tsmiExportAllAs_Click_Hover", "tsmiOBJ", "tsmiExportModels_Click"));
+            Assert.Equal(new[] { "mesh1.mtl", "mesh1.obj", "mesh2.mtl", "mesh2.obj", "tex1.dds" }, Directory.GetFiles(dir).Select(Path.GetFileName).OrderBy(n => n));
+            Assert.Equal(new[] { 0.5f, 1.5f }.Select(x => "v " + F(x / 0.00305f) + " " + F(-1f / 0.00305f) + " " + F(2f / 0.00305f)),
+                         new[] { "mesh1", "mesh2" }.Select(m => File.ReadAllLines(Path.Combine(dir, m + ".obj")).First(l => l.StartsWith("v "))));
+        }
+
+        [Fact]
+        public void The_camera_orbit_is_the_point_at_the_angle_on_the_circle_around_the_centre()
+        {
+            using (arxForm form = NewForm())
+            {
+                Func<float, Vector3> at = deg => (Vector3)Call(form, "arxUpdateCamera", 10f, deg, new Vector3(1, 2, 3));
+                Assert.Equal(new[] { 1f, 12f, 3f, 11f, 2f, 3f, -9f, 2f, 3f }, new[] { at(90), at(0), at(180) }.SelectMany(p => new[] { p.X, p.Y, p.Z }),
+                             new FloatComparer());
+            }
+        }
+
+        private class FloatComparer : System.Collections.Generic.IEqualityComparer<float>
+        {
+            public bool Equals(float a, float b) { return Math.Abs(a - b) < 1e-4; }
+            public int GetHashCode(float f) { return 0; }
+        }
+    }
+}
