@@ -179,7 +179,8 @@ namespace ARchive_neXt.Tests
             forms.Add(b.Form);
             dirs.Add(arxForm.tempDir);
             TreeNode root = TestSupport.AddGame(b.Form, gameDir, code);
-            b.Forge = TestSupport.Find(root, "x.forge");
+            TestSupport.Call(b.Form, "arxPopTree");     // filling the tree again adds no second copy
+            b.Forge = root.Nodes.Cast<TreeNode>().Single(n => n.Text == "x.forge");
             Assert.Empty(TestSupport.Answering(() => TestSupport.Expand(b.Form, b.Forge)));
             b.Datafile = TestSupport.Find(b.Forge, "data1");
             Assert.Equal(secondTable ? new[] { "data0", "data1" } : new[] { "data1" }, b.Forge.Nodes.Cast<TreeNode>().Select(n => n.Text));

@@ -126,6 +126,33 @@ namespace ARchive_neXt.Tests
             }
         }
 
+        [Fact]
+        public void The_keys_orbit_dolly_and_lift_the_camera_and_switch_the_lights_and_culling()
+        {
+            Browsed b = ViewMesh1();
+            Action<Keys> press = key => Call(b.Form, "arxForm_KeyDown", b.Form, new KeyEventArgs(key));
+            Func<Vector3> eye = () => Get<Vector3>(b.Form, "arxCameraPosition");
+            Vector3 centre = Get<Vector3>(b.Form, "arxVertexAvg"), start = eye();
+            float radius = start.Y - centre.Y;
+            Microsoft.DirectX.Direct3D.Device device = Get<Microsoft.DirectX.Direct3D.Device>(b.Form, "arxDevice");
+
+            press(Keys.Left);
+            Assert.Equal(new[] { centre.X + radius * (float)Math.Cos(89 * Math.PI / 180), centre.Y + radius * (float)Math.Sin(89 * Math.PI / 180) },
+                         new[] { eye().X, eye().Y }, new FloatComparer());
+            Assert.Equal(eye().X, device.Lights[2].Position.X, 3);
+            press(Keys.Down);
+            Assert.Equal(radius + 50, (float)Math.Sqrt(Math.Pow(eye().X - centre.X, 2) + Math.Pow(eye().Y - centre.Y, 2)), 2);
+            press(Keys.PageUp);
+            Assert.Equal(new[] { start.Z + 50, centre.Z + 50 }, new[] { eye().Z, Get<Vector3>(b.Form, "arxVertexAvg").Z }, new FloatComparer());
+            press(Keys.NumPad2);
+            Assert.Equal(new[] { true, false }, new[] { device.Lights[0].Enabled, device.Lights[1].Enabled });
+            Assert.Equal("  Light 2: False", Get<arxMessage>(b.Form, "arxMessage2c").Text);
+            press(Keys.NumPad5);
+            Assert.False(device.RenderState.Lighting);
+            press(Keys.C);
+            Assert.Equal("Cull Mode: CounterClockwise", Get<arxMessage>(b.Form, "arxMessage2a").Text);
+        }
+
         private class FloatComparer : System.Collections.Generic.IEqualityComparer<float>
         {
             public bool Equals(float a, float b) { return Math.Abs(a - b) < 1e-4; }
