@@ -260,6 +260,125 @@ namespace ARchive_neXt.Tests
             Assert.Empty(TestSupport.Answering(call));
         }
 
+        /// <summary>An entry's ID as the readers print it: 16 hex digits for acs, 8 for pop and tfs.</summary>
+        private string IdText(long id)
+        {
+            return id.ToString(Acs ? "X16" : "X8");
+        }
+
+        /// <summary>
+        /// Browses the forge and checks what every reader shows of the "Props" datafile: no message, the forge and
+        /// datafile nodes, the datafile as expanded into the temp folder and its groups (Name:Text) in order.
+        /// </summary>
+        public Tree AssertBrowseListsTheGroups(params string[] groups)
+        {
+            Tree t = Browse();
+
+            Assert.Empty(t.Shown);
+            Assert.Equal(0, t.Forge.Tag);
+            Assert.Equal(code, t.Datafile.Name);
+            Assert.Equal(0, t.Datafile.Tag);
+            Assert.Equal(Expanded, File.ReadAllBytes(arxForm.tempDir + @"\DataPC.forge\Props." + code));
+            Assert.Equal(groups, t.Datafile.Nodes.Cast<TreeNode>().Select(g => g.Name + ":" + g.Text));
+            return t;
+        }
+
+        /// <summary>Checks each entry's node, found by its name: under its group (Item2), named by its ID, with arxPopData's Tag.</summary>
+        public void AssertListed(Tree t, params Tuple<Entry, string>[] entries)
+        {
+            foreach (var e in entries)
+            {
+                TreeNode node = t.Node(e.Item1);
+                Assert.Equal(e.Item2, node.Parent.Name);
+                Assert.Equal(IdText(e.Item1.Id), node.Name);
+                Assert.Equal(EntryTag(e.Item1, e.Item2), node.Tag);
+            }
+        }
+
+        /// <summary>
+        /// Browses the forge, runs the reader's createDDS on a texture entry and checks the file it writes and the
+        /// node's new Tag: the DDS header (height and width from the entry's second and first ints) and the pixels.
+        /// </summary>
+        public void AssertCreateDDSWritesTheTextureWithItsHeader(Func<TreeNode, string> createDDS, Entry texture, int width, int height,
+                                                                 int mipCount, int formatFlags, string fourCC, byte[] pixels)
+        {
+            Tree t = Browse();
+            TreeNode node = t.Node(texture);
+            string oldTag = node.Tag.ToString();
+
+            string path = null;
+            Quietly(() => path = createDDS(node));
+
+            Assert.Equal(arxForm.tempDir + @"\DataPC.forge\" + texture.Name + ".DDS", path);
+            Assert.Equal("DDS," + path, node.Tag);
+            Assert.Equal(oldTag, node.ImageKey);
+            byte[] dds = File.ReadAllBytes(path);
+            Assert.Equal("DDS ", Encoding.ASCII.GetString(dds, 0, 4));
+            Assert.Equal(height, BitConverter.ToInt32(dds, 12));  // height: the second int
+            Assert.Equal(width, BitConverter.ToInt32(dds, 16));   // width: the first int
+            Assert.Equal(pixels.Length, BitConverter.ToInt32(dds, 20));
+            Assert.Equal(mipCount, BitConverter.ToInt32(dds, 28));
+            Assert.Equal(formatFlags, BitConverter.ToInt32(dds, 80));
+            Assert.Equal(fourCC, Encoding.ASCII.GetString(dds, 84, 4));
+            Assert.Equal(pixels, dds.Skip(128).ToArray());
+        }
+
+        /// <summary>
+        /// Browses the forge, runs arxReadModel on a model entry of one bone, one mesh (0, 3, 0, 1) of three vertices,
+        /// the first at (1, 2, -3) once divided, and one face (0, 1, 2), and checks what it fills. Returns the model
+        /// for the game's own checks.
+        /// </summary>
+        public arxForm.acModelStruct AssertReadModelFillsMeshesVerticesFacesAndMaterials(Entry model, string boneId, float boneTransformM11,
+                                                                                         int vertexSize, float u, float v, params string[] materialIds)
+        {
+            Read("arxReadModel", model);
+
+            arxForm.acModelStruct m = arxForm.acModel;
+            Assert.Equal(IdText(model.Id), m.fileID);
+            Assert.Equal(1, m.boneCount);
+            Assert.Equal(boneId, m.boneStruct[0].boneID);
+            Assert.Equal(boneTransformM11, m.boneStruct[0].transMatrix.M11);
+            Assert.Equal(vertexSize, m.vertTableSize);
+            Assert.Equal(1, m.meshCount);
+            Assert.Equal(3, m.vertCount);
+            Assert.Equal(1, m.faceCount);
+            Assert.Equal(new float[] { 1, 2, -3, u, v },
+                         new[] { m.vertData[0].vertex.X, m.vertData[0].vertex.Y, m.vertData[0].vertex.Z, m.vertData[0].tVert.X, m.vertData[0].tVert.Y });
+            Assert.Equal(new float[] { 0, 1, 2 }, new[] { m.faceData[0].faceIndex.X, m.faceData[0].faceIndex.Y, m.faceData[0].faceIndex.Z });
+            Assert.Equal(new float[] { 0, 3, 0, 1 }, new[] { m.meshData[0].meshTable.X, m.meshData[0].meshTable.Y, m.meshData[0].meshTable.Z, m.meshData[0].meshTable.W });
+            Assert.Equal(materialIds, m.materialId);
+            return m;
+        }
+
+        /// <summary>
+        /// Browses the forge, runs arxReadSkeleton on a skeleton entry of bones 0A01 (the root) and 0A02 (child of
+        /// 0A01, scaled 2.5), each linked to its ID + 0x100 and translated by (5, 6, 7), and checks each bone.
+        /// </summary>
+        public void AssertReadSkeletonFindsEachBoneByItsMarker(Entry skeleton)
+        {
+            Read("arxReadSkeleton", skeleton);
+
+            Assert.Equal(new[] { "00000A01", "00000A02" }, arxForm.skeletonStruct.Select(b => b.boneID));
+            Assert.Equal(new[] { "ROOT", "00000A01" }, arxForm.skeletonStruct.Select(b => b.parent));
+            Assert.Equal(new[] { "00000B01", "00000B02" }, arxForm.skeletonStruct.Select(b => b.linkTo));
+            Assert.Equal(2.5f, arxForm.skeletonStruct[1].boneMatrix.M22);
+            Assert.Equal(6f, arxForm.skeletonStruct[1].boneMatrix.M42);
+        }
+
+        /// <summary>Browses the forge, runs arxReadMaterial on a material entry and returns what it fills.</summary>
+        public arxForm.acMatStruct ReadMaterial(Entry material)
+        {
+            Read("arxReadMaterial", material);
+            return arxForm.matStruct;
+        }
+
+        /// <summary>Browses the forge and runs one of the window's readers on an entry's node; it may show no message.</summary>
+        private void Read(string reader, Entry e)
+        {
+            Tree t = Browse();
+            Quietly(() => TestSupport.Call(t.Form, reader, t.Node(e)));
+        }
+
         /// <summary>Checks the reader's own message for a file that is not a forge.</summary>
         public static void AssertNotAForgeIsReported(string code)
         {

@@ -94,49 +94,19 @@ namespace ARchive_neXt.Tests
         [Fact]
         public void Browse_ListsTheEntriesOfACompressedDatafileByType()
         {
-            Tree t = forge.Browse();
+            Tree t = forge.AssertBrowseListsTheGroups("MTL:Material", "TGA:Texture (TGA)", "MDL:Model", "DDS:Texture", "SKEL:Skeleton");
 
-            Assert.Empty(t.Shown);
-            Assert.Equal(0, t.Forge.Tag);
             Assert.Equal(new[] { "Props", "Rock_Norm_TopMip" }, t.Forge.Nodes.Cast<TreeNode>().Select(n => n.Text));
             Assert.Equal(ForgeVersion, t.Datafile.ImageIndex);
-            Assert.Equal("acs", t.Datafile.Name);
-            Assert.Equal(0, t.Datafile.Tag);
-            Assert.Equal(forge.Expanded, File.ReadAllBytes(arxForm.tempDir + @"\DataPC.forge\Props.acs"));
-            Assert.Equal(new[] { "MTL:Material", "TGA:Texture (TGA)", "MDL:Model", "DDS:Texture", "SKEL:Skeleton" },
-                         t.Datafile.Nodes.Cast<TreeNode>().Select(g => g.Name + ":" + g.Text));
-            foreach (var e in new[] { Tuple.Create(tex, "DDS"), Tuple.Create(pic, "TGA"), Tuple.Create(body, "MDL"),
-                                      Tuple.Create(rig, "SKEL"), Tuple.Create(skin, "MTL") })
-            {
-                TreeNode node = t.Node(e.Item1);
-                Assert.Equal(e.Item2, node.Parent.Name);
-                Assert.Equal(e.Item1.Id.ToString("X16"), node.Name);
-                Assert.Equal(forge.EntryTag(e.Item1, e.Item2), node.Tag);
-            }
+            forge.AssertListed(t, Tuple.Create(tex, "DDS"), Tuple.Create(pic, "TGA"), Tuple.Create(body, "MDL"),
+                               Tuple.Create(rig, "SKEL"), Tuple.Create(skin, "MTL"));
         }
 
         [Fact]
         public void CreateDDS_WritesTheTextureWithItsHeader()
         {
-            Tree t = forge.Browse();
-            TreeNode node = t.Node(tex);
-            string oldTag = node.Tag.ToString();
-
-            string path = null;
-            Quietly(() => path = ArchiveExtractor2.createDDS(node));
-
-            Assert.Equal(arxForm.tempDir + @"\DataPC.forge\Rock_Diff.DDS", path);
-            Assert.Equal("DDS," + path, node.Tag);
-            Assert.Equal(oldTag, node.ImageKey);
-            byte[] dds = File.ReadAllBytes(path);
-            Assert.Equal("DDS ", System.Text.Encoding.ASCII.GetString(dds, 0, 4));
-            Assert.Equal(4, BitConverter.ToInt32(dds, 12));   // height: the second int
-            Assert.Equal(8, BitConverter.ToInt32(dds, 16));   // width: the first int
-            Assert.Equal(Pixels.Length, BitConverter.ToInt32(dds, 20));
-            Assert.Equal(1, BitConverter.ToInt32(dds, 28));
-            Assert.Equal(4, BitConverter.ToInt32(dds, 80));
-            Assert.Equal("DXT5", System.Text.Encoding.ASCII.GetString(dds, 84, 4));
-            Assert.Equal(Pixels, dds.Skip(128).ToArray());
+            forge.AssertCreateDDSWritesTheTextureWithItsHeader(ArchiveExtractor2.createDDS, tex, width: 8, height: 4,
+                                                               mipCount: 1, formatFlags: 4, fourCC: "DXT5", pixels: Pixels);
         }
 
         [Fact]
@@ -172,49 +142,22 @@ namespace ARchive_neXt.Tests
         [Fact]
         public void ReadModel_FillsMeshesVerticesFacesAndMaterials()
         {
-            Tree t = forge.Browse();
-
-            Quietly(() => TestSupport.Call(t.Form, "arxReadModel", t.Node(body)));
-
-            arxForm.acModelStruct m = arxForm.acModel;
-            Assert.Equal(BodyId.ToString("X16"), m.fileID);
-            Assert.Equal(1, m.boneCount);
-            Assert.Equal("0000B0B0000000B1", m.boneStruct[0].boneID);
-            Assert.Equal(0.5f, m.boneStruct[0].transMatrix.M11);
-            Assert.Equal(20, m.vertTableSize);
-            Assert.Equal(1, m.meshCount);
-            Assert.Equal(3, m.vertCount);
-            Assert.Equal(1, m.faceCount);
-            Assert.Equal(new float[] { 1, 2, -3, 100, 200 },
-                         new[] { m.vertData[0].vertex.X, m.vertData[0].vertex.Y, m.vertData[0].vertex.Z, m.vertData[0].tVert.X, m.vertData[0].tVert.Y });
-            Assert.Equal(new float[] { 0, 1, 2 }, new[] { m.faceData[0].faceIndex.X, m.faceData[0].faceIndex.Y, m.faceData[0].faceIndex.Z });
-            Assert.Equal(new float[] { 0, 3, 0, 1 }, new[] { m.meshData[0].meshTable.X, m.meshData[0].meshTable.Y, m.meshData[0].meshTable.Z, m.meshData[0].meshTable.W });
+            arxForm.acModelStruct m = forge.AssertReadModelFillsMeshesVerticesFacesAndMaterials(body, boneId: "0000B0B0000000B1",
+                boneTransformM11: 0.5f, vertexSize: 20, u: 100, v: 200, materialIds: new[] { SkinId.ToString("X16") });
             Assert.Equal(1.5f, m.modelScale);
-            Assert.Equal(new[] { SkinId.ToString("X16") }, m.materialId);
         }
 
         [Fact]
         public void ReadSkeleton_FindsEachBoneByItsMarker()
         {
-            Tree t = forge.Browse();
-
-            Quietly(() => TestSupport.Call(t.Form, "arxReadSkeleton", t.Node(rig)));
-
-            Assert.Equal(new[] { "00000A01", "00000A02" }, arxForm.skeletonStruct.Select(b => b.boneID));
-            Assert.Equal(new[] { "ROOT", "00000A01" }, arxForm.skeletonStruct.Select(b => b.parent));
-            Assert.Equal(new[] { "00000B01", "00000B02" }, arxForm.skeletonStruct.Select(b => b.linkTo));
-            Assert.Equal(2.5f, arxForm.skeletonStruct[1].boneMatrix.M22);
-            Assert.Equal(6f, arxForm.skeletonStruct[1].boneMatrix.M42);
+            forge.AssertReadSkeletonFindsEachBoneByItsMarker(rig);
         }
 
         [Fact]
         public void ReadMaterial_FillsTheReferencesAndEachInstruction()
         {
-            Tree t = forge.Browse();
+            arxForm.acMatStruct m = forge.ReadMaterial(skin);
 
-            Quietly(() => TestSupport.Call(t.Form, "arxReadMaterial", t.Node(skin)));
-
-            arxForm.acMatStruct m = arxForm.matStruct;
             Assert.Equal(SkinId.ToString("X16"), m.fileID);
             Assert.Equal("85C817C3", m.resType);
             Assert.Equal("0000000012345678", m.shaderRef);

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Windows.Forms;
 using Xunit;
 using static ARchive_neXt.Tests.AcsPopTfsForge;
 
@@ -56,94 +55,37 @@ namespace ARchive_neXt.Tests
         [Fact]
         public void Browse_ListsTheEntriesOfACompressedDatafileByType()
         {
-            Tree t = forge.Browse();
+            Tree t = forge.AssertBrowseListsTheGroups("MTL:Material", "MDL:Model", "DDS:Texture", "SKEL:Skeleton");
 
-            Assert.Empty(t.Shown);
-            Assert.Equal(0, t.Forge.Tag);
-            Assert.Equal("tfs", t.Datafile.Name);
-            Assert.Equal(0, t.Datafile.Tag);
-            Assert.Equal(forge.Expanded, File.ReadAllBytes(arxForm.tempDir + @"\DataPC.forge\Props.tfs"));
-            Assert.Equal(new[] { "MTL:Material", "MDL:Model", "DDS:Texture", "SKEL:Skeleton" },
-                         t.Datafile.Nodes.Cast<TreeNode>().Select(g => g.Name + ":" + g.Text));
-            foreach (var e in new[] { Tuple.Create(diff, "DDS"), Tuple.Create(body, "MDL"), Tuple.Create(rig, "SKEL"), Tuple.Create(skin, "MTL") })
-            {
-                TreeNode node = t.Node(e.Item1);
-                Assert.Equal(e.Item2, node.Parent.Name);
-                Assert.Equal(e.Item1.Id.ToString("X8"), node.Name);
-                Assert.Equal(forge.EntryTag(e.Item1, e.Item2), node.Tag);
-            }
+            forge.AssertListed(t, Tuple.Create(diff, "DDS"), Tuple.Create(body, "MDL"), Tuple.Create(rig, "SKEL"), Tuple.Create(skin, "MTL"));
         }
 
         [Fact]
         public void CreateDDS_WritesTheTextureWithItsHeader()
         {
-            Tree t = forge.Browse();
-            TreeNode node = t.Node(diff);
-            string oldTag = node.Tag.ToString();
-
-            string path = null;
-            Quietly(() => path = ArchiveExtractor4.createDDS(node));
-
-            Assert.Equal(arxForm.tempDir + @"\DataPC.forge\Wall_Diff.DDS", path);
-            Assert.Equal("DDS," + path, node.Tag);
-            Assert.Equal(oldTag, node.ImageKey);
-            byte[] dds = File.ReadAllBytes(path);
-            Assert.Equal("DDS ", System.Text.Encoding.ASCII.GetString(dds, 0, 4));
-            Assert.Equal(2, BitConverter.ToInt32(dds, 12));   // height: the second int
-            Assert.Equal(16, BitConverter.ToInt32(dds, 16));  // width: the first int
-            Assert.Equal(Pixels.Length, BitConverter.ToInt32(dds, 20));
-            Assert.Equal(2, BitConverter.ToInt32(dds, 28));
-            Assert.Equal(0x40, BitConverter.ToInt32(dds, 80));
-            Assert.Equal("\0\0\0\0", System.Text.Encoding.ASCII.GetString(dds, 84, 4));
-            Assert.Equal(Pixels, dds.Skip(128).ToArray());
+            forge.AssertCreateDDSWritesTheTextureWithItsHeader(ArchiveExtractor4.createDDS, diff, width: 16, height: 2,
+                                                               mipCount: 2, formatFlags: 0x40, fourCC: "\0\0\0\0", pixels: Pixels);
         }
 
         [Fact]
         public void ReadModel_FillsMeshesVerticesFacesAndMaterials()
         {
-            Tree t = forge.Browse();
-
-            Quietly(() => TestSupport.Call(t.Form, "arxReadModel", t.Node(body)));
-
-            arxForm.acModelStruct m = arxForm.acModel;
-            Assert.Equal("0DEF0103", m.fileID);
-            Assert.Equal(1, m.boneCount);
-            Assert.Equal("0B0B0B01", m.boneStruct[0].boneID);
-            Assert.Equal(0.25f, m.boneStruct[0].transMatrix.M11);
-            Assert.Equal(40, m.vertTableSize);
-            Assert.Equal(1, m.meshCount);
-            Assert.Equal(3, m.vertCount);
-            Assert.Equal(1, m.faceCount);
-            Assert.Equal(new float[] { 1, 2, -3, 0.5f, 0.25f },
-                         new[] { m.vertData[0].vertex.X, m.vertData[0].vertex.Y, m.vertData[0].vertex.Z, m.vertData[0].tVert.X, m.vertData[0].tVert.Y });
-            Assert.Equal(new float[] { 0, 1, 2 }, new[] { m.faceData[0].faceIndex.X, m.faceData[0].faceIndex.Y, m.faceData[0].faceIndex.Z });
-            Assert.Equal(new float[] { 0, 3, 0, 1 }, new[] { m.meshData[0].meshTable.X, m.meshData[0].meshTable.Y, m.meshData[0].meshTable.Z, m.meshData[0].meshTable.W });
+            arxForm.acModelStruct m = forge.AssertReadModelFillsMeshesVerticesFacesAndMaterials(body, boneId: "0B0B0B01",
+                boneTransformM11: 0.25f, vertexSize: 40, u: 0.5f, v: 0.25f, materialIds: new[] { "0DEF0105", "0DEF0F0F" });
             Assert.Equal(new byte[] { 0, 1 }, m.skinData[0].boneNo);
-            Assert.Equal(new[] { "0DEF0105", "0DEF0F0F" }, m.materialId);
         }
 
         [Fact]
         public void ReadSkeleton_FindsEachBoneByItsMarker()
         {
-            Tree t = forge.Browse();
-
-            Quietly(() => TestSupport.Call(t.Form, "arxReadSkeleton", t.Node(rig)));
-
-            Assert.Equal(new[] { "00000A01", "00000A02" }, arxForm.skeletonStruct.Select(b => b.boneID));
-            Assert.Equal(new[] { "ROOT", "00000A01" }, arxForm.skeletonStruct.Select(b => b.parent));
-            Assert.Equal(new[] { "00000B01", "00000B02" }, arxForm.skeletonStruct.Select(b => b.linkTo));
-            Assert.Equal(2.5f, arxForm.skeletonStruct[1].boneMatrix.M22);
-            Assert.Equal(6f, arxForm.skeletonStruct[1].boneMatrix.M42);
+            forge.AssertReadSkeletonFindsEachBoneByItsMarker(rig);
         }
 
         [Fact]
         public void ReadMaterial_FillsItsReferences()
         {
-            Tree t = forge.Browse();
+            arxForm.acMatStruct m = forge.ReadMaterial(skin);
 
-            Quietly(() => TestSupport.Call(t.Form, "arxReadMaterial", t.Node(skin)));
-
-            arxForm.acMatStruct m = arxForm.matStruct;
             Assert.Equal(new[] { "0DEF0105", "85C817C3", "0DEF0106" }, new[] { m.fileID, m.resType, m.matSetRefA });
             Assert.Null(m.shaderRef);
         }
