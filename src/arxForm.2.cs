@@ -653,7 +653,8 @@ namespace ARchive_neXt
 
             if (!File.Exists(imgPath))
             {
-                if (imgTag.Length != 2 || !File.Exists(imgTag[1]))
+                // A Tag of two fields was rewritten by an earlier createDDS/createTGA: the file is built
+                if (imgTag.Length != 2)
                 {
                     if (!(imgType.ToLower() == "tga" && arxRunReader(tNode, "createTGA", tNode)))
                         arxRunReader(tNode, "createDDS", tNode);
@@ -661,8 +662,8 @@ namespace ARchive_neXt
                 }
                 imgPath = imgTag[imgTag.Length - 1];
                 // texconv writes a "dx9_" copy only of the formats it can convert
-                if (!File.Exists(imgPath) && Path.GetFileName(imgPath).StartsWith("dx9_"))
-                    imgPath = Path.Combine(Path.GetDirectoryName(imgPath), Path.GetFileName(imgPath).Substring(4));
+                if (!File.Exists(imgPath) && imgPath.Contains("\\dx9_"))
+                    imgPath = imgPath.Replace("\\dx9_", "\\");
             }
 
             if (showImg != null) showImg.Dispose();
