@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
+using Xunit;
 
 namespace ARchive_neXt.Tests
 {
@@ -46,6 +47,24 @@ namespace ARchive_neXt.Tests
     internal static class AcrAc3Forge
     {
         public const ulong ChunkMarker = 0x1004FA9957FBAA33;
+
+        /// <summary>The DDS that createDDS wrote for the texture entry tex_a, and the Tag it rewrote.</summary>
+        public static void AssertDds(string dds, TreeNode tex, string oldTag, int height, int width, int linearSize, int mips, string fourCC, byte[] data)
+        {
+            Assert.Equal(arxForm.tempDir + "\\x.forge\\tex_a.DDS", dds);
+            Assert.Equal("DDS," + dds, tex.Tag);
+            Assert.Equal(oldTag, tex.ImageKey);
+            byte[] b = File.ReadAllBytes(dds);
+            Assert.Equal("DDS ", Encoding.ASCII.GetString(b, 0, 4));
+            Assert.Equal(124, BitConverter.ToInt32(b, 4));
+            Assert.Equal(height, BitConverter.ToInt32(b, 12));
+            Assert.Equal(width, BitConverter.ToInt32(b, 16));
+            Assert.Equal(linearSize, BitConverter.ToInt32(b, 20));
+            Assert.Equal(mips, BitConverter.ToInt32(b, 28));
+            Assert.Equal(0x4, BitConverter.ToInt32(b, 80));   // FourCC flag
+            Assert.Equal(fourCC, Encoding.ASCII.GetString(b, 84, 4));
+            Assert.Equal(data, b.Skip(128).ToArray());
+        }
 
         public sealed class Entry
         {

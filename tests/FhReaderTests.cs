@@ -161,28 +161,13 @@ namespace ARchive_neXt.Tests
         [Fact]
         public void ReadForge_ReportsAFileThatIsNotAForge()
         {
-            File.Delete(Path.Combine(gameDir, "fh.forge"));
-            File.WriteAllBytes(Path.Combine(gameDir, "bad.forge"), Bytes(w => { w.Write("NOTAFORGE\0".ToCharArray()); w.Write(new byte[32]); }));
-            TreeNode forge = TestSupport.Find(TestSupport.AddGame(form, gameDir, "fh"), "bad.forge");
-
-            List<string> shown = TestSupport.Answering(() => TestSupport.Expand(form, forge));
-
-            Assert.Equal(new[] { "Not a Valid File: Not a valid forge file!" }, shown);
-            Assert.Equal("...", forge.Nodes.Cast<TreeNode>().Single().Text);
+            AssertNotAForgeIsReported(form, gameDir, "fh");
         }
 
         [Fact]
         public void ExpandDatafile_ReportsADatafileThatIsNotCompressed()
         {
-            WriteForge(gameDir, "fh.forge", Version, Raw("Loose", 0x7A00000000000003, new byte[32]));
-            TreeNode forge = TestSupport.Find(TestSupport.AddGame(form, gameDir, "fh"), "fh.forge");
-            TreeNode loose = null;
-
-            List<string> shown = TestSupport.Answering(() => loose = TestSupport.Expand(form, TestSupport.Find(TestSupport.Expand(form, forge), "Loose")));
-
-            Assert.Equal(new[] { "Not a Compressed DATAFILE: This is not a compressed DATAFILE, and its contents are unknown." }, shown);
-            Assert.Equal("...", loose.Nodes.Cast<TreeNode>().Single().Text);
-            Assert.False(File.Exists(Path.Combine(tempDir, "fh.forge", "Loose.fh")));
+            AssertUncompressedDatafileIsReported(form, gameDir, tempDir, "fh", Version, 0x7A00000000000003, "This");
         }
     }
 }

@@ -161,6 +161,35 @@ namespace ARchive_neXt.Tests
         }
 
         /// <summary>16 floats: a 4x4 matrix whose fourth row is (x, y, z, 1).</summary>
+        /// <summary>A file that is not a forge, beside the game's own "<code>.forge", is reported by
+        /// readForge and keeps its placeholder.</summary>
+        public static void AssertNotAForgeIsReported(arxForm form, string gameDir, string code)
+        {
+            File.Delete(Path.Combine(gameDir, code + ".forge"));
+            File.WriteAllBytes(Path.Combine(gameDir, "bad.forge"), Bytes(w => { w.Write("NOTAFORGE\0".ToCharArray()); w.Write(new byte[32]); }));
+            TreeNode forge = TestSupport.Find(TestSupport.AddGame(form, gameDir, code), "bad.forge");
+
+            List<string> shown = TestSupport.Answering(() => TestSupport.Expand(form, forge));
+
+            Assert.Equal(new[] { "Not a Valid File: Not a valid forge file!" }, shown);
+            Assert.Equal("...", forge.Nodes.Cast<TreeNode>().Single().Text);
+        }
+
+        /// <summary>A datafile "Loose" stored without the block marker is reported by expandDatafile
+        /// (its message starting with messageStart), keeps its placeholder and is not unpacked.</summary>
+        public static void AssertUncompressedDatafileIsReported(arxForm form, string gameDir, string tempDir, string code, int version, long dataId, string messageStart)
+        {
+            WriteForge(gameDir, code + ".forge", version, Raw("Loose", dataId, new byte[32]));
+            TreeNode forge = TestSupport.Find(TestSupport.AddGame(form, gameDir, code), code + ".forge");
+            TreeNode loose = null;
+
+            List<string> shown = TestSupport.Answering(() => loose = TestSupport.Expand(form, TestSupport.Find(TestSupport.Expand(form, forge), "Loose")));
+
+            Assert.Equal(new[] { "Not a Compressed DATAFILE: " + messageStart + " is not a compressed DATAFILE, and its contents are unknown." }, shown);
+            Assert.Equal("...", loose.Nodes.Cast<TreeNode>().Single().Text);
+            Assert.False(File.Exists(Path.Combine(tempDir, code + ".forge", "Loose." + code)));
+        }
+
         public static void Matrix(BinaryWriter w, float x, float y, float z)
         {
             foreach (float f in new float[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, x, y, z, 1 }) w.Write(f);
