@@ -144,6 +144,8 @@ namespace ARchive_neXt.Tests
             // so the real prefs file is kept and put back.
             string prefs = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\TBotR\\ARchive_neXt\\prefs.arx";
             byte[] kept = File.Exists(prefs) ? File.ReadAllBytes(prefs) : null;
+            // The program's first start (arxLoadPrefs without a prefs file) makes this folder before Preferences can open.
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\TBotR\\ARchive_neXt\\Temp");
             Color backColor = arxForm.backColor;
             bool preLoad = arxForm.preLoad, pgMeter = arxForm.pgMeter;
             int pgRefresh = arxForm.pgRefresh;
