@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -33,6 +34,20 @@ namespace ARchive_neXt.Tests
                 w.Write(0); w.Write(new byte[8]); w.Write(Scale);                 // no skins
                 w.Write(1); w.Write((short)0); w.Write(MatId);
             });
+        }
+
+        [Fact]
+        public void Dx10Texture_ViewedThroughTheWindow_ShowsTheBc7PixelsThatTexconvConverted()
+        {
+            TreeNode tex = TestSupport.Find(Browse(), "tex_g");
+            Assert.NotEqual(IntPtr.Zero, TestSupport.Get<TreeView>(form, "tvwMain").Handle);
+
+            Quiet(() => TestSupport.Select(form, tex));
+
+            Bitmap shown = (Bitmap)TestSupport.Get<PictureBox>(form, "pbxImageViewer").Image;
+            Assert.EndsWith("\\dx9_tex_g.DDS", tex.Tag.ToString());
+            Assert.Equal(new[] { 8, 4, Color.Red.ToArgb(), Color.Blue.ToArgb() },
+                         new[] { shown.Width, shown.Height, shown.GetPixel(0, 3).ToArgb(), shown.GetPixel(7, 0).ToArgb() });
         }
 
         // An acu forge stores its datafiles back to back, so the next one's group marker follows this
@@ -88,7 +103,8 @@ namespace ARchive_neXt.Tests
     public abstract class AcuActReaderTests : IDisposable
     {
         protected const long TexId = 0x0A000000000000D1, TgaId = 0x0A000000000000D2, MdlId = 0x0A000000000000D3,
-                             SklId = 0x0A000000000000D4, MatId = 0x0A000000000000D5, SetId = 0x0A000000000000D6;
+                             SklId = 0x0A000000000000D4, MatId = 0x0A000000000000D5, SetId = 0x0A000000000000D6,
+                             Dx10Id = 0x0A000000000000D7;
         protected const uint MeshMarker = 0xFC9E1595;
         protected const int Stride = 20;
         protected const float Scale = 2.5f;
@@ -105,7 +121,7 @@ namespace ARchive_neXt.Tests
         protected virtual bool EntriesKeepForgeVersion { get { return false; } }
 
         private readonly List<string> dirs = new List<string>();
-        private arxForm form;
+        protected arxForm form;
         private Forge forge;
 
         private string ForgeName { get { return Code + "_test.forge"; } }
@@ -261,6 +277,11 @@ namespace ARchive_neXt.Tests
                 w.Write(8); w.Write(4); w.Write(0); w.Write(5); w.Write(0L); w.Write(3);   // 8x4, format 5 (DXT5), 3 mips
                 w.Write(new byte[TextureGap]); w.Write(TexData.Length); w.Write(TexData);
             }));
+            f.Add(Dx10Id, 0xDD51, "DDS", "tex_g", Forge.Bytes(w =>
+            {
+                w.Write(8); w.Write(4); w.Write(0); w.Write(8); w.Write(0L); w.Write(1);   // 8x4, format 8 (DX10, BC7), 1 mip
+                w.Write(new byte[TextureGap]); w.Write(32); w.Write(Bc7Solid(255, 0, 0)); w.Write(Bc7Solid(0, 0, 255));
+            }));
             f.Add(TgaId, 0x7CA1, "TGA", "pic_b", Forge.Bytes(w => { w.Write(new byte[24]); w.Write(TgaImage.Length); w.Write(TgaImage); }));
             f.Add(MdlId, 0xAD11, "MDL", "mesh_c", ModelBody());
             f.Add(SklId, 0x24AECB7C, "SKEL", "skel_d", Forge.Bytes(w =>
@@ -275,6 +296,18 @@ namespace ARchive_neXt.Tests
                 w.Write((short)0); w.Write(TexId); w.Write((short)0); w.Write(0L); w.Write((short)0); w.Write(0L);
             }));
             return f;
+        }
+
+        // One BC7 block of mode 5 (bit 5 of the first byte) whose colour endpoints are (r, g, b) and alpha endpoints 255, all indices 0
+        private static byte[] Bc7Solid(int r, int g, int b)
+        {
+            byte[] block = new byte[16];
+            int bit = 0;
+            Action<int, int> put = (v, n) => { for (int i = 0; i < n; i++, bit++) block[bit / 8] |= (byte)(((v >> i) & 1) << (bit % 8)); };
+            put(0x20, 6); put(0, 2);
+            foreach (int c in new[] { r, r, g, g, b, b }) put(c >> 1, 7);
+            put(255, 8); put(255, 8);
+            return block;
         }
 
         // Bone: ID, 4 bytes, marker, link; 3 = root or a parent ID and 4 bytes; 2 = 8 more bytes; the matrix.
@@ -377,7 +410,7 @@ namespace ARchive_neXt.Tests
             return dir;
         }
 
-        private static void Quiet(Action action)
+        protected static void Quiet(Action action)
         {
             Assert.Empty(TestSupport.Answering(action));
         }
