@@ -910,6 +910,7 @@ namespace ARchive_neXt
 								if (imageIndex != 25)
 								{
 									MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+									input.Close();
 									return;
 								}
 								binaryReader.BaseStream.Position += (long)(num8 * 4);
@@ -920,6 +921,7 @@ namespace ARchive_neXt
 							if (num8 > 0)
 							{
 								MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+								input.Close();
 								return;
 							}
 							num8 = binaryReader.ReadInt32();
@@ -938,6 +940,7 @@ namespace ARchive_neXt
 							if (num8 > 0)
 							{
 								MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+								input.Close();
 								return;
 							}
 							num8 = binaryReader.ReadInt32();
@@ -948,6 +951,7 @@ namespace ARchive_neXt
 								if (imageIndex != 25)
 								{
 									MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+									input.Close();
 									return;
 								}
 								binaryReader.BaseStream.Position += (long)(num8 * 4);
@@ -958,6 +962,7 @@ namespace ARchive_neXt
 								if (imageIndex != 25)
 								{
 									MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+									input.Close();
 									return;
 								}
 								binaryReader.BaseStream.Position += (long)(num8 * 16);
@@ -968,6 +973,7 @@ namespace ARchive_neXt
 								if (imageIndex != 25)
 								{
 									MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+									input.Close();
 									return;
 								}
 								binaryReader.BaseStream.Position += (long)num8;
@@ -976,6 +982,7 @@ namespace ARchive_neXt
 							if (num8 > 0)
 							{
 								MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+								input.Close();
 								return;
 							}
 							num8 = binaryReader.ReadInt32();
@@ -984,6 +991,7 @@ namespace ARchive_neXt
 								if (imageIndex != 25)
 								{
 									MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+									input.Close();
 									return;
 								}
 								binaryReader.BaseStream.Position += (long)(num8 * 13);
@@ -994,6 +1002,7 @@ namespace ARchive_neXt
 								if (imageIndex != 25)
 								{
 									MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+									input.Close();
 									return;
 								}
 								binaryReader.BaseStream.Position += (long)(num8 * 8);
@@ -1004,6 +1013,7 @@ namespace ARchive_neXt
 								if (imageIndex != 25)
 								{
 									MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+									input.Close();
 									return;
 								}
 								binaryReader.BaseStream.Position += (long)(num8 * 4);
@@ -1216,6 +1226,7 @@ namespace ARchive_neXt
 							}
 							default:
 								MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize.ToString(CultureInfo.InvariantCulture), "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+								input.Close();
 								return;
 							}
 						}
@@ -1232,6 +1243,7 @@ namespace ARchive_neXt
 					else
 					{
 						MessageBox.Show("Error reading model file!", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+						input.Close();
 						return;
 					}
 					if (imageIndex == 25)

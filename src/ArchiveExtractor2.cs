@@ -913,6 +913,7 @@ namespace ARchive_neXt
                     if (refSize > 0)
                     {
                         MessageBox.Show("Undetermined block of model information.", "Block 1 Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                        strmModel.Close();
                         return;
                     }
                     refSize = rdrModel.ReadInt32();
@@ -937,6 +938,7 @@ namespace ARchive_neXt
                     if (refSize > 0)
                     {
                         MessageBox.Show("Undetermined block of model information.", "Block 11 Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                        strmModel.Close();
                         return;
                     }
                     rdrModel.BaseStream.Position += 1;
@@ -953,12 +955,14 @@ namespace ARchive_neXt
                         if (refSize > 0)
                         {
                             MessageBox.Show("Undetermined block of model information.", "Block 15 Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            strmModel.Close();
                             return;
                         }
                         refSize = rdrModel.ReadInt32();
                         if (refSize > 0)
                         {
                             MessageBox.Show("Undetermined block of model information.", "Block 16 Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            strmModel.Close();
                             return;
                         }
                         rdrModel.BaseStream.Position += 4;
@@ -966,6 +970,7 @@ namespace ARchive_neXt
                         if (refSize > 0)
                         {
                             MessageBox.Show("Undetermined block of model information.", "Block 17 Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            strmModel.Close();
                             return;
                         }
                         rdrModel.BaseStream.Position += 1;
@@ -1209,6 +1214,7 @@ namespace ARchive_neXt
 
                                 default:
                                     MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize, "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                    strmModel.Close();
                                     return;
                             }
                         }
@@ -1369,6 +1375,7 @@ namespace ARchive_neXt
 
                                 default:
                                     MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize, "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                    strmModel.Close();
                                     return;
                             }
                         }
@@ -1405,12 +1412,14 @@ namespace ARchive_neXt
 
                     default:
                         MessageBox.Show("New switchType found: " + faceSwitch, "New Switch", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                        strmModel.Close();
                         return;
                 }
             }
             else
             {
                 MessageBox.Show("Error reading model file!", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                strmModel.Close();
                 return;
             }
 
@@ -1528,6 +1537,7 @@ namespace ARchive_neXt
                 else
                 {
                     MessageBox.Show("Skeleton error at " + (rdrSkeleton.BaseStream.Position - 4).ToString(), "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    strmSkeleton.Close();
                     return;
                 }
                 k++;

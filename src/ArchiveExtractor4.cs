@@ -879,6 +879,7 @@ namespace ARchive_neXt
 						if (flagCheck > 0)
 						{
 							MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+							arxRead.Close();
 							return;
 						}
 
@@ -907,6 +908,7 @@ namespace ARchive_neXt
 						if (flagCheck > 0)
 						{
 							MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+							arxRead.Close();
 							return;
 						}
 
@@ -915,6 +917,7 @@ namespace ARchive_neXt
 						if (flagCheck > 0)
 						{
 							MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+							arxRead.Close();
 							return;
 						}
 
@@ -923,6 +926,7 @@ namespace ARchive_neXt
 						if (flagCheck > 0)
 						{
 							MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+							arxRead.Close();
 							return;
 						}
 
@@ -931,6 +935,7 @@ namespace ARchive_neXt
 						if (flagCheck > 0)
 						{
 							MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+							arxRead.Close();
 							return;
 						}
 
@@ -964,6 +969,7 @@ namespace ARchive_neXt
 						if (tableRead > 0)
 						{
 							MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+							arxRead.Close();
 							return;
 						}
 
@@ -1151,6 +1157,7 @@ namespace ARchive_neXt
 
 					default:
 						MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize, "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+						arxRead.Close();
 						return;
 					}
 				}
@@ -1203,6 +1210,7 @@ namespace ARchive_neXt
 			else
 			{
 				MessageBox.Show("Error reading model file!", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				arxRead.Close();
 				return;
 			}
 			#endregion
@@ -1312,6 +1320,7 @@ namespace ARchive_neXt
 				else
 				{
 					MessageBox.Show("Skeleton error at " + ((brRead.BaseStream.Position - 4)).ToString(), "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+					arxRead.Close();
 					return;
 				}
 

@@ -873,6 +873,7 @@ namespace ARchive_neXt
                         if (matCount > 0)
                         {
                             MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            thisStream.Close();
                             return;
                         }
                         
@@ -906,6 +907,7 @@ namespace ARchive_neXt
                         if (matCount > 0)
                         {
                             MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            thisStream.Close();
                             return;
                         }
 
@@ -915,18 +917,21 @@ namespace ARchive_neXt
                         if (matCount > 0)
                         {
                             MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            thisStream.Close();
                             return;
                         }
                         matCount = thisReader.ReadInt32();
                         if (matCount > 0)
                         {
                             MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            thisStream.Close();
                             return;
                         }                        
                         matCount = thisReader.ReadInt32();
                         if (matCount > 0)
                         {
                             MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            thisStream.Close();
                             return;
                         }
                         matCount = thisReader.ReadInt32();
@@ -961,6 +966,7 @@ namespace ARchive_neXt
                         if (matCount > 0)
                         {
                             MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            thisStream.Close();
                             return;
                         }
                         matCount = thisReader.ReadInt32();
@@ -1142,6 +1148,7 @@ namespace ARchive_neXt
                         default:
                             MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize,
                             "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            thisStream.Close();
                             return;
                     }
                 }
@@ -1201,6 +1208,7 @@ namespace ARchive_neXt
             {
                 MessageBox.Show("Error reading model file!", 
                     "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                thisStream.Close();
                 return;
             }
 
@@ -1326,6 +1334,7 @@ namespace ARchive_neXt
                 {
                     MessageBox.Show("Skeleton error at " + (thisReader.BaseStream.Position - 4),
                         "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    thisStream.Close();
                     return;
                 }
                 a++;

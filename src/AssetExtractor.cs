@@ -773,6 +773,7 @@ namespace ARchive_neXt {
                             unk = reader.ReadInt32();
                             if (unk > 0) {
                                 MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                theFile.Close();
                                 return;
                             }
 
@@ -782,6 +783,7 @@ namespace ARchive_neXt {
                             unk = reader.ReadInt32();
                             if (unk > 0) {
                                 MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                theFile.Close();
                                 return;
                             }
 
@@ -805,6 +807,7 @@ namespace ARchive_neXt {
                             unk = reader.ReadInt32();
                             if (unk > 0) {
                                 MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                theFile.Close();
                                 return;
                             }
 
@@ -814,48 +817,56 @@ namespace ARchive_neXt {
                             unk = reader.ReadInt32();
                             if (unk > 0) {
                                 MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                theFile.Close();
                                 return;
                             }
 
                             unk = reader.ReadInt32();
                             if (unk > 0) {
                                 MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                theFile.Close();
                                 return;
                             }
 
                             unk = reader.ReadInt32();
                             if (unk > 0) {
                                 MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                theFile.Close();
                                 return;
                             }
 
                             unk = reader.ReadInt32();
                             if (unk > 0) {
                                 MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                theFile.Close();
                                 return;
                             }
 
                             unk = reader.ReadInt32();
                             if (unk > 0) {
                                 MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                theFile.Close();
                                 return;
                             }
 
                             unk = reader.ReadInt32();
                             if (unk > 0) {
                                 MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                theFile.Close();
                                 return;
                             }
 
                             unk = reader.ReadInt32();
                             if (unk > 0) {
                                 MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                theFile.Close();
                                 return;
                             }
 
                             unk = reader.ReadInt32();
                             if (unk > 0) {
                                 MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                theFile.Close();
                                 return;
                             }
 
@@ -1002,6 +1013,7 @@ namespace ARchive_neXt {
                                     break;
                                 default:
                                     MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize, "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                    theFile.Close();
                                     return;
                             }
 
@@ -1020,6 +1032,7 @@ namespace ARchive_neXt {
                     } else {
                         // For now we'll just bail out at this point; file too corrupt to be usable
                         MessageBox.Show("Error reading model file!", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        theFile.Close();
                         return;
                     }
 
@@ -1291,6 +1304,7 @@ namespace ARchive_neXt {
                     arxForm.skeletonStruct[j].boneMatrix.M44 = reader.ReadSingle();
                 } else {
                     MessageBox.Show("Skeleton error at " + (reader.BaseStream.Position - 4), "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    theFile.Close();
                     return;
                 }
 

@@ -1050,6 +1050,7 @@ namespace ARchive_neXt
                                     else
                                     {
                                         MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                        fsDat.Close();
                                         return;
                                     }
                                 }
@@ -1062,6 +1063,7 @@ namespace ARchive_neXt
                                 if (countVal > 0)
                                 {
                                     MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                    fsDat.Close();
                                     return;
                                 }
 
@@ -1088,6 +1090,7 @@ namespace ARchive_neXt
                                 if (countVal > 0)
                                 {
                                     MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                    fsDat.Close();
                                     return;
                                 }
 
@@ -1102,6 +1105,7 @@ namespace ARchive_neXt
                                     else
                                     {
                                         MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                        fsDat.Close();
                                         return;
                                     }
                                 }
@@ -1114,6 +1118,7 @@ namespace ARchive_neXt
                                     else
                                     {
                                         MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                        fsDat.Close();
                                         return;
                                     }
                                 }
@@ -1126,6 +1131,7 @@ namespace ARchive_neXt
                                     else
                                     {
                                         MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                        fsDat.Close();
                                         return;
                                     }
                                 }
@@ -1134,6 +1140,7 @@ namespace ARchive_neXt
                                 if (countVal > 0)
                                 {
                                     MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                    fsDat.Close();
                                     return;
                                 }
 
@@ -1145,6 +1152,7 @@ namespace ARchive_neXt
                                     else
                                     {
                                         MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                        fsDat.Close();
                                         return;
                                     }
                                 }
@@ -1157,6 +1165,7 @@ namespace ARchive_neXt
                                     else
                                     {
                                         MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                        fsDat.Close();
                                         return;
                                     }
                                 }
@@ -1169,6 +1178,7 @@ namespace ARchive_neXt
                                     else
                                     {
                                         MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                        fsDat.Close();
                                         return;
                                     }
                                 }
@@ -1406,6 +1416,7 @@ namespace ARchive_neXt
                                     default:
                                         {
                                             MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize, "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                            fsDat.Close();
                                             return;
                                         }
                                 }
@@ -1425,6 +1436,7 @@ namespace ARchive_neXt
                         else
                         {
                             MessageBox.Show("Error reading model file!", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                            fsDat.Close();
                             return;
                         }
 
@@ -1793,6 +1805,7 @@ namespace ARchive_neXt
                 else
                 {
                     MessageBox.Show("Skeleton error at " + (brDat.BaseStream.Position - 4).ToString(), "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    fsDat.Close();
                     return;
                 }
 

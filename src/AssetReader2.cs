@@ -905,6 +905,7 @@ namespace ARchive_neXt
                             if (vInt > 0)
                             {
                                 MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                modelChunk.Close();
                                 return;
                             }
 
@@ -931,6 +932,7 @@ namespace ARchive_neXt
                             if (vInt > 0)
                             {
                                 MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                modelChunk.Close();
                                 return;
                             }
 
@@ -950,6 +952,7 @@ namespace ARchive_neXt
                             if (vInt > 0)
                             {
                                 MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                modelChunk.Close();
                                 return;
                             }
 
@@ -1134,6 +1137,7 @@ namespace ARchive_neXt
                                     break;
                                 default:
                                     MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize, "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                    modelChunk.Close();
                                     return;
                             }
                         }
@@ -1152,6 +1156,7 @@ namespace ARchive_neXt
                     else
                     {
                         MessageBox.Show("Error reading model file!", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        modelChunk.Close();
                         return;
                     }
 
@@ -1178,6 +1183,7 @@ namespace ARchive_neXt
                                     break;
                                 default:
                                     MessageBox.Show("Unknown block of information!\nFound at " + (modelData.BaseStream.Position - 4).ToString(), "Unknown Block", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                    modelChunk.Close();
                                     return;
                             }
                         }
@@ -1451,6 +1457,7 @@ namespace ARchive_neXt
                 else
                 {
                     MessageBox.Show("Skeleton error at " + (reader.BaseStream.Position - 4).ToString(), "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    skelDef.Close();
                     return;
                 }
 

@@ -1092,6 +1092,7 @@ namespace ARchive_neXt
                             if (intSize > 0)
                             {
                                 MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                acbFS.Close();
                                 return;
                             }
 
@@ -1124,6 +1125,7 @@ namespace ARchive_neXt
                             if (intSize > 0)
                             {
                                 MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                acbFS.Close();
                                 return;
                             }
 
@@ -1148,6 +1150,7 @@ namespace ARchive_neXt
                             if (intSize > 0)
                             {
                                 MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                acbFS.Close();
                                 return;
                             }
 
@@ -1313,6 +1316,7 @@ namespace ARchive_neXt
 
                                 default:
                                     MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize, "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                    acbFS.Close();
                                     return;
                             }
                         }
@@ -1333,6 +1337,7 @@ namespace ARchive_neXt
 
                     } else {
                         MessageBox.Show("Error reading model file!", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        acbFS.Close();
                         return;
                     }
 
@@ -1366,6 +1371,7 @@ namespace ARchive_neXt
 
                                 default:
                                     MessageBox.Show("Unknown block of information!\nFound at " + (acbREAD.BaseStream.Position - 4).ToString(), "Unknown Block", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                    acbFS.Close();
                                     return;
                             }
                         }
@@ -1672,6 +1678,7 @@ namespace ARchive_neXt
 
                 } else {
                     MessageBox.Show("Skeleton error at " + (acbREAD.BaseStream.Position-4).ToString(), "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    acbFS.Close();
                     return;
                 }
                  

@@ -896,6 +896,7 @@ namespace ARchive_neXt
 				            if (readCount > 0)
                             {
                                 MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);	
+					            fileStream.Close();
 					            return;
 				            }
         				
@@ -922,6 +923,7 @@ namespace ARchive_neXt
 				            if (readCount > 0)
                             {
                                 MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);	
+					            fileStream.Close();
 					            return;
 				            }
         					
@@ -942,6 +944,7 @@ namespace ARchive_neXt
                             if (readCount > 0)
                             {
                                 MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);	
+					            fileStream.Close();
 					            return;
 				            }
         					
@@ -1099,6 +1102,7 @@ namespace ARchive_neXt
 						        default:
 							        MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize, 
                                             "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+							        fileStream.Close();
 							        return;
 					
 					        }
@@ -1123,6 +1127,7 @@ namespace ARchive_neXt
                     else
                     {
                         MessageBox.Show("Error reading model file!", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        fileStream.Close();
                         return;
                     }
 
@@ -1159,6 +1164,7 @@ namespace ARchive_neXt
 						        default:
 							        MessageBox.Show("Unknown block of information!\nFound at " + (fileReader.BaseStream.Position - 4), "Unknown Block",
                                                         MessageBoxButtons.OK, MessageBoxIcon.Error);
+					                fileStream.Close();
 					                return;
 					        }	
 				        }
@@ -1432,6 +1438,7 @@ namespace ARchive_neXt
 			        {
                         MessageBox.Show("Skeleton error at " + (fileReader.BaseStream.Position - 4), 
                                             "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Error);                    
+				        fileStream.Close();
 				        return;
 			        }
 
