@@ -875,7 +875,8 @@ namespace ARchive_neXt
 			arxForm.acModel.modelScale = 1f;
 			arxForm.acModel.typeSwitch = 3;
 			string[] array2 = tNode.Tag.ToString().Split(array, StringSplitOptions.None);
-			int imageIndex = tNode.ImageIndex;
+			// The datafile node keeps the forge version: a viewed model's ImageKey resets its own ImageIndex
+			int imageIndex = tNode.Parent.Parent.ImageIndex;
 			long num;
 			if (imageIndex == 25)
 			{
