@@ -193,7 +193,7 @@ namespace ARchive_neXt
                     else { baseStart = (int)acModel.meshData[i].meshTable.X; }
 
                     // write the faces
-                    for (int j = posStart; j < numTris + posStart; j++)
+                    for (int j = posStart; j < numTris + posStart && j < acModel.faceData.Length; j++)
                     {
                         // OBJ indices start at 1, hence the +1. baseStart now holds the mesh
                         // vertex offset, not the UV divisor, so it must be set after the UV loop.
@@ -624,6 +624,9 @@ namespace ARchive_neXt
             if (!arxRunReader(tNode, "readModel", tNode))
                 MessageBox.Show("Not yet implemented!", "Not Yet Implemented", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
             tNode.Tag = viewedTag;
+            // A reader that reads no geometry (fh) leaves these null: the view and the exports then write none
+            if (acModel.vertData == null) acModel.vertData = new acVertStruct[0];
+            if (acModel.faceData == null) acModel.faceData = new acFaceStruct[0];
         }
 
         private void arxReadMaterial(TreeNode tNode)

@@ -144,13 +144,13 @@ namespace ARchive_neXt {
                 }
                 // The vertex range is [X, X + Y). The UV loop below walks the same range, so both
                 // blocks hold exactly Y entries per mesh.
-                for (int j = offsetIV; j < offsetV + offsetIV; j++)
+                for (int j = offsetIV; j < offsetV + offsetIV && j < acModel.vertData.Length; j++)
                 {
                     writeOut.Write((float)acModel.vertData[j].vertex.X / aScale);
                     writeOut.Write((float)acModel.vertData[j].vertex.Y / aScale);
                     writeOut.Write((float)acModel.vertData[j].vertex.Z / aScale);
                 }
-                for (int j = offsetIV; j < offsetV + offsetIV; j++)
+                for (int j = offsetIV; j < offsetV + offsetIV && j < acModel.vertData.Length; j++)
                 {
                     // Texture coordinates are stored as fixed-point values and divided back by a
                     // per-format divisor: 32768 for grw, 1 (already float) for pop and tfs, and
@@ -185,7 +185,7 @@ namespace ARchive_neXt {
                 // Each face is written in Y, X, Z order, which flips the winding. Each index gets
                 // +1, so indices start at 1. Convert.ToUInt16 throws OverflowException on results
                 // outside 0..65535, and that exception is not caught here.
-                for (int j = faceOffset; j < faceCount + faceOffset; j++)
+                for (int j = faceOffset; j < faceCount + faceOffset && j < acModel.faceData.Length; j++)
                 {
                     writeOut.Write(Convert.ToUInt16(acModel.faceData[j].faceIndex.Y + 1 - vColor));
                     writeOut.Write(Convert.ToUInt16(acModel.faceData[j].faceIndex.X + 1 - vColor));

@@ -13,12 +13,12 @@ namespace ARchive_neXt.Tests
     {
         private const long TexId = 0x0000ABCD0000EF01, PicId = 0x0000ABCD0000EF02, BodyId = 0x0000ABCD0000EF03,
                            RigId = 0x0000ABCD0000EF04, SkinId = 0x0000ABCD0000EF05, NormId = 0x0000ABCD0000EF06,
-                           TopId = 0x0000ABCD0000EF07;
+                           TopId = 0x0000ABCD0000EF07, BadId = 0x0000ABCD0000EF08;
         private static readonly byte[] Pixels = Enumerable.Range(1, 16).Select(i => (byte)(i * 3)).ToArray();
         private static readonly byte[] TopPixels = { 0xA1, 0xA2, 0xA3, 0xA4, 0xA5, 0xA6 };
 
         private readonly AcsPopTfsForge forge = new AcsPopTfsForge("acs");
-        private readonly Entry tex, pic, body, rig, skin, norm;
+        private readonly Entry tex, pic, body, rig, skin, norm, bad;
 
         public AcsReaderTests()
         {
@@ -40,6 +40,11 @@ namespace ARchive_neXt.Tests
                 w.Write(6); w.Write((ushort)1); w.Write((ushort)0); w.Write((ushort)2);    // face (0, 1, 2) stored 2nd, 1st, 3rd
                 w.Write(0); Pad(w, 8); w.Write(1.5f);                                      // no skin blocks, scale
                 w.Write(1); Pad(w, 2); w.Write(SkinId);                                    // material IDs
+            });
+            bad = forge.Add(BadId, Mdl, "Crate_Bad", w =>
+            {
+                w.Write((short)1); Pad(w, 1); w.Write(0); w.Write(0);                      // no A block, no bones
+                Pad(w, 41); w.Write(0xFC9E1595); Pad(w, 4); w.Write(5);                    // type switch 5: unknown to the reader
             });
             rig = forge.Add(RigId, Skel, "Crate_Rig", w =>
             {
@@ -145,6 +150,17 @@ namespace ARchive_neXt.Tests
             arxForm.acModelStruct m = forge.AssertReadModelFillsMeshesVerticesFacesAndMaterials(body, boneId: "0000B0B0000000B1",
                 boneTransformM11: 0.5f, vertexSize: 20, u: 100, v: 200, materialIds: new[] { SkinId.ToString("X16") });
             Assert.Equal(1.5f, m.modelScale);
+        }
+
+        [Fact]
+        public void ReadModel_AfterAWarning_LeavesTheDatafileFreeForTheNextRead()
+        {
+            Tree t = forge.Browse();
+
+            Assert.Equal(new[] { "New Switch: New switchType found: 5" }, TestSupport.Answering(() => TestSupport.Call(t.Form, "arxReadModel", t.Node(bad))));
+            Quietly(() => TestSupport.Call(t.Form, "arxReadModel", t.Node(body)));
+
+            Assert.Equal(3, arxForm.acModel.vertCount);
         }
 
         [Fact]

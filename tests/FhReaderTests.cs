@@ -148,6 +148,20 @@ namespace ARchive_neXt.Tests
         }
 
         [Fact]
+        public void A_viewed_model_exports_as_OBJ_what_was_read_its_mesh_without_geometry()
+        {
+            TreeNode node = TestSupport.Find(Browse(), "stone");
+            string obj = Path.Combine(gameDir, "stone.obj");
+            Assert.NotEqual(IntPtr.Zero, TestSupport.Get<TreeView>(form, "tvwMain").Handle);
+            Assert.Empty(TestSupport.Answering(() => TestSupport.Select(form, node)));
+
+            Assert.Empty(Ac1FormForge.Click(form, "tsmiModelsExportAs", "tsmiExportAs_Click_Hover", "tsmiOBJ", "tsmiExportModels_Click", obj));
+
+            Assert.Equal(new[] { "# 0 vertices", "# 0 texture coordinates", "g stone_0", "# 40 triangles" },
+                         File.ReadAllLines(obj).Where(l => l.StartsWith("# ") && !l.StartsWith("# Exported") || l.StartsWith("g ") || l.StartsWith("f ")));
+        }
+
+        [Fact]
         public void ReadSkeleton_IsReportedAsNotYetImplemented()
         {
             TreeNode node = TestSupport.Find(Browse(), "stone_skel");
