@@ -153,6 +153,23 @@ namespace ARchive_neXt.Tests
             Assert.Equal("Cull Mode: CounterClockwise", Get<arxMessage>(b.Form, "arxMessage2a").Text);
         }
 
+        [Fact]
+        public void A_key_that_reaches_the_tree_moves_the_camera_first_and_leaves_the_tree_on_the_viewed_model()
+        {
+            Browsed b = ViewMesh1();
+            TreeView tree = Get<TreeView>(b.Form, "tvwMain");
+            TreeNode mesh1 = tree.SelectedNode;
+            Vector3 centre = Get<Vector3>(b.Form, "arxVertexAvg"), start = Get<Vector3>(b.Form, "arxCameraPosition");
+
+            // The window's own key path: the message loop's preprocessing, then the tree's window procedure
+            Message down = Message.Create(tree.Handle, 0x0100, (IntPtr)Keys.Down, IntPtr.Zero);
+            Assert.Empty(Answering(() => { if (!tree.PreProcessMessage(ref down)) Call(tree, "WndProc", down); }));
+
+            Vector3 eye = Get<Vector3>(b.Form, "arxCameraPosition");
+            Assert.Same(mesh1, tree.SelectedNode);
+            Assert.Equal(start.Y - centre.Y + 50, (float)Math.Sqrt(Math.Pow(eye.X - centre.X, 2) + Math.Pow(eye.Y - centre.Y, 2)), 2);
+        }
+
         private class FloatComparer : System.Collections.Generic.IEqualityComparer<float>
         {
             public bool Equals(float a, float b) { return Math.Abs(a - b) < 1e-4; }
