@@ -21,6 +21,19 @@ namespace ARchive_neXt
     public partial class arxForm : Form
     {
         /// <summary>
+        /// Gives every key to arxForm_KeyDown first, whichever control has the focus: the tree
+        /// would otherwise move its selection, and the model viewer would move the focus on an
+        /// arrow key. Menu shortcuts come before both.
+        /// </summary>
+        protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+        {
+            if (base.ProcessCmdKey(ref msg, keyData)) return true;
+            KeyEventArgs e = new KeyEventArgs(keyData);
+            arxForm_KeyDown(this, e);
+            return e.SuppressKeyPress;
+        }
+
+        /// <summary>
         /// Keyboard control for the model viewer; keys only act and are swallowed while viewModel
         /// is set, otherwise they pass to the focused control.
         /// </summary>

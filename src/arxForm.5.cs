@@ -390,6 +390,7 @@ namespace ARchive_neXt
             this.tvwMain.BeforeSelect += new System.Windows.Forms.TreeViewCancelEventHandler(this.tvwMain_BeforeSelect);
             this.tvwMain.AfterSelect += new System.Windows.Forms.TreeViewEventHandler(this.tvwMain_AfterSelect);
             this.tvwMain.NodeMouseClick += new System.Windows.Forms.TreeNodeMouseClickEventHandler(this.tvwMain_NodeMouseClick);
+            this.tvwMain.KeyDown += new System.Windows.Forms.KeyEventHandler(this.arxForm_KeyDown);
             // 
             // rtbRSSTestBox
             // 
@@ -909,14 +910,12 @@ namespace ARchive_neXt
             this.Font = new System.Drawing.Font("Calibri", 9.75F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.IsMdiContainer = true;
-            this.KeyPreview = true;
             this.Margin = new System.Windows.Forms.Padding(3, 4, 3, 4);
             this.Name = "arxForm";
             this.SizeGripStyle = System.Windows.Forms.SizeGripStyle.Hide;
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "ARchive_neXt";
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.arxForm_FormClosing);
-            this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.arxForm_KeyDown);
             this.Load += new System.EventHandler(this.Form1_Load);
             this.mnuMain.ResumeLayout(false);
             this.mnuMain.PerformLayout();

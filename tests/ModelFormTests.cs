@@ -154,20 +154,26 @@ namespace ARchive_neXt.Tests
         }
 
         [Fact]
-        public void A_key_that_reaches_the_tree_moves_the_camera_first_and_leaves_the_tree_on_the_viewed_model()
+        public void Keys_sent_to_the_tree_or_the_model_viewer_move_the_camera_and_leave_the_tree_on_the_viewed_model()
         {
             Browsed b = ViewMesh1();
             TreeView tree = Get<TreeView>(b.Form, "tvwMain");
             TreeNode mesh1 = tree.SelectedNode;
             Vector3 centre = Get<Vector3>(b.Form, "arxVertexAvg"), start = Get<Vector3>(b.Form, "arxCameraPosition");
+            // The window's own key path: the message loop's preprocessing, then the control's window procedure
+            Action<Control, Keys> send = (control, key) =>
+            {
+                Message down = Message.Create(control.Handle, 0x0100, (IntPtr)key, IntPtr.Zero);
+                Assert.Empty(Answering(() => { if (!control.PreProcessMessage(ref down)) Call(control, "WndProc", down); }));
+            };
 
-            // The window's own key path: the message loop's preprocessing, then the tree's window procedure
-            Message down = Message.Create(tree.Handle, 0x0100, (IntPtr)Keys.Down, IntPtr.Zero);
-            Assert.Empty(Answering(() => { if (!tree.PreProcessMessage(ref down)) Call(tree, "WndProc", down); }));
+            send(tree, Keys.Down);
+            send(Get<PictureBox>(b.Form, "pbxModelViewer"), Keys.Left);     // where arxViewModel puts the focus
 
             Vector3 eye = Get<Vector3>(b.Form, "arxCameraPosition");
             Assert.Same(mesh1, tree.SelectedNode);
             Assert.Equal(start.Y - centre.Y + 50, (float)Math.Sqrt(Math.Pow(eye.X - centre.X, 2) + Math.Pow(eye.Y - centre.Y, 2)), 2);
+            Assert.Equal(89, Get<float>(b.Form, "arxAngle"));
         }
 
         private class FloatComparer : System.Collections.Generic.IEqualityComparer<float>
