@@ -911,7 +911,6 @@ namespace ARchive_neXt
 								if (imageIndex != 25)
 								{
 									MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-									input.Close();
 									return;
 								}
 								binaryReader.BaseStream.Position += (long)(num8 * 4);
@@ -922,7 +921,6 @@ namespace ARchive_neXt
 							if (num8 > 0)
 							{
 								MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-								input.Close();
 								return;
 							}
 							num8 = binaryReader.ReadInt32();
@@ -941,7 +939,6 @@ namespace ARchive_neXt
 							if (num8 > 0)
 							{
 								MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-								input.Close();
 								return;
 							}
 							num8 = binaryReader.ReadInt32();
@@ -952,7 +949,6 @@ namespace ARchive_neXt
 								if (imageIndex != 25)
 								{
 									MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-									input.Close();
 									return;
 								}
 								binaryReader.BaseStream.Position += (long)(num8 * 4);
@@ -963,7 +959,6 @@ namespace ARchive_neXt
 								if (imageIndex != 25)
 								{
 									MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-									input.Close();
 									return;
 								}
 								binaryReader.BaseStream.Position += (long)(num8 * 16);
@@ -974,7 +969,6 @@ namespace ARchive_neXt
 								if (imageIndex != 25)
 								{
 									MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-									input.Close();
 									return;
 								}
 								binaryReader.BaseStream.Position += (long)num8;
@@ -983,7 +977,6 @@ namespace ARchive_neXt
 							if (num8 > 0)
 							{
 								MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-								input.Close();
 								return;
 							}
 							num8 = binaryReader.ReadInt32();
@@ -992,7 +985,6 @@ namespace ARchive_neXt
 								if (imageIndex != 25)
 								{
 									MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-									input.Close();
 									return;
 								}
 								binaryReader.BaseStream.Position += (long)(num8 * 13);
@@ -1003,7 +995,6 @@ namespace ARchive_neXt
 								if (imageIndex != 25)
 								{
 									MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-									input.Close();
 									return;
 								}
 								binaryReader.BaseStream.Position += (long)(num8 * 8);
@@ -1014,7 +1005,6 @@ namespace ARchive_neXt
 								if (imageIndex != 25)
 								{
 									MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-									input.Close();
 									return;
 								}
 								binaryReader.BaseStream.Position += (long)(num8 * 4);
@@ -1227,7 +1217,6 @@ namespace ARchive_neXt
 							}
 							default:
 								MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize.ToString(CultureInfo.InvariantCulture), "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-								input.Close();
 								return;
 							}
 						}
@@ -1244,7 +1233,6 @@ namespace ARchive_neXt
 					else
 					{
 						MessageBox.Show("Error reading model file!", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-						input.Close();
 						return;
 					}
 					if (imageIndex == 25)

@@ -723,7 +723,6 @@ namespace ARchive_neXt
                         if (blockCount > 0)
                         {
                             System.Windows.Forms.MessageBox.Show("Undetermined block of model information.", "Model Read Issue", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
-                            inStream.Close();
                             return;
                         }
                         blockCount = reader.ReadInt32();
@@ -742,7 +741,6 @@ namespace ARchive_neXt
                         if (blockCount > 0)
                         {
                             System.Windows.Forms.MessageBox.Show("Undetermined block of model information.", "Model Read Issue", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
-                            inStream.Close();
                             return;
                         }
                         blockCount = reader.ReadInt32();
@@ -760,7 +758,6 @@ namespace ARchive_neXt
                         if (blockCount > 0)
                         {
                             System.Windows.Forms.MessageBox.Show("Undetermined block of model information.", "Model Read Issue", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
-                            inStream.Close();
                             return;
                         }
                         blockCount = reader.ReadInt32();
@@ -795,7 +792,6 @@ namespace ARchive_neXt
                     if (!countFits(reader, arxForm.acModel.meshCount, 36L))
                     {
                         System.Windows.Forms.MessageBox.Show("Error reading model file!", "Model Read Issue", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
-                        inStream.Close();
                         return;
                     }
                     arxForm.acModel.meshData = new arxForm.acMeshStruct[arxForm.acModel.meshCount];
@@ -815,7 +811,6 @@ namespace ARchive_neXt
                     if (!countFits(reader, arxForm.acModel.shadowCount, 36L))
                     {
                         System.Windows.Forms.MessageBox.Show("Error reading model file!", "Model Read Issue", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
-                        inStream.Close();
                         return;
                     }
                     arxForm.acModel.shadowData = new arxForm.acMeshStruct[arxForm.acModel.shadowCount];
@@ -835,7 +830,6 @@ namespace ARchive_neXt
                     if (arxForm.acModel.vertTableSize == 0 || !countFits(reader, vertBytes, 1L))
                     {
                         System.Windows.Forms.MessageBox.Show("Error reading model file!", "Model Read Issue", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
-                        inStream.Close();
                         return;
                     }
                     arxForm.acModel.vertCount = vertBytes / arxForm.acModel.vertTableSize;
@@ -975,7 +969,6 @@ namespace ARchive_neXt
                                 break;
                             default:
                                 System.Windows.Forms.MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize, "Vert Read", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
-                                inStream.Close();
                                 return;
                         }
                     }
@@ -985,7 +978,6 @@ namespace ARchive_neXt
                     if (!countFits(reader, faceBytes, 1L))
                     {
                         System.Windows.Forms.MessageBox.Show("Error reading model file!", "Model Read Issue", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
-                        inStream.Close();
                         return;
                     }
                     arxForm.acModel.faceCount = faceBytes / 6;
@@ -1000,7 +992,6 @@ namespace ARchive_neXt
                 else
                 {
                     System.Windows.Forms.MessageBox.Show("Error reading model file!", "Model Read Issue", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
-                    inStream.Close();
                     return;
                 }
 
@@ -1010,7 +1001,6 @@ namespace ARchive_neXt
                 if (!countFits(reader, blockCount, 31L))
                 {
                     System.Windows.Forms.MessageBox.Show("Error reading model file!", "Model Read Issue", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
-                    inStream.Close();
                     return;
                 }
                 arxForm.acModel.skinData = new arxForm.acSkinStruct[blockCount];
@@ -1032,7 +1022,6 @@ namespace ARchive_neXt
                 if (!countFits(reader, arxForm.acModel.materialCount, 10L))
                 {
                     System.Windows.Forms.MessageBox.Show("Error reading model file!", "Model Read Issue", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
-                    inStream.Close();
                     return;
                 }
                 arxForm.acModel.materialId = new string[arxForm.acModel.materialCount];
