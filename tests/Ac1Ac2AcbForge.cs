@@ -264,6 +264,19 @@ namespace ARchive_neXt.Tests
             Assert.Equal(data, dds.Skip(128).ToArray());
         }
 
+        /// <summary>Reads mesh1 through the window: one mesh of the three vertices and one face that ModelPayload writes.</summary>
+        public static arxForm.acModelStruct AssertModel(Browsed b)
+        {
+            TestSupport.Call(b.Form, "arxReadModel", TestSupport.Find(b.Datafile, "mesh1"));
+            arxForm.acModelStruct m = arxForm.acModel;
+            Assert.Equal(new[] { 1, 3, 1 }, new[] { m.meshCount, m.vertCount, m.faceCount });
+            Assert.Equal("A0000001", m.fileID);
+            Assert.Equal(new[] { 0.5f, -1f, 2f, 10f, 20f, 1f, 200f }, new[] { m.vertData[0].vertex.X, m.vertData[0].vertex.Y, m.vertData[0].vertex.Z,
+                m.vertData[0].tVert.X, m.vertData[0].tVert.Y, m.vertData[0].boneNum.X, m.vertData[0].boneWgt.X });
+            Assert.Equal(new[] { 1f, 0f, 2f }, new[] { m.faceData[0].faceIndex.X, m.faceData[0].faceIndex.Y, m.faceData[0].faceIndex.Z });
+            return m;
+        }
+
         /// <summary>The two bones every skeleton payload here holds (see Bone).</summary>
         public static void AssertSkeleton()
         {

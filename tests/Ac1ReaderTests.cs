@@ -112,13 +112,7 @@ namespace ARchive_neXt.Tests
 
             AssertTexture(TestSupport.Find(b.Datafile, "tex1"), ArchiveExtractor.createDDS, 8, 4, 2, Pixels);
 
-            TestSupport.Call(b.Form, "arxReadModel", TestSupport.Find(b.Datafile, "mesh1"));
-            arxForm.acModelStruct m = arxForm.acModel;
-            Assert.Equal(new[] { 1, 3, 1 }, new[] { m.meshCount, m.vertCount, m.faceCount });
-            Assert.Equal("A0000001", m.fileID);
-            Assert.Equal(new[] { 0.5f, -1f, 2f, 10f, 20f, 1f, 200f }, new[] { m.vertData[0].vertex.X, m.vertData[0].vertex.Y, m.vertData[0].vertex.Z,
-                m.vertData[0].tVert.X, m.vertData[0].tVert.Y, m.vertData[0].boneNum.X, m.vertData[0].boneWgt.X });
-            Assert.Equal(new[] { 1f, 0f, 2f }, new[] { m.faceData[0].faceIndex.X, m.faceData[0].faceIndex.Y, m.faceData[0].faceIndex.Z });
+            arxForm.acModelStruct m = AssertModel(b);
             Assert.Equal(-4f, m.boneStruct[0].transMatrix.M41);
             Assert.Equal(new byte[] { 0, 1 }, m.skinData[0].boneNo);
             Assert.Equal(new[] { "85000001", "85000002" }, m.materialId);
