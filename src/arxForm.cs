@@ -530,8 +530,8 @@ namespace ARchive_neXt {
                     string[] tagSplit = imgNode.Tag.ToString().Split(elemTag, StringSplitOptions.None);
                     // The second tag field is a path to a ready image file. If it does not exist, a
                     // DDS is built by the converter that matches the archive extension. Formats
-                    // with no converter, or non-image tags, leave exportFile empty, which makes
-                    // the later load fail silently.
+                    // with no converter, non-image tags, and a viewed entry whose file was not made
+                    // leave exportFile empty: such an entry is passed over.
                     if (!File.Exists(tagSplit[1]))
                     {
                         extFile =  tagSplit[1].ToLower();
@@ -574,8 +574,10 @@ namespace ARchive_neXt {
                                         exportFile = ArchiveExtractor3.createDDS(imgNode);
                                         break;
                                     case "fh":
+                                        exportFile = DatafileReader.createDDS(imgNode);
                                         break;
                                     case "grw":
+                                        exportFile = ArchiveAssetReader.createDDS(imgNode);
                                         break;
                                     case "pop":
                                         exportFile = ArchiveLoader.createDDS(imgNode);
@@ -607,6 +609,7 @@ namespace ARchive_neXt {
                     // The save name is the source file's base name. Splitting "C:\t\img.dds"
                     // yields "img" and then "img.<fileExt>".
                     fileSplit2 = exportFile.Split(new string[] { "\\", "/", "." }, StringSplitOptions.None);
+                    if (fileSplit2.Length < 2) continue;
                     saveName = savePath + "\\" + fileSplit2[fileSplit2.Length - 2] + "." + fileExt;
                     try
                     {

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using FreeImageAPI;
 using Xunit;
 using static ARchive_neXt.Tests.GrwFhForge;
 
@@ -163,6 +165,56 @@ namespace ARchive_neXt.Tests
             TreeNode mipData = TestSupport.Find(node.Parent.Parent.Parent, "rock_diffuse_Mip0");
             Assert.Equal("grw", mipData.Name);
             Assert.Equal(mip.Key, TestSupport.Find(mipData, "rock_diffuse_top").Name);
+        }
+
+        /// <summary>A forge whose Texture group holds two 8x4 DXT1 textures, red/blue and green/white, then
+        /// the entries given. The tree's handle is made, so a new SelectedNode raises AfterSelect.</summary>
+        private TreeNode DxtTextures(params Entry[] more)
+        {
+            Entry[] entries = new[]
+            {
+                new Entry(0x6600000000000011, Texture, "red_blue", TexturePayload(8, 4, 1, new long[0], Ac1FormForge.Dxt1(Ac1FormForge.Red, Ac1FormForge.Blue))),
+                new Entry(0x6600000000000012, Texture, "green_white", TexturePayload(8, 4, 1, new long[0], Ac1FormForge.Dxt1(Ac1FormForge.Green, Ac1FormForge.White))),
+            };
+            WriteForge(gameDir, "grw.forge", Version, Packed("GrwData", data.DataId, true, entries.Concat(more).ToArray()));
+            TreeNode group = Browse().Nodes["DDS"];
+            Assert.NotEqual(IntPtr.Zero, TestSupport.Get<TreeView>(form, "tvwMain").Handle);
+            return group;
+        }
+
+        /// <summary>Export All As PNG on the group, into a new folder, shows no message; then the folder
+        /// holds the two DXT1 textures as 8x4 PNGs of their colours.</summary>
+        private void AssertExportAllAsPngWritesTheDxtTextures(TreeNode group)
+        {
+            string outDir = Directory.CreateDirectory(Path.Combine(tempDir, "png")).FullName;
+            TestSupport.Get<FolderBrowserDialog>(form, "fbdBrowseFolders").SelectedPath = outDir;
+            TestSupport.Select(form, group);
+
+            Assert.Empty(Ac1FormForge.Click(form, "tsmiExportAllAs", "tsmiExportAllAs_Click_Hover", "tsmiPNG", "tsmiExportImages_Click"));
+
+            Assert.Equal(new[] { "green_white.png", "red_blue.png" }, Directory.GetFiles(outDir).Select(Path.GetFileName).OrderBy(n => n));
+            foreach (Tuple<string, ushort> png in new[] { Tuple.Create("red_blue", Ac1FormForge.Red), Tuple.Create("green_white", Ac1FormForge.Green) })
+                using (FreeImageBitmap img = FreeImageBitmap.FromFile(Path.Combine(outDir, png.Item1 + ".png")))
+                    Assert.Equal(new[] { 8, 4, Ac1FormForge.Rgb(png.Item2).ToArgb() }, new[] { img.Width, img.Height, ((Bitmap)img).GetPixel(0, 3).ToArgb() });
+        }
+
+        [Fact]
+        public void ExportAllAsPng_BuildsTheTexturesNeverViewed()
+        {
+            AssertExportAllAsPngWritesTheDxtTextures(DxtTextures());
+        }
+
+        [Fact]
+        public void ExportAllAsPng_PassesOverAViewedTextureThatGotNoFile_AndTheWindowStaysUsable()
+        {
+            // BC7 data shorter than its top level: texconv writes no dx9_ copy, the view shows the placeholder
+            TreeNode group = DxtTextures(new Entry(0x6600000000000013, Texture, "short_bc7", TexturePayload(8, 4, 9, new long[0], new byte[16])));
+            Assert.Empty(TestSupport.Answering(() => TestSupport.Select(form, TestSupport.Find(group, "short_bc7"))));
+
+            AssertExportAllAsPngWritesTheDxtTextures(group);
+
+            Assert.Empty(TestSupport.Answering(() => TestSupport.Select(form, TestSupport.Find(group, "red_blue"))));
+            Assert.Equal("Viewing... red_blue", TestSupport.Get<ToolStripStatusLabel>(form, "tsslProgressMessage").Text);
         }
 
         [Fact]
