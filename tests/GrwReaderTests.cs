@@ -193,9 +193,12 @@ namespace ARchive_neXt.Tests
             Assert.Empty(Ac1FormForge.Click(form, "tsmiExportAllAs", "tsmiExportAllAs_Click_Hover", "tsmiPNG", "tsmiExportImages_Click"));
 
             Assert.Equal(new[] { "green_white.png", "red_blue.png" }, Directory.GetFiles(outDir).Select(Path.GetFileName).OrderBy(n => n));
-            foreach (Tuple<string, ushort> png in new[] { Tuple.Create("red_blue", Ac1FormForge.Red), Tuple.Create("green_white", Ac1FormForge.Green) })
-                using (FreeImageBitmap img = FreeImageBitmap.FromFile(Path.Combine(outDir, png.Item1 + ".png")))
-                    Assert.Equal(new[] { 8, 4, Ac1FormForge.Rgb(png.Item2).ToArgb() }, new[] { img.Width, img.Height, ((Bitmap)img).GetPixel(0, 3).ToArgb() });
+            using (FreeImageBitmap redBlue = FreeImageBitmap.FromFile(Path.Combine(outDir, "red_blue.png")))
+            using (FreeImageBitmap greenWhite = FreeImageBitmap.FromFile(Path.Combine(outDir, "green_white.png")))
+            {
+                TextureFormTests.AssertImage((Bitmap)redBlue, 8, 4, Ac1FormForge.Red, Ac1FormForge.Blue);
+                TextureFormTests.AssertImage((Bitmap)greenWhite, 8, 4, Ac1FormForge.Green, Ac1FormForge.White);
+            }
         }
 
         [Fact]

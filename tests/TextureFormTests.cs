@@ -25,7 +25,7 @@ namespace ARchive_neXt.Tests
         }
 
         /// <summary>The image has the size and its left and right blocks the colours.</summary>
-        private static void AssertImage(Bitmap bmp, int width, int height, ushort left, ushort right)
+        internal static void AssertImage(Bitmap bmp, int width, int height, ushort left, ushort right)
         {
             Assert.Equal(new[] { width, height, Rgb(left).ToArgb(), Rgb(right).ToArgb() },
                          new[] { bmp.Width, bmp.Height, bmp.GetPixel(0, height - 1).ToArgb(), bmp.GetPixel(width - 1, 0).ToArgb() });
