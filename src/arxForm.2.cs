@@ -71,6 +71,7 @@ namespace ARchive_neXt
             // Write the OBJ file
             FileStream fs = new FileStream(savePath, FileMode.Create, FileAccess.Write, FileShare.None);
             StreamWriter sw = new StreamWriter(fs);
+            try
             {
                 // Write the OBJ file header information
                 sw.WriteLine(@"#Wavefront Object File");
@@ -209,7 +210,10 @@ namespace ARchive_neXt
                 }
                 sw.Flush(); sw.Close();
             }
-            fs.Close();
+            finally
+            {
+                fs.Close();
+            }
             // Write the MTL file
             if (mtlAdd == 1)
             {
@@ -217,16 +221,20 @@ namespace ARchive_neXt
                 // points to.
                 fs = new FileStream(matPath + tNode.Text + ".mtl", FileMode.Create, FileAccess.Write, FileShare.None);
                 sw = new StreamWriter(fs);
+                try
                 {
                     sw.WriteLine(@"# Material Library");
                     sw.WriteLine(@"# Exported by ARchive_neXt v" + Application.ProductVersion + @" on " + System.DateTime.Now);
                     sw.WriteLine();
                     for (int i = 0; i < acModel.meshData.Length; i++)
                     {
-                        // Unlike the face pass, this loop has no catch, so a missing materialId
-                        // entry ends the export with an exception after the OBJ is already
-                        // written.
-                        argBLPs = arxFindMaterial(acModel.materialId[i]);
+                        // As in the face pass, a mesh whose material cannot be looked up (such as a
+                        // mesh past the end of materialId) is written without one.
+                        try
+                        {
+                            argBLPs = arxFindMaterial(acModel.materialId[i]);
+                        }
+                        catch { continue; }
                         if (argBLPs[0] != "NULL")
                         {
                             TreeNode[] matNode = rootNode.Nodes.Find(acModel.materialId[i], true);
@@ -278,7 +286,10 @@ namespace ARchive_neXt
                     }
                     sw.Flush(); sw.Close();
                 }
-                fs.Close();
+                finally
+                {
+                    fs.Close();
+                }
             }
         }
 
@@ -304,9 +315,10 @@ namespace ARchive_neXt
                 // Launch a folder dialog to get the directory to save the files to
                 if (fbdBrowseFolders.ShowDialog() == DialogResult.OK)
                 {
-                    // If the dialog is cancelled, argPath stays empty and the loop still runs.
                     argPath = fbdBrowseFolders.SelectedPath;
                 }
+                // If the dialog is cancelled, nothing is exported.
+                else return;
                 
                 //
                 // Start waiting form, we need to spin this off to an anonymous thread to keep it responsive
@@ -321,11 +333,10 @@ namespace ARchive_neXt
                 waitThread.SetApartmentState(ApartmentState.STA);
                 waitThread.Start();
 
-                // We'll sleep while the thread gets warmed up.
-                Thread.Sleep(100);
+                // We'll wait while the thread gets warmed up.
+                while (waitForm == null) Thread.Sleep(10);
                 
-                // The 100 ms sleep above gives the form time to exist before messages are sent to
-                // it.
+                // The wait above lets the form exist before messages are sent to it.
                 arxWaiting.updateMessageLabel("Saving skeletons ...");
                 //
                 // ~Start waiting form
@@ -361,11 +372,14 @@ namespace ARchive_neXt
                 }
 
                 // Close the thread
-                waitForm.Invoke(new System.Action(waitForm.Close));
-                // The form belongs to the wait thread, so Close was marshalled there with Invoke
-                // before it is released here.
-                waitForm.Dispose();
-                waitForm = null;
+                if (waitForm != null)
+                {
+                    waitForm.Invoke(new System.Action(waitForm.Close));
+                    // The form belongs to the wait thread, so Close was marshalled there with Invoke
+                    // before it is released here.
+                    waitForm.Dispose();
+                    waitForm = null;
+                }
             }
 
             // Export only data file as selected
@@ -567,7 +581,7 @@ namespace ARchive_neXt
             });
             th.SetApartmentState(ApartmentState.STA);
             th.Start();
-            Thread.Sleep(100);
+            while (waitForm == null) Thread.Sleep(10);
 
             tvwMain.BeginUpdate();
             if (isForge)
@@ -624,9 +638,10 @@ namespace ARchive_neXt
             if (!arxRunReader(tNode, "readModel", tNode))
                 MessageBox.Show("Not yet implemented!", "Not Yet Implemented", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
             tNode.Tag = viewedTag;
-            // A reader that reads no geometry (fh) leaves these null: the view and the exports then write none
+            // A reader that reads no geometry (fh), or stops after a warning, leaves these null: the view and the exports then write none
             if (acModel.vertData == null) acModel.vertData = new acVertStruct[0];
             if (acModel.faceData == null) acModel.faceData = new acFaceStruct[0];
+            if (acModel.meshData == null) acModel.meshData = new acMeshStruct[0];
         }
 
         private void arxReadMaterial(TreeNode tNode)
@@ -639,6 +654,8 @@ namespace ARchive_neXt
 
         private void arxReadSkeleton(TreeNode tNode)
         {
+            // As for models, the previous skeleton is cleared: a game without a skeleton reader exports none
+            skeletonStruct = new acSkeletonStruct[0];
             notYetImplemented = !arxRunReader(tNode, "readSkeleton", tNode);
             if (notYetImplemented)
                 MessageBox.Show("Not yet implemented!", "Not Yet Implemented", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
@@ -676,11 +693,15 @@ namespace ARchive_neXt
             }
             catch
             {
-                showImg = FreeImageBitmap.FromFile(Application.StartupPath + "\\badimage.png");
+                imgPath = Application.StartupPath + "\\badimage.png";
+                showImg = FreeImageBitmap.FromFile(imgPath);
             }
+            // The file shown: a zoom loads it again
             imgFile = imgPath;
 
+            Image shownImage = pbxImageViewer.Image;
             pbxImageViewer.Image = (Bitmap)showImg;
+            if (shownImage != null) shownImage.Dispose();
             pbxImageViewer.BackColor = backColor;
             pbxImageViewer.Visible = true;
             pbxImageViewer.BringToFront();
@@ -1329,6 +1350,8 @@ namespace ARchive_neXt
                     reload = false;
                     tvwMain.Nodes.Clear();
                     arxLoadPrefs();
+                    // The inner call saw reload already cleared, so it left the games unfilled
+                    arxPopTree();
                 }
             }
             else

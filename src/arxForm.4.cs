@@ -268,8 +268,8 @@ namespace ARchive_neXt
             th.SetApartmentState(ApartmentState.STA);
             th.Start();
 
-            // Let callback thread finish
-            Thread.Sleep(100);
+            // Let callback thread make the form
+            while (waitForm == null) Thread.Sleep(10);
 
             arxWaiting.updateMessageLabel("Loading Preferences ...");
 
@@ -308,6 +308,7 @@ namespace ARchive_neXt
                 // Going back to the mesh tab releases the Direct3D device; choosing tab 1 builds
                 // the view again through arxViewModel.
                 case 0: // User Viewing Mesh
+                    if (!viewModel) break;
                     viewModel = false;
                     arxDevice.Dispose();
                     break;
@@ -489,12 +490,17 @@ namespace ARchive_neXt
 
             tsddZoom.Text = "Zoom " + tsmiZoom.Text;
 
-            // showImg is rescaled in place and then shown, and the picture box is centred in the
+            // showImg is loaded again from the shown file, so each zoom starts from the original
+            // pixels, rescaled in place and then shown, and the picture box is centred in the
             // panel. The position is clamped at 0 so an image larger than the panel starts at the
             // top left corner.
+            showImg.Dispose();
+            showImg = FreeImageBitmap.FromFile(imgFile);
             showImg.Rescale(width, height, FREE_IMAGE_FILTER.FILTER_BOX);
 
+            Image shownImage = pbxImageViewer.Image;
             pbxImageViewer.Image = (Bitmap)showImg;
+            if (shownImage != null) shownImage.Dispose();
             pbxImageViewer.Left = (spcMain.Panel2.Width - showImg.Width) / 2;
             pbxImageViewer.Top = (spcMain.Panel2.Height - showImg.Height) / 2;
 
@@ -531,7 +537,9 @@ namespace ARchive_neXt
                     // The Bink check only looks for a subkey name under HKLM\SOFTWARE that
                     // contains "RAD Game Tools". The file itself is opened with whatever program
                     // the shell links to it.
-                    string[] sSKeys = Registry.LocalMachine.OpenSubKey("SOFTWARE").GetSubKeyNames();
+                    RegistryKey softKey = Registry.LocalMachine.OpenSubKey("SOFTWARE");
+                    string[] sSKeys = softKey.GetSubKeyNames();
+                    softKey.Close();
 
                     if (sSKeys.Any(s => s.Contains("RAD Game Tools")))
                     {
@@ -653,7 +661,7 @@ namespace ARchive_neXt
             rtbTextViewer.WordWrap = false;
             tbcMain.Visible = false;
             // The model tab is set back to 0 while viewModel is already false. This can raise
-            // tbcModel_SelectedIndexChanged, which disposes arxDevice again.
+            // tbcModel_SelectedIndexChanged, which then leaves the disposed device alone.
             tbcModel.SelectedIndex = 0;
             tbcModel.Visible = false;
             tsddZoom.Text = "Zoom 100%";

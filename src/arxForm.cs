@@ -93,165 +93,176 @@ namespace ARchive_neXt {
             }
             FileStream fileOut = new FileStream(savePath, FileMode.Create, FileAccess.Write, FileShare.None);
             BinaryWriter writeOut = new BinaryWriter(fileOut);
-            // BinaryWriter writes each char in its default UTF-8 encoding, so these ASCII magic
-            // chars take one byte each.
-            foreach (char c in aMagic)
+            try
             {
-                writeOut.Write(c);
-            }
-            writeOut.Write(acModel.modelScale);
-            writeOut.Write(acModel.meshData.Length);
-            // This header table must hold the same per-mesh values the loop below uses as vertex
-            // and face counts. Otherwise a reader cannot size the blocks that follow.
-            for (int i = 0; i < acModel.meshData.Length; i++)
-            {
-                writeOut.Write((int)acModel.meshData[i].meshTable.Y);
-                writeOut.Write((int)acModel.meshData[i].meshTable.W);
-            }
-            // pOff carries a running total of face blocks across meshes, so it must be set before
-            // the loop and never reset inside it.
-            pOff = 0;
-            for (int i = 0; i < acModel.meshData.Length; i++)
-            {
-                int faceCount = 0;
-                int faceOffset = 0;
-                int offsetV = 0;
-                int offsetIV = 0;
-                faceCount = (int)acModel.meshData[i].meshTable.W;
-                // meshTable.Z is divided by 3 here, so Z appears to be an index offset and
-                // faceOffset a triangle offset; Z = 300 gives triangle 100.
-                faceOffset = (int)acModel.meshData[i].meshTable.Z / 3;
-                offsetV = (int)acModel.meshData[i].meshTable.Y;
-                offsetIV = (int)acModel.meshData[i].meshTable.X;
-                // When not every face is used, acu/act/acs models outside typeSwitch 3 take the
-                // face start from the block counts instead of meshTable.Z. Mesh 0 keeps its
-                // Z-based offset and only seeds pOff. Mesh i starts at 64 triangles per preceding
-                // block; blocks of 2 and 3 put mesh 2 at triangle 320.
-                if (acModel.faceCount != acModel.facesUsed)
+                // BinaryWriter writes each char in its default UTF-8 encoding, so these ASCII magic
+                // chars take one byte each.
+                foreach (char c in aMagic)
                 {
-                    if ((fileExt == "acu" || fileExt == "act" || fileExt == "acs") && acModel.typeSwitch != 3)
+                    writeOut.Write(c);
+                }
+                writeOut.Write(acModel.modelScale);
+                writeOut.Write(acModel.meshData.Length);
+                // This header table must hold the same per-mesh values the loop below uses as vertex
+                // and face counts. Otherwise a reader cannot size the blocks that follow.
+                for (int i = 0; i < acModel.meshData.Length; i++)
+                {
+                    writeOut.Write((int)acModel.meshData[i].meshTable.Y);
+                    writeOut.Write((int)acModel.meshData[i].meshTable.W);
+                }
+                // pOff carries a running total of face blocks across meshes, so it must be set before
+                // the loop and never reset inside it.
+                pOff = 0;
+                for (int i = 0; i < acModel.meshData.Length; i++)
+                {
+                    int faceCount = 0;
+                    int faceOffset = 0;
+                    int offsetV = 0;
+                    int offsetIV = 0;
+                    faceCount = (int)acModel.meshData[i].meshTable.W;
+                    // meshTable.Z is divided by 3 here, so Z appears to be an index offset and
+                    // faceOffset a triangle offset; Z = 300 gives triangle 100.
+                    faceOffset = (int)acModel.meshData[i].meshTable.Z / 3;
+                    offsetV = (int)acModel.meshData[i].meshTable.Y;
+                    offsetIV = (int)acModel.meshData[i].meshTable.X;
+                    // When not every face is used, acu/act/acs models outside typeSwitch 3 take the
+                    // face start from the block counts instead of meshTable.Z. Mesh 0 keeps its
+                    // Z-based offset and only seeds pOff. Mesh i starts at 64 triangles per preceding
+                    // block; blocks of 2 and 3 put mesh 2 at triangle 320.
+                    if (acModel.faceCount != acModel.facesUsed)
                     {
-                        if (i > 0)
+                        if ((fileExt == "acu" || fileExt == "act" || fileExt == "acs") && acModel.typeSwitch != 3)
                         {
-                            faceOffset = pOff * 64;
-                            pOff = pOff + acModel.meshFaceBlocks[i];
-                        }
-                        else
-                        {
-                            pOff = acModel.meshFaceBlocks[i];
-                        }
-                    }
-                }
-                // The vertex range is [X, X + Y). The UV loop below walks the same range, so both
-                // blocks hold exactly Y entries per mesh.
-                for (int j = offsetIV; j < offsetV + offsetIV && j < acModel.vertData.Length; j++)
-                {
-                    writeOut.Write((float)acModel.vertData[j].vertex.X / aScale);
-                    writeOut.Write((float)acModel.vertData[j].vertex.Y / aScale);
-                    writeOut.Write((float)acModel.vertData[j].vertex.Z / aScale);
-                }
-                for (int j = offsetIV; j < offsetV + offsetIV && j < acModel.vertData.Length; j++)
-                {
-                    // Texture coordinates are stored as fixed-point values and divided back by a
-                    // per-format divisor: 32768 for grw, 1 (already float) for pop and tfs, and
-                    // 2048 for everything else.
-                    switch (fileExt)
-                    {
-                        case "grw":
-                            vColor = 32768;
-                            break;
-                        case "pop":
-                        case "tfs":
-                            vColor = 1;
-                            break;
-                        default:
-                            vColor = 2048;
-                            break;
-                    }
-                    writeOut.Write((float)acModel.vertData[j].tVert.X / vColor);
-                    writeOut.Write((float)acModel.vertData[j].tVert.Y / vColor);
-                }
-                // vColor is reused here as an index rebase, not a colour. For typeSwitch 3 non-grw
-                // models, face indices are global and are made mesh-local by subtracting the
-                // mesh's first vertex X.
-                if (acModel.typeSwitch == 3 && fileExt != "grw")
-                {
-                    vColor = (int)acModel.meshData[i].meshTable.X;
-                }
-                else
-                {
-                    vColor = 0;
-                }
-                // Each face is written in Y, X, Z order, which flips the winding. Each index gets
-                // +1, so indices start at 1. Convert.ToUInt16 throws OverflowException on results
-                // outside 0..65535, and that exception is not caught here.
-                for (int j = faceOffset; j < faceCount + faceOffset && j < acModel.faceData.Length; j++)
-                {
-                    writeOut.Write(Convert.ToUInt16(acModel.faceData[j].faceIndex.Y + 1 - vColor));
-                    writeOut.Write(Convert.ToUInt16(acModel.faceData[j].faceIndex.X + 1 - vColor));
-                    writeOut.Write(Convert.ToUInt16(acModel.faceData[j].faceIndex.Z + 1 - vColor));
-                }
-                // Each mesh's material block is a length-prefixed material name followed by one
-                // length-prefixed name per texture slot. Any missing material, or an exception
-                // while resolving one, writes a single 4-char "NULL" entry instead. That keeps the
-                // stream readable, but the number of texture entries then differs from a resolved
-                // material.
-                try
-                {
-                    if (acModel.materialId[i] != "NULL")
-                    {
-                        TreeNode[] tNodeFound = rNode.Nodes.Find(acModel.materialId[i], true);
-                        if (tNodeFound.Length != 0)
-                        {
-                            TreeNode mNode = tNodeFound[0];
-                            mainFile = mNode.Text;
-                            // m2tPath holds one entry per texture slot. "NULL" and "00000000" mark
-                            // empty slots and are written as "NULL" so slot positions are kept.
-                            string[] m2tPath = arxFindMaterial(acModel.materialId[i]);
-                            writeOut.Write(mainFile.Length);
-                            foreach (char c in mainFile)
+                            if (i > 0)
                             {
-                                writeOut.Write(c);
+                                faceOffset = pOff * 64;
+                                pOff = pOff + acModel.meshFaceBlocks[i];
                             }
-                            foreach (string fPath in m2tPath)
+                            else
                             {
-                                if (fPath != "NULL" && fPath != "00000000")
+                                pOff = acModel.meshFaceBlocks[i];
+                            }
+                        }
+                    }
+                    // The vertex range is [X, X + Y). The UV loop below walks the same range, so both
+                    // blocks hold exactly Y entries per mesh.
+                    for (int j = offsetIV; j < offsetV + offsetIV && j < acModel.vertData.Length; j++)
+                    {
+                        writeOut.Write((float)acModel.vertData[j].vertex.X / aScale);
+                        writeOut.Write((float)acModel.vertData[j].vertex.Y / aScale);
+                        writeOut.Write((float)acModel.vertData[j].vertex.Z / aScale);
+                    }
+                    for (int j = offsetIV; j < offsetV + offsetIV && j < acModel.vertData.Length; j++)
+                    {
+                        // Texture coordinates are stored as fixed-point values and divided back by a
+                        // per-format divisor: 32768 for grw, 1 (already float) for pop and tfs, and
+                        // 2048 for everything else.
+                        switch (fileExt)
+                        {
+                            case "grw":
+                                vColor = 32768;
+                                break;
+                            case "pop":
+                            case "tfs":
+                                vColor = 1;
+                                break;
+                            default:
+                                vColor = 2048;
+                                break;
+                        }
+                        writeOut.Write((float)acModel.vertData[j].tVert.X / vColor);
+                        writeOut.Write((float)acModel.vertData[j].tVert.Y / vColor);
+                    }
+                    // vColor is reused here as an index rebase, not a colour. For typeSwitch 3 non-grw
+                    // models, face indices are global and are made mesh-local by subtracting the
+                    // mesh's first vertex X.
+                    if (acModel.typeSwitch == 3 && fileExt != "grw")
+                    {
+                        vColor = (int)acModel.meshData[i].meshTable.X;
+                    }
+                    else
+                    {
+                        vColor = 0;
+                    }
+                    // Each face is written in Y, X, Z order, which flips the winding. Each index gets
+                    // +1, so indices start at 1. Convert.ToUInt16 throws OverflowException on results
+                    // outside 0..65535, and that exception is not caught here.
+                    for (int j = faceOffset; j < faceCount + faceOffset && j < acModel.faceData.Length; j++)
+                    {
+                        writeOut.Write(Convert.ToUInt16(acModel.faceData[j].faceIndex.Y + 1 - vColor));
+                        writeOut.Write(Convert.ToUInt16(acModel.faceData[j].faceIndex.X + 1 - vColor));
+                        writeOut.Write(Convert.ToUInt16(acModel.faceData[j].faceIndex.Z + 1 - vColor));
+                    }
+                    // Each mesh's material block is a length-prefixed material name followed by one
+                    // length-prefixed name per texture slot. Any missing material, or an exception
+                    // while resolving one, writes a single 4-char "NULL" entry instead. That keeps the
+                    // stream readable, but the number of texture entries then differs from a resolved
+                    // material.
+                    try
+                    {
+                        if (acModel.materialId[i] != "NULL")
+                        {
+                            TreeNode[] tNodeFound = rNode.Nodes.Find(acModel.materialId[i], true);
+                            if (tNodeFound.Length != 0)
+                            {
+                                TreeNode mNode = tNodeFound[0];
+                                mainFile = mNode.Text;
+                                // m2tPath holds one entry per texture slot. "NULL" and "00000000" mark
+                                // empty slots and are written as "NULL" so slot positions are kept.
+                                string[] m2tPath = arxFindMaterial(acModel.materialId[i]);
+                                writeOut.Write(mainFile.Length);
+                                foreach (char c in mainFile)
                                 {
-                                    string qFixPath = "";
-                                    // fPath is the path of the DDS the reader built. The texture name is its
-                                    // file name, and "dx9_<name>.dds" beside it is preferred when it exists.
-                                    texFileN = Path.GetFileNameWithoutExtension(fPath.Replace('\\', '/'));
-                                    mainPath = fPath.Substring(0, fPath.LastIndexOfAny(new char[] { '\\', '/' }) + 1) + "dx9_" + texFileN + ".dds";
-                                    if (File.Exists(mainPath))
+                                    writeOut.Write(c);
+                                }
+                                foreach (string fPath in m2tPath)
+                                {
+                                    if (fPath != "NULL" && fPath != "00000000")
                                     {
-                                        qFixPath = mainPath;
+                                        string qFixPath = "";
+                                        // fPath is the path of the DDS the reader built. The texture name is its
+                                        // file name, and "dx9_<name>.dds" beside it is preferred when it exists.
+                                        texFileN = Path.GetFileNameWithoutExtension(fPath.Replace('\\', '/'));
+                                        mainPath = fPath.Substring(0, fPath.LastIndexOfAny(new char[] { '\\', '/' }) + 1) + "dx9_" + texFileN + ".dds";
+                                        if (File.Exists(mainPath))
+                                        {
+                                            qFixPath = mainPath;
+                                        }
+                                        else
+                                        {
+                                            qFixPath = fPath;
+                                        }
+                                        texPath = mainDir + texFileN + ".dds";
+                                        writeOut.Write(texFileN.Length);
+                                        foreach (char c in texFileN)
+                                        {
+                                            writeOut.Write(c);
+                                        }
+                                        // The texture is copied next to the model only when the source
+                                        // exists and no copy is already there. An existing file is
+                                        // never overwritten, and a missing source just skips the copy
+                                        // while the name is still written.
+                                        if (File.Exists(qFixPath) && !File.Exists(texPath))
+                                        {
+                                            File.Copy(qFixPath, texPath);
+                                        }
                                     }
                                     else
                                     {
-                                        qFixPath = fPath;
-                                    }
-                                    texPath = mainDir + texFileN + ".dds";
-                                    writeOut.Write(texFileN.Length);
-                                    foreach (char c in texFileN)
-                                    {
-                                        writeOut.Write(c);
-                                    }
-                                    // The texture is copied next to the model only when the source
-                                    // exists and no copy is already there. An existing file is
-                                    // never overwritten, and a missing source just skips the copy
-                                    // while the name is still written.
-                                    if (File.Exists(qFixPath) && !File.Exists(texPath))
-                                    {
-                                        File.Copy(qFixPath, texPath);
+                                        writeOut.Write(4);
+                                        foreach (char c in aNull)
+                                        {
+                                            writeOut.Write(c);
+                                        }
                                     }
                                 }
-                                else
+                            }
+                            else
+                            {
+                                writeOut.Write(4);
+                                foreach (char c in aNull)
                                 {
-                                    writeOut.Write(4);
-                                    foreach (char c in aNull)
-                                    {
-                                        writeOut.Write(c);
-                                    }
+                                    writeOut.Write(c);
                                 }
                             }
                         }
@@ -264,7 +275,7 @@ namespace ARchive_neXt {
                             }
                         }
                     }
-                    else
+                    catch
                     {
                         writeOut.Write(4);
                         foreach (char c in aNull)
@@ -273,20 +284,15 @@ namespace ARchive_neXt {
                         }
                     }
                 }
-                catch
-                {
-                    writeOut.Write(4);
-                    foreach (char c in aNull)
-                    {
-                        writeOut.Write(c);
-                    }
-                }
+                // The writer and stream are closed in the finally below, so an exception while
+                // writing leaves no output file open.
+                writeOut.Flush();
             }
-            // The writer and stream are closed only on the normal path. An exception earlier in
-            // the method leaves the output file open.
-            writeOut.Flush();
-            writeOut.Close();
-            fileOut.Close();
+            finally
+            {
+                writeOut.Close();
+                fileOut.Close();
+            }
         }
 
         /// <summary>
@@ -325,60 +331,66 @@ namespace ARchive_neXt {
             }
             FileStream fileOut = new FileStream(savePath, FileMode.Create, FileAccess.Write, FileShare.None);
             BinaryWriter writeOut = new BinaryWriter(fileOut);
-            foreach (char c in aMagic)
+            try
             {
-                writeOut.Write(c);
-            }
-            writeOut.Write(skeletonStruct.Length);
-            for (int i = 0; i < skeletonStruct.Length; i++)
-            {
-                // BinaryWriter.Write(char) writes UTF-8, so the int written before each name is a
-                // character count. It equals the byte count only for ASCII names.
-                writeOut.Write(skeletonStruct[i].linkTo.Length);
-                foreach (var c in skeletonStruct[i].linkTo)
+                foreach (char c in aMagic)
                 {
                     writeOut.Write(c);
                 }
-                if (i == 0)
+                writeOut.Write(skeletonStruct.Length);
+                for (int i = 0; i < skeletonStruct.Length; i++)
                 {
-                    writeOut.Write(skeletonStruct[i].parent.Length);
-                    foreach (var c in skeletonStruct[i].parent)
+                    // BinaryWriter.Write(char) writes UTF-8, so the int written before each name is a
+                    // character count. It equals the byte count only for ASCII names.
+                    writeOut.Write(skeletonStruct[i].linkTo.Length);
+                    foreach (var c in skeletonStruct[i].linkTo)
                     {
                         writeOut.Write(c);
                     }
-                }
-                else
-                {
-                    // A parent ID that is not in boneList gives k = -1 and an
-                    // IndexOutOfRangeException. Every non-root parent must name an existing
-                    // boneID.
-                    int k = boneList.IndexOf(skeletonStruct[i].parent);
-                    writeOut.Write(skeletonStruct[k].linkTo.Length);
-                    foreach (var c in skeletonStruct[k].linkTo)
+                    if (i == 0)
                     {
-                        writeOut.Write(c);
+                        writeOut.Write(skeletonStruct[i].parent.Length);
+                        foreach (var c in skeletonStruct[i].parent)
+                        {
+                            writeOut.Write(c);
+                        }
                     }
+                    else
+                    {
+                        // A parent ID that is not in boneList gives k = -1 and an
+                        // IndexOutOfRangeException. Every non-root parent must name an existing
+                        // boneID.
+                        int k = boneList.IndexOf(skeletonStruct[i].parent);
+                        writeOut.Write(skeletonStruct[k].linkTo.Length);
+                        foreach (var c in skeletonStruct[k].linkTo)
+                        {
+                            writeOut.Write(c);
+                        }
+                    }
+                    writeOut.Write(skeletonStruct[i].boneMatrix.M11);
+                    writeOut.Write(skeletonStruct[i].boneMatrix.M12);
+                    writeOut.Write(skeletonStruct[i].boneMatrix.M13);
+                    writeOut.Write(skeletonStruct[i].boneMatrix.M14);
+                    writeOut.Write(skeletonStruct[i].boneMatrix.M21);
+                    writeOut.Write(skeletonStruct[i].boneMatrix.M22);
+                    writeOut.Write(skeletonStruct[i].boneMatrix.M23);
+                    writeOut.Write(skeletonStruct[i].boneMatrix.M24);
+                    writeOut.Write(skeletonStruct[i].boneMatrix.M31);
+                    writeOut.Write(skeletonStruct[i].boneMatrix.M32);
+                    writeOut.Write(skeletonStruct[i].boneMatrix.M33);
+                    writeOut.Write(skeletonStruct[i].boneMatrix.M34);
+                    writeOut.Write(skeletonStruct[i].boneMatrix.M41);
+                    writeOut.Write(skeletonStruct[i].boneMatrix.M42);
+                    writeOut.Write(skeletonStruct[i].boneMatrix.M43);
+                    writeOut.Write(skeletonStruct[i].boneMatrix.M44);
                 }
-                writeOut.Write(skeletonStruct[i].boneMatrix.M11);
-                writeOut.Write(skeletonStruct[i].boneMatrix.M12);
-                writeOut.Write(skeletonStruct[i].boneMatrix.M13);
-                writeOut.Write(skeletonStruct[i].boneMatrix.M14);
-                writeOut.Write(skeletonStruct[i].boneMatrix.M21);
-                writeOut.Write(skeletonStruct[i].boneMatrix.M22);
-                writeOut.Write(skeletonStruct[i].boneMatrix.M23);
-                writeOut.Write(skeletonStruct[i].boneMatrix.M24);
-                writeOut.Write(skeletonStruct[i].boneMatrix.M31);
-                writeOut.Write(skeletonStruct[i].boneMatrix.M32);
-                writeOut.Write(skeletonStruct[i].boneMatrix.M33);
-                writeOut.Write(skeletonStruct[i].boneMatrix.M34);
-                writeOut.Write(skeletonStruct[i].boneMatrix.M41);
-                writeOut.Write(skeletonStruct[i].boneMatrix.M42);
-                writeOut.Write(skeletonStruct[i].boneMatrix.M43);
-                writeOut.Write(skeletonStruct[i].boneMatrix.M44);
+                writeOut.Flush();
             }
-            writeOut.Flush();
-            writeOut.Close();
-            fileOut.Close();
+            finally
+            {
+                writeOut.Close();
+                fileOut.Close();
+            }
         }
 
         /// <summary>
@@ -457,16 +469,17 @@ namespace ARchive_neXt {
                             readIn.BaseStream.Position += vlen * 12;
                         }
                         // ReadBytes returns fewer than len bytes near the end of the stream. If
-                        // the read fails, svar stays a zero-filled buffer of len bytes and that is
-                        // what gets written.
+                        // the read fails, nothing is written.
                         svar = readIn.ReadBytes(len);
                     }
                     catch (Exception e)
                     {
                         MessageBox.Show("Error reading file!" + "\n\n" + e.Message + "\n\n" + e.StackTrace, "Read Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        svar = null;
                     }
                     readIn.Close();
                     fileIn.Close();
+                    if (svar == null) return;
                     FileStream fileOut = new FileStream(sfdSaveFile.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
                     BinaryWriter writeOut = new BinaryWriter(fileOut);
                     try
@@ -503,15 +516,15 @@ namespace ARchive_neXt {
                 string savePath = "";
                 string[] fileSplit2 = { "\\", "/", "." };
                 string[] elemTag = { "," };
-                // If the folder dialog is cancelled, savePath stays empty and files go to paths
-                // relative to the working directory.
+                // If the folder dialog is cancelled, nothing is exported.
                 if (fbdBrowseFolders.ShowDialog() == DialogResult.OK)
                 {
                     savePath = fbdBrowseFolders.SelectedPath;
                 }
+                else return;
                 // The wait form runs its own message loop on a separate STA thread so it keeps
-                // painting while this thread does the export. The short sleep gives it time to be
-                // created before it is updated and later closed through Invoke.
+                // painting while this thread does the export. This thread waits until the form
+                // exists before it is updated and later closed through Invoke.
                 Thread t = new Thread(() =>
                 {
                     waitForm = new arxWaiting();
@@ -519,7 +532,7 @@ namespace ARchive_neXt {
                 });
                 t.SetApartmentState(ApartmentState.STA);
                 t.Start();
-                Thread.Sleep(100);
+                while (waitForm == null) Thread.Sleep(10);
                 arxWaiting.updateMessageLabel("Saving images ...");
                 refreshBar = 0;
                 foreach (TreeNode imgNode in sNode.Nodes)
@@ -599,12 +612,18 @@ namespace ARchive_neXt {
                     }
                     try
                     {
-                        // A failed load leaves showImg holding the previous image, so that image
-                        // can be saved under the new name.
+                        // A failed load leaves showImg holding the previous image, so an image
+                        // file that cannot be loaded is reported and passed over when it is
+                        // converted. An entry that got no image file is passed over below.
                         showImg = FreeImageAPI.FreeImageBitmap.FromFile(exportFile);
                     }
-                    catch
+                    catch (Exception e)
                     {
+                        if (exportAs && exportFile != "")
+                        {
+                            MessageBox.Show("Error loading file." + "\n" + e.Message, "Load File Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                            continue;
+                        }
                     }
                     // The save name is the source file's base name. Splitting "C:\t\img.dds"
                     // yields "img" and then "img.<fileExt>".
@@ -664,9 +683,13 @@ namespace ARchive_neXt {
                         }
                     }
                 }
-                waitForm.Invoke(new Action(waitForm.Close));
-                waitForm.Dispose();
-                waitForm = null;
+                // A reader that found a datafile not compressed has closed the wait form already
+                if (waitForm != null)
+                {
+                    waitForm.Invoke(new Action(waitForm.Close));
+                    waitForm.Dispose();
+                    waitForm = null;
+                }
             }
             else
             {
@@ -775,6 +798,7 @@ namespace ARchive_neXt {
                 {
                     savePath = fbdBrowseFolders.SelectedPath;
                 }
+                else return;
                 Thread t = new Thread(() =>
                 {
                     waitForm = new arxWaiting();
@@ -782,7 +806,7 @@ namespace ARchive_neXt {
                 });
                 t.SetApartmentState(ApartmentState.STA);
                 t.Start();
-                Thread.Sleep(100);
+                while (waitForm == null) Thread.Sleep(10);
                 arxWaiting.updateMessageLabel("Saving models ...");
                 refreshBar = 0;
                 foreach (TreeNode node in nCollect)
@@ -818,9 +842,12 @@ namespace ARchive_neXt {
                         }
                     }
                 }
-                waitForm.Invoke(new Action(waitForm.Close));
-                waitForm.Dispose();
-                waitForm = null;
+                if (waitForm != null)
+                {
+                    waitForm.Invoke(new Action(waitForm.Close));
+                    waitForm.Dispose();
+                    waitForm = null;
+                }
             }
             else
             {

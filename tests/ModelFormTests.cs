@@ -31,6 +31,58 @@ namespace ARchive_neXt.Tests
 
         private static string Built(string name) { return arxForm.tempDir + "\\x.forge\\" + name; }
 
+        /// <summary>Mesh(1000) with a second mesh record (and skin record) of the same face, and one
+        /// material ID for the two meshes: Int32 mesh count @134, Int32 model pointer @106 (read at 110,
+        /// then 8 bytes to the material count).</summary>
+        internal static byte[] TwoMeshesOneMaterial()
+        {
+            byte[] m = Mesh(1000);
+            byte[] mesh = m.Skip(m.Length - 41).Take(20).ToArray(), skin = m.Skip(m.Length - 21).Take(9).ToArray();
+            byte[] two = m.Take(m.Length - 41).Concat(mesh).Concat(mesh).Concat(skin).Concat(skin)
+                          .Concat(BitConverter.GetBytes(1)).Concat(BitConverter.GetBytes(0x85000001u)).ToArray();
+            BitConverter.GetBytes(2).CopyTo(two, 134);
+            BitConverter.GetBytes(two.Length - 8 - 118).CopyTo(two, 106);
+            return two;
+        }
+
+        /// <summary>Browses a forge of tex1, mat1, set1 (as Ac1FormForge's) and one model of this name.</summary>
+        private static Browsed BrowseModel(string name, byte[] model)
+        {
+            Browsed b = Browse("ac1", Datafile(4,
+                new Entry(0x00000101, Texture, "tex1", TexturePayload(8, 43, 8, 4, 1, 1, Dxt1(Red, Blue))),
+                new Entry(0x00000107, Model, name, model),
+                new Entry(0x85000001, Material, "mat1", Ac1ReaderTests.Ac1Material()),
+                new Entry(0xD7000001, TextureSet, "set1", Bytes(w => { w.Write(0L); w.Write(0x00000101); w.Write(0); w.Write(0); }))), false, 1);
+            Assert.NotEqual(IntPtr.Zero, Get<TreeView>(b.Form, "tvwMain").Handle);
+            return b;
+        }
+
+        [Fact]
+        public void Export_OBJ_of_a_model_with_fewer_material_IDs_than_meshes_writes_the_material_of_the_mesh_that_has_one()
+        {
+            Browsed b = BrowseModel("two", TwoMeshesOneMaterial());
+            Assert.Empty(Answering(() => Select(b.Form, Find(b.Datafile, "two"))));
+            string dir = NewDir(), obj = Path.Combine(dir, "out.obj");
+
+            Assert.Empty(Click(b.Form, "tsmiModelsExportAs", "tsmiExportAs_Click_Hover", "tsmiOBJ", "tsmiExportModels_Click", obj));
+            Assert.Equal(new[] { "mtllib two.mtl", "g two_0", "usemtl mat1", "f 1/1 2/2 3/3", "g two_1", "f 1/1 2/2 3/3" },
+                         File.ReadAllLines(obj).Where(l => Regex.IsMatch(l, "^(mtllib|g|usemtl|f) ")));
+            Assert.Equal(new[] { "newmtl mat1", "map_Kd tex1.dds" }, File.ReadAllLines(Path.Combine(dir, "two.mtl")).Where(l => Regex.IsMatch(l, "^(newmtl|map_)")));
+        }
+
+        [Fact]
+        public void Export_OBJ_of_a_model_whose_reader_stopped_after_a_warning_writes_no_mesh()
+        {
+            byte[] model = Mesh(1000);
+            BitConverter.GetBytes(0x1C).CopyTo(model, 114);        // a vertex size the ac1 reader does not read
+            Browsed b = BrowseModel("odd", model);
+            Assert.Equal(new[] { "Vert Read: Not yet implemented!\n\nvertTableSize = 28" }, Answering(() => Select(b.Form, Find(b.Datafile, "odd"))));
+            string obj = Path.Combine(NewDir(), "out.obj");
+
+            Assert.Empty(Click(b.Form, "tsmiModelsExportAs", "tsmiExportAs_Click_Hover", "tsmiOBJ", "tsmiExportModels_Click", obj));
+            Assert.DoesNotContain(File.ReadAllLines(obj), l => l.StartsWith("g ") || l.StartsWith("f "));
+        }
+
         [Fact]
         public void Selecting_a_model_writes_its_x_file_with_the_texture_its_material_leads_to()
         {

@@ -200,6 +200,53 @@ namespace ARchive_neXt.Tests
         }
 
         [Fact]
+        public void Preferences_saved_with_no_game_open_again_and_the_game_set_there_is_listed_with_its_files()
+        {
+            // As above, the real prefs file and the settings Preferences changes are put back.
+            string prefs = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\TBotR\\ARchive_neXt\\prefs.arx";
+            byte[] kept = File.Exists(prefs) ? File.ReadAllBytes(prefs) : null;
+            Directory.CreateDirectory(Path.GetDirectoryName(prefs.Replace('\\', '/')));
+            bool pgMeter = arxForm.pgMeter, showKnown = arxForm.showKnown;
+            int pgRefresh = arxForm.pgRefresh;
+            List<string> lstGames = arxForm.lstGames;
+            try
+            {
+                string gameDir = NewDir();
+                File.WriteAllText(Path.Combine(gameDir, "readme.txt"), "x");
+                arxForm form = NewForm();
+                File.WriteAllText(prefs, "T,1," + arxForm.tempDir + "\nG,True,Assassin's Creed," + gameDir + ",AC1\n");
+                TestSupport.Call(form, "arxLoadPrefs");
+                TreeView tree = TestSupport.Get<TreeView>(form, "tvwMain");
+                // The user clears the game and saves; the Preferences that open again set it and save
+                int dialogs = 0;
+                Timer timer = new Timer { Interval = 100 };
+                timer.Tick += (s, e) =>
+                {
+                    arxPrefs dialog = Application.OpenForms.OfType<arxPrefs>().SingleOrDefault();
+                    if (dialog == null || dialog.Tag != null) return;
+                    dialog.Tag = ++dialogs;
+                    TestSupport.Get<CheckBox>(dialog, "chkAC1").Checked = dialogs == 2;
+                    TestSupport.Call(dialog, "btnSave_Click", TestSupport.Get<Button>(dialog, "btnSave"), EventArgs.Empty);
+                };
+                timer.Start();
+                try { Assert.Empty(TestSupport.Answering(() => TestSupport.Call(form, "tsmiPrefs_Click", null, EventArgs.Empty))); }
+                finally { timer.Dispose(); }
+
+                TreeNode game = tree.Nodes.Cast<TreeNode>().Single();
+                Assert.Equal(new object[] { 2, gameDir, "readme.txt" }, new object[] { dialogs, game.Name, game.Nodes.Cast<TreeNode>().Single().Text });
+            }
+            finally
+            {
+                if (kept != null) File.WriteAllBytes(prefs, kept); else File.Delete(prefs);
+                arxForm.pgMeter = pgMeter;
+                arxForm.showKnown = showKnown;
+                arxForm.pgRefresh = pgRefresh;
+                arxForm.lstGames = lstGames;
+                arxForm.reload = false;
+            }
+        }
+
+        [Fact]
         public void Closing_deletes_the_unpacked_forge_folders_only_when_delTemp_is_set()
         {
             Browsed b = Open(Datafile(4, new Entry(0x103, Skeleton, "skel1", Ac1ReaderTests.Ac1Skeleton())));

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -35,6 +36,54 @@ namespace ARchive_neXt.Tests
         {
             AssertImage((Bitmap)Get<PictureBox>(form, "pbxImageViewer").Image, width, height, left, right);
             Assert.Equal(new[] { width, height }, new[] { Get<FreeImageBitmap>(form, "showImg").Width, Get<FreeImageBitmap>(form, "showImg").Height });
+        }
+
+        /// <summary>Runs an action and cancels the folder or file dialog it opens; message boxes are closed
+        /// and their "caption: text" returned.</summary>
+        internal static List<string> Cancelling(Action action)
+        {
+            List<string> shown = new List<string>();
+            HashSet<Form> answered = new HashSet<Form>();
+            Timer timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => !answered.Contains(f)).ToArray())
+                {
+                    Button cancel = open.Controls.OfType<Button>().FirstOrDefault(c => c.Text == "Cancel");
+                    if (open.GetType().Name.Contains("MessageBox")) shown.Add(open.Text);
+                    else if (open.GetType().Name != "DialogForm" || cancel == null) continue;
+                    answered.Add(open);
+                    open.BeginInvoke(cancel == null ? new Action(open.Close) : new Action(cancel.PerformClick));
+                }
+            };
+            timer.Start();
+            try { action(); }
+            finally { timer.Stop(); timer.Dispose(); }
+            return shown;
+        }
+
+        [Fact]
+        public void Export_all_with_the_folder_dialog_cancelled_exports_nothing()
+        {
+            Browsed b = Browse();
+            TreeNode tex = Find(b.Datafile, "tex1");
+            // Without a folder the names would go to the root of the file system
+            string listed = tex.Tag.ToString();
+            string[] atRoot = { Path.Combine(Path.GetPathRoot(arxForm.tempDir), "tex1.DDS"), Path.Combine(Path.GetPathRoot(arxForm.tempDir), "tex2.DDS") };
+            bool[] there = atRoot.Select(File.Exists).ToArray();
+            Select(b.Form, tex.Parent);
+            try
+            {
+                Call(b.Form, "tsmiExportAll_Click_Hover", Get<ToolStripMenuItem>(b.Form, "tsmiExportAll"), EventArgs.Empty);
+                Assert.Empty(Cancelling(() => Call(b.Form, "tsmiExportImages_Click", Get<ToolStripMenuItem>(b.Form, "tsmiExportAll"), EventArgs.Empty)));
+
+                Assert.Equal(listed, tex.Tag);
+                Assert.Equal(there, atRoot.Select(File.Exists));
+            }
+            finally
+            {
+                for (int i = 0; i < atRoot.Length; i++) if (!there[i]) File.Delete(atRoot[i]);
+            }
         }
 
         [Fact]
