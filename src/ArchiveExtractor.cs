@@ -14,7 +14,8 @@ namespace ARchive_neXt
         /// field 2 is the texture's offset in the unpacked file. The node must sit three levels
         /// below the forge node, because its great-grandparent names the folder and its grandparent
         /// names the file. On return the old Tag is kept in ImageKey and the Tag is replaced, so
-        /// calling this twice on the same node will not parse the second time.
+        /// calling this twice on the same node will not parse the second time. A texture that
+        /// cannot be read returns "" and leaves the node as it was.
         /// </summary>
         internal static string createDDS(TreeNode tNode)
         {
@@ -23,7 +24,7 @@ namespace ARchive_neXt
             /// </summary>
 
             // general variables
-            bool noDirectory = false;   // flag for path issues
+            bool noDirectory = false;   // set when the texture cannot be read
             byte[] imgData = new byte[0]; // data space for image data
 
             // texture header data
@@ -81,9 +82,10 @@ namespace ARchive_neXt
             catch (Exception e)
             {
                 MessageBox.Show("Error reading the image file!\n\n" + e.Message + "\n\n" + e.StackTrace, "Image Read Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                noDirectory = true;
             }
             // The reader is closed outside the try block, so a failed read still releases the
-            // file. The DDS is then written from whatever fields were read before the failure.
+            // file. A failed read writes no DDS and leaves the node as it was.
             bIn.Close();
             fIn.Close();
 
@@ -152,6 +154,7 @@ namespace ARchive_neXt
                 bOut.Close();
                 fOut.Close();
             }
+            else return "";
 
             // update node
             tNode.ImageKey = tNode.Tag.ToString();
@@ -175,7 +178,7 @@ namespace ARchive_neXt
             // files
             FileStream fIn;
             BinaryReader bIn;
-            FileStream fOut;
+            FileStream fOut = null;
             BinaryWriter bOut;
 
             // progress bar
@@ -334,6 +337,7 @@ namespace ARchive_neXt
             }
             catch (Exception e)
             {
+                if (fOut != null) fOut.Close();
                 MessageBox.Show("Error expanding DATAFILE\n\n" + e.Message + "\n\n" + e.StackTrace, "DATAFILE Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             bIn.Close();
@@ -380,64 +384,70 @@ namespace ARchive_neXt
             FileStream fIn = new FileStream(matPath, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader bIn = new BinaryReader(fIn);
 
-            // find next structure
-            bIn.BaseStream.Position = matPointer;
-            // IDs are turned into 8-digit upper-case hex so they match the tree node keys used by
-            // Nodes.Find.
-            typeFlag = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
-            nodeRetrieved = tempNode.Nodes.Find(typeFlag, true);
-
-            if (nodeRetrieved.Length != 0)
+            try
             {
-                arxForm.arxTexSetName = nodeRetrieved[0].Text;
-                tagTemp = nodeRetrieved[0].Tag.ToString().Split(delToken, System.StringSplitOptions.None);
-                // The three texture references start 10 bytes into the found set entry.
-                matPointer = Convert.ToInt64(tagTemp[2]) + 10;
+                // find next structure
                 bIn.BaseStream.Position = matPointer;
-                for (int s = 0; s < 3; s++)
-                    returnTex[s] = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
-                arxForm.arxMatInfoName = returnTex[0] + " - ";
-                for (int r = 0; r < 3; r++)
+                // IDs are turned into 8-digit upper-case hex so they match the tree node keys used by
+                // Nodes.Find.
+                typeFlag = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
+                nodeRetrieved = tempNode.Nodes.Find(typeFlag, true);
+
+                if (nodeRetrieved.Length != 0)
                 {
-                    // A zero reference means the slot is unused.
-                    if (returnTex[r] != "00000000" && returnTex[r] != "NULL")
+                    arxForm.arxTexSetName = nodeRetrieved[0].Text;
+                    tagTemp = nodeRetrieved[0].Tag.ToString().Split(delToken, System.StringSplitOptions.None);
+                    // The three texture references start 10 bytes into the found set entry.
+                    matPointer = Convert.ToInt64(tagTemp[2]) + 10;
+                    bIn.BaseStream.Position = matPointer;
+                    for (int s = 0; s < 3; s++)
+                        returnTex[s] = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
+                    arxForm.arxMatInfoName = returnTex[0] + " - ";
+                    for (int r = 0; r < 3; r++)
                     {
-                        nodeRetrieved = tempNode.Nodes.Find(returnTex[r], true);
-                        if (nodeRetrieved.Length != 0)
+                        // A zero reference means the slot is unused.
+                        if (returnTex[r] != "00000000" && returnTex[r] != "NULL")
                         {
-                            if (r == 0)
-                                arxForm.arxMatInfoName = nodeRetrieved[0].Text;
-                            // A reference that reaches a "material info" entry is followed one
-                            // step further. The texture ID sits 0x60 bytes into that entry.
-                            if (nodeRetrieved[0].Parent.Text.ToLower() == "material info")
-                            {
-                                tagTemp = nodeRetrieved[0].Tag.ToString().Split(delToken, System.StringSplitOptions.None);
-                                matPointer = Convert.ToInt64(tagTemp[2]) + 0x60;
-                                bIn.BaseStream.Position = matPointer;
-                                returnTex[r] = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
-                                if (r == 0)
-                                    arxForm.arxTexMapName = returnTex[0] + " - ";
-                            }
                             nodeRetrieved = tempNode.Nodes.Find(returnTex[r], true);
                             if (nodeRetrieved.Length != 0)
                             {
                                 if (r == 0)
-                                    arxForm.arxTexMapName = nodeRetrieved[0].Text;
-                                // The slot now holds the texture node's text, which is used below
-                                // as the DDS file name.
-                                returnTex[r] = nodeRetrieved[0].Text;
-                                nodeMat[r] = nodeRetrieved[0];
+                                    arxForm.arxMatInfoName = nodeRetrieved[0].Text;
+                                // A reference that reaches a "material info" entry is followed one
+                                // step further. The texture ID sits 0x60 bytes into that entry.
+                                if (nodeRetrieved[0].Parent.Text.ToLower() == "material info")
+                                {
+                                    tagTemp = nodeRetrieved[0].Tag.ToString().Split(delToken, System.StringSplitOptions.None);
+                                    matPointer = Convert.ToInt64(tagTemp[2]) + 0x60;
+                                    bIn.BaseStream.Position = matPointer;
+                                    returnTex[r] = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
+                                    if (r == 0)
+                                        arxForm.arxTexMapName = returnTex[0] + " - ";
+                                }
+                                nodeRetrieved = tempNode.Nodes.Find(returnTex[r], true);
+                                if (nodeRetrieved.Length != 0)
+                                {
+                                    if (r == 0)
+                                        arxForm.arxTexMapName = nodeRetrieved[0].Text;
+                                    // The slot now holds the texture node's text, which is used below
+                                    // as the DDS file name.
+                                    returnTex[r] = nodeRetrieved[0].Text;
+                                    nodeMat[r] = nodeRetrieved[0];
+                                }
+                                else
+                                    returnTex[r] = "NULL";
                             }
                             else
                                 returnTex[r] = "NULL";
                         }
-                        else
-                            returnTex[r] = "NULL";
                     }
                 }
             }
-            bIn.Close();
-            fIn.Close();
+            finally
+            {
+                bIn.Close();
+                fIn.Close();
+            }
 
             // see if textures exist, if not, build them
             for (int q = 0; q < 3; q++)
@@ -496,7 +506,7 @@ namespace ARchive_neXt
                         // The second-to-last piece of the path split on '\' and '.' is the file
                         // name without its extension.
                         String[] datafileName = strPath.Split(delToken, System.StringSplitOptions.None);
-                        TreeNode tempNode = new TreeNode();
+                        TreeNode tempNode = tNode;
                         for (int t = 0; t < 4; t++)
                             dataID += bIn.ReadChar().ToString();
                         subtype = dataID;
@@ -504,7 +514,7 @@ namespace ARchive_neXt
                         tempNode.LastNode.Tag = subtype;
 
                         // set tag for tree node
-                        switch (tempNode.Name)
+                        switch (tempNode.LastNode.Name)
                         {
                             case "DDS":
                                 menuStrip = arxForm.arxImages;
@@ -837,95 +847,101 @@ namespace ARchive_neXt
             FileStream fIn = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader bIn = new BinaryReader(fIn);
 
-            // find next structure
-            bIn.BaseStream.Position = matPointer + 2;
-            // The entry's fields start 2 bytes after the stored offset.
-            arxForm.matStruct.fileID = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
-
-            arxForm.matStruct.resType = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
-            arxForm.matStruct.shaderRef = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
-            arxForm.matStruct.matSetRefA = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
-            arxForm.matStruct.matSetRefB = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
-            arxForm.matStruct.unkRefA = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
-            bIn.BaseStream.Position += 29;
-            arxForm.matStruct.unkRefB = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
-            bIn.BaseStream.Position += 4;
-            arxForm.matStruct.unkCount = bIn.ReadInt32();
-            // 12 bytes (two IDs, 2 skipped, the type) is the smallest record, so the count is
-            // checked against that.
-            checkCount(bIn, arxForm.matStruct.unkCount, 12);
-            arxForm.matStruct.instruction = new short[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkRefC = new String[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkRefD = new String[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkFloat = new Single[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkVector4_1 = new Vector4[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkVector4_2 = new Vector4[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkRefE = new String[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkRefF = new String[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkIntA = new int[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkIntB = new int[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkIntC = new int[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkRefG = new String[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkRefI = new String[arxForm.matStruct.unkCount];
-
-            for (int n = 0; n < arxForm.matStruct.unkCount; n++)
+            try
             {
-                arxForm.matStruct.unkRefC[n] = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
-                arxForm.matStruct.unkRefD[n] = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
-                bIn.BaseStream.Position += 2;
-                arxForm.matStruct.instruction[n] = bIn.ReadInt16();
-                // The record type decides how many bytes follow: 0xA is one float, 0xD is one
-                // Vector4, and 0x13 is two IDs plus a body chosen by the second ID. Any new type
-                // must be added here, or reading stops at it.
-                switch (arxForm.matStruct.instruction[n])
+                // find next structure
+                bIn.BaseStream.Position = matPointer + 2;
+                // The entry's fields start 2 bytes after the stored offset.
+                arxForm.matStruct.fileID = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
+
+                arxForm.matStruct.resType = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
+                arxForm.matStruct.shaderRef = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
+                arxForm.matStruct.matSetRefA = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
+                arxForm.matStruct.matSetRefB = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
+                arxForm.matStruct.unkRefA = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
+                bIn.BaseStream.Position += 29;
+                arxForm.matStruct.unkRefB = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
+                bIn.BaseStream.Position += 4;
+                arxForm.matStruct.unkCount = bIn.ReadInt32();
+                // 12 bytes (two IDs, 2 skipped, the type) is the smallest record, so the count is
+                // checked against that.
+                checkCount(bIn, arxForm.matStruct.unkCount, 12);
+                arxForm.matStruct.instruction = new short[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkRefC = new String[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkRefD = new String[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkFloat = new Single[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkVector4_1 = new Vector4[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkVector4_2 = new Vector4[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkRefE = new String[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkRefF = new String[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkIntA = new int[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkIntB = new int[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkIntC = new int[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkRefG = new String[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkRefI = new String[arxForm.matStruct.unkCount];
+
+                for (int n = 0; n < arxForm.matStruct.unkCount; n++)
                 {
-                    case 0xA:
-                        arxForm.matStruct.unkFloat[n] = bIn.ReadSingle();
-                        break;
-                    case 0xD:
-                        arxForm.matStruct.unkVector4_1[n].X = bIn.ReadSingle();
-                        arxForm.matStruct.unkVector4_1[n].Y = bIn.ReadSingle();
-                        arxForm.matStruct.unkVector4_1[n].Z = bIn.ReadSingle();
-                        arxForm.matStruct.unkVector4_1[n].W = bIn.ReadSingle();
-                        break;
-                    case 0x13:
-                        arxForm.matStruct.unkRefE[n] = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
-                        arxForm.matStruct.unkRefF[n] = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
-                        // For type 0x13, only these two sub-IDs have a known body. Any other
-                        // sub-ID reads nothing more, so the next record starts right after the two
-                        // IDs.
-                        switch (arxForm.matStruct.unkRefF[n])
-                        {
-                            case "7D08460D":
-                                arxForm.matStruct.unkIntA[n] = bIn.ReadInt32();
-                                arxForm.matStruct.unkIntB[n] = bIn.ReadInt32();
-                                arxForm.matStruct.unkRefG[n] = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
-                                arxForm.matStruct.unkRefI[n] = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
-                                break;
-                            case "C52E2125":
-                                arxForm.matStruct.unkVector4_1[n].X = bIn.ReadSingle();
-                                arxForm.matStruct.unkVector4_1[n].Y = bIn.ReadSingle();
-                                arxForm.matStruct.unkVector4_1[n].Z = bIn.ReadSingle();
-                                arxForm.matStruct.unkVector4_1[n].W = bIn.ReadSingle();
-                                arxForm.matStruct.unkVector4_2[n].X = bIn.ReadSingle();
-                                arxForm.matStruct.unkVector4_2[n].Y = bIn.ReadSingle();
-                                arxForm.matStruct.unkVector4_2[n].Z = bIn.ReadSingle();
-                                arxForm.matStruct.unkVector4_2[n].W = bIn.ReadSingle();
-                                // A 2-byte value is stored into an int field.
-                                arxForm.matStruct.unkIntA[n] = bIn.ReadInt16();
-                                break;
-                        }
-                        break;
-                    default:
-                        MessageBox.Show("New Instruction Found - " + arxForm.matStruct.instruction[n].ToString(), "New Instruction",
-                            MessageBoxButtons.OK, MessageBoxIcon.Information);
-                        bIn.Close();
-                        fIn.Close();
-                        return;
+                    arxForm.matStruct.unkRefC[n] = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
+                    arxForm.matStruct.unkRefD[n] = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
+                    bIn.BaseStream.Position += 2;
+                    arxForm.matStruct.instruction[n] = bIn.ReadInt16();
+                    // The record type decides how many bytes follow: 0xA is one float, 0xD is one
+                    // Vector4, and 0x13 is two IDs plus a body chosen by the second ID. Any new type
+                    // must be added here, or reading stops at it.
+                    switch (arxForm.matStruct.instruction[n])
+                    {
+                        case 0xA:
+                            arxForm.matStruct.unkFloat[n] = bIn.ReadSingle();
+                            break;
+                        case 0xD:
+                            arxForm.matStruct.unkVector4_1[n].X = bIn.ReadSingle();
+                            arxForm.matStruct.unkVector4_1[n].Y = bIn.ReadSingle();
+                            arxForm.matStruct.unkVector4_1[n].Z = bIn.ReadSingle();
+                            arxForm.matStruct.unkVector4_1[n].W = bIn.ReadSingle();
+                            break;
+                        case 0x13:
+                            arxForm.matStruct.unkRefE[n] = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
+                            arxForm.matStruct.unkRefF[n] = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
+                            // For type 0x13, only these two sub-IDs have a known body. Any other
+                            // sub-ID reads nothing more, so the next record starts right after the two
+                            // IDs.
+                            switch (arxForm.matStruct.unkRefF[n])
+                            {
+                                case "7D08460D":
+                                    arxForm.matStruct.unkIntA[n] = bIn.ReadInt32();
+                                    arxForm.matStruct.unkIntB[n] = bIn.ReadInt32();
+                                    arxForm.matStruct.unkRefG[n] = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
+                                    arxForm.matStruct.unkRefI[n] = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
+                                    break;
+                                case "C52E2125":
+                                    arxForm.matStruct.unkVector4_1[n].X = bIn.ReadSingle();
+                                    arxForm.matStruct.unkVector4_1[n].Y = bIn.ReadSingle();
+                                    arxForm.matStruct.unkVector4_1[n].Z = bIn.ReadSingle();
+                                    arxForm.matStruct.unkVector4_1[n].W = bIn.ReadSingle();
+                                    arxForm.matStruct.unkVector4_2[n].X = bIn.ReadSingle();
+                                    arxForm.matStruct.unkVector4_2[n].Y = bIn.ReadSingle();
+                                    arxForm.matStruct.unkVector4_2[n].Z = bIn.ReadSingle();
+                                    arxForm.matStruct.unkVector4_2[n].W = bIn.ReadSingle();
+                                    // A 2-byte value is stored into an int field.
+                                    arxForm.matStruct.unkIntA[n] = bIn.ReadInt16();
+                                    break;
+                            }
+                            break;
+                        default:
+                            MessageBox.Show("New Instruction Found - " + arxForm.matStruct.instruction[n].ToString(), "New Instruction",
+                                MessageBoxButtons.OK, MessageBoxIcon.Information);
+                            bIn.Close();
+                            fIn.Close();
+                            return;
+                    }
                 }
             }
-            bIn.Close();
-            fIn.Close();
+            finally
+            {
+                bIn.Close();
+                fIn.Close();
+            }
         }
 
         /// <summary>
@@ -970,260 +986,266 @@ namespace ARchive_neXt
             FileStream fIn = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader bIn = new BinaryReader(fIn);
 
-            // move to first block
-            bIn.BaseStream.Position = modelPointer;
-            arxForm.acModel.fileID = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
-            arxForm.acModel.fileType = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
-            arxForm.acModel.modelType = bIn.ReadInt32();
-            arxForm.acModel.aCount = bIn.ReadInt32();
-            // When aCount is positive, two variable blocks follow. Each one is skipped by reading
-            // its counts and jumping count × element size. A nonzero count at the two points with
-            // unknown layout stops the read, because the offsets after them cannot be found.
-            if (arxForm.acModel.aCount > 0)
+            try
             {
-                bIn.BaseStream.Position++;
-
-                // read 'type reserved' data
-                for (int p = 0; p < 2; p++)
+                // move to first block
+                bIn.BaseStream.Position = modelPointer;
+                arxForm.acModel.fileID = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
+                arxForm.acModel.fileType = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
+                arxForm.acModel.modelType = bIn.ReadInt32();
+                arxForm.acModel.aCount = bIn.ReadInt32();
+                // When aCount is positive, two variable blocks follow. Each one is skipped by reading
+                // its counts and jumping count × element size. A nonzero count at the two points with
+                // unknown layout stops the read, because the offsets after them cannot be found.
+                if (arxForm.acModel.aCount > 0)
                 {
-                    bIn.BaseStream.Position += 12;
-                    unkCount = bIn.ReadInt32();
-                    bIn.BaseStream.Position += (unkCount * 2);
-                    unkCount = bIn.ReadInt32();
-                    bIn.BaseStream.Position += (unkCount * 4);
-                    unkCount = bIn.ReadInt32();
-                    if (unkCount > 0)
+                    bIn.BaseStream.Position++;
+
+                    // read 'type reserved' data
+                    for (int p = 0; p < 2; p++)
                     {
-                        MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                        bIn.Close();
-                        fIn.Close();
-                        return;
-                    }
-                    unkCount = bIn.ReadInt32();
-                    bIn.BaseStream.Position += (unkCount * 4);
-                    unkCount = bIn.ReadInt32();
-                    bIn.BaseStream.Position += (unkCount);
-                    unkCount = bIn.ReadInt32();
-                    bIn.BaseStream.Position += (unkCount * 12);
-                    unkCount = bIn.ReadInt32();
-                    bIn.BaseStream.Position += (unkCount * 12);
-                    unkCount = bIn.ReadInt32();
-                    bIn.BaseStream.Position += (unkCount * 12);
-                    unkCount = bIn.ReadInt32();
-                    bIn.BaseStream.Position += (unkCount * 12);
-                    unkCount = bIn.ReadInt32();
-                    bIn.BaseStream.Position += (unkCount * 4);
-                    unkCount = bIn.ReadInt32();
-                    bIn.BaseStream.Position += (unkCount * 4);
-                    unkCount = bIn.ReadInt32();
-                    bIn.BaseStream.Position += (unkCount * 4);
-                    unkCount = bIn.ReadInt32();
-                    bIn.BaseStream.Position += (unkCount * 16);
-                    unkCount = bIn.ReadInt32();
-                    bIn.BaseStream.Position += (unkCount);
-                    unkCount = bIn.ReadInt32();
-                    bIn.BaseStream.Position += (unkCount * 13);
-                    unkCount = bIn.ReadInt32();
-                    bIn.BaseStream.Position += (unkCount * 8);
-                    unkCount = bIn.ReadInt32();
-                    bIn.BaseStream.Position += (unkCount * 4);
-                    unkCount = bIn.ReadInt32();
-                    if (unkCount > 0)
-                    {
-                        MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                        bIn.Close();
-                        fIn.Close();
-                        return;
-                    }
-                    bIn.BaseStream.Position += 7;
-                }
-            }
-
-            // build bone table
-            arxForm.acModel.boneCount = bIn.ReadInt32();
-            if (arxForm.acModel.boneCount > 0)
-            {
-                checkCount(bIn, arxForm.acModel.boneCount, 76);
-                arxForm.acModel.boneStruct = new arxForm.acBoneStruct[arxForm.acModel.boneCount];
-                for (int o = 0; o < arxForm.acModel.boneCount; o++)
-                {
-                    arxForm.acModel.boneStruct[o].boneID = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
-                    arxForm.acModel.boneStruct[o].boneType = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
-                    arxForm.acModel.boneStruct[o].boneName = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
-                    arxForm.acModel.boneStruct[o].transMatrix.M11 = bIn.ReadSingle();
-                    arxForm.acModel.boneStruct[o].transMatrix.M12 = bIn.ReadSingle();
-                    arxForm.acModel.boneStruct[o].transMatrix.M13 = bIn.ReadSingle();
-                    arxForm.acModel.boneStruct[o].transMatrix.M14 = bIn.ReadSingle();
-                    arxForm.acModel.boneStruct[o].transMatrix.M21 = bIn.ReadSingle();
-                    arxForm.acModel.boneStruct[o].transMatrix.M22 = bIn.ReadSingle();
-                    arxForm.acModel.boneStruct[o].transMatrix.M23 = bIn.ReadSingle();
-                    arxForm.acModel.boneStruct[o].transMatrix.M24 = bIn.ReadSingle();
-                    arxForm.acModel.boneStruct[o].transMatrix.M31 = bIn.ReadSingle();
-                    arxForm.acModel.boneStruct[o].transMatrix.M32 = bIn.ReadSingle();
-                    arxForm.acModel.boneStruct[o].transMatrix.M33 = bIn.ReadSingle();
-                    arxForm.acModel.boneStruct[o].transMatrix.M34 = bIn.ReadSingle();
-                    arxForm.acModel.boneStruct[o].transMatrix.M41 = bIn.ReadSingle();
-                    arxForm.acModel.boneStruct[o].transMatrix.M42 = bIn.ReadSingle();
-                    arxForm.acModel.boneStruct[o].transMatrix.M43 = bIn.ReadSingle();
-                    arxForm.acModel.boneStruct[o].transMatrix.M44 = bIn.ReadSingle();
-                    // The stored matrix is inverted right after it is read, so boneStruct holds
-                    // the inverse of what the file holds.
-                    arxForm.acModel.boneStruct[o].transMatrix.Invert();
-                }
-            }
-
-            // redundant checksum
-            bIn.BaseStream.Position += 6;
-
-            // find model data
-            strType1 = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
-            if (strType1 == "FC9E1595") // model data header signature
-            {
-                // build mesh data
-                modelPointer = bIn.ReadInt32() + bIn.BaseStream.Position;
-                bIn.BaseStream.Position += 4;
-                arxForm.acModel.vertTableSize = bIn.ReadInt32();
-                int tempVertInfo = bIn.ReadInt32();
-                int tempFaceInfo = bIn.ReadInt32();
-                bIn.BaseStream.Position += 8;
-                arxForm.acModel.meshCount = bIn.ReadInt32();
-                arxForm.acModel.shadowCount = bIn.ReadInt32();
-
-                // str lookup pointer
-                long strLookup = bIn.ReadInt32() + bIn.BaseStream.Position;
-
-                // calculate vert, face count
-                arxForm.acModel.faceCount = (tempFaceInfo / 6);
-                arxForm.acModel.vertCount = (tempVertInfo / arxForm.acModel.vertTableSize);
-
-                // build vert data
-                checkCount(bIn, arxForm.acModel.vertCount, 1);
-                arxForm.acModel.vertData = new arxForm.acVertStruct[arxForm.acModel.vertCount];
-                for (int a = 0; a < arxForm.acModel.vertCount; a++)
-                {
-                    switch (arxForm.acModel.vertTableSize)
-                    {
-                        // The 24-byte layout is position (6), 2 skipped, normal (6), 6 skipped, UV
-                        // (4). The position is not scaled here.
-                        case 0x18: // 24 bytes
-                            arxForm.acModel.vertData[a].vertex.X = bIn.ReadInt16(); // x vert (2 bytes)
-                            arxForm.acModel.vertData[a].vertex.Y = bIn.ReadInt16(); // y vert (2 bytes)
-                            arxForm.acModel.vertData[a].vertex.Z = bIn.ReadInt16(); // z vert (2 bytes)
-                            bIn.BaseStream.Position += 2;
-                            arxForm.acModel.vertData[a].normals.X = bIn.ReadInt16(); // x normal (2 bytes)
-                            arxForm.acModel.vertData[a].normals.Y = bIn.ReadInt16(); // y normal (2 bytes)
-                            arxForm.acModel.vertData[a].normals.Z = bIn.ReadInt16(); // z normal (2 bytes)
-                            bIn.BaseStream.Position += 6;
-                            arxForm.acModel.vertData[a].tVert.X = bIn.ReadInt16();
-                            arxForm.acModel.vertData[a].tVert.Y = bIn.ReadInt16();
-                            break;
-
-                        case 0x20: // 32 bytes
-                            arxForm.acModel.vertData[a].vertex.X = bIn.ReadInt16(); // x vert (2 bytes)
-                            arxForm.acModel.vertData[a].vertex.Y = bIn.ReadInt16(); // y vert (2 bytes)
-                            arxForm.acModel.vertData[a].vertex.Z = bIn.ReadInt16(); // z vert (2 bytes)
-                            // In the 32-byte layout the position is divided by 2000, so a stored
-                            // 1000 becomes 0.5. Bone indices and weights (4 bytes each) follow the
-                            // same 24-byte layout.
-                            arxForm.acModel.vertData[a].vertex.X /= 2000.0f;
-                            arxForm.acModel.vertData[a].vertex.Y /= 2000.0f;
-                            arxForm.acModel.vertData[a].vertex.Z /= 2000.0f;
-                            bIn.BaseStream.Position += 2;
-                            arxForm.acModel.vertData[a].normals.X = bIn.ReadInt16(); // x normal (2 bytes)
-                            arxForm.acModel.vertData[a].normals.Y = bIn.ReadInt16(); // y normal (2 bytes)
-                            arxForm.acModel.vertData[a].normals.Z = bIn.ReadInt16(); // z normal (2 bytes)
-                            bIn.BaseStream.Position += 6;
-                            arxForm.acModel.vertData[a].tVert.X = bIn.ReadInt16();
-                            arxForm.acModel.vertData[a].tVert.Y = bIn.ReadInt16();
-                            arxForm.acModel.vertData[a].boneNum.X = bIn.ReadByte();
-                            arxForm.acModel.vertData[a].boneNum.Y = bIn.ReadByte();
-                            arxForm.acModel.vertData[a].boneNum.Z = bIn.ReadByte();
-                            arxForm.acModel.vertData[a].boneNum.W = bIn.ReadByte();
-                            arxForm.acModel.vertData[a].boneWgt.X = bIn.ReadByte();
-                            arxForm.acModel.vertData[a].boneWgt.Y = bIn.ReadByte();
-                            arxForm.acModel.vertData[a].boneWgt.Z = bIn.ReadByte();
-                            arxForm.acModel.vertData[a].boneWgt.W = bIn.ReadByte();
-                            break;
-                        default:
-                            MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize, "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                        bIn.BaseStream.Position += 12;
+                        unkCount = bIn.ReadInt32();
+                        bIn.BaseStream.Position += (unkCount * 2);
+                        unkCount = bIn.ReadInt32();
+                        bIn.BaseStream.Position += (unkCount * 4);
+                        unkCount = bIn.ReadInt32();
+                        if (unkCount > 0)
+                        {
+                            MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             bIn.Close();
                             fIn.Close();
                             return;
+                        }
+                        unkCount = bIn.ReadInt32();
+                        bIn.BaseStream.Position += (unkCount * 4);
+                        unkCount = bIn.ReadInt32();
+                        bIn.BaseStream.Position += (unkCount);
+                        unkCount = bIn.ReadInt32();
+                        bIn.BaseStream.Position += (unkCount * 12);
+                        unkCount = bIn.ReadInt32();
+                        bIn.BaseStream.Position += (unkCount * 12);
+                        unkCount = bIn.ReadInt32();
+                        bIn.BaseStream.Position += (unkCount * 12);
+                        unkCount = bIn.ReadInt32();
+                        bIn.BaseStream.Position += (unkCount * 12);
+                        unkCount = bIn.ReadInt32();
+                        bIn.BaseStream.Position += (unkCount * 4);
+                        unkCount = bIn.ReadInt32();
+                        bIn.BaseStream.Position += (unkCount * 4);
+                        unkCount = bIn.ReadInt32();
+                        bIn.BaseStream.Position += (unkCount * 4);
+                        unkCount = bIn.ReadInt32();
+                        bIn.BaseStream.Position += (unkCount * 16);
+                        unkCount = bIn.ReadInt32();
+                        bIn.BaseStream.Position += (unkCount);
+                        unkCount = bIn.ReadInt32();
+                        bIn.BaseStream.Position += (unkCount * 13);
+                        unkCount = bIn.ReadInt32();
+                        bIn.BaseStream.Position += (unkCount * 8);
+                        unkCount = bIn.ReadInt32();
+                        bIn.BaseStream.Position += (unkCount * 4);
+                        unkCount = bIn.ReadInt32();
+                        if (unkCount > 0)
+                        {
+                            MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            bIn.Close();
+                            fIn.Close();
+                            return;
+                        }
+                        bIn.BaseStream.Position += 7;
                     }
                 }
 
-                // build face data
-                checkCount(bIn, arxForm.acModel.faceCount, 6);
-                arxForm.acModel.faceData = new arxForm.acFaceStruct[arxForm.acModel.faceCount];
-                for (int b = 0; b < arxForm.acModel.faceCount; b++)
+                // build bone table
+                arxForm.acModel.boneCount = bIn.ReadInt32();
+                if (arxForm.acModel.boneCount > 0)
                 {
-                    // The first two indices are swapped on read. This reverses each triangle's
-                    // winding.
-                    arxForm.acModel.faceData[b].faceIndex.Y = bIn.ReadUInt16();
-                    arxForm.acModel.faceData[b].faceIndex.X = bIn.ReadUInt16();
-                    arxForm.acModel.faceData[b].faceIndex.Z = bIn.ReadUInt16();
-                }
-
-                // build mesh headers and data
-                checkCount(bIn, arxForm.acModel.meshCount, 20);
-                arxForm.acModel.meshData = new arxForm.acMeshStruct[arxForm.acModel.meshCount];
-                for (int c = 0; c < arxForm.acModel.meshCount; c++)
-                {
-                    bIn.BaseStream.Position += 4;
-                    arxForm.acModel.meshData[c].meshTable.X = bIn.ReadInt32(); // material id
-                    arxForm.acModel.meshData[c].meshTable.Y = bIn.ReadInt32(); // first face
-                    arxForm.acModel.meshData[c].meshTable.Z = bIn.ReadInt32(); // face amount
-                    arxForm.acModel.meshData[c].meshTable.W = bIn.ReadInt32(); // first vert
-                }
-                checkCount(bIn, arxForm.acModel.shadowCount, 20);
-                arxForm.acModel.shadowData = new arxForm.acMeshStruct[arxForm.acModel.shadowCount];
-                for (int c = 0; c < arxForm.acModel.shadowCount; c++)
-                {
-                    bIn.BaseStream.Position += 4;
-                    arxForm.acModel.shadowData[c].meshTable.X = bIn.ReadInt32(); // material id
-                    arxForm.acModel.shadowData[c].meshTable.Y = bIn.ReadInt32(); // first face
-                    arxForm.acModel.shadowData[c].meshTable.Z = bIn.ReadInt32(); // face amount
-                    arxForm.acModel.shadowData[c].meshTable.W = bIn.ReadInt32(); // first vert
-                }
-
-                // skin data (bone lookup table)
-                checkCount(bIn, arxForm.acModel.meshCount, 7);
-                arxForm.acModel.skinData = new arxForm.acSkinStruct[arxForm.acModel.meshCount];
-                for (int d = 0; d < arxForm.acModel.meshCount; d++)
-                {
-                    bIn.BaseStream.Position += 2;
-                    arxForm.acModel.skinData[d].boneCount = bIn.ReadByte(); // number of bones
-                    bIn.BaseStream.Position += 4;
-                    arxForm.acModel.skinData[d].boneNo = new byte[arxForm.acModel.skinData[d].boneCount];
-                    for (int e = 0; e < arxForm.acModel.skinData[d].boneCount; e++)
+                    checkCount(bIn, arxForm.acModel.boneCount, 76);
+                    arxForm.acModel.boneStruct = new arxForm.acBoneStruct[arxForm.acModel.boneCount];
+                    for (int o = 0; o < arxForm.acModel.boneCount; o++)
                     {
-                        arxForm.acModel.skinData[d].boneNo[e] = bIn.ReadByte();
+                        arxForm.acModel.boneStruct[o].boneID = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
+                        arxForm.acModel.boneStruct[o].boneType = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
+                        arxForm.acModel.boneStruct[o].boneName = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
+                        arxForm.acModel.boneStruct[o].transMatrix.M11 = bIn.ReadSingle();
+                        arxForm.acModel.boneStruct[o].transMatrix.M12 = bIn.ReadSingle();
+                        arxForm.acModel.boneStruct[o].transMatrix.M13 = bIn.ReadSingle();
+                        arxForm.acModel.boneStruct[o].transMatrix.M14 = bIn.ReadSingle();
+                        arxForm.acModel.boneStruct[o].transMatrix.M21 = bIn.ReadSingle();
+                        arxForm.acModel.boneStruct[o].transMatrix.M22 = bIn.ReadSingle();
+                        arxForm.acModel.boneStruct[o].transMatrix.M23 = bIn.ReadSingle();
+                        arxForm.acModel.boneStruct[o].transMatrix.M24 = bIn.ReadSingle();
+                        arxForm.acModel.boneStruct[o].transMatrix.M31 = bIn.ReadSingle();
+                        arxForm.acModel.boneStruct[o].transMatrix.M32 = bIn.ReadSingle();
+                        arxForm.acModel.boneStruct[o].transMatrix.M33 = bIn.ReadSingle();
+                        arxForm.acModel.boneStruct[o].transMatrix.M34 = bIn.ReadSingle();
+                        arxForm.acModel.boneStruct[o].transMatrix.M41 = bIn.ReadSingle();
+                        arxForm.acModel.boneStruct[o].transMatrix.M42 = bIn.ReadSingle();
+                        arxForm.acModel.boneStruct[o].transMatrix.M43 = bIn.ReadSingle();
+                        arxForm.acModel.boneStruct[o].transMatrix.M44 = bIn.ReadSingle();
+                        // The stored matrix is inverted right after it is read, so boneStruct holds
+                        // the inverse of what the file holds.
+                        arxForm.acModel.boneStruct[o].transMatrix.Invert();
                     }
+                }
+
+                // redundant checksum
+                bIn.BaseStream.Position += 6;
+
+                // find model data
+                strType1 = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
+                if (strType1 == "FC9E1595") // model data header signature
+                {
+                    // build mesh data
+                    modelPointer = bIn.ReadInt32() + bIn.BaseStream.Position;
+                    bIn.BaseStream.Position += 4;
+                    arxForm.acModel.vertTableSize = bIn.ReadInt32();
+                    int tempVertInfo = bIn.ReadInt32();
+                    int tempFaceInfo = bIn.ReadInt32();
+                    bIn.BaseStream.Position += 8;
+                    arxForm.acModel.meshCount = bIn.ReadInt32();
+                    arxForm.acModel.shadowCount = bIn.ReadInt32();
+
+                    // str lookup pointer
+                    long strLookup = bIn.ReadInt32() + bIn.BaseStream.Position;
+
+                    // calculate vert, face count
+                    arxForm.acModel.faceCount = (tempFaceInfo / 6);
+                    arxForm.acModel.vertCount = (tempVertInfo / arxForm.acModel.vertTableSize);
+
+                    // build vert data
+                    checkCount(bIn, arxForm.acModel.vertCount, 1);
+                    arxForm.acModel.vertData = new arxForm.acVertStruct[arxForm.acModel.vertCount];
+                    for (int a = 0; a < arxForm.acModel.vertCount; a++)
+                    {
+                        switch (arxForm.acModel.vertTableSize)
+                        {
+                            // The 24-byte layout is position (6), 2 skipped, normal (6), 6 skipped, UV
+                            // (4). The position is not scaled here.
+                            case 0x18: // 24 bytes
+                                arxForm.acModel.vertData[a].vertex.X = bIn.ReadInt16(); // x vert (2 bytes)
+                                arxForm.acModel.vertData[a].vertex.Y = bIn.ReadInt16(); // y vert (2 bytes)
+                                arxForm.acModel.vertData[a].vertex.Z = bIn.ReadInt16(); // z vert (2 bytes)
+                                bIn.BaseStream.Position += 2;
+                                arxForm.acModel.vertData[a].normals.X = bIn.ReadInt16(); // x normal (2 bytes)
+                                arxForm.acModel.vertData[a].normals.Y = bIn.ReadInt16(); // y normal (2 bytes)
+                                arxForm.acModel.vertData[a].normals.Z = bIn.ReadInt16(); // z normal (2 bytes)
+                                bIn.BaseStream.Position += 6;
+                                arxForm.acModel.vertData[a].tVert.X = bIn.ReadInt16();
+                                arxForm.acModel.vertData[a].tVert.Y = bIn.ReadInt16();
+                                break;
+
+                            case 0x20: // 32 bytes
+                                arxForm.acModel.vertData[a].vertex.X = bIn.ReadInt16(); // x vert (2 bytes)
+                                arxForm.acModel.vertData[a].vertex.Y = bIn.ReadInt16(); // y vert (2 bytes)
+                                arxForm.acModel.vertData[a].vertex.Z = bIn.ReadInt16(); // z vert (2 bytes)
+                                // In the 32-byte layout the position is divided by 2000, so a stored
+                                // 1000 becomes 0.5. Bone indices and weights (4 bytes each) follow the
+                                // same 24-byte layout.
+                                arxForm.acModel.vertData[a].vertex.X /= 2000.0f;
+                                arxForm.acModel.vertData[a].vertex.Y /= 2000.0f;
+                                arxForm.acModel.vertData[a].vertex.Z /= 2000.0f;
+                                bIn.BaseStream.Position += 2;
+                                arxForm.acModel.vertData[a].normals.X = bIn.ReadInt16(); // x normal (2 bytes)
+                                arxForm.acModel.vertData[a].normals.Y = bIn.ReadInt16(); // y normal (2 bytes)
+                                arxForm.acModel.vertData[a].normals.Z = bIn.ReadInt16(); // z normal (2 bytes)
+                                bIn.BaseStream.Position += 6;
+                                arxForm.acModel.vertData[a].tVert.X = bIn.ReadInt16();
+                                arxForm.acModel.vertData[a].tVert.Y = bIn.ReadInt16();
+                                arxForm.acModel.vertData[a].boneNum.X = bIn.ReadByte();
+                                arxForm.acModel.vertData[a].boneNum.Y = bIn.ReadByte();
+                                arxForm.acModel.vertData[a].boneNum.Z = bIn.ReadByte();
+                                arxForm.acModel.vertData[a].boneNum.W = bIn.ReadByte();
+                                arxForm.acModel.vertData[a].boneWgt.X = bIn.ReadByte();
+                                arxForm.acModel.vertData[a].boneWgt.Y = bIn.ReadByte();
+                                arxForm.acModel.vertData[a].boneWgt.Z = bIn.ReadByte();
+                                arxForm.acModel.vertData[a].boneWgt.W = bIn.ReadByte();
+                                break;
+                            default:
+                                MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize, "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                bIn.Close();
+                                fIn.Close();
+                                return;
+                        }
+                    }
+
+                    // build face data
+                    checkCount(bIn, arxForm.acModel.faceCount, 6);
+                    arxForm.acModel.faceData = new arxForm.acFaceStruct[arxForm.acModel.faceCount];
+                    for (int b = 0; b < arxForm.acModel.faceCount; b++)
+                    {
+                        // The first two indices are swapped on read. This reverses each triangle's
+                        // winding.
+                        arxForm.acModel.faceData[b].faceIndex.Y = bIn.ReadUInt16();
+                        arxForm.acModel.faceData[b].faceIndex.X = bIn.ReadUInt16();
+                        arxForm.acModel.faceData[b].faceIndex.Z = bIn.ReadUInt16();
+                    }
+
+                    // build mesh headers and data
+                    checkCount(bIn, arxForm.acModel.meshCount, 20);
+                    arxForm.acModel.meshData = new arxForm.acMeshStruct[arxForm.acModel.meshCount];
+                    for (int c = 0; c < arxForm.acModel.meshCount; c++)
+                    {
+                        bIn.BaseStream.Position += 4;
+                        arxForm.acModel.meshData[c].meshTable.X = bIn.ReadInt32(); // material id
+                        arxForm.acModel.meshData[c].meshTable.Y = bIn.ReadInt32(); // first face
+                        arxForm.acModel.meshData[c].meshTable.Z = bIn.ReadInt32(); // face amount
+                        arxForm.acModel.meshData[c].meshTable.W = bIn.ReadInt32(); // first vert
+                    }
+                    checkCount(bIn, arxForm.acModel.shadowCount, 20);
+                    arxForm.acModel.shadowData = new arxForm.acMeshStruct[arxForm.acModel.shadowCount];
+                    for (int c = 0; c < arxForm.acModel.shadowCount; c++)
+                    {
+                        bIn.BaseStream.Position += 4;
+                        arxForm.acModel.shadowData[c].meshTable.X = bIn.ReadInt32(); // material id
+                        arxForm.acModel.shadowData[c].meshTable.Y = bIn.ReadInt32(); // first face
+                        arxForm.acModel.shadowData[c].meshTable.Z = bIn.ReadInt32(); // face amount
+                        arxForm.acModel.shadowData[c].meshTable.W = bIn.ReadInt32(); // first vert
+                    }
+
+                    // skin data (bone lookup table)
+                    checkCount(bIn, arxForm.acModel.meshCount, 7);
+                    arxForm.acModel.skinData = new arxForm.acSkinStruct[arxForm.acModel.meshCount];
+                    for (int d = 0; d < arxForm.acModel.meshCount; d++)
+                    {
+                        bIn.BaseStream.Position += 2;
+                        arxForm.acModel.skinData[d].boneCount = bIn.ReadByte(); // number of bones
+                        bIn.BaseStream.Position += 4;
+                        arxForm.acModel.skinData[d].boneNo = new byte[arxForm.acModel.skinData[d].boneCount];
+                        for (int e = 0; e < arxForm.acModel.skinData[d].boneCount; e++)
+                        {
+                            arxForm.acModel.skinData[d].boneNo[e] = bIn.ReadByte();
+                        }
+                    }
+                }
+                else
+                {
+                    MessageBox.Show("Error reading model file!", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    bIn.Close();
+                    fIn.Close();
+                    return;
+                }
+
+                // move to next struct
+                bIn.BaseStream.Position = modelPointer;
+                bIn.BaseStream.Position += 8;  // next header
+                arxForm.acModel.materialCount = bIn.ReadInt32();
+                checkCount(bIn, arxForm.acModel.materialCount, 4);
+                arxForm.acModel.materialId = new String[arxForm.acModel.materialCount];
+                arxForm.materialStruct.materials = new String[arxForm.acModel.materialCount][];
+                // A three-slot array is prepared for each material, to be filled later.
+                for (int t = 0; t < arxForm.acModel.materialCount; t++)
+                {
+                    arxForm.materialStruct.materials[t] = new String[3];
+                    arxForm.acModel.materialId[t] = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
                 }
             }
-            else
+            finally
             {
-                MessageBox.Show("Error reading model file!", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 bIn.Close();
                 fIn.Close();
-                return;
             }
-
-            // move to next struct
-            bIn.BaseStream.Position = modelPointer;
-            bIn.BaseStream.Position += 8;  // next header
-            arxForm.acModel.materialCount = bIn.ReadInt32();
-            checkCount(bIn, arxForm.acModel.materialCount, 4);
-            arxForm.acModel.materialId = new String[arxForm.acModel.materialCount];
-            arxForm.materialStruct.materials = new String[arxForm.acModel.materialCount][];
-            // A three-slot array is prepared for each material, to be filled later.
-            for (int t = 0; t < arxForm.acModel.materialCount; t++)
-            {
-                arxForm.materialStruct.materials[t] = new String[3];
-                arxForm.acModel.materialId[t] = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
-            }
-            bIn.Close();
-            fIn.Close();
         }
 
         /// <summary>
@@ -1264,75 +1286,81 @@ namespace ARchive_neXt
             FileStream fIn = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader bIn = new BinaryReader(fIn);
 
-            // move to first block
-            bIn.BaseStream.Position = skelPointer + 0xE;
-            structNo = bIn.ReadInt32();
-            checkCount(bIn, structNo, 4);
-
-            // read through each block and build bone structure
-            arxForm.skeletonStruct = new arxForm.acSkeletonStruct[structNo];
-            skelStructPointer = new long[structNo];
-            for (int a = 0; a < structNo; a++)
+            try
             {
-                strMarker = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
-                while (strMarker != "95741049")
+                // move to first block
+                bIn.BaseStream.Position = skelPointer + 0xE;
+                structNo = bIn.ReadInt32();
+                checkCount(bIn, structNo, 4);
+
+                // read through each block and build bone structure
+                arxForm.skeletonStruct = new arxForm.acSkeletonStruct[structNo];
+                skelStructPointer = new long[structNo];
+                for (int a = 0; a < structNo; a++)
                 {
-                    // Stepping back 3 after a 4-byte read moves the scan forward one byte at a
-                    // time. No end-of-file check is made, so a missing marker ends in an
-                    // end-of-stream exception.
-                    bIn.BaseStream.Position -= 3;
                     strMarker = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
+                    while (strMarker != "95741049")
+                    {
+                        // Stepping back 3 after a 4-byte read moves the scan forward one byte at a
+                        // time. No end-of-file check is made, so a missing marker ends in an
+                        // end-of-stream exception.
+                        bIn.BaseStream.Position -= 3;
+                        strMarker = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
+                    }
+                    // The record starts 8 bytes before the end of the marker: the 4-byte bone ID, then
+                    // the 4-byte marker.
+                    skelStructPointer[a] = bIn.BaseStream.Position - 8;
                 }
-                // The record starts 8 bytes before the end of the marker: the 4-byte bone ID, then
-                // the 4-byte marker.
-                skelStructPointer[a] = bIn.BaseStream.Position - 8;
-            }
 
-            int q = 0;
-            foreach (long structCore in skelStructPointer)
-            {
-                bIn.BaseStream.Position = structCore;
-                arxForm.skeletonStruct[q].boneID = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
-                strType1 = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
-                arxForm.skeletonStruct[q].linkTo = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
-                if (strType1 == "95741049")
+                int q = 0;
+                foreach (long structCore in skelStructPointer)
                 {
-                    typeFlag = bIn.ReadByte();
-                    // Type 3 marks the root bone, which has no parent ID. Other types read a
-                    // 4-byte parent, so the later fields are 4 bytes further on for non-root
-                    // bones.
-                    if (typeFlag == 3)
-                        arxForm.skeletonStruct[q].parent = "ROOT";
-                    else arxForm.skeletonStruct[q].parent = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
-                    bIn.BaseStream.Position += 9;
-                    arxForm.skeletonStruct[q].boneMatrix.M11 = bIn.ReadSingle();
-                    arxForm.skeletonStruct[q].boneMatrix.M12 = bIn.ReadSingle();
-                    arxForm.skeletonStruct[q].boneMatrix.M13 = bIn.ReadSingle();
-                    arxForm.skeletonStruct[q].boneMatrix.M14 = bIn.ReadSingle();
-                    arxForm.skeletonStruct[q].boneMatrix.M21 = bIn.ReadSingle();
-                    arxForm.skeletonStruct[q].boneMatrix.M22 = bIn.ReadSingle();
-                    arxForm.skeletonStruct[q].boneMatrix.M23 = bIn.ReadSingle();
-                    arxForm.skeletonStruct[q].boneMatrix.M24 = bIn.ReadSingle();
-                    arxForm.skeletonStruct[q].boneMatrix.M31 = bIn.ReadSingle();
-                    arxForm.skeletonStruct[q].boneMatrix.M32 = bIn.ReadSingle();
-                    arxForm.skeletonStruct[q].boneMatrix.M33 = bIn.ReadSingle();
-                    arxForm.skeletonStruct[q].boneMatrix.M34 = bIn.ReadSingle();
-                    arxForm.skeletonStruct[q].boneMatrix.M41 = bIn.ReadSingle();
-                    arxForm.skeletonStruct[q].boneMatrix.M42 = bIn.ReadSingle();
-                    arxForm.skeletonStruct[q].boneMatrix.M43 = bIn.ReadSingle();
-                    arxForm.skeletonStruct[q].boneMatrix.M44 = bIn.ReadSingle();
+                    bIn.BaseStream.Position = structCore;
+                    arxForm.skeletonStruct[q].boneID = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
+                    strType1 = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
+                    arxForm.skeletonStruct[q].linkTo = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
+                    if (strType1 == "95741049")
+                    {
+                        typeFlag = bIn.ReadByte();
+                        // Type 3 marks the root bone, which has no parent ID. Other types read a
+                        // 4-byte parent, so the later fields are 4 bytes further on for non-root
+                        // bones.
+                        if (typeFlag == 3)
+                            arxForm.skeletonStruct[q].parent = "ROOT";
+                        else arxForm.skeletonStruct[q].parent = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
+                        bIn.BaseStream.Position += 9;
+                        arxForm.skeletonStruct[q].boneMatrix.M11 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[q].boneMatrix.M12 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[q].boneMatrix.M13 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[q].boneMatrix.M14 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[q].boneMatrix.M21 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[q].boneMatrix.M22 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[q].boneMatrix.M23 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[q].boneMatrix.M24 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[q].boneMatrix.M31 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[q].boneMatrix.M32 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[q].boneMatrix.M33 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[q].boneMatrix.M34 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[q].boneMatrix.M41 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[q].boneMatrix.M42 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[q].boneMatrix.M43 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[q].boneMatrix.M44 = bIn.ReadSingle();
+                    }
+                    else
+                    {
+                        MessageBox.Show("Skeleton error at " + (bIn.BaseStream.Position - 4).ToString(), "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        bIn.Close();
+                        fIn.Close();
+                        return;
+                    }
+                    q += 1;
                 }
-                else
-                {
-                    MessageBox.Show("Skeleton error at " + (bIn.BaseStream.Position - 4).ToString(), "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                    bIn.Close();
-                    fIn.Close();
-                    return;
-                }
-                q += 1;
             }
-            bIn.Close();
-            fIn.Close();
+            finally
+            {
+                bIn.Close();
+                fIn.Close();
+            }
         }
 
         /// <summary>

@@ -81,6 +81,7 @@ namespace ARchive_neXt
             catch (Exception re)
             {
                 MessageBox.Show("Error reading the image file!\n\n" + re.Message + "\n\n" + re.StackTrace, "Image Read Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                noWrite = true;
             }
             acbREAD.Close();
             acbFS.Close();
@@ -172,6 +173,8 @@ namespace ARchive_neXt
                 ddsWRITE.Flush();
                 ddsWRITE.Close();
                 ddsFS.Close();
+            } else {
+                return "";
             }
             
             // Change the tNode
@@ -195,6 +198,7 @@ namespace ARchive_neXt
 
             FileStream acbFS = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.Read);
             BinaryReader acbREAD = new BinaryReader(acbFS);
+            FileStream ddFile = null;
 
             // Update WaitForm Message
             if(!arxForm.preLoad) {
@@ -285,7 +289,7 @@ namespace ARchive_neXt
                     pgCount = 0;
 
                     // Create a new file for adding the decompressed data blocks
-                    FileStream ddFile = new FileStream(tempPath, FileMode.Append, FileAccess.Write, FileShare.None);
+                    ddFile = new FileStream(tempPath, FileMode.Append, FileAccess.Write, FileShare.None);
                     BinaryWriter ddREAD = new BinaryWriter(ddFile);
 
                     // Loop through the decompressed blocks
@@ -358,6 +362,9 @@ namespace ARchive_neXt
             }
             catch (Exception dde)
             {
+                if (ddFile != null) {
+                    ddFile.Close();
+                }
                 MessageBox.Show("Error expanding DATAFILE\n\n" + dde.Message + "\n\n" + dde.StackTrace, "DATAFILE Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             acbREAD.Close();
@@ -388,46 +395,52 @@ namespace ARchive_neXt
             FileStream acbFS = new FileStream(acbPath, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader acbREAD = new BinaryReader(acbFS);
 
-            // Texture ID mixed in the first 4 bytes of the body
-            acbREAD.BaseStream.Position = mtrlStart;
-            ddsRef = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
-
-            // Search the acb file for the ref.
-            TreeNode[] testNodes = tRoot.Nodes.Find(ddsRef, true);
-            if(testNodes.Length != 0) {
-                arxForm.arxTexSetName = testNodes[0].Text;
-
-                // Get the node information
-                mtrlInfo = testNodes[0].Tag.ToString().Split(splitChar, StringSplitOptions.None);
-
-                // Set the reading position
-                mtrlStart = Convert.ToInt64(mtrlInfo[2]) + 13;
+            try
+            {
+                // Texture ID mixed in the first 4 bytes of the body
                 acbREAD.BaseStream.Position = mtrlStart;
+                ddsRef = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
 
-                for(int i = 0; i < 3; i++) {
-                    texStruct[i] = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
-                    acbREAD.BaseStream.Position += 2;
-                }
+                // Search the acb file for the ref.
+                TreeNode[] testNodes = tRoot.Nodes.Find(ddsRef, true);
+                if(testNodes.Length != 0) {
+                    arxForm.arxTexSetName = testNodes[0].Text;
 
-                for(int i = 0; i < 3; i++) {
-                    if(texStruct[i] != "00000000" && texStruct[i] != "NULL") {
-                        testNodes = tRoot.Nodes.Find(texStruct[i], true);
-                        if(testNodes.Length != 0) {
+                    // Get the node information
+                    mtrlInfo = testNodes[0].Tag.ToString().Split(splitChar, StringSplitOptions.None);
+
+                    // Set the reading position
+                    mtrlStart = Convert.ToInt64(mtrlInfo[2]) + 13;
+                    acbREAD.BaseStream.Position = mtrlStart;
+
+                    for(int i = 0; i < 3; i++) {
+                        texStruct[i] = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
+                        acbREAD.BaseStream.Position += 2;
+                    }
+
+                    for(int i = 0; i < 3; i++) {
+                        if(texStruct[i] != "00000000" && texStruct[i] != "NULL") {
                             testNodes = tRoot.Nodes.Find(texStruct[i], true);
                             if(testNodes.Length != 0) {
-                                texStruct[i] = testNodes[0].Text;
-                                matchNodes[i] = testNodes[0];
+                                testNodes = tRoot.Nodes.Find(texStruct[i], true);
+                                if(testNodes.Length != 0) {
+                                    texStruct[i] = testNodes[0].Text;
+                                    matchNodes[i] = testNodes[0];
+                                } else {
+                                    texStruct[i] = "NULL";
+                                }
                             } else {
                                 texStruct[i] = "NULL";
                             }
-                        } else {
-                            texStruct[i] = "NULL";
                         }
                     }
                 }
             }
-            acbREAD.Close();
-            acbFS.Close();
+            finally
+            {
+                acbREAD.Close();
+                acbFS.Close();
+            }
 
             // Expand the DDS files since we've located them
             for(int i = 0; i < 3; i++) {
@@ -473,7 +486,7 @@ namespace ARchive_neXt
                         string dataPath = "";
                         string[] splitChar = new string[2] { "\\", "." };
                         string[] infoChar;
-                        TreeNode tArchive = new TreeNode();
+                        TreeNode tArchive = tNode;
 
                         for (int i = 0; i < 4; i++)
                         {
@@ -486,7 +499,7 @@ namespace ARchive_neXt
                         tArchive.Nodes.Add(dataName, infoChar[infoChar.Length - 2]);
                         tArchive.LastNode.Tag = dataPath;
 
-                        switch (tArchive.Name)
+                        switch (tArchive.LastNode.Name)
                         {
                             case "DDS":
                                 ctx = arxForm.arxImages;
@@ -871,149 +884,154 @@ namespace ARchive_neXt
             FileStream acbFS = new FileStream(mtrlOrg, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader acbREAD = new BinaryReader(acbFS);
 
-            // Move to the material section - 86 bytes past the file section
-            acbREAD.BaseStream.Position = mtrlStart + 3;
+            try
+            {
+                // Move to the material section - 86 bytes past the file section
+                acbREAD.BaseStream.Position = mtrlStart + 3;
 
-            // File ID so we can connect node information together
-            arxForm.matStruct.fileID = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
+                // File ID so we can connect node information together
+                arxForm.matStruct.fileID = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
 
-            // The resource type - might be best to pass this along to the OpenGL renderer?
-            arxForm.matStruct.resType = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
+                // The resource type - might be best to pass this along to the OpenGL renderer?
+                arxForm.matStruct.resType = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
 
-            // Skip the rest of the flag
-            acbREAD.BaseStream.Position += 2;
-
-            // Get the shader reference - like a converter from one type to another?
-            arxForm.matStruct.shaderRef = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
-
-            // Skip the rest of the shader block
-            acbREAD.BaseStream.Position += 2;
-
-            // Material format - node on parent table that tells what format the material is in - possibly a pixelshader config?
-            arxForm.matStruct.matSetRefA = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
-
-            // Not sure what this is yet ... Maybe some kind of morphine props?
-            arxForm.matStruct.matSetRefB = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
-
-            // Another node on parent table that acts like a potential renderer flag?
-            arxForm.matStruct.unkRefA = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
-
-            // Skip unknown info and floats we don't know about
-            acbREAD.BaseStream.Position += 41;
-            
-            // Could also be a reference to a pixel shader?
-            arxForm.matStruct.unkRefB = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
-            
-            // Skip unknown info and floats we don't know about
-            acbREAD.BaseStream.Position += 12;
-
-            // Could also be a reference ...
-            arxForm.matStruct.unkRefH = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
-
-            // Skip unknown position indicator
-            acbREAD.BaseStream.Position += 4;
-
-            // Some kind of instruction counter?
-            arxForm.matStruct.unkCount = acbREAD.ReadInt32();
-
-            // We build some arrays from the count that we just captured
-            arxForm.matStruct.instruction  = new short[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkRefC      = new string[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkRefD      = new string[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkFloat     = new float[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkVector4_1 = new Vector4[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkVector4_2 = new Vector4[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkRefE      = new string[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkRefF      = new string[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkIntA      = new int[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkIntB      = new int[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkIntC      = new int[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkIntD      = new int[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkRefG      = new string[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkRefI      = new string[arxForm.matStruct.unkCount];
-            
-            // Loop through the instructions to find usable references
-            for(int i=0; i<arxForm.matStruct.unkCount; i++) {
-
-                arxForm.matStruct.unkRefC[i] = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
-                arxForm.matStruct.unkRefD[i] = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
+                // Skip the rest of the flag
                 acbREAD.BaseStream.Position += 2;
 
-                arxForm.matStruct.instruction[i] = acbREAD.ReadInt16();
+                // Get the shader reference - like a converter from one type to another?
+                arxForm.matStruct.shaderRef = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
 
-                switch (arxForm.matStruct.instruction[i]) {
-                    case 0x000A:
-                        // Captured value (keep):   float float       //potential toon value?
-                        arxForm.matStruct.unkFloat[i] = acbREAD.ReadSingle(); 
-                        break;
+                // Skip the rest of the shader block
+                acbREAD.BaseStream.Position += 2;
 
-                    // Most of the data we care about will occur in the following instructions
-                    case 0x000D:
-                    case 0x000E:
-                        // Captured value (keep):   float float float float    // Vector 4D
-                        arxForm.matStruct.unkVector4_1[i].X = acbREAD.ReadSingle();
-                        arxForm.matStruct.unkVector4_1[i].Y = acbREAD.ReadSingle();
-                        arxForm.matStruct.unkVector4_1[i].Z = acbREAD.ReadSingle();
-                        arxForm.matStruct.unkVector4_1[i].W = acbREAD.ReadSingle();
-                        break;
+                // Material format - node on parent table that tells what format the material is in - possibly a pixelshader config?
+                arxForm.matStruct.matSetRefA = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
 
-                    // We can read into the info contained at instruction 0x0013 and extract some interesting data
-                    case 0x0013:
-                        switch (arxForm.matStruct.unkRefD[i]) {
-                            case "7D08460D":
-                                // Skip the 00?
-                                acbREAD.BaseStream.Position += 1;
+                // Not sure what this is yet ... Maybe some kind of morphine props?
+                arxForm.matStruct.matSetRefB = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
 
-                                // Captured value (keep):   int int int int
-                                arxForm.matStruct.unkRefE[i] = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
-                                arxForm.matStruct.unkRefF[i] = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
-                                arxForm.matStruct.unkIntA[i] = acbREAD.ReadInt32();
-                                arxForm.matStruct.unkIntB[i] = acbREAD.ReadInt32();
+                // Another node on parent table that acts like a potential renderer flag?
+                arxForm.matStruct.unkRefA = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
 
-                                // Captured value (keep):   short ... Likely a flag in material format table
-                                arxForm.matStruct.unkIntC[i] = acbREAD.ReadInt16();
+                // Skip unknown info and floats we don't know about
+                acbREAD.BaseStream.Position += 41;
+            
+                // Could also be a reference to a pixel shader?
+                arxForm.matStruct.unkRefB = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
+            
+                // Skip unknown info and floats we don't know about
+                acbREAD.BaseStream.Position += 12;
 
-                                // Captured value (keep):   int
-                                arxForm.matStruct.unkRefG[i] = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
+                // Could also be a reference ...
+                arxForm.matStruct.unkRefH = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
 
-                                // Captured value (keep):   short
-                                arxForm.matStruct.unkIntD[i] = acbREAD.ReadInt16();
+                // Skip unknown position indicator
+                acbREAD.BaseStream.Position += 4;
 
-                                // Captured value (keep):   int
-                                arxForm.matStruct.unkRefI[i] = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
+                // Some kind of instruction counter?
+                arxForm.matStruct.unkCount = acbREAD.ReadInt32();
 
-                                break;
-                            case "C52E2125":
-                                // Captured value (keep):   int int
-                                arxForm.matStruct.unkRefE[i] = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
-                                arxForm.matStruct.unkRefF[i] = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
+                // We build some arrays from the count that we just captured
+                arxForm.matStruct.instruction  = new short[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkRefC      = new string[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkRefD      = new string[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkFloat     = new float[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkVector4_1 = new Vector4[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkVector4_2 = new Vector4[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkRefE      = new string[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkRefF      = new string[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkIntA      = new int[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkIntB      = new int[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkIntC      = new int[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkIntD      = new int[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkRefG      = new string[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkRefI      = new string[arxForm.matStruct.unkCount];
+            
+                // Loop through the instructions to find usable references
+                for(int i=0; i<arxForm.matStruct.unkCount; i++) {
 
-                                // Captured value (keep):   vector4 vector4
-                                arxForm.matStruct.unkVector4_1[i].X = acbREAD.ReadSingle();
-                                arxForm.matStruct.unkVector4_1[i].Y = acbREAD.ReadSingle();
-                                arxForm.matStruct.unkVector4_1[i].Z = acbREAD.ReadSingle();
-                                arxForm.matStruct.unkVector4_1[i].W = acbREAD.ReadSingle();
-                                arxForm.matStruct.unkVector4_2[i].X = acbREAD.ReadSingle();
-                                arxForm.matStruct.unkVector4_2[i].Y = acbREAD.ReadSingle();
-                                arxForm.matStruct.unkVector4_2[i].Z = acbREAD.ReadSingle();
-                                arxForm.matStruct.unkVector4_2[i].W = acbREAD.ReadSingle();
+                    arxForm.matStruct.unkRefC[i] = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
+                    arxForm.matStruct.unkRefD[i] = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
+                    acbREAD.BaseStream.Position += 2;
 
-                                // Captured value (keep):   int
-                                arxForm.matStruct.unkIntA[i] = acbREAD.ReadInt16();
-                                break;
-                        }
-                        break;
+                    arxForm.matStruct.instruction[i] = acbREAD.ReadInt16();
 
-                    default:
-                            MessageBox.Show("New Instruction Found - " + arxForm.matStruct.instruction[i].ToString(), "New Instruction", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                            acbREAD.Close();
-                            acbFS.Close();
-                            return;
+                    switch (arxForm.matStruct.instruction[i]) {
+                        case 0x000A:
+                            // Captured value (keep):   float float       //potential toon value?
+                            arxForm.matStruct.unkFloat[i] = acbREAD.ReadSingle(); 
+                            break;
+
+                        // Most of the data we care about will occur in the following instructions
+                        case 0x000D:
+                        case 0x000E:
+                            // Captured value (keep):   float float float float    // Vector 4D
+                            arxForm.matStruct.unkVector4_1[i].X = acbREAD.ReadSingle();
+                            arxForm.matStruct.unkVector4_1[i].Y = acbREAD.ReadSingle();
+                            arxForm.matStruct.unkVector4_1[i].Z = acbREAD.ReadSingle();
+                            arxForm.matStruct.unkVector4_1[i].W = acbREAD.ReadSingle();
+                            break;
+
+                        // We can read into the info contained at instruction 0x0013 and extract some interesting data
+                        case 0x0013:
+                            switch (arxForm.matStruct.unkRefD[i]) {
+                                case "7D08460D":
+                                    // Skip the 00?
+                                    acbREAD.BaseStream.Position += 1;
+
+                                    // Captured value (keep):   int int int int
+                                    arxForm.matStruct.unkRefE[i] = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
+                                    arxForm.matStruct.unkRefF[i] = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
+                                    arxForm.matStruct.unkIntA[i] = acbREAD.ReadInt32();
+                                    arxForm.matStruct.unkIntB[i] = acbREAD.ReadInt32();
+
+                                    // Captured value (keep):   short ... Likely a flag in material format table
+                                    arxForm.matStruct.unkIntC[i] = acbREAD.ReadInt16();
+
+                                    // Captured value (keep):   int
+                                    arxForm.matStruct.unkRefG[i] = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
+
+                                    // Captured value (keep):   short
+                                    arxForm.matStruct.unkIntD[i] = acbREAD.ReadInt16();
+
+                                    // Captured value (keep):   int
+                                    arxForm.matStruct.unkRefI[i] = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
+
+                                    break;
+                                case "C52E2125":
+                                    // Captured value (keep):   int int
+                                    arxForm.matStruct.unkRefE[i] = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
+                                    arxForm.matStruct.unkRefF[i] = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
+
+                                    // Captured value (keep):   vector4 vector4
+                                    arxForm.matStruct.unkVector4_1[i].X = acbREAD.ReadSingle();
+                                    arxForm.matStruct.unkVector4_1[i].Y = acbREAD.ReadSingle();
+                                    arxForm.matStruct.unkVector4_1[i].Z = acbREAD.ReadSingle();
+                                    arxForm.matStruct.unkVector4_1[i].W = acbREAD.ReadSingle();
+                                    arxForm.matStruct.unkVector4_2[i].X = acbREAD.ReadSingle();
+                                    arxForm.matStruct.unkVector4_2[i].Y = acbREAD.ReadSingle();
+                                    arxForm.matStruct.unkVector4_2[i].Z = acbREAD.ReadSingle();
+                                    arxForm.matStruct.unkVector4_2[i].W = acbREAD.ReadSingle();
+
+                                    // Captured value (keep):   int
+                                    arxForm.matStruct.unkIntA[i] = acbREAD.ReadInt16();
+                                    break;
+                            }
+                            break;
+
+                        default:
+                                MessageBox.Show("New Instruction Found - " + arxForm.matStruct.instruction[i].ToString(), "New Instruction", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                                acbREAD.Close();
+                                acbFS.Close();
+                                return;
+                    }
                 }
             }
-
-            acbREAD.Close();
-            acbFS.Close();
+            finally
+            {
+                acbREAD.Close();
+                acbFS.Close();
+            }
         }
         internal static void readModel(TreeNode tNode)
         {
@@ -1053,531 +1071,537 @@ namespace ARchive_neXt
             FileStream acbFS = new FileStream(mtrlOrg = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + extPath, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader acbREAD = new BinaryReader(acbFS);
 
-            // Move to the files position
-            acbREAD.BaseStream.Position = mtrlStart;
+            try
+            {
+                // Move to the files position
+                acbREAD.BaseStream.Position = mtrlStart;
 
-            // Soft Model or Skinned Model?
-            arxForm.acModel.modelType = acbREAD.ReadInt32();
+                // Soft Model or Skinned Model?
+                arxForm.acModel.modelType = acbREAD.ReadInt32();
 
-            // Read according to the modelType
-            switch(mtrlInfo[1].ToLower()) {
-                // Default model type
-                case "mdl":
-                    arxForm.acModel.aCount = 0;
+                // Read according to the modelType
+                switch(mtrlInfo[1].ToLower()) {
+                    // Default model type
+                    case "mdl":
+                        arxForm.acModel.aCount = 0;
                     
-                    // Skip flag indicator - 0x01
-                    acbREAD.BaseStream.Position += 1;
-
-                    // Read the count of how many a-triggers are in the model
-                    arxForm.acModel.aCount = acbREAD.ReadInt32();
-                    if (arxForm.acModel.aCount > 0) {
-                        // Skip past the a-trigger indicator - 0x03
+                        // Skip flag indicator - 0x01
                         acbREAD.BaseStream.Position += 1;
 
-                        // Read to see if we stumbled onto a bone section - sHeader needs a count
-                        for (int i = 0; i < 2; i++) {
-                            // Skip the first part of the header (02 00 00 00)
-                            acbREAD.BaseStream.Position += 12;
+                        // Read the count of how many a-triggers are in the model
+                        arxForm.acModel.aCount = acbREAD.ReadInt32();
+                        if (arxForm.acModel.aCount > 0) {
+                            // Skip past the a-trigger indicator - 0x03
+                            acbREAD.BaseStream.Position += 1;
 
-                            // Skip past the first model struct (1st 2nd) - 4 bytes
-                            intSize = acbREAD.ReadInt32();
-                            acbREAD.BaseStream.Position += (intSize * 4);
+                            // Read to see if we stumbled onto a bone section - sHeader needs a count
+                            for (int i = 0; i < 2; i++) {
+                                // Skip the first part of the header (02 00 00 00)
+                                acbREAD.BaseStream.Position += 12;
 
-                            // Skip past the second model struct (1st 2nd) - 4 bytes
-                            intSize = acbREAD.ReadInt32();
-                            acbREAD.BaseStream.Position += (intSize * 4);
+                                // Skip past the first model struct (1st 2nd) - 4 bytes
+                                intSize = acbREAD.ReadInt32();
+                                acbREAD.BaseStream.Position += (intSize * 4);
 
-                            // Skip past the third model struct (1st) - 4 bytes
-                            intSize = acbREAD.ReadInt32();
-                            if (intSize > 0)
-                            {
-                                MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                acbFS.Close();
-                                return;
+                                // Skip past the second model struct (1st 2nd) - 4 bytes
+                                intSize = acbREAD.ReadInt32();
+                                acbREAD.BaseStream.Position += (intSize * 4);
+
+                                // Skip past the third model struct (1st) - 4 bytes
+                                intSize = acbREAD.ReadInt32();
+                                if (intSize > 0)
+                                {
+                                    MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                    acbFS.Close();
+                                    return;
+                                }
+
+                                // Skip past the third model struct (2nd) - 4 bytes
+                                intSize = acbREAD.ReadInt32(); 
+                                acbREAD.BaseStream.Position += (intSize * 4);
+
+                                // Skip past the fourth model struct (1st) - 4 bytes
+                                intSize = acbREAD.ReadInt32();
+                                acbREAD.BaseStream.Position += intSize;
+
+                                // Skip past the fourth model struct (2nd) - 4 bytes
+                                intSize = acbREAD.ReadInt32();
+                                acbREAD.BaseStream.Position += (intSize * 12);
+
+                                // Skip past the fourth model struct (3rd) - 4 bytes
+                                intSize = acbREAD.ReadInt32();
+                                acbREAD.BaseStream.Position += (intSize * 12);
+
+                                // Skip past the fourth model struct (4th) - 4 bytes
+                                intSize = acbREAD.ReadInt32();
+                                acbREAD.BaseStream.Position += (intSize * 12);
+
+                                // Skip past the fourth model struct (5th) - 4 bytes
+                                intSize = acbREAD.ReadInt32();
+                                acbREAD.BaseStream.Position += (intSize * 12);
+
+                                // Skip past the fifth model struct (1st) - 4 bytes
+                                intSize = acbREAD.ReadInt32();
+                                if (intSize > 0)
+                                {
+                                    MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                    acbFS.Close();
+                                    return;
+                                }
+
+                                // Skip past the sixth model struct (1st) - 4 bytes
+                                intSize = acbREAD.ReadInt32();
+                                acbREAD.BaseStream.Position += (intSize * 4);
+
+                                // Skip past the sixth model struct (2nd) - 4 bytes
+                                intSize = acbREAD.ReadInt32();
+                                acbREAD.BaseStream.Position += (intSize * 4);
+
+                                // Skip past the seventh model struct (1st) - 4 bytes
+                                intSize = acbREAD.ReadInt32();
+                                acbREAD.BaseStream.Position += (intSize * 16);
+
+                                // Skip past the eighth model struct (1st) - 4 bytes
+                                intSize = acbREAD.ReadInt32();
+                                acbREAD.BaseStream.Position += (intSize);
+
+                                // Skip past the ninth model struct (1st) - 4 bytes
+                                intSize = acbREAD.ReadInt32();
+                                if (intSize > 0)
+                                {
+                                    MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                    acbFS.Close();
+                                    return;
+                                }
+
+                                // Ends off at the TEXTURE struct
+                                intSize = acbREAD.ReadInt32();
+                                acbREAD.BaseStream.Position += (intSize * 13);
+
+                                // Skip past the eleventh model struct (1st) - 4 bytes
+                                intSize = acbREAD.ReadInt32();
+                                acbREAD.BaseStream.Position += (intSize * 8);
+
+                                // Skip past the twelfth model struct (1st) - 4 bytes
+                                intSize = acbREAD.ReadInt32();
+                                acbREAD.BaseStream.Position += (intSize * 4);
+
+                                // Skip the flag indicator
+                                acbREAD.BaseStream.Position += 8;
                             }
-
-                            // Skip past the third model struct (2nd) - 4 bytes
-                            intSize = acbREAD.ReadInt32(); 
-                            acbREAD.BaseStream.Position += (intSize * 4);
-
-                            // Skip past the fourth model struct (1st) - 4 bytes
-                            intSize = acbREAD.ReadInt32();
-                            acbREAD.BaseStream.Position += intSize;
-
-                            // Skip past the fourth model struct (2nd) - 4 bytes
-                            intSize = acbREAD.ReadInt32();
-                            acbREAD.BaseStream.Position += (intSize * 12);
-
-                            // Skip past the fourth model struct (3rd) - 4 bytes
-                            intSize = acbREAD.ReadInt32();
-                            acbREAD.BaseStream.Position += (intSize * 12);
-
-                            // Skip past the fourth model struct (4th) - 4 bytes
-                            intSize = acbREAD.ReadInt32();
-                            acbREAD.BaseStream.Position += (intSize * 12);
-
-                            // Skip past the fourth model struct (5th) - 4 bytes
-                            intSize = acbREAD.ReadInt32();
-                            acbREAD.BaseStream.Position += (intSize * 12);
-
-                            // Skip past the fifth model struct (1st) - 4 bytes
-                            intSize = acbREAD.ReadInt32();
-                            if (intSize > 0)
-                            {
-                                MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                acbFS.Close();
-                                return;
-                            }
-
-                            // Skip past the sixth model struct (1st) - 4 bytes
-                            intSize = acbREAD.ReadInt32();
-                            acbREAD.BaseStream.Position += (intSize * 4);
-
-                            // Skip past the sixth model struct (2nd) - 4 bytes
-                            intSize = acbREAD.ReadInt32();
-                            acbREAD.BaseStream.Position += (intSize * 4);
-
-                            // Skip past the seventh model struct (1st) - 4 bytes
-                            intSize = acbREAD.ReadInt32();
-                            acbREAD.BaseStream.Position += (intSize * 16);
-
-                            // Skip past the eighth model struct (1st) - 4 bytes
-                            intSize = acbREAD.ReadInt32();
-                            acbREAD.BaseStream.Position += (intSize);
-
-                            // Skip past the ninth model struct (1st) - 4 bytes
-                            intSize = acbREAD.ReadInt32();
-                            if (intSize > 0)
-                            {
-                                MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                acbFS.Close();
-                                return;
-                            }
-
-                            // Ends off at the TEXTURE struct
-                            intSize = acbREAD.ReadInt32();
-                            acbREAD.BaseStream.Position += (intSize * 13);
-
-                            // Skip past the eleventh model struct (1st) - 4 bytes
-                            intSize = acbREAD.ReadInt32();
-                            acbREAD.BaseStream.Position += (intSize * 8);
-
-                            // Skip past the twelfth model struct (1st) - 4 bytes
-                            intSize = acbREAD.ReadInt32();
-                            acbREAD.BaseStream.Position += (intSize * 4);
-
-                            // Skip the flag indicator
-                            acbREAD.BaseStream.Position += 8;
                         }
-                    }
 
-                    // Get the boneCount for the bone section
-                    arxForm.acModel.boneCount = acbREAD.ReadInt32();
-                    if (arxForm.acModel.boneCount > 0) {
-                        for (int i = 0; i < arxForm.acModel.boneCount; i++) {
-                            acbREAD.BaseStream.Position += 40;
+                        // Get the boneCount for the bone section
+                        arxForm.acModel.boneCount = acbREAD.ReadInt32();
+                        if (arxForm.acModel.boneCount > 0) {
+                            for (int i = 0; i < arxForm.acModel.boneCount; i++) {
+                                acbREAD.BaseStream.Position += 40;
+                            }
                         }
-                    }
-                    // Some models have textures in their root, look for a flag
-                    acbREAD.BaseStream.Position += 5;
+                        // Some models have textures in their root, look for a flag
+                        acbREAD.BaseStream.Position += 5;
 
-                    // Switch from texture model to flat model
-                    string nCheck = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
+                        // Switch from texture model to flat model
+                        string nCheck = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
 
-                    // A model with a body flag here!
-                    if (nCheck == "FC9E1595")
-                    {
-                        // This is the vertex size - 20, 24, or 32
-                        acbREAD.BaseStream.Position += 14;
-
-                        // Vert size - 1 byte
-                        arxForm.acModel.vertTableSize = acbREAD.ReadByte();
-
-                        // Read meshcount for the model
-                        arxForm.acModel.meshCount = acbREAD.ReadInt32();
-
-                        // Create structures to hold mesh data
-                        arxForm.acModel.meshData = new arxForm.acMeshStruct[arxForm.acModel.meshCount];
-
-                        // Body Mesh (multiple of 20 byte struct total)
-                        for (int i = 0; i < arxForm.acModel.meshCount; i++)
+                        // A model with a body flag here!
+                        if (nCheck == "FC9E1595")
                         {
-                            // Skip the unknown int at start - 4 bytes
-                            // Skip the first face count - 4 bytes
-                            acbREAD.BaseStream.Position += 8;
+                            // This is the vertex size - 20, 24, or 32
+                            acbREAD.BaseStream.Position += 14;
 
-                            // Tells us the body part/mesh id - 4 bytes
-                            arxForm.acModel.meshData[i].meshTable.X = acbREAD.ReadInt32(); 
+                            // Vert size - 1 byte
+                            arxForm.acModel.vertTableSize = acbREAD.ReadByte();
+
+                            // Read meshcount for the model
+                            arxForm.acModel.meshCount = acbREAD.ReadInt32();
+
+                            // Create structures to hold mesh data
+                            arxForm.acModel.meshData = new arxForm.acMeshStruct[arxForm.acModel.meshCount];
+
+                            // Body Mesh (multiple of 20 byte struct total)
+                            for (int i = 0; i < arxForm.acModel.meshCount; i++)
+                            {
+                                // Skip the unknown int at start - 4 bytes
+                                // Skip the first face count - 4 bytes
+                                acbREAD.BaseStream.Position += 8;
+
+                                // Tells us the body part/mesh id - 4 bytes
+                                arxForm.acModel.meshData[i].meshTable.X = acbREAD.ReadInt32(); 
                             
-                            // Skip the unknown int 2 at start - 4 bytes
-                            acbREAD.BaseStream.Position += 4;
+                                // Skip the unknown int 2 at start - 4 bytes
+                                acbREAD.BaseStream.Position += 4;
 
-                            // Vertex start - 4 bytes
-                            arxForm.acModel.meshData[i].meshTable.Y = acbREAD.ReadInt32(); 
+                                // Vertex start - 4 bytes
+                                arxForm.acModel.meshData[i].meshTable.Y = acbREAD.ReadInt32(); 
                             
-                            // Vertex count - 4 bytes
-                            arxForm.acModel.meshData[i].meshTable.Z = acbREAD.ReadInt32();
+                                // Vertex count - 4 bytes
+                                arxForm.acModel.meshData[i].meshTable.Z = acbREAD.ReadInt32();
 
-                            // Face start - 4 bytes
-                            arxForm.acModel.meshData[i].meshTable.W = acbREAD.ReadInt32();   
+                                // Face start - 4 bytes
+                                arxForm.acModel.meshData[i].meshTable.W = acbREAD.ReadInt32();   
                             
-                            // Skip the delimeter/first face count - 4 bytes
-                            acbREAD.BaseStream.Position += 4;
-                        }
+                                // Skip the delimeter/first face count - 4 bytes
+                                acbREAD.BaseStream.Position += 4;
+                            }
 
-                        // Shadow Mesh (multiple of 20 byte struct total)
-                        arxForm.acModel.shadowCount = acbREAD.ReadInt32();
-                        arxForm.acModel.shadowData = new arxForm.acMeshStruct[arxForm.acModel.shadowCount];
-                        for (int i = 0; i < arxForm.acModel.shadowCount; i++)
-                        {
-                            // Skip the flag and face count at start - 8 bytes
-                            acbREAD.BaseStream.Position += 8;
+                            // Shadow Mesh (multiple of 20 byte struct total)
+                            arxForm.acModel.shadowCount = acbREAD.ReadInt32();
+                            arxForm.acModel.shadowData = new arxForm.acMeshStruct[arxForm.acModel.shadowCount];
+                            for (int i = 0; i < arxForm.acModel.shadowCount; i++)
+                            {
+                                // Skip the flag and face count at start - 8 bytes
+                                acbREAD.BaseStream.Position += 8;
 
-                            // Tells us the body part/mesh id - 4 bytes
-                            arxForm.acModel.shadowData[i].meshTable.X = acbREAD.ReadInt32();
+                                // Tells us the body part/mesh id - 4 bytes
+                                arxForm.acModel.shadowData[i].meshTable.X = acbREAD.ReadInt32();
 
-                            // Skip the unknown int 2 at start - 4 bytes
-                            acbREAD.BaseStream.Position += 4;
+                                // Skip the unknown int 2 at start - 4 bytes
+                                acbREAD.BaseStream.Position += 4;
 
-                            // Vertex start - 4 bytes
-                            arxForm.acModel.shadowData[i].meshTable.Y = acbREAD.ReadInt32();
+                                // Vertex start - 4 bytes
+                                arxForm.acModel.shadowData[i].meshTable.Y = acbREAD.ReadInt32();
 
-                            // Vertex count - 4 bytes
-                            arxForm.acModel.shadowData[i].meshTable.Z = acbREAD.ReadInt32();
+                                // Vertex count - 4 bytes
+                                arxForm.acModel.shadowData[i].meshTable.Z = acbREAD.ReadInt32();
 
-                            // Face start - 4 bytes
-                            arxForm.acModel.shadowData[i].meshTable.W = acbREAD.ReadInt32();
+                                // Face start - 4 bytes
+                                arxForm.acModel.shadowData[i].meshTable.W = acbREAD.ReadInt32();
                         
-                            // Skip the delimeter/first face count - 4 bytes
-                            acbREAD.BaseStream.Position += 4;
-                        }
-
-                        // Global vert count
-                        vCount = acbREAD.ReadInt32();
-                        arxForm.acModel.vertCount = vCount / arxForm.acModel.vertTableSize;
-
-                        // Create structures to hold vertex data
-                        arxForm.acModel.vertData = new arxForm.acVertStruct[arxForm.acModel.vertCount];
-
-                        for (int i = 0; i < arxForm.acModel.vertCount; i++)
-                        {
-                            // Dynamically read the vertexData according to the type
-                            switch(arxForm.acModel.vertTableSize) {
-
-                                // 20 byte vertData
-                                case 20:
-                                    arxForm.acModel.vertData[i].vertex.X = acbREAD.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.Y = acbREAD.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.Z = acbREAD.ReadInt16();
-                                    acbREAD.BaseStream.Position += 2;
-                                    arxForm.acModel.vertData[i].normals.X = acbREAD.ReadInt16();
-                                    arxForm.acModel.vertData[i].normals.Y = acbREAD.ReadInt16();
-                                    arxForm.acModel.vertData[i].normals.Z = acbREAD.ReadInt16();
-                                    acbREAD.BaseStream.Position += 2;
-                                    arxForm.acModel.vertData[i].tVert.X = acbREAD.ReadInt16();
-                                    arxForm.acModel.vertData[i].tVert.Y = acbREAD.ReadInt16();
-                                    break;
-
-                                // 24 byte vertData
-                                case 24:
-                                    arxForm.acModel.vertData[i].vertex.X = acbREAD.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.Y = acbREAD.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.Z = acbREAD.ReadInt16();
-                                    acbREAD.BaseStream.Position += 2;
-                                    arxForm.acModel.vertData[i].normals.X = acbREAD.ReadInt16();
-                                    arxForm.acModel.vertData[i].normals.Y = acbREAD.ReadInt16();
-                                    arxForm.acModel.vertData[i].normals.Z = acbREAD.ReadInt16();
-                                    acbREAD.BaseStream.Position += 6;
-                                    arxForm.acModel.vertData[i].tVert.X = acbREAD.ReadInt16();
-                                    arxForm.acModel.vertData[i].tVert.Y = acbREAD.ReadInt16();
-                                    break;
-
-                                // 32 byte vertData
-                                case 32:
-                                    arxForm.acModel.vertData[i].vertex.X = acbREAD.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.Y = acbREAD.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.Z = acbREAD.ReadInt16();
-                                    acbREAD.BaseStream.Position += 2;
-                                    arxForm.acModel.vertData[i].normals.X = acbREAD.ReadInt16();
-                                    arxForm.acModel.vertData[i].normals.Y = acbREAD.ReadInt16();
-                                    arxForm.acModel.vertData[i].normals.Z = acbREAD.ReadInt16();
-                                    acbREAD.BaseStream.Position += 6;
-                                    arxForm.acModel.vertData[i].tVert.X = acbREAD.ReadInt16();
-                                    arxForm.acModel.vertData[i].tVert.Y = acbREAD.ReadInt16();
-                                    arxForm.acModel.vertData[i].boneNum.X = acbREAD.ReadByte();
-                                    arxForm.acModel.vertData[i].boneNum.Y = acbREAD.ReadByte();
-                                    arxForm.acModel.vertData[i].boneNum.Z = acbREAD.ReadByte();
-                                    arxForm.acModel.vertData[i].boneNum.W = acbREAD.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt.X = acbREAD.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt.Y = acbREAD.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt.Z = acbREAD.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt.W = acbREAD.ReadByte();
-                                    break;
-
-                                default:
-                                    MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize, "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                    acbFS.Close();
-                                    return;
+                                // Skip the delimeter/first face count - 4 bytes
+                                acbREAD.BaseStream.Position += 4;
                             }
-                        }
 
-                        // Global face count
-                        fCount = acbREAD.ReadInt32();
-                        arxForm.acModel.faceCount = fCount / 6; // Faces have 3 ushort values
+                            // Global vert count
+                            vCount = acbREAD.ReadInt32();
+                            arxForm.acModel.vertCount = vCount / arxForm.acModel.vertTableSize;
 
-                        // Create structures to hold face data
-                        arxForm.acModel.faceData = new arxForm.acFaceStruct[arxForm.acModel.faceCount];
+                            // Create structures to hold vertex data
+                            arxForm.acModel.vertData = new arxForm.acVertStruct[arxForm.acModel.vertCount];
 
-                        for (int i = 0; i < arxForm.acModel.faceCount; i++)
-                        {
-                            arxForm.acModel.faceData[i].faceIndex.Y = acbREAD.ReadUInt16();
-                            arxForm.acModel.faceData[i].faceIndex.X = acbREAD.ReadUInt16();
-                            arxForm.acModel.faceData[i].faceIndex.Z = acbREAD.ReadUInt16();
-                        }                     
-
-                    } else {
-                        MessageBox.Show("Error reading model file!", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                        acbFS.Close();
-                        return;
-                    }
-
-                    // Extra data when not a soft model
-                    arxForm.acModel.CValues = new int[5];
-                    for (int i = 0; i < 5; i++)
-                    {
-                        arxForm.acModel.CValues[i] = acbREAD.ReadInt32();
-                        if (arxForm.acModel.CValues[i] > 0)
-                        {
-                            switch (i)
+                            for (int i = 0; i < arxForm.acModel.vertCount; i++)
                             {
-                                // This array is a count for something???
-                                // I know there are a lot of counted values in the models pg.2
-                                // GK84spaceHead is about 3FF (1023) bytes into the block, and has 1023 (0-1022)
-                                // x3 vertices is 3069 (0-3068); then 180 entries are in the Array 1 block
-                                // multiple of 45 in count 13 A-Array1 block, 1024 + 4614 + 20 (offset) = 5658
-                                //  character correlated successfully with the forge, Camera=82, Wing=4096
-                                case 4:
-                                    for (int j = 0; j < arxForm.acModel.CValues[i]; j++)
-                                    {
-                                        acbREAD.BaseStream.Position += 14;
-                                        sIndicator = acbREAD.ReadByte();
-                                        if (sIndicator == 1)
-                                        {
-                                            acbREAD.BaseStream.Position += 4;
-                                        }
-                                        acbREAD.BaseStream.Position += 42;
-                                    }
-                                    break;
+                                // Dynamically read the vertexData according to the type
+                                switch(arxForm.acModel.vertTableSize) {
 
-                                default:
-                                    MessageBox.Show("Unknown block of information!\nFound at " + (acbREAD.BaseStream.Position - 4).ToString(), "Unknown Block", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                                    acbFS.Close();
-                                    return;
+                                    // 20 byte vertData
+                                    case 20:
+                                        arxForm.acModel.vertData[i].vertex.X = acbREAD.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.Y = acbREAD.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.Z = acbREAD.ReadInt16();
+                                        acbREAD.BaseStream.Position += 2;
+                                        arxForm.acModel.vertData[i].normals.X = acbREAD.ReadInt16();
+                                        arxForm.acModel.vertData[i].normals.Y = acbREAD.ReadInt16();
+                                        arxForm.acModel.vertData[i].normals.Z = acbREAD.ReadInt16();
+                                        acbREAD.BaseStream.Position += 2;
+                                        arxForm.acModel.vertData[i].tVert.X = acbREAD.ReadInt16();
+                                        arxForm.acModel.vertData[i].tVert.Y = acbREAD.ReadInt16();
+                                        break;
+
+                                    // 24 byte vertData
+                                    case 24:
+                                        arxForm.acModel.vertData[i].vertex.X = acbREAD.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.Y = acbREAD.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.Z = acbREAD.ReadInt16();
+                                        acbREAD.BaseStream.Position += 2;
+                                        arxForm.acModel.vertData[i].normals.X = acbREAD.ReadInt16();
+                                        arxForm.acModel.vertData[i].normals.Y = acbREAD.ReadInt16();
+                                        arxForm.acModel.vertData[i].normals.Z = acbREAD.ReadInt16();
+                                        acbREAD.BaseStream.Position += 6;
+                                        arxForm.acModel.vertData[i].tVert.X = acbREAD.ReadInt16();
+                                        arxForm.acModel.vertData[i].tVert.Y = acbREAD.ReadInt16();
+                                        break;
+
+                                    // 32 byte vertData
+                                    case 32:
+                                        arxForm.acModel.vertData[i].vertex.X = acbREAD.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.Y = acbREAD.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.Z = acbREAD.ReadInt16();
+                                        acbREAD.BaseStream.Position += 2;
+                                        arxForm.acModel.vertData[i].normals.X = acbREAD.ReadInt16();
+                                        arxForm.acModel.vertData[i].normals.Y = acbREAD.ReadInt16();
+                                        arxForm.acModel.vertData[i].normals.Z = acbREAD.ReadInt16();
+                                        acbREAD.BaseStream.Position += 6;
+                                        arxForm.acModel.vertData[i].tVert.X = acbREAD.ReadInt16();
+                                        arxForm.acModel.vertData[i].tVert.Y = acbREAD.ReadInt16();
+                                        arxForm.acModel.vertData[i].boneNum.X = acbREAD.ReadByte();
+                                        arxForm.acModel.vertData[i].boneNum.Y = acbREAD.ReadByte();
+                                        arxForm.acModel.vertData[i].boneNum.Z = acbREAD.ReadByte();
+                                        arxForm.acModel.vertData[i].boneNum.W = acbREAD.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt.X = acbREAD.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt.Y = acbREAD.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt.Z = acbREAD.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt.W = acbREAD.ReadByte();
+                                        break;
+
+                                    default:
+                                        MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize, "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                        acbFS.Close();
+                                        return;
+                                }
+                            }
+
+                            // Global face count
+                            fCount = acbREAD.ReadInt32();
+                            arxForm.acModel.faceCount = fCount / 6; // Faces have 3 ushort values
+
+                            // Create structures to hold face data
+                            arxForm.acModel.faceData = new arxForm.acFaceStruct[arxForm.acModel.faceCount];
+
+                            for (int i = 0; i < arxForm.acModel.faceCount; i++)
+                            {
+                                arxForm.acModel.faceData[i].faceIndex.Y = acbREAD.ReadUInt16();
+                                arxForm.acModel.faceData[i].faceIndex.X = acbREAD.ReadUInt16();
+                                arxForm.acModel.faceData[i].faceIndex.Z = acbREAD.ReadUInt16();
+                            }                     
+
+                        } else {
+                            MessageBox.Show("Error reading model file!", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                            acbFS.Close();
+                            return;
+                        }
+
+                        // Extra data when not a soft model
+                        arxForm.acModel.CValues = new int[5];
+                        for (int i = 0; i < 5; i++)
+                        {
+                            arxForm.acModel.CValues[i] = acbREAD.ReadInt32();
+                            if (arxForm.acModel.CValues[i] > 0)
+                            {
+                                switch (i)
+                                {
+                                    // This array is a count for something???
+                                    // I know there are a lot of counted values in the models pg.2
+                                    // GK84spaceHead is about 3FF (1023) bytes into the block, and has 1023 (0-1022)
+                                    // x3 vertices is 3069 (0-3068); then 180 entries are in the Array 1 block
+                                    // multiple of 45 in count 13 A-Array1 block, 1024 + 4614 + 20 (offset) = 5658
+                                    //  character correlated successfully with the forge, Camera=82, Wing=4096
+                                    case 4:
+                                        for (int j = 0; j < arxForm.acModel.CValues[i]; j++)
+                                        {
+                                            acbREAD.BaseStream.Position += 14;
+                                            sIndicator = acbREAD.ReadByte();
+                                            if (sIndicator == 1)
+                                            {
+                                                acbREAD.BaseStream.Position += 4;
+                                            }
+                                            acbREAD.BaseStream.Position += 42;
+                                        }
+                                        break;
+
+                                    default:
+                                        MessageBox.Show("Unknown block of information!\nFound at " + (acbREAD.BaseStream.Position - 4).ToString(), "Unknown Block", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                        acbFS.Close();
+                                        return;
+                                }
                             }
                         }
-                    }
 
-                    acbREAD.BaseStream.Position += 8;   // 20 AB 06 E8 AB A5 AB AB - unknown block of info
+                        acbREAD.BaseStream.Position += 8;   // 20 AB 06 E8 AB A5 AB AB - unknown block of info
 
-                    // Get the materialsCount
-                    arxForm.acModel.materialCount = acbREAD.ReadInt32();
-                    arxForm.acModel.materialId = new string[arxForm.acModel.materialCount];
+                        // Get the materialsCount
+                        arxForm.acModel.materialCount = acbREAD.ReadInt32();
+                        arxForm.acModel.materialId = new string[arxForm.acModel.materialCount];
 
-                    // texStruct - holds the Diffuse, Ambient, and Distortion DDS names
-                    arxForm.materialStruct.materials = new string[arxForm.acModel.materialCount][];
+                        // texStruct - holds the Diffuse, Ambient, and Distortion DDS names
+                        arxForm.materialStruct.materials = new string[arxForm.acModel.materialCount][];
 
-                    for (int i = 0; i < arxForm.acModel.materialCount; i++)
-                    {
-                        arxForm.materialStruct.materials[i] = new string[3];
-                        acbREAD.BaseStream.Position += 2;
-                        arxForm.acModel.materialId[i] = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
-                    }
-                break;
-
-                // Soft Model type - returns mvaStruct and mvbStruct
-                case "mdl_s":
-                    arxForm.acModel.softBody = 1;
-                    arxForm.acModel.softMesh = new arxForm.acSoftMeshStruct();
-
-                    // Soft Model 1 - Flag
-                    acbREAD.BaseStream.Position += 2;
-
-                    // ID - 4 bytes
-                    arxForm.acModel.softMesh.HeaderId1 = acbREAD.ReadInt32();
-                    // Header type - 4 bytes
-                    arxForm.acModel.softMesh.HeaderType1 = acbREAD.ReadInt32();
-
-                    //Padding?? - 2 bytes
-                    acbREAD.BaseStream.Position += 2;
-
-                    // ID - 4 bytes
-                    arxForm.acModel.softMesh.ObjectId1 = acbREAD.ReadInt32();
-                    // Count - 4 bytes
-                    arxForm.acModel.softMesh.UnknownInt = acbREAD.ReadInt32();
-
-                    // Skip the flag
-                    acbREAD.BaseStream.Position += 1;
-
-                    // Soft Model 2 - Flag
-                    // ID - 4 bytes
-                    arxForm.acModel.softMesh.HeaderId2 = acbREAD.ReadInt32();
-                    // Header type - 4 bytes
-                    arxForm.acModel.softMesh.HeaderType2 = acbREAD.ReadInt32();
-
-                    // Padding ??
-                    acbREAD.BaseStream.Position += 2;
-
-                    // ID or Count - 4 bytes
-                    arxForm.acModel.softMesh.ObjectId2 = acbREAD.ReadInt32();
-                    // Count - 4 bytes
-                    arxForm.acModel.softMesh.Count1 = acbREAD.ReadInt32();
-                    // 3 float struct vert list
-                    arxForm.acModel.softMesh.Vector3Array1 = new Vector3[arxForm.acModel.softMesh.Count1];
-                    for(int i = 0; i<arxForm.acModel.softMesh.Count1; i++) {
-                        arxForm.acModel.softMesh.Vector3Array1[i].X = acbREAD.ReadSingle();
-                        arxForm.acModel.softMesh.Vector3Array1[i].Y = acbREAD.ReadSingle();
-                        arxForm.acModel.softMesh.Vector3Array1[i].Z = acbREAD.ReadSingle();
-                    }
-
-                    // Count - 4 bytes
-                    arxForm.acModel.softMesh.Count2 = acbREAD.ReadInt32();
-                    // 3 float struct vert list
-                    arxForm.acModel.softMesh.Vector3Array2 = new Vector3[arxForm.acModel.softMesh.Count2];
-                    for(int i = 0; i<arxForm.acModel.softMesh.Count2; i++) {
-                        arxForm.acModel.softMesh.Vector3Array2[i].X = acbREAD.ReadSingle();
-                        arxForm.acModel.softMesh.Vector3Array2[i].Y = acbREAD.ReadSingle();
-                        arxForm.acModel.softMesh.Vector3Array2[i].Z = acbREAD.ReadSingle();
-                    }
-                    
-                    // Count - 4 bytes
-                    arxForm.acModel.softMesh.Count3 = acbREAD.ReadInt32();
-                    arxForm.acModel.softMesh.ByteBlock3 = new byte[arxForm.acModel.softMesh.Count3];
-                    for(int i = 0; i<arxForm.acModel.softMesh.Count3; i++) {
-                        // 1 Byte Value - Colors or Weights?
-                        arxForm.acModel.softMesh.ByteBlock3[i] = acbREAD.ReadByte();
-                    }
-
-                    // Count - 4 bytes
-                    arxForm.acModel.softMesh.Count4 = acbREAD.ReadInt32();
-                    arxForm.acModel.softMesh.FloatArray4 = new float[arxForm.acModel.softMesh.Count4];
-                    for(int i = 0; i<arxForm.acModel.softMesh.Count4; i++) {
-                        // 4 bytes
-                        arxForm.acModel.softMesh.FloatArray4[i] = acbREAD.ReadSingle();
-                    }
-
-                    // Count - 4 bytes
-                    arxForm.acModel.softMesh.Count5 = acbREAD.ReadInt32();
-                    arxForm.acModel.softMesh.FloatArray5 = new float[arxForm.acModel.softMesh.Count5];
-                    for(int i = 0; i<arxForm.acModel.softMesh.Count5; i++) {
-                        // 4 bytes
-                        arxForm.acModel.softMesh.FloatArray5[i] = acbREAD.ReadSingle();
-                    }
-
-                    // Count - 4 bytes
-                    arxForm.acModel.softMesh.Count6 = acbREAD.ReadInt32();
-                    arxForm.acModel.softMesh.UShortArray6 = new ushort[arxForm.acModel.softMesh.Count6];
-                    for(int i = 0; i<arxForm.acModel.softMesh.Count6; i++) {
-                        // 2 bytes
-                        arxForm.acModel.softMesh.UShortArray6[i] = acbREAD.ReadUInt16();
-                    }
-
-                    // Model Info Block 20 byte struct
-                    // Count - 4 bytes
-                    arxForm.acModel.softMesh.Count7 = acbREAD.ReadInt32();
-                    arxForm.acModel.softMesh.SoftMeshDataBlocks = new arxForm.acSoftMeshBlock20Struct[arxForm.acModel.softMesh.Count7];
-                    for(int i = 0; i<arxForm.acModel.softMesh.Count7; i++) {
-                        arxForm.acModel.softMesh.SoftMeshDataBlocks[i].blockID = acbREAD.ReadInt32();
-                        arxForm.acModel.softMesh.SoftMeshDataBlocks[i].blockType = acbREAD.ReadInt32();
-                        arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkShort_1 = acbREAD.ReadInt16();
-                        arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkShort_2 = acbREAD.ReadInt16();
-                        arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkFloat_1 = acbREAD.ReadSingle();
-                        arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkID = acbREAD.ReadInt32();
-                    }
-
-                    // Floats for UI and Characters 25 byte struct ... ? 31 byte struct for multi?
-                    // Count - 4 bytes
-                    arxForm.acModel.softMesh.Count8 = acbREAD.ReadInt32();
-                    arxForm.acModel.softMesh.SoftMeshExtendedBlocks8 = new arxForm.acSoftMeshBlock31Struct[arxForm.acModel.softMesh.Count8];
-                    if(tNode.Parent.Parent.Parent.Parent.Text == "multi") {
-                        arxForm.acModel.softMesh.vertSpan = 31;
-                    } else {
-                        arxForm.acModel.softMesh.vertSpan = 25;
-                    }
-                    for(int i = 0; i<arxForm.acModel.softMesh.Count8; i++) {
-                        arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].blockID = acbREAD.ReadInt32();
-                        arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].blockType = acbREAD.ReadInt32();
-                        arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkByte_1 = acbREAD.ReadByte();
-                        arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_1 = acbREAD.ReadSingle();
-                        arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkUShort_1.X = acbREAD.ReadUInt16();
-                        arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkUShort_1.Y = acbREAD.ReadUInt16();
-                        arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkUShort_1.Z = acbREAD.ReadUInt16();
-                        if(tNode.Parent.Parent.Parent.Parent.Text == "multi") {
-                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.X = acbREAD.ReadSingle();
-                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.Y = acbREAD.ReadSingle();
-                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.Z = acbREAD.ReadSingle();
-                        } else {
-                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.X = acbREAD.ReadInt16();
-                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.Y = acbREAD.ReadInt16();
-                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.Z = acbREAD.ReadInt16();
+                        for (int i = 0; i < arxForm.acModel.materialCount; i++)
+                        {
+                            arxForm.materialStruct.materials[i] = new string[3];
+                            acbREAD.BaseStream.Position += 2;
+                            arxForm.acModel.materialId[i] = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
                         }
-                    }
+                    break;
 
-                    // 9
-                    // Count - 4 bytes
-                    arxForm.acModel.softMesh.Count9 = acbREAD.ReadInt32();
-                    arxForm.acModel.softMesh.UShortArray9 = new ushort[arxForm.acModel.softMesh.Count9];
-                    for(int i = 0; i<arxForm.acModel.softMesh.Count9; i++) {
-                        // 2 bytes
-                        arxForm.acModel.softMesh.UShortArray9[i] = acbREAD.ReadUInt16();
-                    }
+                    // Soft Model type - returns mvaStruct and mvbStruct
+                    case "mdl_s":
+                        arxForm.acModel.softBody = 1;
+                        arxForm.acModel.softMesh = new arxForm.acSoftMeshStruct();
 
-                    // 10
-                    // Count - 4 bytes
-                    arxForm.acModel.softMesh.Count10 = acbREAD.ReadInt32();
-                    arxForm.acModel.softMesh.Vector2Array10 = new Vector2[arxForm.acModel.softMesh.Count10];
-                    for(int i = 0; i<arxForm.acModel.softMesh.Count10; i++) {
-                        // 2 float struct vert list
-                        arxForm.acModel.softMesh.Vector2Array10[i].X = acbREAD.ReadSingle();
-                        arxForm.acModel.softMesh.Vector2Array10[i].Y = acbREAD.ReadSingle();
-                    }
+                        // Soft Model 1 - Flag
+                        acbREAD.BaseStream.Position += 2;
 
-                    // 11
-                    // Count - 4 bytes
-                    arxForm.acModel.softMesh.Count11 = acbREAD.ReadInt32();
-                    arxForm.acModel.softMesh.IntArray11 = new int[arxForm.acModel.softMesh.Count11];
-                    for(int i = 0; i<arxForm.acModel.softMesh.Count11; i++) {
-                        // 4 bytes
-                        arxForm.acModel.softMesh.IntArray11[i] = acbREAD.ReadInt32();
-                    }
+                        // ID - 4 bytes
+                        arxForm.acModel.softMesh.HeaderId1 = acbREAD.ReadInt32();
+                        // Header type - 4 bytes
+                        arxForm.acModel.softMesh.HeaderType1 = acbREAD.ReadInt32();
 
-                    // Verified that these blocks are empty
-                    // Count - 4 bytes    
-                    arxForm.acModel.softMesh.Count12 = acbREAD.ReadInt32();
-                    if (arxForm.acModel.softMesh.Count12 > 0) {
-                        MessageBox.Show("Count 12 greater than zero!", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                    }
-                    // Count - 4 bytes
-                    arxForm.acModel.softMesh.Count13 = acbREAD.ReadInt32();
-                    if (arxForm.acModel.softMesh.Count13 > 0) {
-                        MessageBox.Show("Count 13 greater than zero!", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                    }
+                        //Padding?? - 2 bytes
+                        acbREAD.BaseStream.Position += 2;
 
-                    // Since we don't have to mess with these blocks, we'll save the id's and skip to the Texture Model
-                    // Flag - 1 byte
-                    acbREAD.BaseStream.Position += 1;
-                    // ID - 4 bytes
-                    arxForm.acModel.softMesh.ObjectId3 = acbREAD.ReadInt32();
-                    // Flag - 1 byte
-                    acbREAD.BaseStream.Position += 1;
+                        // ID - 4 bytes
+                        arxForm.acModel.softMesh.ObjectId1 = acbREAD.ReadInt32();
+                        // Count - 4 bytes
+                        arxForm.acModel.softMesh.UnknownInt = acbREAD.ReadInt32();
 
-                    // We now have verified that the model can be exported to an obj UI
-                    // We have also assumed without proof that the model information 
-                    // (Count 8 Blocks) for MDL_S has extra padding (+6bytes) vs what
-                    // we see in a normal MDL for texturing purposes.
-                break;
+                        // Skip the flag
+                        acbREAD.BaseStream.Position += 1;
+
+                        // Soft Model 2 - Flag
+                        // ID - 4 bytes
+                        arxForm.acModel.softMesh.HeaderId2 = acbREAD.ReadInt32();
+                        // Header type - 4 bytes
+                        arxForm.acModel.softMesh.HeaderType2 = acbREAD.ReadInt32();
+
+                        // Padding ??
+                        acbREAD.BaseStream.Position += 2;
+
+                        // ID or Count - 4 bytes
+                        arxForm.acModel.softMesh.ObjectId2 = acbREAD.ReadInt32();
+                        // Count - 4 bytes
+                        arxForm.acModel.softMesh.Count1 = acbREAD.ReadInt32();
+                        // 3 float struct vert list
+                        arxForm.acModel.softMesh.Vector3Array1 = new Vector3[arxForm.acModel.softMesh.Count1];
+                        for(int i = 0; i<arxForm.acModel.softMesh.Count1; i++) {
+                            arxForm.acModel.softMesh.Vector3Array1[i].X = acbREAD.ReadSingle();
+                            arxForm.acModel.softMesh.Vector3Array1[i].Y = acbREAD.ReadSingle();
+                            arxForm.acModel.softMesh.Vector3Array1[i].Z = acbREAD.ReadSingle();
+                        }
+
+                        // Count - 4 bytes
+                        arxForm.acModel.softMesh.Count2 = acbREAD.ReadInt32();
+                        // 3 float struct vert list
+                        arxForm.acModel.softMesh.Vector3Array2 = new Vector3[arxForm.acModel.softMesh.Count2];
+                        for(int i = 0; i<arxForm.acModel.softMesh.Count2; i++) {
+                            arxForm.acModel.softMesh.Vector3Array2[i].X = acbREAD.ReadSingle();
+                            arxForm.acModel.softMesh.Vector3Array2[i].Y = acbREAD.ReadSingle();
+                            arxForm.acModel.softMesh.Vector3Array2[i].Z = acbREAD.ReadSingle();
+                        }
+                    
+                        // Count - 4 bytes
+                        arxForm.acModel.softMesh.Count3 = acbREAD.ReadInt32();
+                        arxForm.acModel.softMesh.ByteBlock3 = new byte[arxForm.acModel.softMesh.Count3];
+                        for(int i = 0; i<arxForm.acModel.softMesh.Count3; i++) {
+                            // 1 Byte Value - Colors or Weights?
+                            arxForm.acModel.softMesh.ByteBlock3[i] = acbREAD.ReadByte();
+                        }
+
+                        // Count - 4 bytes
+                        arxForm.acModel.softMesh.Count4 = acbREAD.ReadInt32();
+                        arxForm.acModel.softMesh.FloatArray4 = new float[arxForm.acModel.softMesh.Count4];
+                        for(int i = 0; i<arxForm.acModel.softMesh.Count4; i++) {
+                            // 4 bytes
+                            arxForm.acModel.softMesh.FloatArray4[i] = acbREAD.ReadSingle();
+                        }
+
+                        // Count - 4 bytes
+                        arxForm.acModel.softMesh.Count5 = acbREAD.ReadInt32();
+                        arxForm.acModel.softMesh.FloatArray5 = new float[arxForm.acModel.softMesh.Count5];
+                        for(int i = 0; i<arxForm.acModel.softMesh.Count5; i++) {
+                            // 4 bytes
+                            arxForm.acModel.softMesh.FloatArray5[i] = acbREAD.ReadSingle();
+                        }
+
+                        // Count - 4 bytes
+                        arxForm.acModel.softMesh.Count6 = acbREAD.ReadInt32();
+                        arxForm.acModel.softMesh.UShortArray6 = new ushort[arxForm.acModel.softMesh.Count6];
+                        for(int i = 0; i<arxForm.acModel.softMesh.Count6; i++) {
+                            // 2 bytes
+                            arxForm.acModel.softMesh.UShortArray6[i] = acbREAD.ReadUInt16();
+                        }
+
+                        // Model Info Block 20 byte struct
+                        // Count - 4 bytes
+                        arxForm.acModel.softMesh.Count7 = acbREAD.ReadInt32();
+                        arxForm.acModel.softMesh.SoftMeshDataBlocks = new arxForm.acSoftMeshBlock20Struct[arxForm.acModel.softMesh.Count7];
+                        for(int i = 0; i<arxForm.acModel.softMesh.Count7; i++) {
+                            arxForm.acModel.softMesh.SoftMeshDataBlocks[i].blockID = acbREAD.ReadInt32();
+                            arxForm.acModel.softMesh.SoftMeshDataBlocks[i].blockType = acbREAD.ReadInt32();
+                            arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkShort_1 = acbREAD.ReadInt16();
+                            arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkShort_2 = acbREAD.ReadInt16();
+                            arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkFloat_1 = acbREAD.ReadSingle();
+                            arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkID = acbREAD.ReadInt32();
+                        }
+
+                        // Floats for UI and Characters 25 byte struct ... ? 31 byte struct for multi?
+                        // Count - 4 bytes
+                        arxForm.acModel.softMesh.Count8 = acbREAD.ReadInt32();
+                        arxForm.acModel.softMesh.SoftMeshExtendedBlocks8 = new arxForm.acSoftMeshBlock31Struct[arxForm.acModel.softMesh.Count8];
+                        if(tNode.Parent.Parent.Parent.Parent.Text == "multi") {
+                            arxForm.acModel.softMesh.vertSpan = 31;
+                        } else {
+                            arxForm.acModel.softMesh.vertSpan = 25;
+                        }
+                        for(int i = 0; i<arxForm.acModel.softMesh.Count8; i++) {
+                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].blockID = acbREAD.ReadInt32();
+                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].blockType = acbREAD.ReadInt32();
+                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkByte_1 = acbREAD.ReadByte();
+                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_1 = acbREAD.ReadSingle();
+                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkUShort_1.X = acbREAD.ReadUInt16();
+                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkUShort_1.Y = acbREAD.ReadUInt16();
+                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkUShort_1.Z = acbREAD.ReadUInt16();
+                            if(tNode.Parent.Parent.Parent.Parent.Text == "multi") {
+                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.X = acbREAD.ReadSingle();
+                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.Y = acbREAD.ReadSingle();
+                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.Z = acbREAD.ReadSingle();
+                            } else {
+                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.X = acbREAD.ReadInt16();
+                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.Y = acbREAD.ReadInt16();
+                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.Z = acbREAD.ReadInt16();
+                            }
+                        }
+
+                        // 9
+                        // Count - 4 bytes
+                        arxForm.acModel.softMesh.Count9 = acbREAD.ReadInt32();
+                        arxForm.acModel.softMesh.UShortArray9 = new ushort[arxForm.acModel.softMesh.Count9];
+                        for(int i = 0; i<arxForm.acModel.softMesh.Count9; i++) {
+                            // 2 bytes
+                            arxForm.acModel.softMesh.UShortArray9[i] = acbREAD.ReadUInt16();
+                        }
+
+                        // 10
+                        // Count - 4 bytes
+                        arxForm.acModel.softMesh.Count10 = acbREAD.ReadInt32();
+                        arxForm.acModel.softMesh.Vector2Array10 = new Vector2[arxForm.acModel.softMesh.Count10];
+                        for(int i = 0; i<arxForm.acModel.softMesh.Count10; i++) {
+                            // 2 float struct vert list
+                            arxForm.acModel.softMesh.Vector2Array10[i].X = acbREAD.ReadSingle();
+                            arxForm.acModel.softMesh.Vector2Array10[i].Y = acbREAD.ReadSingle();
+                        }
+
+                        // 11
+                        // Count - 4 bytes
+                        arxForm.acModel.softMesh.Count11 = acbREAD.ReadInt32();
+                        arxForm.acModel.softMesh.IntArray11 = new int[arxForm.acModel.softMesh.Count11];
+                        for(int i = 0; i<arxForm.acModel.softMesh.Count11; i++) {
+                            // 4 bytes
+                            arxForm.acModel.softMesh.IntArray11[i] = acbREAD.ReadInt32();
+                        }
+
+                        // Verified that these blocks are empty
+                        // Count - 4 bytes    
+                        arxForm.acModel.softMesh.Count12 = acbREAD.ReadInt32();
+                        if (arxForm.acModel.softMesh.Count12 > 0) {
+                            MessageBox.Show("Count 12 greater than zero!", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                        }
+                        // Count - 4 bytes
+                        arxForm.acModel.softMesh.Count13 = acbREAD.ReadInt32();
+                        if (arxForm.acModel.softMesh.Count13 > 0) {
+                            MessageBox.Show("Count 13 greater than zero!", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                        }
+
+                        // Since we don't have to mess with these blocks, we'll save the id's and skip to the Texture Model
+                        // Flag - 1 byte
+                        acbREAD.BaseStream.Position += 1;
+                        // ID - 4 bytes
+                        arxForm.acModel.softMesh.ObjectId3 = acbREAD.ReadInt32();
+                        // Flag - 1 byte
+                        acbREAD.BaseStream.Position += 1;
+
+                        // We now have verified that the model can be exported to an obj UI
+                        // We have also assumed without proof that the model information 
+                        // (Count 8 Blocks) for MDL_S has extra padding (+6bytes) vs what
+                        // we see in a normal MDL for texturing purposes.
+                    break;
+                }
             }
-            acbREAD.Close();
-            acbFS.Close();
+            finally
+            {
+                acbREAD.Close();
+                acbFS.Close();
+            }
         }
         internal static void readSkeleton(TreeNode tNode)
         {
@@ -1601,92 +1625,97 @@ namespace ARchive_neXt
             FileStream acbFS = new FileStream(acbPath, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader acbREAD = new BinaryReader(acbFS);
 
-            // Seek to the skeleton count
-            acbREAD.BaseStream.Position = skStart + 15;
-
-            // Get the bone count
-            skCount = acbREAD.ReadInt32();
-            arxForm.skeletonStruct = new arxForm.acSkeletonStruct[skCount];
-
-            // Set the var
-            skPTR = new long[skCount];
-
-            // Count skeleton start blocks ahead of time and find the ptr
-            for (int i = 0; i < skCount; i++) {
-                mFlag = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
-                while (mFlag != "95741049") {
-                    acbREAD.BaseStream.Position -= 3;
-                    mFlag = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
-                }
-                // Get the pointer to the start of that block
-                skPTR[i] = acbREAD.BaseStream.Position-8;
-            }
-
-            // Loop through the skeleton blocks
-            int skStep = 0;
-            foreach (long skVal in skPTR)
+            try
             {
-                // Get the bone id
-                acbREAD.BaseStream.Position = skVal;
+                // Seek to the skeleton count
+                acbREAD.BaseStream.Position = skStart + 15;
 
-                // Bone Name - 4 bytes , convert it to hex
-                arxForm.skeletonStruct[skStep].boneID = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
+                // Get the bone count
+                skCount = acbREAD.ReadInt32();
+                arxForm.skeletonStruct = new arxForm.acSkeletonStruct[skCount];
 
-                // Push past and get the flag
-                mFlag = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
+                // Set the var
+                skPTR = new long[skCount];
 
-                // Get the linkTo reference - 4 bytes , convert it to hex
-                arxForm.skeletonStruct[skStep].linkTo = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
-
-                // Push past the head and look for the bone info
-                if (mFlag == "95741049")
-                {
-                    // Bone parent - 1 byte
-                    bFlag = acbREAD.ReadByte();
-                    if (bFlag == 3) {
-                        arxForm.skeletonStruct[skStep].parent = "ROOT";
-                    } else {
-                        arxForm.skeletonStruct[skStep].parent = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
+                // Count skeleton start blocks ahead of time and find the ptr
+                for (int i = 0; i < skCount; i++) {
+                    mFlag = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
+                    while (mFlag != "95741049") {
+                        acbREAD.BaseStream.Position -= 3;
+                        mFlag = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
                     }
-                    
-                    // 3 Float Bone pos separated by 2 - 1 byte flag of 02
-                    bFlag = acbREAD.ReadByte();
-                    if (bFlag == 2) {
-                        acbREAD.BaseStream.Position += 4;
-                    }
-
-                    // Get the bone matrix
-                    arxForm.skeletonStruct[skStep].boneMatrix.M11 = acbREAD.ReadSingle();
-                    arxForm.skeletonStruct[skStep].boneMatrix.M12 = acbREAD.ReadSingle();
-                    arxForm.skeletonStruct[skStep].boneMatrix.M13 = acbREAD.ReadSingle();
-                    arxForm.skeletonStruct[skStep].boneMatrix.M14 = acbREAD.ReadSingle();
-
-                    arxForm.skeletonStruct[skStep].boneMatrix.M21 = acbREAD.ReadSingle();
-                    arxForm.skeletonStruct[skStep].boneMatrix.M22 = acbREAD.ReadSingle();
-                    arxForm.skeletonStruct[skStep].boneMatrix.M23 = acbREAD.ReadSingle();
-                    arxForm.skeletonStruct[skStep].boneMatrix.M24 = acbREAD.ReadSingle();
-
-                    arxForm.skeletonStruct[skStep].boneMatrix.M31 = acbREAD.ReadSingle();
-                    arxForm.skeletonStruct[skStep].boneMatrix.M32 = acbREAD.ReadSingle();
-                    arxForm.skeletonStruct[skStep].boneMatrix.M33 = acbREAD.ReadSingle();
-                    arxForm.skeletonStruct[skStep].boneMatrix.M34 = acbREAD.ReadSingle();
-
-                    arxForm.skeletonStruct[skStep].boneMatrix.M41 = acbREAD.ReadSingle();
-                    arxForm.skeletonStruct[skStep].boneMatrix.M42 = acbREAD.ReadSingle();
-                    arxForm.skeletonStruct[skStep].boneMatrix.M43 = acbREAD.ReadSingle();
-                    arxForm.skeletonStruct[skStep].boneMatrix.M44 = acbREAD.ReadSingle();
-
-                } else {
-                    MessageBox.Show("Skeleton error at " + (acbREAD.BaseStream.Position-4).ToString(), "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                    acbFS.Close();
-                    return;
+                    // Get the pointer to the start of that block
+                    skPTR[i] = acbREAD.BaseStream.Position-8;
                 }
-                 
-                skStep++;
-            }
 
-            acbREAD.Close();
-            acbFS.Close();
+                // Loop through the skeleton blocks
+                int skStep = 0;
+                foreach (long skVal in skPTR)
+                {
+                    // Get the bone id
+                    acbREAD.BaseStream.Position = skVal;
+
+                    // Bone Name - 4 bytes , convert it to hex
+                    arxForm.skeletonStruct[skStep].boneID = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
+
+                    // Push past and get the flag
+                    mFlag = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
+
+                    // Get the linkTo reference - 4 bytes , convert it to hex
+                    arxForm.skeletonStruct[skStep].linkTo = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
+
+                    // Push past the head and look for the bone info
+                    if (mFlag == "95741049")
+                    {
+                        // Bone parent - 1 byte
+                        bFlag = acbREAD.ReadByte();
+                        if (bFlag == 3) {
+                            arxForm.skeletonStruct[skStep].parent = "ROOT";
+                        } else {
+                            arxForm.skeletonStruct[skStep].parent = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
+                        }
+                    
+                        // 3 Float Bone pos separated by 2 - 1 byte flag of 02
+                        bFlag = acbREAD.ReadByte();
+                        if (bFlag == 2) {
+                            acbREAD.BaseStream.Position += 4;
+                        }
+
+                        // Get the bone matrix
+                        arxForm.skeletonStruct[skStep].boneMatrix.M11 = acbREAD.ReadSingle();
+                        arxForm.skeletonStruct[skStep].boneMatrix.M12 = acbREAD.ReadSingle();
+                        arxForm.skeletonStruct[skStep].boneMatrix.M13 = acbREAD.ReadSingle();
+                        arxForm.skeletonStruct[skStep].boneMatrix.M14 = acbREAD.ReadSingle();
+
+                        arxForm.skeletonStruct[skStep].boneMatrix.M21 = acbREAD.ReadSingle();
+                        arxForm.skeletonStruct[skStep].boneMatrix.M22 = acbREAD.ReadSingle();
+                        arxForm.skeletonStruct[skStep].boneMatrix.M23 = acbREAD.ReadSingle();
+                        arxForm.skeletonStruct[skStep].boneMatrix.M24 = acbREAD.ReadSingle();
+
+                        arxForm.skeletonStruct[skStep].boneMatrix.M31 = acbREAD.ReadSingle();
+                        arxForm.skeletonStruct[skStep].boneMatrix.M32 = acbREAD.ReadSingle();
+                        arxForm.skeletonStruct[skStep].boneMatrix.M33 = acbREAD.ReadSingle();
+                        arxForm.skeletonStruct[skStep].boneMatrix.M34 = acbREAD.ReadSingle();
+
+                        arxForm.skeletonStruct[skStep].boneMatrix.M41 = acbREAD.ReadSingle();
+                        arxForm.skeletonStruct[skStep].boneMatrix.M42 = acbREAD.ReadSingle();
+                        arxForm.skeletonStruct[skStep].boneMatrix.M43 = acbREAD.ReadSingle();
+                        arxForm.skeletonStruct[skStep].boneMatrix.M44 = acbREAD.ReadSingle();
+
+                    } else {
+                        MessageBox.Show("Skeleton error at " + (acbREAD.BaseStream.Position-4).ToString(), "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        acbFS.Close();
+                        return;
+                    }
+                 
+                    skStep++;
+                }
+            }
+            finally
+            {
+                acbREAD.Close();
+                acbFS.Close();
+            }
         }
     }
 }

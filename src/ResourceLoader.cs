@@ -74,6 +74,7 @@ namespace ARchive_neXt
             {
                 MessageBox.Show("Error reading the image file!\n\n" + ex.Message + "\n\n" + ex.StackTrace,
                                 "Image Read Error", MessageBoxButtons.OK, MessageBoxIcon.Error);                    
+                nodeType = true;
             }
 
 		    textureOrgReader.Close();
@@ -148,6 +149,7 @@ namespace ARchive_neXt
 			    textureSavWriter.Close();
 	            textureSavFile.Close();
             }
+            else { return ""; }
 
             tNode.ImageKey = tNode.Tag.ToString();
             tNode.Tag = (tNode.Parent.Name + "," + imgSavPath);
@@ -170,6 +172,7 @@ namespace ARchive_neXt
 
             FileStream fileStream = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader fileReader = new BinaryReader(fileStream);
+            FileStream saveFileStream = null;
             
             if (!(arxForm.preLoad))
             {
@@ -239,7 +242,7 @@ namespace ARchive_neXt
 
                     // Create the file to decompress data to.
                     refreshCounter  = 0;
-                    FileStream saveFileStream = new FileStream(filePath, FileMode.Append, FileAccess.Write, FileShare.None);
+                    saveFileStream = new FileStream(filePath, FileMode.Append, FileAccess.Write, FileShare.None);
                     BinaryWriter saveFileWriter = new BinaryWriter(saveFileStream);
 
                     // Scan through blocks.
@@ -294,6 +297,7 @@ namespace ARchive_neXt
             }
             catch (Exception ex)
             {
+                if (saveFileStream != null) { saveFileStream.Close(); }
                 MessageBox.Show("Error expanding DATAFILE\n\n" + ex.Message + "\n\n" + ex.StackTrace,
                                 "DATAFILE Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }                   
@@ -322,61 +326,66 @@ namespace ARchive_neXt
             FileStream fileStream = new FileStream(strImgPath, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader fileReader = new BinaryReader(fileStream);
 
-            fileReader.BaseStream.Position = dataOffset;
-            readString = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
-
-            TreeNode[] nodeCollection = tRoot.Nodes.Find(readString, true);
-
-            if (nodeCollection.Length != 0)
+            try
             {
-                arxForm.arxTexSetName = nodeCollection[0].Text;
-                parsedNode = nodeCollection[0].Tag.ToString().Split(splitString, StringSplitOptions.None);
-                dataOffset = (Convert.ToInt64(parsedNode[2]) + 13);
-
                 fileReader.BaseStream.Position = dataOffset;
+                readString = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
 
-                for (int i = 0; i < 3; i++)
+                TreeNode[] nodeCollection = tRoot.Nodes.Find(readString, true);
+
+                if (nodeCollection.Length != 0)
                 {
-                    strTexRef[i] = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
-                    fileReader.BaseStream.Position += 2;
-                }
+                    arxForm.arxTexSetName = nodeCollection[0].Text;
+                    parsedNode = nodeCollection[0].Tag.ToString().Split(splitString, StringSplitOptions.None);
+                    dataOffset = (Convert.ToInt64(parsedNode[2]) + 13);
 
-                arxForm.arxMatInfoName = strTexRef[0] + " - ";
+                    fileReader.BaseStream.Position = dataOffset;
 
-                for (int i = 0; i < 3; i++)
-                {
-                    if (strTexRef[i] != "00000000" && strTexRef[i] != "NULL")
+                    for (int i = 0; i < 3; i++)
                     {
-                        nodeCollection = tRoot.Nodes.Find(strTexRef[i], true);
+                        strTexRef[i] = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
+                        fileReader.BaseStream.Position += 2;
+                    }
 
-                        if (nodeCollection.Length != 0)
+                    arxForm.arxMatInfoName = strTexRef[0] + " - ";
+
+                    for (int i = 0; i < 3; i++)
+                    {
+                        if (strTexRef[i] != "00000000" && strTexRef[i] != "NULL")
                         {
-                            if (i == 0) { arxForm.arxMatInfoName = nodeCollection[0].Text; }
-
                             nodeCollection = tRoot.Nodes.Find(strTexRef[i], true);
 
                             if (nodeCollection.Length != 0)
                             {
-                                if (i == 0) { arxForm.arxTexMapName = nodeCollection[0].Text; }
+                                if (i == 0) { arxForm.arxMatInfoName = nodeCollection[0].Text; }
 
-                                strTexRef[i] = nodeCollection[0].Text;
-                                nFound[i] = nodeCollection[0];
+                                nodeCollection = tRoot.Nodes.Find(strTexRef[i], true);
+
+                                if (nodeCollection.Length != 0)
+                                {
+                                    if (i == 0) { arxForm.arxTexMapName = nodeCollection[0].Text; }
+
+                                    strTexRef[i] = nodeCollection[0].Text;
+                                    nFound[i] = nodeCollection[0];
+                                }
+                                else
+                                {
+                                    strTexRef[i] = "NULL";
+                                }
                             }
                             else
                             {
                                 strTexRef[i] = "NULL";
                             }
                         }
-                        else
-                        {
-                            strTexRef[i] = "NULL";
-                        }
                     }
                 }
             }
-
-		    fileReader.Close();
-		    fileStream.Close();
+            finally
+            {
+                fileReader.Close();
+                fileStream.Close();
+            }
 
             for (int i = 0; i < 3; i++)
             {
@@ -424,7 +433,7 @@ namespace ARchive_neXt
                         ContextMenuStrip cMenuName = new ContextMenuStrip();
                         string tFile = "", strKey = "";
                         string[] splitStrings = {"\\", "."};
-                        TreeNode newNode = new TreeNode();
+                        TreeNode newNode = tNode;
 
                         for (int i = 0; i < 4; i++)
                         {
@@ -436,7 +445,7 @@ namespace ARchive_neXt
                         newNode.Nodes.Add(tFile, pathParts[pathParts.Length - 2]);
                         newNode.LastNode.Tag = strKey;
 
-                        switch (newNode.Name)
+                        switch (newNode.LastNode.Name)
                         {
                             case "DDS":
                                 cMenuName = arxForm.arxImages;
@@ -644,7 +653,7 @@ namespace ARchive_neXt
 
                                 if (refreshCounter == arxForm.pgRefresh && !(i + 1 == (fileIndex + subIndex)))
                                 {
-                                    int prcValue = (int)((double)(i + 1) / (double)subIndex * 360);
+                                    int prcValue = (int)((double)(i + 1) / (double)(fileIndex + subIndex) * 360);
 
                                     if (arxForm.waitForm != null)
                                     {
@@ -695,7 +704,7 @@ namespace ARchive_neXt
 
                                 if (refreshCounter == arxForm.pgRefresh && !(i + 1 == (fileIndex + subIndex)))
                                 {
-                                    int prcValue = (int)((double)(i + 1) / (double)subIndex * 360);
+                                    int prcValue = (int)((double)(i + 1) / (double)(fileIndex + subIndex) * 360);
 
                                     if (arxForm.waitForm != null)
                                     {
@@ -744,98 +753,102 @@ namespace ARchive_neXt
             FileStream fileStream = new FileStream(strMatPath, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader fileReader = new BinaryReader(fileStream);
 
-            fileReader.BaseStream.Position = (dataOffset + 3);
-            arxForm.matStruct.fileID       = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
-            arxForm.matStruct.resType      = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
-            fileReader.BaseStream.Position += 2;
-            arxForm.matStruct.shaderRef    = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
-            fileReader.BaseStream.Position += 2;
-            arxForm.matStruct.matSetRefA   = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
-            arxForm.matStruct.matSetRefB   = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
-            arxForm.matStruct.unkRefA      = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
-            fileReader.BaseStream.Position += 41;
-            arxForm.matStruct.unkRefB      = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
-            fileReader.BaseStream.Position += 12;
-            arxForm.matStruct.unkRefH      = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
-            fileReader.BaseStream.Position += 4;
-
-            arxForm.matStruct.unkCount     = checkCount(fileReader, fileReader.ReadInt32(), 12);
-            arxForm.matStruct.instruction  = new short[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkRefC      = new string[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkRefD      = new string[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkFloat     = new float[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkVector4_1 = new Vector4[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkVector4_2 = new Vector4[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkRefE      = new string[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkRefF      = new string[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkIntA      = new int[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkIntB      = new int[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkIntC      = new int[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkIntD      = new int[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkRefG      = new string[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkRefI      = new string[arxForm.matStruct.unkCount];
-
-
-            for (int i = 0; i < arxForm.matStruct.unkCount; i++)
+            try
             {
-                arxForm.matStruct.unkRefC[i] = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
-                arxForm.matStruct.unkRefD[i] = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
+                fileReader.BaseStream.Position = (dataOffset + 3);
+                arxForm.matStruct.fileID       = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
+                arxForm.matStruct.resType      = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
                 fileReader.BaseStream.Position += 2;
-                arxForm.matStruct.instruction[i] = fileReader.ReadInt16();
+                arxForm.matStruct.shaderRef    = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
+                fileReader.BaseStream.Position += 2;
+                arxForm.matStruct.matSetRefA   = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
+                arxForm.matStruct.matSetRefB   = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
+                arxForm.matStruct.unkRefA      = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
+                fileReader.BaseStream.Position += 41;
+                arxForm.matStruct.unkRefB      = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
+                fileReader.BaseStream.Position += 12;
+                arxForm.matStruct.unkRefH      = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
+                fileReader.BaseStream.Position += 4;
 
-                switch (arxForm.matStruct.instruction[i])
+                arxForm.matStruct.unkCount     = checkCount(fileReader, fileReader.ReadInt32(), 12);
+                arxForm.matStruct.instruction  = new short[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkRefC      = new string[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkRefD      = new string[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkFloat     = new float[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkVector4_1 = new Vector4[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkVector4_2 = new Vector4[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkRefE      = new string[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkRefF      = new string[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkIntA      = new int[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkIntB      = new int[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkIntC      = new int[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkIntD      = new int[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkRefG      = new string[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkRefI      = new string[arxForm.matStruct.unkCount];
+
+
+                for (int i = 0; i < arxForm.matStruct.unkCount; i++)
                 {
-                    case 0x0A:
-                        arxForm.matStruct.unkFloat[i] = fileReader.ReadSingle();
-                        break;
-                    case 0x0D:
-                        arxForm.matStruct.unkVector4_1[i].X = fileReader.ReadSingle();
-                        arxForm.matStruct.unkVector4_1[i].Y = fileReader.ReadSingle();
-                        arxForm.matStruct.unkVector4_1[i].Z = fileReader.ReadSingle();
-                        arxForm.matStruct.unkVector4_1[i].W = fileReader.ReadSingle();
-                        break;
-                    case 0x13:
-                        switch (arxForm.matStruct.unkRefD[i])
-                        {
-                            case "7D08460D":
-                                fileReader.BaseStream.Position += 1;
-                                arxForm.matStruct.unkRefE[i] = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
-                                arxForm.matStruct.unkRefF[i] = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
-                                arxForm.matStruct.unkIntA[i] = fileReader.ReadInt32();
-                                arxForm.matStruct.unkIntB[i] = fileReader.ReadInt32();
-                                arxForm.matStruct.unkIntC[i] = fileReader.ReadInt16();
-                                arxForm.matStruct.unkRefG[i] = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
-                                arxForm.matStruct.unkIntD[i] = fileReader.ReadInt16();
-                                arxForm.matStruct.unkRefI[i] = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
+                    arxForm.matStruct.unkRefC[i] = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
+                    arxForm.matStruct.unkRefD[i] = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
+                    fileReader.BaseStream.Position += 2;
+                    arxForm.matStruct.instruction[i] = fileReader.ReadInt16();
 
-                                break;
-                            case "C52E2125":
-                                arxForm.matStruct.unkRefE[i] = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
-                                arxForm.matStruct.unkRefF[i] = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
-                                arxForm.matStruct.unkVector4_1[i].X = fileReader.ReadSingle();
-                                arxForm.matStruct.unkVector4_1[i].Y = fileReader.ReadSingle();
-                                arxForm.matStruct.unkVector4_1[i].Z = fileReader.ReadSingle();
-                                arxForm.matStruct.unkVector4_1[i].W = fileReader.ReadSingle();
-                                arxForm.matStruct.unkVector4_2[i].X = fileReader.ReadSingle();
-                                arxForm.matStruct.unkVector4_2[i].Y = fileReader.ReadSingle();
-                                arxForm.matStruct.unkVector4_2[i].Z = fileReader.ReadSingle();
-                                arxForm.matStruct.unkVector4_2[i].W = fileReader.ReadSingle();
-                                arxForm.matStruct.unkIntA[i] = fileReader.ReadInt16();
-                                break;
-                        }
-                        break;
-                    default:
-                        MessageBox.Show("New Instruction Found - " + arxForm.matStruct.instruction[i].ToString(), "New Instruction",
-                                        MessageBoxButtons.OK, MessageBoxIcon.Information);
-                        fileReader.Close();
-                        fileStream.Close();
-                        return;
+                    switch (arxForm.matStruct.instruction[i])
+                    {
+                        case 0x0A:
+                            arxForm.matStruct.unkFloat[i] = fileReader.ReadSingle();
+                            break;
+                        case 0x0D:
+                            arxForm.matStruct.unkVector4_1[i].X = fileReader.ReadSingle();
+                            arxForm.matStruct.unkVector4_1[i].Y = fileReader.ReadSingle();
+                            arxForm.matStruct.unkVector4_1[i].Z = fileReader.ReadSingle();
+                            arxForm.matStruct.unkVector4_1[i].W = fileReader.ReadSingle();
+                            break;
+                        case 0x13:
+                            switch (arxForm.matStruct.unkRefD[i])
+                            {
+                                case "7D08460D":
+                                    fileReader.BaseStream.Position += 1;
+                                    arxForm.matStruct.unkRefE[i] = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
+                                    arxForm.matStruct.unkRefF[i] = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
+                                    arxForm.matStruct.unkIntA[i] = fileReader.ReadInt32();
+                                    arxForm.matStruct.unkIntB[i] = fileReader.ReadInt32();
+                                    arxForm.matStruct.unkIntC[i] = fileReader.ReadInt16();
+                                    arxForm.matStruct.unkRefG[i] = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
+                                    arxForm.matStruct.unkIntD[i] = fileReader.ReadInt16();
+                                    arxForm.matStruct.unkRefI[i] = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
+
+                                    break;
+                                case "C52E2125":
+                                    arxForm.matStruct.unkRefE[i] = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
+                                    arxForm.matStruct.unkRefF[i] = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
+                                    arxForm.matStruct.unkVector4_1[i].X = fileReader.ReadSingle();
+                                    arxForm.matStruct.unkVector4_1[i].Y = fileReader.ReadSingle();
+                                    arxForm.matStruct.unkVector4_1[i].Z = fileReader.ReadSingle();
+                                    arxForm.matStruct.unkVector4_1[i].W = fileReader.ReadSingle();
+                                    arxForm.matStruct.unkVector4_2[i].X = fileReader.ReadSingle();
+                                    arxForm.matStruct.unkVector4_2[i].Y = fileReader.ReadSingle();
+                                    arxForm.matStruct.unkVector4_2[i].Z = fileReader.ReadSingle();
+                                    arxForm.matStruct.unkVector4_2[i].W = fileReader.ReadSingle();
+                                    arxForm.matStruct.unkIntA[i] = fileReader.ReadInt16();
+                                    break;
+                            }
+                            break;
+                        default:
+                            MessageBox.Show("New Instruction Found - " + arxForm.matStruct.instruction[i].ToString(), "New Instruction",
+                                            MessageBoxButtons.OK, MessageBoxIcon.Information);
+                            fileReader.Close();
+                            fileStream.Close();
+                            return;
+                    }
                 }
             }
-
-
-            fileReader.Close();
-            fileStream.Close();
+            finally
+            {
+                fileReader.Close();
+                fileStream.Close();
+            }
 
         }
 
@@ -866,482 +879,487 @@ namespace ARchive_neXt
             FileStream fileStream = new FileStream(strMdlPath, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader fileReader = new BinaryReader(fileStream);
 
-            fileReader.BaseStream.Position = dataOffset;        
-            arxForm.acModel.fileID     = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
-            arxForm.acModel.fileType   = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
-            arxForm.acModel.modelType  = fileReader.ReadInt32();
-
-            switch (parsedNode[1].ToLower())
+            try
             {
-                case "mdl":
-                    fileReader.BaseStream.Position += 0x01;
-                    arxForm.acModel.aCount = fileReader.ReadInt32();
+                fileReader.BaseStream.Position = dataOffset;        
+                arxForm.acModel.fileID     = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
+                arxForm.acModel.fileType   = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
+                arxForm.acModel.modelType  = fileReader.ReadInt32();
 
-                    if (arxForm.acModel.aCount > 0)
-                    {
-                        fileReader.BaseStream.Position += 0x01;   
+                switch (parsedNode[1].ToLower())
+                {
+                    case "mdl":
+                        fileReader.BaseStream.Position += 0x01;
+                        arxForm.acModel.aCount = fileReader.ReadInt32();
 
-                        for (int i = 0; i < 2; i++)
+                        if (arxForm.acModel.aCount > 0)
                         {
-				            fileReader.BaseStream.Position += 13;		
+                            fileReader.BaseStream.Position += 0x01;   
 
-				            readCount = fileReader.ReadInt32();								
-				            fileReader.BaseStream.Position += (readCount * 4);
+                            for (int i = 0; i < 2; i++)
+                            {
+					            fileReader.BaseStream.Position += 13;		
+
+					            readCount = fileReader.ReadInt32();								
+					            fileReader.BaseStream.Position += (readCount * 4);
         					
-				            readCount = fileReader.ReadInt32();								
-				            fileReader.BaseStream.Position += (readCount * 4);
+					            readCount = fileReader.ReadInt32();								
+					            fileReader.BaseStream.Position += (readCount * 4);
         			
-				            readCount = fileReader.ReadInt32();
+					            readCount = fileReader.ReadInt32();
 					
-				            if (readCount > 0)
-                            {
-                                MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);	
-					            fileStream.Close();
-					            return;
-				            }
+					            if (readCount > 0)
+                                {
+                                    MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);	
+						            fileStream.Close();
+						            return;
+					            }
         				
-				            readCount = fileReader.ReadInt32();								
-				            fileReader.BaseStream.Position += (readCount * 4);						
+					            readCount = fileReader.ReadInt32();								
+					            fileReader.BaseStream.Position += (readCount * 4);						
 
-				            readCount = fileReader.ReadInt32();							
-				            fileReader.BaseStream.Position += readCount;							
+					            readCount = fileReader.ReadInt32();							
+					            fileReader.BaseStream.Position += readCount;							
         					
-				            readCount = fileReader.ReadInt32();								
-				            fileReader.BaseStream.Position += (readCount * 12);					
+					            readCount = fileReader.ReadInt32();								
+					            fileReader.BaseStream.Position += (readCount * 12);					
 
-				            readCount = fileReader.ReadInt32();							
-				            fileReader.BaseStream.Position += (readCount * 12);							
+					            readCount = fileReader.ReadInt32();							
+					            fileReader.BaseStream.Position += (readCount * 12);							
         					
-				            readCount = fileReader.ReadInt32();							
-				            fileReader.BaseStream.Position += (readCount * 12);							
+					            readCount = fileReader.ReadInt32();							
+					            fileReader.BaseStream.Position += (readCount * 12);							
 					
-                            readCount = fileReader.ReadInt32();							
-				            fileReader.BaseStream.Position += (readCount * 12);
+                                readCount = fileReader.ReadInt32();							
+					            fileReader.BaseStream.Position += (readCount * 12);
         					
-				            readCount = fileReader.ReadInt32();		
+					            readCount = fileReader.ReadInt32();		
 					
-				            if (readCount > 0)
-                            {
-                                MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);	
-					            fileStream.Close();
-					            return;
-				            }
+					            if (readCount > 0)
+                                {
+                                    MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);	
+						            fileStream.Close();
+						            return;
+					            }
         					
-				            readCount = fileReader.ReadInt32();								
-				            fileReader.BaseStream.Position += (readCount * 4);							
+					            readCount = fileReader.ReadInt32();								
+					            fileReader.BaseStream.Position += (readCount * 4);							
         					
-				            readCount = fileReader.ReadInt32();								
-				            fileReader.BaseStream.Position += (readCount * 4);							
+					            readCount = fileReader.ReadInt32();								
+					            fileReader.BaseStream.Position += (readCount * 4);							
 
-				            readCount = fileReader.ReadInt32();								
-				            fileReader.BaseStream.Position += (readCount * 16);							
+					            readCount = fileReader.ReadInt32();								
+					            fileReader.BaseStream.Position += (readCount * 16);							
 
-				            readCount = fileReader.ReadInt32();								
-				            fileReader.BaseStream.Position += readCount;							
+					            readCount = fileReader.ReadInt32();								
+					            fileReader.BaseStream.Position += readCount;							
 
-				            readCount = fileReader.ReadInt32();
+					            readCount = fileReader.ReadInt32();
 					
-                            if (readCount > 0)
-                            {
-                                MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);	
-					            fileStream.Close();
-					            return;
-				            }
+                                if (readCount > 0)
+                                {
+                                    MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);	
+						            fileStream.Close();
+						            return;
+					            }
         					
-				            readCount = fileReader.ReadInt32();								
-				            fileReader.BaseStream.Position += (readCount * 13);							
+					            readCount = fileReader.ReadInt32();								
+					            fileReader.BaseStream.Position += (readCount * 13);							
 
-				            readCount = fileReader.ReadInt32();								
-				            fileReader.BaseStream.Position += (readCount * 8);								
+					            readCount = fileReader.ReadInt32();								
+					            fileReader.BaseStream.Position += (readCount * 8);								
 
-				            readCount = fileReader.ReadInt32();							
-				            fileReader.BaseStream.Position += (readCount * 4);								
+					            readCount = fileReader.ReadInt32();							
+					            fileReader.BaseStream.Position += (readCount * 4);								
 
-                            fileReader.BaseStream.Position += 8;
-        				}
-                    }
+                                fileReader.BaseStream.Position += 8;
+            				}
+                        }
 
-		            arxForm.acModel.boneCount = fileReader.ReadInt32();	
+			            arxForm.acModel.boneCount = fileReader.ReadInt32();	
 
-                    if (arxForm.acModel.boneCount > 0)
-                    {
-                        for (int i = 0; i < arxForm.acModel.boneCount; i++)
-				        {
-					        fileReader.BaseStream.Position += 40;
-				        }
-			        }
-        				
-			        fileReader.BaseStream.Position += 5;
-        				
-			        readByteA   = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
-
-			        if (readByteA == "FC9E1595")
-			        {
-				        fileReader.BaseStream.Position += 14;		
-
-				        arxForm.acModel.vertTableSize  = fileReader.ReadByte();
-				        arxForm.acModel.meshCount	   = fileReader.ReadInt32();			
-
-				        checkCount(fileReader, arxForm.acModel.meshCount, 28);
-				        arxForm.acModel.meshData = new arxForm.acMeshStruct[arxForm.acModel.meshCount];
-
-				        for (int i = 0; i < arxForm.acModel.meshCount; i++)
-				        {
-					        fileReader.BaseStream.Position += 8;
-					        arxForm.acModel.meshData[i].meshTable.X   = fileReader.ReadInt32();
-					        fileReader.BaseStream.Position += 4;
-					        arxForm.acModel.meshData[i].meshTable.Y   = fileReader.ReadInt32();
-					        arxForm.acModel.meshData[i].meshTable.Z   = fileReader.ReadInt32();
-					        arxForm.acModel.meshData[i].meshTable.W   = fileReader.ReadInt32();
-					
-					        fileReader.BaseStream.Position += 4;
-				        }
-					
-				        arxForm.acModel.shadowCount	    = fileReader.ReadInt32();
-
-				        checkCount(fileReader, arxForm.acModel.shadowCount, 28);
-				        arxForm.acModel.shadowData = new arxForm.acMeshStruct[arxForm.acModel.shadowCount];
-					
-				        for (int i = 0; i < arxForm.acModel.shadowCount; i++)
-				        {
-					        fileReader.BaseStream.Position += 8;
-					        arxForm.acModel.shadowData[i].meshTable.X = fileReader.ReadInt32();
-					        fileReader.BaseStream.Position += 4;
-					        arxForm.acModel.shadowData[i].meshTable.Y = fileReader.ReadInt32();
-					        arxForm.acModel.shadowData[i].meshTable.Z = fileReader.ReadInt32();
-					        arxForm.acModel.shadowData[i].meshTable.W = fileReader.ReadInt32();
-					
-					        fileReader.BaseStream.Position += 4;
-				        }
-					
-				        readCount = fileReader.ReadInt32();
-
-				        checkCount(fileReader, readCount, 1);
-				        arxForm.acModel.vertCount = readCount / arxForm.acModel.vertTableSize;
-				
-				        arxForm.acModel.vertData = new arxForm.acVertStruct[arxForm.acModel.vertCount];		
-
-				        for (int i = 0; i < arxForm.acModel.vertCount; i++)
-				        {
-					        switch (arxForm.acModel.vertTableSize)
+                        if (arxForm.acModel.boneCount > 0)
+                        {
+                            for (int i = 0; i < arxForm.acModel.boneCount; i++)
 					        {
-						        case 20:
-							        //v1
-							        arxForm.acModel.vertData[i].vertex.X     = fileReader.ReadInt16();
-							        arxForm.acModel.vertData[i].vertex.Y     = fileReader.ReadInt16();
-							        arxForm.acModel.vertData[i].vertex.Z     = fileReader.ReadInt16();
-							
-							        fileReader.BaseStream.Position += 2;
-							
-                                    //n1
-							        arxForm.acModel.vertData[i].normals.X    = fileReader.ReadInt16();
-							        arxForm.acModel.vertData[i].normals.Y    = fileReader.ReadInt16();
-							        arxForm.acModel.vertData[i].normals.Z    = fileReader.ReadInt16();
-							
-							        fileReader.BaseStream.Position   += 2;
-							
-							        //t1
-							        arxForm.acModel.vertData[i].tVert.X      = fileReader.ReadInt16();
-							        arxForm.acModel.vertData[i].tVert.Y      = fileReader.ReadInt16();
-							        break;						
-						        case 24:
-							        //v1
-							        arxForm.acModel.vertData[i].vertex.X     = fileReader.ReadInt16();
-							        arxForm.acModel.vertData[i].vertex.Y     = fileReader.ReadInt16();
-							        arxForm.acModel.vertData[i].vertex.Z     = fileReader.ReadInt16();
-							
-							        fileReader.BaseStream.Position += 2;
-							
-                                    //n1
-							        arxForm.acModel.vertData[i].normals.X    = fileReader.ReadInt16();
-							        arxForm.acModel.vertData[i].normals.Y    = fileReader.ReadInt16();
-							        arxForm.acModel.vertData[i].normals.Z    = fileReader.ReadInt16();
-							
-							        fileReader.BaseStream.Position += 6;
-							
-                                    //t1
-							        arxForm.acModel.vertData[i].tVert.X      = fileReader.ReadInt16();
-							        arxForm.acModel.vertData[i].tVert.Y      = fileReader.ReadInt16();
-							        break;
-						        case 32:
-							        //v1
-							        arxForm.acModel.vertData[i].vertex.X     = fileReader.ReadInt16();
-							        arxForm.acModel.vertData[i].vertex.Y     = fileReader.ReadInt16();
-							        arxForm.acModel.vertData[i].vertex.Z     = fileReader.ReadInt16();
-							
-							        fileReader.BaseStream.Position += 2;					
+						        fileReader.BaseStream.Position += 40;
+					        }
+				        }
+        				
+				        fileReader.BaseStream.Position += 5;
+        				
+				        readByteA   = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
 
-                                    //Weird, but vert size 0x20 files need to be scaled down 2000 times.
-							        arxForm.acModel.vertData[i].vertex.X     = arxForm.acModel.vertData[i].vertex.X / 2000;
-							        arxForm.acModel.vertData[i].vertex.Y     = arxForm.acModel.vertData[i].vertex.Y / 2000;
-							        arxForm.acModel.vertData[i].vertex.Z     = arxForm.acModel.vertData[i].vertex.Z / 2000;
+				        if (readByteA == "FC9E1595")
+				        {
+					        fileReader.BaseStream.Position += 14;		
 
-							        //n1
-							        arxForm.acModel.vertData[i].normals.X    = fileReader.ReadInt16();
-							        arxForm.acModel.vertData[i].normals.Y    = fileReader.ReadInt16();
-							        arxForm.acModel.vertData[i].normals.Z    = fileReader.ReadInt16();
-							
-							        fileReader.BaseStream.Position += 6;
-							
-                                    //t1
-							        arxForm.acModel.vertData[i].tVert.X      = fileReader.ReadInt16();
-							        arxForm.acModel.vertData[i].tVert.Y      = fileReader.ReadInt16();
+					        arxForm.acModel.vertTableSize  = fileReader.ReadByte();
+					        arxForm.acModel.meshCount	   = fileReader.ReadInt32();			
 
-							        //sk1
-							        arxForm.acModel.vertData[i].boneNum.X    = fileReader.ReadByte();
-							        arxForm.acModel.vertData[i].boneNum.Y    = fileReader.ReadByte();
-							        arxForm.acModel.vertData[i].boneNum.Z    = fileReader.ReadByte();
-							        arxForm.acModel.vertData[i].boneNum.W    = fileReader.ReadByte();
-							
-							        //sk2
-							        arxForm.acModel.vertData[i].boneWgt.X    = fileReader.ReadByte();
-							        arxForm.acModel.vertData[i].boneWgt.Y    = fileReader.ReadByte();
-							        arxForm.acModel.vertData[i].boneWgt.Z    = fileReader.ReadByte();
-							        arxForm.acModel.vertData[i].boneWgt.W    = fileReader.ReadByte();
-							        break;
-						        default:
-							        MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize, 
-                                            "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-							        fileStream.Close();
-							        return;
+					        checkCount(fileReader, arxForm.acModel.meshCount, 28);
+					        arxForm.acModel.meshData = new arxForm.acMeshStruct[arxForm.acModel.meshCount];
+
+					        for (int i = 0; i < arxForm.acModel.meshCount; i++)
+					        {
+						        fileReader.BaseStream.Position += 8;
+						        arxForm.acModel.meshData[i].meshTable.X   = fileReader.ReadInt32();
+						        fileReader.BaseStream.Position += 4;
+						        arxForm.acModel.meshData[i].meshTable.Y   = fileReader.ReadInt32();
+						        arxForm.acModel.meshData[i].meshTable.Z   = fileReader.ReadInt32();
+						        arxForm.acModel.meshData[i].meshTable.W   = fileReader.ReadInt32();
 					
+						        fileReader.BaseStream.Position += 4;
+					        }
+					
+					        arxForm.acModel.shadowCount	    = fileReader.ReadInt32();
+
+					        checkCount(fileReader, arxForm.acModel.shadowCount, 28);
+					        arxForm.acModel.shadowData = new arxForm.acMeshStruct[arxForm.acModel.shadowCount];
+					
+					        for (int i = 0; i < arxForm.acModel.shadowCount; i++)
+					        {
+						        fileReader.BaseStream.Position += 8;
+						        arxForm.acModel.shadowData[i].meshTable.X = fileReader.ReadInt32();
+						        fileReader.BaseStream.Position += 4;
+						        arxForm.acModel.shadowData[i].meshTable.Y = fileReader.ReadInt32();
+						        arxForm.acModel.shadowData[i].meshTable.Z = fileReader.ReadInt32();
+						        arxForm.acModel.shadowData[i].meshTable.W = fileReader.ReadInt32();
+					
+						        fileReader.BaseStream.Position += 4;
+					        }
+					
+					        readCount = fileReader.ReadInt32();
+
+					        checkCount(fileReader, readCount, 1);
+					        arxForm.acModel.vertCount = readCount / arxForm.acModel.vertTableSize;
+				
+					        arxForm.acModel.vertData = new arxForm.acVertStruct[arxForm.acModel.vertCount];		
+
+					        for (int i = 0; i < arxForm.acModel.vertCount; i++)
+					        {
+						        switch (arxForm.acModel.vertTableSize)
+						        {
+							        case 20:
+								        //v1
+								        arxForm.acModel.vertData[i].vertex.X     = fileReader.ReadInt16();
+								        arxForm.acModel.vertData[i].vertex.Y     = fileReader.ReadInt16();
+								        arxForm.acModel.vertData[i].vertex.Z     = fileReader.ReadInt16();
+							
+								        fileReader.BaseStream.Position += 2;
+							
+                                        //n1
+								        arxForm.acModel.vertData[i].normals.X    = fileReader.ReadInt16();
+								        arxForm.acModel.vertData[i].normals.Y    = fileReader.ReadInt16();
+								        arxForm.acModel.vertData[i].normals.Z    = fileReader.ReadInt16();
+							
+								        fileReader.BaseStream.Position   += 2;
+							
+								        //t1
+								        arxForm.acModel.vertData[i].tVert.X      = fileReader.ReadInt16();
+								        arxForm.acModel.vertData[i].tVert.Y      = fileReader.ReadInt16();
+								        break;						
+							        case 24:
+								        //v1
+								        arxForm.acModel.vertData[i].vertex.X     = fileReader.ReadInt16();
+								        arxForm.acModel.vertData[i].vertex.Y     = fileReader.ReadInt16();
+								        arxForm.acModel.vertData[i].vertex.Z     = fileReader.ReadInt16();
+							
+								        fileReader.BaseStream.Position += 2;
+							
+                                        //n1
+								        arxForm.acModel.vertData[i].normals.X    = fileReader.ReadInt16();
+								        arxForm.acModel.vertData[i].normals.Y    = fileReader.ReadInt16();
+								        arxForm.acModel.vertData[i].normals.Z    = fileReader.ReadInt16();
+							
+								        fileReader.BaseStream.Position += 6;
+							
+                                        //t1
+								        arxForm.acModel.vertData[i].tVert.X      = fileReader.ReadInt16();
+								        arxForm.acModel.vertData[i].tVert.Y      = fileReader.ReadInt16();
+								        break;
+							        case 32:
+								        //v1
+								        arxForm.acModel.vertData[i].vertex.X     = fileReader.ReadInt16();
+								        arxForm.acModel.vertData[i].vertex.Y     = fileReader.ReadInt16();
+								        arxForm.acModel.vertData[i].vertex.Z     = fileReader.ReadInt16();
+							
+								        fileReader.BaseStream.Position += 2;					
+
+                                        //Weird, but vert size 0x20 files need to be scaled down 2000 times.
+								        arxForm.acModel.vertData[i].vertex.X     = arxForm.acModel.vertData[i].vertex.X / 2000;
+								        arxForm.acModel.vertData[i].vertex.Y     = arxForm.acModel.vertData[i].vertex.Y / 2000;
+								        arxForm.acModel.vertData[i].vertex.Z     = arxForm.acModel.vertData[i].vertex.Z / 2000;
+
+								        //n1
+								        arxForm.acModel.vertData[i].normals.X    = fileReader.ReadInt16();
+								        arxForm.acModel.vertData[i].normals.Y    = fileReader.ReadInt16();
+								        arxForm.acModel.vertData[i].normals.Z    = fileReader.ReadInt16();
+							
+								        fileReader.BaseStream.Position += 6;
+							
+                                        //t1
+								        arxForm.acModel.vertData[i].tVert.X      = fileReader.ReadInt16();
+								        arxForm.acModel.vertData[i].tVert.Y      = fileReader.ReadInt16();
+
+								        //sk1
+								        arxForm.acModel.vertData[i].boneNum.X    = fileReader.ReadByte();
+								        arxForm.acModel.vertData[i].boneNum.Y    = fileReader.ReadByte();
+								        arxForm.acModel.vertData[i].boneNum.Z    = fileReader.ReadByte();
+								        arxForm.acModel.vertData[i].boneNum.W    = fileReader.ReadByte();
+							
+								        //sk2
+								        arxForm.acModel.vertData[i].boneWgt.X    = fileReader.ReadByte();
+								        arxForm.acModel.vertData[i].boneWgt.Y    = fileReader.ReadByte();
+								        arxForm.acModel.vertData[i].boneWgt.Z    = fileReader.ReadByte();
+								        arxForm.acModel.vertData[i].boneWgt.W    = fileReader.ReadByte();
+								        break;
+							        default:
+								        MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize, 
+                                                "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+								        fileStream.Close();
+								        return;
+					
+						        }
+					        }
+
+					        readCount = fileReader.ReadInt32();
+					        checkCount(fileReader, readCount, 1);
+					        arxForm.acModel.faceCount = readCount / 6;
+
+					        arxForm.acModel.faceData  = new arxForm.acFaceStruct[arxForm.acModel.faceCount];		
+
+					        for (int i = 0; i < arxForm.acModel.faceCount; i++)
+					        {
+                                //Faces are stored YXZ instead of XYZ, and need alteration to
+                                //correctly render.
+						        arxForm.acModel.faceData[i].faceIndex.Y      = fileReader.ReadUInt16();
+						        arxForm.acModel.faceData[i].faceIndex.X      = fileReader.ReadUInt16();
+						        arxForm.acModel.faceData[i].faceIndex.Z      = fileReader.ReadUInt16();
+				
+					        }			
+				        }
+                        else
+                        {
+                            MessageBox.Show("Error reading model file!", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                            fileStream.Close();
+                            return;
+                        }
+
+                        arxForm.acModel.CValues = new int[5];
+
+                        for (int i = 0; i < 5; i++)
+				        {				
+					        arxForm.acModel.CValues[i] = fileReader.ReadInt32();
+						
+					        if (arxForm.acModel.CValues[i] > 0)
+					        {
+						        switch (i)
+						        {	
+							        case 4:
+								        checkCount(fileReader, arxForm.acModel.CValues[i], 19);
+								        arxForm.acModel.skinData = new arxForm.acSkinStruct[arxForm.acModel.CValues[i]];
+							
+                                        for (int j = 0; j < arxForm.acModel.CValues[i]; j++)
+                                        {
+                                            fileReader.BaseStream.Position += 9;
+								            arxForm.acModel.skinData[j].boneCount = fileReader.ReadByte();
+								            fileReader.BaseStream.Position += 9;
+							
+								            arxForm.acModel.skinData[j].boneNo    = new byte[(int)arxForm.acModel.skinData[j].boneCount];
+							
+								            for (int k = 0; k < arxForm.acModel.skinData[j].boneCount; k++)
+								            {
+									            arxForm.acModel.skinData[j].boneNo[k] = fileReader.ReadByte();							
+								            }
+							
+								            fileReader.BaseStream.Position += (42 - arxForm.acModel.skinData[j].boneCount);
+							            }
+                                        break;
+							        default:
+								        MessageBox.Show("Unknown block of information!\nFound at " + (fileReader.BaseStream.Position - 4), "Unknown Block",
+                                                            MessageBoxButtons.OK, MessageBoxIcon.Error);
+						                fileStream.Close();
+						                return;
+						        }	
 					        }
 				        }
 
-				        readCount = fileReader.ReadInt32();
-				        checkCount(fileReader, readCount, 1);
-				        arxForm.acModel.faceCount = readCount / 6;
+				        fileReader.BaseStream.Position += 8;
 
-				        arxForm.acModel.faceData  = new arxForm.acFaceStruct[arxForm.acModel.faceCount];		
+                        arxForm.acModel.materialCount  = checkCount(fileReader, fileReader.ReadInt32(), 6);
+				        arxForm.acModel.materialId     = new string[arxForm.acModel.materialCount];
 
-				        for (int i = 0; i < arxForm.acModel.faceCount; i++)
-				        {
-                            //Faces are stored YXZ instead of XYZ, and need alteration to
-                            //correctly render.
-					        arxForm.acModel.faceData[i].faceIndex.Y      = fileReader.ReadUInt16();
-					        arxForm.acModel.faceData[i].faceIndex.X      = fileReader.ReadUInt16();
-					        arxForm.acModel.faceData[i].faceIndex.Z      = fileReader.ReadUInt16();
-				
-				        }			
-			        }
-                    else
-                    {
-                        MessageBox.Show("Error reading model file!", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                        fileStream.Close();
-                        return;
-                    }
+                        arxForm.materialStruct.materials = new string[arxForm.acModel.materialCount][];
 
-                    arxForm.acModel.CValues = new int[5];
+                        for (int i = 0; i < arxForm.acModel.materialCount; i++)
+                        {
+                            arxForm.materialStruct.materials[i]  = new string[3];
+                            fileReader.BaseStream.Position += 2;
+                            arxForm.acModel.materialId[i]  = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
+                        }
 
-                    for (int i = 0; i < 5; i++)
-			        {				
-				        arxForm.acModel.CValues[i] = fileReader.ReadInt32();
-						
-				        if (arxForm.acModel.CValues[i] > 0)
-				        {
-					        switch (i)
-					        {	
-						        case 4:
-							        checkCount(fileReader, arxForm.acModel.CValues[i], 19);
-							        arxForm.acModel.skinData = new arxForm.acSkinStruct[arxForm.acModel.CValues[i]];
-							
-                                    for (int j = 0; j < arxForm.acModel.CValues[i]; j++)
-                                    {
-                                        fileReader.BaseStream.Position += 9;
-							            arxForm.acModel.skinData[j].boneCount = fileReader.ReadByte();
-							            fileReader.BaseStream.Position += 9;
-							
-							            arxForm.acModel.skinData[j].boneNo    = new byte[(int)arxForm.acModel.skinData[j].boneCount];
-							
-							            for (int k = 0; k < arxForm.acModel.skinData[j].boneCount; k++)
-							            {
-								            arxForm.acModel.skinData[j].boneNo[k] = fileReader.ReadByte();							
-							            }
-							
-							            fileReader.BaseStream.Position += (42 - arxForm.acModel.skinData[j].boneCount);
-						            }
-                                    break;
-						        default:
-							        MessageBox.Show("Unknown block of information!\nFound at " + (fileReader.BaseStream.Position - 4), "Unknown Block",
-                                                        MessageBoxButtons.OK, MessageBoxIcon.Error);
-					                fileStream.Close();
-					                return;
-					        }	
-				        }
-			        }
+                        break;
+                    case "mdl_s":
+                        arxForm.acModel.softBody = 1;
+                        arxForm.acModel.softMesh = new arxForm.acSoftMeshStruct();
 
-			        fileReader.BaseStream.Position += 8;
+                        fileReader.BaseStream.Position  += 2;
 
-                    arxForm.acModel.materialCount  = checkCount(fileReader, fileReader.ReadInt32(), 6);
-			        arxForm.acModel.materialId     = new string[arxForm.acModel.materialCount];
+                        arxForm.acModel.softMesh.HeaderId1 = fileReader.ReadInt32();
+                        arxForm.acModel.softMesh.HeaderType1 = fileReader.ReadInt32();
 
-                    arxForm.materialStruct.materials = new string[arxForm.acModel.materialCount][];
+                        fileReader.BaseStream.Position  += 2;
 
-                    for (int i = 0; i < arxForm.acModel.materialCount; i++)
-                    {
-                        arxForm.materialStruct.materials[i]  = new string[3];
-                        fileReader.BaseStream.Position += 2;
-                        arxForm.acModel.materialId[i]  = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
-                    }
+                        arxForm.acModel.softMesh.ObjectId1       = fileReader.ReadInt32();
+                        arxForm.acModel.softMesh.UnknownInt   = fileReader.ReadInt32();
 
-                    break;
-                case "mdl_s":
-                    arxForm.acModel.softBody = 1;
-                    arxForm.acModel.softMesh = new arxForm.acSoftMeshStruct();
+                        fileReader.BaseStream.Position  += 1;   
 
-                    fileReader.BaseStream.Position  += 2;
+                        arxForm.acModel.softMesh.HeaderId2 = fileReader.ReadInt32();
+                        arxForm.acModel.softMesh.HeaderType2 = fileReader.ReadInt32();
 
-                    arxForm.acModel.softMesh.HeaderId1 = fileReader.ReadInt32();
-                    arxForm.acModel.softMesh.HeaderType1 = fileReader.ReadInt32();
+                        fileReader.BaseStream.Position  += 2;
 
-                    fileReader.BaseStream.Position  += 2;
+                        arxForm.acModel.softMesh.ObjectId2       = fileReader.ReadInt32();
+                        arxForm.acModel.softMesh.Count1    = checkCount(fileReader, fileReader.ReadInt32(), 12);
 
-                    arxForm.acModel.softMesh.ObjectId1       = fileReader.ReadInt32();
-                    arxForm.acModel.softMesh.UnknownInt   = fileReader.ReadInt32();
+                        arxForm.acModel.softMesh.Vector3Array1 = new Vector3[arxForm.acModel.softMesh.Count1];
 
-                    fileReader.BaseStream.Position  += 1;   
+                        for (int i = 0; i < arxForm.acModel.softMesh.Count1; i++)
+                        {
+                            arxForm.acModel.softMesh.Vector3Array1[i].X = fileReader.ReadSingle();                                   
+                            arxForm.acModel.softMesh.Vector3Array1[i].Y = fileReader.ReadSingle();                                   
+                            arxForm.acModel.softMesh.Vector3Array1[i].Z = fileReader.ReadSingle();
+                        }
 
-                    arxForm.acModel.softMesh.HeaderId2 = fileReader.ReadInt32();
-                    arxForm.acModel.softMesh.HeaderType2 = fileReader.ReadInt32();
-
-                    fileReader.BaseStream.Position  += 2;
-
-                    arxForm.acModel.softMesh.ObjectId2       = fileReader.ReadInt32();
-                    arxForm.acModel.softMesh.Count1    = checkCount(fileReader, fileReader.ReadInt32(), 12);
-
-                    arxForm.acModel.softMesh.Vector3Array1 = new Vector3[arxForm.acModel.softMesh.Count1];
-
-                    for (int i = 0; i < arxForm.acModel.softMesh.Count1; i++)
-                    {
-                        arxForm.acModel.softMesh.Vector3Array1[i].X = fileReader.ReadSingle();                                   
-                        arxForm.acModel.softMesh.Vector3Array1[i].Y = fileReader.ReadSingle();                                   
-                        arxForm.acModel.softMesh.Vector3Array1[i].Z = fileReader.ReadSingle();
-                    }
-
-                    arxForm.acModel.softMesh.Count2    = checkCount(fileReader, fileReader.ReadInt32(), 12);
-                    arxForm.acModel.softMesh.Vector3Array2       = new Vector3[arxForm.acModel.softMesh.Count2];
+                        arxForm.acModel.softMesh.Count2    = checkCount(fileReader, fileReader.ReadInt32(), 12);
+                        arxForm.acModel.softMesh.Vector3Array2       = new Vector3[arxForm.acModel.softMesh.Count2];
                     
-                    for (int i = 0; i < arxForm.acModel.softMesh.Count2; i++)
-                    {
-                        arxForm.acModel.softMesh.Vector3Array2[i].X = fileReader.ReadSingle();                                   
-                        arxForm.acModel.softMesh.Vector3Array2[i].Y = fileReader.ReadSingle();                                   
-                        arxForm.acModel.softMesh.Vector3Array2[i].Z = fileReader.ReadSingle();
-                    }
+                        for (int i = 0; i < arxForm.acModel.softMesh.Count2; i++)
+                        {
+                            arxForm.acModel.softMesh.Vector3Array2[i].X = fileReader.ReadSingle();                                   
+                            arxForm.acModel.softMesh.Vector3Array2[i].Y = fileReader.ReadSingle();                                   
+                            arxForm.acModel.softMesh.Vector3Array2[i].Z = fileReader.ReadSingle();
+                        }
 
-                    arxForm.acModel.softMesh.Count3    = checkCount(fileReader, fileReader.ReadInt32(), 1);
-                    arxForm.acModel.softMesh.ByteBlock3        = new byte[arxForm.acModel.softMesh.Count3];
+                        arxForm.acModel.softMesh.Count3    = checkCount(fileReader, fileReader.ReadInt32(), 1);
+                        arxForm.acModel.softMesh.ByteBlock3        = new byte[arxForm.acModel.softMesh.Count3];
                     
-                    for (int i = 0; i < arxForm.acModel.softMesh.Count3; i++)
-                    {
-                        arxForm.acModel.softMesh.ByteBlock3[i] = fileReader.ReadByte();
-                    }
+                        for (int i = 0; i < arxForm.acModel.softMesh.Count3; i++)
+                        {
+                            arxForm.acModel.softMesh.ByteBlock3[i] = fileReader.ReadByte();
+                        }
 
-                    arxForm.acModel.softMesh.Count4    = checkCount(fileReader, fileReader.ReadInt32(), 4);
-                    arxForm.acModel.softMesh.FloatArray4        = new float[arxForm.acModel.softMesh.Count4];
+                        arxForm.acModel.softMesh.Count4    = checkCount(fileReader, fileReader.ReadInt32(), 4);
+                        arxForm.acModel.softMesh.FloatArray4        = new float[arxForm.acModel.softMesh.Count4];
                     
-                    for (int i = 0; i < arxForm.acModel.softMesh.Count4; i++)
-                    {
-                        arxForm.acModel.softMesh.FloatArray4[i] = fileReader.ReadSingle();
-                    }
+                        for (int i = 0; i < arxForm.acModel.softMesh.Count4; i++)
+                        {
+                            arxForm.acModel.softMesh.FloatArray4[i] = fileReader.ReadSingle();
+                        }
 
-                    arxForm.acModel.softMesh.Count5    = checkCount(fileReader, fileReader.ReadInt32(), 4);
-                    arxForm.acModel.softMesh.FloatArray5        = new float[arxForm.acModel.softMesh.Count5];
+                        arxForm.acModel.softMesh.Count5    = checkCount(fileReader, fileReader.ReadInt32(), 4);
+                        arxForm.acModel.softMesh.FloatArray5        = new float[arxForm.acModel.softMesh.Count5];
                     
-                    for (int i = 0; i < arxForm.acModel.softMesh.Count5; i++)
-                    {
-                        arxForm.acModel.softMesh.FloatArray5[i] = fileReader.ReadSingle();
-                    }
+                        for (int i = 0; i < arxForm.acModel.softMesh.Count5; i++)
+                        {
+                            arxForm.acModel.softMesh.FloatArray5[i] = fileReader.ReadSingle();
+                        }
 
-                    arxForm.acModel.softMesh.Count6    = checkCount(fileReader, fileReader.ReadInt32(), 2);
-                    arxForm.acModel.softMesh.UShortArray6       = new ushort[arxForm.acModel.softMesh.Count6];
+                        arxForm.acModel.softMesh.Count6    = checkCount(fileReader, fileReader.ReadInt32(), 2);
+                        arxForm.acModel.softMesh.UShortArray6       = new ushort[arxForm.acModel.softMesh.Count6];
                     
-                    for (int i = 0; i < arxForm.acModel.softMesh.Count6; i++)
-                    {
-                        arxForm.acModel.softMesh.UShortArray6[i] = fileReader.ReadUInt16();
-                    }
+                        for (int i = 0; i < arxForm.acModel.softMesh.Count6; i++)
+                        {
+                            arxForm.acModel.softMesh.UShortArray6[i] = fileReader.ReadUInt16();
+                        }
 
-                    arxForm.acModel.softMesh.Count7    = checkCount(fileReader, fileReader.ReadInt32(), 20);
-                    arxForm.acModel.softMesh.SoftMeshDataBlocks      = new arxForm.acSoftMeshBlock20Struct[arxForm.acModel.softMesh.Count7];
+                        arxForm.acModel.softMesh.Count7    = checkCount(fileReader, fileReader.ReadInt32(), 20);
+                        arxForm.acModel.softMesh.SoftMeshDataBlocks      = new arxForm.acSoftMeshBlock20Struct[arxForm.acModel.softMesh.Count7];
                     
-                    for (int i = 0; i < arxForm.acModel.softMesh.Count7; i++)
-                    {
-                        arxForm.acModel.softMesh.SoftMeshDataBlocks[i].blockID = fileReader.ReadInt32();
-                        arxForm.acModel.softMesh.SoftMeshDataBlocks[i].blockType = fileReader.ReadInt32();
-                        arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkShort_1 = fileReader.ReadInt16();
-                        arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkShort_2 = fileReader.ReadInt16();
-                        arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkFloat_1 = fileReader.ReadSingle();
-                        arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkID = fileReader.ReadInt32();
-                    }
+                        for (int i = 0; i < arxForm.acModel.softMesh.Count7; i++)
+                        {
+                            arxForm.acModel.softMesh.SoftMeshDataBlocks[i].blockID = fileReader.ReadInt32();
+                            arxForm.acModel.softMesh.SoftMeshDataBlocks[i].blockType = fileReader.ReadInt32();
+                            arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkShort_1 = fileReader.ReadInt16();
+                            arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkShort_2 = fileReader.ReadInt16();
+                            arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkFloat_1 = fileReader.ReadSingle();
+                            arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkID = fileReader.ReadInt32();
+                        }
 
-                    arxForm.acModel.softMesh.Count8    = checkCount(fileReader, fileReader.ReadInt32(), 31);
-                    arxForm.acModel.softMesh.SoftMeshExtendedBlocks8      = new arxForm.acSoftMeshBlock31Struct[arxForm.acModel.softMesh.Count8];
-                    arxForm.acModel.softMesh.vertSpan   = 31;
+                        arxForm.acModel.softMesh.Count8    = checkCount(fileReader, fileReader.ReadInt32(), 31);
+                        arxForm.acModel.softMesh.SoftMeshExtendedBlocks8      = new arxForm.acSoftMeshBlock31Struct[arxForm.acModel.softMesh.Count8];
+                        arxForm.acModel.softMesh.vertSpan   = 31;
                     
-                    for (int i = 0; i < arxForm.acModel.softMesh.Count8; i++)
-                    {
-                        arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].blockID = fileReader.ReadInt32();
-                        arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].blockType = fileReader.ReadInt32();
-                        arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkByte_1 = fileReader.ReadByte();
-                        arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_1 = fileReader.ReadSingle();
-                        arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkUShort_1.X = fileReader.ReadUInt16();
-                        arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkUShort_1.Y = fileReader.ReadUInt16();
-                        arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkUShort_1.Z = fileReader.ReadUInt16();
-                        arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.X = fileReader.ReadSingle();
-                        arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.Y = fileReader.ReadSingle();
-                        arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.Z = fileReader.ReadSingle();
-                    }
+                        for (int i = 0; i < arxForm.acModel.softMesh.Count8; i++)
+                        {
+                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].blockID = fileReader.ReadInt32();
+                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].blockType = fileReader.ReadInt32();
+                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkByte_1 = fileReader.ReadByte();
+                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_1 = fileReader.ReadSingle();
+                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkUShort_1.X = fileReader.ReadUInt16();
+                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkUShort_1.Y = fileReader.ReadUInt16();
+                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkUShort_1.Z = fileReader.ReadUInt16();
+                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.X = fileReader.ReadSingle();
+                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.Y = fileReader.ReadSingle();
+                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.Z = fileReader.ReadSingle();
+                        }
 
-                    arxForm.acModel.softMesh.Count9    = checkCount(fileReader, fileReader.ReadInt32(), 2);
-                    arxForm.acModel.softMesh.UShortArray9       = new ushort[arxForm.acModel.softMesh.Count9];
+                        arxForm.acModel.softMesh.Count9    = checkCount(fileReader, fileReader.ReadInt32(), 2);
+                        arxForm.acModel.softMesh.UShortArray9       = new ushort[arxForm.acModel.softMesh.Count9];
                     
-                    for (int i = 0; i < arxForm.acModel.softMesh.Count9; i++)
-                    {
-                        arxForm.acModel.softMesh.UShortArray9[i] = fileReader.ReadUInt16();
-                    }
+                        for (int i = 0; i < arxForm.acModel.softMesh.Count9; i++)
+                        {
+                            arxForm.acModel.softMesh.UShortArray9[i] = fileReader.ReadUInt16();
+                        }
 
-                    arxForm.acModel.softMesh.Count10 = checkCount(fileReader, fileReader.ReadInt32(), 8);
-                    arxForm.acModel.softMesh.Vector2Array10 = new Vector2[arxForm.acModel.softMesh.Count10];
+                        arxForm.acModel.softMesh.Count10 = checkCount(fileReader, fileReader.ReadInt32(), 8);
+                        arxForm.acModel.softMesh.Vector2Array10 = new Vector2[arxForm.acModel.softMesh.Count10];
                     
-                    for (int i = 0; i < arxForm.acModel.softMesh.Count10; i++)
-                    {
-                        arxForm.acModel.softMesh.Vector2Array10[i].X = fileReader.ReadSingle();
-                        arxForm.acModel.softMesh.Vector2Array10[i].Y = fileReader.ReadSingle();
-                    }
+                        for (int i = 0; i < arxForm.acModel.softMesh.Count10; i++)
+                        {
+                            arxForm.acModel.softMesh.Vector2Array10[i].X = fileReader.ReadSingle();
+                            arxForm.acModel.softMesh.Vector2Array10[i].Y = fileReader.ReadSingle();
+                        }
 
-                    arxForm.acModel.softMesh.Count11    = checkCount(fileReader, fileReader.ReadInt32(), 4);
-                    arxForm.acModel.softMesh.IntArray11        = new int[arxForm.acModel.softMesh.Count11];
+                        arxForm.acModel.softMesh.Count11    = checkCount(fileReader, fileReader.ReadInt32(), 4);
+                        arxForm.acModel.softMesh.IntArray11        = new int[arxForm.acModel.softMesh.Count11];
                     
-                    for (int i = 0; i < arxForm.acModel.softMesh.Count11; i++)
-                    {
-                        arxForm.acModel.softMesh.IntArray11[i] = fileReader.ReadInt32();
-                    }
+                        for (int i = 0; i < arxForm.acModel.softMesh.Count11; i++)
+                        {
+                            arxForm.acModel.softMesh.IntArray11[i] = fileReader.ReadInt32();
+                        }
 
-                    arxForm.acModel.softMesh.Count12 = fileReader.ReadInt32();
+                        arxForm.acModel.softMesh.Count12 = fileReader.ReadInt32();
 
-                    if (arxForm.acModel.softMesh.Count12 > 0)
-                    {
-                        MessageBox.Show("Count 12 greater than zero!", "Warning",
-                                        MessageBoxButtons.OK, MessageBoxIcon.Information);
-                    }
+                        if (arxForm.acModel.softMesh.Count12 > 0)
+                        {
+                            MessageBox.Show("Count 12 greater than zero!", "Warning",
+                                            MessageBoxButtons.OK, MessageBoxIcon.Information);
+                        }
 
-                    arxForm.acModel.softMesh.Count13 = fileReader.ReadInt32();
+                        arxForm.acModel.softMesh.Count13 = fileReader.ReadInt32();
 
-                    if (arxForm.acModel.softMesh.Count13 > 0)
-                    {
-                        MessageBox.Show("Count 13 greater than zero!", "Warning",
-                                        MessageBoxButtons.OK, MessageBoxIcon.Information);
-                    }
+                        if (arxForm.acModel.softMesh.Count13 > 0)
+                        {
+                            MessageBox.Show("Count 13 greater than zero!", "Warning",
+                                            MessageBoxButtons.OK, MessageBoxIcon.Information);
+                        }
 
-                    fileReader.BaseStream.Position += 1;   
+                        fileReader.BaseStream.Position += 1;   
 
-                    arxForm.acModel.softMesh.ObjectId3 = fileReader.ReadInt32();
+                        arxForm.acModel.softMesh.ObjectId3 = fileReader.ReadInt32();
 
-                    fileReader.BaseStream.Position += 1;                      
-                    break;
-            };
-
-            fileReader.Close();
-            fileStream.Close();
+                        fileReader.BaseStream.Position += 1;                      
+                        break;
+                };
+            }
+            finally
+            {
+                fileReader.Close();
+                fileStream.Close();
+            }
         }
 
         internal static void readSkeleton(TreeNode tNode)
@@ -1366,87 +1384,92 @@ namespace ARchive_neXt
             FileStream fileStream = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader fileReader = new BinaryReader(fileStream);
             
-            fileReader.BaseStream.Position  = (dataOffset + 15);
-            skCount                         = checkCount(fileReader, fileReader.ReadInt32(), 4);
-            arxForm.skeletonStruct          = new arxForm.acSkeletonStruct[skCount];
-
-            lSkInfo                         = new long[skCount];
-
-            for (int i = 0; i < skCount; i++)
+            try
             {
-                last32Check = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
+                fileReader.BaseStream.Position  = (dataOffset + 15);
+                skCount                         = checkCount(fileReader, fileReader.ReadInt32(), 4);
+                arxForm.skeletonStruct          = new arxForm.acSkeletonStruct[skCount];
 
-                while (last32Check != "95741049")
+                lSkInfo                         = new long[skCount];
+
+                for (int i = 0; i < skCount; i++)
                 {
-                    fileReader.BaseStream.Position -= 3;
                     last32Check = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
+
+                    while (last32Check != "95741049")
+                    {
+                        fileReader.BaseStream.Position -= 3;
+                        last32Check = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
+                    }
+
+                    lSkInfo[i] = (fileReader.BaseStream.Position - 8);
                 }
 
-                lSkInfo[i] = (fileReader.BaseStream.Position - 8);
-            }
+                int m = 0;
 
-            int m = 0;
-
-            foreach (long readOffset in lSkInfo)
-            {
-                fileReader.BaseStream.Position = readOffset;
-                    arxForm.skeletonStruct[m].boneID    = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
-			        boneTypeStr                         = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
-			        arxForm.skeletonStruct[m].linkTo    = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
+                foreach (long readOffset in lSkInfo)
+                {
+                    fileReader.BaseStream.Position = readOffset;
+                        arxForm.skeletonStruct[m].boneID    = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
+				        boneTypeStr                         = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
+				        arxForm.skeletonStruct[m].linkTo    = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
 				
-			        if (boneTypeStr == "95741049")
-			        {					
-				        byteA = fileReader.ReadByte();
+				        if (boneTypeStr == "95741049")
+				        {					
+					        byteA = fileReader.ReadByte();
 					
-				        if (byteA == 0x03)
-				        {
-					        arxForm.skeletonStruct[m].parent    = "ROOT";
+					        if (byteA == 0x03)
+					        {
+						        arxForm.skeletonStruct[m].parent    = "ROOT";
+					        }
+					        else
+					        {
+						        arxForm.skeletonStruct[m].parent    = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
+					        }
+					
+					        byteA = fileReader.ReadByte();
+					
+					        if (byteA == 0x02)
+					        {
+						        fileReader.BaseStream.Position      += 4;
+					        }
+				
+                            arxForm.skeletonStruct[m].boneMatrix.M11    = fileReader.ReadSingle();
+				            arxForm.skeletonStruct[m].boneMatrix.M12    = fileReader.ReadSingle();
+				            arxForm.skeletonStruct[m].boneMatrix.M13    = fileReader.ReadSingle();
+				            arxForm.skeletonStruct[m].boneMatrix.M14    = fileReader.ReadSingle();
+
+				            arxForm.skeletonStruct[m].boneMatrix.M21    = fileReader.ReadSingle();
+				            arxForm.skeletonStruct[m].boneMatrix.M22    = fileReader.ReadSingle();
+				            arxForm.skeletonStruct[m].boneMatrix.M23    = fileReader.ReadSingle();
+				            arxForm.skeletonStruct[m].boneMatrix.M24    = fileReader.ReadSingle();
+
+				            arxForm.skeletonStruct[m].boneMatrix.M31    = fileReader.ReadSingle();
+				            arxForm.skeletonStruct[m].boneMatrix.M32    = fileReader.ReadSingle();
+				            arxForm.skeletonStruct[m].boneMatrix.M33    = fileReader.ReadSingle();
+				            arxForm.skeletonStruct[m].boneMatrix.M34    = fileReader.ReadSingle();
+
+				            arxForm.skeletonStruct[m].boneMatrix.M41    = fileReader.ReadSingle();
+				            arxForm.skeletonStruct[m].boneMatrix.M42    = fileReader.ReadSingle();
+				            arxForm.skeletonStruct[m].boneMatrix.M43    = fileReader.ReadSingle();
+				            arxForm.skeletonStruct[m].boneMatrix.M44    = fileReader.ReadSingle();
 				        }
 				        else
 				        {
-					        arxForm.skeletonStruct[m].parent    = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
+                            MessageBox.Show("Skeleton error at " + (fileReader.BaseStream.Position - 4), 
+                                                "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Error);                    
+					        fileStream.Close();
+					        return;
 				        }
-					
-				        byteA = fileReader.ReadByte();
-					
-				        if (byteA == 0x02)
-				        {
-					        fileReader.BaseStream.Position      += 4;
-				        }
-				
-                        arxForm.skeletonStruct[m].boneMatrix.M11    = fileReader.ReadSingle();
-			            arxForm.skeletonStruct[m].boneMatrix.M12    = fileReader.ReadSingle();
-			            arxForm.skeletonStruct[m].boneMatrix.M13    = fileReader.ReadSingle();
-			            arxForm.skeletonStruct[m].boneMatrix.M14    = fileReader.ReadSingle();
 
-			            arxForm.skeletonStruct[m].boneMatrix.M21    = fileReader.ReadSingle();
-			            arxForm.skeletonStruct[m].boneMatrix.M22    = fileReader.ReadSingle();
-			            arxForm.skeletonStruct[m].boneMatrix.M23    = fileReader.ReadSingle();
-			            arxForm.skeletonStruct[m].boneMatrix.M24    = fileReader.ReadSingle();
-
-			            arxForm.skeletonStruct[m].boneMatrix.M31    = fileReader.ReadSingle();
-			            arxForm.skeletonStruct[m].boneMatrix.M32    = fileReader.ReadSingle();
-			            arxForm.skeletonStruct[m].boneMatrix.M33    = fileReader.ReadSingle();
-			            arxForm.skeletonStruct[m].boneMatrix.M34    = fileReader.ReadSingle();
-
-			            arxForm.skeletonStruct[m].boneMatrix.M41    = fileReader.ReadSingle();
-			            arxForm.skeletonStruct[m].boneMatrix.M42    = fileReader.ReadSingle();
-			            arxForm.skeletonStruct[m].boneMatrix.M43    = fileReader.ReadSingle();
-			            arxForm.skeletonStruct[m].boneMatrix.M44    = fileReader.ReadSingle();
-			        }
-			        else
-			        {
-                        MessageBox.Show("Skeleton error at " + (fileReader.BaseStream.Position - 4), 
-                                            "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Error);                    
-				        fileStream.Close();
-				        return;
-			        }
-
-                m++;
+                    m++;
+                }
             }
-
-            fileReader.Close();
-            fileStream.Close();
+            finally
+            {
+                fileReader.Close();
+                fileStream.Close();
+            }
         }
     }
 }

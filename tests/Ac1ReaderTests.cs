@@ -91,7 +91,83 @@ namespace ARchive_neXt.Tests
             };
         }
 
+        /// <summary>An expanded datafile whose count is zero: the 4-character type, then bytes that compress.</summary>
+        private static byte[] ZeroCountDatafile()
+        {
+            return Bytes(w => { w.Write((short)0); w.Write(Encoding.ASCII.GetBytes("SKEL")); w.Write(new byte[300]); });
+        }
+
+        /// <summary>Expanding such a datafile shows its one item under the datafile node, with the skeleton menu.</summary>
+        internal static void AssertZeroCountItem(string code, bool kTable, int method)
+        {
+            Browsed b = Browse(code, ZeroCountDatafile(), kTable, method);
+            TreeNode item = b.Datafile.Nodes.Cast<TreeNode>().Single();
+            Assert.Equal("SKEL|data1|SKEL", item.Name + "|" + item.Text + "|" + item.Tag);
+            Assert.NotSame(arxForm.arxExport, arxForm.arxSkeletons);
+            Assert.Same(arxForm.arxSkeletons, item.ContextMenuStrip);
+        }
+
+        /// <summary>Browses the entries, of which the last ends the datafile early, runs read (a window
+        /// method, or the reader's findMaterial) on the entry named name, which must fail with an exception
+        /// and no message, and then opens the expanded datafile with no sharing, as the next read does.</summary>
+        internal static void AssertFailedReadFrees(string code, int idPad, bool kTable, int method, Type reader, string read, string name, params Entry[] entries)
+        {
+            Browsed b = Browse(code, Datafile(idPad, entries), kTable, method);
+            TreeNode entry = TestSupport.Find(b.Datafile, name);
+            Exception thrown = null;
+            Assert.Empty(TestSupport.Answering(() => thrown = Xunit.Record.Exception(() => TestSupport.Call(read == "findMaterial" ? reader : (object)b.Form, read, entry))));
+            Assert.True(thrown is EndOfStreamException || thrown is InvalidDataException, "thrown: " + thrown);
+            new FileStream(b.Expanded, FileMode.Open, FileAccess.Read, FileShare.None).Dispose();
+        }
+
+        /// <summary>A material (link to set9 at @14 for ac1, @19 for ac2/acb) and, last, set9 ending before its texture references.</summary>
+        internal static Entry[] MaterialToShortSet(int linkAt)
+        {
+            return new[]
+            {
+                new Entry(0x85000008, Material, "mat8", Bytes(w => { w.Write(new byte[linkAt - 2]); w.Write(0xD7000009u); w.Write(0); })),
+                new Entry(0xD7000009, Ac1FormForge.TextureSet, "set9", new byte[4]),
+            };
+        }
+
+        /// <summary>The first count bytes of a payload: an entry cut short.</summary>
+        internal static byte[] Cut(byte[] payload, int count) { return payload.Take(count).ToArray(); }
+
         // ---- tests ----
+
+        [Fact]
+        public void A_datafile_whose_count_is_zero_shows_its_one_item_under_the_datafile()
+        {
+            AssertZeroCountItem("ac1", false, 1);
+        }
+
+        [Theory]
+        [InlineData("arxReadModel", "mesh9")]
+        [InlineData("arxReadSkeleton", "skel9")]
+        [InlineData("arxReadMaterial", "mat9")]
+        [InlineData("findMaterial", "mat8")]
+        public void A_read_that_fails_leaves_the_datafile_free(string read, string name)
+        {
+            Entry[] entries = name == "mat8" ? MaterialToShortSet(14) : new[]
+            {
+                name == "mesh9" ? new Entry(0x00000109, Model, "mesh9", Cut(Ac1Model(), 150))
+                : name == "skel9" ? new Entry(0x00000109, Skeleton, "skel9", Bytes(w => { w.Write(new byte[12]); w.Write(1); w.Write(new byte[8]); }))
+                : new Entry(0x00000109, Material, "mat9", Cut(Ac1Material(), 70)),
+            };
+            AssertFailedReadFrees("ac1", 4, false, 1, typeof(ArchiveExtractor), read, name, entries);
+        }
+
+        [Fact]
+        public void A_datafile_that_ends_before_the_value_after_its_last_chunk_is_reported_and_its_output_left_free()
+        {
+            TreeNode forge;
+            byte[] stored = Compressed(Datafile(4, Entries()), false, 1);
+            var shown = BrowseBad("ac1", p => Forge(p, "data1", stored.Take(stored.Length - 8).ToArray()), out forge);
+
+            Assert.StartsWith("DATAFILE Error: Error expanding DATAFILE", shown.Single());
+            Assert.Equal("", TestSupport.Find(forge, "data1").Name);
+            new FileStream(arxForm.tempDir + "\\x.forge\\data1.ac1", FileMode.Open, FileAccess.Read, FileShare.None).Dispose();
+        }
 
         [Fact]
         public void Browse_lists_the_datafile_and_groups_its_entries_by_type()

@@ -71,5 +71,27 @@ namespace ARchive_neXt.Tests
             Assert.Equal(new[] { "Not a Compressed DATAFILE: This is not a compressed DATAFILE, and its contents are unknown." }, shown);
             AssertUnexpanded(TestSupport.Find(forge, "data1"), "ac2");
         }
+
+        [Fact]
+        public void A_datafile_whose_count_is_zero_shows_its_one_item_under_the_datafile()
+        {
+            Ac1ReaderTests.AssertZeroCountItem("ac2", true, 2);
+        }
+
+        [Theory]
+        [InlineData("arxReadModel", "mesh9")]
+        [InlineData("arxReadSkeleton", "skel9")]
+        [InlineData("arxReadMaterial", "mat9")]
+        [InlineData("findMaterial", "mat8")]
+        public void A_read_that_fails_leaves_the_datafile_free(string read, string name)
+        {
+            Entry[] entries = name == "mat8" ? Ac1ReaderTests.MaterialToShortSet(19) : new[]
+            {
+                name == "mesh9" ? new Entry(0x00000309, Model, "mesh9", Ac1ReaderTests.Cut(ModelPayload(true, Skin), 100))
+                : name == "skel9" ? new Entry(0x00000309, Skeleton, "skel9", Bytes(w => { w.Write(new byte[13]); w.Write(1); w.Write(new byte[8]); }))
+                : new Entry(0x00000309, Material, "mat9", Ac1ReaderTests.Cut(MaterialPayload(false), 100)),
+            };
+            Ac1ReaderTests.AssertFailedReadFrees("ac2", 6, true, 2, typeof(ResourceLoader), read, name, entries);
+        }
     }
 }

@@ -64,5 +64,27 @@ namespace ARchive_neXt.Tests
             TestSupport.Call(b.Form, "arxReadMaterial", TestSupport.Find(b.Datafile, "mat1"));
             AssertMaterial(true);
         }
+
+        [Fact]
+        public void A_datafile_whose_count_is_zero_shows_its_one_item_under_the_datafile()
+        {
+            Ac1ReaderTests.AssertZeroCountItem("acb", true, 5);
+        }
+
+        [Theory]
+        [InlineData("arxReadModel", "mesh9")]
+        [InlineData("arxReadSkeleton", "skel9")]
+        [InlineData("arxReadMaterial", "mat9")]
+        [InlineData("findMaterial", "mat8")]
+        public void A_read_that_fails_leaves_the_datafile_free(string read, string name)
+        {
+            Entry[] entries = name == "mat8" ? Ac1ReaderTests.MaterialToShortSet(19) : new[]
+            {
+                name == "mesh9" ? new Entry(0x00000309, Model, "mesh9", Ac1ReaderTests.Cut(ModelPayload(false, Skin), 100))
+                : name == "skel9" ? new Entry(0x00000309, Skeleton, "skel9", Bytes(w => { w.Write(new byte[13]); w.Write(1); w.Write(new byte[8]); }))
+                : new Entry(0x00000309, Material, "mat9", Ac1ReaderTests.Cut(MaterialPayload(true), 100)),
+            };
+            Ac1ReaderTests.AssertFailedReadFrees("acb", 6, true, 5, typeof(ResourceExtractor), read, name, entries);
+        }
     }
 }
