@@ -47,6 +47,7 @@ namespace ARchive_neXt
 			int value = 0;
 			int value2 = 0;
 			int num5 = 0;
+			bool errFound = false;
 			FileStream input = new FileStream(text2, FileMode.Open, FileAccess.Read, FileShare.None);
 			BinaryReader binaryReader = new BinaryReader(input);
 			try
@@ -73,9 +74,14 @@ namespace ARchive_neXt
 			catch (Exception ex)
 			{
 				MessageBox.Show("Error reading the image file!\n\n" + ex.Message + "\n\n" + ex.StackTrace, "Image Read Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+				errFound = true;
 			}
 			binaryReader.Close();
 			input.Close();
+			if (errFound)
+			{
+				return "";
+			}
 			FileStream output = new FileStream(text3, FileMode.Create, FileAccess.Write, FileShare.None);
 			BinaryWriter binaryWriter = new BinaryWriter(output);
 			try
@@ -147,6 +153,7 @@ namespace ARchive_neXt
 			string left = "";
 			string str = "";
 			string text = "";
+			FileStream output = null;
 			if (!arxForm.preLoad)
 			{
 				arxWaiting.updateMessageLabel("Decompressing datafile ...");
@@ -203,7 +210,7 @@ namespace ARchive_neXt
 						Directory.CreateDirectory(arxForm.tempDir + "\\" + tNode.Parent.Text);
 					}
 					int num6 = 0;
-					FileStream output = new FileStream(text, FileMode.Append, FileAccess.Write, FileShare.None);
+					output = new FileStream(text, FileMode.Append, FileAccess.Write, FileShare.None);
 					BinaryWriter binaryWriter = new BinaryWriter(output);
 					for (int j = 0; j < num5; j++)
 					{
@@ -249,6 +256,10 @@ namespace ARchive_neXt
 			catch (Exception ex)
 			{
 				MessageBox.Show("Error expanding DATAFILE\n\n" + ex.Message + "\n\n" + ex.StackTrace, "DATAFILE Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+				if (output != null)
+				{
+					output.Close();
+				}
 			}
 			binaryReader.Close();
 			input.Close();
@@ -392,7 +403,7 @@ namespace ARchive_neXt
 							"."
 						};
 						string[] array = strPath.Split(separator, StringSplitOptions.None);
-						TreeNode treeNode = new TreeNode();
+						TreeNode treeNode = tNode;
 						for (int i = 0; i < 4; i++)
 						{
 							text += binaryReader.ReadChar().ToString();
@@ -400,7 +411,7 @@ namespace ARchive_neXt
 						tag = text;
 						treeNode.Nodes.Add(text, array[array.Length - 2]);
 						treeNode.LastNode.Tag = tag;
-						string name = treeNode.Name;
+						string name = treeNode.LastNode.Name;
 						if (name != null)
 						{
 							if (!(name == "DDS"))
@@ -687,178 +698,184 @@ namespace ARchive_neXt
 			long position = Convert.ToInt64(tagParts[2]);
 			FileStream input = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.None);
 			BinaryReader binaryReader = new BinaryReader(input);
-			binaryReader.BaseStream.Position = position + 3L;
-			if (imageIndex == 25)
+			try
 			{
-				arxForm.matStruct.fileID = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
-				arxForm.matStruct.resType = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
-				binaryReader.BaseStream.Position += 2L;
-				arxForm.matStruct.shaderRef = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
-				binaryReader.BaseStream.Position += 2L;
-				arxForm.matStruct.matSetRefA = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
-				arxForm.matStruct.matSetRefB = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
-				arxForm.matStruct.unkRefA = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
-				binaryReader.BaseStream.Position += 41L;
-				arxForm.matStruct.unkRefB = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
-				binaryReader.BaseStream.Position += 12L;
-				arxForm.matStruct.unkRefH = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
-				binaryReader.BaseStream.Position += 4L;
-				arxForm.matStruct.unkCount = binaryReader.ReadInt32();
-				arxForm.matStruct.instruction = new short[arxForm.matStruct.unkCount];
-				arxForm.matStruct.unkRefC = new string[arxForm.matStruct.unkCount];
-				arxForm.matStruct.unkRefD = new string[arxForm.matStruct.unkCount];
-				arxForm.matStruct.unkFloat = new float[arxForm.matStruct.unkCount];
-				arxForm.matStruct.unkVector4_1 = new Vector4[arxForm.matStruct.unkCount];
-				arxForm.matStruct.unkVector4_2 = new Vector4[arxForm.matStruct.unkCount];
-				arxForm.matStruct.unkRefE = new string[arxForm.matStruct.unkCount];
-				arxForm.matStruct.unkRefF = new string[arxForm.matStruct.unkCount];
-				arxForm.matStruct.unkIntA = new int[arxForm.matStruct.unkCount];
-				arxForm.matStruct.unkIntB = new int[arxForm.matStruct.unkCount];
-				arxForm.matStruct.unkIntC = new int[arxForm.matStruct.unkCount];
-				arxForm.matStruct.unkIntD = new int[arxForm.matStruct.unkCount];
-				arxForm.matStruct.unkRefG = new string[arxForm.matStruct.unkCount];
-				arxForm.matStruct.unkRefI = new string[arxForm.matStruct.unkCount];
-				for (int i = 0; i < arxForm.matStruct.unkCount; i++)
+				binaryReader.BaseStream.Position = position + 3L;
+				if (imageIndex == 25)
 				{
-					arxForm.matStruct.unkRefC[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
-					arxForm.matStruct.unkRefD[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+					arxForm.matStruct.fileID = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+					arxForm.matStruct.resType = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
 					binaryReader.BaseStream.Position += 2L;
-					arxForm.matStruct.instruction[i] = binaryReader.ReadInt16();
-					switch (arxForm.matStruct.instruction[i])
+					arxForm.matStruct.shaderRef = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+					binaryReader.BaseStream.Position += 2L;
+					arxForm.matStruct.matSetRefA = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+					arxForm.matStruct.matSetRefB = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+					arxForm.matStruct.unkRefA = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+					binaryReader.BaseStream.Position += 41L;
+					arxForm.matStruct.unkRefB = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+					binaryReader.BaseStream.Position += 12L;
+					arxForm.matStruct.unkRefH = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+					binaryReader.BaseStream.Position += 4L;
+					arxForm.matStruct.unkCount = binaryReader.ReadInt32();
+					arxForm.matStruct.instruction = new short[arxForm.matStruct.unkCount];
+					arxForm.matStruct.unkRefC = new string[arxForm.matStruct.unkCount];
+					arxForm.matStruct.unkRefD = new string[arxForm.matStruct.unkCount];
+					arxForm.matStruct.unkFloat = new float[arxForm.matStruct.unkCount];
+					arxForm.matStruct.unkVector4_1 = new Vector4[arxForm.matStruct.unkCount];
+					arxForm.matStruct.unkVector4_2 = new Vector4[arxForm.matStruct.unkCount];
+					arxForm.matStruct.unkRefE = new string[arxForm.matStruct.unkCount];
+					arxForm.matStruct.unkRefF = new string[arxForm.matStruct.unkCount];
+					arxForm.matStruct.unkIntA = new int[arxForm.matStruct.unkCount];
+					arxForm.matStruct.unkIntB = new int[arxForm.matStruct.unkCount];
+					arxForm.matStruct.unkIntC = new int[arxForm.matStruct.unkCount];
+					arxForm.matStruct.unkIntD = new int[arxForm.matStruct.unkCount];
+					arxForm.matStruct.unkRefG = new string[arxForm.matStruct.unkCount];
+					arxForm.matStruct.unkRefI = new string[arxForm.matStruct.unkCount];
+					for (int i = 0; i < arxForm.matStruct.unkCount; i++)
 					{
-					case 10:
-						arxForm.matStruct.unkFloat[i] = binaryReader.ReadSingle();
-						break;
-					case 13:
-					case 14:
-						arxForm.matStruct.unkVector4_1[i].X = binaryReader.ReadSingle();
-						arxForm.matStruct.unkVector4_1[i].Y = binaryReader.ReadSingle();
-						arxForm.matStruct.unkVector4_1[i].Z = binaryReader.ReadSingle();
-						arxForm.matStruct.unkVector4_1[i].W = binaryReader.ReadSingle();
-						break;
-					case 19:
-						if (!(arxForm.matStruct.unkRefD[i] == "7D08460D"))
+						arxForm.matStruct.unkRefC[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+						arxForm.matStruct.unkRefD[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+						binaryReader.BaseStream.Position += 2L;
+						arxForm.matStruct.instruction[i] = binaryReader.ReadInt16();
+						switch (arxForm.matStruct.instruction[i])
 						{
-							if (arxForm.matStruct.unkRefD[i] == "C52E2125")
+						case 10:
+							arxForm.matStruct.unkFloat[i] = binaryReader.ReadSingle();
+							break;
+						case 13:
+						case 14:
+							arxForm.matStruct.unkVector4_1[i].X = binaryReader.ReadSingle();
+							arxForm.matStruct.unkVector4_1[i].Y = binaryReader.ReadSingle();
+							arxForm.matStruct.unkVector4_1[i].Z = binaryReader.ReadSingle();
+							arxForm.matStruct.unkVector4_1[i].W = binaryReader.ReadSingle();
+							break;
+						case 19:
+							if (!(arxForm.matStruct.unkRefD[i] == "7D08460D"))
 							{
+								if (arxForm.matStruct.unkRefD[i] == "C52E2125")
+								{
+									arxForm.matStruct.unkRefE[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+									arxForm.matStruct.unkRefF[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+									arxForm.matStruct.unkVector4_1[i].X = binaryReader.ReadSingle();
+									arxForm.matStruct.unkVector4_1[i].Y = binaryReader.ReadSingle();
+									arxForm.matStruct.unkVector4_1[i].Z = binaryReader.ReadSingle();
+									arxForm.matStruct.unkVector4_1[i].W = binaryReader.ReadSingle();
+									arxForm.matStruct.unkVector4_2[i].X = binaryReader.ReadSingle();
+									arxForm.matStruct.unkVector4_2[i].Y = binaryReader.ReadSingle();
+									arxForm.matStruct.unkVector4_2[i].Z = binaryReader.ReadSingle();
+									arxForm.matStruct.unkVector4_2[i].W = binaryReader.ReadSingle();
+									arxForm.matStruct.unkIntA[i] = (int)binaryReader.ReadInt16();
+								}
+							}
+							else
+							{
+								binaryReader.BaseStream.Position += 1L;
 								arxForm.matStruct.unkRefE[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
 								arxForm.matStruct.unkRefF[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
-								arxForm.matStruct.unkVector4_1[i].X = binaryReader.ReadSingle();
-								arxForm.matStruct.unkVector4_1[i].Y = binaryReader.ReadSingle();
-								arxForm.matStruct.unkVector4_1[i].Z = binaryReader.ReadSingle();
-								arxForm.matStruct.unkVector4_1[i].W = binaryReader.ReadSingle();
-								arxForm.matStruct.unkVector4_2[i].X = binaryReader.ReadSingle();
-								arxForm.matStruct.unkVector4_2[i].Y = binaryReader.ReadSingle();
-								arxForm.matStruct.unkVector4_2[i].Z = binaryReader.ReadSingle();
-								arxForm.matStruct.unkVector4_2[i].W = binaryReader.ReadSingle();
-								arxForm.matStruct.unkIntA[i] = (int)binaryReader.ReadInt16();
+								arxForm.matStruct.unkIntA[i] = binaryReader.ReadInt32();
+								arxForm.matStruct.unkIntB[i] = binaryReader.ReadInt32();
+								arxForm.matStruct.unkIntC[i] = (int)binaryReader.ReadInt16();
+								arxForm.matStruct.unkRefG[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+								arxForm.matStruct.unkIntD[i] = (int)binaryReader.ReadInt16();
+								arxForm.matStruct.unkRefI[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
 							}
-						}
-						else
-						{
-							binaryReader.BaseStream.Position += 1L;
-							arxForm.matStruct.unkRefE[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
-							arxForm.matStruct.unkRefF[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
-							arxForm.matStruct.unkIntA[i] = binaryReader.ReadInt32();
-							arxForm.matStruct.unkIntB[i] = binaryReader.ReadInt32();
-							arxForm.matStruct.unkIntC[i] = (int)binaryReader.ReadInt16();
-							arxForm.matStruct.unkRefG[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
-							arxForm.matStruct.unkIntD[i] = (int)binaryReader.ReadInt16();
-							arxForm.matStruct.unkRefI[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
-						}
-						break;
-					default:
-						MessageBox.Show("New Instruction Found - " + arxForm.matStruct.instruction[i].ToString(CultureInfo.InvariantCulture), "New Instruction", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
-						binaryReader.Close();
-						input.Close();
-						return;
-					}
-				}
-			}
-			else
-			{
-				arxForm.matStruct.fileID = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt64()).PadLeft(16, '0');
-				arxForm.matStruct.resType = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
-				binaryReader.BaseStream.Position += 2L;
-				arxForm.matStruct.shaderRef = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt64()).PadLeft(16, '0');
-				binaryReader.BaseStream.Position += 2L;
-				arxForm.matStruct.matSetRefA = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt64()).PadLeft(16, '0');
-				binaryReader.BaseStream.Position += 4L;
-				arxForm.matStruct.matSetRefB = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
-				arxForm.matStruct.unkRefA = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
-				binaryReader.BaseStream.Position += 51L;
-				arxForm.matStruct.unkRefB = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
-				binaryReader.BaseStream.Position += 12L;
-				arxForm.matStruct.unkRefH = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
-				binaryReader.BaseStream.Position += 4L;
-				arxForm.matStruct.unkCount = binaryReader.ReadInt32();
-				arxForm.matStruct.instruction = new short[arxForm.matStruct.unkCount];
-				arxForm.matStruct.unkRefC = new string[arxForm.matStruct.unkCount];
-				arxForm.matStruct.unkRefD = new string[arxForm.matStruct.unkCount];
-				arxForm.matStruct.unkFloat = new float[arxForm.matStruct.unkCount];
-				arxForm.matStruct.unkVector4_1 = new Vector4[arxForm.matStruct.unkCount];
-				arxForm.matStruct.unkVector4_2 = new Vector4[arxForm.matStruct.unkCount];
-				arxForm.matStruct.unkRefE = new string[arxForm.matStruct.unkCount];
-				arxForm.matStruct.unkRefF = new string[arxForm.matStruct.unkCount];
-				arxForm.matStruct.unkIntA = new int[arxForm.matStruct.unkCount];
-				arxForm.matStruct.unkIntB = new int[arxForm.matStruct.unkCount];
-				arxForm.matStruct.unkIntC = new int[arxForm.matStruct.unkCount];
-				arxForm.matStruct.unkIntD = new int[arxForm.matStruct.unkCount];
-				arxForm.matStruct.unkRefG = new string[arxForm.matStruct.unkCount];
-				arxForm.matStruct.unkRefI = new string[arxForm.matStruct.unkCount];
-				for (int j = 0; j < arxForm.matStruct.unkCount; j++)
-				{
-					arxForm.matStruct.unkRefC[j] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
-					arxForm.matStruct.unkRefD[j] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
-					binaryReader.BaseStream.Position += 2L;
-					arxForm.matStruct.instruction[j] = binaryReader.ReadInt16();
-					switch (arxForm.matStruct.instruction[j])
-					{
-					case 10:
-						arxForm.matStruct.unkIntA[j] = binaryReader.ReadInt32();
-						arxForm.matStruct.unkFloat[j] = binaryReader.ReadSingle();
-						break;
-					case 13:
-						arxForm.matStruct.unkIntA[j] = binaryReader.ReadInt32();
-						arxForm.matStruct.unkVector4_1[j].X = binaryReader.ReadSingle();
-						arxForm.matStruct.unkVector4_1[j].Y = binaryReader.ReadSingle();
-						arxForm.matStruct.unkVector4_1[j].Z = binaryReader.ReadSingle();
-						arxForm.matStruct.unkVector4_1[j].W = binaryReader.ReadSingle();
-						break;
-					case 14:
-						MessageBox.Show("New Instruction Found - " + arxForm.matStruct.instruction[j].ToString(CultureInfo.InvariantCulture), "New Instruction", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
-						binaryReader.Close();
-						input.Close();
-						return;
-					case 19:
-						if (!(arxForm.matStruct.unkRefD[j] == "7D08460D"))
-						{
-							MessageBox.Show("New Block Type - " + arxForm.matStruct.unkRefD[j], "New Block Type", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+							break;
+						default:
+							MessageBox.Show("New Instruction Found - " + arxForm.matStruct.instruction[i].ToString(CultureInfo.InvariantCulture), "New Instruction", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 							binaryReader.Close();
 							input.Close();
 							return;
 						}
-						binaryReader.BaseStream.Position += 9L;
-						arxForm.matStruct.unkRefE[j] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
-						arxForm.matStruct.unkRefF[j] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
-						binaryReader.BaseStream.Position += 4L;
-						arxForm.matStruct.unkIntA[j] = binaryReader.ReadInt32();
-						arxForm.matStruct.unkIntB[j] = binaryReader.ReadInt32();
-						arxForm.matStruct.unkIntC[j] = (int)binaryReader.ReadInt16();
-						arxForm.matStruct.unkRefG[j] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt64()).PadLeft(16, '0');
-						arxForm.matStruct.unkIntD[j] = (int)binaryReader.ReadInt16();
-						arxForm.matStruct.unkRefI[j] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt64()).PadLeft(16, '0');
-						break;
-					default:
-						MessageBox.Show("New Instruction Found - " + arxForm.matStruct.instruction[j].ToString(CultureInfo.InvariantCulture), "New Instruction", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
-						binaryReader.Close();
-						input.Close();
-						return;
+					}
+				}
+				else
+				{
+					arxForm.matStruct.fileID = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt64()).PadLeft(16, '0');
+					arxForm.matStruct.resType = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+					binaryReader.BaseStream.Position += 2L;
+					arxForm.matStruct.shaderRef = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt64()).PadLeft(16, '0');
+					binaryReader.BaseStream.Position += 2L;
+					arxForm.matStruct.matSetRefA = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt64()).PadLeft(16, '0');
+					binaryReader.BaseStream.Position += 4L;
+					arxForm.matStruct.matSetRefB = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+					arxForm.matStruct.unkRefA = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+					binaryReader.BaseStream.Position += 51L;
+					arxForm.matStruct.unkRefB = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+					binaryReader.BaseStream.Position += 12L;
+					arxForm.matStruct.unkRefH = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+					binaryReader.BaseStream.Position += 4L;
+					arxForm.matStruct.unkCount = binaryReader.ReadInt32();
+					arxForm.matStruct.instruction = new short[arxForm.matStruct.unkCount];
+					arxForm.matStruct.unkRefC = new string[arxForm.matStruct.unkCount];
+					arxForm.matStruct.unkRefD = new string[arxForm.matStruct.unkCount];
+					arxForm.matStruct.unkFloat = new float[arxForm.matStruct.unkCount];
+					arxForm.matStruct.unkVector4_1 = new Vector4[arxForm.matStruct.unkCount];
+					arxForm.matStruct.unkVector4_2 = new Vector4[arxForm.matStruct.unkCount];
+					arxForm.matStruct.unkRefE = new string[arxForm.matStruct.unkCount];
+					arxForm.matStruct.unkRefF = new string[arxForm.matStruct.unkCount];
+					arxForm.matStruct.unkIntA = new int[arxForm.matStruct.unkCount];
+					arxForm.matStruct.unkIntB = new int[arxForm.matStruct.unkCount];
+					arxForm.matStruct.unkIntC = new int[arxForm.matStruct.unkCount];
+					arxForm.matStruct.unkIntD = new int[arxForm.matStruct.unkCount];
+					arxForm.matStruct.unkRefG = new string[arxForm.matStruct.unkCount];
+					arxForm.matStruct.unkRefI = new string[arxForm.matStruct.unkCount];
+					for (int j = 0; j < arxForm.matStruct.unkCount; j++)
+					{
+						arxForm.matStruct.unkRefC[j] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+						arxForm.matStruct.unkRefD[j] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+						binaryReader.BaseStream.Position += 2L;
+						arxForm.matStruct.instruction[j] = binaryReader.ReadInt16();
+						switch (arxForm.matStruct.instruction[j])
+						{
+						case 10:
+							arxForm.matStruct.unkIntA[j] = binaryReader.ReadInt32();
+							arxForm.matStruct.unkFloat[j] = binaryReader.ReadSingle();
+							break;
+						case 13:
+							arxForm.matStruct.unkIntA[j] = binaryReader.ReadInt32();
+							arxForm.matStruct.unkVector4_1[j].X = binaryReader.ReadSingle();
+							arxForm.matStruct.unkVector4_1[j].Y = binaryReader.ReadSingle();
+							arxForm.matStruct.unkVector4_1[j].Z = binaryReader.ReadSingle();
+							arxForm.matStruct.unkVector4_1[j].W = binaryReader.ReadSingle();
+							break;
+						case 14:
+							MessageBox.Show("New Instruction Found - " + arxForm.matStruct.instruction[j].ToString(CultureInfo.InvariantCulture), "New Instruction", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+							binaryReader.Close();
+							input.Close();
+							return;
+						case 19:
+							if (!(arxForm.matStruct.unkRefD[j] == "7D08460D"))
+							{
+								MessageBox.Show("New Block Type - " + arxForm.matStruct.unkRefD[j], "New Block Type", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+								binaryReader.Close();
+								input.Close();
+								return;
+							}
+							binaryReader.BaseStream.Position += 9L;
+							arxForm.matStruct.unkRefE[j] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+							arxForm.matStruct.unkRefF[j] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+							binaryReader.BaseStream.Position += 4L;
+							arxForm.matStruct.unkIntA[j] = binaryReader.ReadInt32();
+							arxForm.matStruct.unkIntB[j] = binaryReader.ReadInt32();
+							arxForm.matStruct.unkIntC[j] = (int)binaryReader.ReadInt16();
+							arxForm.matStruct.unkRefG[j] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt64()).PadLeft(16, '0');
+							arxForm.matStruct.unkIntD[j] = (int)binaryReader.ReadInt16();
+							arxForm.matStruct.unkRefI[j] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt64()).PadLeft(16, '0');
+							break;
+						default:
+							MessageBox.Show("New Instruction Found - " + arxForm.matStruct.instruction[j].ToString(CultureInfo.InvariantCulture), "New Instruction", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+							binaryReader.Close();
+							input.Close();
+							return;
+						}
 					}
 				}
 			}
-			binaryReader.Close();
-			input.Close();
+			finally
+			{
+				binaryReader.Close();
+				input.Close();
+			}
 		}
 
 		internal static void readModel(TreeNode tNode)
@@ -1494,90 +1511,96 @@ namespace ARchive_neXt
 			long num = Convert.ToInt64(array2[2]);
 			FileStream input = new FileStream(empty, FileMode.Open, FileAccess.Read, FileShare.None);
 			BinaryReader binaryReader = new BinaryReader(input);
-			binaryReader.BaseStream.Position = num + 15L;
-			if (imageIndex != 25)
+			try
 			{
-				binaryReader.BaseStream.Position += 4L;
-			}
-			int num2 = binaryReader.ReadInt32();
-			arxForm.skeletonStruct = new arxForm.acSkeletonStruct[num2];
-			long[] array3 = new long[num2];
-			for (int i = 0; i < num2; i++)
-			{
-				text2 = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
-				while (text2 != "95741049")
+				binaryReader.BaseStream.Position = num + 15L;
+				if (imageIndex != 25)
 				{
-					binaryReader.BaseStream.Position -= 3L;
+					binaryReader.BaseStream.Position += 4L;
+				}
+				int num2 = binaryReader.ReadInt32();
+				arxForm.skeletonStruct = new arxForm.acSkeletonStruct[num2];
+				long[] array3 = new long[num2];
+				for (int i = 0; i < num2; i++)
+				{
 					text2 = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+					while (text2 != "95741049")
+					{
+						binaryReader.BaseStream.Position -= 3L;
+						text2 = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+					}
+					array3[i] = binaryReader.BaseStream.Position - 8L;
+					if (imageIndex != 25)
+					{
+						array3[i] -= 4L;
+					}
 				}
-				array3[i] = binaryReader.BaseStream.Position - 8L;
-				if (imageIndex != 25)
+				int num3 = 0;
+				long[] array4 = array3;
+				for (int j = 0; j < array4.Length; j++)
 				{
-					array3[i] -= 4L;
+					long position = array4[j];
+					binaryReader.BaseStream.Position = position;
+					arxForm.skeletonStruct[num3].boneID = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+					if (imageIndex != 25)
+					{
+						binaryReader.BaseStream.Position += 4L;
+					}
+					s = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+					arxForm.skeletonStruct[num3].linkTo = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+					if (!(s == "95741049"))
+					{
+						MessageBox.Show("Skeleton error at " + (binaryReader.BaseStream.Position - 4L).ToString(CultureInfo.InvariantCulture), "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+						binaryReader.Close();
+						input.Close();
+						return;
+					}
+					byte b = binaryReader.ReadByte();
+					if (b != 3)
+					{
+						arxForm.skeletonStruct[num3].parent = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+						if (imageIndex != 25)
+						{
+							binaryReader.BaseStream.Position += 4L;
+						}
+					}
+					else
+					{
+						arxForm.skeletonStruct[num3].parent = "ROOT";
+					}
+					b = binaryReader.ReadByte();
+					if (b == 2)
+					{
+						binaryReader.BaseStream.Position += 4L;
+						if (imageIndex != 25)
+						{
+							binaryReader.BaseStream.Position += 4L;
+						}
+					}
+					arxForm.skeletonStruct[num3].boneMatrix.M11 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[num3].boneMatrix.M12 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[num3].boneMatrix.M13 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[num3].boneMatrix.M14 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[num3].boneMatrix.M21 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[num3].boneMatrix.M22 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[num3].boneMatrix.M23 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[num3].boneMatrix.M24 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[num3].boneMatrix.M31 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[num3].boneMatrix.M32 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[num3].boneMatrix.M33 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[num3].boneMatrix.M34 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[num3].boneMatrix.M41 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[num3].boneMatrix.M42 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[num3].boneMatrix.M43 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[num3].boneMatrix.M44 = binaryReader.ReadSingle();
+					num3++;
 				}
 			}
-			int num3 = 0;
-			long[] array4 = array3;
-			for (int j = 0; j < array4.Length; j++)
+			finally
 			{
-				long position = array4[j];
-				binaryReader.BaseStream.Position = position;
-				arxForm.skeletonStruct[num3].boneID = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
-				if (imageIndex != 25)
-				{
-					binaryReader.BaseStream.Position += 4L;
-				}
-				s = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
-				arxForm.skeletonStruct[num3].linkTo = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
-				if (!(s == "95741049"))
-				{
-					MessageBox.Show("Skeleton error at " + (binaryReader.BaseStream.Position - 4L).ToString(CultureInfo.InvariantCulture), "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-					binaryReader.Close();
-					input.Close();
-					return;
-				}
-				byte b = binaryReader.ReadByte();
-				if (b != 3)
-				{
-					arxForm.skeletonStruct[num3].parent = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
-					if (imageIndex != 25)
-					{
-						binaryReader.BaseStream.Position += 4L;
-					}
-				}
-				else
-				{
-					arxForm.skeletonStruct[num3].parent = "ROOT";
-				}
-				b = binaryReader.ReadByte();
-				if (b == 2)
-				{
-					binaryReader.BaseStream.Position += 4L;
-					if (imageIndex != 25)
-					{
-						binaryReader.BaseStream.Position += 4L;
-					}
-				}
-				arxForm.skeletonStruct[num3].boneMatrix.M11 = binaryReader.ReadSingle();
-				arxForm.skeletonStruct[num3].boneMatrix.M12 = binaryReader.ReadSingle();
-				arxForm.skeletonStruct[num3].boneMatrix.M13 = binaryReader.ReadSingle();
-				arxForm.skeletonStruct[num3].boneMatrix.M14 = binaryReader.ReadSingle();
-				arxForm.skeletonStruct[num3].boneMatrix.M21 = binaryReader.ReadSingle();
-				arxForm.skeletonStruct[num3].boneMatrix.M22 = binaryReader.ReadSingle();
-				arxForm.skeletonStruct[num3].boneMatrix.M23 = binaryReader.ReadSingle();
-				arxForm.skeletonStruct[num3].boneMatrix.M24 = binaryReader.ReadSingle();
-				arxForm.skeletonStruct[num3].boneMatrix.M31 = binaryReader.ReadSingle();
-				arxForm.skeletonStruct[num3].boneMatrix.M32 = binaryReader.ReadSingle();
-				arxForm.skeletonStruct[num3].boneMatrix.M33 = binaryReader.ReadSingle();
-				arxForm.skeletonStruct[num3].boneMatrix.M34 = binaryReader.ReadSingle();
-				arxForm.skeletonStruct[num3].boneMatrix.M41 = binaryReader.ReadSingle();
-				arxForm.skeletonStruct[num3].boneMatrix.M42 = binaryReader.ReadSingle();
-				arxForm.skeletonStruct[num3].boneMatrix.M43 = binaryReader.ReadSingle();
-				arxForm.skeletonStruct[num3].boneMatrix.M44 = binaryReader.ReadSingle();
-				num3++;
+				binaryReader.Close();
+				input.Close();
 			}
-			binaryReader.Close();
-			input.Close();
 		}
 	}
 }

@@ -19,7 +19,7 @@ namespace ARchive_neXt
 
         internal static string createDDS(TreeNode tNode)
         {
-            bool hasData = false;
+            bool hasData = false, errFound = false;
             byte[] imageByteArray = new byte[0];
             int forgeIndex, imageWidth = 0, imageHeight = 0, imageFormat = 0, imageFileSize = 0, imageMipCount = 0;
             long dataOffset = 0;
@@ -83,10 +83,14 @@ namespace ARchive_neXt
             catch (Exception e)
             {
                 MessageBox.Show("Error reading the image file!\n\n" + e.Message + "\n\n" + e.StackTrace, "Image Read Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                errFound = true;
             }
 
             brDat.Close();
             fsDat.Close();
+
+            if (errFound)
+                return "";
 
             if (!hasData)
             {
@@ -157,6 +161,7 @@ namespace ARchive_neXt
             string datsFilepath = "";
             string[] dataSpliter = new string[] { "," };
             string[] tagVars = tNode.Tag.ToString().Split(dataSpliter, StringSplitOptions.None);
+            FileStream fsDats = null;
 
             nextOffset = Convert.ToInt64(tagVars[0]);
 
@@ -234,7 +239,7 @@ namespace ARchive_neXt
 
                     pgMeterVal = 0;
 
-                    FileStream fsDats = new FileStream(datsFilepath, FileMode.Append, FileAccess.Write, FileShare.None);
+                    fsDats = new FileStream(datsFilepath, FileMode.Append, FileAccess.Write, FileShare.None);
                     BinaryWriter bwDats = new BinaryWriter(fsDats);
 
                     for (int i = 0; i < unknown_2; i++)
@@ -283,6 +288,9 @@ namespace ARchive_neXt
             catch (Exception e)
             {
                 MessageBox.Show("Error expanding DATAFILE\n\n" + e.Message + "\n\n" + e.StackTrace, "DATAFILE Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+
+                if (fsDats != null)
+                    fsDats.Close();
             }
 
             brDat.Close();
@@ -316,64 +324,69 @@ namespace ARchive_neXt
             FileStream fsDat = new FileStream(datFilepath, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader brDat = new BinaryReader(fsDat);
 
-            brDat.BaseStream.Position = dataOffset;
-
-            if (forgeIndex == 26)
-                matSetID = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
-            else
-                matSetID = string.Format("{0:X4}", brDat.ReadInt64()).PadLeft(16, '0');
-
-            TreeNode[] matSetFound = rootPath.Nodes.Find(matSetID, true);
-
-            if (matSetFound.Length != 0)
+            try
             {
-                arxForm.arxTexSetName = matSetFound[0].Text;
-
-                tagVars = matSetFound[0].Tag.ToString().Split(dataSpliter, StringSplitOptions.None);
-                
-                if (forgeIndex == 26)
-                    dataOffset = Convert.ToInt64(tagVars[2]) + 13;
-                else
-                    dataOffset = Convert.ToInt64(tagVars[2]) + 17;
-
                 brDat.BaseStream.Position = dataOffset;
 
-                for (int i = 0; i < 3; i++)
+                if (forgeIndex == 26)
+                    matSetID = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
+                else
+                    matSetID = string.Format("{0:X4}", brDat.ReadInt64()).PadLeft(16, '0');
+
+                TreeNode[] matSetFound = rootPath.Nodes.Find(matSetID, true);
+
+                if (matSetFound.Length != 0)
                 {
+                    arxForm.arxTexSetName = matSetFound[0].Text;
+
+                    tagVars = matSetFound[0].Tag.ToString().Split(dataSpliter, StringSplitOptions.None);
+                
                     if (forgeIndex == 26)
-                        texsMatFiles[i] = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
+                        dataOffset = Convert.ToInt64(tagVars[2]) + 13;
                     else
-                        texsMatFiles[i] = string.Format("{0:X4}", brDat.ReadInt64()).PadLeft(16, '0');
-                    
-                    brDat.BaseStream.Position += 2;
-                }
+                        dataOffset = Convert.ToInt64(tagVars[2]) + 17;
 
-                for (int i = 0; i < 3; i++)
-                {
-                    if (texsMatFiles[i] != "00000000" && texsMatFiles[i] != "NULL")
+                    brDat.BaseStream.Position = dataOffset;
+
+                    for (int i = 0; i < 3; i++)
                     {
-                        matSetFound = rootPath.Nodes.Find(texsMatFiles[i], true);
+                        if (forgeIndex == 26)
+                            texsMatFiles[i] = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
+                        else
+                            texsMatFiles[i] = string.Format("{0:X4}", brDat.ReadInt64()).PadLeft(16, '0');
+                    
+                        brDat.BaseStream.Position += 2;
+                    }
 
-                        if (matSetFound.Length != 0)
+                    for (int i = 0; i < 3; i++)
+                    {
+                        if (texsMatFiles[i] != "00000000" && texsMatFiles[i] != "NULL")
                         {
-                            TreeNode[] texFound = rootPath.Nodes.Find(texsMatFiles[i], true);
+                            matSetFound = rootPath.Nodes.Find(texsMatFiles[i], true);
 
-                            if (texFound.Length != 0)
+                            if (matSetFound.Length != 0)
                             {
-                                texsMatFiles[i] = texFound[0].Text;
-                                tNodes[i] = texFound[0];
+                                TreeNode[] texFound = rootPath.Nodes.Find(texsMatFiles[i], true);
+
+                                if (texFound.Length != 0)
+                                {
+                                    texsMatFiles[i] = texFound[0].Text;
+                                    tNodes[i] = texFound[0];
+                                }
+                                else
+                                    texsMatFiles[i] = "NULL";
                             }
                             else
                                 texsMatFiles[i] = "NULL";
                         }
-                        else
-                            texsMatFiles[i] = "NULL";
                     }
                 }
             }
-
-            brDat.Close();
-            fsDat.Close();
+            finally
+            {
+                brDat.Close();
+                fsDat.Close();
+            }
 
             for (int i = 0; i < 3; i++)
             {
@@ -420,7 +433,7 @@ namespace ARchive_neXt
                         string[] dataSpliter = new string[] { "\\", "." };
                         string[] tempSpliter;
 
-                        TreeNode newDats = new TreeNode();
+                        TreeNode newDats = tNode;
 
                         for (int i = 0; i < 4; i++)
                         {
@@ -433,7 +446,7 @@ namespace ARchive_neXt
                         newDats.Nodes.Add(datsType, tempSpliter[tempSpliter.Length - 2]);
                         newDats.LastNode.Tag = datsName;
 
-                        switch (newDats.Name)
+                        switch (newDats.LastNode.Name)
                         {
                             case "DDS":
                                 contextMenu = arxForm.arxImages;
@@ -614,7 +627,8 @@ namespace ARchive_neXt
                         br.BaseStream.Position += 4;
                         nextDatOffset = br.ReadInt64();
                         nextBlockOffset = br.ReadInt64();
-                        forgeString = br.ReadInt32().ToString() + "," + br.ReadInt32().ToString();
+                        // The first index is lowered by the entries of size zero already dropped from the array
+                        forgeString = (br.ReadInt32() - (datsCount - arxForm.fileStructs.Length)).ToString() + "," + br.ReadInt32().ToString();
                         datsNamesOffset = br.ReadInt64();
                         br.BaseStream.Position = nextDatOffset;
 
@@ -635,15 +649,6 @@ namespace ARchive_neXt
                                 arxForm.fileStructs[i].fileDataID = br.ReadInt64();
 
                             arxForm.fileStructs[i].fileDataSize = br.ReadInt32();
-
-                            if (arxForm.fileStructs[i].fileDataSize == 0)
-                            {
-                                System.Collections.Generic.List<arxForm.acFileStruct> tempList = new System.Collections.Generic.List<arxForm.acFileStruct>(arxForm.fileStructs);
-                                tempList.RemoveAt(i);
-                                arxForm.fileStructs = tempList.ToArray();
-
-                                nextDatSize--;
-                            }
 
                             if (arxForm.pgMeter)
                             {
@@ -691,6 +696,16 @@ namespace ARchive_neXt
                             arxForm.fileStructs[i].fileName = common.returnFilename(arxForm.fileStructs[i].fileName);
 
                             br.BaseStream.Position = nextStructOffset;
+
+                            if (arxForm.fileStructs[i].fileDataSize == 0)
+                            {
+                                System.Collections.Generic.List<arxForm.acFileStruct> tempList = new System.Collections.Generic.List<arxForm.acFileStruct>(arxForm.fileStructs);
+                                tempList.RemoveAt(i);
+                                arxForm.fileStructs = tempList.ToArray();
+
+                                nextDatSize--;
+                                i--;
+                            }
 
                             if (arxForm.pgMeter)
                             {
@@ -742,250 +757,255 @@ namespace ARchive_neXt
             FileStream fsDat = new FileStream(datFilepath, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader brDat = new BinaryReader(fsDat);
 
-            brDat.BaseStream.Position = dataOffset + 3;
-
-            if (forgeIndex == 26)
+            try
             {
-                arxForm.matStruct.fileID = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
-                arxForm.matStruct.resType = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
+                brDat.BaseStream.Position = dataOffset + 3;
 
-                brDat.BaseStream.Position += 2;
-
-                arxForm.matStruct.shaderRef = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
-
-                brDat.BaseStream.Position += 2;
-
-                arxForm.matStruct.matSetRefA = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
-                arxForm.matStruct.matSetRefB = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
-                arxForm.matStruct.unkRefA = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
-
-                brDat.BaseStream.Position += 41;
-
-                arxForm.matStruct.unkRefB = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
-
-                brDat.BaseStream.Position += 12;
-
-                arxForm.matStruct.unkRefH = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
-
-                brDat.BaseStream.Position += 4;
-
-                arxForm.matStruct.unkCount = checkCount(brDat, brDat.ReadInt32(), 12);
-
-                arxForm.matStruct.instruction = new short[arxForm.matStruct.unkCount];
-                arxForm.matStruct.unkRefC = new string[arxForm.matStruct.unkCount];
-                arxForm.matStruct.unkRefD = new string[arxForm.matStruct.unkCount];
-                arxForm.matStruct.unkFloat = new float[arxForm.matStruct.unkCount];
-                arxForm.matStruct.unkVector4_1 = new Vector4[arxForm.matStruct.unkCount];
-                arxForm.matStruct.unkVector4_2 = new Vector4[arxForm.matStruct.unkCount];
-                arxForm.matStruct.unkRefE = new string[arxForm.matStruct.unkCount];
-                arxForm.matStruct.unkRefF = new string[arxForm.matStruct.unkCount];
-                arxForm.matStruct.unkIntA = new int[arxForm.matStruct.unkCount];
-                arxForm.matStruct.unkIntB = new int[arxForm.matStruct.unkCount];
-                arxForm.matStruct.unkIntC = new int[arxForm.matStruct.unkCount];
-                arxForm.matStruct.unkIntD = new int[arxForm.matStruct.unkCount];
-                arxForm.matStruct.unkRefG = new string[arxForm.matStruct.unkCount];
-                arxForm.matStruct.unkRefI = new string[arxForm.matStruct.unkCount];
-
-                for (int i = 0; i < arxForm.matStruct.unkCount; i++)
+                if (forgeIndex == 26)
                 {
-                    arxForm.matStruct.unkRefC[i] = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
-                    arxForm.matStruct.unkRefD[i] = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
+                    arxForm.matStruct.fileID = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
+                    arxForm.matStruct.resType = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
 
                     brDat.BaseStream.Position += 2;
 
-                    arxForm.matStruct.instruction[i] = brDat.ReadInt16();
-
-                    switch (arxForm.matStruct.instruction[i])
-                    {
-                        case (10): // Single floats
-                            {
-                                arxForm.matStruct.unkFloat[i] = brDat.ReadSingle();
-                                break;
-                            }
-                        case (13):
-                        case (14):
-                            {
-                                arxForm.matStruct.unkVector4_1[i].X = brDat.ReadSingle();
-                                arxForm.matStruct.unkVector4_1[i].Y = brDat.ReadSingle();
-                                arxForm.matStruct.unkVector4_1[i].Z = brDat.ReadSingle();
-                                arxForm.matStruct.unkVector4_1[i].W = brDat.ReadSingle();
-                                break;
-                            }
-                        case (19):
-                            {
-                                switch (arxForm.matStruct.unkRefD[i])
-                                {
-                                    case ("7D08460D"):
-                                        {
-                                            brDat.BaseStream.Position += 1;
-
-                                            arxForm.matStruct.unkRefE[i] = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
-                                            arxForm.matStruct.unkRefF[i] = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
-
-                                            arxForm.matStruct.unkIntA[i] = brDat.ReadInt32();
-                                            arxForm.matStruct.unkIntB[i] = brDat.ReadInt32();
-
-                                            arxForm.matStruct.unkIntC[i] = brDat.ReadInt16();
-
-                                            arxForm.matStruct.unkRefG[i] = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
-
-                                            arxForm.matStruct.unkIntD[i] = brDat.ReadInt16();
-
-                                            arxForm.matStruct.unkRefI[i] = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
-                                            break;
-                                        }
-                                    case ("C52E2125"):
-                                        {
-                                            arxForm.matStruct.unkRefE[i] = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
-                                            arxForm.matStruct.unkRefF[i] = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
-
-                                            arxForm.matStruct.unkVector4_1[i].X = brDat.ReadSingle();
-                                            arxForm.matStruct.unkVector4_1[i].Y = brDat.ReadSingle();
-                                            arxForm.matStruct.unkVector4_1[i].Z = brDat.ReadSingle();
-                                            arxForm.matStruct.unkVector4_1[i].W = brDat.ReadSingle();
-
-                                            arxForm.matStruct.unkVector4_2[i].X = brDat.ReadSingle();
-                                            arxForm.matStruct.unkVector4_2[i].Y = brDat.ReadSingle();
-                                            arxForm.matStruct.unkVector4_2[i].Z = brDat.ReadSingle();
-                                            arxForm.matStruct.unkVector4_2[i].W = brDat.ReadSingle();
-
-                                            arxForm.matStruct.unkIntA[i] = brDat.ReadInt16();
-                                            break;
-                                        }
-                                }
-                                break;
-                            }
-                        default:
-                            {
-                                MessageBox.Show("New Instruction Found - " + arxForm.matStruct.instruction[i].ToString(), "New Instruction", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                                brDat.Close();
-                                fsDat.Close();
-                                return;
-                            }
-                    }
-                }
-            }
-            else
-            {
-                arxForm.matStruct.fileID = string.Format("{0:X4}", brDat.ReadInt64()).PadLeft(16, '0');
-                arxForm.matStruct.resType = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
-
-                brDat.BaseStream.Position += 2;
-
-                arxForm.matStruct.shaderRef = string.Format("{0:X4}", brDat.ReadInt64()).PadLeft(16, '0');
-
-                brDat.BaseStream.Position += 2;
-
-                arxForm.matStruct.matSetRefA = string.Format("{0:X4}", brDat.ReadInt64()).PadLeft(16, '0');
-
-                brDat.BaseStream.Position += 4;
-
-                arxForm.matStruct.matSetRefB = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
-                arxForm.matStruct.unkRefA = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
-
-                brDat.BaseStream.Position += 63;
-
-                arxForm.matStruct.unkRefB = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
-
-                brDat.BaseStream.Position += 12;
-
-                arxForm.matStruct.unkRefH = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
-
-                brDat.BaseStream.Position += 4;
-
-                arxForm.matStruct.unkCount = checkCount(brDat, brDat.ReadInt32(), 12);
-                arxForm.matStruct.instruction = new short[arxForm.matStruct.unkCount];
-                arxForm.matStruct.unkRefC = new string[arxForm.matStruct.unkCount];
-                arxForm.matStruct.unkRefD = new string[arxForm.matStruct.unkCount];
-                arxForm.matStruct.unkFloat = new float[arxForm.matStruct.unkCount];
-                arxForm.matStruct.unkVector4_1 = new Vector4[arxForm.matStruct.unkCount];
-                arxForm.matStruct.unkVector4_2 = new Vector4[arxForm.matStruct.unkCount];
-                arxForm.matStruct.unkRefE = new string[arxForm.matStruct.unkCount];
-                arxForm.matStruct.unkRefF = new string[arxForm.matStruct.unkCount];
-                arxForm.matStruct.unkIntA = new int[arxForm.matStruct.unkCount];
-                arxForm.matStruct.unkIntB = new int[arxForm.matStruct.unkCount];
-                arxForm.matStruct.unkIntC = new int[arxForm.matStruct.unkCount];
-                arxForm.matStruct.unkIntD = new int[arxForm.matStruct.unkCount];
-                arxForm.matStruct.unkRefG = new string[arxForm.matStruct.unkCount];
-                arxForm.matStruct.unkRefI = new string[arxForm.matStruct.unkCount];
-
-                for (int i = 0; i < arxForm.matStruct.unkCount; i++)
-                {
-                    arxForm.matStruct.unkRefC[i] = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
-                    arxForm.matStruct.unkRefD[i] = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
+                    arxForm.matStruct.shaderRef = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
 
                     brDat.BaseStream.Position += 2;
 
-                    arxForm.matStruct.instruction[i] = brDat.ReadInt16();
+                    arxForm.matStruct.matSetRefA = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
+                    arxForm.matStruct.matSetRefB = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
+                    arxForm.matStruct.unkRefA = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
 
-                    switch (arxForm.matStruct.instruction[i])
+                    brDat.BaseStream.Position += 41;
+
+                    arxForm.matStruct.unkRefB = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
+
+                    brDat.BaseStream.Position += 12;
+
+                    arxForm.matStruct.unkRefH = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
+
+                    brDat.BaseStream.Position += 4;
+
+                    arxForm.matStruct.unkCount = checkCount(brDat, brDat.ReadInt32(), 12);
+
+                    arxForm.matStruct.instruction = new short[arxForm.matStruct.unkCount];
+                    arxForm.matStruct.unkRefC = new string[arxForm.matStruct.unkCount];
+                    arxForm.matStruct.unkRefD = new string[arxForm.matStruct.unkCount];
+                    arxForm.matStruct.unkFloat = new float[arxForm.matStruct.unkCount];
+                    arxForm.matStruct.unkVector4_1 = new Vector4[arxForm.matStruct.unkCount];
+                    arxForm.matStruct.unkVector4_2 = new Vector4[arxForm.matStruct.unkCount];
+                    arxForm.matStruct.unkRefE = new string[arxForm.matStruct.unkCount];
+                    arxForm.matStruct.unkRefF = new string[arxForm.matStruct.unkCount];
+                    arxForm.matStruct.unkIntA = new int[arxForm.matStruct.unkCount];
+                    arxForm.matStruct.unkIntB = new int[arxForm.matStruct.unkCount];
+                    arxForm.matStruct.unkIntC = new int[arxForm.matStruct.unkCount];
+                    arxForm.matStruct.unkIntD = new int[arxForm.matStruct.unkCount];
+                    arxForm.matStruct.unkRefG = new string[arxForm.matStruct.unkCount];
+                    arxForm.matStruct.unkRefI = new string[arxForm.matStruct.unkCount];
+
+                    for (int i = 0; i < arxForm.matStruct.unkCount; i++)
                     {
-                        case (10): // Single floats
-                            {
-                                arxForm.matStruct.unkIntA[i] = brDat.ReadInt32();
-                                arxForm.matStruct.unkFloat[i] = brDat.ReadSingle();
-                                break;
-                            }
-                        case (13): // Int, Vector 4
-                            {
-                                arxForm.matStruct.unkIntA[i] = brDat.ReadInt32();
-                                arxForm.matStruct.unkVector4_1[i].X = brDat.ReadSingle();
-                                arxForm.matStruct.unkVector4_1[i].Y = brDat.ReadSingle();
-                                arxForm.matStruct.unkVector4_1[i].Z = brDat.ReadSingle();
-                                arxForm.matStruct.unkVector4_1[i].W = brDat.ReadSingle();
-                                break;
-                            }
-                        case (19):
-                            {
-                                switch (arxForm.matStruct.unkRefD[i])
+                        arxForm.matStruct.unkRefC[i] = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
+                        arxForm.matStruct.unkRefD[i] = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
+
+                        brDat.BaseStream.Position += 2;
+
+                        arxForm.matStruct.instruction[i] = brDat.ReadInt16();
+
+                        switch (arxForm.matStruct.instruction[i])
+                        {
+                            case (10): // Single floats
                                 {
-                                    case ("7D08460D"):
-                                        {
-                                            brDat.BaseStream.Position += 9;
-
-                                            arxForm.matStruct.unkRefE[i] = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
-                                            arxForm.matStruct.unkRefF[i] = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
-
-                                            brDat.BaseStream.Position += 4;
-
-                                            arxForm.matStruct.unkIntA[i] = brDat.ReadInt32();
-                                            arxForm.matStruct.unkIntB[i] = brDat.ReadInt32();
-
-                                            arxForm.matStruct.unkIntC[i] = brDat.ReadInt16();
-
-                                            arxForm.matStruct.unkRefG[i] = string.Format("{0:X4}", brDat.ReadInt64()).PadLeft(16, '0');
-
-                                            arxForm.matStruct.unkIntD[i] = brDat.ReadInt16();
-
-                                            arxForm.matStruct.unkRefI[i] = string.Format("{0:X4}", brDat.ReadInt64()).PadLeft(16, '0');
-
-                                            brDat.BaseStream.Position += 4;
-
-                                            break;
-                                        }
-                                    default:
-                                        {
-                                            MessageBox.Show("New Block Type - " + arxForm.matStruct.unkRefD[i], "New Block Type", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                                            brDat.Close();
-                                            fsDat.Close();
-                                            return;
-                                        }
+                                    arxForm.matStruct.unkFloat[i] = brDat.ReadSingle();
+                                    break;
                                 }
-                                break;
-                            }
-                        default:
-                            {
-                                MessageBox.Show("New Instruction Found - " + arxForm.matStruct.instruction[i].ToString(), "New Instruction", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                                brDat.Close();
-                                fsDat.Close();
-                                return;
-                            }
+                            case (13):
+                            case (14):
+                                {
+                                    arxForm.matStruct.unkVector4_1[i].X = brDat.ReadSingle();
+                                    arxForm.matStruct.unkVector4_1[i].Y = brDat.ReadSingle();
+                                    arxForm.matStruct.unkVector4_1[i].Z = brDat.ReadSingle();
+                                    arxForm.matStruct.unkVector4_1[i].W = brDat.ReadSingle();
+                                    break;
+                                }
+                            case (19):
+                                {
+                                    switch (arxForm.matStruct.unkRefD[i])
+                                    {
+                                        case ("7D08460D"):
+                                            {
+                                                brDat.BaseStream.Position += 1;
+
+                                                arxForm.matStruct.unkRefE[i] = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
+                                                arxForm.matStruct.unkRefF[i] = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
+
+                                                arxForm.matStruct.unkIntA[i] = brDat.ReadInt32();
+                                                arxForm.matStruct.unkIntB[i] = brDat.ReadInt32();
+
+                                                arxForm.matStruct.unkIntC[i] = brDat.ReadInt16();
+
+                                                arxForm.matStruct.unkRefG[i] = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
+
+                                                arxForm.matStruct.unkIntD[i] = brDat.ReadInt16();
+
+                                                arxForm.matStruct.unkRefI[i] = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
+                                                break;
+                                            }
+                                        case ("C52E2125"):
+                                            {
+                                                arxForm.matStruct.unkRefE[i] = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
+                                                arxForm.matStruct.unkRefF[i] = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
+
+                                                arxForm.matStruct.unkVector4_1[i].X = brDat.ReadSingle();
+                                                arxForm.matStruct.unkVector4_1[i].Y = brDat.ReadSingle();
+                                                arxForm.matStruct.unkVector4_1[i].Z = brDat.ReadSingle();
+                                                arxForm.matStruct.unkVector4_1[i].W = brDat.ReadSingle();
+
+                                                arxForm.matStruct.unkVector4_2[i].X = brDat.ReadSingle();
+                                                arxForm.matStruct.unkVector4_2[i].Y = brDat.ReadSingle();
+                                                arxForm.matStruct.unkVector4_2[i].Z = brDat.ReadSingle();
+                                                arxForm.matStruct.unkVector4_2[i].W = brDat.ReadSingle();
+
+                                                arxForm.matStruct.unkIntA[i] = brDat.ReadInt16();
+                                                break;
+                                            }
+                                    }
+                                    break;
+                                }
+                            default:
+                                {
+                                    MessageBox.Show("New Instruction Found - " + arxForm.matStruct.instruction[i].ToString(), "New Instruction", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                                    brDat.Close();
+                                    fsDat.Close();
+                                    return;
+                                }
+                        }
+                    }
+                }
+                else
+                {
+                    arxForm.matStruct.fileID = string.Format("{0:X4}", brDat.ReadInt64()).PadLeft(16, '0');
+                    arxForm.matStruct.resType = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
+
+                    brDat.BaseStream.Position += 2;
+
+                    arxForm.matStruct.shaderRef = string.Format("{0:X4}", brDat.ReadInt64()).PadLeft(16, '0');
+
+                    brDat.BaseStream.Position += 2;
+
+                    arxForm.matStruct.matSetRefA = string.Format("{0:X4}", brDat.ReadInt64()).PadLeft(16, '0');
+
+                    brDat.BaseStream.Position += 4;
+
+                    arxForm.matStruct.matSetRefB = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
+                    arxForm.matStruct.unkRefA = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
+
+                    brDat.BaseStream.Position += 63;
+
+                    arxForm.matStruct.unkRefB = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
+
+                    brDat.BaseStream.Position += 12;
+
+                    arxForm.matStruct.unkRefH = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
+
+                    brDat.BaseStream.Position += 4;
+
+                    arxForm.matStruct.unkCount = checkCount(brDat, brDat.ReadInt32(), 12);
+                    arxForm.matStruct.instruction = new short[arxForm.matStruct.unkCount];
+                    arxForm.matStruct.unkRefC = new string[arxForm.matStruct.unkCount];
+                    arxForm.matStruct.unkRefD = new string[arxForm.matStruct.unkCount];
+                    arxForm.matStruct.unkFloat = new float[arxForm.matStruct.unkCount];
+                    arxForm.matStruct.unkVector4_1 = new Vector4[arxForm.matStruct.unkCount];
+                    arxForm.matStruct.unkVector4_2 = new Vector4[arxForm.matStruct.unkCount];
+                    arxForm.matStruct.unkRefE = new string[arxForm.matStruct.unkCount];
+                    arxForm.matStruct.unkRefF = new string[arxForm.matStruct.unkCount];
+                    arxForm.matStruct.unkIntA = new int[arxForm.matStruct.unkCount];
+                    arxForm.matStruct.unkIntB = new int[arxForm.matStruct.unkCount];
+                    arxForm.matStruct.unkIntC = new int[arxForm.matStruct.unkCount];
+                    arxForm.matStruct.unkIntD = new int[arxForm.matStruct.unkCount];
+                    arxForm.matStruct.unkRefG = new string[arxForm.matStruct.unkCount];
+                    arxForm.matStruct.unkRefI = new string[arxForm.matStruct.unkCount];
+
+                    for (int i = 0; i < arxForm.matStruct.unkCount; i++)
+                    {
+                        arxForm.matStruct.unkRefC[i] = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
+                        arxForm.matStruct.unkRefD[i] = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
+
+                        brDat.BaseStream.Position += 2;
+
+                        arxForm.matStruct.instruction[i] = brDat.ReadInt16();
+
+                        switch (arxForm.matStruct.instruction[i])
+                        {
+                            case (10): // Single floats
+                                {
+                                    arxForm.matStruct.unkIntA[i] = brDat.ReadInt32();
+                                    arxForm.matStruct.unkFloat[i] = brDat.ReadSingle();
+                                    break;
+                                }
+                            case (13): // Int, Vector 4
+                                {
+                                    arxForm.matStruct.unkIntA[i] = brDat.ReadInt32();
+                                    arxForm.matStruct.unkVector4_1[i].X = brDat.ReadSingle();
+                                    arxForm.matStruct.unkVector4_1[i].Y = brDat.ReadSingle();
+                                    arxForm.matStruct.unkVector4_1[i].Z = brDat.ReadSingle();
+                                    arxForm.matStruct.unkVector4_1[i].W = brDat.ReadSingle();
+                                    break;
+                                }
+                            case (19):
+                                {
+                                    switch (arxForm.matStruct.unkRefD[i])
+                                    {
+                                        case ("7D08460D"):
+                                            {
+                                                brDat.BaseStream.Position += 9;
+
+                                                arxForm.matStruct.unkRefE[i] = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
+                                                arxForm.matStruct.unkRefF[i] = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
+
+                                                brDat.BaseStream.Position += 4;
+
+                                                arxForm.matStruct.unkIntA[i] = brDat.ReadInt32();
+                                                arxForm.matStruct.unkIntB[i] = brDat.ReadInt32();
+
+                                                arxForm.matStruct.unkIntC[i] = brDat.ReadInt16();
+
+                                                arxForm.matStruct.unkRefG[i] = string.Format("{0:X4}", brDat.ReadInt64()).PadLeft(16, '0');
+
+                                                arxForm.matStruct.unkIntD[i] = brDat.ReadInt16();
+
+                                                arxForm.matStruct.unkRefI[i] = string.Format("{0:X4}", brDat.ReadInt64()).PadLeft(16, '0');
+
+                                                brDat.BaseStream.Position += 4;
+
+                                                break;
+                                            }
+                                        default:
+                                            {
+                                                MessageBox.Show("New Block Type - " + arxForm.matStruct.unkRefD[i], "New Block Type", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                                                brDat.Close();
+                                                fsDat.Close();
+                                                return;
+                                            }
+                                    }
+                                    break;
+                                }
+                            default:
+                                {
+                                    MessageBox.Show("New Instruction Found - " + arxForm.matStruct.instruction[i].ToString(), "New Instruction", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                                    brDat.Close();
+                                    fsDat.Close();
+                                    return;
+                                }
+                        }
                     }
                 }
             }
-
-            brDat.Close();
-            fsDat.Close();
+            finally
+            {
+                brDat.Close();
+                fsDat.Close();
+            }
         }
 
         internal static void readModel(TreeNode tNode)
@@ -1015,686 +1035,691 @@ namespace ARchive_neXt
             FileStream fsDat = new FileStream(datFilepath, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader brDat = new BinaryReader(fsDat);
 
-            brDat.BaseStream.Position = dataOffset;
-
-            if (forgeIndex == 26)
-                arxForm.acModel.fileID = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
-            else
-                arxForm.acModel.fileID = string.Format("{0:X4}", brDat.ReadInt64()).PadLeft(16, '0');
-
-            arxForm.acModel.fileType = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
-            arxForm.acModel.modelType = brDat.ReadInt32();
-
-            switch (tagVars[1].ToLower())
+            try
             {
-                case "mdl":
-                    {
-                        brDat.BaseStream.Position += 1;
+                brDat.BaseStream.Position = dataOffset;
 
-                        arxForm.acModel.aCount = brDat.ReadInt32();
+                if (forgeIndex == 26)
+                    arxForm.acModel.fileID = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
+                else
+                    arxForm.acModel.fileID = string.Format("{0:X4}", brDat.ReadInt64()).PadLeft(16, '0');
 
-                        if (arxForm.acModel.aCount > 0)
+                arxForm.acModel.fileType = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
+                arxForm.acModel.modelType = brDat.ReadInt32();
+
+                switch (tagVars[1].ToLower())
+                {
+                    case "mdl":
                         {
                             brDat.BaseStream.Position += 1;
 
-                            for (int xx = 0; xx < 2; xx++)
+                            arxForm.acModel.aCount = brDat.ReadInt32();
+
+                            if (arxForm.acModel.aCount > 0)
                             {
-                                brDat.BaseStream.Position += 12;
+                                brDat.BaseStream.Position += 1;
 
-                                countVal = brDat.ReadInt32();
-
-                                if (countVal > 0)
+                                for (int xx = 0; xx < 2; xx++)
                                 {
-                                    if (forgeIndex == 26)
-                                        brDat.BaseStream.Position += countVal * 4;
-                                    else
-                                    {
-                                        MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                        fsDat.Close();
-                                        return;
-                                    }
-                                }
-
-                                countVal = brDat.ReadInt32();
-                                brDat.BaseStream.Position += countVal * 4;
-
-                                countVal = brDat.ReadInt32();
-
-                                if (countVal > 0)
-                                {
-                                    MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                    fsDat.Close();
-                                    return;
-                                }
-
-                                countVal = brDat.ReadInt32();
-                                brDat.BaseStream.Position += countVal * 4;
-
-                                countVal = brDat.ReadInt32();
-                                brDat.BaseStream.Position += countVal;
-
-                                countVal = brDat.ReadInt32();
-                                brDat.BaseStream.Position += countVal * 12;
-
-                                countVal = brDat.ReadInt32();
-                                brDat.BaseStream.Position += countVal * 12;
-
-                                countVal = brDat.ReadInt32();
-                                brDat.BaseStream.Position += countVal * 12;
-
-                                countVal = brDat.ReadInt32();
-                                brDat.BaseStream.Position += countVal * 12;
-
-                                countVal = brDat.ReadInt32();
-
-                                if (countVal > 0)
-                                {
-                                    MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                    fsDat.Close();
-                                    return;
-                                }
-
-                                countVal = brDat.ReadInt32();
-                                brDat.BaseStream.Position += countVal * 4;
-
-                                countVal = brDat.ReadInt32();
-                                if (countVal > 0)
-                                {
-                                    if (forgeIndex == 26)
-                                        brDat.BaseStream.Position += countVal * 4;
-                                    else
-                                    {
-                                        MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                        fsDat.Close();
-                                        return;
-                                    }
-                                }
-
-                                countVal = brDat.ReadInt32();
-                                if (countVal > 0)
-                                {
-                                    if (forgeIndex == 26)
-                                        brDat.BaseStream.Position += countVal * 16;
-                                    else
-                                    {
-                                        MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                        fsDat.Close();
-                                        return;
-                                    }
-                                }
-
-                                countVal = brDat.ReadInt32();
-                                if (countVal > 0)
-                                {
-                                    if (forgeIndex == 26)
-                                        brDat.BaseStream.Position += countVal;
-                                    else
-                                    {
-                                        MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                        fsDat.Close();
-                                        return;
-                                    }
-                                }
-
-                                countVal = brDat.ReadInt32();
-                                if (countVal > 0)
-                                {
-                                    MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                    fsDat.Close();
-                                    return;
-                                }
-
-                                countVal = brDat.ReadInt32();
-                                if (countVal > 0)
-                                {
-                                    if (forgeIndex == 26)
-                                        brDat.BaseStream.Position += countVal * 13;
-                                    else
-                                    {
-                                        MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                        fsDat.Close();
-                                        return;
-                                    }
-                                }
-
-                                countVal = brDat.ReadInt32();
-                                if (countVal > 0)
-                                {
-                                    if (forgeIndex == 26)
-                                        brDat.BaseStream.Position += countVal * 8;
-                                    else
-                                    {
-                                        MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                        fsDat.Close();
-                                        return;
-                                    }
-                                }
-
-                                countVal = brDat.ReadInt32();
-                                if (countVal > 0)
-                                {
-                                    if (forgeIndex == 26)
-                                        brDat.BaseStream.Position += countVal * 4;
-                                    else
-                                    {
-                                        MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                        fsDat.Close();
-                                        return;
-                                    }
-                                }
-
-                                if (forgeIndex == 26)
-                                    brDat.BaseStream.Position += 8;
-                                else
-                                    brDat.BaseStream.Position += 6;
-                            }
-                        }
-
-                        arxForm.acModel.boneCount = brDat.ReadInt32();
-
-                        if (arxForm.acModel.boneCount > 0)
-                        {
-                            for (int xx = 0; xx < arxForm.acModel.boneCount; xx++)
-                            {
-                                if (forgeIndex == 26)
-                                    brDat.BaseStream.Position += 40;
-                                else
-                                    brDat.BaseStream.Position += 48;
-                            }
-                        }
-
-                        if (forgeIndex == 26)
-                            brDat.BaseStream.Position += 5;
-                        else
-                            brDat.BaseStream.Position += 9;
-
-                        index = brDat.ReadInt32();
-
-                        if (index == unchecked((int)0xFC9E1595))
-                        {
-                            if (forgeIndex == 26)
-                                brDat.BaseStream.Position += 14;
-                            else
-                                brDat.BaseStream.Position += 18;
-
-                            arxForm.acModel.vertTableSize = brDat.ReadByte();
-
-                            arxForm.acModel.meshCount = checkCount(brDat, brDat.ReadInt32(), 32);
-                            arxForm.acModel.meshData = new ARchive_neXt.arxForm.acMeshStruct[arxForm.acModel.meshCount];
-
-                            for (int xx = 0; xx < arxForm.acModel.meshCount; xx++)
-                            {
-                                if (forgeIndex == 26)
-                                    brDat.BaseStream.Position += 8;
-                                else
                                     brDat.BaseStream.Position += 12;
 
-                                arxForm.acModel.meshData[xx].meshTable.X = brDat.ReadInt32();
+                                    countVal = brDat.ReadInt32();
 
-                                brDat.BaseStream.Position += 4;
-
-                                arxForm.acModel.meshData[xx].meshTable.Y = brDat.ReadInt32();
-                                arxForm.acModel.meshData[xx].meshTable.Z = brDat.ReadInt32();
-                                arxForm.acModel.meshData[xx].meshTable.W = brDat.ReadInt32();
-
-                                brDat.BaseStream.Position += 4;
-                            }
-
-                            arxForm.acModel.shadowCount = checkCount(brDat, brDat.ReadInt32(), 32);
-                            arxForm.acModel.shadowData = new ARchive_neXt.arxForm.acMeshStruct[arxForm.acModel.shadowCount];
-
-                            for (int xx = 0; xx < arxForm.acModel.shadowCount; xx++)
-                            {
-                                if (forgeIndex == 26)
-                                    brDat.BaseStream.Position += 8;
-                                else
-                                    brDat.BaseStream.Position += 12;
-
-                                arxForm.acModel.shadowData[xx].meshTable.X = brDat.ReadInt32();
-
-                                brDat.BaseStream.Position += 4;
-
-                                arxForm.acModel.shadowData[xx].meshTable.Y = brDat.ReadInt32();
-                                arxForm.acModel.shadowData[xx].meshTable.Z = brDat.ReadInt32();
-                                arxForm.acModel.shadowData[xx].meshTable.W = brDat.ReadInt32();
-
-                                brDat.BaseStream.Position += 4;
-                            }
-
-                            index = checkCount(brDat, brDat.ReadInt32(), 1);
-
-                            arxForm.acModel.vertCount = index / arxForm.acModel.vertTableSize;
-                            arxForm.acModel.vertData = new ARchive_neXt.arxForm.acVertStruct[arxForm.acModel.vertCount];
-
-                            for (int xx = 0; xx < arxForm.acModel.vertCount; xx++)
-                            {
-                                switch (arxForm.acModel.vertTableSize)
-                                {
-                                    case (16):
+                                    if (countVal > 0)
+                                    {
+                                        if (forgeIndex == 26)
+                                            brDat.BaseStream.Position += countVal * 4;
+                                        else
                                         {
-                                            arxForm.acModel.vertData[xx].vertex.X = brDat.ReadInt16();
-                                            arxForm.acModel.vertData[xx].vertex.Y = brDat.ReadInt16();
-                                            arxForm.acModel.vertData[xx].vertex.Z = brDat.ReadInt16();
-
-                                            vertUVModifier = brDat.ReadInt16();
-
-                                            arxForm.acModel.vertData[xx].vertex.X /= vertUVModifier;
-                                            arxForm.acModel.vertData[xx].vertex.Y /= vertUVModifier;
-                                            arxForm.acModel.vertData[xx].vertex.Z /= vertUVModifier;
-
-                                            brDat.BaseStream.Position += 4;
-
-                                            arxForm.acModel.vertData[xx].tVert.X = brDat.ReadInt16();
-                                            arxForm.acModel.vertData[xx].tVert.Y = brDat.ReadInt16();
-                                            break;
-                                        }
-                                    case (20):
-                                        {
-                                            arxForm.acModel.vertData[xx].vertex.X = brDat.ReadInt16();
-                                            arxForm.acModel.vertData[xx].vertex.Y = brDat.ReadInt16();
-                                            arxForm.acModel.vertData[xx].vertex.Z = brDat.ReadInt16();
-
-                                            vertUVModifier = brDat.ReadInt16();
-
-                                            arxForm.acModel.vertData[xx].vertex.X /= vertUVModifier;
-                                            arxForm.acModel.vertData[xx].vertex.Y /= vertUVModifier;
-                                            arxForm.acModel.vertData[xx].vertex.Z /= vertUVModifier;
-
-                                            arxForm.acModel.vertData[xx].normals.X = brDat.ReadInt16();
-                                            arxForm.acModel.vertData[xx].normals.Y = brDat.ReadInt16();
-                                            arxForm.acModel.vertData[xx].normals.Z = brDat.ReadInt16();
-
-                                            brDat.BaseStream.Position += 2;
-
-                                            arxForm.acModel.vertData[xx].tVert.X = brDat.ReadInt16();
-                                            arxForm.acModel.vertData[xx].tVert.Y = brDat.ReadInt16();
-                                            break;
-                                        }
-                                    case (24):
-                                        {
-                                            arxForm.acModel.vertData[xx].vertex.X = brDat.ReadInt16();
-                                            arxForm.acModel.vertData[xx].vertex.Y = brDat.ReadInt16();
-                                            arxForm.acModel.vertData[xx].vertex.Z = brDat.ReadInt16();
-
-                                            vertUVModifier = brDat.ReadInt16();
-
-                                            arxForm.acModel.vertData[xx].vertex.X /= vertUVModifier;
-                                            arxForm.acModel.vertData[xx].vertex.Y /= vertUVModifier;
-                                            arxForm.acModel.vertData[xx].vertex.Z /= vertUVModifier;
-
-                                            arxForm.acModel.vertData[xx].normals.X = brDat.ReadInt16();
-                                            arxForm.acModel.vertData[xx].normals.Y = brDat.ReadInt16();
-                                            arxForm.acModel.vertData[xx].normals.Z = brDat.ReadInt16();
-
-                                            brDat.BaseStream.Position += 6;
-
-                                            arxForm.acModel.vertData[xx].tVert.X = brDat.ReadInt16();
-                                            arxForm.acModel.vertData[xx].tVert.Y = brDat.ReadInt16();
-                                            break;
-                                        }
-                                    case (28):
-                                        {
-                                            arxForm.acModel.vertData[xx].vertex.X = brDat.ReadInt16();
-                                            arxForm.acModel.vertData[xx].vertex.Y = brDat.ReadInt16();
-                                            arxForm.acModel.vertData[xx].vertex.Z = brDat.ReadInt16();
-
-                                            vertUVModifier = brDat.ReadInt16();
-
-                                            arxForm.acModel.vertData[xx].vertex.X /= vertUVModifier;
-                                            arxForm.acModel.vertData[xx].vertex.Y /= vertUVModifier;
-                                            arxForm.acModel.vertData[xx].vertex.Z /= vertUVModifier;
-
-                                            brDat.BaseStream.Position += 6;
-
-                                            arxForm.acModel.vertData[xx].normals.X = brDat.ReadInt16();
-                                            arxForm.acModel.vertData[xx].normals.Y = brDat.ReadInt16();
-                                            arxForm.acModel.vertData[xx].normals.Z = brDat.ReadInt16();
-
-                                            arxForm.acModel.vertData[xx].tVert.X = brDat.ReadSingle();
-                                            arxForm.acModel.vertData[xx].tVert.Y = brDat.ReadSingle();
-
-                                            break;
-                                        }
-                                    case (32):
-                                        {
-                                            arxForm.acModel.vertData[xx].vertex.X = brDat.ReadInt16();
-                                            arxForm.acModel.vertData[xx].vertex.Y = brDat.ReadInt16();
-                                            arxForm.acModel.vertData[xx].vertex.Z = brDat.ReadInt16();
-
-                                            vertUVModifier = brDat.ReadInt16();
-
-                                            arxForm.acModel.vertData[xx].normals.X = brDat.ReadInt16();
-                                            arxForm.acModel.vertData[xx].normals.Y = brDat.ReadInt16();
-                                            arxForm.acModel.vertData[xx].normals.Z = brDat.ReadInt16();
-
-                                            brDat.BaseStream.Position += 6;
-
-                                            arxForm.acModel.vertData[xx].tVert.X = brDat.ReadInt16();
-                                            arxForm.acModel.vertData[xx].tVert.Y = brDat.ReadInt16();
-
-                                            arxForm.acModel.vertData[xx].boneNum.X = brDat.ReadByte();
-                                            arxForm.acModel.vertData[xx].boneNum.Y = brDat.ReadByte();
-                                            arxForm.acModel.vertData[xx].boneNum.Z = brDat.ReadByte();
-                                            arxForm.acModel.vertData[xx].boneNum.W = brDat.ReadByte();
-
-                                            arxForm.acModel.vertData[xx].boneWgt.X = brDat.ReadByte();
-                                            arxForm.acModel.vertData[xx].boneWgt.Y = brDat.ReadByte();
-                                            arxForm.acModel.vertData[xx].boneWgt.Z = brDat.ReadByte();
-                                            arxForm.acModel.vertData[xx].boneWgt.W = brDat.ReadByte();
-                                            break;
-                                        }
-                                    case (36):
-                                        {
-                                            arxForm.acModel.vertData[xx].vertex.X = brDat.ReadInt16();
-                                            arxForm.acModel.vertData[xx].vertex.Y = brDat.ReadInt16();
-                                            arxForm.acModel.vertData[xx].vertex.Z = brDat.ReadInt16();
-
-                                            vertUVModifier = brDat.ReadInt16();
-
-                                            arxForm.acModel.vertData[xx].normals.X = brDat.ReadInt16();
-                                            arxForm.acModel.vertData[xx].normals.Y = brDat.ReadInt16();
-                                            arxForm.acModel.vertData[xx].normals.Z = brDat.ReadInt16();
-
-                                            brDat.BaseStream.Position += 6;
-
-                                            arxForm.acModel.vertData[xx].tVert.X = brDat.ReadInt16();
-                                            arxForm.acModel.vertData[xx].tVert.Y = brDat.ReadInt16();
-
-                                            brDat.BaseStream.Position += 4;
-
-                                            arxForm.acModel.vertData[xx].boneNum.X = brDat.ReadByte();
-                                            arxForm.acModel.vertData[xx].boneNum.Y = brDat.ReadByte();
-                                            arxForm.acModel.vertData[xx].boneNum.Z = brDat.ReadByte();
-                                            arxForm.acModel.vertData[xx].boneNum.W = brDat.ReadByte();
-
-                                            arxForm.acModel.vertData[xx].boneWgt.X = brDat.ReadByte();
-                                            arxForm.acModel.vertData[xx].boneWgt.Y = brDat.ReadByte();
-                                            arxForm.acModel.vertData[xx].boneWgt.Z = brDat.ReadByte();
-                                            arxForm.acModel.vertData[xx].boneWgt.W = brDat.ReadByte();
-                                            break;
-                                        }
-                                    default:
-                                        {
-                                            MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize, "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                            MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                                             fsDat.Close();
                                             return;
                                         }
+                                    }
+
+                                    countVal = brDat.ReadInt32();
+                                    brDat.BaseStream.Position += countVal * 4;
+
+                                    countVal = brDat.ReadInt32();
+
+                                    if (countVal > 0)
+                                    {
+                                        MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                        fsDat.Close();
+                                        return;
+                                    }
+
+                                    countVal = brDat.ReadInt32();
+                                    brDat.BaseStream.Position += countVal * 4;
+
+                                    countVal = brDat.ReadInt32();
+                                    brDat.BaseStream.Position += countVal;
+
+                                    countVal = brDat.ReadInt32();
+                                    brDat.BaseStream.Position += countVal * 12;
+
+                                    countVal = brDat.ReadInt32();
+                                    brDat.BaseStream.Position += countVal * 12;
+
+                                    countVal = brDat.ReadInt32();
+                                    brDat.BaseStream.Position += countVal * 12;
+
+                                    countVal = brDat.ReadInt32();
+                                    brDat.BaseStream.Position += countVal * 12;
+
+                                    countVal = brDat.ReadInt32();
+
+                                    if (countVal > 0)
+                                    {
+                                        MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                        fsDat.Close();
+                                        return;
+                                    }
+
+                                    countVal = brDat.ReadInt32();
+                                    brDat.BaseStream.Position += countVal * 4;
+
+                                    countVal = brDat.ReadInt32();
+                                    if (countVal > 0)
+                                    {
+                                        if (forgeIndex == 26)
+                                            brDat.BaseStream.Position += countVal * 4;
+                                        else
+                                        {
+                                            MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                            fsDat.Close();
+                                            return;
+                                        }
+                                    }
+
+                                    countVal = brDat.ReadInt32();
+                                    if (countVal > 0)
+                                    {
+                                        if (forgeIndex == 26)
+                                            brDat.BaseStream.Position += countVal * 16;
+                                        else
+                                        {
+                                            MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                            fsDat.Close();
+                                            return;
+                                        }
+                                    }
+
+                                    countVal = brDat.ReadInt32();
+                                    if (countVal > 0)
+                                    {
+                                        if (forgeIndex == 26)
+                                            brDat.BaseStream.Position += countVal;
+                                        else
+                                        {
+                                            MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                            fsDat.Close();
+                                            return;
+                                        }
+                                    }
+
+                                    countVal = brDat.ReadInt32();
+                                    if (countVal > 0)
+                                    {
+                                        MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                        fsDat.Close();
+                                        return;
+                                    }
+
+                                    countVal = brDat.ReadInt32();
+                                    if (countVal > 0)
+                                    {
+                                        if (forgeIndex == 26)
+                                            brDat.BaseStream.Position += countVal * 13;
+                                        else
+                                        {
+                                            MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                            fsDat.Close();
+                                            return;
+                                        }
+                                    }
+
+                                    countVal = brDat.ReadInt32();
+                                    if (countVal > 0)
+                                    {
+                                        if (forgeIndex == 26)
+                                            brDat.BaseStream.Position += countVal * 8;
+                                        else
+                                        {
+                                            MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                            fsDat.Close();
+                                            return;
+                                        }
+                                    }
+
+                                    countVal = brDat.ReadInt32();
+                                    if (countVal > 0)
+                                    {
+                                        if (forgeIndex == 26)
+                                            brDat.BaseStream.Position += countVal * 4;
+                                        else
+                                        {
+                                            MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                            fsDat.Close();
+                                            return;
+                                        }
+                                    }
+
+                                    if (forgeIndex == 26)
+                                        brDat.BaseStream.Position += 8;
+                                    else
+                                        brDat.BaseStream.Position += 6;
                                 }
                             }
 
-                            countVal = checkCount(brDat, brDat.ReadInt32(), 1);
-                            arxForm.acModel.faceCount = countVal / 6;
-                            arxForm.acModel.faceData = new ARchive_neXt.arxForm.acFaceStruct[arxForm.acModel.faceCount];
+                            arxForm.acModel.boneCount = brDat.ReadInt32();
 
-                            for (int xx = 0; xx < arxForm.acModel.faceCount; xx++)
+                            if (arxForm.acModel.boneCount > 0)
                             {
-                                arxForm.acModel.faceData[xx].faceIndex.Y = brDat.ReadUInt16();
-                                arxForm.acModel.faceData[xx].faceIndex.X = brDat.ReadUInt16();
-                                arxForm.acModel.faceData[xx].faceIndex.Z = brDat.ReadUInt16();
+                                for (int xx = 0; xx < arxForm.acModel.boneCount; xx++)
+                                {
+                                    if (forgeIndex == 26)
+                                        brDat.BaseStream.Position += 40;
+                                    else
+                                        brDat.BaseStream.Position += 48;
+                                }
                             }
-                        }
-                        else
-                        {
-                            MessageBox.Show("Error reading model file!", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                            fsDat.Close();
-                            return;
-                        }
 
-                        brDat.BaseStream.Position += 8;
-
-                        countVal = brDat.ReadInt32();
-
-                        if (countVal > 0)
-                        {
                             if (forgeIndex == 26)
-                                brDat.BaseStream.Position += countVal * 61;
+                                brDat.BaseStream.Position += 5;
                             else
-                                brDat.BaseStream.Position += countVal * 69;
+                                brDat.BaseStream.Position += 9;
+
+                            index = brDat.ReadInt32();
+
+                            if (index == unchecked((int)0xFC9E1595))
+                            {
+                                if (forgeIndex == 26)
+                                    brDat.BaseStream.Position += 14;
+                                else
+                                    brDat.BaseStream.Position += 18;
+
+                                arxForm.acModel.vertTableSize = brDat.ReadByte();
+
+                                arxForm.acModel.meshCount = checkCount(brDat, brDat.ReadInt32(), 32);
+                                arxForm.acModel.meshData = new ARchive_neXt.arxForm.acMeshStruct[arxForm.acModel.meshCount];
+
+                                for (int xx = 0; xx < arxForm.acModel.meshCount; xx++)
+                                {
+                                    if (forgeIndex == 26)
+                                        brDat.BaseStream.Position += 8;
+                                    else
+                                        brDat.BaseStream.Position += 12;
+
+                                    arxForm.acModel.meshData[xx].meshTable.X = brDat.ReadInt32();
+
+                                    brDat.BaseStream.Position += 4;
+
+                                    arxForm.acModel.meshData[xx].meshTable.Y = brDat.ReadInt32();
+                                    arxForm.acModel.meshData[xx].meshTable.Z = brDat.ReadInt32();
+                                    arxForm.acModel.meshData[xx].meshTable.W = brDat.ReadInt32();
+
+                                    brDat.BaseStream.Position += 4;
+                                }
+
+                                arxForm.acModel.shadowCount = checkCount(brDat, brDat.ReadInt32(), 32);
+                                arxForm.acModel.shadowData = new ARchive_neXt.arxForm.acMeshStruct[arxForm.acModel.shadowCount];
+
+                                for (int xx = 0; xx < arxForm.acModel.shadowCount; xx++)
+                                {
+                                    if (forgeIndex == 26)
+                                        brDat.BaseStream.Position += 8;
+                                    else
+                                        brDat.BaseStream.Position += 12;
+
+                                    arxForm.acModel.shadowData[xx].meshTable.X = brDat.ReadInt32();
+
+                                    brDat.BaseStream.Position += 4;
+
+                                    arxForm.acModel.shadowData[xx].meshTable.Y = brDat.ReadInt32();
+                                    arxForm.acModel.shadowData[xx].meshTable.Z = brDat.ReadInt32();
+                                    arxForm.acModel.shadowData[xx].meshTable.W = brDat.ReadInt32();
+
+                                    brDat.BaseStream.Position += 4;
+                                }
+
+                                index = checkCount(brDat, brDat.ReadInt32(), 1);
+
+                                arxForm.acModel.vertCount = index / arxForm.acModel.vertTableSize;
+                                arxForm.acModel.vertData = new ARchive_neXt.arxForm.acVertStruct[arxForm.acModel.vertCount];
+
+                                for (int xx = 0; xx < arxForm.acModel.vertCount; xx++)
+                                {
+                                    switch (arxForm.acModel.vertTableSize)
+                                    {
+                                        case (16):
+                                            {
+                                                arxForm.acModel.vertData[xx].vertex.X = brDat.ReadInt16();
+                                                arxForm.acModel.vertData[xx].vertex.Y = brDat.ReadInt16();
+                                                arxForm.acModel.vertData[xx].vertex.Z = brDat.ReadInt16();
+
+                                                vertUVModifier = brDat.ReadInt16();
+
+                                                arxForm.acModel.vertData[xx].vertex.X /= vertUVModifier;
+                                                arxForm.acModel.vertData[xx].vertex.Y /= vertUVModifier;
+                                                arxForm.acModel.vertData[xx].vertex.Z /= vertUVModifier;
+
+                                                brDat.BaseStream.Position += 4;
+
+                                                arxForm.acModel.vertData[xx].tVert.X = brDat.ReadInt16();
+                                                arxForm.acModel.vertData[xx].tVert.Y = brDat.ReadInt16();
+                                                break;
+                                            }
+                                        case (20):
+                                            {
+                                                arxForm.acModel.vertData[xx].vertex.X = brDat.ReadInt16();
+                                                arxForm.acModel.vertData[xx].vertex.Y = brDat.ReadInt16();
+                                                arxForm.acModel.vertData[xx].vertex.Z = brDat.ReadInt16();
+
+                                                vertUVModifier = brDat.ReadInt16();
+
+                                                arxForm.acModel.vertData[xx].vertex.X /= vertUVModifier;
+                                                arxForm.acModel.vertData[xx].vertex.Y /= vertUVModifier;
+                                                arxForm.acModel.vertData[xx].vertex.Z /= vertUVModifier;
+
+                                                arxForm.acModel.vertData[xx].normals.X = brDat.ReadInt16();
+                                                arxForm.acModel.vertData[xx].normals.Y = brDat.ReadInt16();
+                                                arxForm.acModel.vertData[xx].normals.Z = brDat.ReadInt16();
+
+                                                brDat.BaseStream.Position += 2;
+
+                                                arxForm.acModel.vertData[xx].tVert.X = brDat.ReadInt16();
+                                                arxForm.acModel.vertData[xx].tVert.Y = brDat.ReadInt16();
+                                                break;
+                                            }
+                                        case (24):
+                                            {
+                                                arxForm.acModel.vertData[xx].vertex.X = brDat.ReadInt16();
+                                                arxForm.acModel.vertData[xx].vertex.Y = brDat.ReadInt16();
+                                                arxForm.acModel.vertData[xx].vertex.Z = brDat.ReadInt16();
+
+                                                vertUVModifier = brDat.ReadInt16();
+
+                                                arxForm.acModel.vertData[xx].vertex.X /= vertUVModifier;
+                                                arxForm.acModel.vertData[xx].vertex.Y /= vertUVModifier;
+                                                arxForm.acModel.vertData[xx].vertex.Z /= vertUVModifier;
+
+                                                arxForm.acModel.vertData[xx].normals.X = brDat.ReadInt16();
+                                                arxForm.acModel.vertData[xx].normals.Y = brDat.ReadInt16();
+                                                arxForm.acModel.vertData[xx].normals.Z = brDat.ReadInt16();
+
+                                                brDat.BaseStream.Position += 6;
+
+                                                arxForm.acModel.vertData[xx].tVert.X = brDat.ReadInt16();
+                                                arxForm.acModel.vertData[xx].tVert.Y = brDat.ReadInt16();
+                                                break;
+                                            }
+                                        case (28):
+                                            {
+                                                arxForm.acModel.vertData[xx].vertex.X = brDat.ReadInt16();
+                                                arxForm.acModel.vertData[xx].vertex.Y = brDat.ReadInt16();
+                                                arxForm.acModel.vertData[xx].vertex.Z = brDat.ReadInt16();
+
+                                                vertUVModifier = brDat.ReadInt16();
+
+                                                arxForm.acModel.vertData[xx].vertex.X /= vertUVModifier;
+                                                arxForm.acModel.vertData[xx].vertex.Y /= vertUVModifier;
+                                                arxForm.acModel.vertData[xx].vertex.Z /= vertUVModifier;
+
+                                                brDat.BaseStream.Position += 6;
+
+                                                arxForm.acModel.vertData[xx].normals.X = brDat.ReadInt16();
+                                                arxForm.acModel.vertData[xx].normals.Y = brDat.ReadInt16();
+                                                arxForm.acModel.vertData[xx].normals.Z = brDat.ReadInt16();
+
+                                                arxForm.acModel.vertData[xx].tVert.X = brDat.ReadSingle();
+                                                arxForm.acModel.vertData[xx].tVert.Y = brDat.ReadSingle();
+
+                                                break;
+                                            }
+                                        case (32):
+                                            {
+                                                arxForm.acModel.vertData[xx].vertex.X = brDat.ReadInt16();
+                                                arxForm.acModel.vertData[xx].vertex.Y = brDat.ReadInt16();
+                                                arxForm.acModel.vertData[xx].vertex.Z = brDat.ReadInt16();
+
+                                                vertUVModifier = brDat.ReadInt16();
+
+                                                arxForm.acModel.vertData[xx].normals.X = brDat.ReadInt16();
+                                                arxForm.acModel.vertData[xx].normals.Y = brDat.ReadInt16();
+                                                arxForm.acModel.vertData[xx].normals.Z = brDat.ReadInt16();
+
+                                                brDat.BaseStream.Position += 6;
+
+                                                arxForm.acModel.vertData[xx].tVert.X = brDat.ReadInt16();
+                                                arxForm.acModel.vertData[xx].tVert.Y = brDat.ReadInt16();
+
+                                                arxForm.acModel.vertData[xx].boneNum.X = brDat.ReadByte();
+                                                arxForm.acModel.vertData[xx].boneNum.Y = brDat.ReadByte();
+                                                arxForm.acModel.vertData[xx].boneNum.Z = brDat.ReadByte();
+                                                arxForm.acModel.vertData[xx].boneNum.W = brDat.ReadByte();
+
+                                                arxForm.acModel.vertData[xx].boneWgt.X = brDat.ReadByte();
+                                                arxForm.acModel.vertData[xx].boneWgt.Y = brDat.ReadByte();
+                                                arxForm.acModel.vertData[xx].boneWgt.Z = brDat.ReadByte();
+                                                arxForm.acModel.vertData[xx].boneWgt.W = brDat.ReadByte();
+                                                break;
+                                            }
+                                        case (36):
+                                            {
+                                                arxForm.acModel.vertData[xx].vertex.X = brDat.ReadInt16();
+                                                arxForm.acModel.vertData[xx].vertex.Y = brDat.ReadInt16();
+                                                arxForm.acModel.vertData[xx].vertex.Z = brDat.ReadInt16();
+
+                                                vertUVModifier = brDat.ReadInt16();
+
+                                                arxForm.acModel.vertData[xx].normals.X = brDat.ReadInt16();
+                                                arxForm.acModel.vertData[xx].normals.Y = brDat.ReadInt16();
+                                                arxForm.acModel.vertData[xx].normals.Z = brDat.ReadInt16();
+
+                                                brDat.BaseStream.Position += 6;
+
+                                                arxForm.acModel.vertData[xx].tVert.X = brDat.ReadInt16();
+                                                arxForm.acModel.vertData[xx].tVert.Y = brDat.ReadInt16();
+
+                                                brDat.BaseStream.Position += 4;
+
+                                                arxForm.acModel.vertData[xx].boneNum.X = brDat.ReadByte();
+                                                arxForm.acModel.vertData[xx].boneNum.Y = brDat.ReadByte();
+                                                arxForm.acModel.vertData[xx].boneNum.Z = brDat.ReadByte();
+                                                arxForm.acModel.vertData[xx].boneNum.W = brDat.ReadByte();
+
+                                                arxForm.acModel.vertData[xx].boneWgt.X = brDat.ReadByte();
+                                                arxForm.acModel.vertData[xx].boneWgt.Y = brDat.ReadByte();
+                                                arxForm.acModel.vertData[xx].boneWgt.Z = brDat.ReadByte();
+                                                arxForm.acModel.vertData[xx].boneWgt.W = brDat.ReadByte();
+                                                break;
+                                            }
+                                        default:
+                                            {
+                                                MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize, "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                                fsDat.Close();
+                                                return;
+                                            }
+                                    }
+                                }
+
+                                countVal = checkCount(brDat, brDat.ReadInt32(), 1);
+                                arxForm.acModel.faceCount = countVal / 6;
+                                arxForm.acModel.faceData = new ARchive_neXt.arxForm.acFaceStruct[arxForm.acModel.faceCount];
+
+                                for (int xx = 0; xx < arxForm.acModel.faceCount; xx++)
+                                {
+                                    arxForm.acModel.faceData[xx].faceIndex.Y = brDat.ReadUInt16();
+                                    arxForm.acModel.faceData[xx].faceIndex.X = brDat.ReadUInt16();
+                                    arxForm.acModel.faceData[xx].faceIndex.Z = brDat.ReadUInt16();
+                                }
+                            }
+                            else
+                            {
+                                MessageBox.Show("Error reading model file!", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                fsDat.Close();
+                                return;
+                            }
+
+                            brDat.BaseStream.Position += 8;
+
+                            countVal = brDat.ReadInt32();
+
+                            if (countVal > 0)
+                            {
+                                if (forgeIndex == 26)
+                                    brDat.BaseStream.Position += countVal * 61;
+                                else
+                                    brDat.BaseStream.Position += countVal * 69;
+                            }
+
+                            brDat.BaseStream.Position += 8;
+
+                            arxForm.acModel.modelScale = brDat.ReadSingle();
+
+                            arxForm.acModel.materialCount = checkCount(brDat, brDat.ReadInt32(), 6);
+                            arxForm.acModel.materialId = new string[arxForm.acModel.materialCount];
+                            arxForm.materialStruct.materials = new string[arxForm.acModel.materialCount][];
+
+                            for (int i = 0; i < arxForm.acModel.materialCount; i++)
+                            {
+                                arxForm.materialStruct.materials[i] = new string[3];
+
+                                brDat.BaseStream.Position += 2;
+
+                                if (forgeIndex == 26)
+                                    arxForm.acModel.materialId[i] = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
+                                else
+                                    arxForm.acModel.materialId[i] = string.Format("{0:X4}", brDat.ReadInt64()).PadLeft(16, '0');
+                            }
+                            break;
                         }
-
-                        brDat.BaseStream.Position += 8;
-
-                        arxForm.acModel.modelScale = brDat.ReadSingle();
-
-                        arxForm.acModel.materialCount = checkCount(brDat, brDat.ReadInt32(), 6);
-                        arxForm.acModel.materialId = new string[arxForm.acModel.materialCount];
-                        arxForm.materialStruct.materials = new string[arxForm.acModel.materialCount][];
-
-                        for (int i = 0; i < arxForm.acModel.materialCount; i++)
+                    case "mdl_s":
                         {
-                            arxForm.materialStruct.materials[i] = new string[3];
+                            arxForm.acModel.softBody = 1;
+                            arxForm.acModel.softMesh = new ARchive_neXt.arxForm.acSoftMeshStruct();
 
                             brDat.BaseStream.Position += 2;
 
                             if (forgeIndex == 26)
-                                arxForm.acModel.materialId[i] = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
+                                arxForm.acModel.softMesh.HeaderId1 = brDat.ReadInt32();
                             else
-                                arxForm.acModel.materialId[i] = string.Format("{0:X4}", brDat.ReadInt64()).PadLeft(16, '0');
-                        }
-                        break;
-                    }
-                case "mdl_s":
-                    {
-                        arxForm.acModel.softBody = 1;
-                        arxForm.acModel.softMesh = new ARchive_neXt.arxForm.acSoftMeshStruct();
+                                arxForm.acModel.softMesh.HeaderId1 = brDat.ReadInt64();
+                            arxForm.acModel.softMesh.HeaderType1 = brDat.ReadInt32();
 
-                        brDat.BaseStream.Position += 2;
+                            brDat.BaseStream.Position += 2;
 
-                        if (forgeIndex == 26)
-                            arxForm.acModel.softMesh.HeaderId1 = brDat.ReadInt32();
-                        else
-                            arxForm.acModel.softMesh.HeaderId1 = brDat.ReadInt64();
-                        arxForm.acModel.softMesh.HeaderType1 = brDat.ReadInt32();
-
-                        brDat.BaseStream.Position += 2;
-
-                        if (forgeIndex == 26)
-                            arxForm.acModel.softMesh.ObjectId1 = brDat.ReadInt32();
-                        else
-                            arxForm.acModel.softMesh.ObjectId1 = brDat.ReadInt64();
-
-                        arxForm.acModel.softMesh.UnknownInt = brDat.ReadInt32();
-
-                        brDat.BaseStream.Position += 1;
-
-                        if (forgeIndex == 26)
-                            arxForm.acModel.softMesh.HeaderId2 = brDat.ReadInt32();
-                        else
-                            arxForm.acModel.softMesh.HeaderId2 = brDat.ReadInt64();
-                        arxForm.acModel.softMesh.HeaderType2 = brDat.ReadInt32();
-
-                        brDat.BaseStream.Position += 2;
-
-                        if (forgeIndex == 26)
-                            arxForm.acModel.softMesh.ObjectId2 = brDat.ReadInt32();
-                        else
-                            arxForm.acModel.softMesh.ObjectId2 = brDat.ReadInt64();
-
-                        arxForm.acModel.softMesh.Count1 = checkCount(brDat, brDat.ReadInt32(), 12);
-                        arxForm.acModel.softMesh.Vector3Array1 = new Vector3[arxForm.acModel.softMesh.Count1];
-                        for (int i = 0; i < arxForm.acModel.softMesh.Count1; i++)
-                        {
-                            arxForm.acModel.softMesh.Vector3Array1[i].X = brDat.ReadSingle();
-                            arxForm.acModel.softMesh.Vector3Array1[i].Y = brDat.ReadSingle();
-                            arxForm.acModel.softMesh.Vector3Array1[i].Z = brDat.ReadSingle();
-                        }
-
-                        arxForm.acModel.softMesh.Count2 = checkCount(brDat, brDat.ReadInt32(), 12);
-                        arxForm.acModel.softMesh.Vector3Array2 = new Vector3[arxForm.acModel.softMesh.Count2];
-                        for (int i = 0; i < arxForm.acModel.softMesh.Count2; i++)
-                        {
-                            arxForm.acModel.softMesh.Vector3Array2[i].X = brDat.ReadSingle();
-                            arxForm.acModel.softMesh.Vector3Array2[i].Y = brDat.ReadSingle();
-                            arxForm.acModel.softMesh.Vector3Array2[i].Z = brDat.ReadSingle();
-                        }
-
-                        arxForm.acModel.softMesh.Count3 = checkCount(brDat, brDat.ReadInt32(), 1);
-                        arxForm.acModel.softMesh.ByteBlock3 = new byte[arxForm.acModel.softMesh.Count3];
-                        for (int i = 0; i < arxForm.acModel.softMesh.Count3; i++)
-                        {
-                            arxForm.acModel.softMesh.ByteBlock3[i] = brDat.ReadByte();
-                        }
-
-                        arxForm.acModel.softMesh.Count4 = checkCount(brDat, brDat.ReadInt32(), 4);
-                        arxForm.acModel.softMesh.FloatArray4 = new float[arxForm.acModel.softMesh.Count4];
-                        for (int i = 0; i < arxForm.acModel.softMesh.Count4; i++)
-                        {
-                            arxForm.acModel.softMesh.FloatArray4[i] = brDat.ReadSingle();
-                        }
-
-                        arxForm.acModel.softMesh.Count5 = checkCount(brDat, brDat.ReadInt32(), 4);
-                        arxForm.acModel.softMesh.FloatArray5 = new float[arxForm.acModel.softMesh.Count5];
-                        for (int i = 0; i < arxForm.acModel.softMesh.Count5; i++)
-                        {
-                            arxForm.acModel.softMesh.FloatArray5[i] = brDat.ReadSingle();
-                        }
-
-                        arxForm.acModel.softMesh.Count6 = checkCount(brDat, brDat.ReadInt32(), 2);
-                        arxForm.acModel.softMesh.UShortArray6 = new ushort[arxForm.acModel.softMesh.Count6];
-                        for (int i = 0; i < arxForm.acModel.softMesh.Count6; i++)
-                        {
-                            arxForm.acModel.softMesh.UShortArray6[i] = brDat.ReadUInt16();
-                        }
-
-                        arxForm.acModel.softMesh.Count7 = checkCount(brDat, brDat.ReadInt32(), 20);
-                        arxForm.acModel.softMesh.SoftMeshDataBlocks = new ARchive_neXt.arxForm.acSoftMeshBlock20Struct[arxForm.acModel.softMesh.Count7];
-                        for (int i = 0; i < arxForm.acModel.softMesh.Count7; i++)
-                        {
                             if (forgeIndex == 26)
-                                arxForm.acModel.softMesh.SoftMeshDataBlocks[i].blockID = brDat.ReadInt32();
+                                arxForm.acModel.softMesh.ObjectId1 = brDat.ReadInt32();
                             else
-                                arxForm.acModel.softMesh.SoftMeshDataBlocks[i].blockID = brDat.ReadInt64();
-                            arxForm.acModel.softMesh.SoftMeshDataBlocks[i].blockType = brDat.ReadInt32();
-                            arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkShort_1 = brDat.ReadInt16();
-                            arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkShort_2 = brDat.ReadInt16();
-                            arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkFloat_1 = brDat.ReadSingle();
+                                arxForm.acModel.softMesh.ObjectId1 = brDat.ReadInt64();
+
+                            arxForm.acModel.softMesh.UnknownInt = brDat.ReadInt32();
+
+                            brDat.BaseStream.Position += 1;
+
                             if (forgeIndex == 26)
-                                arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkID = brDat.ReadInt32();
+                                arxForm.acModel.softMesh.HeaderId2 = brDat.ReadInt32();
                             else
+                                arxForm.acModel.softMesh.HeaderId2 = brDat.ReadInt64();
+                            arxForm.acModel.softMesh.HeaderType2 = brDat.ReadInt32();
+
+                            brDat.BaseStream.Position += 2;
+
+                            if (forgeIndex == 26)
+                                arxForm.acModel.softMesh.ObjectId2 = brDat.ReadInt32();
+                            else
+                                arxForm.acModel.softMesh.ObjectId2 = brDat.ReadInt64();
+
+                            arxForm.acModel.softMesh.Count1 = checkCount(brDat, brDat.ReadInt32(), 12);
+                            arxForm.acModel.softMesh.Vector3Array1 = new Vector3[arxForm.acModel.softMesh.Count1];
+                            for (int i = 0; i < arxForm.acModel.softMesh.Count1; i++)
                             {
-                                brDat.BaseStream.Position += 1;
-                                arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkID = brDat.ReadInt16();
+                                arxForm.acModel.softMesh.Vector3Array1[i].X = brDat.ReadSingle();
+                                arxForm.acModel.softMesh.Vector3Array1[i].Y = brDat.ReadSingle();
+                                arxForm.acModel.softMesh.Vector3Array1[i].Z = brDat.ReadSingle();
                             }
-                        }
 
-                        arxForm.acModel.softMesh.Count8 = checkCount(brDat, brDat.ReadInt32(), 29);
-                        arxForm.acModel.softMesh.SoftMeshExtendedBlocks8 = new ARchive_neXt.arxForm.acSoftMeshBlock31Struct[arxForm.acModel.softMesh.Count8];
-                        if (forgeIndex == 26)
-                            arxForm.acModel.softMesh.vertSpan = 47;
-                        else
-                            arxForm.acModel.softMesh.vertSpan = 31;
-                        for (int i = 0; i < arxForm.acModel.softMesh.Count8; i++)
-                        {
-                            if (forgeIndex == 26)
-                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].blockID = brDat.ReadInt32();
-                            else
-                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].blockID = brDat.ReadInt64();
-                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].blockType = brDat.ReadInt32();
-                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkByte_1 = brDat.ReadByte();
-                            if (forgeIndex == 27)
-                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkShort_1 = brDat.ReadInt16();
-                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_1 = brDat.ReadSingle();
-                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkUShort_1.X = brDat.ReadUInt16();
-                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkUShort_1.Y = brDat.ReadUInt16();
-                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkUShort_1.Z = brDat.ReadUInt16();
-                            if (forgeIndex == 26)
+                            arxForm.acModel.softMesh.Count2 = checkCount(brDat, brDat.ReadInt32(), 12);
+                            arxForm.acModel.softMesh.Vector3Array2 = new Vector3[arxForm.acModel.softMesh.Count2];
+                            for (int i = 0; i < arxForm.acModel.softMesh.Count2; i++)
                             {
-                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.X = brDat.ReadSingle();
-                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.Y = brDat.ReadSingle();
-                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.Z = brDat.ReadSingle();
-                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_3.X = brDat.ReadSingle();
-                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_3.Y = brDat.ReadSingle();
-                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_3.Z = brDat.ReadSingle();
-                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_3.W = brDat.ReadSingle();
+                                arxForm.acModel.softMesh.Vector3Array2[i].X = brDat.ReadSingle();
+                                arxForm.acModel.softMesh.Vector3Array2[i].Y = brDat.ReadSingle();
+                                arxForm.acModel.softMesh.Vector3Array2[i].Z = brDat.ReadSingle();
                             }
-                            else
+
+                            arxForm.acModel.softMesh.Count3 = checkCount(brDat, brDat.ReadInt32(), 1);
+                            arxForm.acModel.softMesh.ByteBlock3 = new byte[arxForm.acModel.softMesh.Count3];
+                            for (int i = 0; i < arxForm.acModel.softMesh.Count3; i++)
                             {
-                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.X = brDat.ReadInt16();
-                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.Y = brDat.ReadInt16();
-                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.Z = brDat.ReadInt16();
+                                arxForm.acModel.softMesh.ByteBlock3[i] = brDat.ReadByte();
                             }
-                        }
 
-                        arxForm.acModel.softMesh.Count9 = checkCount(brDat, brDat.ReadInt32(), 2);
-                        arxForm.acModel.softMesh.UShortArray9 = new ushort[arxForm.acModel.softMesh.Count9];
-                        for (int i = 0; i < arxForm.acModel.softMesh.Count9; i++)
-                        {
-                            arxForm.acModel.softMesh.UShortArray9[i] = brDat.ReadUInt16();
-                        }
+                            arxForm.acModel.softMesh.Count4 = checkCount(brDat, brDat.ReadInt32(), 4);
+                            arxForm.acModel.softMesh.FloatArray4 = new float[arxForm.acModel.softMesh.Count4];
+                            for (int i = 0; i < arxForm.acModel.softMesh.Count4; i++)
+                            {
+                                arxForm.acModel.softMesh.FloatArray4[i] = brDat.ReadSingle();
+                            }
 
-                        arxForm.acModel.softMesh.Count10 = checkCount(brDat, brDat.ReadInt32(), 8);
-                        arxForm.acModel.softMesh.Vector2Array10 = new Vector2[arxForm.acModel.softMesh.Count10];
-                        for (int i = 0; i < arxForm.acModel.softMesh.Count10; i++)
-                        {
-                            arxForm.acModel.softMesh.Vector2Array10[i].X = brDat.ReadSingle();
-                            arxForm.acModel.softMesh.Vector2Array10[i].Y = brDat.ReadSingle();
-                        }
+                            arxForm.acModel.softMesh.Count5 = checkCount(brDat, brDat.ReadInt32(), 4);
+                            arxForm.acModel.softMesh.FloatArray5 = new float[arxForm.acModel.softMesh.Count5];
+                            for (int i = 0; i < arxForm.acModel.softMesh.Count5; i++)
+                            {
+                                arxForm.acModel.softMesh.FloatArray5[i] = brDat.ReadSingle();
+                            }
 
-                        arxForm.acModel.softMesh.Count11 = checkCount(brDat, brDat.ReadInt32(), 4);
-                        arxForm.acModel.softMesh.IntArray11 = new int[arxForm.acModel.softMesh.Count11];
-                        for (int i = 0; i < arxForm.acModel.softMesh.Count11; i++)
-                        {
-                            arxForm.acModel.softMesh.IntArray11[i] = brDat.ReadInt32();
-                        }
+                            arxForm.acModel.softMesh.Count6 = checkCount(brDat, brDat.ReadInt32(), 2);
+                            arxForm.acModel.softMesh.UShortArray6 = new ushort[arxForm.acModel.softMesh.Count6];
+                            for (int i = 0; i < arxForm.acModel.softMesh.Count6; i++)
+                            {
+                                arxForm.acModel.softMesh.UShortArray6[i] = brDat.ReadUInt16();
+                            }
 
-                        arxForm.acModel.softMesh.Count12 = brDat.ReadInt32();
-                        if (arxForm.acModel.softMesh.Count12 > 0)
-                        {
-                            MessageBox.Show("Count 12 greater than zero!", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                        }
+                            arxForm.acModel.softMesh.Count7 = checkCount(brDat, brDat.ReadInt32(), 20);
+                            arxForm.acModel.softMesh.SoftMeshDataBlocks = new ARchive_neXt.arxForm.acSoftMeshBlock20Struct[arxForm.acModel.softMesh.Count7];
+                            for (int i = 0; i < arxForm.acModel.softMesh.Count7; i++)
+                            {
+                                if (forgeIndex == 26)
+                                    arxForm.acModel.softMesh.SoftMeshDataBlocks[i].blockID = brDat.ReadInt32();
+                                else
+                                    arxForm.acModel.softMesh.SoftMeshDataBlocks[i].blockID = brDat.ReadInt64();
+                                arxForm.acModel.softMesh.SoftMeshDataBlocks[i].blockType = brDat.ReadInt32();
+                                arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkShort_1 = brDat.ReadInt16();
+                                arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkShort_2 = brDat.ReadInt16();
+                                arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkFloat_1 = brDat.ReadSingle();
+                                if (forgeIndex == 26)
+                                    arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkID = brDat.ReadInt32();
+                                else
+                                {
+                                    brDat.BaseStream.Position += 1;
+                                    arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkID = brDat.ReadInt16();
+                                }
+                            }
 
-                        arxForm.acModel.softMesh.Count13 = checkCount(brDat, brDat.ReadInt32(), 29);
-                        arxForm.acModel.softMesh.SoftMeshExtendedBlocks13 = new ARchive_neXt.arxForm.acSoftMeshBlock31Struct[arxForm.acModel.softMesh.Count13];
-                        if (forgeIndex == 26)
-                            arxForm.acModel.softMesh.vertSpan = 47;
-                        else
-                            arxForm.acModel.softMesh.vertSpan = 31;
-                        for (int i = 0; i < arxForm.acModel.softMesh.Count13; i++)
-                        {
+                            arxForm.acModel.softMesh.Count8 = checkCount(brDat, brDat.ReadInt32(), 29);
+                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8 = new ARchive_neXt.arxForm.acSoftMeshBlock31Struct[arxForm.acModel.softMesh.Count8];
                             if (forgeIndex == 26)
-                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks13[i].blockID = brDat.ReadInt32();
+                                arxForm.acModel.softMesh.vertSpan = 47;
                             else
-                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks13[i].blockID = brDat.ReadInt64();
-                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks13[i].blockType = brDat.ReadInt32();
-                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks13[i].unkByte_1 = brDat.ReadByte();
-                            if (forgeIndex == 27)
-                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks13[i].unkShort_1 = brDat.ReadInt16();
-                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks13[i].unkFloat_1 = brDat.ReadSingle();
-                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks13[i].unkUShort_1.X = brDat.ReadUInt16();
-                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks13[i].unkUShort_1.Y = brDat.ReadUInt16();
-                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks13[i].unkUShort_1.Z = brDat.ReadUInt16();
+                                arxForm.acModel.softMesh.vertSpan = 31;
+                            for (int i = 0; i < arxForm.acModel.softMesh.Count8; i++)
+                            {
+                                if (forgeIndex == 26)
+                                    arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].blockID = brDat.ReadInt32();
+                                else
+                                    arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].blockID = brDat.ReadInt64();
+                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].blockType = brDat.ReadInt32();
+                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkByte_1 = brDat.ReadByte();
+                                if (forgeIndex == 27)
+                                    arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkShort_1 = brDat.ReadInt16();
+                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_1 = brDat.ReadSingle();
+                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkUShort_1.X = brDat.ReadUInt16();
+                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkUShort_1.Y = brDat.ReadUInt16();
+                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkUShort_1.Z = brDat.ReadUInt16();
+                                if (forgeIndex == 26)
+                                {
+                                    arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.X = brDat.ReadSingle();
+                                    arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.Y = brDat.ReadSingle();
+                                    arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.Z = brDat.ReadSingle();
+                                    arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_3.X = brDat.ReadSingle();
+                                    arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_3.Y = brDat.ReadSingle();
+                                    arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_3.Z = brDat.ReadSingle();
+                                    arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_3.W = brDat.ReadSingle();
+                                }
+                                else
+                                {
+                                    arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.X = brDat.ReadInt16();
+                                    arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.Y = brDat.ReadInt16();
+                                    arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.Z = brDat.ReadInt16();
+                                }
+                            }
+
+                            arxForm.acModel.softMesh.Count9 = checkCount(brDat, brDat.ReadInt32(), 2);
+                            arxForm.acModel.softMesh.UShortArray9 = new ushort[arxForm.acModel.softMesh.Count9];
+                            for (int i = 0; i < arxForm.acModel.softMesh.Count9; i++)
+                            {
+                                arxForm.acModel.softMesh.UShortArray9[i] = brDat.ReadUInt16();
+                            }
+
+                            arxForm.acModel.softMesh.Count10 = checkCount(brDat, brDat.ReadInt32(), 8);
+                            arxForm.acModel.softMesh.Vector2Array10 = new Vector2[arxForm.acModel.softMesh.Count10];
+                            for (int i = 0; i < arxForm.acModel.softMesh.Count10; i++)
+                            {
+                                arxForm.acModel.softMesh.Vector2Array10[i].X = brDat.ReadSingle();
+                                arxForm.acModel.softMesh.Vector2Array10[i].Y = brDat.ReadSingle();
+                            }
+
+                            arxForm.acModel.softMesh.Count11 = checkCount(brDat, brDat.ReadInt32(), 4);
+                            arxForm.acModel.softMesh.IntArray11 = new int[arxForm.acModel.softMesh.Count11];
+                            for (int i = 0; i < arxForm.acModel.softMesh.Count11; i++)
+                            {
+                                arxForm.acModel.softMesh.IntArray11[i] = brDat.ReadInt32();
+                            }
+
+                            arxForm.acModel.softMesh.Count12 = brDat.ReadInt32();
+                            if (arxForm.acModel.softMesh.Count12 > 0)
+                            {
+                                MessageBox.Show("Count 12 greater than zero!", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                            }
+
+                            arxForm.acModel.softMesh.Count13 = checkCount(brDat, brDat.ReadInt32(), 29);
+                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks13 = new ARchive_neXt.arxForm.acSoftMeshBlock31Struct[arxForm.acModel.softMesh.Count13];
                             if (forgeIndex == 26)
-                            {
-                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks13[i].unkFloat_2.X = brDat.ReadSingle();
-                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks13[i].unkFloat_2.Y = brDat.ReadSingle();
-                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks13[i].unkFloat_2.Z = brDat.ReadSingle();
-                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks13[i].unkFloat_3.X = brDat.ReadSingle();
-                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks13[i].unkFloat_3.Y = brDat.ReadSingle();
-                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks13[i].unkFloat_3.Z = brDat.ReadSingle();
-                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks13[i].unkFloat_3.W = brDat.ReadSingle();
-                            }
+                                arxForm.acModel.softMesh.vertSpan = 47;
                             else
+                                arxForm.acModel.softMesh.vertSpan = 31;
+                            for (int i = 0; i < arxForm.acModel.softMesh.Count13; i++)
                             {
-                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks13[i].unkFloat_2.X = brDat.ReadInt16();
-                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks13[i].unkFloat_2.Y = brDat.ReadInt16();
-                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks13[i].unkFloat_2.Z = brDat.ReadInt16();
+                                if (forgeIndex == 26)
+                                    arxForm.acModel.softMesh.SoftMeshExtendedBlocks13[i].blockID = brDat.ReadInt32();
+                                else
+                                    arxForm.acModel.softMesh.SoftMeshExtendedBlocks13[i].blockID = brDat.ReadInt64();
+                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks13[i].blockType = brDat.ReadInt32();
+                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks13[i].unkByte_1 = brDat.ReadByte();
+                                if (forgeIndex == 27)
+                                    arxForm.acModel.softMesh.SoftMeshExtendedBlocks13[i].unkShort_1 = brDat.ReadInt16();
+                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks13[i].unkFloat_1 = brDat.ReadSingle();
+                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks13[i].unkUShort_1.X = brDat.ReadUInt16();
+                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks13[i].unkUShort_1.Y = brDat.ReadUInt16();
+                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks13[i].unkUShort_1.Z = brDat.ReadUInt16();
+                                if (forgeIndex == 26)
+                                {
+                                    arxForm.acModel.softMesh.SoftMeshExtendedBlocks13[i].unkFloat_2.X = brDat.ReadSingle();
+                                    arxForm.acModel.softMesh.SoftMeshExtendedBlocks13[i].unkFloat_2.Y = brDat.ReadSingle();
+                                    arxForm.acModel.softMesh.SoftMeshExtendedBlocks13[i].unkFloat_2.Z = brDat.ReadSingle();
+                                    arxForm.acModel.softMesh.SoftMeshExtendedBlocks13[i].unkFloat_3.X = brDat.ReadSingle();
+                                    arxForm.acModel.softMesh.SoftMeshExtendedBlocks13[i].unkFloat_3.Y = brDat.ReadSingle();
+                                    arxForm.acModel.softMesh.SoftMeshExtendedBlocks13[i].unkFloat_3.Z = brDat.ReadSingle();
+                                    arxForm.acModel.softMesh.SoftMeshExtendedBlocks13[i].unkFloat_3.W = brDat.ReadSingle();
+                                }
+                                else
+                                {
+                                    arxForm.acModel.softMesh.SoftMeshExtendedBlocks13[i].unkFloat_2.X = brDat.ReadInt16();
+                                    arxForm.acModel.softMesh.SoftMeshExtendedBlocks13[i].unkFloat_2.Y = brDat.ReadInt16();
+                                    arxForm.acModel.softMesh.SoftMeshExtendedBlocks13[i].unkFloat_2.Z = brDat.ReadInt16();
+                                }
                             }
+
+                            brDat.BaseStream.Position += 1;
+
+                            if (forgeIndex == 26)
+                                arxForm.acModel.softMesh.ObjectId3 = brDat.ReadInt32();
+                            else
+                                arxForm.acModel.softMesh.ObjectId3 = brDat.ReadInt64();
+
+                            brDat.BaseStream.Position += 3;
+                            break;
                         }
-
-                        brDat.BaseStream.Position += 1;
-
-                        if (forgeIndex == 26)
-                            arxForm.acModel.softMesh.ObjectId3 = brDat.ReadInt32();
-                        else
-                            arxForm.acModel.softMesh.ObjectId3 = brDat.ReadInt64();
-
-                        brDat.BaseStream.Position += 3;
-                        break;
-                    }
+                }
             }
-
-            brDat.Close();
-            fsDat.Close();
+            finally
+            {
+                brDat.Close();
+                fsDat.Close();
+            }
         }
 
         internal static void readSkeleton(TreeNode tNode)
@@ -1720,100 +1745,105 @@ namespace ARchive_neXt
             FileStream fsDat = new FileStream(datFilepath, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader brDat = new BinaryReader(fsDat);
 
-            brDat.BaseStream.Position = datOffset + 15;
-
-            if (forgeIndex != 26)
-                brDat.BaseStream.Position += 4;
-
-            datsCount = checkCount(brDat, brDat.ReadInt32(), 4);
-
-            arxForm.skeletonStruct = new ARchive_neXt.arxForm.acSkeletonStruct[datsCount];
-
-            nextOffset = new long[datsCount];
-
-            for (int i = 0; i < datsCount; i++)
+            try
             {
-                snippetID = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
-
-                while (snippetID != "95741049")
-                {
-                    brDat.BaseStream.Position -= 3;
-                    snippetID = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
-                }
-
-                nextOffset[i] = brDat.BaseStream.Position - 8;
-
-                if (forgeIndex != 26)
-                    nextOffset[i] -= 4;
-            }
-
-            int idx = 0;
-
-            foreach (long nx in nextOffset)
-            {
-                brDat.BaseStream.Position = nx;
-
-                arxForm.skeletonStruct[idx].boneID = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
+                brDat.BaseStream.Position = datOffset + 15;
 
                 if (forgeIndex != 26)
                     brDat.BaseStream.Position += 4;
 
-                headsStr = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
+                datsCount = checkCount(brDat, brDat.ReadInt32(), 4);
 
-                arxForm.skeletonStruct[idx].linkTo = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
+                arxForm.skeletonStruct = new ARchive_neXt.arxForm.acSkeletonStruct[datsCount];
 
-                if (headsStr == "95741049")
+                nextOffset = new long[datsCount];
+
+                for (int i = 0; i < datsCount; i++)
                 {
-                    heads = brDat.ReadByte();
+                    snippetID = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
 
-                    if (heads == 3)
-                        arxForm.skeletonStruct[idx].parent = "ROOT";
+                    while (snippetID != "95741049")
+                    {
+                        brDat.BaseStream.Position -= 3;
+                        snippetID = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
+                    }
+
+                    nextOffset[i] = brDat.BaseStream.Position - 8;
+
+                    if (forgeIndex != 26)
+                        nextOffset[i] -= 4;
+                }
+
+                int idx = 0;
+
+                foreach (long nx in nextOffset)
+                {
+                    brDat.BaseStream.Position = nx;
+
+                    arxForm.skeletonStruct[idx].boneID = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
+
+                    if (forgeIndex != 26)
+                        brDat.BaseStream.Position += 4;
+
+                    headsStr = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
+
+                    arxForm.skeletonStruct[idx].linkTo = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
+
+                    if (headsStr == "95741049")
+                    {
+                        heads = brDat.ReadByte();
+
+                        if (heads == 3)
+                            arxForm.skeletonStruct[idx].parent = "ROOT";
+                        else
+                        {
+                            arxForm.skeletonStruct[idx].parent = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
+
+                            if (forgeIndex != 26)
+                                brDat.BaseStream.Position += 4;
+                        }
+
+                        heads = brDat.ReadByte();
+
+                        if (heads == 2)
+                        {
+                            brDat.BaseStream.Position += 4;
+                            if (forgeIndex != 26)
+                                brDat.BaseStream.Position += 4;
+                        }
+
+                        arxForm.skeletonStruct[idx].boneMatrix.M11 = brDat.ReadSingle();
+                        arxForm.skeletonStruct[idx].boneMatrix.M12 = brDat.ReadSingle();
+                        arxForm.skeletonStruct[idx].boneMatrix.M13 = brDat.ReadSingle();
+                        arxForm.skeletonStruct[idx].boneMatrix.M14 = brDat.ReadSingle();
+                        arxForm.skeletonStruct[idx].boneMatrix.M21 = brDat.ReadSingle();
+                        arxForm.skeletonStruct[idx].boneMatrix.M22 = brDat.ReadSingle();
+                        arxForm.skeletonStruct[idx].boneMatrix.M23 = brDat.ReadSingle();
+                        arxForm.skeletonStruct[idx].boneMatrix.M24 = brDat.ReadSingle();
+                        arxForm.skeletonStruct[idx].boneMatrix.M31 = brDat.ReadSingle();
+                        arxForm.skeletonStruct[idx].boneMatrix.M32 = brDat.ReadSingle();
+                        arxForm.skeletonStruct[idx].boneMatrix.M33 = brDat.ReadSingle();
+                        arxForm.skeletonStruct[idx].boneMatrix.M34 = brDat.ReadSingle();
+                        arxForm.skeletonStruct[idx].boneMatrix.M41 = brDat.ReadSingle();
+                        arxForm.skeletonStruct[idx].boneMatrix.M42 = brDat.ReadSingle();
+                        arxForm.skeletonStruct[idx].boneMatrix.M43 = brDat.ReadSingle();
+                        arxForm.skeletonStruct[idx].boneMatrix.M44 = brDat.ReadSingle();
+                    }
                     else
                     {
-                        arxForm.skeletonStruct[idx].parent = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
-
-                        if (forgeIndex != 26)
-                            brDat.BaseStream.Position += 4;
+                        MessageBox.Show("Skeleton error at " + (brDat.BaseStream.Position - 4).ToString(), "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        fsDat.Close();
+                        return;
                     }
 
-                    heads = brDat.ReadByte();
-
-                    if (heads == 2)
-                    {
-                        brDat.BaseStream.Position += 4;
-                        if (forgeIndex != 26)
-                            brDat.BaseStream.Position += 4;
-                    }
-
-                    arxForm.skeletonStruct[idx].boneMatrix.M11 = brDat.ReadSingle();
-                    arxForm.skeletonStruct[idx].boneMatrix.M12 = brDat.ReadSingle();
-                    arxForm.skeletonStruct[idx].boneMatrix.M13 = brDat.ReadSingle();
-                    arxForm.skeletonStruct[idx].boneMatrix.M14 = brDat.ReadSingle();
-                    arxForm.skeletonStruct[idx].boneMatrix.M21 = brDat.ReadSingle();
-                    arxForm.skeletonStruct[idx].boneMatrix.M22 = brDat.ReadSingle();
-                    arxForm.skeletonStruct[idx].boneMatrix.M23 = brDat.ReadSingle();
-                    arxForm.skeletonStruct[idx].boneMatrix.M24 = brDat.ReadSingle();
-                    arxForm.skeletonStruct[idx].boneMatrix.M31 = brDat.ReadSingle();
-                    arxForm.skeletonStruct[idx].boneMatrix.M32 = brDat.ReadSingle();
-                    arxForm.skeletonStruct[idx].boneMatrix.M33 = brDat.ReadSingle();
-                    arxForm.skeletonStruct[idx].boneMatrix.M34 = brDat.ReadSingle();
-                    arxForm.skeletonStruct[idx].boneMatrix.M41 = brDat.ReadSingle();
-                    arxForm.skeletonStruct[idx].boneMatrix.M42 = brDat.ReadSingle();
-                    arxForm.skeletonStruct[idx].boneMatrix.M43 = brDat.ReadSingle();
-                    arxForm.skeletonStruct[idx].boneMatrix.M44 = brDat.ReadSingle();
+                    idx++;
                 }
-                else
-                {
-                    MessageBox.Show("Skeleton error at " + (brDat.BaseStream.Position - 4).ToString(), "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                    fsDat.Close();
-                    return;
-                }
-
-                idx++;
             }
-
-            brDat.Close();
-            fsDat.Close();
+            finally
+            {
+                brDat.Close();
+                fsDat.Close();
+            }
         }
     }
 }

@@ -72,6 +72,7 @@ namespace ARchive_neXt
             catch (Exception ex)
             {
                 MessageBox.Show("Error reading the image file!\n\n" + ex.Message + "\n\n" + ex.StackTrace, "Image Read Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                snag = true;
             }
 
             inReader.Close();
@@ -144,6 +145,11 @@ namespace ARchive_neXt
                 outFile.Close();
             }
 
+            if (snag)
+            {
+                return "";
+            }
+
             tNode.ImageKey = tNode.Tag.ToString();
             tNode.Tag = tNode.Parent.Name + "," + dest;
 
@@ -159,6 +165,7 @@ namespace ARchive_neXt
             string fName = "";
             string temp = "";
             string fPath = "";
+            FileStream outFile = null;
 
             string[] del = new string[] { "," };
             string[] tempData = tNode.Tag.ToString().Split(del, System.StringSplitOptions.None);
@@ -233,7 +240,7 @@ namespace ARchive_neXt
 
                     pgCount = 0;
 
-                    FileStream outFile = new FileStream(fPath, FileMode.Append, FileAccess.Write, FileShare.None);
+                    outFile = new FileStream(fPath, FileMode.Append, FileAccess.Write, FileShare.None);
                     BinaryWriter outReader = new BinaryWriter(outFile);
 
                     for (int i = 0; i < chCount; i++)
@@ -287,6 +294,10 @@ namespace ARchive_neXt
             catch (Exception ex)
             {
                 MessageBox.Show("Error expanding DATAFILE\n\n" + ex.Message + "\n\n" + ex.StackTrace, "DATAFILE Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                if (outFile != null)
+                {
+                    outFile.Close();
+                }
             }
 
             inReader.Close();
@@ -320,56 +331,61 @@ namespace ARchive_neXt
             FileStream inFile = new FileStream(src, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader inReader = new BinaryReader(inFile);
 
-            inReader.BaseStream.Position = pointer;
-
-            texSetID = (string.Format("{0:X4}", inReader.ReadInt32())).PadLeft(8, '0');
-
-            foundResults = inForge.Nodes.Find(texSetID, true);
-            if (foundResults.Length != 0)
+            try
             {
-                arxForm.arxTexSetName = foundResults[0].Text;
-                tempData = foundResults[0].Tag.ToString().Split(del, System.StringSplitOptions.None);
-
-                pointer = Convert.ToInt64(tempData[2]) + 13;
-
                 inReader.BaseStream.Position = pointer;
 
-                for (int i = 0; i < 3; i++)
-                {
-                    texSetRef[i] = (string.Format("{0:X4}", inReader.ReadInt32())).PadLeft(8, '0');
-                    inReader.BaseStream.Position += 2;
-                }
+                texSetID = (string.Format("{0:X4}", inReader.ReadInt32())).PadLeft(8, '0');
 
-                for (int i = 0; i < 3; i++)
+                foundResults = inForge.Nodes.Find(texSetID, true);
+                if (foundResults.Length != 0)
                 {
-                    if (texSetRef[i] != "00000000" && texSetRef[i] != "NULL")
+                    arxForm.arxTexSetName = foundResults[0].Text;
+                    tempData = foundResults[0].Tag.ToString().Split(del, System.StringSplitOptions.None);
+
+                    pointer = Convert.ToInt64(tempData[2]) + 13;
+
+                    inReader.BaseStream.Position = pointer;
+
+                    for (int i = 0; i < 3; i++)
                     {
-                        foundResults = inForge.Nodes.Find(texSetRef[i], true);
+                        texSetRef[i] = (string.Format("{0:X4}", inReader.ReadInt32())).PadLeft(8, '0');
+                        inReader.BaseStream.Position += 2;
+                    }
 
-                        if (foundResults.Length != 0)
+                    for (int i = 0; i < 3; i++)
+                    {
+                        if (texSetRef[i] != "00000000" && texSetRef[i] != "NULL")
                         {
                             foundResults = inForge.Nodes.Find(texSetRef[i], true);
 
                             if (foundResults.Length != 0)
                             {
-                                texSetRef[i] = foundResults[0].Text;
-                                texID[i] = foundResults[0];
+                                foundResults = inForge.Nodes.Find(texSetRef[i], true);
+
+                                if (foundResults.Length != 0)
+                                {
+                                    texSetRef[i] = foundResults[0].Text;
+                                    texID[i] = foundResults[0];
+                                }
+                                else
+                                {
+                                    texSetRef[i] = "NULL";
+                                }
                             }
                             else
                             {
                                 texSetRef[i] = "NULL";
                             }
                         }
-                        else
-                        {
-                            texSetRef[i] = "NULL";
-                        }
                     }
                 }
             }
-
-            inReader.Close();
-            inFile.Close();
+            finally
+            {
+                inReader.Close();
+                inFile.Close();
+            }
 
             for (int i = 0; i < 3; i++)
             {
@@ -421,7 +437,7 @@ namespace ARchive_neXt
                         string[] del = new string[] { "\\", "." };
                         string[] searchPath;
 
-                        TreeNode tempNode = new TreeNode();
+                        TreeNode tempNode = tNode;
 
                         for (int i = 0; i < 4; i++)
                         {
@@ -434,7 +450,7 @@ namespace ARchive_neXt
                         tempNode.Nodes.Add(searchResult, searchPath[searchPath.Length - 2]);
                         tempNode.LastNode.Tag = currPath;
 
-                        switch (tempNode.Name)
+                        switch (tempNode.LastNode.Name)
                         {
                             case "DDS":
                                 tempMenu = arxForm.arxImages;
@@ -722,131 +738,136 @@ namespace ARchive_neXt
             FileStream material = new FileStream(src, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader reader = new BinaryReader(material);
 
-            reader.BaseStream.Position = pointer + 3;
-
-            arxForm.matStruct.fileID = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
-            arxForm.matStruct.resType = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
-
-            reader.BaseStream.Position += 2;
-
-            arxForm.matStruct.shaderRef = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
-
-            reader.BaseStream.Position += 2;
-
-            arxForm.matStruct.matSetRefA = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
-            arxForm.matStruct.matSetRefB = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
-
-            arxForm.matStruct.unkRefA = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
-
-            reader.BaseStream.Position += 41;
-
-            int itStop = reader.ReadInt32();
-            while (itStop != -1833345164)
+            try
             {
-                reader.BaseStream.Position -= 3;
-                itStop = reader.ReadInt32();
-            }
+                reader.BaseStream.Position = pointer + 3;
 
-            arxForm.matStruct.unkRefB = (string.Format("{0:X4}", itStop)).PadLeft(8, '0');
-
-            reader.BaseStream.Position += 12;
-
-            arxForm.matStruct.unkRefH = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
-
-            reader.BaseStream.Position += 4;
-
-            arxForm.matStruct.unkCount = reader.ReadInt32();
-
-            arxForm.matStruct.instruction = new short[arxForm.matStruct.unkCount];
-
-            arxForm.matStruct.unkRefC = new string[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkRefD = new string[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkFloat = new float[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkVector4_1 = new Vector4[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkVector4_2 = new Vector4[arxForm.matStruct.unkCount];
-
-            arxForm.matStruct.unkRefE = new string[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkRefF = new string[arxForm.matStruct.unkCount];
-
-            arxForm.matStruct.unkIntA = new int[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkIntB = new int[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkIntC = new int[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkIntD = new int[arxForm.matStruct.unkCount];
-
-            arxForm.matStruct.unkRefG = new string[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkRefI = new string[arxForm.matStruct.unkCount];
-
-            for (int i = 0; i < arxForm.matStruct.unkCount; i++)
-            {
-                arxForm.matStruct.unkRefC[i] = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
-                arxForm.matStruct.unkRefD[i] = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
+                arxForm.matStruct.fileID = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
+                arxForm.matStruct.resType = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
 
                 reader.BaseStream.Position += 2;
 
-                arxForm.matStruct.instruction[i] = reader.ReadInt16();
+                arxForm.matStruct.shaderRef = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
 
-                switch (arxForm.matStruct.instruction[i])
+                reader.BaseStream.Position += 2;
+
+                arxForm.matStruct.matSetRefA = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
+                arxForm.matStruct.matSetRefB = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
+
+                arxForm.matStruct.unkRefA = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
+
+                reader.BaseStream.Position += 41;
+
+                int itStop = reader.ReadInt32();
+                while (itStop != -1833345164)
                 {
-                    case 10:
-                        arxForm.matStruct.unkFloat[i] = reader.ReadSingle();
-                        break;
-                    case 13:
-                    case 14:
-                        arxForm.matStruct.unkVector4_1[i].X = reader.ReadSingle();
-                        arxForm.matStruct.unkVector4_1[i].Y = reader.ReadSingle();
-                        arxForm.matStruct.unkVector4_1[i].Z = reader.ReadSingle();
-                        arxForm.matStruct.unkVector4_1[i].W = reader.ReadSingle();
-                        break;
-                    case 19:
-                        switch (arxForm.matStruct.unkRefD[i])
-                        {
-                            case "7D08460D":
-                                reader.BaseStream.Position += 1;
+                    reader.BaseStream.Position -= 3;
+                    itStop = reader.ReadInt32();
+                }
 
-                                arxForm.matStruct.unkRefE[i] = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
-                                arxForm.matStruct.unkRefF[i] = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
+                arxForm.matStruct.unkRefB = (string.Format("{0:X4}", itStop)).PadLeft(8, '0');
 
-                                arxForm.matStruct.unkIntA[i] = reader.ReadInt32();
-                                arxForm.matStruct.unkIntB[i] = reader.ReadInt32();
+                reader.BaseStream.Position += 12;
 
-                                arxForm.matStruct.unkIntC[i] = reader.ReadInt16();
+                arxForm.matStruct.unkRefH = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
 
-                                arxForm.matStruct.unkRefG[i] = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
+                reader.BaseStream.Position += 4;
 
-                                arxForm.matStruct.unkIntD[i] = reader.ReadInt16();
+                arxForm.matStruct.unkCount = reader.ReadInt32();
 
-                                arxForm.matStruct.unkRefI[i] = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
-                                break;
-                            case "C52E2125":
-                                arxForm.matStruct.unkRefE[i] = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
-                                arxForm.matStruct.unkRefF[i] = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
+                arxForm.matStruct.instruction = new short[arxForm.matStruct.unkCount];
 
-                                arxForm.matStruct.unkVector4_1[i].X = reader.ReadSingle();
-                                arxForm.matStruct.unkVector4_1[i].Y = reader.ReadSingle();
-                                arxForm.matStruct.unkVector4_1[i].Z = reader.ReadSingle();
-                                arxForm.matStruct.unkVector4_1[i].W = reader.ReadSingle();
+                arxForm.matStruct.unkRefC = new string[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkRefD = new string[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkFloat = new float[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkVector4_1 = new Vector4[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkVector4_2 = new Vector4[arxForm.matStruct.unkCount];
 
-                                arxForm.matStruct.unkVector4_2[i].X = reader.ReadSingle();
-                                arxForm.matStruct.unkVector4_2[i].Y = reader.ReadSingle();
-                                arxForm.matStruct.unkVector4_2[i].Z = reader.ReadSingle();
-                                arxForm.matStruct.unkVector4_2[i].W = reader.ReadSingle();
+                arxForm.matStruct.unkRefE = new string[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkRefF = new string[arxForm.matStruct.unkCount];
 
-                                arxForm.matStruct.unkIntA[i] = reader.ReadInt16();
+                arxForm.matStruct.unkIntA = new int[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkIntB = new int[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkIntC = new int[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkIntD = new int[arxForm.matStruct.unkCount];
 
-                                break;
-                        }
-                        break;
-                    default:
-                        MessageBox.Show("New Instruction Found - " + arxForm.matStruct.instruction[i].ToString(), "New Instruction", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                arxForm.matStruct.unkRefG = new string[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkRefI = new string[arxForm.matStruct.unkCount];
 
-                        reader.Close();
-                        material.Close();
-                        return;
+                for (int i = 0; i < arxForm.matStruct.unkCount; i++)
+                {
+                    arxForm.matStruct.unkRefC[i] = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
+                    arxForm.matStruct.unkRefD[i] = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
+
+                    reader.BaseStream.Position += 2;
+
+                    arxForm.matStruct.instruction[i] = reader.ReadInt16();
+
+                    switch (arxForm.matStruct.instruction[i])
+                    {
+                        case 10:
+                            arxForm.matStruct.unkFloat[i] = reader.ReadSingle();
+                            break;
+                        case 13:
+                        case 14:
+                            arxForm.matStruct.unkVector4_1[i].X = reader.ReadSingle();
+                            arxForm.matStruct.unkVector4_1[i].Y = reader.ReadSingle();
+                            arxForm.matStruct.unkVector4_1[i].Z = reader.ReadSingle();
+                            arxForm.matStruct.unkVector4_1[i].W = reader.ReadSingle();
+                            break;
+                        case 19:
+                            switch (arxForm.matStruct.unkRefD[i])
+                            {
+                                case "7D08460D":
+                                    reader.BaseStream.Position += 1;
+
+                                    arxForm.matStruct.unkRefE[i] = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
+                                    arxForm.matStruct.unkRefF[i] = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
+
+                                    arxForm.matStruct.unkIntA[i] = reader.ReadInt32();
+                                    arxForm.matStruct.unkIntB[i] = reader.ReadInt32();
+
+                                    arxForm.matStruct.unkIntC[i] = reader.ReadInt16();
+
+                                    arxForm.matStruct.unkRefG[i] = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
+
+                                    arxForm.matStruct.unkIntD[i] = reader.ReadInt16();
+
+                                    arxForm.matStruct.unkRefI[i] = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
+                                    break;
+                                case "C52E2125":
+                                    arxForm.matStruct.unkRefE[i] = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
+                                    arxForm.matStruct.unkRefF[i] = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
+
+                                    arxForm.matStruct.unkVector4_1[i].X = reader.ReadSingle();
+                                    arxForm.matStruct.unkVector4_1[i].Y = reader.ReadSingle();
+                                    arxForm.matStruct.unkVector4_1[i].Z = reader.ReadSingle();
+                                    arxForm.matStruct.unkVector4_1[i].W = reader.ReadSingle();
+
+                                    arxForm.matStruct.unkVector4_2[i].X = reader.ReadSingle();
+                                    arxForm.matStruct.unkVector4_2[i].Y = reader.ReadSingle();
+                                    arxForm.matStruct.unkVector4_2[i].Z = reader.ReadSingle();
+                                    arxForm.matStruct.unkVector4_2[i].W = reader.ReadSingle();
+
+                                    arxForm.matStruct.unkIntA[i] = reader.ReadInt16();
+
+                                    break;
+                            }
+                            break;
+                        default:
+                            MessageBox.Show("New Instruction Found - " + arxForm.matStruct.instruction[i].ToString(), "New Instruction", MessageBoxButtons.OK, MessageBoxIcon.Information);
+
+                            reader.Close();
+                            material.Close();
+                            return;
+                    }
                 }
             }
-
-            reader.Close();
-            material.Close();
+            finally
+            {
+                reader.Close();
+                material.Close();
+            }
         }
 
         internal static void readModel(TreeNode tNode)
@@ -876,490 +897,495 @@ namespace ARchive_neXt
             FileStream modelChunk = new FileStream(src, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader modelData = new BinaryReader(modelChunk);
 
-            modelData.BaseStream.Position = pointer;
-
-            arxForm.acModel.fileID = (string.Format("{0:X4}", modelData.ReadInt32())).PadLeft(8, '0');
-            arxForm.acModel.fileType = (string.Format("{0:X4}", modelData.ReadInt32())).PadLeft(8, '0');
-            arxForm.acModel.modelType = modelData.ReadInt32();
-
-            switch (tempData[1].ToLower())
+            try
             {
-                case "mdl":
-                    modelData.BaseStream.Position += 1;
-                    arxForm.acModel.aCount = modelData.ReadInt32();
-                    if (arxForm.acModel.aCount > 0)
-                    {
+                modelData.BaseStream.Position = pointer;
+
+                arxForm.acModel.fileID = (string.Format("{0:X4}", modelData.ReadInt32())).PadLeft(8, '0');
+                arxForm.acModel.fileType = (string.Format("{0:X4}", modelData.ReadInt32())).PadLeft(8, '0');
+                arxForm.acModel.modelType = modelData.ReadInt32();
+
+                switch (tempData[1].ToLower())
+                {
+                    case "mdl":
                         modelData.BaseStream.Position += 1;
-                        for (int i = 0; i < 2; i++)
+                        arxForm.acModel.aCount = modelData.ReadInt32();
+                        if (arxForm.acModel.aCount > 0)
                         {
-                            modelData.BaseStream.Position += 12;
-
-                            vInt = modelData.ReadInt32();
-                            modelData.BaseStream.Position += vInt * 4;
-
-                            vInt = modelData.ReadInt32();
-                            modelData.BaseStream.Position += vInt * 4;
-
-                            vInt = modelData.ReadInt32();
-
-                            if (vInt > 0)
+                            modelData.BaseStream.Position += 1;
+                            for (int i = 0; i < 2; i++)
                             {
-                                MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                modelChunk.Close();
-                                return;
-                            }
+                                modelData.BaseStream.Position += 12;
 
-                            vInt = modelData.ReadInt32();
-                            modelData.BaseStream.Position += vInt * 4;
+                                vInt = modelData.ReadInt32();
+                                modelData.BaseStream.Position += vInt * 4;
 
-                            vInt = modelData.ReadInt32();
-                            modelData.BaseStream.Position += vInt;
+                                vInt = modelData.ReadInt32();
+                                modelData.BaseStream.Position += vInt * 4;
 
-                            vInt = modelData.ReadInt32();
-                            modelData.BaseStream.Position += vInt * 12;
+                                vInt = modelData.ReadInt32();
 
-                            vInt = modelData.ReadInt32();
-                            modelData.BaseStream.Position += vInt * 12;
-
-                            vInt = modelData.ReadInt32();
-                            modelData.BaseStream.Position += vInt * 12;
-
-                            vInt = modelData.ReadInt32();
-                            modelData.BaseStream.Position += vInt * 12;
-
-                            vInt = modelData.ReadInt32();
-
-                            if (vInt > 0)
-                            {
-                                MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                modelChunk.Close();
-                                return;
-                            }
-
-                            vInt = modelData.ReadInt32();
-                            modelData.BaseStream.Position += vInt * 4;
-
-                            vInt = modelData.ReadInt32();
-                            modelData.BaseStream.Position += vInt * 4;
-
-                            vInt = modelData.ReadInt32();
-                            modelData.BaseStream.Position += vInt * 16;
-
-                            vInt = modelData.ReadInt32();
-                            modelData.BaseStream.Position += vInt;
-
-                            vInt = modelData.ReadInt32();
-                            if (vInt > 0)
-                            {
-                                MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                modelChunk.Close();
-                                return;
-                            }
-
-                            vInt = modelData.ReadInt32();
-                            modelData.BaseStream.Position += vInt * 13;
-
-                            vInt = modelData.ReadInt32();
-                            modelData.BaseStream.Position += vInt * 8;
-
-                            vInt = modelData.ReadInt32();
-                            modelData.BaseStream.Position += vInt * 4;
-
-                            modelData.BaseStream.Position += 8;
-                        }
-                    }
-
-                    arxForm.acModel.boneCount = modelData.ReadInt32();
-                    if (arxForm.acModel.boneCount > 0)
-                    {
-                        for (int i = 0; i < arxForm.acModel.boneCount; i++)
-                        {
-                            modelData.BaseStream.Position += 40;
-                        }
-                    }
-
-                    modelData.BaseStream.Position += 5;
-
-                    currType = (string.Format("{0:X4}", modelData.ReadInt32())).PadLeft(8, '0');
-
-                    if (currType == "FC9E1595")
-                    {
-                        modelData.BaseStream.Position += 14;
-
-                        arxForm.acModel.vertTableSize = modelData.ReadByte();
-
-                        arxForm.acModel.meshCount = modelData.ReadInt32();
-                        arxForm.acModel.meshData = new arxForm.acMeshStruct[arxForm.acModel.meshCount];
-
-                        for (int i = 0; i < arxForm.acModel.meshCount; i++)
-                        {
-                            modelData.BaseStream.Position += 8;
-
-                            arxForm.acModel.meshData[i].meshTable.X = modelData.ReadInt32();
-
-                            modelData.BaseStream.Position += 4;
-
-                            arxForm.acModel.meshData[i].meshTable.Y = modelData.ReadInt32();
-                            arxForm.acModel.meshData[i].meshTable.Z = modelData.ReadInt32();
-                            arxForm.acModel.meshData[i].meshTable.W = modelData.ReadInt32();
-
-                            modelData.BaseStream.Position += 4;
-                        }
-
-                        arxForm.acModel.shadowCount = modelData.ReadInt32();
-                        arxForm.acModel.shadowData = new arxForm.acMeshStruct[arxForm.acModel.shadowCount];
-
-                        for (int i = 0; i < arxForm.acModel.shadowCount; i++)
-                        {
-                            modelData.BaseStream.Position += 8;
-
-                            arxForm.acModel.shadowData[i].meshTable.X = modelData.ReadInt32();
-
-                            modelData.BaseStream.Position += 4;
-
-                            arxForm.acModel.shadowData[i].meshTable.Y = modelData.ReadInt32();
-                            arxForm.acModel.shadowData[i].meshTable.Z = modelData.ReadInt32();
-                            arxForm.acModel.shadowData[i].meshTable.W = modelData.ReadInt32();
-
-                            modelData.BaseStream.Position += 4;
-                        }
-
-                        vInt = modelData.ReadInt32();
-                        arxForm.acModel.vertCount = vInt / arxForm.acModel.vertTableSize;
-                        arxForm.acModel.vertData = new arxForm.acVertStruct[arxForm.acModel.vertCount];
-
-                        for (int i = 0; i < arxForm.acModel.vertCount; i++)
-                        {
-                            switch (arxForm.acModel.vertTableSize)
-                            {
-                                case 20:
-                                    arxForm.acModel.vertData[i].vertex.X = (short)modelData.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.Y = (short)modelData.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.Z = (short)modelData.ReadInt16();
-
-                                    modelData.BaseStream.Position += 2;
-
-                                    arxForm.acModel.vertData[i].normals.X = (short)modelData.ReadInt16();
-                                    arxForm.acModel.vertData[i].normals.Y = (short)modelData.ReadInt16();
-                                    arxForm.acModel.vertData[i].normals.Z = (short)modelData.ReadInt16();
-
-                                    modelData.BaseStream.Position += 2;
-
-                                    arxForm.acModel.vertData[i].tVert.X = (short)modelData.ReadInt16();
-                                    arxForm.acModel.vertData[i].tVert.Y = (short)modelData.ReadInt16();
-
-                                    break;
-                                case 24:
-                                    arxForm.acModel.vertData[i].vertex.X = (short)modelData.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.Y = (short)modelData.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.Z = (short)modelData.ReadInt16();
-
-                                    modelData.BaseStream.Position += 2;
-
-                                    arxForm.acModel.vertData[i].normals.X = (short)modelData.ReadInt16();
-                                    arxForm.acModel.vertData[i].normals.Y = (short)modelData.ReadInt16();
-                                    arxForm.acModel.vertData[i].normals.Z = (short)modelData.ReadInt16();
-
-                                    modelData.BaseStream.Position += 6;
-
-                                    arxForm.acModel.vertData[i].tVert.X = (short)modelData.ReadInt16();
-                                    arxForm.acModel.vertData[i].tVert.Y = (short)modelData.ReadInt16();
-                                    break;
-                                case 28:
-                                    arxForm.acModel.vertData[i].vertex.X = (short)modelData.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.Y = (short)modelData.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.Z = (short)modelData.ReadInt16();
-
-                                    modelData.BaseStream.Position += 2;
-
-                                    modelData.BaseStream.Position += 6;
-
-                                    arxForm.acModel.vertData[i].normals.X = (short)modelData.ReadInt16();
-                                    arxForm.acModel.vertData[i].normals.Y = (short)modelData.ReadInt16();
-                                    arxForm.acModel.vertData[i].normals.Z = (short)modelData.ReadInt16();
-
-                                    arxForm.acModel.vertData[i].tVert.X = (float)modelData.ReadSingle();
-                                    arxForm.acModel.vertData[i].tVert.Y = (float)modelData.ReadSingle();
-                                    break;
-                                case 32:
-                                    arxForm.acModel.vertData[i].vertex.X = (short)modelData.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.Y = (short)modelData.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.Z = (short)modelData.ReadInt16();
-
-                                    modelData.BaseStream.Position += 2;
-
-                                    arxForm.acModel.vertData[i].normals.X = (short)modelData.ReadInt16();
-                                    arxForm.acModel.vertData[i].normals.Y = (short)modelData.ReadInt16();
-                                    arxForm.acModel.vertData[i].normals.Z = (short)modelData.ReadInt16();
-
-                                    modelData.BaseStream.Position += 6;
-
-                                    arxForm.acModel.vertData[i].tVert.X = (short)modelData.ReadInt16();
-                                    arxForm.acModel.vertData[i].tVert.Y = (short)modelData.ReadInt16();
-
-                                    arxForm.acModel.vertData[i].boneNum.X = modelData.ReadByte();
-                                    arxForm.acModel.vertData[i].boneNum.Y = modelData.ReadByte();
-                                    arxForm.acModel.vertData[i].boneNum.Z = modelData.ReadByte();
-                                    arxForm.acModel.vertData[i].boneNum.W = modelData.ReadByte();
-
-                                    arxForm.acModel.vertData[i].boneWgt.X = modelData.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt.Y = modelData.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt.Z = modelData.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt.W = modelData.ReadByte();
-                                    break;
-                                case 36:
-                                    arxForm.acModel.vertData[i].vertex.X = (short)modelData.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.Y = (short)modelData.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.Z = (short)modelData.ReadInt16();
-
-                                    modelData.BaseStream.Position += 2;
-
-                                    arxForm.acModel.vertData[i].normals.X = (short)modelData.ReadInt16();
-                                    arxForm.acModel.vertData[i].normals.Y = (short)modelData.ReadInt16();
-                                    arxForm.acModel.vertData[i].normals.Z = (short)modelData.ReadInt16();
-
-                                    modelData.BaseStream.Position += 6;
-
-                                    arxForm.acModel.vertData[i].tVert.X = (short)modelData.ReadInt16();
-                                    arxForm.acModel.vertData[i].tVert.Y = (short)modelData.ReadInt16();
-
-                                    modelData.BaseStream.Position += 4;
-
-                                    arxForm.acModel.vertData[i].boneNum.X = modelData.ReadByte();
-                                    arxForm.acModel.vertData[i].boneNum.Y = modelData.ReadByte();
-                                    arxForm.acModel.vertData[i].boneNum.Z = modelData.ReadByte();
-                                    arxForm.acModel.vertData[i].boneNum.W = modelData.ReadByte();
-
-                                    arxForm.acModel.vertData[i].boneWgt.X = modelData.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt.Y = modelData.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt.Z = modelData.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt.W = modelData.ReadByte();
-                                    break;
-                                default:
-                                    MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize, "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                if (vInt > 0)
+                                {
+                                    MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                                     modelChunk.Close();
                                     return;
-                            }
-                        }
+                                }
 
-                        fInt = modelData.ReadInt32();
-                        arxForm.acModel.faceCount = fInt / 6;
-                        arxForm.acModel.faceData = new arxForm.acFaceStruct[arxForm.acModel.faceCount];
+                                vInt = modelData.ReadInt32();
+                                modelData.BaseStream.Position += vInt * 4;
 
-                        for (int i = 0; i < arxForm.acModel.faceCount; i++)
-                        {
-                            arxForm.acModel.faceData[i].faceIndex.Y = (ushort)modelData.ReadUInt16();
-                            arxForm.acModel.faceData[i].faceIndex.X = (ushort)modelData.ReadUInt16();
-                            arxForm.acModel.faceData[i].faceIndex.Z = (ushort)modelData.ReadUInt16();
-                        }
-                    }
-                    else
-                    {
-                        MessageBox.Show("Error reading model file!", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                        modelChunk.Close();
-                        return;
-                    }
+                                vInt = modelData.ReadInt32();
+                                modelData.BaseStream.Position += vInt;
 
-                    arxForm.acModel.CValues = new int[5];
-                    for (int i = 0; i < 5; i++)
-                    {
-                        arxForm.acModel.CValues[i] = modelData.ReadInt32();
-                        if (arxForm.acModel.CValues[i] > 0)
-                        {
-                            switch (i)
-                            {
-                                case 4:
-                                    for (int j = 0; j < arxForm.acModel.CValues[i]; j++)
-                                    {
-                                        modelData.BaseStream.Position += 14;
-                                        byte blkCheck = modelData.ReadByte();
-                                        if (blkCheck == 1)
-                                        {
-                                            modelData.BaseStream.Position += 4;
-                                        }
-                                        modelData.BaseStream.Position += 42;
-                                    }
+                                vInt = modelData.ReadInt32();
+                                modelData.BaseStream.Position += vInt * 12;
 
-                                    break;
-                                default:
-                                    MessageBox.Show("Unknown block of information!\nFound at " + (modelData.BaseStream.Position - 4).ToString(), "Unknown Block", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                vInt = modelData.ReadInt32();
+                                modelData.BaseStream.Position += vInt * 12;
+
+                                vInt = modelData.ReadInt32();
+                                modelData.BaseStream.Position += vInt * 12;
+
+                                vInt = modelData.ReadInt32();
+                                modelData.BaseStream.Position += vInt * 12;
+
+                                vInt = modelData.ReadInt32();
+
+                                if (vInt > 0)
+                                {
+                                    MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                                     modelChunk.Close();
                                     return;
+                                }
+
+                                vInt = modelData.ReadInt32();
+                                modelData.BaseStream.Position += vInt * 4;
+
+                                vInt = modelData.ReadInt32();
+                                modelData.BaseStream.Position += vInt * 4;
+
+                                vInt = modelData.ReadInt32();
+                                modelData.BaseStream.Position += vInt * 16;
+
+                                vInt = modelData.ReadInt32();
+                                modelData.BaseStream.Position += vInt;
+
+                                vInt = modelData.ReadInt32();
+                                if (vInt > 0)
+                                {
+                                    MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                    modelChunk.Close();
+                                    return;
+                                }
+
+                                vInt = modelData.ReadInt32();
+                                modelData.BaseStream.Position += vInt * 13;
+
+                                vInt = modelData.ReadInt32();
+                                modelData.BaseStream.Position += vInt * 8;
+
+                                vInt = modelData.ReadInt32();
+                                modelData.BaseStream.Position += vInt * 4;
+
+                                modelData.BaseStream.Position += 8;
                             }
                         }
-                    }
 
-                    modelData.BaseStream.Position += 8;
-                    arxForm.acModel.materialCount = modelData.ReadInt32();
-
-                    arxForm.acModel.materialId = new string[arxForm.acModel.materialCount];
-                    arxForm.materialStruct.materials = new string[arxForm.acModel.materialCount][];
-
-                    for (int i = 0; i < arxForm.acModel.materialCount; i++)
-                    {
-                        arxForm.materialStruct.materials[i] = new string[3];
-
-                        modelData.BaseStream.Position += 2;
-                        arxForm.acModel.materialId[i] = (string.Format("{0:X4}", modelData.ReadInt32())).PadLeft(8, '0');
-                    }
-
-                    break;
-                case "mdl_s":
-                    arxForm.acModel.softBody = 1;
-                    arxForm.acModel.softMesh = new arxForm.acSoftMeshStruct();
-
-                    modelData.BaseStream.Position += 2;
-                    arxForm.acModel.softMesh.HeaderId1 = modelData.ReadInt32();
-                    arxForm.acModel.softMesh.HeaderType1 = modelData.ReadInt32();
-                    modelData.BaseStream.Position += 2;
-                    arxForm.acModel.softMesh.ObjectId1 = modelData.ReadInt32();
-                    arxForm.acModel.softMesh.UnknownInt = modelData.ReadInt32();
-
-                    modelData.BaseStream.Position += 1;
-
-                    arxForm.acModel.softMesh.HeaderId2 = modelData.ReadInt32();
-                    arxForm.acModel.softMesh.HeaderType2 = modelData.ReadInt32();
-                    modelData.BaseStream.Position += 2;
-                    arxForm.acModel.softMesh.ObjectId2 = modelData.ReadInt32();
-
-                    arxForm.acModel.softMesh.Count1 = modelData.ReadInt32();
-
-                    arxForm.acModel.softMesh.Vector3Array1 = new Vector3[arxForm.acModel.softMesh.Count1];
-                    for (int i = 0; i < arxForm.acModel.softMesh.Count1; i++)
-                    {
-                        arxForm.acModel.softMesh.Vector3Array1[i].X = modelData.ReadSingle();
-                        arxForm.acModel.softMesh.Vector3Array1[i].Y = modelData.ReadSingle();
-                        arxForm.acModel.softMesh.Vector3Array1[i].Z = modelData.ReadSingle();
-                    }
-
-                    arxForm.acModel.softMesh.Count2 = modelData.ReadInt32();
-                    arxForm.acModel.softMesh.Vector3Array2 = new Vector3[arxForm.acModel.softMesh.Count2];
-                    for (int i = 0; i < arxForm.acModel.softMesh.Count2; i++)
-                    {
-                        arxForm.acModel.softMesh.Vector3Array2[i].X = modelData.ReadSingle();
-                        arxForm.acModel.softMesh.Vector3Array2[i].Y = modelData.ReadSingle();
-                        arxForm.acModel.softMesh.Vector3Array2[i].Z = modelData.ReadSingle();
-                    }
-
-                    arxForm.acModel.softMesh.Count3 = modelData.ReadInt32();
-                    arxForm.acModel.softMesh.ByteBlock3 = new byte[arxForm.acModel.softMesh.Count3];
-                    for (int i = 0; i < arxForm.acModel.softMesh.Count3; i++)
-                    {
-                        arxForm.acModel.softMesh.ByteBlock3[i] = modelData.ReadByte();
-                    }
-
-                    arxForm.acModel.softMesh.Count4 = modelData.ReadInt32();
-                    arxForm.acModel.softMesh.FloatArray4 = new float[arxForm.acModel.softMesh.Count4];
-                    for (int i = 0; i < arxForm.acModel.softMesh.Count4; i++)
-                    {
-                        arxForm.acModel.softMesh.FloatArray4[i] = modelData.ReadSingle();
-                    }
-
-                    arxForm.acModel.softMesh.Count5 = modelData.ReadInt32();
-                    arxForm.acModel.softMesh.FloatArray5 = new float[arxForm.acModel.softMesh.Count5];
-                    for (int i = 0; i < arxForm.acModel.softMesh.Count5; i++)
-                    {
-                        arxForm.acModel.softMesh.FloatArray5[i] = modelData.ReadSingle();
-                    }
-
-                    arxForm.acModel.softMesh.Count6 = modelData.ReadInt32();
-                    arxForm.acModel.softMesh.UShortArray6 = new ushort[arxForm.acModel.softMesh.Count6];
-                    for (int i = 0; i < arxForm.acModel.softMesh.Count6; i++)
-                    {
-                        arxForm.acModel.softMesh.UShortArray6[i] = modelData.ReadUInt16();
-                    }
-
-                    arxForm.acModel.softMesh.Count7 = modelData.ReadInt32();
-                    arxForm.acModel.softMesh.SoftMeshDataBlocks = new arxForm.acSoftMeshBlock20Struct[arxForm.acModel.softMesh.Count7];
-                    for (int i = 0; i < arxForm.acModel.softMesh.Count7; i++)
-                    {
-                        arxForm.acModel.softMesh.SoftMeshDataBlocks[i].blockID = modelData.ReadInt32();
-                        arxForm.acModel.softMesh.SoftMeshDataBlocks[i].blockType = modelData.ReadInt32();
-                        arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkShort_1 = modelData.ReadInt16();
-                        arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkShort_2 = modelData.ReadInt16();
-                        arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkFloat_1 = modelData.ReadSingle();
-                        arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkID = modelData.ReadInt32();
-                    }
-
-                    arxForm.acModel.softMesh.Count8 = modelData.ReadInt32();
-                    arxForm.acModel.softMesh.SoftMeshExtendedBlocks8 = new arxForm.acSoftMeshBlock31Struct[arxForm.acModel.softMesh.Count8];
-                    if (tNode.Parent.Parent.Parent.Parent.Text == "multi")
-                    {
-                        arxForm.acModel.softMesh.vertSpan = 31;
-                    }
-                    else
-                    {
-                        arxForm.acModel.softMesh.vertSpan = 25;
-                    }
-                    for (int i = 0; i < arxForm.acModel.softMesh.Count8; i++)
-                    {
-                        arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].blockID = modelData.ReadInt32();
-                        arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].blockType = modelData.ReadInt32();
-                        arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkByte_1 = modelData.ReadByte();
-                        arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_1 = modelData.ReadSingle();
-                        arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkUShort_1.X = modelData.ReadUInt16();
-                        arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkUShort_1.Y = modelData.ReadUInt16();
-                        arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkUShort_1.Z = modelData.ReadUInt16();
-                        if (tNode.Parent.Parent.Parent.Parent.Text == "multi")
+                        arxForm.acModel.boneCount = modelData.ReadInt32();
+                        if (arxForm.acModel.boneCount > 0)
                         {
-                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.X = modelData.ReadSingle();
-                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.Y = modelData.ReadSingle();
-                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.Z = modelData.ReadSingle();
+                            for (int i = 0; i < arxForm.acModel.boneCount; i++)
+                            {
+                                modelData.BaseStream.Position += 40;
+                            }
+                        }
+
+                        modelData.BaseStream.Position += 5;
+
+                        currType = (string.Format("{0:X4}", modelData.ReadInt32())).PadLeft(8, '0');
+
+                        if (currType == "FC9E1595")
+                        {
+                            modelData.BaseStream.Position += 14;
+
+                            arxForm.acModel.vertTableSize = modelData.ReadByte();
+
+                            arxForm.acModel.meshCount = modelData.ReadInt32();
+                            arxForm.acModel.meshData = new arxForm.acMeshStruct[arxForm.acModel.meshCount];
+
+                            for (int i = 0; i < arxForm.acModel.meshCount; i++)
+                            {
+                                modelData.BaseStream.Position += 8;
+
+                                arxForm.acModel.meshData[i].meshTable.X = modelData.ReadInt32();
+
+                                modelData.BaseStream.Position += 4;
+
+                                arxForm.acModel.meshData[i].meshTable.Y = modelData.ReadInt32();
+                                arxForm.acModel.meshData[i].meshTable.Z = modelData.ReadInt32();
+                                arxForm.acModel.meshData[i].meshTable.W = modelData.ReadInt32();
+
+                                modelData.BaseStream.Position += 4;
+                            }
+
+                            arxForm.acModel.shadowCount = modelData.ReadInt32();
+                            arxForm.acModel.shadowData = new arxForm.acMeshStruct[arxForm.acModel.shadowCount];
+
+                            for (int i = 0; i < arxForm.acModel.shadowCount; i++)
+                            {
+                                modelData.BaseStream.Position += 8;
+
+                                arxForm.acModel.shadowData[i].meshTable.X = modelData.ReadInt32();
+
+                                modelData.BaseStream.Position += 4;
+
+                                arxForm.acModel.shadowData[i].meshTable.Y = modelData.ReadInt32();
+                                arxForm.acModel.shadowData[i].meshTable.Z = modelData.ReadInt32();
+                                arxForm.acModel.shadowData[i].meshTable.W = modelData.ReadInt32();
+
+                                modelData.BaseStream.Position += 4;
+                            }
+
+                            vInt = modelData.ReadInt32();
+                            arxForm.acModel.vertCount = vInt / arxForm.acModel.vertTableSize;
+                            arxForm.acModel.vertData = new arxForm.acVertStruct[arxForm.acModel.vertCount];
+
+                            for (int i = 0; i < arxForm.acModel.vertCount; i++)
+                            {
+                                switch (arxForm.acModel.vertTableSize)
+                                {
+                                    case 20:
+                                        arxForm.acModel.vertData[i].vertex.X = (short)modelData.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.Y = (short)modelData.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.Z = (short)modelData.ReadInt16();
+
+                                        modelData.BaseStream.Position += 2;
+
+                                        arxForm.acModel.vertData[i].normals.X = (short)modelData.ReadInt16();
+                                        arxForm.acModel.vertData[i].normals.Y = (short)modelData.ReadInt16();
+                                        arxForm.acModel.vertData[i].normals.Z = (short)modelData.ReadInt16();
+
+                                        modelData.BaseStream.Position += 2;
+
+                                        arxForm.acModel.vertData[i].tVert.X = (short)modelData.ReadInt16();
+                                        arxForm.acModel.vertData[i].tVert.Y = (short)modelData.ReadInt16();
+
+                                        break;
+                                    case 24:
+                                        arxForm.acModel.vertData[i].vertex.X = (short)modelData.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.Y = (short)modelData.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.Z = (short)modelData.ReadInt16();
+
+                                        modelData.BaseStream.Position += 2;
+
+                                        arxForm.acModel.vertData[i].normals.X = (short)modelData.ReadInt16();
+                                        arxForm.acModel.vertData[i].normals.Y = (short)modelData.ReadInt16();
+                                        arxForm.acModel.vertData[i].normals.Z = (short)modelData.ReadInt16();
+
+                                        modelData.BaseStream.Position += 6;
+
+                                        arxForm.acModel.vertData[i].tVert.X = (short)modelData.ReadInt16();
+                                        arxForm.acModel.vertData[i].tVert.Y = (short)modelData.ReadInt16();
+                                        break;
+                                    case 28:
+                                        arxForm.acModel.vertData[i].vertex.X = (short)modelData.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.Y = (short)modelData.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.Z = (short)modelData.ReadInt16();
+
+                                        modelData.BaseStream.Position += 2;
+
+                                        modelData.BaseStream.Position += 6;
+
+                                        arxForm.acModel.vertData[i].normals.X = (short)modelData.ReadInt16();
+                                        arxForm.acModel.vertData[i].normals.Y = (short)modelData.ReadInt16();
+                                        arxForm.acModel.vertData[i].normals.Z = (short)modelData.ReadInt16();
+
+                                        arxForm.acModel.vertData[i].tVert.X = (float)modelData.ReadSingle();
+                                        arxForm.acModel.vertData[i].tVert.Y = (float)modelData.ReadSingle();
+                                        break;
+                                    case 32:
+                                        arxForm.acModel.vertData[i].vertex.X = (short)modelData.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.Y = (short)modelData.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.Z = (short)modelData.ReadInt16();
+
+                                        modelData.BaseStream.Position += 2;
+
+                                        arxForm.acModel.vertData[i].normals.X = (short)modelData.ReadInt16();
+                                        arxForm.acModel.vertData[i].normals.Y = (short)modelData.ReadInt16();
+                                        arxForm.acModel.vertData[i].normals.Z = (short)modelData.ReadInt16();
+
+                                        modelData.BaseStream.Position += 6;
+
+                                        arxForm.acModel.vertData[i].tVert.X = (short)modelData.ReadInt16();
+                                        arxForm.acModel.vertData[i].tVert.Y = (short)modelData.ReadInt16();
+
+                                        arxForm.acModel.vertData[i].boneNum.X = modelData.ReadByte();
+                                        arxForm.acModel.vertData[i].boneNum.Y = modelData.ReadByte();
+                                        arxForm.acModel.vertData[i].boneNum.Z = modelData.ReadByte();
+                                        arxForm.acModel.vertData[i].boneNum.W = modelData.ReadByte();
+
+                                        arxForm.acModel.vertData[i].boneWgt.X = modelData.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt.Y = modelData.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt.Z = modelData.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt.W = modelData.ReadByte();
+                                        break;
+                                    case 36:
+                                        arxForm.acModel.vertData[i].vertex.X = (short)modelData.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.Y = (short)modelData.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.Z = (short)modelData.ReadInt16();
+
+                                        modelData.BaseStream.Position += 2;
+
+                                        arxForm.acModel.vertData[i].normals.X = (short)modelData.ReadInt16();
+                                        arxForm.acModel.vertData[i].normals.Y = (short)modelData.ReadInt16();
+                                        arxForm.acModel.vertData[i].normals.Z = (short)modelData.ReadInt16();
+
+                                        modelData.BaseStream.Position += 6;
+
+                                        arxForm.acModel.vertData[i].tVert.X = (short)modelData.ReadInt16();
+                                        arxForm.acModel.vertData[i].tVert.Y = (short)modelData.ReadInt16();
+
+                                        modelData.BaseStream.Position += 4;
+
+                                        arxForm.acModel.vertData[i].boneNum.X = modelData.ReadByte();
+                                        arxForm.acModel.vertData[i].boneNum.Y = modelData.ReadByte();
+                                        arxForm.acModel.vertData[i].boneNum.Z = modelData.ReadByte();
+                                        arxForm.acModel.vertData[i].boneNum.W = modelData.ReadByte();
+
+                                        arxForm.acModel.vertData[i].boneWgt.X = modelData.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt.Y = modelData.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt.Z = modelData.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt.W = modelData.ReadByte();
+                                        break;
+                                    default:
+                                        MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize, "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                        modelChunk.Close();
+                                        return;
+                                }
+                            }
+
+                            fInt = modelData.ReadInt32();
+                            arxForm.acModel.faceCount = fInt / 6;
+                            arxForm.acModel.faceData = new arxForm.acFaceStruct[arxForm.acModel.faceCount];
+
+                            for (int i = 0; i < arxForm.acModel.faceCount; i++)
+                            {
+                                arxForm.acModel.faceData[i].faceIndex.Y = (ushort)modelData.ReadUInt16();
+                                arxForm.acModel.faceData[i].faceIndex.X = (ushort)modelData.ReadUInt16();
+                                arxForm.acModel.faceData[i].faceIndex.Z = (ushort)modelData.ReadUInt16();
+                            }
                         }
                         else
                         {
-                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.X = modelData.ReadInt16();
-                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.Y = modelData.ReadInt16();
-                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.Z = modelData.ReadInt16();
+                            MessageBox.Show("Error reading model file!", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                            modelChunk.Close();
+                            return;
                         }
-                    }
 
-                    arxForm.acModel.softMesh.Count9 = modelData.ReadInt32();
-                    arxForm.acModel.softMesh.UShortArray9 = new ushort[arxForm.acModel.softMesh.Count9];
-                    for (int i = 0; i < arxForm.acModel.softMesh.Count9; i++)
-                    {
-                        arxForm.acModel.softMesh.UShortArray9[i] = modelData.ReadUInt16();
-                    }
+                        arxForm.acModel.CValues = new int[5];
+                        for (int i = 0; i < 5; i++)
+                        {
+                            arxForm.acModel.CValues[i] = modelData.ReadInt32();
+                            if (arxForm.acModel.CValues[i] > 0)
+                            {
+                                switch (i)
+                                {
+                                    case 4:
+                                        for (int j = 0; j < arxForm.acModel.CValues[i]; j++)
+                                        {
+                                            modelData.BaseStream.Position += 14;
+                                            byte blkCheck = modelData.ReadByte();
+                                            if (blkCheck == 1)
+                                            {
+                                                modelData.BaseStream.Position += 4;
+                                            }
+                                            modelData.BaseStream.Position += 42;
+                                        }
 
-                    arxForm.acModel.softMesh.Count10 = modelData.ReadInt32();
-                    arxForm.acModel.softMesh.Vector2Array10 = new Vector2[arxForm.acModel.softMesh.Count10];
-                    for (int i = 0; i < arxForm.acModel.softMesh.Count10; i++)
-                    {
-                        arxForm.acModel.softMesh.Vector2Array10[i].X = modelData.ReadSingle();
-                        arxForm.acModel.softMesh.Vector2Array10[i].Y = modelData.ReadSingle();
-                    }
+                                        break;
+                                    default:
+                                        MessageBox.Show("Unknown block of information!\nFound at " + (modelData.BaseStream.Position - 4).ToString(), "Unknown Block", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                        modelChunk.Close();
+                                        return;
+                                }
+                            }
+                        }
 
-                    arxForm.acModel.softMesh.Count11 = modelData.ReadInt32();
-                    arxForm.acModel.softMesh.IntArray11 = new int[arxForm.acModel.softMesh.Count11];
-                    for (int i = 0; i < arxForm.acModel.softMesh.Count11; i++)
-                    {
-                        arxForm.acModel.softMesh.IntArray11[i] = modelData.ReadInt32();
-                    }
+                        modelData.BaseStream.Position += 8;
+                        arxForm.acModel.materialCount = modelData.ReadInt32();
 
-                    arxForm.acModel.softMesh.Count12 = modelData.ReadInt32();
-                    if (arxForm.acModel.softMesh.Count12 > 0)
-                    {
-                        MessageBox.Show("Count 12 greater than zero!", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                    }
+                        arxForm.acModel.materialId = new string[arxForm.acModel.materialCount];
+                        arxForm.materialStruct.materials = new string[arxForm.acModel.materialCount][];
 
-                    arxForm.acModel.softMesh.Count13 = modelData.ReadInt32();
-                    if (arxForm.acModel.softMesh.Count13 > 0)
-                    {
-                        MessageBox.Show("Count 13 greater than zero!", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                    }
+                        for (int i = 0; i < arxForm.acModel.materialCount; i++)
+                        {
+                            arxForm.materialStruct.materials[i] = new string[3];
 
-                    modelData.BaseStream.Position += 1;
+                            modelData.BaseStream.Position += 2;
+                            arxForm.acModel.materialId[i] = (string.Format("{0:X4}", modelData.ReadInt32())).PadLeft(8, '0');
+                        }
 
-                    arxForm.acModel.softMesh.ObjectId3 = modelData.ReadInt32();
+                        break;
+                    case "mdl_s":
+                        arxForm.acModel.softBody = 1;
+                        arxForm.acModel.softMesh = new arxForm.acSoftMeshStruct();
 
-                    modelData.BaseStream.Position += 1;
-                    break;
-                default:
-                    break;
+                        modelData.BaseStream.Position += 2;
+                        arxForm.acModel.softMesh.HeaderId1 = modelData.ReadInt32();
+                        arxForm.acModel.softMesh.HeaderType1 = modelData.ReadInt32();
+                        modelData.BaseStream.Position += 2;
+                        arxForm.acModel.softMesh.ObjectId1 = modelData.ReadInt32();
+                        arxForm.acModel.softMesh.UnknownInt = modelData.ReadInt32();
+
+                        modelData.BaseStream.Position += 1;
+
+                        arxForm.acModel.softMesh.HeaderId2 = modelData.ReadInt32();
+                        arxForm.acModel.softMesh.HeaderType2 = modelData.ReadInt32();
+                        modelData.BaseStream.Position += 2;
+                        arxForm.acModel.softMesh.ObjectId2 = modelData.ReadInt32();
+
+                        arxForm.acModel.softMesh.Count1 = modelData.ReadInt32();
+
+                        arxForm.acModel.softMesh.Vector3Array1 = new Vector3[arxForm.acModel.softMesh.Count1];
+                        for (int i = 0; i < arxForm.acModel.softMesh.Count1; i++)
+                        {
+                            arxForm.acModel.softMesh.Vector3Array1[i].X = modelData.ReadSingle();
+                            arxForm.acModel.softMesh.Vector3Array1[i].Y = modelData.ReadSingle();
+                            arxForm.acModel.softMesh.Vector3Array1[i].Z = modelData.ReadSingle();
+                        }
+
+                        arxForm.acModel.softMesh.Count2 = modelData.ReadInt32();
+                        arxForm.acModel.softMesh.Vector3Array2 = new Vector3[arxForm.acModel.softMesh.Count2];
+                        for (int i = 0; i < arxForm.acModel.softMesh.Count2; i++)
+                        {
+                            arxForm.acModel.softMesh.Vector3Array2[i].X = modelData.ReadSingle();
+                            arxForm.acModel.softMesh.Vector3Array2[i].Y = modelData.ReadSingle();
+                            arxForm.acModel.softMesh.Vector3Array2[i].Z = modelData.ReadSingle();
+                        }
+
+                        arxForm.acModel.softMesh.Count3 = modelData.ReadInt32();
+                        arxForm.acModel.softMesh.ByteBlock3 = new byte[arxForm.acModel.softMesh.Count3];
+                        for (int i = 0; i < arxForm.acModel.softMesh.Count3; i++)
+                        {
+                            arxForm.acModel.softMesh.ByteBlock3[i] = modelData.ReadByte();
+                        }
+
+                        arxForm.acModel.softMesh.Count4 = modelData.ReadInt32();
+                        arxForm.acModel.softMesh.FloatArray4 = new float[arxForm.acModel.softMesh.Count4];
+                        for (int i = 0; i < arxForm.acModel.softMesh.Count4; i++)
+                        {
+                            arxForm.acModel.softMesh.FloatArray4[i] = modelData.ReadSingle();
+                        }
+
+                        arxForm.acModel.softMesh.Count5 = modelData.ReadInt32();
+                        arxForm.acModel.softMesh.FloatArray5 = new float[arxForm.acModel.softMesh.Count5];
+                        for (int i = 0; i < arxForm.acModel.softMesh.Count5; i++)
+                        {
+                            arxForm.acModel.softMesh.FloatArray5[i] = modelData.ReadSingle();
+                        }
+
+                        arxForm.acModel.softMesh.Count6 = modelData.ReadInt32();
+                        arxForm.acModel.softMesh.UShortArray6 = new ushort[arxForm.acModel.softMesh.Count6];
+                        for (int i = 0; i < arxForm.acModel.softMesh.Count6; i++)
+                        {
+                            arxForm.acModel.softMesh.UShortArray6[i] = modelData.ReadUInt16();
+                        }
+
+                        arxForm.acModel.softMesh.Count7 = modelData.ReadInt32();
+                        arxForm.acModel.softMesh.SoftMeshDataBlocks = new arxForm.acSoftMeshBlock20Struct[arxForm.acModel.softMesh.Count7];
+                        for (int i = 0; i < arxForm.acModel.softMesh.Count7; i++)
+                        {
+                            arxForm.acModel.softMesh.SoftMeshDataBlocks[i].blockID = modelData.ReadInt32();
+                            arxForm.acModel.softMesh.SoftMeshDataBlocks[i].blockType = modelData.ReadInt32();
+                            arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkShort_1 = modelData.ReadInt16();
+                            arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkShort_2 = modelData.ReadInt16();
+                            arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkFloat_1 = modelData.ReadSingle();
+                            arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkID = modelData.ReadInt32();
+                        }
+
+                        arxForm.acModel.softMesh.Count8 = modelData.ReadInt32();
+                        arxForm.acModel.softMesh.SoftMeshExtendedBlocks8 = new arxForm.acSoftMeshBlock31Struct[arxForm.acModel.softMesh.Count8];
+                        if (tNode.Parent.Parent.Parent.Parent.Text == "multi")
+                        {
+                            arxForm.acModel.softMesh.vertSpan = 31;
+                        }
+                        else
+                        {
+                            arxForm.acModel.softMesh.vertSpan = 25;
+                        }
+                        for (int i = 0; i < arxForm.acModel.softMesh.Count8; i++)
+                        {
+                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].blockID = modelData.ReadInt32();
+                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].blockType = modelData.ReadInt32();
+                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkByte_1 = modelData.ReadByte();
+                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_1 = modelData.ReadSingle();
+                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkUShort_1.X = modelData.ReadUInt16();
+                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkUShort_1.Y = modelData.ReadUInt16();
+                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkUShort_1.Z = modelData.ReadUInt16();
+                            if (tNode.Parent.Parent.Parent.Parent.Text == "multi")
+                            {
+                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.X = modelData.ReadSingle();
+                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.Y = modelData.ReadSingle();
+                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.Z = modelData.ReadSingle();
+                            }
+                            else
+                            {
+                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.X = modelData.ReadInt16();
+                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.Y = modelData.ReadInt16();
+                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.Z = modelData.ReadInt16();
+                            }
+                        }
+
+                        arxForm.acModel.softMesh.Count9 = modelData.ReadInt32();
+                        arxForm.acModel.softMesh.UShortArray9 = new ushort[arxForm.acModel.softMesh.Count9];
+                        for (int i = 0; i < arxForm.acModel.softMesh.Count9; i++)
+                        {
+                            arxForm.acModel.softMesh.UShortArray9[i] = modelData.ReadUInt16();
+                        }
+
+                        arxForm.acModel.softMesh.Count10 = modelData.ReadInt32();
+                        arxForm.acModel.softMesh.Vector2Array10 = new Vector2[arxForm.acModel.softMesh.Count10];
+                        for (int i = 0; i < arxForm.acModel.softMesh.Count10; i++)
+                        {
+                            arxForm.acModel.softMesh.Vector2Array10[i].X = modelData.ReadSingle();
+                            arxForm.acModel.softMesh.Vector2Array10[i].Y = modelData.ReadSingle();
+                        }
+
+                        arxForm.acModel.softMesh.Count11 = modelData.ReadInt32();
+                        arxForm.acModel.softMesh.IntArray11 = new int[arxForm.acModel.softMesh.Count11];
+                        for (int i = 0; i < arxForm.acModel.softMesh.Count11; i++)
+                        {
+                            arxForm.acModel.softMesh.IntArray11[i] = modelData.ReadInt32();
+                        }
+
+                        arxForm.acModel.softMesh.Count12 = modelData.ReadInt32();
+                        if (arxForm.acModel.softMesh.Count12 > 0)
+                        {
+                            MessageBox.Show("Count 12 greater than zero!", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                        }
+
+                        arxForm.acModel.softMesh.Count13 = modelData.ReadInt32();
+                        if (arxForm.acModel.softMesh.Count13 > 0)
+                        {
+                            MessageBox.Show("Count 13 greater than zero!", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                        }
+
+                        modelData.BaseStream.Position += 1;
+
+                        arxForm.acModel.softMesh.ObjectId3 = modelData.ReadInt32();
+
+                        modelData.BaseStream.Position += 1;
+                        break;
+                    default:
+                        break;
+                }
             }
-
-            modelData.Close();
-            modelChunk.Close();
+            finally
+            {
+                modelData.Close();
+                modelChunk.Close();
+            }
         }
 
         internal static void readSkeleton(TreeNode tNode)
@@ -1387,85 +1413,90 @@ namespace ARchive_neXt
             FileStream skelDef = new FileStream(src, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader reader = new BinaryReader(skelDef);
 
-            reader.BaseStream.Position = pointer + 15;
-            skelCount = reader.ReadInt32();
-
-            arxForm.skeletonStruct = new arxForm.acSkeletonStruct[skelCount];
-
-            stack = new long[skelCount];
-
-            for (int i = 0; i < skelCount; i++)
+            try
             {
-                checkInt = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
+                reader.BaseStream.Position = pointer + 15;
+                skelCount = reader.ReadInt32();
 
-                while (checkInt != "95741049")
+                arxForm.skeletonStruct = new arxForm.acSkeletonStruct[skelCount];
+
+                stack = new long[skelCount];
+
+                for (int i = 0; i < skelCount; i++)
                 {
-                    reader.BaseStream.Position -= 3;
                     checkInt = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
+
+                    while (checkInt != "95741049")
+                    {
+                        reader.BaseStream.Position -= 3;
+                        checkInt = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
+                    }
+
+                    stack[i] = reader.BaseStream.Position - 8;
                 }
 
-                stack[i] = reader.BaseStream.Position - 8;
-            }
+                int r = 0;
 
-            int r = 0;
-
-            foreach (long val in stack)
-            {
-                reader.BaseStream.Position = val;
-
-                arxForm.skeletonStruct[r].boneID = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
-
-                currInt = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
-
-                arxForm.skeletonStruct[r].linkTo = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
-
-                if (currInt == "95741049")
+                foreach (long val in stack)
                 {
-                    bType = reader.ReadByte();
-                    if (bType == 3)
+                    reader.BaseStream.Position = val;
+
+                    arxForm.skeletonStruct[r].boneID = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
+
+                    currInt = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
+
+                    arxForm.skeletonStruct[r].linkTo = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
+
+                    if (currInt == "95741049")
                     {
-                        arxForm.skeletonStruct[r].parent = "ROOT";
+                        bType = reader.ReadByte();
+                        if (bType == 3)
+                        {
+                            arxForm.skeletonStruct[r].parent = "ROOT";
+                        }
+                        else
+                        {
+                            arxForm.skeletonStruct[r].parent = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
+                        }
+
+                        bType = reader.ReadByte();
+                        if (bType == 2)
+                        {
+                            reader.BaseStream.Position += 4;
+                        }
+
+                        arxForm.skeletonStruct[r].boneMatrix.M11 = reader.ReadSingle();
+                        arxForm.skeletonStruct[r].boneMatrix.M12 = reader.ReadSingle();
+                        arxForm.skeletonStruct[r].boneMatrix.M13 = reader.ReadSingle();
+                        arxForm.skeletonStruct[r].boneMatrix.M14 = reader.ReadSingle();
+                        arxForm.skeletonStruct[r].boneMatrix.M21 = reader.ReadSingle();
+                        arxForm.skeletonStruct[r].boneMatrix.M22 = reader.ReadSingle();
+                        arxForm.skeletonStruct[r].boneMatrix.M23 = reader.ReadSingle();
+                        arxForm.skeletonStruct[r].boneMatrix.M24 = reader.ReadSingle();
+                        arxForm.skeletonStruct[r].boneMatrix.M31 = reader.ReadSingle();
+                        arxForm.skeletonStruct[r].boneMatrix.M32 = reader.ReadSingle();
+                        arxForm.skeletonStruct[r].boneMatrix.M33 = reader.ReadSingle();
+                        arxForm.skeletonStruct[r].boneMatrix.M34 = reader.ReadSingle();
+                        arxForm.skeletonStruct[r].boneMatrix.M41 = reader.ReadSingle();
+                        arxForm.skeletonStruct[r].boneMatrix.M42 = reader.ReadSingle();
+                        arxForm.skeletonStruct[r].boneMatrix.M43 = reader.ReadSingle();
+                        arxForm.skeletonStruct[r].boneMatrix.M44 = reader.ReadSingle();
                     }
                     else
                     {
-                        arxForm.skeletonStruct[r].parent = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
+                        MessageBox.Show("Skeleton error at " + (reader.BaseStream.Position - 4).ToString(), "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        skelDef.Close();
+                        return;
                     }
 
-                    bType = reader.ReadByte();
-                    if (bType == 2)
-                    {
-                        reader.BaseStream.Position += 4;
-                    }
-
-                    arxForm.skeletonStruct[r].boneMatrix.M11 = reader.ReadSingle();
-                    arxForm.skeletonStruct[r].boneMatrix.M12 = reader.ReadSingle();
-                    arxForm.skeletonStruct[r].boneMatrix.M13 = reader.ReadSingle();
-                    arxForm.skeletonStruct[r].boneMatrix.M14 = reader.ReadSingle();
-                    arxForm.skeletonStruct[r].boneMatrix.M21 = reader.ReadSingle();
-                    arxForm.skeletonStruct[r].boneMatrix.M22 = reader.ReadSingle();
-                    arxForm.skeletonStruct[r].boneMatrix.M23 = reader.ReadSingle();
-                    arxForm.skeletonStruct[r].boneMatrix.M24 = reader.ReadSingle();
-                    arxForm.skeletonStruct[r].boneMatrix.M31 = reader.ReadSingle();
-                    arxForm.skeletonStruct[r].boneMatrix.M32 = reader.ReadSingle();
-                    arxForm.skeletonStruct[r].boneMatrix.M33 = reader.ReadSingle();
-                    arxForm.skeletonStruct[r].boneMatrix.M34 = reader.ReadSingle();
-                    arxForm.skeletonStruct[r].boneMatrix.M41 = reader.ReadSingle();
-                    arxForm.skeletonStruct[r].boneMatrix.M42 = reader.ReadSingle();
-                    arxForm.skeletonStruct[r].boneMatrix.M43 = reader.ReadSingle();
-                    arxForm.skeletonStruct[r].boneMatrix.M44 = reader.ReadSingle();
+                    r++;
                 }
-                else
-                {
-                    MessageBox.Show("Skeleton error at " + (reader.BaseStream.Position - 4).ToString(), "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                    skelDef.Close();
-                    return;
-                }
-
-                r++;
             }
-
-            reader.Close();
-            skelDef.Close();
+            finally
+            {
+                reader.Close();
+                skelDef.Close();
+            }
         }
     }
 }
