@@ -29,7 +29,7 @@ namespace ARchive_neXt
 		#region -- Create DDS --
 		internal static string createDDS(TreeNode tNode)
 		{
-			bool hasMipmaps = false;
+			bool hasMipmaps = false, errFound = false;
 			byte[] ddsDataHex = new byte[0];
 			int imgHeight = 0, imgWidth = 0;
 			int imgType = 0, imgPitch = 0;
@@ -78,12 +78,18 @@ namespace ARchive_neXt
 			}
 			catch (Exception ex)
 			{
+				errFound = true;
 				MessageBox.Show("Error reading the image file!\n\n" + ex.Message + "\n\n" + ex.StackTrace, "Image Read Error",
 					MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 			brRead.Close();
 			arxRead.Close();
 			#endregion
+			// A texture that could not be read gets no file, and its node keeps its tag
+			if (errFound)
+			{
+				return "";
+			}
 			#region - Create DDS -
 			// Generate DDS Header
 			if (!hasMipmaps)
@@ -177,6 +183,7 @@ namespace ARchive_neXt
 			long curOffset;
 			string newFilename = "";
 			string varCheck, curFilePath;
+			FileStream arxTemp = null;
 
 			string[] tSeps = new string[] { "," };
 			string[] nodeTag = tNode.Tag.ToString().Split(tSeps, StringSplitOptions.None);
@@ -262,7 +269,7 @@ namespace ARchive_neXt
 					pgCounter = 0;
 
 					// Create the temporary file
-					FileStream arxTemp = new FileStream(curFilePath, FileMode.Append, FileAccess.Write, FileShare.None);
+					arxTemp = new FileStream(curFilePath, FileMode.Append, FileAccess.Write, FileShare.None);
 					BinaryWriter brTemp = new BinaryWriter(arxTemp);
 
 					// Start decompressing the datafile
@@ -320,6 +327,11 @@ namespace ARchive_neXt
 			}
 			catch (Exception ex)
 			{
+				// A block that failed leaves its temp file open
+				if (arxTemp != null)
+				{
+					arxTemp.Close();
+				}
 				MessageBox.Show("Error expanding DATAFILE\n\n" + ex.Message + "\n\n" + ex.StackTrace, "DATAFILE Error",
 					MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
@@ -352,88 +364,93 @@ namespace ARchive_neXt
 
 			FileStream arxRead = new FileStream(matFilePath, FileMode.Open, FileAccess.Read, FileShare.None);
 			BinaryReader brRead = new BinaryReader(arxRead);
-			brRead.BaseStream.Position = readPosition;
-
-			string curLinkA = String.Format("{0:X4}", brRead.ReadInt32()).PadLeft(8, '0');
-			searchResult = root.Nodes.Find(curLinkA, true);
-
-			//# Find material for current material
-			if (searchResult.Length != 0)
+			try
 			{
-				arxForm.arxTexSetName = searchResult[0].Text;
-
-				nodeTag = searchResult[0].Tag.ToString().Split(tSeps, StringSplitOptions.None);
-				readPosition = Convert.ToInt64(nodeTag[2]) + 11;
-
 				brRead.BaseStream.Position = readPosition;
+
+				string curLinkA = String.Format("{0:X4}", brRead.ReadInt32()).PadLeft(8, '0');
+				searchResult = root.Nodes.Find(curLinkA, true);
+
+				//# Find material for current material
+				if (searchResult.Length != 0)
+				{
+					arxForm.arxTexSetName = searchResult[0].Text;
+
+					nodeTag = searchResult[0].Tag.ToString().Split(tSeps, StringSplitOptions.None);
+					readPosition = Convert.ToInt64(nodeTag[2]) + 11;
+
+					brRead.BaseStream.Position = readPosition;
 				
-				for (int i = 0; i < 3; i++)
-				{
-					matFileID[i] = String.Format("{0:X4}", brRead.ReadInt32()).PadLeft(8, '0');
-					brRead.BaseStream.Position += 1;
-				}
-
-				// Find Material Info
-				arxForm.arxMatInfoName = matFileID[0] + " - ";
-				for (int i = 0; i < 3; i++)
-				{
-					if ((matFileID[i] != "00000000") && (matFileID[i] != "NULL"))
+					for (int i = 0; i < 3; i++)
 					{
-						// Verify we actually found a material in the solution
-						searchResult = root.Nodes.Find(matFileID[i], true);
-						if (searchResult.Length != 0)
+						matFileID[i] = String.Format("{0:X4}", brRead.ReadInt32()).PadLeft(8, '0');
+						brRead.BaseStream.Position += 1;
+					}
+
+					// Find Material Info
+					arxForm.arxMatInfoName = matFileID[0] + " - ";
+					for (int i = 0; i < 3; i++)
+					{
+						if ((matFileID[i] != "00000000") && (matFileID[i] != "NULL"))
 						{
-							if (i == 0)
-							{
-								arxForm.arxMatInfoName = searchResult[0].Text;
-							}
-
-							// Extract material from Material Info if it is the 
-							// correct file type - most likely just TEXTURE_MAP
-							if (searchResult[0].Parent.Text.ToLower() == "material info")
-							{
-								nodeTag = searchResult[0].Tag.ToString().Split(tSeps, StringSplitOptions.None);
-								readPosition = Convert.ToInt64(nodeTag[2]) + 96;
-
-								// Jump to the TEXTURE_MAP file location
-								brRead.BaseStream.Position = readPosition;
-
-								matFileID[i] = String.Format("{0:X4}", brRead.ReadInt32()).PadLeft(8, '0');
-								if (i == 0)
-								{
-									arxForm.arxTexMapName = matFileID[0] + " - ";
-								}
-							}
-
-							// Locate TEXTURE_MAP
+							// Verify we actually found a material in the solution
 							searchResult = root.Nodes.Find(matFileID[i], true);
-
-							// Verify we actually found a match in the solution
 							if (searchResult.Length != 0)
 							{
 								if (i == 0)
 								{
-									arxForm.arxTexMapName = searchResult[0].Text;
+									arxForm.arxMatInfoName = searchResult[0].Text;
 								}
 
-								matFileID[i] = searchResult[0].Text;
-								matNodes[i] = searchResult[0];
+								// Extract material from Material Info if it is the 
+								// correct file type - most likely just TEXTURE_MAP
+								if (searchResult[0].Parent.Text.ToLower() == "material info")
+								{
+									nodeTag = searchResult[0].Tag.ToString().Split(tSeps, StringSplitOptions.None);
+									readPosition = Convert.ToInt64(nodeTag[2]) + 96;
+
+									// Jump to the TEXTURE_MAP file location
+									brRead.BaseStream.Position = readPosition;
+
+									matFileID[i] = String.Format("{0:X4}", brRead.ReadInt32()).PadLeft(8, '0');
+									if (i == 0)
+									{
+										arxForm.arxTexMapName = matFileID[0] + " - ";
+									}
+								}
+
+								// Locate TEXTURE_MAP
+								searchResult = root.Nodes.Find(matFileID[i], true);
+
+								// Verify we actually found a match in the solution
+								if (searchResult.Length != 0)
+								{
+									if (i == 0)
+									{
+										arxForm.arxTexMapName = searchResult[0].Text;
+									}
+
+									matFileID[i] = searchResult[0].Text;
+									matNodes[i] = searchResult[0];
+								}
+								else
+								{
+									matFileID[i] = "NULL";
+								}
 							}
 							else
 							{
 								matFileID[i] = "NULL";
 							}
 						}
-						else
-						{
-							matFileID[i] = "NULL";
-						}
 					}
 				}
 			}
-
-			brRead.Close();
-			arxRead.Close();
+			finally
+			{
+				brRead.Close();
+				arxRead.Close();
+			}
 
 			// Now build our DDS textures for the model
 			for (int i = 0; i < 3; i++)
@@ -484,7 +501,7 @@ namespace ARchive_neXt
 							ContextMenuStrip capMenu = new ContextMenuStrip();
 							string capMagic = "", curIndex;
 							string[] tSeps = new string[] { "\\", "." };
-							TreeNode capNode = new TreeNode();
+							TreeNode capNode = tNode;
 
 							// File is a total capture, add a node and store the CAP
 							//  magic in the node's Tag as a label of sorts
@@ -501,7 +518,7 @@ namespace ARchive_neXt
 							capNode.Nodes.Add(capMagic, temp[temp.Length - 2]);
 							capNode.LastNode.Tag = curIndex;
 
-							switch (capNode.Name)
+							switch (capNode.LastNode.Name)
 							{
 							case "DDS":
 								capMenu = arxForm.arxImages;
@@ -804,16 +821,20 @@ namespace ARchive_neXt
 
 			FileStream arxRead = new FileStream(dataTable, FileMode.Open, FileAccess.Read, FileShare.None);
 			BinaryReader brRead = new BinaryReader(arxRead);
-
-			// Parse all of the Material headers
-			brRead.BaseStream.Position = readPosition + 2;
-			arxForm.matStruct.fileID = String.Format("{0:X4}", brRead.ReadInt32()).PadLeft(8, '0');
-			arxForm.matStruct.resType = String.Format("{0:X4}", brRead.ReadInt32()).PadLeft(8, '0');
-			brRead.BaseStream.Position += 1;
-			arxForm.matStruct.matSetRefA = String.Format("{0:X4}", brRead.ReadInt32()).PadLeft(8, '0');
-
-			brRead.Close();
-			arxRead.Close();
+			try
+			{
+				// Parse all of the Material headers
+				brRead.BaseStream.Position = readPosition + 2;
+				arxForm.matStruct.fileID = String.Format("{0:X4}", brRead.ReadInt32()).PadLeft(8, '0');
+				arxForm.matStruct.resType = String.Format("{0:X4}", brRead.ReadInt32()).PadLeft(8, '0');
+				brRead.BaseStream.Position += 1;
+				arxForm.matStruct.matSetRefA = String.Format("{0:X4}", brRead.ReadInt32()).PadLeft(8, '0');
+			}
+			finally
+			{
+				brRead.Close();
+				arxRead.Close();
+			}
 		}
 		#endregion
 		#region -- Read Model --
@@ -844,397 +865,393 @@ namespace ARchive_neXt
 
 			FileStream arxRead = new FileStream(dataTable, FileMode.Open, FileAccess.Read, FileShare.None);
 			BinaryReader brRead = new BinaryReader(arxRead);
-
-			// Start reading in the CAP file
-			#region - FileName and Unknown Section -
-			brRead.BaseStream.Position = readPosition + 2;
-			arxForm.acModel.fileID = String.Format("{0:X4}", brRead.ReadInt32()).PadLeft(8, '0');
-			arxForm.acModel.fileType = String.Format("{0:X4}", brRead.ReadInt32()).PadLeft(8, '0');
-
-			// Move to a variable location, since there are a couple different
-			// types of model files, some with more headers than others
-			arxForm.acModel.modelType = brRead.ReadInt32();
-			brRead.BaseStream.Position += 2;
-
-			// Read in the Animation Count 
-			arxForm.acModel.aCount = brRead.ReadInt32();
-
-			// Check to see if we need to parse any animation data
-			if (arxForm.acModel.aCount > 0)
+			try
 			{
-				for (int i = 0; i < arxForm.acModel.aCount; i++)
+				// Start reading in the CAP file
+				#region - FileName and Unknown Section -
+				brRead.BaseStream.Position = readPosition + 2;
+				arxForm.acModel.fileID = String.Format("{0:X4}", brRead.ReadInt32()).PadLeft(8, '0');
+				arxForm.acModel.fileType = String.Format("{0:X4}", brRead.ReadInt32()).PadLeft(8, '0');
+
+				// Move to a variable location, since there are a couple different
+				// types of model files, some with more headers than others
+				arxForm.acModel.modelType = brRead.ReadInt32();
+				brRead.BaseStream.Position += 2;
+
+				// Read in the Animation Count 
+				arxForm.acModel.aCount = brRead.ReadInt32();
+
+				// Check to see if we need to parse any animation data
+				if (arxForm.acModel.aCount > 0)
 				{
-					brRead.BaseStream.Position += 1;
-					for (int j = 0; j < 2; j++)
+					for (int i = 0; i < arxForm.acModel.aCount; i++)
 					{
-						brRead.BaseStream.Position += 12;
-						tableRead = brRead.ReadInt32();
-						brRead.BaseStream.Position += (tableRead * 2);
-
-						tableRead = brRead.ReadInt32();
-						brRead.BaseStream.Position += (tableRead * 4);
-
-						// Check flag for rest of undiscovered block
-						flagCheck = brRead.ReadInt32();
-						if (flagCheck > 0)
+						brRead.BaseStream.Position += 1;
+						for (int j = 0; j < 2; j++)
 						{
-							MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-							arxRead.Close();
-							return;
-						}
+							brRead.BaseStream.Position += 12;
+							tableRead = brRead.ReadInt32();
+							brRead.BaseStream.Position += (tableRead * 2);
 
-						tableRead = brRead.ReadInt32();
-						brRead.BaseStream.Position += (tableRead * 4);
+							tableRead = brRead.ReadInt32();
+							brRead.BaseStream.Position += (tableRead * 4);
 
-						tableRead = brRead.ReadInt32();
-						brRead.BaseStream.Position += (tableRead);
-
-						tableRead = brRead.ReadInt32();
-						brRead.BaseStream.Position += (tableRead * 12);
-						tableRead = brRead.ReadInt32();
-						brRead.BaseStream.Position += (tableRead * 12);
-						tableRead = brRead.ReadInt32();
-						brRead.BaseStream.Position += (tableRead * 12);
-						tableRead = brRead.ReadInt32();
-						brRead.BaseStream.Position += (tableRead * 12);
-
-						tableRead = brRead.ReadInt32();
-						brRead.BaseStream.Position += (tableRead * 4);
-						tableRead = brRead.ReadInt32();
-						brRead.BaseStream.Position += (tableRead * 4);
-
-						// Check flag for rest of undiscovered block
-						flagCheck = brRead.ReadInt32();
-						if (flagCheck > 0)
-						{
-							MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-							arxRead.Close();
-							return;
-						}
-
-						// Check flag for rest of undiscovered block
-						flagCheck = brRead.ReadInt32();
-						if (flagCheck > 0)
-						{
-							MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-							arxRead.Close();
-							return;
-						}
-
-						// Check flag for rest of undiscovered block
-						flagCheck = brRead.ReadInt32();
-						if (flagCheck > 0)
-						{
-							MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-							arxRead.Close();
-							return;
-						}
-
-						// Check flag for rest of undiscovered block
-						flagCheck = brRead.ReadInt32();
-						if (flagCheck > 0)
-						{
-							MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-							arxRead.Close();
-							return;
-						}
-
-						tableRead = brRead.ReadInt32();
-						brRead.BaseStream.Position += (tableRead * 4);
-						tableRead = brRead.ReadInt32();
-						brRead.BaseStream.Position += (tableRead * 4);
-						tableRead = brRead.ReadInt32();
-						brRead.BaseStream.Position += (tableRead * 4);
-						tableRead = brRead.ReadInt32();
-						brRead.BaseStream.Position += (tableRead * 4);
-
-						tableRead = brRead.ReadInt32();
-						brRead.BaseStream.Position += (tableRead * 16);
-						tableRead = brRead.ReadInt32();
-						brRead.BaseStream.Position += (tableRead);
-						tableRead = brRead.ReadInt32();
-						if (tableRead > 0)
-						{
-							for (int x = 0; x < tableRead; x++)
+							// Check flag for rest of undiscovered block
+							flagCheck = brRead.ReadInt32();
+							if (flagCheck > 0)
 							{
-								brRead.BaseStream.Position += 13;
-								dataA = brRead.ReadInt32();
-								brRead.BaseStream.Position += (dataA * 8);
-								dataA = brRead.ReadInt32();
-								brRead.BaseStream.Position += (dataA * 4);
+								MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+								return;
 							}
-						}
-						tableRead = brRead.ReadInt32();
-						// Check flag for rest of undiscovered block
-						if (tableRead > 0)
-						{
-							MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-							arxRead.Close();
-							return;
-						}
 
-						tableRead = brRead.ReadInt32();
-						if (tableRead > 0)
-						{
-							for (int x = 0; x < tableRead; x++)
+							tableRead = brRead.ReadInt32();
+							brRead.BaseStream.Position += (tableRead * 4);
+
+							tableRead = brRead.ReadInt32();
+							brRead.BaseStream.Position += (tableRead);
+
+							tableRead = brRead.ReadInt32();
+							brRead.BaseStream.Position += (tableRead * 12);
+							tableRead = brRead.ReadInt32();
+							brRead.BaseStream.Position += (tableRead * 12);
+							tableRead = brRead.ReadInt32();
+							brRead.BaseStream.Position += (tableRead * 12);
+							tableRead = brRead.ReadInt32();
+							brRead.BaseStream.Position += (tableRead * 12);
+
+							tableRead = brRead.ReadInt32();
+							brRead.BaseStream.Position += (tableRead * 4);
+							tableRead = brRead.ReadInt32();
+							brRead.BaseStream.Position += (tableRead * 4);
+
+							// Check flag for rest of undiscovered block
+							flagCheck = brRead.ReadInt32();
+							if (flagCheck > 0)
 							{
-								brRead.BaseStream.Position += 12;
-								dataA = brRead.ReadInt32();
-								brRead.BaseStream.Position += (dataA * 2);
-								dataA = brRead.ReadInt32();
-								brRead.BaseStream.Position += (dataA * 14);
-								dataA = brRead.ReadInt32();
-								brRead.BaseStream.Position += (dataA * 14);
-								dataA = brRead.ReadInt32();
-								brRead.BaseStream.Position += (dataA);
-								brRead.BaseStream.Position += 8;
+								MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+								return;
 							}
-						}
 
-						brRead.BaseStream.Position += 9;
+							// Check flag for rest of undiscovered block
+							flagCheck = brRead.ReadInt32();
+							if (flagCheck > 0)
+							{
+								MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+								return;
+							}
+
+							// Check flag for rest of undiscovered block
+							flagCheck = brRead.ReadInt32();
+							if (flagCheck > 0)
+							{
+								MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+								return;
+							}
+
+							// Check flag for rest of undiscovered block
+							flagCheck = brRead.ReadInt32();
+							if (flagCheck > 0)
+							{
+								MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+								return;
+							}
+
+							tableRead = brRead.ReadInt32();
+							brRead.BaseStream.Position += (tableRead * 4);
+							tableRead = brRead.ReadInt32();
+							brRead.BaseStream.Position += (tableRead * 4);
+							tableRead = brRead.ReadInt32();
+							brRead.BaseStream.Position += (tableRead * 4);
+							tableRead = brRead.ReadInt32();
+							brRead.BaseStream.Position += (tableRead * 4);
+
+							tableRead = brRead.ReadInt32();
+							brRead.BaseStream.Position += (tableRead * 16);
+							tableRead = brRead.ReadInt32();
+							brRead.BaseStream.Position += (tableRead);
+							tableRead = brRead.ReadInt32();
+							if (tableRead > 0)
+							{
+								for (int x = 0; x < tableRead; x++)
+								{
+									brRead.BaseStream.Position += 13;
+									dataA = brRead.ReadInt32();
+									brRead.BaseStream.Position += (dataA * 8);
+									dataA = brRead.ReadInt32();
+									brRead.BaseStream.Position += (dataA * 4);
+								}
+							}
+							tableRead = brRead.ReadInt32();
+							// Check flag for rest of undiscovered block
+							if (tableRead > 0)
+							{
+								MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+								return;
+							}
+
+							tableRead = brRead.ReadInt32();
+							if (tableRead > 0)
+							{
+								for (int x = 0; x < tableRead; x++)
+								{
+									brRead.BaseStream.Position += 12;
+									dataA = brRead.ReadInt32();
+									brRead.BaseStream.Position += (dataA * 2);
+									dataA = brRead.ReadInt32();
+									brRead.BaseStream.Position += (dataA * 14);
+									dataA = brRead.ReadInt32();
+									brRead.BaseStream.Position += (dataA * 14);
+									dataA = brRead.ReadInt32();
+									brRead.BaseStream.Position += (dataA);
+									brRead.BaseStream.Position += 8;
+								}
+							}
+
+							brRead.BaseStream.Position += 9;
+						}
+						brRead.BaseStream.Position += 8;
 					}
-					brRead.BaseStream.Position += 8;
 				}
-			}
-			#endregion
+				#endregion
 
-			#region - Get Bone Count and Matrices -
-			// Get the total number of bones, parse bone table
-			arxForm.acModel.boneCount = brRead.ReadInt32();
+				#region - Get Bone Count and Matrices -
+				// Get the total number of bones, parse bone table
+				arxForm.acModel.boneCount = brRead.ReadInt32();
 
-			// Check to see if we need to parse any bone data
-			if (arxForm.acModel.boneCount > 0)
-			{
-				arxForm.acModel.boneStruct = new arxForm.acBoneStruct[arxForm.acModel.boneCount];
-				for (int i = 0; i < arxForm.acModel.boneCount; i++)
+				// Check to see if we need to parse any bone data
+				if (arxForm.acModel.boneCount > 0)
 				{
-					arxForm.acModel.boneStruct[i].boneID = String.Format("{0:X4}", brRead.ReadInt32()).PadLeft(8, '0');
-					arxForm.acModel.boneStruct[i].boneType = String.Format("{0:X4}", brRead.ReadInt32()).PadLeft(8, '0');
-					arxForm.acModel.boneStruct[i].boneName = String.Format("{0:X4}", brRead.ReadInt32()).PadLeft(8, '0');
-
-					// Bone Matrix
-					arxForm.acModel.boneStruct[i].transMatrix.M11 = brRead.ReadSingle();
-					arxForm.acModel.boneStruct[i].transMatrix.M12 = brRead.ReadSingle();
-					arxForm.acModel.boneStruct[i].transMatrix.M13 = brRead.ReadSingle();
-					arxForm.acModel.boneStruct[i].transMatrix.M14 = brRead.ReadSingle();
-					arxForm.acModel.boneStruct[i].transMatrix.M21 = brRead.ReadSingle();
-					arxForm.acModel.boneStruct[i].transMatrix.M22 = brRead.ReadSingle();
-					arxForm.acModel.boneStruct[i].transMatrix.M23 = brRead.ReadSingle();
-					arxForm.acModel.boneStruct[i].transMatrix.M24 = brRead.ReadSingle();
-					arxForm.acModel.boneStruct[i].transMatrix.M31 = brRead.ReadSingle();
-					arxForm.acModel.boneStruct[i].transMatrix.M32 = brRead.ReadSingle();
-					arxForm.acModel.boneStruct[i].transMatrix.M33 = brRead.ReadSingle();
-					arxForm.acModel.boneStruct[i].transMatrix.M34 = brRead.ReadSingle();
-					arxForm.acModel.boneStruct[i].transMatrix.M41 = brRead.ReadSingle();
-					arxForm.acModel.boneStruct[i].transMatrix.M42 = brRead.ReadSingle();
-					arxForm.acModel.boneStruct[i].transMatrix.M43 = brRead.ReadSingle();
-					arxForm.acModel.boneStruct[i].transMatrix.M44 = brRead.ReadSingle();
-
-					arxForm.acModel.boneStruct[i].transMatrix.Invert();
-				}
-			}
-			#endregion
-
-			#region - Get Mesh Vertices and Triangulations -
-			// Validate if there is a Mesh table
-			brRead.BaseStream.Position += 6;
-			mainID = String.Format("{0:X4}", brRead.ReadInt32()).PadLeft(8, '0');
-
-			if (mainID == "FC9E1595")
-			{
-				mainOffset = brRead.ReadInt32() + (int)brRead.BaseStream.Position;
-				brRead.BaseStream.Position += 4;
-
-				arxForm.acModel.vertTableSize = brRead.ReadInt32();
-				dataA = brRead.ReadInt32();
-				dataB = brRead.ReadInt32();
-				brRead.BaseStream.Position += 12;
-
-				arxForm.acModel.meshCount = brRead.ReadInt32();
-				arxForm.acModel.shadowCount = brRead.ReadInt32();
-				mainType = brRead.ReadInt32() + (int)brRead.BaseStream.Position;
-
-				arxForm.acModel.faceCount = (dataB / 6);
-				arxForm.acModel.vertCount = (dataA / arxForm.acModel.vertTableSize);
-				arxForm.acModel.vertData = new arxForm.acVertStruct[arxForm.acModel.vertCount];
-				for (int i = 0; i < arxForm.acModel.vertCount; i++)
-				{
-					switch (arxForm.acModel.vertTableSize)
+					arxForm.acModel.boneStruct = new arxForm.acBoneStruct[arxForm.acModel.boneCount];
+					for (int i = 0; i < arxForm.acModel.boneCount; i++)
 					{
-					case 0xC:
-						arxForm.acModel.vertData[i].vertex.X = brRead.ReadInt16();
-						arxForm.acModel.vertData[i].vertex.Y = brRead.ReadInt16();
-						arxForm.acModel.vertData[i].vertex.Z = brRead.ReadInt16();
-						brRead.BaseStream.Position += 2;
+						arxForm.acModel.boneStruct[i].boneID = String.Format("{0:X4}", brRead.ReadInt32()).PadLeft(8, '0');
+						arxForm.acModel.boneStruct[i].boneType = String.Format("{0:X4}", brRead.ReadInt32()).PadLeft(8, '0');
+						arxForm.acModel.boneStruct[i].boneName = String.Format("{0:X4}", brRead.ReadInt32()).PadLeft(8, '0');
 
-						arxForm.acModel.vertData[i].tVert.X = brRead.ReadInt16();
-						arxForm.acModel.vertData[i].tVert.Y = brRead.ReadInt16();
-						break;
+						// Bone Matrix
+						arxForm.acModel.boneStruct[i].transMatrix.M11 = brRead.ReadSingle();
+						arxForm.acModel.boneStruct[i].transMatrix.M12 = brRead.ReadSingle();
+						arxForm.acModel.boneStruct[i].transMatrix.M13 = brRead.ReadSingle();
+						arxForm.acModel.boneStruct[i].transMatrix.M14 = brRead.ReadSingle();
+						arxForm.acModel.boneStruct[i].transMatrix.M21 = brRead.ReadSingle();
+						arxForm.acModel.boneStruct[i].transMatrix.M22 = brRead.ReadSingle();
+						arxForm.acModel.boneStruct[i].transMatrix.M23 = brRead.ReadSingle();
+						arxForm.acModel.boneStruct[i].transMatrix.M24 = brRead.ReadSingle();
+						arxForm.acModel.boneStruct[i].transMatrix.M31 = brRead.ReadSingle();
+						arxForm.acModel.boneStruct[i].transMatrix.M32 = brRead.ReadSingle();
+						arxForm.acModel.boneStruct[i].transMatrix.M33 = brRead.ReadSingle();
+						arxForm.acModel.boneStruct[i].transMatrix.M34 = brRead.ReadSingle();
+						arxForm.acModel.boneStruct[i].transMatrix.M41 = brRead.ReadSingle();
+						arxForm.acModel.boneStruct[i].transMatrix.M42 = brRead.ReadSingle();
+						arxForm.acModel.boneStruct[i].transMatrix.M43 = brRead.ReadSingle();
+						arxForm.acModel.boneStruct[i].transMatrix.M44 = brRead.ReadSingle();
 
-					case 0x18:
-						arxForm.acModel.vertData[i].vertex.X = brRead.ReadInt16();
-						arxForm.acModel.vertData[i].vertex.Y = brRead.ReadInt16();
-						arxForm.acModel.vertData[i].vertex.Z = brRead.ReadInt16();
-						brRead.BaseStream.Position += 2;
+						arxForm.acModel.boneStruct[i].transMatrix.Invert();
+					}
+				}
+				#endregion
 
-						arxForm.acModel.vertData[i].normals.X = brRead.ReadInt16();
-						arxForm.acModel.vertData[i].normals.Y = brRead.ReadInt16();
-						arxForm.acModel.vertData[i].normals.Z = brRead.ReadInt16();
-						brRead.BaseStream.Position += 6;
+				#region - Get Mesh Vertices and Triangulations -
+				// Validate if there is a Mesh table
+				brRead.BaseStream.Position += 6;
+				mainID = String.Format("{0:X4}", brRead.ReadInt32()).PadLeft(8, '0');
 
-						arxForm.acModel.vertData[i].tVert.X = brRead.ReadInt16();
-						arxForm.acModel.vertData[i].tVert.Y = brRead.ReadInt16();
-						break;
+				if (mainID == "FC9E1595")
+				{
+					mainOffset = brRead.ReadInt32() + (int)brRead.BaseStream.Position;
+					brRead.BaseStream.Position += 4;
 
-					case 0x1C:
-						// Vertex is followed by its scale divisor
-						arxForm.acModel.vertData[i].vertex.X = brRead.ReadInt16();
-						arxForm.acModel.vertData[i].vertex.Y = brRead.ReadInt16();
-						arxForm.acModel.vertData[i].vertex.Z = brRead.ReadInt16();
-						dataA = brRead.ReadInt16();
-						arxForm.acModel.vertData[i].vertex.X /= dataA;
-						arxForm.acModel.vertData[i].vertex.Y /= dataA;
-						arxForm.acModel.vertData[i].vertex.Z /= dataA;
-						brRead.BaseStream.Position += 6;
+					arxForm.acModel.vertTableSize = brRead.ReadInt32();
+					dataA = brRead.ReadInt32();
+					dataB = brRead.ReadInt32();
+					brRead.BaseStream.Position += 12;
 
-						arxForm.acModel.vertData[i].normals.X = brRead.ReadInt16();
-						arxForm.acModel.vertData[i].normals.Y = brRead.ReadInt16();
-						arxForm.acModel.vertData[i].normals.Z = brRead.ReadInt16();
+					arxForm.acModel.meshCount = brRead.ReadInt32();
+					arxForm.acModel.shadowCount = brRead.ReadInt32();
+					mainType = brRead.ReadInt32() + (int)brRead.BaseStream.Position;
 
-						arxForm.acModel.vertData[i].tVert.X = brRead.ReadSingle();
-						arxForm.acModel.vertData[i].tVert.Y = brRead.ReadSingle();
-						break;
+					arxForm.acModel.faceCount = (dataB / 6);
+					arxForm.acModel.vertCount = (dataA / arxForm.acModel.vertTableSize);
+					arxForm.acModel.vertData = new arxForm.acVertStruct[arxForm.acModel.vertCount];
+					for (int i = 0; i < arxForm.acModel.vertCount; i++)
+					{
+						switch (arxForm.acModel.vertTableSize)
+						{
+						case 0xC:
+							arxForm.acModel.vertData[i].vertex.X = brRead.ReadInt16();
+							arxForm.acModel.vertData[i].vertex.Y = brRead.ReadInt16();
+							arxForm.acModel.vertData[i].vertex.Z = brRead.ReadInt16();
+							brRead.BaseStream.Position += 2;
 
-					case 0x20:
-						arxForm.acModel.vertData[i].vertex.X = brRead.ReadInt16();
-						arxForm.acModel.vertData[i].vertex.Y = brRead.ReadInt16();
-						arxForm.acModel.vertData[i].vertex.Z = brRead.ReadInt16();
-						brRead.BaseStream.Position += 2;
+							arxForm.acModel.vertData[i].tVert.X = brRead.ReadInt16();
+							arxForm.acModel.vertData[i].tVert.Y = brRead.ReadInt16();
+							break;
 
-						arxForm.acModel.vertData[i].normals.X = brRead.ReadInt16();
-						arxForm.acModel.vertData[i].normals.Y = brRead.ReadInt16();
-						arxForm.acModel.vertData[i].normals.Z = brRead.ReadInt16();
-						brRead.BaseStream.Position += 6;
+						case 0x18:
+							arxForm.acModel.vertData[i].vertex.X = brRead.ReadInt16();
+							arxForm.acModel.vertData[i].vertex.Y = brRead.ReadInt16();
+							arxForm.acModel.vertData[i].vertex.Z = brRead.ReadInt16();
+							brRead.BaseStream.Position += 2;
 
-						arxForm.acModel.vertData[i].tVert.X = brRead.ReadInt16();
-						arxForm.acModel.vertData[i].tVert.Y = brRead.ReadInt16();
+							arxForm.acModel.vertData[i].normals.X = brRead.ReadInt16();
+							arxForm.acModel.vertData[i].normals.Y = brRead.ReadInt16();
+							arxForm.acModel.vertData[i].normals.Z = brRead.ReadInt16();
+							brRead.BaseStream.Position += 6;
 
-						// Four BYTES each for bone # and weights
-						arxForm.acModel.vertData[i].boneNum.X = brRead.ReadByte();
-						arxForm.acModel.vertData[i].boneNum.Y = brRead.ReadByte();
-						arxForm.acModel.vertData[i].boneNum.Z = brRead.ReadByte();
-						arxForm.acModel.vertData[i].boneNum.W = brRead.ReadByte();
-						arxForm.acModel.vertData[i].boneWgt.X = brRead.ReadByte();
-						arxForm.acModel.vertData[i].boneWgt.Y = brRead.ReadByte();
-						arxForm.acModel.vertData[i].boneWgt.Z = brRead.ReadByte();
-						arxForm.acModel.vertData[i].boneWgt.W = brRead.ReadByte();
-						break;
+							arxForm.acModel.vertData[i].tVert.X = brRead.ReadInt16();
+							arxForm.acModel.vertData[i].tVert.Y = brRead.ReadInt16();
+							break;
 
-					case 0x28:
-						arxForm.acModel.vertData[i].vertex.X = brRead.ReadSingle();
-						arxForm.acModel.vertData[i].vertex.Y = brRead.ReadSingle();
-						arxForm.acModel.vertData[i].vertex.Z = brRead.ReadSingle();
-						brRead.BaseStream.Position += 2;
+						case 0x1C:
+							// Vertex is followed by its scale divisor
+							arxForm.acModel.vertData[i].vertex.X = brRead.ReadInt16();
+							arxForm.acModel.vertData[i].vertex.Y = brRead.ReadInt16();
+							arxForm.acModel.vertData[i].vertex.Z = brRead.ReadInt16();
+							dataA = brRead.ReadInt16();
+							arxForm.acModel.vertData[i].vertex.X /= dataA;
+							arxForm.acModel.vertData[i].vertex.Y /= dataA;
+							arxForm.acModel.vertData[i].vertex.Z /= dataA;
+							brRead.BaseStream.Position += 6;
 
-						arxForm.acModel.vertData[i].normals.X = brRead.ReadInt16();
-						arxForm.acModel.vertData[i].normals.Y = brRead.ReadInt16();
-						arxForm.acModel.vertData[i].normals.Z = brRead.ReadInt16();
+							arxForm.acModel.vertData[i].normals.X = brRead.ReadInt16();
+							arxForm.acModel.vertData[i].normals.Y = brRead.ReadInt16();
+							arxForm.acModel.vertData[i].normals.Z = brRead.ReadInt16();
+
+							arxForm.acModel.vertData[i].tVert.X = brRead.ReadSingle();
+							arxForm.acModel.vertData[i].tVert.Y = brRead.ReadSingle();
+							break;
+
+						case 0x20:
+							arxForm.acModel.vertData[i].vertex.X = brRead.ReadInt16();
+							arxForm.acModel.vertData[i].vertex.Y = brRead.ReadInt16();
+							arxForm.acModel.vertData[i].vertex.Z = brRead.ReadInt16();
+							brRead.BaseStream.Position += 2;
+
+							arxForm.acModel.vertData[i].normals.X = brRead.ReadInt16();
+							arxForm.acModel.vertData[i].normals.Y = brRead.ReadInt16();
+							arxForm.acModel.vertData[i].normals.Z = brRead.ReadInt16();
+							brRead.BaseStream.Position += 6;
+
+							arxForm.acModel.vertData[i].tVert.X = brRead.ReadInt16();
+							arxForm.acModel.vertData[i].tVert.Y = brRead.ReadInt16();
+
+							// Four BYTES each for bone # and weights
+							arxForm.acModel.vertData[i].boneNum.X = brRead.ReadByte();
+							arxForm.acModel.vertData[i].boneNum.Y = brRead.ReadByte();
+							arxForm.acModel.vertData[i].boneNum.Z = brRead.ReadByte();
+							arxForm.acModel.vertData[i].boneNum.W = brRead.ReadByte();
+							arxForm.acModel.vertData[i].boneWgt.X = brRead.ReadByte();
+							arxForm.acModel.vertData[i].boneWgt.Y = brRead.ReadByte();
+							arxForm.acModel.vertData[i].boneWgt.Z = brRead.ReadByte();
+							arxForm.acModel.vertData[i].boneWgt.W = brRead.ReadByte();
+							break;
+
+						case 0x28:
+							arxForm.acModel.vertData[i].vertex.X = brRead.ReadSingle();
+							arxForm.acModel.vertData[i].vertex.Y = brRead.ReadSingle();
+							arxForm.acModel.vertData[i].vertex.Z = brRead.ReadSingle();
+							brRead.BaseStream.Position += 2;
+
+							arxForm.acModel.vertData[i].normals.X = brRead.ReadInt16();
+							arxForm.acModel.vertData[i].normals.Y = brRead.ReadInt16();
+							arxForm.acModel.vertData[i].normals.Z = brRead.ReadInt16();
+							brRead.BaseStream.Position += 4;
+
+							arxForm.acModel.vertData[i].tVert.X = brRead.ReadSingle();
+							arxForm.acModel.vertData[i].tVert.Y = brRead.ReadSingle();
+
+							// Four BYTES each for bone # and weights
+							arxForm.acModel.vertData[i].boneNum.X = brRead.ReadByte();
+							arxForm.acModel.vertData[i].boneNum.Y = brRead.ReadByte();
+							arxForm.acModel.vertData[i].boneNum.Z = brRead.ReadByte();
+							arxForm.acModel.vertData[i].boneNum.W = brRead.ReadByte();
+							arxForm.acModel.vertData[i].boneWgt.X = brRead.ReadByte();
+							arxForm.acModel.vertData[i].boneWgt.Y = brRead.ReadByte();
+							arxForm.acModel.vertData[i].boneWgt.Z = brRead.ReadByte();
+							arxForm.acModel.vertData[i].boneWgt.W = brRead.ReadByte();
+							break;
+
+						default:
+							MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize, "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+							return;
+						}
+					}
+
+					// Get the Face (Triangulations) Data
+					arxForm.acModel.faceData = new arxForm.acFaceStruct[arxForm.acModel.faceCount];
+					for (int i = 0; i < arxForm.acModel.faceCount; i++)
+					{
+						arxForm.acModel.faceData[i].faceIndex.Y = brRead.ReadUInt16();
+						arxForm.acModel.faceData[i].faceIndex.X = brRead.ReadUInt16();
+						arxForm.acModel.faceData[i].faceIndex.Z = brRead.ReadUInt16();
+					}
+
+					// Get the Mesh and Shadow tables
+					arxForm.acModel.meshData = new arxForm.acMeshStruct[arxForm.acModel.meshCount];
+					for (int i = 0; i < arxForm.acModel.meshCount; i++)
+					{
 						brRead.BaseStream.Position += 4;
-
-						arxForm.acModel.vertData[i].tVert.X = brRead.ReadSingle();
-						arxForm.acModel.vertData[i].tVert.Y = brRead.ReadSingle();
-
-						// Four BYTES each for bone # and weights
-						arxForm.acModel.vertData[i].boneNum.X = brRead.ReadByte();
-						arxForm.acModel.vertData[i].boneNum.Y = brRead.ReadByte();
-						arxForm.acModel.vertData[i].boneNum.Z = brRead.ReadByte();
-						arxForm.acModel.vertData[i].boneNum.W = brRead.ReadByte();
-						arxForm.acModel.vertData[i].boneWgt.X = brRead.ReadByte();
-						arxForm.acModel.vertData[i].boneWgt.Y = brRead.ReadByte();
-						arxForm.acModel.vertData[i].boneWgt.Z = brRead.ReadByte();
-						arxForm.acModel.vertData[i].boneWgt.W = brRead.ReadByte();
-						break;
-
-					default:
-						MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize, "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-						arxRead.Close();
-						return;
+						arxForm.acModel.meshData[i].meshTable.X = brRead.ReadInt32();
+						arxForm.acModel.meshData[i].meshTable.Y = brRead.ReadInt32();
+						arxForm.acModel.meshData[i].meshTable.Z = brRead.ReadInt32();
+						arxForm.acModel.meshData[i].meshTable.W = brRead.ReadInt32();
+						brRead.BaseStream.Position += 4;
 					}
-				}
-
-				// Get the Face (Triangulations) Data
-				arxForm.acModel.faceData = new arxForm.acFaceStruct[arxForm.acModel.faceCount];
-				for (int i = 0; i < arxForm.acModel.faceCount; i++)
-				{
-					arxForm.acModel.faceData[i].faceIndex.Y = brRead.ReadUInt16();
-					arxForm.acModel.faceData[i].faceIndex.X = brRead.ReadUInt16();
-					arxForm.acModel.faceData[i].faceIndex.Z = brRead.ReadUInt16();
-				}
-
-				// Get the Mesh and Shadow tables
-				arxForm.acModel.meshData = new arxForm.acMeshStruct[arxForm.acModel.meshCount];
-				for (int i = 0; i < arxForm.acModel.meshCount; i++)
-				{
-					brRead.BaseStream.Position += 4;
-					arxForm.acModel.meshData[i].meshTable.X = brRead.ReadInt32();
-					arxForm.acModel.meshData[i].meshTable.Y = brRead.ReadInt32();
-					arxForm.acModel.meshData[i].meshTable.Z = brRead.ReadInt32();
-					arxForm.acModel.meshData[i].meshTable.W = brRead.ReadInt32();
-					brRead.BaseStream.Position += 4;
-				}
-				arxForm.acModel.shadowData = new arxForm.acMeshStruct[arxForm.acModel.shadowCount];
-				for (int i = 0; i < arxForm.acModel.shadowCount; i++)
-				{
-					brRead.BaseStream.Position += 4;
-					arxForm.acModel.shadowData[i].meshTable.X = brRead.ReadInt32();
-					arxForm.acModel.shadowData[i].meshTable.Y = brRead.ReadInt32();
-					arxForm.acModel.shadowData[i].meshTable.Z = brRead.ReadInt32();
-					arxForm.acModel.shadowData[i].meshTable.W = brRead.ReadInt32();
-					brRead.BaseStream.Position += 4;
-				}
-
-				// Get the blend bone count information
-				arxForm.acModel.skinData = new arxForm.acSkinStruct[arxForm.acModel.meshCount];
-				for (int i = 0; i < arxForm.acModel.meshCount; i++)
-				{
-					brRead.BaseStream.Position += 2;
-					arxForm.acModel.skinData[i].boneCount = brRead.ReadByte();
-					brRead.BaseStream.Position += 4;
-					arxForm.acModel.skinData[i].boneNo = new byte[arxForm.acModel.skinData[i].boneCount];
-					for (int j = 0; j < arxForm.acModel.skinData[i].boneCount; j++)
+					arxForm.acModel.shadowData = new arxForm.acMeshStruct[arxForm.acModel.shadowCount];
+					for (int i = 0; i < arxForm.acModel.shadowCount; i++)
 					{
-						arxForm.acModel.skinData[i].boneNo[j] = brRead.ReadByte();
+						brRead.BaseStream.Position += 4;
+						arxForm.acModel.shadowData[i].meshTable.X = brRead.ReadInt32();
+						arxForm.acModel.shadowData[i].meshTable.Y = brRead.ReadInt32();
+						arxForm.acModel.shadowData[i].meshTable.Z = brRead.ReadInt32();
+						arxForm.acModel.shadowData[i].meshTable.W = brRead.ReadInt32();
+						brRead.BaseStream.Position += 4;
+					}
+
+					// Get the blend bone count information
+					arxForm.acModel.skinData = new arxForm.acSkinStruct[arxForm.acModel.meshCount];
+					for (int i = 0; i < arxForm.acModel.meshCount; i++)
+					{
+						brRead.BaseStream.Position += 2;
+						arxForm.acModel.skinData[i].boneCount = brRead.ReadByte();
+						brRead.BaseStream.Position += 4;
+						arxForm.acModel.skinData[i].boneNo = new byte[arxForm.acModel.skinData[i].boneCount];
+						for (int j = 0; j < arxForm.acModel.skinData[i].boneCount; j++)
+						{
+							arxForm.acModel.skinData[i].boneNo[j] = brRead.ReadByte();
+						}
 					}
 				}
+				else
+				{
+					MessageBox.Show("Error reading model file!", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Error);
+					return;
+				}
+				#endregion
+
+				#region - Find the Material List -
+				// Move to the new offset
+				brRead.BaseStream.Position = (long)mainOffset;
+
+				brRead.BaseStream.Position += 8;
+
+				arxForm.acModel.materialCount = brRead.ReadInt32();
+				brRead.BaseStream.Position += 1;
+				arxForm.acModel.materialId = new string[arxForm.acModel.materialCount];
+				arxForm.materialStruct.materials = new string[arxForm.acModel.materialCount][];
+
+				for (int i = 0; i < arxForm.acModel.materialCount; i++)
+				{
+					arxForm.materialStruct.materials[i] = new string[3];
+					arxForm.acModel.materialId[i] = String.Format("{0:X4}", brRead.ReadInt32()).PadLeft(8, '0');
+				}
+				#endregion
 			}
-			else
+			finally
 			{
-				MessageBox.Show("Error reading model file!", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				brRead.Close();
 				arxRead.Close();
-				return;
 			}
-			#endregion
-
-			#region - Find the Material List -
-			// Move to the new offset
-			brRead.BaseStream.Position = (long)mainOffset;
-
-			brRead.BaseStream.Position += 8;
-
-			arxForm.acModel.materialCount = brRead.ReadInt32();
-			brRead.BaseStream.Position += 1;
-			arxForm.acModel.materialId = new string[arxForm.acModel.materialCount];
-			arxForm.materialStruct.materials = new string[arxForm.acModel.materialCount][];
-
-			for (int i = 0; i < arxForm.acModel.materialCount; i++)
-			{
-				arxForm.materialStruct.materials[i] = new string[3];
-				arxForm.acModel.materialId[i] = String.Format("{0:X4}", brRead.ReadInt32()).PadLeft(8, '0');
-			}
-			#endregion
-
-			brRead.Close();
-			arxRead.Close();
 		}
 		#endregion
 		#region -- Read Skeleton --
@@ -1256,79 +1273,82 @@ namespace ARchive_neXt
 
 			FileStream arxRead = new FileStream(tFilePath, FileMode.Open, FileAccess.Read, FileShare.None);
 			BinaryReader brRead = new BinaryReader(arxRead);
-
-			brRead.BaseStream.Position = readPosition + 14;
-			boneCount = brRead.ReadInt32();
-			arxForm.skeletonStruct = new arxForm.acSkeletonStruct[boneCount];
-
-			jFilePos = new long[boneCount];
-			for (int i = 0; i < boneCount; i++)
+			try
 			{
-				// Search for first header '95 74 10 49'
-				hexCheck = String.Format("{0:X4}", brRead.ReadInt32()).PadLeft(8, '0');
+				brRead.BaseStream.Position = readPosition + 14;
+				boneCount = brRead.ReadInt32();
+				arxForm.skeletonStruct = new arxForm.acSkeletonStruct[boneCount];
 
-				// Step back byte by byte in case the header only matched partially
-				while (hexCheck != "95741049")
+				jFilePos = new long[boneCount];
+				for (int i = 0; i < boneCount; i++)
 				{
-					brRead.BaseStream.Position -= 3;
+					// Search for first header '95 74 10 49'
 					hexCheck = String.Format("{0:X4}", brRead.ReadInt32()).PadLeft(8, '0');
+
+					// Step back byte by byte in case the header only matched partially
+					while (hexCheck != "95741049")
+					{
+						brRead.BaseStream.Position -= 3;
+						hexCheck = String.Format("{0:X4}", brRead.ReadInt32()).PadLeft(8, '0');
+					}
+
+					// We should be at the beginning of the 1st bone header, so store this for now
+					jFilePos[i] = brRead.BaseStream.Position - 8;
 				}
 
-				// We should be at the beginning of the 1st bone header, so store this for now
-				jFilePos[i] = brRead.BaseStream.Position - 8;
-			}
-
-			mainPos = 0;
-			foreach (long bone in jFilePos)
-			{
-				brRead.BaseStream.Position = bone;
-				arxForm.skeletonStruct[mainPos].boneID = String.Format("{0:X4}", brRead.ReadInt32()).PadLeft(8, '0');
-
-				hexCheck = String.Format("{0:X4}", brRead.ReadInt32()).PadLeft(8, '0');
-				arxForm.skeletonStruct[mainPos].linkTo = String.Format("{0:X4}", brRead.ReadInt32()).PadLeft(8, '0');
-				if (hexCheck == "95741049")
+				mainPos = 0;
+				foreach (long bone in jFilePos)
 				{
-					readBone = brRead.ReadByte();
-					if (readBone == 3)
+					brRead.BaseStream.Position = bone;
+					arxForm.skeletonStruct[mainPos].boneID = String.Format("{0:X4}", brRead.ReadInt32()).PadLeft(8, '0');
+
+					hexCheck = String.Format("{0:X4}", brRead.ReadInt32()).PadLeft(8, '0');
+					arxForm.skeletonStruct[mainPos].linkTo = String.Format("{0:X4}", brRead.ReadInt32()).PadLeft(8, '0');
+					if (hexCheck == "95741049")
 					{
-						arxForm.skeletonStruct[mainPos].parent = "ROOT";
+						readBone = brRead.ReadByte();
+						if (readBone == 3)
+						{
+							arxForm.skeletonStruct[mainPos].parent = "ROOT";
+						}
+						else
+						{
+							arxForm.skeletonStruct[mainPos].parent = String.Format("{0:X4}", brRead.ReadInt32()).PadLeft(8, '0');
+						}
+						brRead.BaseStream.Position += 9;
+
+						// Bone Matrix
+						arxForm.skeletonStruct[mainPos].boneMatrix.M11 = brRead.ReadSingle();
+						arxForm.skeletonStruct[mainPos].boneMatrix.M12 = brRead.ReadSingle();
+						arxForm.skeletonStruct[mainPos].boneMatrix.M13 = brRead.ReadSingle();
+						arxForm.skeletonStruct[mainPos].boneMatrix.M14 = brRead.ReadSingle();
+						arxForm.skeletonStruct[mainPos].boneMatrix.M21 = brRead.ReadSingle();
+						arxForm.skeletonStruct[mainPos].boneMatrix.M22 = brRead.ReadSingle();
+						arxForm.skeletonStruct[mainPos].boneMatrix.M23 = brRead.ReadSingle();
+						arxForm.skeletonStruct[mainPos].boneMatrix.M24 = brRead.ReadSingle();
+						arxForm.skeletonStruct[mainPos].boneMatrix.M31 = brRead.ReadSingle();
+						arxForm.skeletonStruct[mainPos].boneMatrix.M32 = brRead.ReadSingle();
+						arxForm.skeletonStruct[mainPos].boneMatrix.M33 = brRead.ReadSingle();
+						arxForm.skeletonStruct[mainPos].boneMatrix.M34 = brRead.ReadSingle();
+						arxForm.skeletonStruct[mainPos].boneMatrix.M41 = brRead.ReadSingle();
+						arxForm.skeletonStruct[mainPos].boneMatrix.M42 = brRead.ReadSingle();
+						arxForm.skeletonStruct[mainPos].boneMatrix.M43 = brRead.ReadSingle();
+						arxForm.skeletonStruct[mainPos].boneMatrix.M44 = brRead.ReadSingle();
 					}
 					else
 					{
-						arxForm.skeletonStruct[mainPos].parent = String.Format("{0:X4}", brRead.ReadInt32()).PadLeft(8, '0');
+						MessageBox.Show("Skeleton error at " + ((brRead.BaseStream.Position - 4)).ToString(), "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+						return;
 					}
-					brRead.BaseStream.Position += 9;
 
-					// Bone Matrix
-					arxForm.skeletonStruct[mainPos].boneMatrix.M11 = brRead.ReadSingle();
-					arxForm.skeletonStruct[mainPos].boneMatrix.M12 = brRead.ReadSingle();
-					arxForm.skeletonStruct[mainPos].boneMatrix.M13 = brRead.ReadSingle();
-					arxForm.skeletonStruct[mainPos].boneMatrix.M14 = brRead.ReadSingle();
-					arxForm.skeletonStruct[mainPos].boneMatrix.M21 = brRead.ReadSingle();
-					arxForm.skeletonStruct[mainPos].boneMatrix.M22 = brRead.ReadSingle();
-					arxForm.skeletonStruct[mainPos].boneMatrix.M23 = brRead.ReadSingle();
-					arxForm.skeletonStruct[mainPos].boneMatrix.M24 = brRead.ReadSingle();
-					arxForm.skeletonStruct[mainPos].boneMatrix.M31 = brRead.ReadSingle();
-					arxForm.skeletonStruct[mainPos].boneMatrix.M32 = brRead.ReadSingle();
-					arxForm.skeletonStruct[mainPos].boneMatrix.M33 = brRead.ReadSingle();
-					arxForm.skeletonStruct[mainPos].boneMatrix.M34 = brRead.ReadSingle();
-					arxForm.skeletonStruct[mainPos].boneMatrix.M41 = brRead.ReadSingle();
-					arxForm.skeletonStruct[mainPos].boneMatrix.M42 = brRead.ReadSingle();
-					arxForm.skeletonStruct[mainPos].boneMatrix.M43 = brRead.ReadSingle();
-					arxForm.skeletonStruct[mainPos].boneMatrix.M44 = brRead.ReadSingle();
+					mainPos++;
 				}
-				else
-				{
-					MessageBox.Show("Skeleton error at " + ((brRead.BaseStream.Position - 4)).ToString(), "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-					arxRead.Close();
-					return;
-				}
-
-				mainPos++;
 			}
-
-			brRead.Close();
-			arxRead.Close();
+			finally
+			{
+				brRead.Close();
+				arxRead.Close();
+			}
 		}
 		#endregion
 	}

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using Xunit;
 using static ARchive_neXt.Tests.AcsPopTfsForge;
 
@@ -88,6 +90,102 @@ namespace ARchive_neXt.Tests
 
             Assert.Equal(new[] { "0DEF0105", "85C817C3", "0DEF0106" }, new[] { m.fileID, m.resType, m.matSetRefA });
             Assert.Null(m.shaderRef);
+        }
+
+        /// <summary>
+        /// Browses the forge as Browse does, with the forge file's bytes first given to change; the datafile is the
+        /// last thing in the file, from DataAt.
+        /// </summary>
+        private Tree BrowseChanged(Func<byte[], byte[]> change)
+        {
+            Tree t = new Tree { Form = TestSupport.NewForm() };
+            string gameDir = TestSupport.NewTempDir();
+            TestSupport.NewTempDir();
+            forge.Write(gameDir, "DataPC.forge");
+            string path = Path.Combine(gameDir, "DataPC.forge");
+            File.WriteAllBytes(path, change(File.ReadAllBytes(path)));
+            t.Forge = TestSupport.Find(TestSupport.AddGame(t.Form, gameDir, "tfs"), "DataPC.forge");
+            t.Shown.AddRange(TestSupport.Answering(() => TestSupport.Expand(t.Form, t.Forge)));
+            t.Datafile = TestSupport.Find(t.Forge, "Props");
+            t.Shown.AddRange(TestSupport.Answering(() => TestSupport.Expand(t.Form, t.Datafile)));
+            return t;
+        }
+
+        /// <summary>The expanded datafile as the forge stores it: one block of one chunk stored as is.</summary>
+        private static byte[] StoredDatafile(byte[] expanded)
+        {
+            return Bytes(w =>
+            {
+                Pad(w, 440);
+                w.Write(0x1004FA9957FBAA33L); w.Write((short)2); w.Write((byte)1); w.Write((short)0); w.Write((short)0);
+                w.Write((short)1); w.Write((ushort)expanded.Length); w.Write((ushort)expanded.Length);
+                w.Write(0); w.Write(expanded);
+                w.Write(0L);
+            });
+        }
+
+        /// <summary>Opening the file for exclusive use throws while a reader still holds it open.</summary>
+        private static void AssertNotHeldOpen(string path)
+        {
+            new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.None).Dispose();
+        }
+
+        [Fact]
+        public void Browse_ListsASingleCaptureFileUnderItsDatafile_WithTheMenuOfItsType()
+        {
+            byte[] capture = Bytes(w => { w.Write((short)0); w.Write((short)0); w.Write("SKEL".ToCharArray()); Pad(w, 16); });
+
+            Tree t = BrowseChanged(f => f.Take(DataAt).Concat(StoredDatafile(capture)).ToArray());
+
+            Assert.Empty(t.Shown);
+            TreeNode node = t.Datafile.Nodes.Cast<TreeNode>().Single();
+            Assert.Equal(new[] { "SKEL", "Props", "SKEL" }, new[] { node.Name, node.Text, node.Tag });
+            Assert.Same(arxForm.arxSkeletons, node.ContextMenuStrip);
+        }
+
+        [Fact]
+        public void ExpandDatafile_CutShort_IsReported_AndLeavesItsTempFileClosed()
+        {
+            Tree t = BrowseChanged(f => f.Take(f.Length - 8).ToArray());    // the 8 bytes after the last block are missing
+
+            Assert.StartsWith("DATAFILE Error: Error expanding DATAFILE", t.Shown.Single());
+            Assert.Equal("...", t.Datafile.Nodes.Cast<TreeNode>().Single().Text);
+            AssertNotHeldOpen(arxForm.tempDir + @"\DataPC.forge\Props.tfs");
+        }
+
+        [Fact]
+        public void CreateDDS_OfATextureCutShort_WritesNoFile_AndKeepsTheNodesTag()
+        {
+            Entry cut = forge.Add(0x0DEF0201, Dds, "Cut_Diff", w => { w.Write(16); w.Write(2); });   // the datafile ends here
+            Tree t = forge.Browse();
+            TreeNode node = t.Node(cut);
+            string path = null;
+
+            List<string> shown = TestSupport.Answering(() => path = ArchiveExtractor4.createDDS(node));
+
+            Assert.StartsWith("Image Read Error: Error reading the image file!", shown.Single());
+            Assert.Equal("", path);
+            Assert.Equal(forge.EntryTag(cut, "DDS"), node.Tag);
+            Assert.False(File.Exists(arxForm.tempDir + @"\DataPC.forge\Cut_Diff.DDS"));
+        }
+
+        [Theory]
+        [InlineData("arxReadModel", Mdl)]
+        [InlineData("arxReadSkeleton", Skel)]
+        [InlineData("arxReadMaterial", Mtl)]
+        public void AReaderThatRunsOffTheEndOfTheDatafile_LeavesTheDatafileClosed(string reader, uint type)
+        {
+            // model: 3 bones announced; skeleton: 1 bone, no bone marker; material: the header only
+            Entry cut = forge.Add(0x0DEF0201, type, "Cut", w =>
+            {
+                if (type == Mdl) { w.Write(2); Pad(w, 2); w.Write(0); w.Write(3); }
+                if (type == Skel) { Pad(w, 4); w.Write(1); Pad(w, 8); }
+            });
+            Tree t = forge.Browse();
+
+            Assert.Empty(TestSupport.Answering(() => Assert.Throws<EndOfStreamException>(() => TestSupport.Call(t.Form, reader, t.Node(cut)))));
+
+            AssertNotHeldOpen(arxForm.tempDir + @"\DataPC.forge\Props.tfs");
         }
 
         [Fact]
