@@ -13,6 +13,7 @@ namespace ARchive_neXt
         {
             bool singleMip = false;
             bool hasMips = false;
+            bool errFound = false;
             byte[] imgFull = new byte[0];
             byte[][] imgMips = new byte[0][];
             int imgHeight = 0, imgWidth = 0, dxVersion = 0, bitsPxl = 0, fnameSize = 0, mipCount = 0;
@@ -55,10 +56,13 @@ namespace ARchive_neXt
             }
             catch (Exception ex)
             {
+                errFound = true;
                 MessageBox.Show("Error reading the image file!\n\n" + ex.Message + "\n\n" + ex.StackTrace, "Image Read Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             bReader.Close();
             fStream.Close();                                                // done reading file
+            if (errFound)                                                   // a texture that could not be read gets no file and keeps its tag
+                return "";
             imgMips = new byte[mipCount][];
             for (int ctr = 0; ctr < mipCount; ctr++)
             {
@@ -127,7 +131,8 @@ namespace ARchive_neXt
                     {
                         foreach (byte[] dxtMip in imgMips)
                         {
-                            ddsWriter.Write(dxtMip);
+                            if (dxtMip != null)                             // a zero mip ID has no data
+                                ddsWriter.Write(dxtMip);
                         }
                     }
                     ddsWriter.Write(imgFull);                                   // end header block; write DXT stream into dds file
@@ -153,8 +158,8 @@ namespace ARchive_neXt
                         parameter2 = "\"" + arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\dx9_\"";
                         ddsPath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\dx9_" + tNode.Text + "." + arrSplit[1];
                         arguments = parameter1 + parameter2 + parameter3;
-                        System.Diagnostics.Process.Start(texconv, arguments);
-                        System.Threading.Thread.Sleep(1000);
+                        using (System.Diagnostics.Process texProcess = System.Diagnostics.Process.Start(texconv, arguments))
+                            texProcess.WaitForExit();
                     }
                 }
                 catch (Exception ex)
@@ -190,29 +195,35 @@ namespace ARchive_neXt
             TreeNode[] foundNodes = new TreeNode[] { };
             FileStream fStream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader bReader = new BinaryReader(fStream);
-            bReader.BaseStream.Position = offset;
-            fnameSize = bReader.ReadInt32();
-            bReader.BaseStream.Position += fnameSize + 14;
-            imgHeight = bReader.ReadInt32();
-            imgWidth = bReader.ReadInt32();
-            bReader.BaseStream.Position += 4;
-            dxVersion = bReader.ReadInt32();        // 0 & 7 are DX1, 9 is DX10
-            bReader.BaseStream.Position += 8;
-            bitsPxl = bReader.ReadInt32();
-            bReader.BaseStream.Position += 14;
-            mipCount = bReader.ReadInt32();
-            arrFiles = new string[mipCount];                             // new array for Mip File ID's
-            for (int ctr = 0; ctr < mipCount; ctr++)
+            try
             {
-                bReader.BaseStream.Position++;
-                arrFiles[ctr] = String.Format("{0:X8}", bReader.ReadInt64()).PadLeft(16, '0');
+                bReader.BaseStream.Position = offset;
+                fnameSize = bReader.ReadInt32();
+                bReader.BaseStream.Position += fnameSize + 14;
+                imgHeight = bReader.ReadInt32();
+                imgWidth = bReader.ReadInt32();
+                bReader.BaseStream.Position += 4;
+                dxVersion = bReader.ReadInt32();        // 0 & 7 are DX1, 9 is DX10
+                bReader.BaseStream.Position += 8;
+                bitsPxl = bReader.ReadInt32();
+                bReader.BaseStream.Position += 14;
+                mipCount = bReader.ReadInt32();
+                arrFiles = new string[mipCount];                             // new array for Mip File ID's
+                for (int ctr = 0; ctr < mipCount; ctr++)
+                {
+                    bReader.BaseStream.Position++;
+                    arrFiles[ctr] = String.Format("{0:X8}", bReader.ReadInt64()).PadLeft(16, '0');
+                }
+                bReader.BaseStream.Position += 61;                          // skip ahead to last DXT size integer
+                dataSize = bReader.ReadInt32();
+                dxtData = new byte[dataSize];
+                dxtData = bReader.ReadBytes(dataSize);
             }
-            bReader.BaseStream.Position += 61;                          // skip ahead to last DXT size integer
-            dataSize = bReader.ReadInt32();
-            dxtData = new byte[dataSize];
-            dxtData = bReader.ReadBytes(dataSize);
-            bReader.Close();
-            fStream.Close();
+            finally
+            {
+                bReader.Close();
+                fStream.Close();
+            }
 
             foreach (string fileData in arrFiles)
             {
@@ -244,14 +255,20 @@ namespace ARchive_neXt
                 offset = Convert.ToInt64(foundInfo[1]) + 8;
                 fStream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.None);
                 bReader = new BinaryReader(fStream);
-                bReader.BaseStream.Position = offset;
-                fnameSize = bReader.ReadInt32();
-                bReader.BaseStream.Position += fnameSize + 14;
-                mipSize = bReader.ReadInt32();
-                dxtPixels[imgCtr] = new byte[mipSize];
-                dxtPixels[imgCtr] = bReader.ReadBytes(mipSize);
-                bReader.Close();
-                fStream.Close();
+                try
+                {
+                    bReader.BaseStream.Position = offset;
+                    fnameSize = bReader.ReadInt32();
+                    bReader.BaseStream.Position += fnameSize + 14;
+                    mipSize = bReader.ReadInt32();
+                    dxtPixels[imgCtr] = new byte[mipSize];
+                    dxtPixels[imgCtr] = bReader.ReadBytes(mipSize);
+                }
+                finally
+                {
+                    bReader.Close();
+                    fStream.Close();
+                }
                 imgCtr++;
                 dataSize += mipSize;
             }
@@ -327,8 +344,8 @@ namespace ARchive_neXt
                     parameter2 = "\"" + arxForm.tempDir + "\\dx9_\"";
                     ddsPath = arxForm.tempDir + "\\dx9_" + nameSplit[nameSplit.Length - 2] + ".DDS";
                     arguments = parameter1 + parameter2 + parameter3;
-                    System.Diagnostics.Process.Start(texconv, arguments);
-                    System.Threading.Thread.Sleep(1500);
+                    using (System.Diagnostics.Process texProcess = System.Diagnostics.Process.Start(texconv, arguments))
+                        texProcess.WaitForExit();
                 }
             }
             catch (Exception ex)
@@ -345,6 +362,7 @@ namespace ARchive_neXt
             string fileName = "", blockID, scratchPath;
             string[] arrSep = new string[] { "," };
             string[] arrName = tNode.Tag.ToString().Split(arrSep, StringSplitOptions.None);
+            FileStream scratchStream = null;
             offset = Convert.ToInt64(arrName[0]);
             FileStream fStream = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.Read);
             BinaryReader bReader = new BinaryReader(fStream);
@@ -394,7 +412,7 @@ namespace ARchive_neXt
                         Directory.CreateDirectory(checkTempPath(arxForm.tempDir + "\\" + tNode.Parent.Text));
                     }
                     pgCtr = 0;
-                    FileStream scratchStream = new FileStream(scratchPath, FileMode.Append, FileAccess.Write, FileShare.None);
+                    scratchStream = new FileStream(scratchPath, FileMode.Append, FileAccess.Write, FileShare.None);
                     BinaryWriter scratchWriter = new BinaryWriter(scratchStream);
                     for (int ctr = 0; ctr < blockNum; ctr++)
                     {
@@ -434,6 +452,8 @@ namespace ARchive_neXt
             }
             catch (Exception ex)
             {
+                if (scratchStream != null)                                  // a block that failed leaves its scratch file open
+                    scratchStream.Close();
                 MessageBox.Show("Error expanding DATAFILE\n\n" + ex.Message + "\n\n" + ex.StackTrace, "DATAFILE Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             bReader.Close();
@@ -444,6 +464,7 @@ namespace ARchive_neXt
             Archive_XLZO grwXLZO = new Archive_XLZO();
             string blockID;
             string scratchPath = "";
+            FileStream scratchStream = null;
             FileStream fStream = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.Read);
             BinaryReader bReader = new BinaryReader(fStream);
             try
@@ -478,7 +499,7 @@ namespace ARchive_neXt
                     }
                     fileName = common.returnFilename(fileName);
                     scratchPath = checkTempPath(arxForm.tempDir + "\\" + fileName + "." + fileExt);
-                    FileStream scratchStream = new FileStream(scratchPath, FileMode.Append, FileAccess.Write, FileShare.None);
+                    scratchStream = new FileStream(scratchPath, FileMode.Append, FileAccess.Write, FileShare.None);
                     BinaryWriter scratchWriter = new BinaryWriter(scratchStream);
                     for (int ctr = 0; ctr < numSizes; ctr++)
                     {
@@ -504,6 +525,10 @@ namespace ARchive_neXt
             }
             catch (Exception ex)
             {
+                if (scratchStream != null)                                  // a block that failed leaves its scratch file open
+                    scratchStream.Close();
+                bReader.Close();
+                fStream.Close();
                 MessageBox.Show("Error expanding DATAFILE\n\n" + ex.Message + "\n\n" + ex.StackTrace, "DATAFILE Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return "NULL";
             }
@@ -539,10 +564,16 @@ namespace ARchive_neXt
                 offset = Convert.ToInt64(foundStrings[2]) + 27;
                 fstream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.None);
                 bReader = new BinaryReader(fstream);
-                bReader.BaseStream.Position = offset;
-                searchID = String.Format("{0:X8}", bReader.ReadInt64()).PadLeft(16, '0');
-                bReader.Close();
-                fstream.Close();
+                try
+                {
+                    bReader.BaseStream.Position = offset;
+                    searchID = String.Format("{0:X8}", bReader.ReadInt64()).PadLeft(16, '0');
+                }
+                finally
+                {
+                    bReader.Close();
+                    fstream.Close();
+                }
             }
             else                                                                    // not there; lets look for it in the data file...
             {
@@ -571,13 +602,19 @@ namespace ARchive_neXt
                     offset = Convert.ToInt64(arrScatter[1]) + 8;
                     fstream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.None);
                     bReader = new BinaryReader(fstream);
-                    bReader.BaseStream.Position = offset;
-                    fnameSize = bReader.ReadInt32();
-                    bReader.BaseStream.Position += fnameSize;
-                    bReader.BaseStream.Position += 26;
-                    searchID = String.Format("{0:X8}", bReader.ReadInt64()).PadLeft(16, '0');
-                    bReader.Close();
-                    fstream.Close();
+                    try
+                    {
+                        bReader.BaseStream.Position = offset;
+                        fnameSize = bReader.ReadInt32();
+                        bReader.BaseStream.Position += fnameSize;
+                        bReader.BaseStream.Position += 26;
+                        searchID = String.Format("{0:X8}", bReader.ReadInt64()).PadLeft(16, '0');
+                    }
+                    finally
+                    {
+                        bReader.Close();
+                        fstream.Close();
+                    }
                 }
             }
             foundNodes = TroppoNodus.Nodes.Find(searchID, true);                    // ok, now we're looking for the texID within the current file first...
@@ -588,15 +625,21 @@ namespace ARchive_neXt
                 offset = Convert.ToInt64(foundStrings[2]) + 15;
                 fstream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.None);
                 bReader = new BinaryReader(fstream);
-                bReader.BaseStream.Position = offset;
-                arxForm.arxTexSetName = foundNodes[0].Text;
-                for (int ctrt = 0; ctrt < 3; ctrt++)
+                try
                 {
-                    bReader.BaseStream.Position += 2;
-                    matStrings[ctrt] = String.Format("{0:X8}", bReader.ReadInt64()).PadLeft(16, '0');
+                    bReader.BaseStream.Position = offset;
+                    arxForm.arxTexSetName = foundNodes[0].Text;
+                    for (int ctrt = 0; ctrt < 3; ctrt++)
+                    {
+                        bReader.BaseStream.Position += 2;
+                        matStrings[ctrt] = String.Format("{0:X8}", bReader.ReadInt64()).PadLeft(16, '0');
+                    }
                 }
-                bReader.Close();
-                fstream.Close();
+                finally
+                {
+                    bReader.Close();
+                    fstream.Close();
+                }
             }
             else                                                                    // not there; lets look for it in the data file...
             {
@@ -626,17 +669,23 @@ namespace ARchive_neXt
                     arxForm.arxTexSetName = fileID;
                     fstream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.None);
                     bReader = new BinaryReader(fstream);
-                    bReader.BaseStream.Position = offset;
-                    fnameSize = bReader.ReadInt32();
-                    bReader.BaseStream.Position += fnameSize;
-                    bReader.BaseStream.Position += 14;
-                    for (int ctrs = 0; ctrs < 3; ctrs++)
+                    try
                     {
-                        bReader.BaseStream.Position += 2;
-                        matStrings[ctrs] = String.Format("{0:X8}", bReader.ReadInt64()).PadLeft(16, '0');
+                        bReader.BaseStream.Position = offset;
+                        fnameSize = bReader.ReadInt32();
+                        bReader.BaseStream.Position += fnameSize;
+                        bReader.BaseStream.Position += 14;
+                        for (int ctrs = 0; ctrs < 3; ctrs++)
+                        {
+                            bReader.BaseStream.Position += 2;
+                            matStrings[ctrs] = String.Format("{0:X8}", bReader.ReadInt64()).PadLeft(16, '0');
+                        }
                     }
-                    bReader.Close();
-                    fstream.Close();
+                    finally
+                    {
+                        bReader.Close();
+                        fstream.Close();
+                    }
                 }
             }
             for (int ctrt = 0; ctrt < 3; ctrt++)            // look for any textures found; if a grw archive, will need to extract them first
@@ -668,6 +717,8 @@ namespace ARchive_neXt
                                 break;
                             }
                         }
+                        if (!matStrings[ctrt].Contains(";"))                    // found neither in the tree nor in the search index
+                            matStrings[ctrt] = "NULL";
                     }
                 }
                 else
@@ -723,14 +774,20 @@ namespace ARchive_neXt
                 offset = Convert.ToInt64(foundInfo[2]) + 15;
                 FileStream fStream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.None);
                 BinaryReader bReader = new BinaryReader(fStream);
-                bReader.BaseStream.Position = offset;
-                dataSize = bReader.ReadInt32();
-                imgDXT = new byte[dataSize];
-                imgDXT = bReader.ReadBytes(dataSize);
-                bReader.BaseStream.Position++;
-                fileID = String.Format("{0:X4}", bReader.ReadInt64()).PadLeft(16, '0');
-                bReader.Close();
-                fStream.Close();
+                try
+                {
+                    bReader.BaseStream.Position = offset;
+                    dataSize = bReader.ReadInt32();
+                    imgDXT = new byte[dataSize];
+                    imgDXT = bReader.ReadBytes(dataSize);
+                    bReader.BaseStream.Position++;
+                    fileID = String.Format("{0:X4}", bReader.ReadInt64()).PadLeft(16, '0');
+                }
+                finally
+                {
+                    bReader.Close();
+                    fStream.Close();
+                }
             }
             else
             {
@@ -769,7 +826,7 @@ namespace ARchive_neXt
                         string fileFormat = "";
                         string[] arrPath = new string[] { "\\", "." };
                         string[] arrType;
-                        TreeNode hackVoodoo = new TreeNode();
+                        TreeNode hackVoodoo = tNode;
                         for (int ctr = 0; ctr < 4; ctr++)
                         {
                             fileExt += bReader.ReadChar().ToString();
@@ -778,7 +835,7 @@ namespace ARchive_neXt
                         fileFormat = fileExt;
                         hackVoodoo.Nodes.Add(fileExt, arrType[arrType.Length - 2]);
                         hackVoodoo.LastNode.Tag = fileFormat;
-                        switch (hackVoodoo.Name)
+                        switch (hackVoodoo.LastNode.Name)
                         {
                             case "DDS":
                             case "TGA":
@@ -999,15 +1056,21 @@ namespace ARchive_neXt
             offset = Convert.ToInt64(arrFile[2]);
             FileStream fsMat = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader brMat = new BinaryReader(fsMat);
-            brMat.BaseStream.Position = offset + 2;
-            arxForm.matStruct.fileID = String.Format("{0:X8}", brMat.ReadInt64()).PadLeft(16, '0');
-            arxForm.matStruct.resType = String.Format("{0:X4}", brMat.ReadInt32()).PadLeft(8, '0');
-            brMat.BaseStream.Position += 3;
-            arxForm.matStruct.shaderRef = String.Format("{0:X8}", brMat.ReadInt64()).PadLeft(16, '0');
-            brMat.BaseStream.Position += 2;
-            arxForm.matStruct.matSetRefA = String.Format("{0:X8}", brMat.ReadInt64()).PadLeft(16, '0');
-            brMat.Close();
-            fsMat.Close();
+            try
+            {
+                brMat.BaseStream.Position = offset + 2;
+                arxForm.matStruct.fileID = String.Format("{0:X8}", brMat.ReadInt64()).PadLeft(16, '0');
+                arxForm.matStruct.resType = String.Format("{0:X4}", brMat.ReadInt32()).PadLeft(8, '0');
+                brMat.BaseStream.Position += 3;
+                arxForm.matStruct.shaderRef = String.Format("{0:X8}", brMat.ReadInt64()).PadLeft(16, '0');
+                brMat.BaseStream.Position += 2;
+                arxForm.matStruct.matSetRefA = String.Format("{0:X8}", brMat.ReadInt64()).PadLeft(16, '0');
+            }
+            finally
+            {
+                brMat.Close();
+                fsMat.Close();
+            }
         }
         internal static void readModel(TreeNode tNode)
         {
@@ -1031,168 +1094,176 @@ namespace ARchive_neXt
             filePath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + ext;
             FileStream mdlStream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader mdlReader = new BinaryReader(mdlStream);
-            mdlReader.BaseStream.Position = offset;
-            arxForm.acModel.fileID = String.Format("{0:X8}", mdlReader.ReadInt64()).PadLeft(16, '0');
-            arxForm.acModel.fileType = String.Format("{0:X4}", mdlReader.ReadInt32()).PadLeft(8, '0');
-            mdlReader.BaseStream.Position += 3;
-            arxForm.acModel.modelType = mdlReader.ReadInt32();
-            arxForm.acModel.aCount = mdlReader.ReadInt32();
-            if (arxForm.acModel.aCount > 0)
+            try
             {
-                MessageBox.Show("There will be an error viewing this model!", "Model Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                mdlReader.Close();
-                mdlStream.Close();
-            }
-            else
-            {
-                arxForm.acModel.boneCount = mdlReader.ReadInt32();
-                if (arxForm.acModel.boneCount > 0)
+                mdlReader.BaseStream.Position = offset;
+                arxForm.acModel.fileID = String.Format("{0:X8}", mdlReader.ReadInt64()).PadLeft(16, '0');
+                arxForm.acModel.fileType = String.Format("{0:X4}", mdlReader.ReadInt32()).PadLeft(8, '0');
+                mdlReader.BaseStream.Position += 3;
+                arxForm.acModel.modelType = mdlReader.ReadInt32();
+                arxForm.acModel.aCount = mdlReader.ReadInt32();
+                if (arxForm.acModel.aCount > 0)
                 {
-                    arxForm.acModel.boneStruct = new arxForm.acBoneStruct[arxForm.acModel.boneCount];
-                    for (int ctr = 0; ctr < arxForm.acModel.boneCount; ctr++)
-                    {
-                        arxForm.acModel.boneStruct[ctr].boneID = String.Format("{0:X8}", mdlReader.ReadInt64()).PadLeft(16, '0');
-                        arxForm.acModel.boneStruct[ctr].boneType = String.Format("{0:X4}", mdlReader.ReadInt32()).PadLeft(8, '0');
-                        arxForm.acModel.boneStruct[ctr].boneName = String.Format("{0:X4}", mdlReader.ReadInt32()).PadLeft(8, '0');
-                        arxForm.acModel.boneStruct[ctr].transMatrix.M11 = mdlReader.ReadSingle(); arxForm.acModel.boneStruct[ctr].transMatrix.M12 = mdlReader.ReadSingle(); arxForm.acModel.boneStruct[ctr].transMatrix.M13 = mdlReader.ReadSingle(); arxForm.acModel.boneStruct[ctr].transMatrix.M14 = mdlReader.ReadSingle();
-                        arxForm.acModel.boneStruct[ctr].transMatrix.M21 = mdlReader.ReadSingle(); arxForm.acModel.boneStruct[ctr].transMatrix.M22 = mdlReader.ReadSingle(); arxForm.acModel.boneStruct[ctr].transMatrix.M23 = mdlReader.ReadSingle(); arxForm.acModel.boneStruct[ctr].transMatrix.M24 = mdlReader.ReadSingle();
-                        arxForm.acModel.boneStruct[ctr].transMatrix.M31 = mdlReader.ReadSingle(); arxForm.acModel.boneStruct[ctr].transMatrix.M32 = mdlReader.ReadSingle(); arxForm.acModel.boneStruct[ctr].transMatrix.M33 = mdlReader.ReadSingle(); arxForm.acModel.boneStruct[ctr].transMatrix.M34 = mdlReader.ReadSingle();
-                        arxForm.acModel.boneStruct[ctr].transMatrix.M41 = mdlReader.ReadSingle(); arxForm.acModel.boneStruct[ctr].transMatrix.M42 = mdlReader.ReadSingle(); arxForm.acModel.boneStruct[ctr].transMatrix.M43 = mdlReader.ReadSingle(); arxForm.acModel.boneStruct[ctr].transMatrix.M44 = mdlReader.ReadSingle();
-                        mdlReader.BaseStream.Position += 2;
-                        arxForm.acModel.boneStruct[ctr].transMatrix.Invert();
-                    }
-                }
-                mdlReader.BaseStream.Position += 41;
-                fileType = String.Format("{0:X4}", mdlReader.ReadInt32()).PadLeft(8, '0');
-                if (fileType == "FC9E1595")
-                {
-                    mdlReader.BaseStream.Position += 22;
-                    arxForm.acModel.vertTableSize = mdlReader.ReadInt32();
-                    mdlReader.BaseStream.Position += 28;
-                    arxForm.acModel.meshCount = mdlReader.ReadInt32();
-                    arxForm.acModel.shadowCount = mdlReader.ReadInt32();
-                    mdlReader.BaseStream.Position += arxForm.acModel.meshCount * 4;
-                    modelCount = mdlReader.ReadInt32();
-                    mdlReader.BaseStream.Position += modelCount * 4;
-                    mdlReader.BaseStream.Position += 1;
-                    decCode = mdlReader.ReadInt32();
-                    arxForm.acModel.vertCount = decCode / arxForm.acModel.vertTableSize;
-                    arxForm.acModel.vertData = new arxForm.acVertStruct[arxForm.acModel.vertCount];
-                    for (int ctr = 0; ctr < arxForm.acModel.vertCount; ctr++)
-                    {
-                        switch (arxForm.acModel.vertTableSize)
-                        {
-                            case 20:
-                                arxForm.acModel.vertData[ctr].vertex.X = mdlReader.ReadInt16();
-                                arxForm.acModel.vertData[ctr].vertex.Y = mdlReader.ReadInt16();
-                                arxForm.acModel.vertData[ctr].vertex.Z = mdlReader.ReadInt16();
-                                mdlReader.BaseStream.Position += 10;            // skip normals, etc
-                                arxForm.acModel.vertData[ctr].tVert.X = mdlReader.ReadInt16();
-                                arxForm.acModel.vertData[ctr].tVert.Y = mdlReader.ReadInt16();
-                                break;
-                            case 32:
-                                arxForm.acModel.vertData[ctr].vertex.X = mdlReader.ReadInt16();
-                                arxForm.acModel.vertData[ctr].vertex.Y = mdlReader.ReadInt16();
-                                arxForm.acModel.vertData[ctr].vertex.Z = mdlReader.ReadInt16();
-                                mdlReader.BaseStream.Position += 2;
-                                arxForm.acModel.vertData[ctr].normals.X = mdlReader.ReadInt16();
-                                arxForm.acModel.vertData[ctr].normals.Y = mdlReader.ReadInt16();
-                                arxForm.acModel.vertData[ctr].normals.Z = mdlReader.ReadInt16();
-                                mdlReader.BaseStream.Position += 6;             // get past the first seam
-                                arxForm.acModel.vertData[ctr].tVert.X = mdlReader.ReadInt16();
-                                arxForm.acModel.vertData[ctr].tVert.Y = mdlReader.ReadInt16();
-                                arxForm.acModel.vertData[ctr].boneNum.X = mdlReader.ReadByte();
-                                arxForm.acModel.vertData[ctr].boneNum.Y = mdlReader.ReadByte();
-                                arxForm.acModel.vertData[ctr].boneNum.Z = mdlReader.ReadByte();
-                                arxForm.acModel.vertData[ctr].boneNum.W = mdlReader.ReadByte();
-                                arxForm.acModel.vertData[ctr].boneWgt.X = mdlReader.ReadByte();
-                                arxForm.acModel.vertData[ctr].boneWgt.Y = mdlReader.ReadByte();
-                                arxForm.acModel.vertData[ctr].boneWgt.Z = mdlReader.ReadByte();
-                                arxForm.acModel.vertData[ctr].boneWgt.W = mdlReader.ReadByte();
-                                break;
-                            case 44:
-                                arxForm.acModel.vertData[ctr].vertex.X = mdlReader.ReadInt16();
-                                arxForm.acModel.vertData[ctr].vertex.Y = mdlReader.ReadInt16();
-                                arxForm.acModel.vertData[ctr].vertex.Z = mdlReader.ReadInt16();
-                                mdlReader.BaseStream.Position += 14;           // skip normals, etc
-                                arxForm.acModel.vertData[ctr].tVert.X = mdlReader.ReadInt16();
-                                arxForm.acModel.vertData[ctr].tVert.Y = mdlReader.ReadInt16();
-                                mdlReader.BaseStream.Position += 8;             // get past the first seam
-                                arxForm.acModel.vertData[ctr].boneNum.X = mdlReader.ReadByte();
-                                arxForm.acModel.vertData[ctr].boneNum.Y = mdlReader.ReadByte();
-                                arxForm.acModel.vertData[ctr].boneNum.Z = mdlReader.ReadByte();
-                                arxForm.acModel.vertData[ctr].boneNum.W = mdlReader.ReadByte();
-                                arxForm.acModel.vertData[ctr].boneWgt.X = mdlReader.ReadByte();
-                                arxForm.acModel.vertData[ctr].boneWgt.Y = mdlReader.ReadByte();
-                                arxForm.acModel.vertData[ctr].boneWgt.Z = mdlReader.ReadByte();
-                                arxForm.acModel.vertData[ctr].boneWgt.W = mdlReader.ReadByte();
-                                mdlReader.BaseStream.Position += 4;             // get past the second seam
-                                break;
-                            default:
-                                MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize, "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                mdlReader.Close();
-                                mdlStream.Close();
-                                return;
-                        }
-                    }
-                    decCode = mdlReader.ReadInt32();
-                    arxForm.acModel.faceCount = decCode / 6;
-                    arxForm.acModel.faceData = new arxForm.acFaceStruct[arxForm.acModel.faceCount];
-                    for (int ctr = 0; ctr < arxForm.acModel.faceCount; ctr++)
-                    {
-                        arxForm.acModel.faceData[ctr].faceIndex.Y = mdlReader.ReadUInt16();
-                        arxForm.acModel.faceData[ctr].faceIndex.X = mdlReader.ReadUInt16();
-                        arxForm.acModel.faceData[ctr].faceIndex.Z = mdlReader.ReadUInt16();
-                    }
-                    decCode = mdlReader.ReadInt32();
-                    mdlReader.BaseStream.Position += decCode;
-                    mdlReader.BaseStream.Position += 15;
-                    arxForm.acModel.meshCount = mdlReader.ReadInt32();
-                    arxForm.acModel.meshData = new arxForm.acMeshStruct[arxForm.acModel.meshCount];
-                    for (int ctr = 0; ctr < arxForm.acModel.meshCount; ctr++)
-                    {
-                        mdlReader.BaseStream.Position += 12;
-                        arxForm.acModel.meshData[ctr].meshTable.X = mdlReader.ReadInt32();
-                        mdlReader.BaseStream.Position += 4;
-                        arxForm.acModel.meshData[ctr].meshTable.Y = mdlReader.ReadInt32();
-                        arxForm.acModel.meshData[ctr].meshTable.Z = mdlReader.ReadInt32();
-                        arxForm.acModel.meshData[ctr].meshTable.W = mdlReader.ReadInt32();
-                        arxForm.acModel.meshData[ctr].textureIndex = mdlReader.ReadInt32();
-                    }
-                    arxForm.acModel.shadowCount = mdlReader.ReadInt32();
-                    arxForm.acModel.shadowData = new arxForm.acMeshStruct[arxForm.acModel.shadowCount];
-                    for (int ctr = 0; ctr < arxForm.acModel.shadowCount; ctr++)
-                    {
-                        mdlReader.BaseStream.Position += 12;
-                        arxForm.acModel.shadowData[ctr].meshTable.X = mdlReader.ReadInt32();
-                        mdlReader.BaseStream.Position += 4;
-                        arxForm.acModel.shadowData[ctr].meshTable.Y = mdlReader.ReadInt32();
-                        arxForm.acModel.shadowData[ctr].meshTable.Z = mdlReader.ReadInt32();
-                        arxForm.acModel.shadowData[ctr].meshTable.W = mdlReader.ReadInt32();
-                        arxForm.acModel.shadowData[ctr].textureIndex = mdlReader.ReadInt32();
-                    }
-                    mdlReader.BaseStream.Position += 8;
-                    modelCount = mdlReader.ReadInt32();
-                    mdlReader.BaseStream.Position += modelCount * 286;
+                    MessageBox.Show("There will be an error viewing this model!", "Model Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    mdlReader.Close();
+                    mdlStream.Close();
                 }
                 else
                 {
-                    MessageBox.Show("Error reading model file!", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    arxForm.acModel.boneCount = mdlReader.ReadInt32();
+                    if (arxForm.acModel.boneCount > 0)
+                    {
+                        arxForm.acModel.boneStruct = new arxForm.acBoneStruct[arxForm.acModel.boneCount];
+                        for (int ctr = 0; ctr < arxForm.acModel.boneCount; ctr++)
+                        {
+                            arxForm.acModel.boneStruct[ctr].boneID = String.Format("{0:X8}", mdlReader.ReadInt64()).PadLeft(16, '0');
+                            arxForm.acModel.boneStruct[ctr].boneType = String.Format("{0:X4}", mdlReader.ReadInt32()).PadLeft(8, '0');
+                            arxForm.acModel.boneStruct[ctr].boneName = String.Format("{0:X4}", mdlReader.ReadInt32()).PadLeft(8, '0');
+                            arxForm.acModel.boneStruct[ctr].transMatrix.M11 = mdlReader.ReadSingle(); arxForm.acModel.boneStruct[ctr].transMatrix.M12 = mdlReader.ReadSingle(); arxForm.acModel.boneStruct[ctr].transMatrix.M13 = mdlReader.ReadSingle(); arxForm.acModel.boneStruct[ctr].transMatrix.M14 = mdlReader.ReadSingle();
+                            arxForm.acModel.boneStruct[ctr].transMatrix.M21 = mdlReader.ReadSingle(); arxForm.acModel.boneStruct[ctr].transMatrix.M22 = mdlReader.ReadSingle(); arxForm.acModel.boneStruct[ctr].transMatrix.M23 = mdlReader.ReadSingle(); arxForm.acModel.boneStruct[ctr].transMatrix.M24 = mdlReader.ReadSingle();
+                            arxForm.acModel.boneStruct[ctr].transMatrix.M31 = mdlReader.ReadSingle(); arxForm.acModel.boneStruct[ctr].transMatrix.M32 = mdlReader.ReadSingle(); arxForm.acModel.boneStruct[ctr].transMatrix.M33 = mdlReader.ReadSingle(); arxForm.acModel.boneStruct[ctr].transMatrix.M34 = mdlReader.ReadSingle();
+                            arxForm.acModel.boneStruct[ctr].transMatrix.M41 = mdlReader.ReadSingle(); arxForm.acModel.boneStruct[ctr].transMatrix.M42 = mdlReader.ReadSingle(); arxForm.acModel.boneStruct[ctr].transMatrix.M43 = mdlReader.ReadSingle(); arxForm.acModel.boneStruct[ctr].transMatrix.M44 = mdlReader.ReadSingle();
+                            mdlReader.BaseStream.Position += 2;
+                            arxForm.acModel.boneStruct[ctr].transMatrix.Invert();
+                        }
+                    }
+                    mdlReader.BaseStream.Position += 41;
+                    fileType = String.Format("{0:X4}", mdlReader.ReadInt32()).PadLeft(8, '0');
+                    if (fileType == "FC9E1595")
+                    {
+                        mdlReader.BaseStream.Position += 22;
+                        arxForm.acModel.vertTableSize = mdlReader.ReadInt32();
+                        mdlReader.BaseStream.Position += 28;
+                        arxForm.acModel.meshCount = mdlReader.ReadInt32();
+                        arxForm.acModel.shadowCount = mdlReader.ReadInt32();
+                        mdlReader.BaseStream.Position += arxForm.acModel.meshCount * 4;
+                        modelCount = mdlReader.ReadInt32();
+                        mdlReader.BaseStream.Position += modelCount * 4;
+                        mdlReader.BaseStream.Position += 1;
+                        decCode = mdlReader.ReadInt32();
+                        arxForm.acModel.vertCount = decCode / arxForm.acModel.vertTableSize;
+                        arxForm.acModel.vertData = new arxForm.acVertStruct[arxForm.acModel.vertCount];
+                        for (int ctr = 0; ctr < arxForm.acModel.vertCount; ctr++)
+                        {
+                            switch (arxForm.acModel.vertTableSize)
+                            {
+                                case 20:
+                                    arxForm.acModel.vertData[ctr].vertex.X = mdlReader.ReadInt16();
+                                    arxForm.acModel.vertData[ctr].vertex.Y = mdlReader.ReadInt16();
+                                    arxForm.acModel.vertData[ctr].vertex.Z = mdlReader.ReadInt16();
+                                    mdlReader.BaseStream.Position += 10;            // skip normals, etc
+                                    arxForm.acModel.vertData[ctr].tVert.X = mdlReader.ReadInt16();
+                                    arxForm.acModel.vertData[ctr].tVert.Y = mdlReader.ReadInt16();
+                                    break;
+                                case 32:
+                                    arxForm.acModel.vertData[ctr].vertex.X = mdlReader.ReadInt16();
+                                    arxForm.acModel.vertData[ctr].vertex.Y = mdlReader.ReadInt16();
+                                    arxForm.acModel.vertData[ctr].vertex.Z = mdlReader.ReadInt16();
+                                    mdlReader.BaseStream.Position += 2;
+                                    arxForm.acModel.vertData[ctr].normals.X = mdlReader.ReadInt16();
+                                    arxForm.acModel.vertData[ctr].normals.Y = mdlReader.ReadInt16();
+                                    arxForm.acModel.vertData[ctr].normals.Z = mdlReader.ReadInt16();
+                                    mdlReader.BaseStream.Position += 6;             // get past the first seam
+                                    arxForm.acModel.vertData[ctr].tVert.X = mdlReader.ReadInt16();
+                                    arxForm.acModel.vertData[ctr].tVert.Y = mdlReader.ReadInt16();
+                                    arxForm.acModel.vertData[ctr].boneNum.X = mdlReader.ReadByte();
+                                    arxForm.acModel.vertData[ctr].boneNum.Y = mdlReader.ReadByte();
+                                    arxForm.acModel.vertData[ctr].boneNum.Z = mdlReader.ReadByte();
+                                    arxForm.acModel.vertData[ctr].boneNum.W = mdlReader.ReadByte();
+                                    arxForm.acModel.vertData[ctr].boneWgt.X = mdlReader.ReadByte();
+                                    arxForm.acModel.vertData[ctr].boneWgt.Y = mdlReader.ReadByte();
+                                    arxForm.acModel.vertData[ctr].boneWgt.Z = mdlReader.ReadByte();
+                                    arxForm.acModel.vertData[ctr].boneWgt.W = mdlReader.ReadByte();
+                                    break;
+                                case 44:
+                                    arxForm.acModel.vertData[ctr].vertex.X = mdlReader.ReadInt16();
+                                    arxForm.acModel.vertData[ctr].vertex.Y = mdlReader.ReadInt16();
+                                    arxForm.acModel.vertData[ctr].vertex.Z = mdlReader.ReadInt16();
+                                    mdlReader.BaseStream.Position += 14;           // skip normals, etc
+                                    arxForm.acModel.vertData[ctr].tVert.X = mdlReader.ReadInt16();
+                                    arxForm.acModel.vertData[ctr].tVert.Y = mdlReader.ReadInt16();
+                                    mdlReader.BaseStream.Position += 8;             // get past the first seam
+                                    arxForm.acModel.vertData[ctr].boneNum.X = mdlReader.ReadByte();
+                                    arxForm.acModel.vertData[ctr].boneNum.Y = mdlReader.ReadByte();
+                                    arxForm.acModel.vertData[ctr].boneNum.Z = mdlReader.ReadByte();
+                                    arxForm.acModel.vertData[ctr].boneNum.W = mdlReader.ReadByte();
+                                    arxForm.acModel.vertData[ctr].boneWgt.X = mdlReader.ReadByte();
+                                    arxForm.acModel.vertData[ctr].boneWgt.Y = mdlReader.ReadByte();
+                                    arxForm.acModel.vertData[ctr].boneWgt.Z = mdlReader.ReadByte();
+                                    arxForm.acModel.vertData[ctr].boneWgt.W = mdlReader.ReadByte();
+                                    mdlReader.BaseStream.Position += 4;             // get past the second seam
+                                    break;
+                                default:
+                                    MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize, "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                    mdlReader.Close();
+                                    mdlStream.Close();
+                                    return;
+                            }
+                        }
+                        decCode = mdlReader.ReadInt32();
+                        arxForm.acModel.faceCount = decCode / 6;
+                        arxForm.acModel.faceData = new arxForm.acFaceStruct[arxForm.acModel.faceCount];
+                        for (int ctr = 0; ctr < arxForm.acModel.faceCount; ctr++)
+                        {
+                            arxForm.acModel.faceData[ctr].faceIndex.Y = mdlReader.ReadUInt16();
+                            arxForm.acModel.faceData[ctr].faceIndex.X = mdlReader.ReadUInt16();
+                            arxForm.acModel.faceData[ctr].faceIndex.Z = mdlReader.ReadUInt16();
+                        }
+                        decCode = mdlReader.ReadInt32();
+                        mdlReader.BaseStream.Position += decCode;
+                        mdlReader.BaseStream.Position += 15;
+                        arxForm.acModel.meshCount = mdlReader.ReadInt32();
+                        arxForm.acModel.meshData = new arxForm.acMeshStruct[arxForm.acModel.meshCount];
+                        for (int ctr = 0; ctr < arxForm.acModel.meshCount; ctr++)
+                        {
+                            mdlReader.BaseStream.Position += 12;
+                            arxForm.acModel.meshData[ctr].meshTable.X = mdlReader.ReadInt32();
+                            mdlReader.BaseStream.Position += 4;
+                            arxForm.acModel.meshData[ctr].meshTable.Y = mdlReader.ReadInt32();
+                            arxForm.acModel.meshData[ctr].meshTable.Z = mdlReader.ReadInt32();
+                            arxForm.acModel.meshData[ctr].meshTable.W = mdlReader.ReadInt32();
+                            arxForm.acModel.meshData[ctr].textureIndex = mdlReader.ReadInt32();
+                        }
+                        arxForm.acModel.shadowCount = mdlReader.ReadInt32();
+                        arxForm.acModel.shadowData = new arxForm.acMeshStruct[arxForm.acModel.shadowCount];
+                        for (int ctr = 0; ctr < arxForm.acModel.shadowCount; ctr++)
+                        {
+                            mdlReader.BaseStream.Position += 12;
+                            arxForm.acModel.shadowData[ctr].meshTable.X = mdlReader.ReadInt32();
+                            mdlReader.BaseStream.Position += 4;
+                            arxForm.acModel.shadowData[ctr].meshTable.Y = mdlReader.ReadInt32();
+                            arxForm.acModel.shadowData[ctr].meshTable.Z = mdlReader.ReadInt32();
+                            arxForm.acModel.shadowData[ctr].meshTable.W = mdlReader.ReadInt32();
+                            arxForm.acModel.shadowData[ctr].textureIndex = mdlReader.ReadInt32();
+                        }
+                        mdlReader.BaseStream.Position += 8;
+                        modelCount = mdlReader.ReadInt32();
+                        mdlReader.BaseStream.Position += modelCount * 286;
+                    }
+                    else
+                    {
+                        MessageBox.Show("Error reading model file!", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        mdlReader.Close();
+                        mdlStream.Close();
+                        return;
+                    }
+                    mdlReader.BaseStream.Position += 16;
+                    arxForm.acModel.materialCount = mdlReader.ReadInt32();
+                    arxForm.acModel.materialId = new string[arxForm.acModel.materialCount];
+                    arxForm.materialStruct.materials = new string[arxForm.acModel.materialCount][];
+                    for (int ctr = 0; ctr < arxForm.acModel.materialCount; ctr++)
+                    {
+                        mdlReader.BaseStream.Position += 14;
+                        arxForm.materialStruct.materials[ctr] = new string[3];
+                        arxForm.acModel.materialId[ctr] = String.Format("{0:X8}", mdlReader.ReadInt64()).PadLeft(16, '0');
+                        mdlReader.BaseStream.Position += 9;
+                    }
                     mdlReader.Close();
                     mdlStream.Close();
-                    return;
                 }
-                mdlReader.BaseStream.Position += 16;
-                arxForm.acModel.materialCount = mdlReader.ReadInt32();
-                arxForm.acModel.materialId = new string[arxForm.acModel.materialCount];
-                arxForm.materialStruct.materials = new string[arxForm.acModel.materialCount][];
-                for (int ctr = 0; ctr < arxForm.acModel.materialCount; ctr++)
-                {
-                    mdlReader.BaseStream.Position += 14;
-                    arxForm.materialStruct.materials[ctr] = new string[3];
-                    arxForm.acModel.materialId[ctr] = String.Format("{0:X8}", mdlReader.ReadInt64()).PadLeft(16, '0');
-                    mdlReader.BaseStream.Position += 9;
-                }
+            }
+            finally
+            {
                 mdlReader.Close();
                 mdlStream.Close();
             }
@@ -1213,64 +1284,70 @@ namespace ARchive_neXt
             offset = Convert.ToInt64(arrFile[2]);
             FileStream skStream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader skReader = new BinaryReader(skStream);
-            skReader.BaseStream.Position = offset + 19;
-            boneCount = skReader.ReadInt32();
-            arxForm.skeletonStruct = new arxForm.acSkeletonStruct[boneCount];
-            for (int ctr = 0; ctr < boneCount; ctr++)
+            try
             {
-                skReader.BaseStream.Position += 1;
-                arxForm.skeletonStruct[ctr].boneID = String.Format("{0:X8}", skReader.ReadInt64()).PadLeft(16, '0');
-                fileID = String.Format("{0:X4}", skReader.ReadInt32()).PadLeft(8, '0');
-                arxForm.skeletonStruct[ctr].linkTo = String.Format("{0:X4}", skReader.ReadInt32()).PadLeft(8, '0');
-                if (fileID == "95741049")
+                skReader.BaseStream.Position = offset + 19;
+                boneCount = skReader.ReadInt32();
+                arxForm.skeletonStruct = new arxForm.acSkeletonStruct[boneCount];
+                for (int ctr = 0; ctr < boneCount; ctr++)
                 {
-                    checkFlag = skReader.ReadByte();
-                    if (checkFlag == 3)
+                    skReader.BaseStream.Position += 1;
+                    arxForm.skeletonStruct[ctr].boneID = String.Format("{0:X8}", skReader.ReadInt64()).PadLeft(16, '0');
+                    fileID = String.Format("{0:X4}", skReader.ReadInt32()).PadLeft(8, '0');
+                    arxForm.skeletonStruct[ctr].linkTo = String.Format("{0:X4}", skReader.ReadInt32()).PadLeft(8, '0');
+                    if (fileID == "95741049")
                     {
-                        arxForm.skeletonStruct[ctr].parent = "ROOT";
+                        checkFlag = skReader.ReadByte();
+                        if (checkFlag == 3)
+                        {
+                            arxForm.skeletonStruct[ctr].parent = "ROOT";
+                        }
+                        else
+                        {
+                            arxForm.skeletonStruct[ctr].parent = String.Format("{0:X8}", skReader.ReadInt64()).PadLeft(16, '0');
+                        }
+                        checkFlag = skReader.ReadByte();
+                        if (checkFlag == 2)
+                        {
+                            skReader.BaseStream.Position += 8;
+                        }
+                    
+                        arxForm.skeletonStruct[ctr].boneMatrix.M11 = skReader.ReadSingle(); arxForm.skeletonStruct[ctr].boneMatrix.M12 = skReader.ReadSingle(); arxForm.skeletonStruct[ctr].boneMatrix.M13 = skReader.ReadSingle(); arxForm.skeletonStruct[ctr].boneMatrix.M14 = skReader.ReadSingle();
+                        arxForm.skeletonStruct[ctr].boneMatrix.M21 = skReader.ReadSingle(); arxForm.skeletonStruct[ctr].boneMatrix.M22 = skReader.ReadSingle(); arxForm.skeletonStruct[ctr].boneMatrix.M23 = skReader.ReadSingle(); arxForm.skeletonStruct[ctr].boneMatrix.M24 = skReader.ReadSingle();
+                        arxForm.skeletonStruct[ctr].boneMatrix.M31 = skReader.ReadSingle(); arxForm.skeletonStruct[ctr].boneMatrix.M32 = skReader.ReadSingle(); arxForm.skeletonStruct[ctr].boneMatrix.M33 = skReader.ReadSingle(); arxForm.skeletonStruct[ctr].boneMatrix.M34 = skReader.ReadSingle();
+                        arxForm.skeletonStruct[ctr].boneMatrix.M41 = skReader.ReadSingle(); arxForm.skeletonStruct[ctr].boneMatrix.M42 = skReader.ReadSingle(); arxForm.skeletonStruct[ctr].boneMatrix.M43 = skReader.ReadSingle(); arxForm.skeletonStruct[ctr].boneMatrix.M44 = skReader.ReadSingle();
+                        checkFlag = skReader.ReadByte();
+                        switch (checkFlag)
+                        {
+                            case 0:
+                                {
+                                    skReader.BaseStream.Position += 24;
+                                    break;
+                                }
+                            case 1:
+                            case 2:
+                                {
+                                    skReader.BaseStream.Position += 101;
+                                    break;
+                                }
+                            default:
+                                {
+                                    break;
+                                }
+                        }
                     }
                     else
                     {
-                        arxForm.skeletonStruct[ctr].parent = String.Format("{0:X8}", skReader.ReadInt64()).PadLeft(16, '0');
+                        MessageBox.Show("Skeleton error at " + (skReader.BaseStream.Position - 4).ToString(), "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        break;
                     }
-                    checkFlag = skReader.ReadByte();
-                    if (checkFlag == 2)
-                    {
-                        skReader.BaseStream.Position += 8;
-                    }
-                    
-                    arxForm.skeletonStruct[ctr].boneMatrix.M11 = skReader.ReadSingle(); arxForm.skeletonStruct[ctr].boneMatrix.M12 = skReader.ReadSingle(); arxForm.skeletonStruct[ctr].boneMatrix.M13 = skReader.ReadSingle(); arxForm.skeletonStruct[ctr].boneMatrix.M14 = skReader.ReadSingle();
-                    arxForm.skeletonStruct[ctr].boneMatrix.M21 = skReader.ReadSingle(); arxForm.skeletonStruct[ctr].boneMatrix.M22 = skReader.ReadSingle(); arxForm.skeletonStruct[ctr].boneMatrix.M23 = skReader.ReadSingle(); arxForm.skeletonStruct[ctr].boneMatrix.M24 = skReader.ReadSingle();
-                    arxForm.skeletonStruct[ctr].boneMatrix.M31 = skReader.ReadSingle(); arxForm.skeletonStruct[ctr].boneMatrix.M32 = skReader.ReadSingle(); arxForm.skeletonStruct[ctr].boneMatrix.M33 = skReader.ReadSingle(); arxForm.skeletonStruct[ctr].boneMatrix.M34 = skReader.ReadSingle();
-                    arxForm.skeletonStruct[ctr].boneMatrix.M41 = skReader.ReadSingle(); arxForm.skeletonStruct[ctr].boneMatrix.M42 = skReader.ReadSingle(); arxForm.skeletonStruct[ctr].boneMatrix.M43 = skReader.ReadSingle(); arxForm.skeletonStruct[ctr].boneMatrix.M44 = skReader.ReadSingle();
-                    checkFlag = skReader.ReadByte();
-                    switch (checkFlag)
-                    {
-                        case 0:
-                            {
-                                skReader.BaseStream.Position += 24;
-                                break;
-                            }
-                        case 1:
-                        case 2:
-                            {
-                                skReader.BaseStream.Position += 101;
-                                break;
-                            }
-                        default:
-                            {
-                                break;
-                            }
-                    }
-                }
-                else
-                {
-                    MessageBox.Show("Skeleton error at " + (skReader.BaseStream.Position - 4).ToString(), "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                    break;
                 }
             }
-            skReader.Close();
-            skStream.Close();
+            finally
+            {
+                skReader.Close();
+                skStream.Close();
+            }
         }
     }
 }

@@ -283,6 +283,52 @@ namespace ARchive_neXt.Tests
         }
 
         [Fact]
+        public void FindMaterial_ATextureFoundNeitherInTheTreeNorInTheSearchIndex_IsNull()
+        {
+            TreeNode df = Browse();                                 // moss_diffuse's datafile is not expanded
+            arxForm.lstData = Enumerable.Range(0, 16).Select(i => new List<string>()).ToArray();
+            TestSupport.Select(form, df.Parent);
+            string[] found = null;
+
+            Assert.Empty(TestSupport.Answering(() => found = ArchiveAssetReader.findMaterial(mtl.Key, df)));
+
+            Assert.Equal(new[] { tempDir + "\\grw.forge\\rock_diffuse.DDS", "NULL", "NULL" }, found);
+        }
+
+        [Fact]
+        public void CreateDds_SkipsTheZeroIdsOfTheMipList()
+        {
+            Entry mixed = new Entry(0x6600000000000021, Texture, "mixed_mips", TexturePayload(8, 4, 3, new[] { 0L, mip.Id }, Pixels));
+            WriteForge(gameDir, "grw.forge", Version, Packed("GrwData", data.DataId, true, mixed, mip));
+            TreeNode node = TestSupport.Find(Browse(), "mixed_mips");
+            string path = null;
+
+            Assert.Empty(TestSupport.Answering(() => path = ArchiveAssetReader.createDDS(node)));
+
+            Assert.Equal(TopMip.Concat(Pixels), CheckDds(File.ReadAllBytes(path), 4, 8, TopMip.Length + Pixels.Length, 3, "DXT3"));
+        }
+
+        [Theory]
+        [InlineData("arxReadModel", Model)]
+        [InlineData("arxReadSkeleton", Skeleton)]
+        [InlineData("arxReadMaterial", Material)]
+        public void AReaderThatRunsOffTheEndOfTheDatafile_LeavesTheDatafileClosed(string reader, uint type)
+        {
+            // model: 3 bones announced; skeleton: 1 bone cut after its first byte; material: the header only
+            Entry cut = new Entry(0x6600000000000022, type, "cut", Bytes(w =>
+            {
+                if (type == Model) { w.Write((short)0); w.Write(2); w.Write(0); w.Write(3); }
+                if (type == Skeleton) { w.Write(0); w.Write(1); w.Write((byte)0); }
+            }));
+            WriteForge(gameDir, "grw.forge", Version, Packed("GrwData", data.DataId, true, tex, mip, cut));
+            TreeNode node = TestSupport.Find(Browse(), "cut");
+
+            Assert.Empty(TestSupport.Answering(() => Assert.Throws<EndOfStreamException>(() => TestSupport.Call(form, reader, node))));
+
+            new FileStream(Path.Combine(tempDir, "grw.forge", "GrwData.grw"), FileMode.Open, FileAccess.Read, FileShare.None).Dispose();
+        }
+
+        [Fact]
         public void ReadForge_ReportsAFileThatIsNotAForge()
         {
             AssertNotAForgeIsReported(form, gameDir, "grw");
