@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using System.Diagnostics;
 using System.IO;
-using System.Threading;
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 
@@ -16,7 +15,7 @@ namespace ARchive_neXt
         // this has to be done for all image files because we don't know in advance if they are compressed
         internal static string createDDS(TreeNode tNode)
         {
-            bool dx9convert = false;
+            bool dx9convert = false, errFound = false;
 
             byte[] imgData = new byte[0], imgBuffer = new byte[0];
             int  imgWidth = 0, imgHeight = 0, imgSwitch = 0, imgType = 0, imgLength = 0;
@@ -89,11 +88,15 @@ namespace ARchive_neXt
             }
             catch (Exception ex)
             {
+                errFound = true;
                 MessageBox.Show("Error reading the image file!\n\n" + ex.Message + "\n\n" + ex.StackTrace, "Image Read Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
 
             br.Close();
             fs.Close();
+
+            // an image that could not be read gets no file, and its node keeps its tag
+            if (errFound) { return ""; }
 
             if (!dx9convert)
             {
@@ -185,8 +188,7 @@ namespace ARchive_neXt
                     imgDst = tempPath(arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\dx9_" + tNode.Text + "." + endNode[1]);
                     args = argsCmd + argsOut + argsEnd;
 
-                    Process.Start(exePath, args);
-                    Thread.Sleep(1000);
+                    using (Process texProcess = Process.Start(exePath, args)) { texProcess.WaitForExit(); }
                 }
             }
 
@@ -222,6 +224,7 @@ namespace ARchive_neXt
 
             string xFilename = "";
             string testFileID, xFile;
+            FileStream fs2 = null;
 
             string[] sep = { "," };
             string[] bPos = tNode.Tag.ToString().Split(sep, StringSplitOptions.None);
@@ -281,7 +284,7 @@ namespace ARchive_neXt
 
                     iMeter = 0;
 
-                    FileStream fs2 = new FileStream(xFile, FileMode.Append, FileAccess.Write, FileShare.None);
+                    fs2 = new FileStream(xFile, FileMode.Append, FileAccess.Write, FileShare.None);
                     BinaryWriter Path2 = new BinaryWriter(fs2);
 
                     for (int i = 0; i < Data_FN_Num2; i++)
@@ -341,6 +344,8 @@ namespace ARchive_neXt
             }
             catch (Exception ex)
             {
+                // a block that failed leaves its temp file open
+                if (fs2 != null) { fs2.Close(); }
                 MessageBox.Show("Error expanding DATAFILE\n\n" + ex.Message + "\n\n" + ex.StackTrace, "DATAFILE Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
 
@@ -380,7 +385,7 @@ namespace ARchive_neXt
                         string[] sep = { "\\", "." };
                         string[] acFile;
 
-                        TreeNode newNode  = new TreeNode();
+                        TreeNode newNode  = tNode;
 
                         for (int i = 0; i < 4; i++)
                         {
@@ -393,7 +398,7 @@ namespace ARchive_neXt
                         newNode.Nodes.Add(acID, acFile[acFile.Length - 2]);
                         newNode.LastNode.Tag = endNode;
 
-                        switch (newNode.Name)
+                        switch (newNode.LastNode.Name)
                         {
                             case "DDS":
                             case "TGA":
@@ -709,160 +714,164 @@ namespace ARchive_neXt
 
             FileStream fs = new FileStream(modelPath, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader br = new BinaryReader(fs);
-
-            // pull some data from the start of the model file
-            br.BaseStream.Position = endPointer;
-            arxForm.acModel.fileID = (string.Format("{0:X4}", br.ReadInt64())).PadLeft(16, '0');
-            arxForm.acModel.fileType = (string.Format("{0:X4}", br.ReadInt32())).PadLeft(8, '0');
-
-            switch (endNode[1].ToLower())
+            try
             {
-                case "mdl":
-                    arxForm.acModel.aCount = br.ReadInt32();
+                // pull some data from the start of the model file
+                br.BaseStream.Position = endPointer;
+                arxForm.acModel.fileID = (string.Format("{0:X4}", br.ReadInt64())).PadLeft(16, '0');
+                arxForm.acModel.fileType = (string.Format("{0:X4}", br.ReadInt32())).PadLeft(8, '0');
 
-                    // cut loose if there is any A data, because I don't know how to deal with it
-                    if (arxForm.acModel.aCount != 0)
-                    {
-                        br.Close();
-                        fs.Close();
-                        MessageBox.Show("There will be an error viewing this model.\n\nBlock A count is greater than zero.", "Model Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                        return;
-                    }
-                    break;
-                default:
-                    br.Close();
-                    fs.Close();
-                    MessageBox.Show("There will be an error viewing this modxel.\n\nNew model type found: " + endNode[1], "Model Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                    return;
-            }
-
-            arxForm.acModel.boneCount = br.ReadInt32();
-
-            // if any bones are found, break up the data further
-            if (arxForm.acModel.boneCount > 0)
-            {
-                arxForm.acModel.boneStruct = new arxForm.acBoneStruct[arxForm.acModel.boneCount];
-
-                for (int i = 0; i < arxForm.acModel.boneCount; i++)
+                switch (endNode[1].ToLower())
                 {
-                    arxForm.acModel.boneStruct[i].boneID = (string.Format("{0:X8}", br.ReadInt64())).PadLeft(16, '0');
-                    arxForm.acModel.boneStruct[i].boneType = (string.Format("{0:X4}", br.ReadInt32())).PadLeft(8, '0');
-                    arxForm.acModel.boneStruct[i].boneName = (string.Format("{0:X4}", br.ReadInt32())).PadLeft(8, '0');
-                    arxForm.acModel.boneStruct[i].transMatrix.M11 = br.ReadSingle();
-                    arxForm.acModel.boneStruct[i].transMatrix.M12 = br.ReadSingle();
-                    arxForm.acModel.boneStruct[i].transMatrix.M13 = br.ReadSingle();
-                    arxForm.acModel.boneStruct[i].transMatrix.M14 = br.ReadSingle();
-                    arxForm.acModel.boneStruct[i].transMatrix.M21 = br.ReadSingle();
-                    arxForm.acModel.boneStruct[i].transMatrix.M22 = br.ReadSingle();
-                    arxForm.acModel.boneStruct[i].transMatrix.M23 = br.ReadSingle();
-                    arxForm.acModel.boneStruct[i].transMatrix.M24 = br.ReadSingle();
-                    arxForm.acModel.boneStruct[i].transMatrix.M31 = br.ReadSingle();
-                    arxForm.acModel.boneStruct[i].transMatrix.M32 = br.ReadSingle();
-                    arxForm.acModel.boneStruct[i].transMatrix.M33 = br.ReadSingle();
-                    arxForm.acModel.boneStruct[i].transMatrix.M34 = br.ReadSingle();
-                    arxForm.acModel.boneStruct[i].transMatrix.M41 = br.ReadSingle();
-                    arxForm.acModel.boneStruct[i].transMatrix.M42 = br.ReadSingle();
-                    arxForm.acModel.boneStruct[i].transMatrix.M43 = br.ReadSingle();
-                    arxForm.acModel.boneStruct[i].transMatrix.M44 = br.ReadSingle();
+                    case "mdl":
+                        arxForm.acModel.aCount = br.ReadInt32();
 
-                    // Matrix transformations will use the inverted version of this stored data
-                    arxForm.acModel.boneStruct[i].transMatrix.Invert();
-                }
-            }
-
-            // let's jump to the mesh data
-            arxForm.acModel.typeSwitch = br.ReadByte();
-            xTest = (string.Format("{0:X8}", br.ReadInt64())).PadLeft(16, '0');
-            br.BaseStream.Position += 10;
-            vartest = (string.Format("{0:X4}", br.ReadInt32())).PadLeft(8, '0');
-
-            if (vartest == "FC9E1595")
-            {
-                switch (arxForm.acModel.typeSwitch)
-                {
-                    case 3:
-                        pathStart = br.ReadInt32() + (br.BaseStream.Position) + "";
-                        br.BaseStream.Position += 8;
-                        arxForm.acModel.vertTableSize = br.ReadInt32();
-                        bVar = br.ReadInt32();
-                        cSize = br.ReadInt32();
-                        dSize = br.ReadInt32();
-                        eSize = br.ReadInt32();
-                        fSize = br.ReadInt32();
-                        br.BaseStream.Position += 16;
-                        gSize = br.ReadInt32();
-                        hSize = br.ReadInt32();
-                        iSize = br.ReadInt32();
-                        arxForm.acModel.meshCount = br.ReadInt32();
-                        arxForm.acModel.shadowCount = br.ReadInt32();
-                        br.BaseStream.Position += 12;
-
-                        jSize = br.ReadInt32() + (int)(br.BaseStream.Position);
-                        kSize = (int)(br.BaseStream.Position);
-
-                        br.BaseStream.Position += bVar + cSize + dSize + eSize + fSize;
-
-                        // build the mesh table structures
-                        arxForm.acModel.meshData = new arxForm.acMeshStruct[arxForm.acModel.meshCount * hSize];
-
-                        for (int i = 0; i < arxForm.acModel.meshCount * hSize; i++)
+                        // cut loose if there is any A data, because I don't know how to deal with it
+                        if (arxForm.acModel.aCount != 0)
                         {
-                            br.BaseStream.Position += 4;
-                            arxForm.acModel.meshData[i].meshTable.X = br.ReadInt32();
-                            arxForm.acModel.meshData[i].meshTable.Y = br.ReadInt32();
-                            arxForm.acModel.meshData[i].meshTable.Z = br.ReadInt32();
-                            arxForm.acModel.meshData[i].meshTable.W = br.ReadInt32();
-                            arxForm.acModel.meshData[i].textureIndex = br.ReadInt32();
-                            br.BaseStream.Position += 8;
+                            br.Close();
+                            fs.Close();
+                            MessageBox.Show("There will be an error viewing this model.\n\nBlock A count is greater than zero.", "Model Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            return;
                         }
-
-                        // skip the vertDAT pointers
-                        for (int i = 0; i < arxForm.acModel.meshCount; i++)
-                        {
-                            br.BaseStream.Position += 28;
-                        }
-
-                        // build the mesh table structures
-                        arxForm.acModel.shadowData = new arxForm.acMeshStruct[arxForm.acModel.shadowCount * hSize];
-                        for (int i = 0; i < arxForm.acModel.shadowCount * hSize; i++)
-                        {
-                            br.BaseStream.Position += 4;
-                            arxForm.acModel.shadowData[i].meshTable.X = br.ReadInt32();
-                            arxForm.acModel.shadowData[i].meshTable.Y = br.ReadInt32();
-                            arxForm.acModel.shadowData[i].meshTable.Z = br.ReadInt32();
-                            arxForm.acModel.shadowData[i].meshTable.W = br.ReadInt32();
-                            arxForm.acModel.shadowData[i].textureIndex = br.ReadInt32();
-                            br.BaseStream.Position += 8;
-                        }
-
-                        // skip the vertDAT pointers
-                        for (int i = 0; i < arxForm.acModel.shadowCount; i++)
-                        {
-                            br.BaseStream.Position += 28;
-                        }
-
-                        br.BaseStream.Position = kSize;
-
                         break;
-
                     default:
                         br.Close();
                         fs.Close();
-                        MessageBox.Show("There will be an error viewing this model.\n\nNew switchType found: " + arxForm.acModel.typeSwitch, "Model Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                        MessageBox.Show("There will be an error viewing this modxel.\n\nNew model type found: " + endNode[1], "Model Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         return;
                 }
 
+                arxForm.acModel.boneCount = br.ReadInt32();
+
+                // if any bones are found, break up the data further
+                if (arxForm.acModel.boneCount > 0)
+                {
+                    arxForm.acModel.boneStruct = new arxForm.acBoneStruct[arxForm.acModel.boneCount];
+
+                    for (int i = 0; i < arxForm.acModel.boneCount; i++)
+                    {
+                        arxForm.acModel.boneStruct[i].boneID = (string.Format("{0:X8}", br.ReadInt64())).PadLeft(16, '0');
+                        arxForm.acModel.boneStruct[i].boneType = (string.Format("{0:X4}", br.ReadInt32())).PadLeft(8, '0');
+                        arxForm.acModel.boneStruct[i].boneName = (string.Format("{0:X4}", br.ReadInt32())).PadLeft(8, '0');
+                        arxForm.acModel.boneStruct[i].transMatrix.M11 = br.ReadSingle();
+                        arxForm.acModel.boneStruct[i].transMatrix.M12 = br.ReadSingle();
+                        arxForm.acModel.boneStruct[i].transMatrix.M13 = br.ReadSingle();
+                        arxForm.acModel.boneStruct[i].transMatrix.M14 = br.ReadSingle();
+                        arxForm.acModel.boneStruct[i].transMatrix.M21 = br.ReadSingle();
+                        arxForm.acModel.boneStruct[i].transMatrix.M22 = br.ReadSingle();
+                        arxForm.acModel.boneStruct[i].transMatrix.M23 = br.ReadSingle();
+                        arxForm.acModel.boneStruct[i].transMatrix.M24 = br.ReadSingle();
+                        arxForm.acModel.boneStruct[i].transMatrix.M31 = br.ReadSingle();
+                        arxForm.acModel.boneStruct[i].transMatrix.M32 = br.ReadSingle();
+                        arxForm.acModel.boneStruct[i].transMatrix.M33 = br.ReadSingle();
+                        arxForm.acModel.boneStruct[i].transMatrix.M34 = br.ReadSingle();
+                        arxForm.acModel.boneStruct[i].transMatrix.M41 = br.ReadSingle();
+                        arxForm.acModel.boneStruct[i].transMatrix.M42 = br.ReadSingle();
+                        arxForm.acModel.boneStruct[i].transMatrix.M43 = br.ReadSingle();
+                        arxForm.acModel.boneStruct[i].transMatrix.M44 = br.ReadSingle();
+
+                        // Matrix transformations will use the inverted version of this stored data
+                        arxForm.acModel.boneStruct[i].transMatrix.Invert();
+                    }
+                }
+
+                // let's jump to the mesh data
+                arxForm.acModel.typeSwitch = br.ReadByte();
+                xTest = (string.Format("{0:X8}", br.ReadInt64())).PadLeft(16, '0');
+                br.BaseStream.Position += 10;
+                vartest = (string.Format("{0:X4}", br.ReadInt32())).PadLeft(8, '0');
+
+                if (vartest == "FC9E1595")
+                {
+                    switch (arxForm.acModel.typeSwitch)
+                    {
+                        case 3:
+                            pathStart = br.ReadInt32() + (br.BaseStream.Position) + "";
+                            br.BaseStream.Position += 8;
+                            arxForm.acModel.vertTableSize = br.ReadInt32();
+                            bVar = br.ReadInt32();
+                            cSize = br.ReadInt32();
+                            dSize = br.ReadInt32();
+                            eSize = br.ReadInt32();
+                            fSize = br.ReadInt32();
+                            br.BaseStream.Position += 16;
+                            gSize = br.ReadInt32();
+                            hSize = br.ReadInt32();
+                            iSize = br.ReadInt32();
+                            arxForm.acModel.meshCount = br.ReadInt32();
+                            arxForm.acModel.shadowCount = br.ReadInt32();
+                            br.BaseStream.Position += 12;
+
+                            jSize = br.ReadInt32() + (int)(br.BaseStream.Position);
+                            kSize = (int)(br.BaseStream.Position);
+
+                            br.BaseStream.Position += bVar + cSize + dSize + eSize + fSize;
+
+                            // build the mesh table structures
+                            arxForm.acModel.meshData = new arxForm.acMeshStruct[arxForm.acModel.meshCount * hSize];
+
+                            for (int i = 0; i < arxForm.acModel.meshCount * hSize; i++)
+                            {
+                                br.BaseStream.Position += 4;
+                                arxForm.acModel.meshData[i].meshTable.X = br.ReadInt32();
+                                arxForm.acModel.meshData[i].meshTable.Y = br.ReadInt32();
+                                arxForm.acModel.meshData[i].meshTable.Z = br.ReadInt32();
+                                arxForm.acModel.meshData[i].meshTable.W = br.ReadInt32();
+                                arxForm.acModel.meshData[i].textureIndex = br.ReadInt32();
+                                br.BaseStream.Position += 8;
+                            }
+
+                            // skip the vertDAT pointers
+                            for (int i = 0; i < arxForm.acModel.meshCount; i++)
+                            {
+                                br.BaseStream.Position += 28;
+                            }
+
+                            // build the mesh table structures
+                            arxForm.acModel.shadowData = new arxForm.acMeshStruct[arxForm.acModel.shadowCount * hSize];
+                            for (int i = 0; i < arxForm.acModel.shadowCount * hSize; i++)
+                            {
+                                br.BaseStream.Position += 4;
+                                arxForm.acModel.shadowData[i].meshTable.X = br.ReadInt32();
+                                arxForm.acModel.shadowData[i].meshTable.Y = br.ReadInt32();
+                                arxForm.acModel.shadowData[i].meshTable.Z = br.ReadInt32();
+                                arxForm.acModel.shadowData[i].meshTable.W = br.ReadInt32();
+                                arxForm.acModel.shadowData[i].textureIndex = br.ReadInt32();
+                                br.BaseStream.Position += 8;
+                            }
+
+                            // skip the vertDAT pointers
+                            for (int i = 0; i < arxForm.acModel.shadowCount; i++)
+                            {
+                                br.BaseStream.Position += 28;
+                            }
+
+                            br.BaseStream.Position = kSize;
+
+                            break;
+
+                        default:
+                            br.Close();
+                            fs.Close();
+                            MessageBox.Show("There will be an error viewing this model.\n\nNew switchType found: " + arxForm.acModel.typeSwitch, "Model Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            return;
+                    }
+
+                }
+                else
+                {
+                    br.Close();
+                    fs.Close();
+                    MessageBox.Show("Error reading model file!", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                    return;
+                }
             }
-            else
+            finally
             {
                 br.Close();
                 fs.Close();
-                MessageBox.Show("Error reading model file!", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                return;
             }
-
-            br.Close();
-            fs.Close();
         }
     }
 }

@@ -173,6 +173,23 @@ namespace ARchive_neXt.Tests
         }
 
         [Fact]
+        public void Browse_ListsASingleCaptureFileUnderItsDatafile_WithTheMenuOfItsType()
+        {
+            byte[] capture = Bytes(w => { w.Write((short)0); w.Write("SKEL".ToCharArray()); w.Write(new byte[16]); });
+            byte[] stored = Bytes(w =>                             // one block of one chunk stored as is
+            {
+                w.Write(BlockMarker); w.Write((short)0); w.Write((byte)1); w.Write((short)1); w.Write((short)1); w.Write((short)1);
+                w.Write((ushort)capture.Length); w.Write((ushort)capture.Length); w.Write(0); w.Write(capture); w.Write(0L);
+            });
+            WriteForge(gameDir, "fh.forge", Version, Raw("FhCap", 0x7A00000000000004, stored));
+
+            TreeNode node = GrwFhForge.Browse(form, gameDir, "fh", "fh.forge", "FhCap").Nodes.Cast<TreeNode>().Single();
+
+            Assert.Equal(new[] { "SKEL", "FhCap", "SKEL" }, new[] { node.Name, node.Text, node.Tag });
+            Assert.Same(arxForm.arxSkeletons, node.ContextMenuStrip);
+        }
+
+        [Fact]
         public void ReadForge_ReportsAFileThatIsNotAForge()
         {
             AssertNotAForgeIsReported(form, gameDir, "fh");
