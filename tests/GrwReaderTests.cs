@@ -308,6 +308,22 @@ namespace ARchive_neXt.Tests
             Assert.Equal(TopMip.Concat(Pixels), CheckDds(File.ReadAllBytes(path), 4, 8, TopMip.Length + Pixels.Length, 3, "DXT3"));
         }
 
+        [Fact]
+        public void CreateDds_OfATextureCutShort_WritesNoFile_AndKeepsTheNodesTag()
+        {
+            Entry cut = new Entry(0x6600000000000023, Texture, "cut_diffuse", Bytes(w => { w.Write(8); w.Write(4); }));   // the datafile ends here
+            WriteForge(gameDir, "grw.forge", Version, Packed("GrwData", data.DataId, true, tex, cut));
+            TreeNode node = TestSupport.Find(Browse(), "cut_diffuse");
+            string path = null;
+
+            List<string> shown = TestSupport.Answering(() => path = ArchiveAssetReader.createDDS(node));
+
+            Assert.StartsWith("Image Read Error: Error reading the image file!", shown.Single());
+            Assert.Equal("", path);
+            Assert.Equal(cut.Tag("grw", "DDS"), node.Tag);
+            Assert.False(File.Exists(Path.Combine(tempDir, "grw.forge", "cut_diffuse.DDS")));
+        }
+
         [Theory]
         [InlineData("arxReadModel", Model)]
         [InlineData("arxReadSkeleton", Skeleton)]
