@@ -73,6 +73,7 @@ namespace ARchive_neXt
             }
             catch (Exception errReadImg)
             {
+                errFound = true;
                 MessageBox.Show("Error reading the image file!\n\n" + errReadImg.Message + "\n\n" + errReadImg.StackTrace, "Image Read Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             imgReader.Close();
@@ -171,10 +172,10 @@ namespace ARchive_neXt
                     texPath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + "dx9_" + tNode.Text + "." + acTag[1];
                     requireInTempDir(texPath);
                     texArgs = texOptA + texOptD + texOptC;
-                    Process.Start(texConv, texArgs);
-                    Thread.Sleep(1000);
+                    using (Process p = Process.Start(texConv, texArgs)) p.WaitForExit();
                 }
             }
+            if (errFound) return "";
             tNode.ImageKey = tNode.Tag.ToString();
             tNode.Tag = tNode.Parent.Name + "," + texPath;
             return texPath;
@@ -503,7 +504,7 @@ namespace ARchive_neXt
 
                         string[] sType = { "\\", "." };
                         string[] acName;
-                        TreeNode tChild = new TreeNode();
+                        TreeNode tChild = tNode;
 
                         for (int i = 0; i < 4; i++)
                         {
@@ -513,7 +514,7 @@ namespace ARchive_neXt
                         resType = strBuffer;
                         tChild.Nodes.Add(strBuffer, acName[acName.Length - 2]);
                         tChild.LastNode.Tag = resType;
-                        switch (tChild.Name)
+                        switch (tChild.LastNode.Name)
                         {                                              // Handles special decompile requirements for various resource types
                             case "DDS":
                             case "TGA":

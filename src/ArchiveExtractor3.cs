@@ -40,11 +40,13 @@ namespace ARchive_neXt
         /// output extension and strings[2] gives the record offset. The node must sit three levels
         /// below the folder node, because Parent.Parent names the expanded file and
         /// Parent.Parent.Parent names the folder. On return, Tag has been rewritten and the output
-        /// path is returned.
+        /// path is returned. If the record cannot be read, no file is written, Tag is kept and ""
+        /// is returned.
         /// </summary>
         internal static string createDDS(TreeNode tNode)
         {
             bool exists = false;
+            bool errFound = false;
             byte[] ketel = new byte[0];
             Int32 width = 0;
             Int32 height = 0;
@@ -87,19 +89,20 @@ namespace ARchive_neXt
                 karl5 = binReadIn.ReadInt32();                          //Texture Data length
                 // ketel is replaced by the array that ReadBytes returns. If the file ends early,
                 // that array can be shorter than karl5, while karl5 is still written into the
-                // header below. If the read fails, ketel stays empty and a file containing only
-                // the header is still written.
+                // header below. If the read fails, nothing is written.
                 ketel = new byte[karl5];
                 ketel = binReadIn.ReadBytes(karl5);
             }
             catch (Exception ex)
             {
+                errFound = true;
                 MessageBox.Show("Error reading the image file!\n\n" + ex.Message + "\n\n" + ex.StackTrace, "Image Read Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             // The reader is closed outside the try. A read failure therefore still releases the
-            // file before the output is created.
+            // file before the method returns.
             binReadIn.Close();
             fileIn.Close();
+            if (errFound) return "";
 
             if (!exists)
             {
@@ -218,11 +221,9 @@ namespace ARchive_neXt
                     outFile = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\dx9_" + tNode.Text + "." + strings[1];
 
                     cmd = args + tmppath + fmtflag;
-                    // Process.Start returns without waiting for texconv to finish. The one-second
-                    // sleep is the only pause before a caller opens the dx9_ file, so a slow or
-                    // failed conversion leaves that path missing or incomplete.
-                    Process.Start(path, cmd);
-                    Thread.Sleep(1000);
+                    // texconv is waited for, so the dx9_ file is complete before a caller opens
+                    // it. A failed conversion still leaves that path missing.
+                    using (Process p = Process.Start(path, cmd)) p.WaitForExit();
                 }
 
             }
@@ -587,7 +588,7 @@ namespace ARchive_neXt
                         string str2 = "";
                         string str3 = "";
                         string[] strArray = new string[] { "\\", "." };
-                        TreeNode node = new TreeNode();
+                        TreeNode node = tNode;
                         for (Int32 j = 0; j < 4; j++)
                         {
                             // ReadChar uses the reader's default UTF-8 decoding. The four type
@@ -603,10 +604,10 @@ namespace ARchive_neXt
                         node.Nodes.Add(str2, strings[strings.Length - 2]);
                         node.LastNode.Tag = str3;
 
-                        // The context menu is chosen from the node's key, which was set from the
-                        // four type characters. A key that is shorter or longer than the case
+                        // The context menu is chosen from the added child's key, which was set from
+                        // the four type characters. A key that is shorter or longer than the case
                         // labels falls to the export menu.
-                        switch (node.Name)
+                        switch (node.LastNode.Name)
                         {
                             case "DDS":
                             case "TGA":

@@ -12,6 +12,7 @@ namespace ARchive_neXt
         /// <param name="tNode">Target DDS node</param>
         internal static string createDDS(TreeNode tNode)
         {
+            bool errFound = false;         // Flags a texture that could not be read
             bool Tf = false;               // Flags truncation of mipmap levels
             byte[] imageBytes = {};        // Image Byte array
             int texWidth = 0;              // texture width
@@ -57,12 +58,19 @@ namespace ARchive_neXt
             }
             catch (Exception ex)
             {
+                errFound = true;
                 MessageBox.Show("Error reading the image file!\n\n" + ex.Message + "\n\n" + ex.StackTrace,
                     "Image Read Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             
             imgReader.Close();
             imgStream.Close();
+
+            // no texture file and no new Tag for a texture that could not be read
+            if (errFound)
+            {
+                return "";
+            }
 
             // write image file
             if (!Tf)
@@ -480,7 +488,7 @@ namespace ARchive_neXt
                         string fExt;
                         string[] fileSplitter = new String[] {"\\", "."};
 
-                        TreeNode newParent = new TreeNode();
+                        TreeNode newParent = tNode;
                         
                         for (int i = 0; i < 4; i++)
                         {
@@ -495,7 +503,7 @@ namespace ARchive_neXt
                         newParent.LastNode.Tag = fExt;
 
                         // set context menu
-                        switch (newParent.Name)
+                        switch (newParent.LastNode.Name)
                         {
                             case "DDS":
                                 cmSave = arxForm.arxImages;

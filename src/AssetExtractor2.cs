@@ -7,9 +7,10 @@ namespace ARchive_neXt
     internal class AssetExtractor2
     {
         #region Images
-        // Rebuilds a DDS file from a texture entry and returns the path to it
+        // Rebuilds a DDS file from a texture entry and returns the path to it, or "" when the entry cannot be read
         internal static string createDDS(System.Windows.Forms.TreeNode tNode)
         {
+            bool errFound = false;
             byte[] imageData = new byte[0];
             int width = 0, height = 0, format = 0, mipCount = 0, dataSize = 0;
             long dataPointer;
@@ -41,10 +42,13 @@ namespace ARchive_neXt
             }
             catch (Exception ex)
             {
+                errFound = true;
                 System.Windows.Forms.MessageBox.Show("Error reading the image file!\n\n" + ex.Message + "\n\n" + ex.StackTrace, "Image Read Error", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
             }
             reader.Close();
             inStream.Close();
+            if (errFound)
+                return "";
 
             System.IO.FileStream outStream = new System.IO.FileStream(targetFile, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.None);
             System.IO.BinaryWriter writer = new System.IO.BinaryWriter(outStream);
@@ -254,13 +258,13 @@ namespace ARchive_neXt
                         System.Windows.Forms.ContextMenuStrip contextMenu;
                         string resourceType = "";
                         string[] pathParts;
-                        System.Windows.Forms.TreeNode resourceNode = new System.Windows.Forms.TreeNode();
+                        System.Windows.Forms.TreeNode resourceNode = tNode;
                         for (int i = 0; i < 4; i++)
                             resourceType += reader.ReadChar().ToString();
                         pathParts = strPath.Split(new string[] { "\\", "." }, StringSplitOptions.None);
                         resourceNode.Nodes.Add(resourceType, pathParts[pathParts.Length - 2]);
                         resourceNode.LastNode.Tag = resourceType;
-                        switch (resourceNode.Name)
+                        switch (resourceNode.LastNode.Name)
                         {
                             case "DDS":
                             case "TGA":

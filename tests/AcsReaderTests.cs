@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Windows.Forms;
 using Xunit;
 using static ARchive_neXt.Tests.AcsPopTfsForge;
@@ -64,6 +65,66 @@ namespace ARchive_neXt.Tests
             });
             forge.NextDatafile("Rock_Norm_TopMip");
             forge.Add(TopId, Dds, "Rock_Norm_Top", w => { w.Write(TopPixels.Length); w.Write(TopPixels); Pad(w, 9); });
+        }
+
+        /// <summary>
+        /// Writes dir\DataPC.forge as AcsPopTfsForge lays out an acs or pop forge, holding one datafile, "Props",
+        /// whose expanded content is raw, kept in stored (uncompressed) chunks of 60000 bytes at most.
+        /// </summary>
+        internal static void WriteStoredForge(string code, string dir, byte[] raw)
+        {
+            bool acs = code == "acs";
+            int count = (raw.Length + 59999) / 60000;
+            Func<int, int> size = i => Math.Min(60000, raw.Length - i * 60000);
+            byte[] block = Bytes(w =>
+            {
+                if (!acs) Pad(w, 440);
+                w.Write(0x1004FA9957FBAA33L); w.Write((short)2); w.Write((byte)1); w.Write((short)0); w.Write((short)0);
+                if (acs) w.Write(count); else w.Write((short)count);
+                for (int i = 0; i < count; i++)
+                    if (acs) { w.Write((ushort)size(i)); Pad(w, 2); w.Write((ushort)size(i)); Pad(w, 2); }
+                    else { w.Write((ushort)size(i)); w.Write((ushort)size(i)); }
+                for (int i = 0; i < count; i++) { w.Write(0); w.Write(raw, i * 60000, size(i)); }
+                w.Write(0L);
+            });
+            File.WriteAllBytes(Path.Combine(dir, "DataPC.forge"), Bytes(w =>
+            {
+                w.Write(Encoding.ASCII.GetBytes("scimitar\0")); w.Write(ForgeVersion); w.Write(32L);
+                w.BaseStream.Position = 32;
+                if (acs) { w.Write(1); Pad(w, 32); w.Write(96L); w.BaseStream.Position = 96; w.Write(1); w.Write(0); w.Write(136L); w.Write(-1L); w.Write(0L); w.Write(256L); }
+                else { w.Write(1); Pad(w, 20); w.Write(1); Pad(w, 20); w.Write(0L); Pad(w, 8); w.Write(1); w.Write(1); w.Write(256L); Pad(w, 8); }
+                w.Write((long)DataAt); if (acs) w.Write((long)DataId); else w.Write(DataId); w.Write(block.Length);
+                w.BaseStream.Position = 256;
+                w.Write(0); w.Write(0x5000L); Pad(w, 28); w.Write(0x5EED); w.Write(Encoding.ASCII.GetBytes("Props\0"));
+                w.BaseStream.Position = DataAt; w.Write(block);
+            }));
+        }
+
+        /// <summary>
+        /// A datafile whose entry count is zero holds one resource, named by the 4 characters that follow: browsed, it shows
+        /// that resource (named after the datafile) under the datafile node, with the context menu of its type.
+        /// </summary>
+        internal static void AssertSingleResourceDatafileShowsItsResource(string code)
+        {
+            TreeNode datafile = BrowseStoredForge(code, Bytes(w => { w.Write((short)0); w.Write(Encoding.ASCII.GetBytes("SKEL")); Pad(w, 8); }));
+
+            TreeNode resource = datafile.Nodes.Cast<TreeNode>().Single();
+            Assert.Equal(new[] { "SKEL", "Props", "SKEL" }, new[] { resource.Name, resource.Text, resource.Tag.ToString() });
+            Assert.Same(arxForm.arxSkeletons, resource.ContextMenuStrip);
+        }
+
+        /// <summary>Browses a forge written by WriteStoredForge through a new window; returns its datafile node, expanded.</summary>
+        internal static TreeNode BrowseStoredForge(string code, byte[] raw)
+        {
+            arxForm form = TestSupport.NewForm();
+            string gameDir = TestSupport.NewTempDir();
+            TestSupport.NewTempDir();
+            WriteStoredForge(code, gameDir, raw);
+            TreeNode forge = TestSupport.Find(TestSupport.AddGame(form, gameDir, code), "DataPC.forge");
+            Quietly(() => TestSupport.Expand(form, forge));
+            TreeNode datafile = TestSupport.Find(forge, "Props");
+            Quietly(() => TestSupport.Expand(form, datafile));
+            return datafile;
         }
 
         /// <summary>Texture payload: first int, second int, 4 bytes, format, 8 bytes, mips, 12 bytes, top mip ID, 61 bytes, size, pixels.</summary>
@@ -131,6 +192,43 @@ namespace ARchive_neXt.Tests
         }
 
         [Fact]
+        public void CreateDDS_OfATextureCutShort_WritesNoFileAndLeavesTheNode()
+        {
+            AcsPopTfsForge cut = new AcsPopTfsForge("acs");
+            cut.Add(TexId, Dds, "Rock_Diff", w => Texture(w, 8, 4, 5, 0, Pixels));
+            Entry last = cut.Add(PicId, Dds, "Rock_Cut", w => { w.Write(8); w.Write(4); Pad(w, 4); w.Write(5); });   // ends after the format
+            Tree t = cut.Browse();
+            TreeNode node = t.Node(last);
+            string tag = node.Tag.ToString(), path = null;
+
+            Assert.StartsWith("Image Read Error: Error reading the image file!", TestSupport.Answering(() => path = ArchiveExtractor2.createDDS(node)).Single());
+
+            Assert.Equal("", path);
+            Assert.Equal(tag, node.Tag);
+            Assert.False(File.Exists(arxForm.tempDir + @"\DataPC.forge\Rock_Cut.DDS"));
+        }
+
+        [Fact]
+        public void CreateDDS_OfADetailmapThatTexconvTakesSecondsOver_ReturnsTheFinishedCopy()
+        {
+            byte[] bc7 = new byte[4096 * 2048];
+            for (int i = 0; i < bc7.Length; i += 16) bc7[i] = 0x20;                                   // BC7 mode 5 blocks
+            Entry detail = new AcsPopTfsForge("acs").Add(TexId, Dds, "Rock_Detail", w => Texture(w, 4096, 2048, 8, 0, bc7));
+            TreeNode node = TestSupport.Find(BrowseStoredForge("acs", Bytes(w =>
+            {
+                w.Write((short)1); w.Write(detail.Id); Pad(w, 6);
+                w.Write(detail.Type); w.Write(detail.Data.Length); w.Write(detail.Name.Length); w.Write(Encoding.ASCII.GetBytes(detail.Name)); Pad(w, 1);
+                w.Write(detail.Data);
+            })), "Rock_Detail");
+            string path = null;
+
+            Quietly(() => path = ArchiveExtractor2.createDDS(node));
+
+            Assert.EndsWith(@"\dx9_Rock_Detail.DDS", path);
+            Assert.Equal(128 + bc7.Length, new FileInfo(path).Length);
+        }
+
+        [Fact]
         public void CreateTGA_WritesTheImageBytes()
         {
             Tree t = forge.Browse();
@@ -187,6 +285,12 @@ namespace ARchive_neXt.Tests
             Assert.Equal("00000E01", m.unkRefE[2]);
             Assert.Equal("00000000F00DF00D", m.unkRefF[2]);
             Assert.Equal(new[] { 10, 11, 12 }, new[] { m.unkIntB[2], m.unkIntC[2], m.unkIntD[2] });
+        }
+
+        [Fact]
+        public void SingleResourceDatafile_ShowsItsResourceUnderTheDatafileWithTheMenuOfItsType()
+        {
+            AssertSingleResourceDatafileShowsItsResource("acs");
         }
 
         [Fact]

@@ -50,6 +50,26 @@ namespace ARchive_neXt.Tests
                          new[] { shown.Width, shown.Height, shown.GetPixel(0, 3).ToArgb(), shown.GetPixel(7, 0).ToArgb() });
         }
 
+        [Fact]
+        public void Dx10Texture_ThatTexconvTakesSecondsOver_CreateDDS_ReturnsTheFinishedCopy()
+        {
+            Forge big = new Forge(Code, Neighbour());
+            byte[] green = Bc7Solid(0, 255, 0);
+            big.Add(Dx10Id, 0xDD51, "DDS", "tex_big", Forge.Bytes(w =>
+            {
+                w.Write(4096); w.Write(2048); w.Write(0); w.Write(8); w.Write(0L); w.Write(1);   // 4096x2048, format 8 (DX10, BC7), 1 mip
+                w.Write(new byte[TextureGap]); w.Write(4096 * 2048);
+                for (int i = 0; i < 1024 * 512; i++) w.Write(green);
+            }));
+            TreeNode tex = TestSupport.Find(Browse(big), "tex_big");
+            string dx9 = null;
+
+            Quiet(() => dx9 = (string)TestSupport.Call(Reader, "createDDS", tex));
+
+            Assert.EndsWith("\\dx9_tex_big.DDS", dx9);
+            Assert.Equal(128 + 4096 * 2048, new FileInfo(dx9).Length);
+        }
+
         // An acu forge stores its datafiles back to back, so the next one's group marker follows this
         // datafile directly; only the Tag length keeps the reader out of it.
         protected override byte[] Neighbour() { return Forge.Bytes(w => { w.Write(Forge.Marker); w.Write(new byte[32]); }); }
@@ -243,6 +263,22 @@ namespace ARchive_neXt.Tests
             Assert.True(File.Exists(textures[0]));
         }
 
+        [Fact]
+        public void SingleResourceDatafile_ShowsItsResourceUnderTheDatafileWithTheMenuOfItsType()
+        {
+            // entry count zero, then the resource type; the rest only lets the groups compress
+            TreeNode datafile = BrowseForge(compressed: true, with: new Forge(Code, Neighbour())
+            {
+                Raw = Forge.Bytes(w => { w.Write((short)0); w.Write(Encoding.ASCII.GetBytes("SKEL")); w.Write(new byte[300]); })
+            });
+
+            Quiet(() => TestSupport.Expand(form, datafile));
+
+            TreeNode resource = datafile.Nodes.Cast<TreeNode>().Single();
+            Assert.Equal(new[] { "SKEL", "DataA", "SKEL" }, new[] { resource.Name, resource.Text, resource.Tag.ToString() });
+            Assert.Same(arxForm.arxSkeletons, resource.ContextMenuStrip);
+        }
+
         // ---- error paths the readers report ----
 
         [Fact]
@@ -299,7 +335,7 @@ namespace ARchive_neXt.Tests
         }
 
         // One BC7 block of mode 5 (bit 5 of the first byte) whose colour endpoints are (r, g, b) and alpha endpoints 255, all indices 0
-        private static byte[] Bc7Solid(int r, int g, int b)
+        protected static byte[] Bc7Solid(int r, int g, int b)
         {
             byte[] block = new byte[16];
             int bit = 0;
@@ -363,18 +399,19 @@ namespace ARchive_neXt.Tests
 
         // ---- browsing through the form ----
 
-        /// <summary>Builds the forge, expands it and its datafile through the form; returns the datafile node.</summary>
-        protected TreeNode Browse()
+        /// <summary>Builds the forge (the given one, or that of the jobs), expands it and its datafile through the form; returns the datafile node.</summary>
+        protected TreeNode Browse(Forge with = null)
         {
-            TreeNode datafile = BrowseForge(compressed: true);
+            TreeNode datafile = BrowseForge(compressed: true, with: with);
             Quiet(() => TestSupport.Expand(form, datafile));
             return datafile;
         }
 
-        private TreeNode BrowseForge(bool compressed)
+        /// <summary>Builds the forge (the given one, or that of the jobs) and expands the forge node; returns the datafile node.</summary>
+        protected TreeNode BrowseForge(bool compressed, Forge with = null)
         {
             string gameDir = NewDir();
-            forge = NewForge();
+            forge = with ?? NewForge();
             forge.Write(Path.Combine(gameDir, ForgeName), "DataA", compressed);
             TreeNode forgeNode = OpenGame(gameDir);
             Quiet(() => TestSupport.Expand(form, forgeNode));
@@ -427,7 +464,9 @@ namespace ARchive_neXt.Tests
         /// each carry the 13-byte payload header (a byte, the Int64 file ID, the Int32 type) before
         /// their body, so a reader's "D + n" is body offset n - 15. The datafile is stored in two
         /// groups: the first with an LZO1X chunk and a stored (uncompressed) chunk, the second with
-        /// one LZO1X chunk; the next datafile's start follows it.
+        /// one LZO1X chunk; the next datafile's start follows it. A datafile too big for that is
+        /// stored in one group of uncompressed chunks. Raw, when set before Write, is the
+        /// datafile in place of the one the entries make.
         /// </summary>
         protected sealed class Forge
         {
@@ -451,7 +490,7 @@ namespace ARchive_neXt.Tests
 
             public void Write(string path, string datafileName, bool compressed)
             {
-                Raw = Datafile();
+                Raw = Raw ?? Datafile();
                 byte[] block = compressed ? Groups(Raw) : Raw;
                 if (code == "act") block = Bytes(w => { w.Write(8); w.Write(new byte[8]); w.Write(block); });
                 BlockLength = block.Length;
@@ -488,6 +527,7 @@ namespace ARchive_neXt.Tests
 
             private byte[] Groups(byte[] raw)
             {
+                if (raw.Length > 3 * 60000) return Bytes(w => Stored(w, raw));
                 int third = raw.Length / 3;
                 byte[][] parts = { raw.Take(third).ToArray(), raw.Skip(third).Take(third).ToArray(), raw.Skip(2 * third).ToArray() };
                 return Bytes(w =>
@@ -509,6 +549,17 @@ namespace ARchive_neXt.Tests
                 if (storedPart != null) { w.Write((ushort)storedPart.Length); w.Write((ushort)storedPart.Length); }
                 w.Write(0); w.Write(packed);
                 if (storedPart != null) { w.Write(0); w.Write(storedPart); }
+            }
+
+            // One group of stored chunks of 60000 bytes at most: sizes, then each chunk after its 4 bytes.
+            private void Stored(BinaryWriter w, byte[] raw)
+            {
+                int count = (raw.Length + 59999) / 60000;
+                Func<int, int> size = i => Math.Min(60000, raw.Length - i * 60000);
+                w.Write(Marker); w.Write((short)0); w.Write((byte)1); w.Write((short)0); w.Write((short)0); w.Write((short)count);
+                if (code == "acu") w.Write((short)0);
+                for (int i = 0; i < count; i++) { w.Write((ushort)size(i)); w.Write((ushort)size(i)); }
+                for (int i = 0; i < count; i++) { w.Write(0); w.Write(raw, i * 60000, size(i)); }
             }
 
             public static byte[] Bytes(Action<BinaryWriter> write)

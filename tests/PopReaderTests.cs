@@ -121,6 +121,12 @@ namespace ARchive_neXt.Tests
         }
 
         [Fact]
+        public void SingleResourceDatafile_ShowsItsResourceUnderTheDatafileWithTheMenuOfItsType()
+        {
+            AcsReaderTests.AssertSingleResourceDatafileShowsItsResource("pop");
+        }
+
+        [Fact]
         public void NotAForge_IsReported()
         {
             AssertNotAForgeIsReported("pop");
