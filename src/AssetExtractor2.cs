@@ -411,9 +411,10 @@ namespace ARchive_neXt
                         reader.BaseStream.Position += 4L;
                         entryTablePointer = reader.ReadInt64();
                         nextBlockPointer = reader.ReadInt64();
-                        firstIndex = reader.ReadInt32();
+                        firstIndex = reader.ReadInt32() - (totalFiles - arxForm.fileStructs.Length);   // less the entries dropped so far
                         reader.ReadInt32();
                         nameTablePointer = reader.ReadInt64();
+                        List<int> droppedAt = new List<int>();
 
                         // Data pointers, IDs and sizes
                         reader.BaseStream.Position = entryTablePointer;
@@ -431,6 +432,9 @@ namespace ARchive_neXt
                                 fileList.RemoveAt(i);
                                 arxForm.fileStructs = fileList.ToArray();
                                 entryCount--;
+                                // The next entry takes this slot; the dropped entry's name record is passed over below
+                                droppedAt.Add(i);
+                                i--;
                             }
                             if (arxForm.pgMeter)
                             {
@@ -450,6 +454,8 @@ namespace ARchive_neXt
                         progressCount = 0;
                         for (int i = firstIndex; i < firstIndex + entryCount; i++)
                         {
+                            while (droppedAt.Remove(i))
+                                reader.BaseStream.Position += 192L;
                             reader.BaseStream.Position += 4L;
                             arxForm.fileStructs[i].fileID = reader.ReadInt64();
                             reader.BaseStream.Position += 28L;

@@ -101,6 +101,37 @@ namespace ARchive_neXt.Tests
             });
         }
 
+        [Fact]
+        public void ForgeIndex_WithAnEmptyEntry_ListsTheOtherDatafilesUnderTheirOwnNames()
+        {
+            // Two tables: "Empty" (no data) and DataA at slots 0-1, then DataB at slot 2
+            byte[] content = Forge.Bytes(w =>
+            {
+                w.Write(Encoding.ASCII.GetBytes("scimitar\0")); w.Write(Forge.Version); w.Write(21L);
+                w.Write(3); w.Write(new byte[32]); w.Write(65L);
+                w.Write(2); w.Write(0); w.Write(145L); w.Write(105L); w.Write(0); w.Write(0); w.Write(185L);   // at 65: entries 145, next 105, names 185
+                w.Write(1); w.Write(0); w.Write(569L); w.Write(-1L); w.Write(2); w.Write(0); w.Write(589L);    // at 105: entries 569, names 589
+                foreach (var e in new[] { Tuple.Create(0L, 0), Tuple.Create(1000L, 100) }) { w.Write(e.Item1); w.Write(0x0D00000000000001 + e.Item2); w.Write(e.Item2); }
+                foreach (string name in new[] { "Empty", "DataA" }) NameRecord(w, name);
+                w.Write(2000L); w.Write(0x0D000000000000C8); w.Write(200);
+                NameRecord(w, "DataB");
+                w.Write(new byte[2200 - 781]);
+            });
+            string gameDir = NewDir();
+            File.WriteAllBytes(Path.Combine(gameDir, "act_test.forge"), content);
+            TreeNode forgeNode = OpenGame(gameDir);
+
+            Quiet(() => TestSupport.Expand(form, forgeNode));
+
+            Assert.Equal(new[] { "DataA:1000," + 0x0D00000000000065 + ",100", "DataB:2000," + 0x0D000000000000C8 + ",200" },
+                         forgeNode.Nodes.Cast<TreeNode>().Select(n => n.Text + ":" + n.Tag));
+        }
+
+        private static void NameRecord(BinaryWriter w, string name)
+        {
+            w.Write(0); w.Write(0x0F00000000000001); w.Write(new byte[28]); w.Write(0x5EED); w.Write(Encoding.ASCII.GetBytes(name.PadRight(148, '\0')));
+        }
+
         // The next datafile starts with its own header size, not with a group marker.
         protected override byte[] Neighbour() { return Forge.Bytes(w => { w.Write(8); w.Write(new byte[8]); w.Write(Forge.Marker); }); }
 
@@ -433,14 +464,14 @@ namespace ARchive_neXt.Tests
             return shown;
         }
 
-        private TreeNode OpenGame(string gameDir)
+        protected TreeNode OpenGame(string gameDir)
         {
             form = TestSupport.NewForm();
             dirs.Add(arxForm.tempDir);
             return TestSupport.Find(TestSupport.AddGame(form, gameDir, Code), ForgeName);
         }
 
-        private string NewDir()
+        protected string NewDir()
         {
             string dir = TestSupport.NewTempDir();
             dirs.Add(dir);
