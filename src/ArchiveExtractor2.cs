@@ -205,12 +205,18 @@ namespace ARchive_neXt
 
             FileStream imgStream = new FileStream(datPath, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader imgReader = new BinaryReader(imgStream);
-            imgReader.BaseStream.Position = imgFilePos;
-            imgBytes = imgReader.ReadInt32();
-            imgData = new byte[imgBytes];
-            imgData = imgReader.ReadBytes(imgBytes);
-            imgReader.Close();
-            imgStream.Close();
+            try
+            {
+                imgReader.BaseStream.Position = imgFilePos;
+                imgBytes = imgReader.ReadInt32();
+                imgData = new byte[imgBytes];
+                imgData = imgReader.ReadBytes(imgBytes);
+            }
+            finally
+            {
+                imgReader.Close();
+                imgStream.Close();
+            }
 
             if (!errFound)
             {
@@ -243,6 +249,7 @@ namespace ARchive_neXt
             string fileName = "";
             string strBuffer = "";
             string strFilePath = "";
+            FileStream strmSection = null;
 
             string[] aTag2 = {","};
             string[] acTag = tNode.Tag.ToString().Split(aTag2, StringSplitOptions.None);
@@ -295,7 +302,7 @@ namespace ARchive_neXt
                     }
 
                     pgRef = 0;
-                    FileStream strmSection = new FileStream(strFilePath, FileMode.Append, FileAccess.Write, FileShare.None);
+                    strmSection = new FileStream(strFilePath, FileMode.Append, FileAccess.Write, FileShare.None);
                     BinaryWriter wrtrSection = new BinaryWriter(strmSection);
                     for (int i = 0; i < fragCount; i++)
                     {    
@@ -334,6 +341,7 @@ namespace ARchive_neXt
             }
             catch (Exception errDF)
             {
+                if (strmSection != null) { strmSection.Close(); }    // Output of a section that failed midway
                 MessageBox.Show("Error expanding DATAFILE\n\n" + errDF.Message + "\n\n" + errDF.StackTrace, "DATAFILE Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             rdrDatafile.Close();
@@ -369,49 +377,55 @@ namespace ARchive_neXt
 
             FileStream datStream = new FileStream(datPath, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader datReader = new BinaryReader(datStream);
-            datReader.BaseStream.Position = filePos;
-            datafile = string.Format("{0,4:X4}", datReader.ReadInt64()).PadLeft(16, '0');
-            matNode = tNode.Parent.Parent.Nodes.Find(datafile, true);
-            if (matNode.Length != 0)
+            try
             {
-                arxForm.arxTexSetName = matNode[0].Text;
-                acTag = matNode[0].Tag.ToString().Split(aTag2, StringSplitOptions.None);
-                filePos = Convert.ToInt64(acTag[2]) + 17;
                 datReader.BaseStream.Position = filePos;
-
-                for (int i = 0; i < 3; i++)
+                datafile = string.Format("{0,4:X4}", datReader.ReadInt64()).PadLeft(16, '0');
+                matNode = tNode.Parent.Parent.Nodes.Find(datafile, true);
+                if (matNode.Length != 0)
                 {
-                    matRefs[i] = string.Format("{0,4:X4}", datReader.ReadInt64()).PadLeft(16, '0');
-                    datReader.BaseStream.Position += 2;
-                }
+                    arxForm.arxTexSetName = matNode[0].Text;
+                    acTag = matNode[0].Tag.ToString().Split(aTag2, StringSplitOptions.None);
+                    filePos = Convert.ToInt64(acTag[2]) + 17;
+                    datReader.BaseStream.Position = filePos;
 
-                for (int i = 0; i < 3; i++)
-                {
-                    if (matRefs[i] != "00000000" && matRefs[i] != "NULL")
+                    for (int i = 0; i < 3; i++)
                     {
-                        matNode = tRoot.Nodes.Find(matRefs[i], true);
-                        if (matNode.Length != 0)
+                        matRefs[i] = string.Format("{0,4:X4}", datReader.ReadInt64()).PadLeft(16, '0');
+                        datReader.BaseStream.Position += 2;
+                    }
+
+                    for (int i = 0; i < 3; i++)
+                    {
+                        if (matRefs[i] != "00000000" && matRefs[i] != "NULL")
                         {
                             matNode = tRoot.Nodes.Find(matRefs[i], true);
                             if (matNode.Length != 0)
                             {
-                                matRefs[i] = matNode[0].Text;
-                                imgNode[i] = matNode[0];
+                                matNode = tRoot.Nodes.Find(matRefs[i], true);
+                                if (matNode.Length != 0)
+                                {
+                                    matRefs[i] = matNode[0].Text;
+                                    imgNode[i] = matNode[0];
+                                }
+                                else
+                                {
+                                    matRefs[i] = "NULL";
+                                }
                             }
                             else
                             {
                                 matRefs[i] = "NULL";
                             }
                         }
-                        else
-                        {
-                            matRefs[i] = "NULL";
-                        }
                     }
                 }
             }
-            datReader.Close();
-            datStream.Close();
+            finally
+            {
+                datReader.Close();
+                datStream.Close();
+            }
 
             for (int i = 0; i < 3; i++)
             {
@@ -453,15 +467,21 @@ namespace ARchive_neXt
 
                 FileStream imgStream = new FileStream(datPath, FileMode.Open, FileAccess.Read, FileShare.None);
                 BinaryReader imgReader = new BinaryReader(imgStream);
-                imgReader.BaseStream.Position = imgFilePos;
-                imgBytes = imgReader.ReadInt32();
-                imgData = new byte[imgBytes];
-                imgData = imgReader.ReadBytes(imgBytes);
+                try
+                {
+                    imgReader.BaseStream.Position = imgFilePos;
+                    imgBytes = imgReader.ReadInt32();
+                    imgData = new byte[imgBytes];
+                    imgData = imgReader.ReadBytes(imgBytes);
 
-                imgReader.BaseStream.Position += 1;
-                datafile = string.Format("{0,4:X4}", imgReader.ReadInt64()).PadLeft(16, '0');
-                imgReader.Close();
-                imgStream.Close();
+                    imgReader.BaseStream.Position += 1;
+                    datafile = string.Format("{0,4:X4}", imgReader.ReadInt64()).PadLeft(16, '0');
+                }
+                finally
+                {
+                    imgReader.Close();
+                    imgStream.Close();
+                }
             }
             else
             {
@@ -753,119 +773,125 @@ namespace ARchive_neXt
 
             FileStream datStream = new FileStream(datFile, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader datReader = new BinaryReader(datStream);
-
-                    // Read matSet header //
-            datReader.BaseStream.Position = filePos + 3;
-            arxForm.matStruct.fileID = Convert.ToString(string.Format("{0,4:X4}", datReader.ReadInt64())).PadLeft(16, '0');
-            arxForm.matStruct.resType = Convert.ToString(string.Format("{0,4:X4}", datReader.ReadInt32())).PadLeft(8, '0');
-            datReader.BaseStream.Position += 2;
-            arxForm.matStruct.shaderRef = Convert.ToString(string.Format("{0,4:X4}", datReader.ReadInt64())).PadLeft(16, '0');
-            datReader.BaseStream.Position += 2;
-            arxForm.matStruct.matSetRefA = Convert.ToString(string.Format("{0,4:X4}", datReader.ReadInt64())).PadLeft(16, '0');
-            datReader.BaseStream.Position += 4;
-            arxForm.matStruct.matSetRefB = Convert.ToString(string.Format("{0,4:X4}", datReader.ReadInt32())).PadLeft(8, '0');
-            arxForm.matStruct.unkRefA = Convert.ToString(string.Format("{0,4:X4}", datReader.ReadInt32())).PadLeft(8, '0');
-            datReader.BaseStream.Position += 56;
-            arxForm.matStruct.unkRefB = Convert.ToString(string.Format("{0,4:X4}", datReader.ReadInt32())).PadLeft(8, '0');
-            datReader.BaseStream.Position += 12;
-            arxForm.matStruct.unkRefH = Convert.ToString(string.Format("{0,4:X4}", datReader.ReadInt32())).PadLeft(8, '0');
-            arxForm.matStruct.unkCount = datReader.ReadInt32();
-            arxForm.matStruct.instruction = new short[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkRefC = new string[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkRefD = new string[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkFloat = new float[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkVector4_1 = new Vector4[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkVector4_2 = new Vector4[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkRefE = new string[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkRefF = new string[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkIntA = new int[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkIntB = new int[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkIntC = new int[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkIntD = new int[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkRefG = new string[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkRefI = new string[arxForm.matStruct.unkCount];
-
-            for (int i = 0; i < arxForm.matStruct.unkCount; i++)
+            try
             {
-                arxForm.matStruct.unkRefC[i] = Convert.ToString(string.Format("{0,4:X4}", datReader.ReadInt32())).PadLeft(8, '0');
-                arxForm.matStruct.unkRefD[i] = Convert.ToString(string.Format("{0,4:X4}", datReader.ReadInt32())).PadLeft(8, '0');
+
+                        // Read matSet header //
+                datReader.BaseStream.Position = filePos + 3;
+                arxForm.matStruct.fileID = Convert.ToString(string.Format("{0,4:X4}", datReader.ReadInt64())).PadLeft(16, '0');
+                arxForm.matStruct.resType = Convert.ToString(string.Format("{0,4:X4}", datReader.ReadInt32())).PadLeft(8, '0');
                 datReader.BaseStream.Position += 2;
-                arxForm.matStruct.instruction[i] = datReader.ReadInt16();
-                switch (arxForm.matStruct.instruction[i])
+                arxForm.matStruct.shaderRef = Convert.ToString(string.Format("{0,4:X4}", datReader.ReadInt64())).PadLeft(16, '0');
+                datReader.BaseStream.Position += 2;
+                arxForm.matStruct.matSetRefA = Convert.ToString(string.Format("{0,4:X4}", datReader.ReadInt64())).PadLeft(16, '0');
+                datReader.BaseStream.Position += 4;
+                arxForm.matStruct.matSetRefB = Convert.ToString(string.Format("{0,4:X4}", datReader.ReadInt32())).PadLeft(8, '0');
+                arxForm.matStruct.unkRefA = Convert.ToString(string.Format("{0,4:X4}", datReader.ReadInt32())).PadLeft(8, '0');
+                datReader.BaseStream.Position += 56;
+                arxForm.matStruct.unkRefB = Convert.ToString(string.Format("{0,4:X4}", datReader.ReadInt32())).PadLeft(8, '0');
+                datReader.BaseStream.Position += 12;
+                arxForm.matStruct.unkRefH = Convert.ToString(string.Format("{0,4:X4}", datReader.ReadInt32())).PadLeft(8, '0');
+                arxForm.matStruct.unkCount = datReader.ReadInt32();
+                arxForm.matStruct.instruction = new short[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkRefC = new string[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkRefD = new string[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkFloat = new float[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkVector4_1 = new Vector4[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkVector4_2 = new Vector4[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkRefE = new string[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkRefF = new string[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkIntA = new int[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkIntB = new int[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkIntC = new int[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkIntD = new int[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkRefG = new string[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkRefI = new string[arxForm.matStruct.unkCount];
+
+                for (int i = 0; i < arxForm.matStruct.unkCount; i++)
                 {
-                    case 10:
-                        arxForm.matStruct.unkIntA[i] = datReader.ReadInt32();
-                        arxForm.matStruct.unkFloat[i] = datReader.ReadSingle();
-                        break;
+                    arxForm.matStruct.unkRefC[i] = Convert.ToString(string.Format("{0,4:X4}", datReader.ReadInt32())).PadLeft(8, '0');
+                    arxForm.matStruct.unkRefD[i] = Convert.ToString(string.Format("{0,4:X4}", datReader.ReadInt32())).PadLeft(8, '0');
+                    datReader.BaseStream.Position += 2;
+                    arxForm.matStruct.instruction[i] = datReader.ReadInt16();
+                    switch (arxForm.matStruct.instruction[i])
+                    {
+                        case 10:
+                            arxForm.matStruct.unkIntA[i] = datReader.ReadInt32();
+                            arxForm.matStruct.unkFloat[i] = datReader.ReadSingle();
+                            break;
 
-                    case 13:
-                        arxForm.matStruct.unkIntA[i] = datReader.ReadInt32();
-                        arxForm.matStruct.unkVector4_1[i].X = datReader.ReadSingle();
-                        arxForm.matStruct.unkVector4_1[i].Y = datReader.ReadSingle();
-                        arxForm.matStruct.unkVector4_1[i].Z = datReader.ReadSingle();
-                        arxForm.matStruct.unkVector4_1[i].W = datReader.ReadSingle();
-                        break;
+                        case 13:
+                            arxForm.matStruct.unkIntA[i] = datReader.ReadInt32();
+                            arxForm.matStruct.unkVector4_1[i].X = datReader.ReadSingle();
+                            arxForm.matStruct.unkVector4_1[i].Y = datReader.ReadSingle();
+                            arxForm.matStruct.unkVector4_1[i].Z = datReader.ReadSingle();
+                            arxForm.matStruct.unkVector4_1[i].W = datReader.ReadSingle();
+                            break;
 
-                    case 19:
-                        switch (arxForm.matStruct.unkRefD[i])
-                        {
-                            case "7D08460D":                                        // AC Mirage matSet
-                                datReader.BaseStream.Position += 9;
-                                arxForm.matStruct.unkRefE[i] = Convert.ToString(string.Format("{0,4:X4}", datReader.ReadInt32())).PadLeft(8, '0');
-                                arxForm.matStruct.unkRefF[i] = Convert.ToString(string.Format("{0,4:X4}", datReader.ReadInt32())).PadLeft(8, '0');
-                                datReader.BaseStream.Position += 4;
-                                arxForm.matStruct.unkIntA[i] = datReader.ReadInt32();
-                                arxForm.matStruct.unkIntB[i] = datReader.ReadInt32();
-                                arxForm.matStruct.unkIntC[i] = datReader.ReadInt16();
-                                arxForm.matStruct.unkRefG[i] = Convert.ToString(string.Format("{0,4:X4}", datReader.ReadInt64())).PadLeft(16, '0');
-                                arxForm.matStruct.unkIntD[i] = datReader.ReadInt16();
-                                arxForm.matStruct.unkRefI[i] = Convert.ToString(string.Format("{0,4:X4}", datReader.ReadInt64())).PadLeft(16, '0');
-                                break;
+                        case 19:
+                            switch (arxForm.matStruct.unkRefD[i])
+                            {
+                                case "7D08460D":                                        // AC Mirage matSet
+                                    datReader.BaseStream.Position += 9;
+                                    arxForm.matStruct.unkRefE[i] = Convert.ToString(string.Format("{0,4:X4}", datReader.ReadInt32())).PadLeft(8, '0');
+                                    arxForm.matStruct.unkRefF[i] = Convert.ToString(string.Format("{0,4:X4}", datReader.ReadInt32())).PadLeft(8, '0');
+                                    datReader.BaseStream.Position += 4;
+                                    arxForm.matStruct.unkIntA[i] = datReader.ReadInt32();
+                                    arxForm.matStruct.unkIntB[i] = datReader.ReadInt32();
+                                    arxForm.matStruct.unkIntC[i] = datReader.ReadInt16();
+                                    arxForm.matStruct.unkRefG[i] = Convert.ToString(string.Format("{0,4:X4}", datReader.ReadInt64())).PadLeft(16, '0');
+                                    arxForm.matStruct.unkIntD[i] = datReader.ReadInt16();
+                                    arxForm.matStruct.unkRefI[i] = Convert.ToString(string.Format("{0,4:X4}", datReader.ReadInt64())).PadLeft(16, '0');
+                                    break;
 
-                            case "B4CD5B35":                                        // AC4 matSet
-                                datReader.BaseStream.Position += 12;
-                                arxForm.matStruct.unkRefE[i] = Convert.ToString(string.Format("{0,4:X4}", datReader.ReadInt32())).PadLeft(8, '0');
-                                arxForm.matStruct.unkIntA[i] = datReader.ReadInt32();
-                                arxForm.matStruct.unkRefF[i] = Convert.ToString(string.Format("{0,4:X4}", datReader.ReadInt64())).PadLeft(16, '0');
-                                datReader.BaseStream.Position += 2;
-                                arxForm.matStruct.unkIntB[i] = datReader.ReadInt16();
-                                arxForm.matStruct.unkIntC[i] = datReader.ReadInt32();
-                                arxForm.matStruct.unkIntD[i] = datReader.ReadInt32();
-                                break;
+                                case "B4CD5B35":                                        // AC4 matSet
+                                    datReader.BaseStream.Position += 12;
+                                    arxForm.matStruct.unkRefE[i] = Convert.ToString(string.Format("{0,4:X4}", datReader.ReadInt32())).PadLeft(8, '0');
+                                    arxForm.matStruct.unkIntA[i] = datReader.ReadInt32();
+                                    arxForm.matStruct.unkRefF[i] = Convert.ToString(string.Format("{0,4:X4}", datReader.ReadInt64())).PadLeft(16, '0');
+                                    datReader.BaseStream.Position += 2;
+                                    arxForm.matStruct.unkIntB[i] = datReader.ReadInt16();
+                                    arxForm.matStruct.unkIntC[i] = datReader.ReadInt32();
+                                    arxForm.matStruct.unkIntD[i] = datReader.ReadInt32();
+                                    break;
 
-                            case "C52E2125":                                        // Revelations matSet
-                                arxForm.matStruct.unkRefE[i] = Convert.ToString(string.Format("{0,4:X4}", datReader.ReadInt64())).PadLeft(16, '0');
-                                datReader.BaseStream.Position += 4;
-                                arxForm.matStruct.unkRefF[i] = Convert.ToString(string.Format("{0,4:X4}", datReader.ReadInt32())).PadLeft(8, '0');
-                                arxForm.matStruct.unkVector4_1[i].X = datReader.ReadSingle();
-                                arxForm.matStruct.unkVector4_1[i].Y = datReader.ReadSingle();
-                                arxForm.matStruct.unkVector4_1[i].Z = datReader.ReadSingle();
-                                arxForm.matStruct.unkVector4_1[i].W = datReader.ReadSingle();
-                                arxForm.matStruct.unkVector4_2[i].X = datReader.ReadSingle();
-                                arxForm.matStruct.unkVector4_2[i].Y = datReader.ReadSingle();
-                                arxForm.matStruct.unkVector4_2[i].Z = datReader.ReadSingle();
-                                arxForm.matStruct.unkVector4_2[i].W = datReader.ReadSingle();
-                                arxForm.matStruct.unkIntA[i] = datReader.ReadInt16();
-                                datReader.BaseStream.Position += 2;
-                                break;
+                                case "C52E2125":                                        // Revelations matSet
+                                    arxForm.matStruct.unkRefE[i] = Convert.ToString(string.Format("{0,4:X4}", datReader.ReadInt64())).PadLeft(16, '0');
+                                    datReader.BaseStream.Position += 4;
+                                    arxForm.matStruct.unkRefF[i] = Convert.ToString(string.Format("{0,4:X4}", datReader.ReadInt32())).PadLeft(8, '0');
+                                    arxForm.matStruct.unkVector4_1[i].X = datReader.ReadSingle();
+                                    arxForm.matStruct.unkVector4_1[i].Y = datReader.ReadSingle();
+                                    arxForm.matStruct.unkVector4_1[i].Z = datReader.ReadSingle();
+                                    arxForm.matStruct.unkVector4_1[i].W = datReader.ReadSingle();
+                                    arxForm.matStruct.unkVector4_2[i].X = datReader.ReadSingle();
+                                    arxForm.matStruct.unkVector4_2[i].Y = datReader.ReadSingle();
+                                    arxForm.matStruct.unkVector4_2[i].Z = datReader.ReadSingle();
+                                    arxForm.matStruct.unkVector4_2[i].W = datReader.ReadSingle();
+                                    arxForm.matStruct.unkIntA[i] = datReader.ReadInt16();
+                                    datReader.BaseStream.Position += 2;
+                                    break;
 
-                            default:
-                                MessageBox.Show("New Block Type - " + arxForm.matStruct.unkRefD[i], "New Block Type", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                                datReader.Close();
-                                datStream.Close();
-                                return;
-                        }
-                        break;
+                                default:
+                                    MessageBox.Show("New Block Type - " + arxForm.matStruct.unkRefD[i], "New Block Type", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                                    datReader.Close();
+                                    datStream.Close();
+                                    return;
+                            }
+                            break;
 
-                    default:
-                        MessageBox.Show("New Instruction Found - " + arxForm.matStruct.instruction[i].ToString(), "New Instruction", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                        datReader.Close();
-                        datStream.Close();
-                        return;
+                        default:
+                            MessageBox.Show("New Instruction Found - " + arxForm.matStruct.instruction[i].ToString(), "New Instruction", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                            datReader.Close();
+                            datStream.Close();
+                            return;
+                    }
                 }
             }
-            datReader.Close();
-            datStream.Close();
+            finally
+            {
+                datReader.Close();
+                datStream.Close();
+            }
         }
 
         internal static void readModel(TreeNode tNode)
@@ -896,563 +922,569 @@ namespace ARchive_neXt
             fileName = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + fileExt;
             FileStream strmModel = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader rdrModel = new BinaryReader(strmModel);
-            rdrModel.BaseStream.Position = filePos;
-
-                // Read MODEL header - Part A //
-            arxForm.acModel.fileID = Convert.ToString(string.Format("{0,4:X4}", rdrModel.ReadInt64())).PadLeft(16, '0');
-            arxForm.acModel.fileType = Convert.ToString(string.Format("{0,4:X4}", rdrModel.ReadInt32())).PadLeft(8, '0');
-            arxForm.acModel.modelType = rdrModel.ReadInt16();
-            rdrModel.BaseStream.Position += 1;
-            arxForm.acModel.aCount = rdrModel.ReadInt32();
-            if (arxForm.acModel.aCount > 0)
+            try
             {
+                rdrModel.BaseStream.Position = filePos;
+
+                    // Read MODEL header - Part A //
+                arxForm.acModel.fileID = Convert.ToString(string.Format("{0,4:X4}", rdrModel.ReadInt64())).PadLeft(16, '0');
+                arxForm.acModel.fileType = Convert.ToString(string.Format("{0,4:X4}", rdrModel.ReadInt32())).PadLeft(8, '0');
+                arxForm.acModel.modelType = rdrModel.ReadInt16();
                 rdrModel.BaseStream.Position += 1;
-                for (int i = 0; i < 2; i++)
+                arxForm.acModel.aCount = rdrModel.ReadInt32();
+                if (arxForm.acModel.aCount > 0)
                 {
-                    rdrModel.BaseStream.Position += 13;
-                    refSize = rdrModel.ReadInt32();
-                    if (refSize > 0)
-                    {
-                        MessageBox.Show("Undetermined block of model information.", "Block 1 Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                        strmModel.Close();
-                        return;
-                    }
-                    refSize = rdrModel.ReadInt32();
-                    rdrModel.BaseStream.Position += refSize * 4;
-                    refSize = rdrModel.ReadInt32();
-                    rdrModel.BaseStream.Position += refSize * 4;
-                    refSize = rdrModel.ReadInt32();
-                    rdrModel.BaseStream.Position += refSize * 4;
-                    refSize = rdrModel.ReadInt32();
-                    rdrModel.BaseStream.Position += refSize;
-                    refSize = rdrModel.ReadInt32();
-                    rdrModel.BaseStream.Position += refSize * 12;
-                    refSize = rdrModel.ReadInt32();
-                    rdrModel.BaseStream.Position += refSize * 12;
-                    refSize = rdrModel.ReadInt32();
-                    rdrModel.BaseStream.Position += refSize * 12;
-                    refSize = rdrModel.ReadInt32();
-                    rdrModel.BaseStream.Position += refSize * 12;
-                    refSize = rdrModel.ReadInt32();
-                    rdrModel.BaseStream.Position += refSize * 4;
-                    refSize = rdrModel.ReadInt32();
-                    if (refSize > 0)
-                    {
-                        MessageBox.Show("Undetermined block of model information.", "Block 11 Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                        strmModel.Close();
-                        return;
-                    }
                     rdrModel.BaseStream.Position += 1;
-                    refSize = rdrModel.ReadInt32();
-                    rdrModel.BaseStream.Position += refSize * 4;
-                    refSize = rdrModel.ReadInt32();
-                    rdrModel.BaseStream.Position += refSize * 2;
-                    refSize = rdrModel.ReadInt32();
-                    rdrModel.BaseStream.Position += refSize * 2;
-                    int loopCount = rdrModel.ReadInt32();
-                    for (int j = 0; j < loopCount; j++)
+                    for (int i = 0; i < 2; i++)
                     {
+                        rdrModel.BaseStream.Position += 13;
                         refSize = rdrModel.ReadInt32();
                         if (refSize > 0)
                         {
-                            MessageBox.Show("Undetermined block of model information.", "Block 15 Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            MessageBox.Show("Undetermined block of model information.", "Block 1 Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             strmModel.Close();
                             return;
                         }
                         refSize = rdrModel.ReadInt32();
-                        if (refSize > 0)
-                        {
-                            MessageBox.Show("Undetermined block of model information.", "Block 16 Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                            strmModel.Close();
-                            return;
-                        }
-                        rdrModel.BaseStream.Position += 4;
+                        rdrModel.BaseStream.Position += refSize * 4;
+                        refSize = rdrModel.ReadInt32();
+                        rdrModel.BaseStream.Position += refSize * 4;
+                        refSize = rdrModel.ReadInt32();
+                        rdrModel.BaseStream.Position += refSize * 4;
+                        refSize = rdrModel.ReadInt32();
+                        rdrModel.BaseStream.Position += refSize;
+                        refSize = rdrModel.ReadInt32();
+                        rdrModel.BaseStream.Position += refSize * 12;
+                        refSize = rdrModel.ReadInt32();
+                        rdrModel.BaseStream.Position += refSize * 12;
+                        refSize = rdrModel.ReadInt32();
+                        rdrModel.BaseStream.Position += refSize * 12;
+                        refSize = rdrModel.ReadInt32();
+                        rdrModel.BaseStream.Position += refSize * 12;
+                        refSize = rdrModel.ReadInt32();
+                        rdrModel.BaseStream.Position += refSize * 4;
                         refSize = rdrModel.ReadInt32();
                         if (refSize > 0)
                         {
-                            MessageBox.Show("Undetermined block of model information.", "Block 17 Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            MessageBox.Show("Undetermined block of model information.", "Block 11 Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             strmModel.Close();
                             return;
                         }
                         rdrModel.BaseStream.Position += 1;
                         refSize = rdrModel.ReadInt32();
-                        rdrModel.BaseStream.Position += refSize * 8;
-                        refSize = rdrModel.ReadInt32();
                         rdrModel.BaseStream.Position += refSize * 4;
+                        refSize = rdrModel.ReadInt32();
+                        rdrModel.BaseStream.Position += refSize * 2;
+                        refSize = rdrModel.ReadInt32();
+                        rdrModel.BaseStream.Position += refSize * 2;
+                        int loopCount = rdrModel.ReadInt32();
+                        for (int j = 0; j < loopCount; j++)
+                        {
+                            refSize = rdrModel.ReadInt32();
+                            if (refSize > 0)
+                            {
+                                MessageBox.Show("Undetermined block of model information.", "Block 15 Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                strmModel.Close();
+                                return;
+                            }
+                            refSize = rdrModel.ReadInt32();
+                            if (refSize > 0)
+                            {
+                                MessageBox.Show("Undetermined block of model information.", "Block 16 Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                strmModel.Close();
+                                return;
+                            }
+                            rdrModel.BaseStream.Position += 4;
+                            refSize = rdrModel.ReadInt32();
+                            if (refSize > 0)
+                            {
+                                MessageBox.Show("Undetermined block of model information.", "Block 17 Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                strmModel.Close();
+                                return;
+                            }
+                            rdrModel.BaseStream.Position += 1;
+                            refSize = rdrModel.ReadInt32();
+                            rdrModel.BaseStream.Position += refSize * 8;
+                            refSize = rdrModel.ReadInt32();
+                            rdrModel.BaseStream.Position += refSize * 4;
+                        }
+                        rdrModel.BaseStream.Position += 12;
                     }
-                    rdrModel.BaseStream.Position += 12;
                 }
-            }
-                // Skeleton Bone data //
-            arxForm.acModel.boneCount = rdrModel.ReadInt32();
-            if (arxForm.acModel.boneCount > 0)
-            {
-                arxForm.acModel.boneStruct = new arxForm.acBoneStruct[arxForm.acModel.boneCount];
-                for (int i = 0; i < arxForm.acModel.boneCount; i++)
+                    // Skeleton Bone data //
+                arxForm.acModel.boneCount = rdrModel.ReadInt32();
+                if (arxForm.acModel.boneCount > 0)
                 {
-                    arxForm.acModel.boneStruct[i].boneID = Convert.ToString(string.Format("{0,8:X8}", rdrModel.ReadInt64())).PadLeft(16, '0');
-                    arxForm.acModel.boneStruct[i].boneType = Convert.ToString(string.Format("{0,4:X4}", rdrModel.ReadInt32())).PadLeft(8, '0');
-                    arxForm.acModel.boneStruct[i].boneName = Convert.ToString(string.Format("{0,4:X4}", rdrModel.ReadInt32())).PadLeft(8, '0');
-                    arxForm.acModel.boneStruct[i].transMatrix.M11 = rdrModel.ReadSingle();
-                    arxForm.acModel.boneStruct[i].transMatrix.M12 = rdrModel.ReadSingle();
-                    arxForm.acModel.boneStruct[i].transMatrix.M13 = rdrModel.ReadSingle();
-                    arxForm.acModel.boneStruct[i].transMatrix.M14 = rdrModel.ReadSingle();
-                    arxForm.acModel.boneStruct[i].transMatrix.M21 = rdrModel.ReadSingle();
-                    arxForm.acModel.boneStruct[i].transMatrix.M22 = rdrModel.ReadSingle();
-                    arxForm.acModel.boneStruct[i].transMatrix.M23 = rdrModel.ReadSingle();
-                    arxForm.acModel.boneStruct[i].transMatrix.M24 = rdrModel.ReadSingle();
-                    arxForm.acModel.boneStruct[i].transMatrix.M31 = rdrModel.ReadSingle();
-                    arxForm.acModel.boneStruct[i].transMatrix.M32 = rdrModel.ReadSingle();
-                    arxForm.acModel.boneStruct[i].transMatrix.M33 = rdrModel.ReadSingle();
-                    arxForm.acModel.boneStruct[i].transMatrix.M34 = rdrModel.ReadSingle();
-                    arxForm.acModel.boneStruct[i].transMatrix.M41 = rdrModel.ReadSingle();
-                    arxForm.acModel.boneStruct[i].transMatrix.M42 = rdrModel.ReadSingle();
-                    arxForm.acModel.boneStruct[i].transMatrix.M43 = rdrModel.ReadSingle();
-                    arxForm.acModel.boneStruct[i].transMatrix.M44 = rdrModel.ReadSingle();
-                    rdrModel.BaseStream.Position += 1;
-                    arxForm.acModel.boneStruct[i].transMatrix.Invert();
+                    arxForm.acModel.boneStruct = new arxForm.acBoneStruct[arxForm.acModel.boneCount];
+                    for (int i = 0; i < arxForm.acModel.boneCount; i++)
+                    {
+                        arxForm.acModel.boneStruct[i].boneID = Convert.ToString(string.Format("{0,8:X8}", rdrModel.ReadInt64())).PadLeft(16, '0');
+                        arxForm.acModel.boneStruct[i].boneType = Convert.ToString(string.Format("{0,4:X4}", rdrModel.ReadInt32())).PadLeft(8, '0');
+                        arxForm.acModel.boneStruct[i].boneName = Convert.ToString(string.Format("{0,4:X4}", rdrModel.ReadInt32())).PadLeft(8, '0');
+                        arxForm.acModel.boneStruct[i].transMatrix.M11 = rdrModel.ReadSingle();
+                        arxForm.acModel.boneStruct[i].transMatrix.M12 = rdrModel.ReadSingle();
+                        arxForm.acModel.boneStruct[i].transMatrix.M13 = rdrModel.ReadSingle();
+                        arxForm.acModel.boneStruct[i].transMatrix.M14 = rdrModel.ReadSingle();
+                        arxForm.acModel.boneStruct[i].transMatrix.M21 = rdrModel.ReadSingle();
+                        arxForm.acModel.boneStruct[i].transMatrix.M22 = rdrModel.ReadSingle();
+                        arxForm.acModel.boneStruct[i].transMatrix.M23 = rdrModel.ReadSingle();
+                        arxForm.acModel.boneStruct[i].transMatrix.M24 = rdrModel.ReadSingle();
+                        arxForm.acModel.boneStruct[i].transMatrix.M31 = rdrModel.ReadSingle();
+                        arxForm.acModel.boneStruct[i].transMatrix.M32 = rdrModel.ReadSingle();
+                        arxForm.acModel.boneStruct[i].transMatrix.M33 = rdrModel.ReadSingle();
+                        arxForm.acModel.boneStruct[i].transMatrix.M34 = rdrModel.ReadSingle();
+                        arxForm.acModel.boneStruct[i].transMatrix.M41 = rdrModel.ReadSingle();
+                        arxForm.acModel.boneStruct[i].transMatrix.M42 = rdrModel.ReadSingle();
+                        arxForm.acModel.boneStruct[i].transMatrix.M43 = rdrModel.ReadSingle();
+                        arxForm.acModel.boneStruct[i].transMatrix.M44 = rdrModel.ReadSingle();
+                        rdrModel.BaseStream.Position += 1;
+                        arxForm.acModel.boneStruct[i].transMatrix.Invert();
+                    }
                 }
-            }
 
-                 // Read MODEL header - Part B //
-            rdrModel.BaseStream.Position += 41;
-            strBuffer = Convert.ToString(string.Format("{0,4:X4}", rdrModel.ReadInt32())).PadLeft(8, '0');
-            if (strBuffer == "FC9E1595")
-            {
-                rdrModel.BaseStream.Position += 4;
-                arxForm.acModel.typeSwitch = rdrModel.ReadInt32();
-                faceSwitch = arxForm.acModel.typeSwitch;
-                switch (faceSwitch)
+                     // Read MODEL header - Part B //
+                rdrModel.BaseStream.Position += 41;
+                strBuffer = Convert.ToString(string.Format("{0,4:X4}", rdrModel.ReadInt32())).PadLeft(8, '0');
+                if (strBuffer == "FC9E1595")
                 {
+                    rdrModel.BaseStream.Position += 4;
+                    arxForm.acModel.typeSwitch = rdrModel.ReadInt32();
+                    faceSwitch = arxForm.acModel.typeSwitch;
+                    switch (faceSwitch)
+                    {
 
-                    case 0:
-                        rdrModel.BaseStream.Position += 14;
-                        arxForm.acModel.vertTableSize = rdrModel.ReadInt32();
-                        arxForm.acModel.unkLng2 = rdrModel.ReadInt32();
-                        rdrModel.BaseStream.Position += 24;
-                        refSize = rdrModel.ReadInt32();
-                        faceBlocks = rdrModel.ReadInt32();
-                        arxForm.acModel.meshFaceBlocks = new int[refSize];
-                        arxForm.acModel.shadowFaceBlocks = new int[faceBlocks];
-                        for (int i = 0; i < refSize; i++)
-                        {
-                            arxForm.acModel.meshFaceBlocks[i] = rdrModel.ReadInt32();
-                        }
-                        for (int i = 0; i < faceBlocks; i++)
-                        {
-                            arxForm.acModel.shadowFaceBlocks[i] = rdrModel.ReadInt32();
-                        }
-                        arxForm.acModel.unkLng = rdrModel.ReadInt32();
-                        arxForm.acModel.UnknownByte = rdrModel.ReadByte();
-                        refSize = rdrModel.ReadInt32();
-                        arxForm.acModel.vertCount = refSize / arxForm.acModel.vertTableSize;
-                        arxForm.acModel.vertData = new arxForm.acVertStruct[arxForm.acModel.vertCount];
-                        for (int i = 0; i < arxForm.acModel.vertCount; i++)
-                        {
-                            switch (arxForm.acModel.vertTableSize)
+                        case 0:
+                            rdrModel.BaseStream.Position += 14;
+                            arxForm.acModel.vertTableSize = rdrModel.ReadInt32();
+                            arxForm.acModel.unkLng2 = rdrModel.ReadInt32();
+                            rdrModel.BaseStream.Position += 24;
+                            refSize = rdrModel.ReadInt32();
+                            faceBlocks = rdrModel.ReadInt32();
+                            arxForm.acModel.meshFaceBlocks = new int[refSize];
+                            arxForm.acModel.shadowFaceBlocks = new int[faceBlocks];
+                            for (int i = 0; i < refSize; i++)
                             {
-                                case 16:
-                                    arxForm.acModel.vertData[i].vertex.X = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.Y = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.Z = rdrModel.ReadInt16();
-                                    unkShortLrg = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.X = arxForm.acModel.vertData[i].vertex.X / unkShortLrg;
-                                    arxForm.acModel.vertData[i].vertex.Y = arxForm.acModel.vertData[i].vertex.Y / unkShortLrg;
-                                    arxForm.acModel.vertData[i].vertex.Z = arxForm.acModel.vertData[i].vertex.Z / unkShortLrg;
-                                    rdrModel.BaseStream.Position += 4;
-                                    arxForm.acModel.vertData[i].tVert.X = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].tVert.Y = rdrModel.ReadInt16();
-                                    break;
-
-                                case 20:
-                                    arxForm.acModel.vertData[i].vertex.X = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.Y = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.Z = rdrModel.ReadInt16();
-                                    unkShortLrg = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.X = arxForm.acModel.vertData[i].vertex.X / unkShortLrg;
-                                    arxForm.acModel.vertData[i].vertex.Y = arxForm.acModel.vertData[i].vertex.Y / unkShortLrg;
-                                    arxForm.acModel.vertData[i].vertex.Z = arxForm.acModel.vertData[i].vertex.Z / unkShortLrg;
-                                    arxForm.acModel.vertData[i].normals.X = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].normals.Y = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].normals.Z = rdrModel.ReadInt16();
-                                    rdrModel.BaseStream.Position += 2;
-                                    arxForm.acModel.vertData[i].tVert.X = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].tVert.Y = rdrModel.ReadInt16();
-                                    break;
-
-                                case 24:
-                                    arxForm.acModel.vertData[i].vertex.X = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.Y = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.Z = rdrModel.ReadInt16();
-                                    rdrModel.BaseStream.Position += 2;
-                                    arxForm.acModel.vertData[i].normals.X = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].normals.Y = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].normals.Z = rdrModel.ReadInt16();
-                                    rdrModel.BaseStream.Position += 6;
-                                    arxForm.acModel.vertData[i].tVert.X = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].tVert.Y = rdrModel.ReadInt16();
-                                    break;
-
-                                case 28:
-                                    arxForm.acModel.vertData[i].vertex.X = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.Y = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.Z = rdrModel.ReadInt16();
-                                    unkShortLrg = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.X = arxForm.acModel.vertData[i].vertex.X / unkShortLrg;
-                                    arxForm.acModel.vertData[i].vertex.Y = arxForm.acModel.vertData[i].vertex.Y / unkShortLrg;
-                                    arxForm.acModel.vertData[i].vertex.Z = arxForm.acModel.vertData[i].vertex.Z / unkShortLrg;
-                                    arxForm.acModel.vertData[i].normals.X = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].normals.Y = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].normals.Z = rdrModel.ReadInt16();
-                                    rdrModel.BaseStream.Position += 6;
-                                    arxForm.acModel.vertData[i].tVert.X = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].tVert.Y = rdrModel.ReadInt16();
-                                    rdrModel.BaseStream.Position += 4;
-                                    break;
-
-                                case 32:
-                                    arxForm.acModel.vertData[i].vertex.X = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.Y = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.Z = rdrModel.ReadInt16();
-                                    rdrModel.BaseStream.Position += 2;
-                                    arxForm.acModel.vertData[i].normals.X = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].normals.Y = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].normals.Z = rdrModel.ReadInt16();
-                                    rdrModel.BaseStream.Position += 6;
-                                    arxForm.acModel.vertData[i].tVert.X = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].tVert.Y = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].boneNum.X = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneNum.Y = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneNum.Z = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneNum.W = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt.X = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt.Y = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt.Z = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt.W = rdrModel.ReadByte();
-                                    break;
-
-                                case 36:
-                                    arxForm.acModel.vertData[i].vertex.X = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.Y = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.Z = rdrModel.ReadInt16();
-                                    rdrModel.BaseStream.Position += 2;
-                                    arxForm.acModel.vertData[i].normals.X = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].normals.Y = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].normals.Z = rdrModel.ReadInt16();
-                                    rdrModel.BaseStream.Position += 6;
-                                    arxForm.acModel.vertData[i].tVert.X = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].tVert.Y = rdrModel.ReadInt16();
-                                    rdrModel.BaseStream.Position += 4;
-                                    arxForm.acModel.vertData[i].boneNum.X = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneNum.Y = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneNum.Z = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneNum.W = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt.X = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt.Y = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt.Z = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt.W = rdrModel.ReadByte();
-                                    break;
-
-                                case 40:
-                                    arxForm.acModel.vertData[i].vertex.X = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.Y = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.Z = rdrModel.ReadInt16();
-                                    rdrModel.BaseStream.Position += 2;
-                                    arxForm.acModel.vertData[i].normals.X = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].normals.Y = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].normals.Z = rdrModel.ReadInt16();
-                                    rdrModel.BaseStream.Position += 6;
-                                    arxForm.acModel.vertData[i].tVert.X = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].tVert.Y = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].boneNum.X = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneNum.Y = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneNum.Z = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneNum.W = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneNum2.X = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneNum2.Y = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneNum2.Z = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneNum2.W = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt.X = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt.Y = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt.Z = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt.W = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt2.X = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt2.Y = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt2.Z = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt2.W = rdrModel.ReadByte();
-                                    break;
-
-                                case 48:
-                                    arxForm.acModel.vertData[i].vertex.X = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.Y = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.Z = rdrModel.ReadInt16();
-                                    rdrModel.BaseStream.Position += 2;
-                                    arxForm.acModel.vertData[i].normals.X = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].normals.Y = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].normals.Z = rdrModel.ReadInt16();
-                                    rdrModel.BaseStream.Position += 6;
-                                    arxForm.acModel.vertData[i].tVert.X = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].tVert.Y = rdrModel.ReadInt16();
-                                    rdrModel.BaseStream.Position += 4;
-                                    arxForm.acModel.vertData[i].boneNum.X = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneNum.Y = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneNum.Z = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneNum.W = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneNum2.X = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneNum2.Y = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneNum2.Z = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneNum2.W = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt.X = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt.Y = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt.Z = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt.W = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt2.X = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt2.Y = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt2.Z = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt2.W = rdrModel.ReadByte();
-                                    rdrModel.BaseStream.Position += 4;
-                                    break;
-
-                                default:
-                                    MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize, "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                    strmModel.Close();
-                                    return;
+                                arxForm.acModel.meshFaceBlocks[i] = rdrModel.ReadInt32();
                             }
-                        }
-                        refSize = rdrModel.ReadInt32();
-                        arxForm.acModel.facesUsed = refSize / 6;
-                        arxForm.acModel.faceData = new arxForm.acFaceStruct[arxForm.acModel.facesUsed];
-                        for (int i = 0; i < arxForm.acModel.facesUsed; i++)
-                        {
-                            arxForm.acModel.faceData[i].faceIndex.Y = rdrModel.ReadUInt16();                            // Face Index is in reversed order so we need to flip it again //
-                            arxForm.acModel.faceData[i].faceIndex.X = rdrModel.ReadUInt16();
-                            arxForm.acModel.faceData[i].faceIndex.Z = rdrModel.ReadUInt16();
-                        }
-                        arxForm.acModel.CValues = new int[5];
-                        for (int i = 0; i < 5; i++)
-                        {
-                            arxForm.acModel.CValues[i] = rdrModel.ReadInt32();
-                            rdrModel.BaseStream.Position += arxForm.acModel.CValues[i];
-                        }
-                        rdrModel.BaseStream.Position += 7;
-                        arxForm.acModel.meshCount = rdrModel.ReadInt32();
-                        arxForm.acModel.meshData = new arxForm.acMeshStruct[arxForm.acModel.meshCount];
-                        arxForm.acModel.faceCount = 0;
-                        for (int i = 0; i < arxForm.acModel.meshCount; i++)
-                        {
-                            rdrModel.BaseStream.Position += 12;
-                            arxForm.acModel.meshData[i].meshTable.X = rdrModel.ReadInt32();
-                            rdrModel.BaseStream.Position += 4;
-                            arxForm.acModel.meshData[i].meshTable.Y = rdrModel.ReadInt32();
-                            arxForm.acModel.meshData[i].meshTable.Z = rdrModel.ReadInt32();
-                            arxForm.acModel.meshData[i].meshTable.W = rdrModel.ReadInt32();
-                            rdrModel.BaseStream.Position += 4;
-                            arxForm.acModel.faceCount += (int)arxForm.acModel.meshData[i].meshTable.W;
-                        }
-                        arxForm.acModel.shadowCount = rdrModel.ReadInt32();
-                        arxForm.acModel.shadowData = new arxForm.acMeshStruct[arxForm.acModel.shadowCount];
-                        for (int i = 0; i < arxForm.acModel.shadowCount; i++)
-                        {
-                            rdrModel.BaseStream.Position += 12;
-                            arxForm.acModel.shadowData[i].meshTable.X = rdrModel.ReadInt32();
-                            rdrModel.BaseStream.Position += 4;
-                            arxForm.acModel.shadowData[i].meshTable.Y = rdrModel.ReadInt32();
-                            arxForm.acModel.shadowData[i].meshTable.Z = rdrModel.ReadInt32();
-                            arxForm.acModel.shadowData[i].meshTable.W = rdrModel.ReadInt32();
-                            rdrModel.BaseStream.Position += 4;
-                        }
-                        for (int i = 0; i < 2; i++)
-                        {
-                            unkInt = rdrModel.ReadInt32();
-                            rdrModel.BaseStream.Position += unkInt;
-                        }
-                        break;
-
-                    case 3:
-                        rdrModel.BaseStream.Position += 11;
-                        arxForm.acModel.vertTableSize = rdrModel.ReadByte();
-                        arxForm.acModel.meshCount = rdrModel.ReadInt32();
-                        arxForm.acModel.meshData = new arxForm.acMeshStruct[arxForm.acModel.meshCount];
-                        for (int i = 0; i < arxForm.acModel.meshCount; i++)
-                        {
-                            rdrModel.BaseStream.Position += 12;
-                            arxForm.acModel.meshData[i].meshTable.X = rdrModel.ReadInt32();
-                            rdrModel.BaseStream.Position += 4;
-                            arxForm.acModel.meshData[i].meshTable.Y = rdrModel.ReadInt32();
-                            arxForm.acModel.meshData[i].meshTable.Z = rdrModel.ReadInt32();
-                            arxForm.acModel.meshData[i].meshTable.W = rdrModel.ReadInt32();
-                            rdrModel.BaseStream.Position += 4;
-                        }
-                        arxForm.acModel.shadowCount = rdrModel.ReadInt32();
-                        arxForm.acModel.shadowData = new arxForm.acMeshStruct[arxForm.acModel.shadowCount];
-                        for (int i = 0; i < arxForm.acModel.shadowCount; i++)
-                        {
-                            rdrModel.BaseStream.Position += 12;
-                            arxForm.acModel.shadowData[i].meshTable.X = rdrModel.ReadInt32();
-                            rdrModel.BaseStream.Position += 4;
-                            arxForm.acModel.shadowData[i].meshTable.Y = rdrModel.ReadInt32();
-                            arxForm.acModel.shadowData[i].meshTable.Z = rdrModel.ReadInt32();
-                            arxForm.acModel.shadowData[i].meshTable.W = rdrModel.ReadInt32();
-                            rdrModel.BaseStream.Position += 4;
-                        }
-                        refSize = rdrModel.ReadInt32();
-                        arxForm.acModel.vertCount = refSize / arxForm.acModel.vertTableSize;
-                        arxForm.acModel.vertData = new arxForm.acVertStruct[arxForm.acModel.vertCount];
-                        for (int i = 0; i < arxForm.acModel.vertCount; i++)
-                        {
-                            switch (arxForm.acModel.vertTableSize)
+                            for (int i = 0; i < faceBlocks; i++)
                             {
-                                case 20:
-                                    arxForm.acModel.vertData[i].vertex.X = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.Y = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.Z = rdrModel.ReadInt16();
-                                    unkShortLrg = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.X = arxForm.acModel.vertData[i].vertex.X / unkShortLrg;
-                                    arxForm.acModel.vertData[i].vertex.Y = arxForm.acModel.vertData[i].vertex.Y / unkShortLrg;
-                                    arxForm.acModel.vertData[i].vertex.Z = arxForm.acModel.vertData[i].vertex.Z / unkShortLrg;
-                                    arxForm.acModel.vertData[i].normals.X = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].normals.Y = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].normals.Z = rdrModel.ReadInt16();
-                                    rdrModel.BaseStream.Position += 2;
-                                    arxForm.acModel.vertData[i].tVert.X = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].tVert.Y = rdrModel.ReadInt16();
-                                    break;
-
-                                case 32:
-                                    arxForm.acModel.vertData[i].vertex.X = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.Y = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.Z = rdrModel.ReadInt16();
-                                    unkShortLrg = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.X = arxForm.acModel.vertData[i].vertex.X / unkShortLrg;
-                                    arxForm.acModel.vertData[i].vertex.Y = arxForm.acModel.vertData[i].vertex.Y / unkShortLrg;
-                                    arxForm.acModel.vertData[i].vertex.Z = arxForm.acModel.vertData[i].vertex.Z / unkShortLrg;
-                                    arxForm.acModel.vertData[i].normals.X = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].normals.Y = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].normals.Z = rdrModel.ReadInt16();
-                                    rdrModel.BaseStream.Position += 6;
-                                    arxForm.acModel.vertData[i].tVert.X = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].tVert.Y = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].boneNum.X = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneNum.Y = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneNum.Z = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneNum.W = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt.X = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt.Y = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt.Z = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt.W = rdrModel.ReadByte();
-                                    break;
-
-                                case 40:
-                                    arxForm.acModel.vertData[i].vertex.X = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.Y = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.Z = rdrModel.ReadInt16();
-                                    unkShortLrg = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].vertex.X = arxForm.acModel.vertData[i].vertex.X / unkShortLrg;
-                                    arxForm.acModel.vertData[i].vertex.Y = arxForm.acModel.vertData[i].vertex.Y / unkShortLrg;
-                                    arxForm.acModel.vertData[i].vertex.Z = arxForm.acModel.vertData[i].vertex.Z / unkShortLrg;
-                                    arxForm.acModel.vertData[i].normals.X = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].normals.Y = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].normals.Z = rdrModel.ReadInt16();
-                                    rdrModel.BaseStream.Position += 6;
-                                    arxForm.acModel.vertData[i].tVert.X = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].tVert.Y = rdrModel.ReadInt16();
-                                    arxForm.acModel.vertData[i].boneNum.X = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneNum.Y = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneNum.Z = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneNum.W = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneNum2.X = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneNum2.Y = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneNum2.Z = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneNum2.W = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt.X = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt.Y = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt.Z = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt.W = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt2.X = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt2.Y = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt2.Z = rdrModel.ReadByte();
-                                    arxForm.acModel.vertData[i].boneWgt2.W = rdrModel.ReadByte();
-                                    break;
-
-                                default:
-                                    MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize, "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                    strmModel.Close();
-                                    return;
+                                arxForm.acModel.shadowFaceBlocks[i] = rdrModel.ReadInt32();
                             }
-                        }
-                        refSize = rdrModel.ReadInt32();
-                        switch (fileType)
-                        {
-                            case "HDMDL":
-                                arxForm.acModel.faceCount = refSize / 12;
-                                break;
+                            arxForm.acModel.unkLng = rdrModel.ReadInt32();
+                            arxForm.acModel.UnknownByte = rdrModel.ReadByte();
+                            refSize = rdrModel.ReadInt32();
+                            arxForm.acModel.vertCount = refSize / arxForm.acModel.vertTableSize;
+                            arxForm.acModel.vertData = new arxForm.acVertStruct[arxForm.acModel.vertCount];
+                            for (int i = 0; i < arxForm.acModel.vertCount; i++)
+                            {
+                                switch (arxForm.acModel.vertTableSize)
+                                {
+                                    case 16:
+                                        arxForm.acModel.vertData[i].vertex.X = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.Y = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.Z = rdrModel.ReadInt16();
+                                        unkShortLrg = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.X = arxForm.acModel.vertData[i].vertex.X / unkShortLrg;
+                                        arxForm.acModel.vertData[i].vertex.Y = arxForm.acModel.vertData[i].vertex.Y / unkShortLrg;
+                                        arxForm.acModel.vertData[i].vertex.Z = arxForm.acModel.vertData[i].vertex.Z / unkShortLrg;
+                                        rdrModel.BaseStream.Position += 4;
+                                        arxForm.acModel.vertData[i].tVert.X = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].tVert.Y = rdrModel.ReadInt16();
+                                        break;
 
-                            case "MDL":
-                                arxForm.acModel.faceCount = refSize / 6;
-                                break;
-                        }
-                        arxForm.acModel.faceData = new arxForm.acFaceStruct[arxForm.acModel.faceCount];
-                        for (int i = 0; i < arxForm.acModel.faceCount; i++)
-                        {
+                                    case 20:
+                                        arxForm.acModel.vertData[i].vertex.X = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.Y = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.Z = rdrModel.ReadInt16();
+                                        unkShortLrg = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.X = arxForm.acModel.vertData[i].vertex.X / unkShortLrg;
+                                        arxForm.acModel.vertData[i].vertex.Y = arxForm.acModel.vertData[i].vertex.Y / unkShortLrg;
+                                        arxForm.acModel.vertData[i].vertex.Z = arxForm.acModel.vertData[i].vertex.Z / unkShortLrg;
+                                        arxForm.acModel.vertData[i].normals.X = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].normals.Y = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].normals.Z = rdrModel.ReadInt16();
+                                        rdrModel.BaseStream.Position += 2;
+                                        arxForm.acModel.vertData[i].tVert.X = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].tVert.Y = rdrModel.ReadInt16();
+                                        break;
+
+                                    case 24:
+                                        arxForm.acModel.vertData[i].vertex.X = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.Y = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.Z = rdrModel.ReadInt16();
+                                        rdrModel.BaseStream.Position += 2;
+                                        arxForm.acModel.vertData[i].normals.X = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].normals.Y = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].normals.Z = rdrModel.ReadInt16();
+                                        rdrModel.BaseStream.Position += 6;
+                                        arxForm.acModel.vertData[i].tVert.X = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].tVert.Y = rdrModel.ReadInt16();
+                                        break;
+
+                                    case 28:
+                                        arxForm.acModel.vertData[i].vertex.X = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.Y = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.Z = rdrModel.ReadInt16();
+                                        unkShortLrg = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.X = arxForm.acModel.vertData[i].vertex.X / unkShortLrg;
+                                        arxForm.acModel.vertData[i].vertex.Y = arxForm.acModel.vertData[i].vertex.Y / unkShortLrg;
+                                        arxForm.acModel.vertData[i].vertex.Z = arxForm.acModel.vertData[i].vertex.Z / unkShortLrg;
+                                        arxForm.acModel.vertData[i].normals.X = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].normals.Y = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].normals.Z = rdrModel.ReadInt16();
+                                        rdrModel.BaseStream.Position += 6;
+                                        arxForm.acModel.vertData[i].tVert.X = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].tVert.Y = rdrModel.ReadInt16();
+                                        rdrModel.BaseStream.Position += 4;
+                                        break;
+
+                                    case 32:
+                                        arxForm.acModel.vertData[i].vertex.X = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.Y = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.Z = rdrModel.ReadInt16();
+                                        rdrModel.BaseStream.Position += 2;
+                                        arxForm.acModel.vertData[i].normals.X = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].normals.Y = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].normals.Z = rdrModel.ReadInt16();
+                                        rdrModel.BaseStream.Position += 6;
+                                        arxForm.acModel.vertData[i].tVert.X = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].tVert.Y = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].boneNum.X = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneNum.Y = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneNum.Z = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneNum.W = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt.X = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt.Y = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt.Z = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt.W = rdrModel.ReadByte();
+                                        break;
+
+                                    case 36:
+                                        arxForm.acModel.vertData[i].vertex.X = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.Y = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.Z = rdrModel.ReadInt16();
+                                        rdrModel.BaseStream.Position += 2;
+                                        arxForm.acModel.vertData[i].normals.X = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].normals.Y = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].normals.Z = rdrModel.ReadInt16();
+                                        rdrModel.BaseStream.Position += 6;
+                                        arxForm.acModel.vertData[i].tVert.X = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].tVert.Y = rdrModel.ReadInt16();
+                                        rdrModel.BaseStream.Position += 4;
+                                        arxForm.acModel.vertData[i].boneNum.X = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneNum.Y = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneNum.Z = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneNum.W = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt.X = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt.Y = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt.Z = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt.W = rdrModel.ReadByte();
+                                        break;
+
+                                    case 40:
+                                        arxForm.acModel.vertData[i].vertex.X = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.Y = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.Z = rdrModel.ReadInt16();
+                                        rdrModel.BaseStream.Position += 2;
+                                        arxForm.acModel.vertData[i].normals.X = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].normals.Y = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].normals.Z = rdrModel.ReadInt16();
+                                        rdrModel.BaseStream.Position += 6;
+                                        arxForm.acModel.vertData[i].tVert.X = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].tVert.Y = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].boneNum.X = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneNum.Y = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneNum.Z = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneNum.W = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneNum2.X = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneNum2.Y = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneNum2.Z = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneNum2.W = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt.X = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt.Y = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt.Z = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt.W = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt2.X = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt2.Y = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt2.Z = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt2.W = rdrModel.ReadByte();
+                                        break;
+
+                                    case 48:
+                                        arxForm.acModel.vertData[i].vertex.X = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.Y = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.Z = rdrModel.ReadInt16();
+                                        rdrModel.BaseStream.Position += 2;
+                                        arxForm.acModel.vertData[i].normals.X = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].normals.Y = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].normals.Z = rdrModel.ReadInt16();
+                                        rdrModel.BaseStream.Position += 6;
+                                        arxForm.acModel.vertData[i].tVert.X = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].tVert.Y = rdrModel.ReadInt16();
+                                        rdrModel.BaseStream.Position += 4;
+                                        arxForm.acModel.vertData[i].boneNum.X = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneNum.Y = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneNum.Z = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneNum.W = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneNum2.X = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneNum2.Y = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneNum2.Z = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneNum2.W = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt.X = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt.Y = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt.Z = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt.W = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt2.X = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt2.Y = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt2.Z = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt2.W = rdrModel.ReadByte();
+                                        rdrModel.BaseStream.Position += 4;
+                                        break;
+
+                                    default:
+                                        MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize, "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                        strmModel.Close();
+                                        return;
+                                }
+                            }
+                            refSize = rdrModel.ReadInt32();
+                            arxForm.acModel.facesUsed = refSize / 6;
+                            arxForm.acModel.faceData = new arxForm.acFaceStruct[arxForm.acModel.facesUsed];
+                            for (int i = 0; i < arxForm.acModel.facesUsed; i++)
+                            {
+                                arxForm.acModel.faceData[i].faceIndex.Y = rdrModel.ReadUInt16();                            // Face Index is in reversed order so we need to flip it again //
+                                arxForm.acModel.faceData[i].faceIndex.X = rdrModel.ReadUInt16();
+                                arxForm.acModel.faceData[i].faceIndex.Z = rdrModel.ReadUInt16();
+                            }
+                            arxForm.acModel.CValues = new int[5];
+                            for (int i = 0; i < 5; i++)
+                            {
+                                arxForm.acModel.CValues[i] = rdrModel.ReadInt32();
+                                rdrModel.BaseStream.Position += arxForm.acModel.CValues[i];
+                            }
+                            rdrModel.BaseStream.Position += 7;
+                            arxForm.acModel.meshCount = rdrModel.ReadInt32();
+                            arxForm.acModel.meshData = new arxForm.acMeshStruct[arxForm.acModel.meshCount];
+                            arxForm.acModel.faceCount = 0;
+                            for (int i = 0; i < arxForm.acModel.meshCount; i++)
+                            {
+                                rdrModel.BaseStream.Position += 12;
+                                arxForm.acModel.meshData[i].meshTable.X = rdrModel.ReadInt32();
+                                rdrModel.BaseStream.Position += 4;
+                                arxForm.acModel.meshData[i].meshTable.Y = rdrModel.ReadInt32();
+                                arxForm.acModel.meshData[i].meshTable.Z = rdrModel.ReadInt32();
+                                arxForm.acModel.meshData[i].meshTable.W = rdrModel.ReadInt32();
+                                rdrModel.BaseStream.Position += 4;
+                                arxForm.acModel.faceCount += (int)arxForm.acModel.meshData[i].meshTable.W;
+                            }
+                            arxForm.acModel.shadowCount = rdrModel.ReadInt32();
+                            arxForm.acModel.shadowData = new arxForm.acMeshStruct[arxForm.acModel.shadowCount];
+                            for (int i = 0; i < arxForm.acModel.shadowCount; i++)
+                            {
+                                rdrModel.BaseStream.Position += 12;
+                                arxForm.acModel.shadowData[i].meshTable.X = rdrModel.ReadInt32();
+                                rdrModel.BaseStream.Position += 4;
+                                arxForm.acModel.shadowData[i].meshTable.Y = rdrModel.ReadInt32();
+                                arxForm.acModel.shadowData[i].meshTable.Z = rdrModel.ReadInt32();
+                                arxForm.acModel.shadowData[i].meshTable.W = rdrModel.ReadInt32();
+                                rdrModel.BaseStream.Position += 4;
+                            }
+                            for (int i = 0; i < 2; i++)
+                            {
+                                unkInt = rdrModel.ReadInt32();
+                                rdrModel.BaseStream.Position += unkInt;
+                            }
+                            break;
+
+                        case 3:
+                            rdrModel.BaseStream.Position += 11;
+                            arxForm.acModel.vertTableSize = rdrModel.ReadByte();
+                            arxForm.acModel.meshCount = rdrModel.ReadInt32();
+                            arxForm.acModel.meshData = new arxForm.acMeshStruct[arxForm.acModel.meshCount];
+                            for (int i = 0; i < arxForm.acModel.meshCount; i++)
+                            {
+                                rdrModel.BaseStream.Position += 12;
+                                arxForm.acModel.meshData[i].meshTable.X = rdrModel.ReadInt32();
+                                rdrModel.BaseStream.Position += 4;
+                                arxForm.acModel.meshData[i].meshTable.Y = rdrModel.ReadInt32();
+                                arxForm.acModel.meshData[i].meshTable.Z = rdrModel.ReadInt32();
+                                arxForm.acModel.meshData[i].meshTable.W = rdrModel.ReadInt32();
+                                rdrModel.BaseStream.Position += 4;
+                            }
+                            arxForm.acModel.shadowCount = rdrModel.ReadInt32();
+                            arxForm.acModel.shadowData = new arxForm.acMeshStruct[arxForm.acModel.shadowCount];
+                            for (int i = 0; i < arxForm.acModel.shadowCount; i++)
+                            {
+                                rdrModel.BaseStream.Position += 12;
+                                arxForm.acModel.shadowData[i].meshTable.X = rdrModel.ReadInt32();
+                                rdrModel.BaseStream.Position += 4;
+                                arxForm.acModel.shadowData[i].meshTable.Y = rdrModel.ReadInt32();
+                                arxForm.acModel.shadowData[i].meshTable.Z = rdrModel.ReadInt32();
+                                arxForm.acModel.shadowData[i].meshTable.W = rdrModel.ReadInt32();
+                                rdrModel.BaseStream.Position += 4;
+                            }
+                            refSize = rdrModel.ReadInt32();
+                            arxForm.acModel.vertCount = refSize / arxForm.acModel.vertTableSize;
+                            arxForm.acModel.vertData = new arxForm.acVertStruct[arxForm.acModel.vertCount];
+                            for (int i = 0; i < arxForm.acModel.vertCount; i++)
+                            {
+                                switch (arxForm.acModel.vertTableSize)
+                                {
+                                    case 20:
+                                        arxForm.acModel.vertData[i].vertex.X = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.Y = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.Z = rdrModel.ReadInt16();
+                                        unkShortLrg = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.X = arxForm.acModel.vertData[i].vertex.X / unkShortLrg;
+                                        arxForm.acModel.vertData[i].vertex.Y = arxForm.acModel.vertData[i].vertex.Y / unkShortLrg;
+                                        arxForm.acModel.vertData[i].vertex.Z = arxForm.acModel.vertData[i].vertex.Z / unkShortLrg;
+                                        arxForm.acModel.vertData[i].normals.X = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].normals.Y = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].normals.Z = rdrModel.ReadInt16();
+                                        rdrModel.BaseStream.Position += 2;
+                                        arxForm.acModel.vertData[i].tVert.X = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].tVert.Y = rdrModel.ReadInt16();
+                                        break;
+
+                                    case 32:
+                                        arxForm.acModel.vertData[i].vertex.X = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.Y = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.Z = rdrModel.ReadInt16();
+                                        unkShortLrg = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.X = arxForm.acModel.vertData[i].vertex.X / unkShortLrg;
+                                        arxForm.acModel.vertData[i].vertex.Y = arxForm.acModel.vertData[i].vertex.Y / unkShortLrg;
+                                        arxForm.acModel.vertData[i].vertex.Z = arxForm.acModel.vertData[i].vertex.Z / unkShortLrg;
+                                        arxForm.acModel.vertData[i].normals.X = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].normals.Y = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].normals.Z = rdrModel.ReadInt16();
+                                        rdrModel.BaseStream.Position += 6;
+                                        arxForm.acModel.vertData[i].tVert.X = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].tVert.Y = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].boneNum.X = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneNum.Y = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneNum.Z = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneNum.W = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt.X = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt.Y = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt.Z = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt.W = rdrModel.ReadByte();
+                                        break;
+
+                                    case 40:
+                                        arxForm.acModel.vertData[i].vertex.X = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.Y = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.Z = rdrModel.ReadInt16();
+                                        unkShortLrg = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.X = arxForm.acModel.vertData[i].vertex.X / unkShortLrg;
+                                        arxForm.acModel.vertData[i].vertex.Y = arxForm.acModel.vertData[i].vertex.Y / unkShortLrg;
+                                        arxForm.acModel.vertData[i].vertex.Z = arxForm.acModel.vertData[i].vertex.Z / unkShortLrg;
+                                        arxForm.acModel.vertData[i].normals.X = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].normals.Y = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].normals.Z = rdrModel.ReadInt16();
+                                        rdrModel.BaseStream.Position += 6;
+                                        arxForm.acModel.vertData[i].tVert.X = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].tVert.Y = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].boneNum.X = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneNum.Y = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneNum.Z = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneNum.W = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneNum2.X = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneNum2.Y = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneNum2.Z = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneNum2.W = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt.X = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt.Y = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt.Z = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt.W = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt2.X = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt2.Y = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt2.Z = rdrModel.ReadByte();
+                                        arxForm.acModel.vertData[i].boneWgt2.W = rdrModel.ReadByte();
+                                        break;
+
+                                    default:
+                                        MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize, "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                        strmModel.Close();
+                                        return;
+                                }
+                            }
+                            refSize = rdrModel.ReadInt32();
                             switch (fileType)
                             {
                                 case "HDMDL":
-                                    arxForm.acModel.faceData[i].faceIndex.Y = rdrModel.ReadUInt32();        // Face Index is in reversed order so we need to flip it again //
-                                    arxForm.acModel.faceData[i].faceIndex.X = rdrModel.ReadUInt32();
-                                    arxForm.acModel.faceData[i].faceIndex.Z = rdrModel.ReadUInt32();
+                                    arxForm.acModel.faceCount = refSize / 12;
                                     break;
 
                                 case "MDL":
-                                    arxForm.acModel.faceData[i].faceIndex.Y = rdrModel.ReadUInt16();        // Face Index is in reversed order so we need to flip it again //
-                                    arxForm.acModel.faceData[i].faceIndex.X = rdrModel.ReadUInt16();
-                                    arxForm.acModel.faceData[i].faceIndex.Z = rdrModel.ReadUInt16();
+                                    arxForm.acModel.faceCount = refSize / 6;
                                     break;
                             }
-                        }
-                        break;
+                            arxForm.acModel.faceData = new arxForm.acFaceStruct[arxForm.acModel.faceCount];
+                            for (int i = 0; i < arxForm.acModel.faceCount; i++)
+                            {
+                                switch (fileType)
+                                {
+                                    case "HDMDL":
+                                        arxForm.acModel.faceData[i].faceIndex.Y = rdrModel.ReadUInt32();        // Face Index is in reversed order so we need to flip it again //
+                                        arxForm.acModel.faceData[i].faceIndex.X = rdrModel.ReadUInt32();
+                                        arxForm.acModel.faceData[i].faceIndex.Z = rdrModel.ReadUInt32();
+                                        break;
 
-                    default:
-                        MessageBox.Show("New switchType found: " + faceSwitch, "New Switch", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                        strmModel.Close();
-                        return;
+                                    case "MDL":
+                                        arxForm.acModel.faceData[i].faceIndex.Y = rdrModel.ReadUInt16();        // Face Index is in reversed order so we need to flip it again //
+                                        arxForm.acModel.faceData[i].faceIndex.X = rdrModel.ReadUInt16();
+                                        arxForm.acModel.faceData[i].faceIndex.Z = rdrModel.ReadUInt16();
+                                        break;
+                                }
+                            }
+                            break;
+
+                        default:
+                            MessageBox.Show("New switchType found: " + faceSwitch, "New Switch", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                            strmModel.Close();
+                            return;
+                    }
                 }
-            }
-            else
-            {
-                MessageBox.Show("Error reading model file!", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                strmModel.Close();
-                return;
-            }
-
-                // Read Binding data for Meshes & Faces //
-            refSize = rdrModel.ReadInt32();
-            arxForm.acModel.skinData = new arxForm.acSkinStruct[refSize];
-            for (int i = 0; i < refSize; i++)
-            {
-                rdrModel.BaseStream.Position += 17;
-                arxForm.acModel.skinData[i].boneCount = (byte)rdrModel.ReadInt16();
-                rdrModel.BaseStream.Position += 11;
-                arxForm.acModel.skinData[i].boneNo = new byte[arxForm.acModel.skinData[i].boneCount];
-                for (int j = 0; j < arxForm.acModel.skinData[i].boneCount; j++)
+                else
                 {
-                    arxForm.acModel.skinData[i].boneNo[j] = (byte)rdrModel.ReadInt16();
+                    MessageBox.Show("Error reading model file!", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    strmModel.Close();
+                    return;
                 }
-                rdrModel.BaseStream.Position += 256 - (arxForm.acModel.skinData[i].boneCount * 2);
-            }
-            rdrModel.BaseStream.Position += 8;
-            arxForm.acModel.modelScale = rdrModel.ReadSingle();
-            arxForm.acModel.materialCount = rdrModel.ReadInt32();
-            arxForm.acModel.materialId = new string[arxForm.acModel.materialCount];
-            arxForm.materialStruct.materials = new string[arxForm.acModel.materialCount][];
-            for (int i = 0; i < arxForm.acModel.materialCount; i++)
-            {
-                arxForm.materialStruct.materials[i] = new string[3];
-                rdrModel.BaseStream.Position += 2;
-                arxForm.acModel.materialId[i] = Convert.ToString(string.Format("{0,4:X4}", rdrModel.ReadInt64())).PadLeft(16, '0');
-            }
 
-            rdrModel.Close();
-            strmModel.Close();
+                    // Read Binding data for Meshes & Faces //
+                refSize = rdrModel.ReadInt32();
+                arxForm.acModel.skinData = new arxForm.acSkinStruct[refSize];
+                for (int i = 0; i < refSize; i++)
+                {
+                    rdrModel.BaseStream.Position += 17;
+                    arxForm.acModel.skinData[i].boneCount = (byte)rdrModel.ReadInt16();
+                    rdrModel.BaseStream.Position += 11;
+                    arxForm.acModel.skinData[i].boneNo = new byte[arxForm.acModel.skinData[i].boneCount];
+                    for (int j = 0; j < arxForm.acModel.skinData[i].boneCount; j++)
+                    {
+                        arxForm.acModel.skinData[i].boneNo[j] = (byte)rdrModel.ReadInt16();
+                    }
+                    rdrModel.BaseStream.Position += 256 - (arxForm.acModel.skinData[i].boneCount * 2);
+                }
+                rdrModel.BaseStream.Position += 8;
+                arxForm.acModel.modelScale = rdrModel.ReadSingle();
+                arxForm.acModel.materialCount = rdrModel.ReadInt32();
+                arxForm.acModel.materialId = new string[arxForm.acModel.materialCount];
+                arxForm.materialStruct.materials = new string[arxForm.acModel.materialCount][];
+                for (int i = 0; i < arxForm.acModel.materialCount; i++)
+                {
+                    arxForm.materialStruct.materials[i] = new string[3];
+                    rdrModel.BaseStream.Position += 2;
+                    arxForm.acModel.materialId[i] = Convert.ToString(string.Format("{0,4:X4}", rdrModel.ReadInt64())).PadLeft(16, '0');
+                }
+
+            }
+            finally
+            {
+                rdrModel.Close();
+                strmModel.Close();
+            }
         }
 
         internal static void readSkeleton(TreeNode tNode)
@@ -1475,76 +1507,82 @@ namespace ARchive_neXt
                 // Read Skeleton header //
             FileStream strmSkeleton = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader rdrSkeleton = new BinaryReader(strmSkeleton);
-            rdrSkeleton.BaseStream.Position = filePos + 19;
-            boneCount = rdrSkeleton.ReadInt32();
-            arxForm.skeletonStruct = new arxForm.acSkeletonStruct[boneCount];
-
-            nodePtr = new Int64[boneCount];
-            for (int i = 0; i < boneCount; i++)
+            try
             {
-                strBuffer = Convert.ToString(string.Format("{0,4:X4}", rdrSkeleton.ReadInt32())).PadLeft(8, '0');       // Intro of the boneData block 0x95 0x74 0x10 0x49
-                while (strBuffer != "95741049")
+                rdrSkeleton.BaseStream.Position = filePos + 19;
+                boneCount = rdrSkeleton.ReadInt32();
+                arxForm.skeletonStruct = new arxForm.acSkeletonStruct[boneCount];
+
+                nodePtr = new Int64[boneCount];
+                for (int i = 0; i < boneCount; i++)
                 {
-                    rdrSkeleton.BaseStream.Position -= 3;
-                    strBuffer = Convert.ToString(string.Format("{0,4:X4}", rdrSkeleton.ReadInt32())).PadLeft(8, '0');
-                }
-                nodePtr[i] = rdrSkeleton.BaseStream.Position - 12;
-            }
-            int k = 0;      // bone count
-            foreach (Int64 boneHead in nodePtr)
-            {
-                rdrSkeleton.BaseStream.Position = boneHead;
-                arxForm.skeletonStruct[k].boneID = Convert.ToString(string.Format("{0,4:X4}", rdrSkeleton.ReadInt32())).PadLeft(8, '0');
-                rdrSkeleton.BaseStream.Position += 4;
-                strBuffer = Convert.ToString(string.Format("{0,4:X4}", rdrSkeleton.ReadInt32())).PadLeft(8, '0');
-                arxForm.skeletonStruct[k].linkTo = Convert.ToString(string.Format("{0,4:X4}", rdrSkeleton.ReadInt32())).PadLeft(8, '0');
-                if (strBuffer == "95741049")                        // Intro of the boneData block 0x95 0x74 0x10 0x49
-                {   // Bone Parent // 
-                    nullByte = rdrSkeleton.ReadByte();
-
-                    if (nullByte == 3)                              // AC Mirage ROOT bone
+                    strBuffer = Convert.ToString(string.Format("{0,4:X4}", rdrSkeleton.ReadInt32())).PadLeft(8, '0');       // Intro of the boneData block 0x95 0x74 0x10 0x49
+                    while (strBuffer != "95741049")
                     {
-                        arxForm.skeletonStruct[k].parent = "ROOT";
+                        rdrSkeleton.BaseStream.Position -= 3;
+                        strBuffer = Convert.ToString(string.Format("{0,4:X4}", rdrSkeleton.ReadInt32())).PadLeft(8, '0');
+                    }
+                    nodePtr[i] = rdrSkeleton.BaseStream.Position - 12;
+                }
+                int k = 0;      // bone count
+                foreach (Int64 boneHead in nodePtr)
+                {
+                    rdrSkeleton.BaseStream.Position = boneHead;
+                    arxForm.skeletonStruct[k].boneID = Convert.ToString(string.Format("{0,4:X4}", rdrSkeleton.ReadInt32())).PadLeft(8, '0');
+                    rdrSkeleton.BaseStream.Position += 4;
+                    strBuffer = Convert.ToString(string.Format("{0,4:X4}", rdrSkeleton.ReadInt32())).PadLeft(8, '0');
+                    arxForm.skeletonStruct[k].linkTo = Convert.ToString(string.Format("{0,4:X4}", rdrSkeleton.ReadInt32())).PadLeft(8, '0');
+                    if (strBuffer == "95741049")                        // Intro of the boneData block 0x95 0x74 0x10 0x49
+                    {   // Bone Parent // 
+                        nullByte = rdrSkeleton.ReadByte();
+
+                        if (nullByte == 3)                              // AC Mirage ROOT bone
+                        {
+                            arxForm.skeletonStruct[k].parent = "ROOT";
+                        }
+                        else
+                        {
+                            arxForm.skeletonStruct[k].parent = Convert.ToString(string.Format("{0,4:X4}", rdrSkeleton.ReadInt32())).PadLeft(8, '0');
+                            rdrSkeleton.BaseStream.Position += 4;
+                        }
+
+                        nullByte = rdrSkeleton.ReadByte();
+                        if (nullByte == 2)                              // Revelations ROOT bone has 8 null bytes after BoneLength
+                        {
+                            rdrSkeleton.BaseStream.Position += 8;
+                        }
+
+                        arxForm.skeletonStruct[k].boneMatrix.M11 = rdrSkeleton.ReadSingle();
+                        arxForm.skeletonStruct[k].boneMatrix.M12 = rdrSkeleton.ReadSingle();
+                        arxForm.skeletonStruct[k].boneMatrix.M13 = rdrSkeleton.ReadSingle();
+                        arxForm.skeletonStruct[k].boneMatrix.M14 = rdrSkeleton.ReadSingle();                              // Bone Transformation Matrix 
+                        arxForm.skeletonStruct[k].boneMatrix.M21 = rdrSkeleton.ReadSingle();
+                        arxForm.skeletonStruct[k].boneMatrix.M22 = rdrSkeleton.ReadSingle();
+                        arxForm.skeletonStruct[k].boneMatrix.M23 = rdrSkeleton.ReadSingle();
+                        arxForm.skeletonStruct[k].boneMatrix.M24 = rdrSkeleton.ReadSingle();
+                        arxForm.skeletonStruct[k].boneMatrix.M31 = rdrSkeleton.ReadSingle();
+                        arxForm.skeletonStruct[k].boneMatrix.M32 = rdrSkeleton.ReadSingle();
+                        arxForm.skeletonStruct[k].boneMatrix.M33 = rdrSkeleton.ReadSingle();
+                        arxForm.skeletonStruct[k].boneMatrix.M34 = rdrSkeleton.ReadSingle();
+                        arxForm.skeletonStruct[k].boneMatrix.M41 = rdrSkeleton.ReadSingle();
+                        arxForm.skeletonStruct[k].boneMatrix.M42 = rdrSkeleton.ReadSingle();
+                        arxForm.skeletonStruct[k].boneMatrix.M43 = rdrSkeleton.ReadSingle();
+                        arxForm.skeletonStruct[k].boneMatrix.M44 = rdrSkeleton.ReadSingle();
                     }
                     else
                     {
-                        arxForm.skeletonStruct[k].parent = Convert.ToString(string.Format("{0,4:X4}", rdrSkeleton.ReadInt32())).PadLeft(8, '0');
-                        rdrSkeleton.BaseStream.Position += 4;
+                        MessageBox.Show("Skeleton error at " + (rdrSkeleton.BaseStream.Position - 4).ToString(), "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        strmSkeleton.Close();
+                        return;
                     }
-
-                    nullByte = rdrSkeleton.ReadByte();
-                    if (nullByte == 2)                              // Revelations ROOT bone has 8 null bytes after BoneLength
-                    {
-                        rdrSkeleton.BaseStream.Position += 8;
-                    }
-
-                    arxForm.skeletonStruct[k].boneMatrix.M11 = rdrSkeleton.ReadSingle();
-                    arxForm.skeletonStruct[k].boneMatrix.M12 = rdrSkeleton.ReadSingle();
-                    arxForm.skeletonStruct[k].boneMatrix.M13 = rdrSkeleton.ReadSingle();
-                    arxForm.skeletonStruct[k].boneMatrix.M14 = rdrSkeleton.ReadSingle();                              // Bone Transformation Matrix 
-                    arxForm.skeletonStruct[k].boneMatrix.M21 = rdrSkeleton.ReadSingle();
-                    arxForm.skeletonStruct[k].boneMatrix.M22 = rdrSkeleton.ReadSingle();
-                    arxForm.skeletonStruct[k].boneMatrix.M23 = rdrSkeleton.ReadSingle();
-                    arxForm.skeletonStruct[k].boneMatrix.M24 = rdrSkeleton.ReadSingle();
-                    arxForm.skeletonStruct[k].boneMatrix.M31 = rdrSkeleton.ReadSingle();
-                    arxForm.skeletonStruct[k].boneMatrix.M32 = rdrSkeleton.ReadSingle();
-                    arxForm.skeletonStruct[k].boneMatrix.M33 = rdrSkeleton.ReadSingle();
-                    arxForm.skeletonStruct[k].boneMatrix.M34 = rdrSkeleton.ReadSingle();
-                    arxForm.skeletonStruct[k].boneMatrix.M41 = rdrSkeleton.ReadSingle();
-                    arxForm.skeletonStruct[k].boneMatrix.M42 = rdrSkeleton.ReadSingle();
-                    arxForm.skeletonStruct[k].boneMatrix.M43 = rdrSkeleton.ReadSingle();
-                    arxForm.skeletonStruct[k].boneMatrix.M44 = rdrSkeleton.ReadSingle();
+                    k++;
                 }
-                else
-                {
-                    MessageBox.Show("Skeleton error at " + (rdrSkeleton.BaseStream.Position - 4).ToString(), "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                    strmSkeleton.Close();
-                    return;
-                }
-                k++;
             }
-            rdrSkeleton.Close();
-            strmSkeleton.Close();
+            finally
+            {
+                rdrSkeleton.Close();
+                strmSkeleton.Close();
+            }
         }
     }
 }

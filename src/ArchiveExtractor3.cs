@@ -262,16 +262,22 @@ namespace ARchive_neXt
 
             FileStream fileIn = new FileStream(inFile, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader binReadIn = new BinaryReader(fileIn);
-            // Unlike createDDS, this read has no try. A bad offset or truncated file throws to the
-            // caller and leaves the input stream open.
-            binReadIn.BaseStream.Position = pos;
-            karl = binReadIn.ReadInt32();                           //Texture Image data length
-            ketel = new byte[karl];
-            // ReadBytes can return fewer than karl bytes at the end of the file. Only what was
-            // read is written out.
-            ketel = binReadIn.ReadBytes(karl);
-            binReadIn.Close();
-            fileIn.Close();
+            try
+            {
+                // Unlike createDDS, this read has no catch. A bad offset or truncated file throws to
+                // the caller, after the finally below has closed the input stream.
+                binReadIn.BaseStream.Position = pos;
+                karl = binReadIn.ReadInt32();                           //Texture Image data length
+                ketel = new byte[karl];
+                // ReadBytes can return fewer than karl bytes at the end of the file. Only what was
+                // read is written out.
+                ketel = binReadIn.ReadBytes(karl);
+            }
+            finally
+            {
+                binReadIn.Close();
+                fileIn.Close();
+            }
 
             if (!exists)
             {
@@ -312,6 +318,7 @@ namespace ARchive_neXt
             string fileID = "", PadString, outString;
             String[] strA = new string[] { "," };
             String[] strings = tNode.Tag.ToString().Split(strA, StringSplitOptions.None);
+            FileStream fileOut = null;
 
             // Reading starts at the absolute offset from Tag, not at the start of the file.
             pos = Convert.ToInt64(strings[0]);
@@ -389,7 +396,7 @@ namespace ARchive_neXt
                     // The file is opened in Append mode, so expanding the same node a second time
                     // adds the data again after the earlier output instead of replacing it. Every
                     // group reopens the file and continues at its end.
-                    FileStream fileOut = new FileStream(outString, FileMode.Append, FileAccess.Write, FileShare.None);
+                    fileOut = new FileStream(outString, FileMode.Append, FileAccess.Write, FileShare.None);
                     BinaryWriter binOut = new BinaryWriter(fileOut);
                     for (cnt = 0; cnt < Count; cnt++)
                     {
@@ -450,6 +457,8 @@ namespace ARchive_neXt
             }
             catch (Exception ex)
             {
+                // A group that fails midway leaves its output open: it is closed here.
+                if (fileOut != null) fileOut.Close();
                 MessageBox.Show("Error expanding DATAFILE\n\n" + ex.Message + "\n\n" + ex.StackTrace, "DATAFILE Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             binIn.Close();
@@ -479,62 +488,68 @@ namespace ARchive_neXt
 
             FileStream fileIn = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader binReadIn = new BinaryReader(fileIn);
-            binReadIn.BaseStream.Position = pos;
-            // The ID is formatted as 16 padded hex characters so that it matches the tree node
-            // keys searched next. Keys made with any other width would not be found.
-            fileID = string.Format("{0:X4}", binReadIn.ReadInt64()).PadLeft(16, '0');
-
-            // Only nodes under the material's own expanded file are searched for the texture set.
-            // A set stored in another file is not found, and all three results stay "NULL".
-            TreeNode[] binNodes = tNode.Parent.Parent.Nodes.Find(fileID, true);
-            if (binNodes.Length != 0)
+            try
             {
-                arxForm.arxTexSetName = binNodes[0].Text;
-                strings = binNodes[0].Tag.ToString().Split(strA, StringSplitOptions.None);
-                // The texture set is read from this same stream. This assumes the set record lives
-                // in the same expanded file, even though its Tag offset is applied to this file.
-                pos = Convert.ToInt64(strings[2]) + 17;
                 binReadIn.BaseStream.Position = pos;
+                // The ID is formatted as 16 padded hex characters so that it matches the tree node
+                // keys searched next. Keys made with any other width would not be found.
+                fileID = string.Format("{0:X4}", binReadIn.ReadInt64()).PadLeft(16, '0');
 
-                for (Int32 i = 0; i < 3; i++)
+                // Only nodes under the material's own expanded file are searched for the texture set.
+                // A set stored in another file is not found, and all three results stay "NULL".
+                TreeNode[] binNodes = tNode.Parent.Parent.Nodes.Find(fileID, true);
+                if (binNodes.Length != 0)
                 {
-                    // The three texture IDs are 8 bytes each, separated by 2-byte gaps, starting
-                    // 17 bytes into the set record.
-                    strText[i] = string.Format("{0:X4}", binReadIn.ReadInt64()).PadLeft(16, '0');
-                    binReadIn.BaseStream.Position += 2;
-                }
+                    arxForm.arxTexSetName = binNodes[0].Text;
+                    strings = binNodes[0].Tag.ToString().Split(strA, StringSplitOptions.None);
+                    // The texture set is read from this same stream. This assumes the set record lives
+                    // in the same expanded file, even though its Tag offset is applied to this file.
+                    pos = Convert.ToInt64(strings[2]) + 17;
+                    binReadIn.BaseStream.Position = pos;
 
-                for (Int32 x = 0; x < 3; x++)
-                {
-                    if ((strText[x] != "00000000") && (strText[x] != "NULL"))
+                    for (Int32 i = 0; i < 3; i++)
                     {
-                        // Textures are searched from the archive root, unlike the set, so they may
-                        // sit in any expanded file.
-                        binNodes = rootNode.Nodes.Find(strText[x], true);
-                        if (binNodes.Length != 0)
+                        // The three texture IDs are 8 bytes each, separated by 2-byte gaps, starting
+                        // 17 bytes into the set record.
+                        strText[i] = string.Format("{0:X4}", binReadIn.ReadInt64()).PadLeft(16, '0');
+                        binReadIn.BaseStream.Position += 2;
+                    }
+
+                    for (Int32 x = 0; x < 3; x++)
+                    {
+                        if ((strText[x] != "00000000") && (strText[x] != "NULL"))
                         {
+                            // Textures are searched from the archive root, unlike the set, so they may
+                            // sit in any expanded file.
                             binNodes = rootNode.Nodes.Find(strText[x], true);
                             if (binNodes.Length != 0)
                             {
-                                strText[x] = binNodes[0].Text;
-                                tnodes[x] = binNodes[0];
+                                binNodes = rootNode.Nodes.Find(strText[x], true);
+                                if (binNodes.Length != 0)
+                                {
+                                    strText[x] = binNodes[0].Text;
+                                    tnodes[x] = binNodes[0];
+                                }
+                                else
+                                {
+                                    strText[x] = "NULL";
+                                }
                             }
                             else
                             {
                                 strText[x] = "NULL";
                             }
                         }
-                        else
-                        {
-                            strText[x] = "NULL";
-                        }
                     }
                 }
+                // The stream is closed before the loop below. createDDS opens the same kind of file
+                // with FileShare.None, and that would fail if this handle on it were still open.
             }
-            // The stream is closed before the loop below. createDDS opens the same kind of file
-            // with FileShare.None, and that would fail if this handle on it were still open.
-            binReadIn.Close();
-            fileIn.Close();
+            finally
+            {
+                binReadIn.Close();
+                fileIn.Close();
+            }
             for (Int32 y = 0; y < 3; y++)
             {
                 if ((strText[y] != "NULL") && (strText[y] != "00000000"))
@@ -925,121 +940,127 @@ namespace ARchive_neXt
             file = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + ext;
             String[] strings = tNode.Tag.ToString().Split(strA, StringSplitOptions.None);
             imageKey = tNode.ImageIndex;
-            // There is no try in this method. A bad offset or truncated record throws to the
-            // caller with the file still open.
+            // There is no catch in this method. A bad offset or truncated record throws to the
+            // caller, after the finally below has closed the file.
             pos = Convert.ToInt64(strings[2]);
             FileStream fileIn = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader binReadIn = new BinaryReader(fileIn);
-            // The 8-byte file ID starts 3 bytes into the record. The fields after it are read in a
-            // fixed sequence, with skips of 2, 2, 4, 52, 12 and 4 bytes between them.
-            binReadIn.BaseStream.Position = pos + 3;
-            arxForm.matStruct.fileID = string.Format("{0:X4}", binReadIn.ReadInt64()).PadLeft(16, '0');
-            arxForm.matStruct.resType = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
-            binReadIn.BaseStream.Position += 2;
-            arxForm.matStruct.shaderRef = string.Format("{0:X4}", binReadIn.ReadInt64()).PadLeft(16, '0');
-            binReadIn.BaseStream.Position += 2;
-            arxForm.matStruct.matSetRefA = string.Format("{0:X4}", binReadIn.ReadInt64()).PadLeft(16, '0');
-            binReadIn.BaseStream.Position += 4;
-            arxForm.matStruct.matSetRefB = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
-            arxForm.matStruct.unkRefA = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
-            binReadIn.BaseStream.Position += 52;
-            arxForm.matStruct.unkRefB = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
-            binReadIn.BaseStream.Position += 12;
-            arxForm.matStruct.unkRefH = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
-            binReadIn.BaseStream.Position += 4;
-            // All per-entry arrays are sized from this count before any entry is read. A negative
-            // count throws here.
-            arxForm.matStruct.unkCount = (binReadIn.ReadInt32());
-            arxForm.matStruct.instruction = new Int16[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkRefC = new string[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkRefD = new string[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkFloat = new float[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkVector4_1 = new Vector4[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkVector4_2 = new Vector4[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkRefE = new string[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkRefF = new string[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkIntA = new int[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkIntB = new int[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkIntC = new int[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkIntD = new int[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkRefG = new string[arxForm.matStruct.unkCount];
-            arxForm.matStruct.unkRefI = new string[arxForm.matStruct.unkCount];
-            for (Int32 i = 0; i < arxForm.matStruct.unkCount; i++)
+            try
             {
-                // Each entry starts with two 4-byte values, 2 skipped bytes and the 2-byte
-                // instruction. The rest of the entry is read according to the instruction.
-                arxForm.matStruct.unkRefC[i] = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
-                arxForm.matStruct.unkRefD[i] = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
+                // The 8-byte file ID starts 3 bytes into the record. The fields after it are read in a
+                // fixed sequence, with skips of 2, 2, 4, 52, 12 and 4 bytes between them.
+                binReadIn.BaseStream.Position = pos + 3;
+                arxForm.matStruct.fileID = string.Format("{0:X4}", binReadIn.ReadInt64()).PadLeft(16, '0');
+                arxForm.matStruct.resType = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
                 binReadIn.BaseStream.Position += 2;
-                arxForm.matStruct.instruction[i] = (binReadIn.ReadInt16());
-                switch (arxForm.matStruct.instruction[i])
+                arxForm.matStruct.shaderRef = string.Format("{0:X4}", binReadIn.ReadInt64()).PadLeft(16, '0');
+                binReadIn.BaseStream.Position += 2;
+                arxForm.matStruct.matSetRefA = string.Format("{0:X4}", binReadIn.ReadInt64()).PadLeft(16, '0');
+                binReadIn.BaseStream.Position += 4;
+                arxForm.matStruct.matSetRefB = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
+                arxForm.matStruct.unkRefA = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
+                binReadIn.BaseStream.Position += 52;
+                arxForm.matStruct.unkRefB = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
+                binReadIn.BaseStream.Position += 12;
+                arxForm.matStruct.unkRefH = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
+                binReadIn.BaseStream.Position += 4;
+                // All per-entry arrays are sized from this count before any entry is read. A negative
+                // count throws here.
+                arxForm.matStruct.unkCount = (binReadIn.ReadInt32());
+                arxForm.matStruct.instruction = new Int16[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkRefC = new string[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkRefD = new string[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkFloat = new float[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkVector4_1 = new Vector4[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkVector4_2 = new Vector4[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkRefE = new string[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkRefF = new string[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkIntA = new int[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkIntB = new int[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkIntC = new int[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkIntD = new int[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkRefG = new string[arxForm.matStruct.unkCount];
+                arxForm.matStruct.unkRefI = new string[arxForm.matStruct.unkCount];
+                for (Int32 i = 0; i < arxForm.matStruct.unkCount; i++)
                 {
-                    // Instruction 10 is an int followed by one float, 8 bytes in all.
-                    case 10:
-                        arxForm.matStruct.unkIntA[i] = binReadIn.ReadInt32();
-                        arxForm.matStruct.unkFloat[i] = binReadIn.ReadSingle();
-                        break;
-                    // Instruction 13 is an int followed by four floats, 20 bytes in all.
-                    case 13:
-                        arxForm.matStruct.unkIntA[i] = (binReadIn.ReadInt32());
-                        arxForm.matStruct.unkVector4_1[i].X = (binReadIn.ReadSingle());
-                        arxForm.matStruct.unkVector4_1[i].Y = (binReadIn.ReadSingle());
-                        arxForm.matStruct.unkVector4_1[i].Z = (binReadIn.ReadSingle());
-                        arxForm.matStruct.unkVector4_1[i].W = (binReadIn.ReadSingle());
-                        break;
-                    // Instruction 19 has no length of its own. Its size is chosen by matching the
-                    // second entry value, as padded hex, against the two known values below.
-                    case 19:
-                        switch (arxForm.matStruct.unkRefD[i])
-                        {
-                            case "7D08460D":
-                                // This sub-type is 9 skipped bytes, two 4-byte values, 4 skipped
-                                // bytes, two ints, a short, an 8-byte ID, a short and another
-                                // 8-byte ID.
-                                binReadIn.BaseStream.Position += 9;
-                                arxForm.matStruct.unkRefE[i] = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
-                                arxForm.matStruct.unkRefF[i] = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
-                                binReadIn.BaseStream.Position += 4;
-                                arxForm.matStruct.unkIntA[i] = (binReadIn.ReadInt32());
-                                arxForm.matStruct.unkIntB[i] = (binReadIn.ReadInt32());
-                                arxForm.matStruct.unkIntC[i] = (binReadIn.ReadInt16());
-                                arxForm.matStruct.unkRefG[i] = string.Format("{0:X4}", binReadIn.ReadInt64()).PadLeft(16, '0');
-                                arxForm.matStruct.unkIntD[i] = (binReadIn.ReadInt16());
-                                arxForm.matStruct.unkRefI[i] = string.Format("{0:X4}", binReadIn.ReadInt64()).PadLeft(16, '0');
-                                break;
-                            case "C52E2125":
-                                // This sub-type is an 8-byte ID, 4 skipped bytes, a 4-byte value,
-                                // two sets of four floats, a short and one trailing byte.
-                                arxForm.matStruct.unkRefE[i] = string.Format("{0:X4}", binReadIn.ReadInt64()).PadLeft(16, '0');
-                                binReadIn.BaseStream.Position += 4;
-                                arxForm.matStruct.unkRefF[i] = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
-                                arxForm.matStruct.unkVector4_1[i].X = (binReadIn.ReadSingle());
-                                arxForm.matStruct.unkVector4_1[i].Y = (binReadIn.ReadSingle());
-                                arxForm.matStruct.unkVector4_1[i].Z = (binReadIn.ReadSingle());
-                                arxForm.matStruct.unkVector4_1[i].W = (binReadIn.ReadSingle());
-                                arxForm.matStruct.unkVector4_2[i].X = (binReadIn.ReadSingle());
-                                arxForm.matStruct.unkVector4_2[i].Y = (binReadIn.ReadSingle());
-                                arxForm.matStruct.unkVector4_2[i].Z = (binReadIn.ReadSingle());
-                                arxForm.matStruct.unkVector4_2[i].W = (binReadIn.ReadSingle());
-                                arxForm.matStruct.unkIntA[i] = (binReadIn.ReadInt16());
-                                binReadIn.BaseStream.Position += 1;
-                                break;
-                            default:
-                                MessageBox.Show("New Block Type - " + arxForm.matStruct.unkRefD[i], "New Block Type", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                                binReadIn.Close();
-                                fileIn.Close();
-                                return;
-                        }
-                        break;
-                    default:
-                        MessageBox.Show("New Instruction Found - " + arxForm.matStruct.instruction[i].ToString(), "New Instruction", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                        binReadIn.Close();
-                        fileIn.Close();
-                        return;
+                    // Each entry starts with two 4-byte values, 2 skipped bytes and the 2-byte
+                    // instruction. The rest of the entry is read according to the instruction.
+                    arxForm.matStruct.unkRefC[i] = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
+                    arxForm.matStruct.unkRefD[i] = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
+                    binReadIn.BaseStream.Position += 2;
+                    arxForm.matStruct.instruction[i] = (binReadIn.ReadInt16());
+                    switch (arxForm.matStruct.instruction[i])
+                    {
+                        // Instruction 10 is an int followed by one float, 8 bytes in all.
+                        case 10:
+                            arxForm.matStruct.unkIntA[i] = binReadIn.ReadInt32();
+                            arxForm.matStruct.unkFloat[i] = binReadIn.ReadSingle();
+                            break;
+                        // Instruction 13 is an int followed by four floats, 20 bytes in all.
+                        case 13:
+                            arxForm.matStruct.unkIntA[i] = (binReadIn.ReadInt32());
+                            arxForm.matStruct.unkVector4_1[i].X = (binReadIn.ReadSingle());
+                            arxForm.matStruct.unkVector4_1[i].Y = (binReadIn.ReadSingle());
+                            arxForm.matStruct.unkVector4_1[i].Z = (binReadIn.ReadSingle());
+                            arxForm.matStruct.unkVector4_1[i].W = (binReadIn.ReadSingle());
+                            break;
+                        // Instruction 19 has no length of its own. Its size is chosen by matching the
+                        // second entry value, as padded hex, against the two known values below.
+                        case 19:
+                            switch (arxForm.matStruct.unkRefD[i])
+                            {
+                                case "7D08460D":
+                                    // This sub-type is 9 skipped bytes, two 4-byte values, 4 skipped
+                                    // bytes, two ints, a short, an 8-byte ID, a short and another
+                                    // 8-byte ID.
+                                    binReadIn.BaseStream.Position += 9;
+                                    arxForm.matStruct.unkRefE[i] = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
+                                    arxForm.matStruct.unkRefF[i] = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
+                                    binReadIn.BaseStream.Position += 4;
+                                    arxForm.matStruct.unkIntA[i] = (binReadIn.ReadInt32());
+                                    arxForm.matStruct.unkIntB[i] = (binReadIn.ReadInt32());
+                                    arxForm.matStruct.unkIntC[i] = (binReadIn.ReadInt16());
+                                    arxForm.matStruct.unkRefG[i] = string.Format("{0:X4}", binReadIn.ReadInt64()).PadLeft(16, '0');
+                                    arxForm.matStruct.unkIntD[i] = (binReadIn.ReadInt16());
+                                    arxForm.matStruct.unkRefI[i] = string.Format("{0:X4}", binReadIn.ReadInt64()).PadLeft(16, '0');
+                                    break;
+                                case "C52E2125":
+                                    // This sub-type is an 8-byte ID, 4 skipped bytes, a 4-byte value,
+                                    // two sets of four floats, a short and one trailing byte.
+                                    arxForm.matStruct.unkRefE[i] = string.Format("{0:X4}", binReadIn.ReadInt64()).PadLeft(16, '0');
+                                    binReadIn.BaseStream.Position += 4;
+                                    arxForm.matStruct.unkRefF[i] = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
+                                    arxForm.matStruct.unkVector4_1[i].X = (binReadIn.ReadSingle());
+                                    arxForm.matStruct.unkVector4_1[i].Y = (binReadIn.ReadSingle());
+                                    arxForm.matStruct.unkVector4_1[i].Z = (binReadIn.ReadSingle());
+                                    arxForm.matStruct.unkVector4_1[i].W = (binReadIn.ReadSingle());
+                                    arxForm.matStruct.unkVector4_2[i].X = (binReadIn.ReadSingle());
+                                    arxForm.matStruct.unkVector4_2[i].Y = (binReadIn.ReadSingle());
+                                    arxForm.matStruct.unkVector4_2[i].Z = (binReadIn.ReadSingle());
+                                    arxForm.matStruct.unkVector4_2[i].W = (binReadIn.ReadSingle());
+                                    arxForm.matStruct.unkIntA[i] = (binReadIn.ReadInt16());
+                                    binReadIn.BaseStream.Position += 1;
+                                    break;
+                                default:
+                                    MessageBox.Show("New Block Type - " + arxForm.matStruct.unkRefD[i], "New Block Type", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                                    binReadIn.Close();
+                                    fileIn.Close();
+                                    return;
+                            }
+                            break;
+                        default:
+                            MessageBox.Show("New Instruction Found - " + arxForm.matStruct.instruction[i].ToString(), "New Instruction", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                            binReadIn.Close();
+                            fileIn.Close();
+                            return;
+                    }
                 }
             }
-            binReadIn.Close();
-            fileIn.Close();
+            finally
+            {
+                binReadIn.Close();
+                fileIn.Close();
+            }
         }
 
         /// <summary>
@@ -1072,835 +1093,841 @@ namespace ARchive_neXt
             file = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + ext;
             FileStream fileIn = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader binReadIn = new BinaryReader(fileIn);
-            binReadIn.BaseStream.Position = pos;
-            arxForm.acModel.fileID = string.Format("{0:X4}", binReadIn.ReadInt64()).PadLeft(16, '0');
-            arxForm.acModel.fileType = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
-
-            // The type is matched in lower case here. The face-size switches further down match
-            // "HDMDL" and "MDL" exactly, so they only act when Tag field 1 is in upper case.
-            switch (resType.ToLower())
+            try
             {
-                case "hdmdl":
-                case "mdl":
-                    {
-                        binReadIn.BaseStream.Position++;
-                        arxForm.acModel.modelType = (binReadIn.ReadInt32());
-                        binReadIn.BaseStream.Position++;
-                        arxForm.acModel.aCount = (binReadIn.ReadInt32());
-                        // The optional block group is read twice. Count fields that are not zero
-                        // in blocks the parser cannot size stop the read with a message rather
-                        // than guessing a size.
-                        if (arxForm.acModel.aCount > 0)
+                binReadIn.BaseStream.Position = pos;
+                arxForm.acModel.fileID = string.Format("{0:X4}", binReadIn.ReadInt64()).PadLeft(16, '0');
+                arxForm.acModel.fileType = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
+
+                // The type is matched in lower case here. The face-size switches further down match
+                // "HDMDL" and "MDL" exactly, so they only act when Tag field 1 is in upper case.
+                switch (resType.ToLower())
+                {
+                    case "hdmdl":
+                    case "mdl":
                         {
                             binReadIn.BaseStream.Position++;
-                            for (i = 0; i < 2; i++)
+                            arxForm.acModel.modelType = (binReadIn.ReadInt32());
+                            binReadIn.BaseStream.Position++;
+                            arxForm.acModel.aCount = (binReadIn.ReadInt32());
+                            // The optional block group is read twice. Count fields that are not zero
+                            // in blocks the parser cannot size stop the read with a message rather
+                            // than guessing a size.
+                            if (arxForm.acModel.aCount > 0)
                             {
-                                binReadIn.BaseStream.Position += 13;
-                                rtlCount = (binReadIn.ReadInt32());
-                                if (rtlCount > 0)
-                                {
-                                    MessageBox.Show("Undetermined block of model information.", "Block 1 Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                    binReadIn.Close();
-                                    fileIn.Close();
-                                    return;
-                                }
-                                rtlCount = (binReadIn.ReadInt32());
-                                // Each list is a 4-byte count followed by count elements of a
-                                // fixed width, so the skip is count times the width. For example,
-                                // a count of 5 with 12-byte elements skips 60 bytes.
-                                binReadIn.BaseStream.Position += (rtlCount * 4);
-                                rtlCount = (binReadIn.ReadInt32());
-                                binReadIn.BaseStream.Position += (rtlCount * 4);
-                                rtlCount = (binReadIn.ReadInt32());
-                                binReadIn.BaseStream.Position += (rtlCount * 4);
-                                rtlCount = (binReadIn.ReadInt32());
-                                // This list has 1-byte elements, so its count is skipped as a byte
-                                // length.
-                                binReadIn.BaseStream.Position += rtlCount;
-                                rtlCount = (binReadIn.ReadInt32());
-                                binReadIn.BaseStream.Position += (rtlCount * 12);
-                                rtlCount = (binReadIn.ReadInt32());
-                                binReadIn.BaseStream.Position += (rtlCount * 12);
-                                rtlCount = (binReadIn.ReadInt32());
-                                binReadIn.BaseStream.Position += (rtlCount * 12);
-                                rtlCount = (binReadIn.ReadInt32());
-                                binReadIn.BaseStream.Position += (rtlCount * 12);
-                                rtlCount = (binReadIn.ReadInt32());
-                                binReadIn.BaseStream.Position += (rtlCount * 4);
-                                rtlCount = (binReadIn.ReadInt32());
-                                if (rtlCount > 0)
-                                {
-                                    MessageBox.Show("Undetermined block of model information.", "Block 11 Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                    binReadIn.Close();
-                                    fileIn.Close();
-                                    return;
-                                }
                                 binReadIn.BaseStream.Position++;
-                                rtlCount = (binReadIn.ReadInt32());
-                                binReadIn.BaseStream.Position += (rtlCount * 4);
-                                rtlCount = (binReadIn.ReadInt32());
-                                binReadIn.BaseStream.Position += (rtlCount * 2);
-                                rtlCount = (binReadIn.ReadInt32());
-                                binReadIn.BaseStream.Position += (rtlCount * 2);
-                                subCount = (binReadIn.ReadInt32());
-                                for (j = 0; j < subCount; j++)
+                                for (i = 0; i < 2; i++)
                                 {
+                                    binReadIn.BaseStream.Position += 13;
                                     rtlCount = (binReadIn.ReadInt32());
                                     if (rtlCount > 0)
                                     {
-                                        MessageBox.Show("Undetermined block of model information.", "Block 15 Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                        MessageBox.Show("Undetermined block of model information.", "Block 1 Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                                         binReadIn.Close();
                                         fileIn.Close();
                                         return;
                                     }
                                     rtlCount = (binReadIn.ReadInt32());
-                                    if (rtlCount > 0)
-                                    {
-                                        MessageBox.Show("Undetermined block of model information.", "Block 16 Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                        binReadIn.Close();
-                                        fileIn.Close();
-                                        return;
-                                    }
-                                    binReadIn.BaseStream.Position += 4;
+                                    // Each list is a 4-byte count followed by count elements of a
+                                    // fixed width, so the skip is count times the width. For example,
+                                    // a count of 5 with 12-byte elements skips 60 bytes.
+                                    binReadIn.BaseStream.Position += (rtlCount * 4);
+                                    rtlCount = (binReadIn.ReadInt32());
+                                    binReadIn.BaseStream.Position += (rtlCount * 4);
+                                    rtlCount = (binReadIn.ReadInt32());
+                                    binReadIn.BaseStream.Position += (rtlCount * 4);
+                                    rtlCount = (binReadIn.ReadInt32());
+                                    // This list has 1-byte elements, so its count is skipped as a byte
+                                    // length.
+                                    binReadIn.BaseStream.Position += rtlCount;
+                                    rtlCount = (binReadIn.ReadInt32());
+                                    binReadIn.BaseStream.Position += (rtlCount * 12);
+                                    rtlCount = (binReadIn.ReadInt32());
+                                    binReadIn.BaseStream.Position += (rtlCount * 12);
+                                    rtlCount = (binReadIn.ReadInt32());
+                                    binReadIn.BaseStream.Position += (rtlCount * 12);
+                                    rtlCount = (binReadIn.ReadInt32());
+                                    binReadIn.BaseStream.Position += (rtlCount * 12);
+                                    rtlCount = (binReadIn.ReadInt32());
+                                    binReadIn.BaseStream.Position += (rtlCount * 4);
                                     rtlCount = (binReadIn.ReadInt32());
                                     if (rtlCount > 0)
                                     {
-                                        MessageBox.Show("Undetermined block of model information.", "Block 17 Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                        MessageBox.Show("Undetermined block of model information.", "Block 11 Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                                         binReadIn.Close();
                                         fileIn.Close();
                                         return;
                                     }
                                     binReadIn.BaseStream.Position++;
                                     rtlCount = (binReadIn.ReadInt32());
-                                    binReadIn.BaseStream.Position += (rtlCount * 8);
-                                    rtlCount = (binReadIn.ReadInt32());
                                     binReadIn.BaseStream.Position += (rtlCount * 4);
+                                    rtlCount = (binReadIn.ReadInt32());
+                                    binReadIn.BaseStream.Position += (rtlCount * 2);
+                                    rtlCount = (binReadIn.ReadInt32());
+                                    binReadIn.BaseStream.Position += (rtlCount * 2);
+                                    subCount = (binReadIn.ReadInt32());
+                                    for (j = 0; j < subCount; j++)
+                                    {
+                                        rtlCount = (binReadIn.ReadInt32());
+                                        if (rtlCount > 0)
+                                        {
+                                            MessageBox.Show("Undetermined block of model information.", "Block 15 Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                            binReadIn.Close();
+                                            fileIn.Close();
+                                            return;
+                                        }
+                                        rtlCount = (binReadIn.ReadInt32());
+                                        if (rtlCount > 0)
+                                        {
+                                            MessageBox.Show("Undetermined block of model information.", "Block 16 Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                            binReadIn.Close();
+                                            fileIn.Close();
+                                            return;
+                                        }
+                                        binReadIn.BaseStream.Position += 4;
+                                        rtlCount = (binReadIn.ReadInt32());
+                                        if (rtlCount > 0)
+                                        {
+                                            MessageBox.Show("Undetermined block of model information.", "Block 17 Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                            binReadIn.Close();
+                                            fileIn.Close();
+                                            return;
+                                        }
+                                        binReadIn.BaseStream.Position++;
+                                        rtlCount = (binReadIn.ReadInt32());
+                                        binReadIn.BaseStream.Position += (rtlCount * 8);
+                                        rtlCount = (binReadIn.ReadInt32());
+                                        binReadIn.BaseStream.Position += (rtlCount * 4);
+                                    }
+                                    binReadIn.BaseStream.Position += 12;
                                 }
-                                binReadIn.BaseStream.Position += 12;
                             }
-                        }
-                        // Each bone record is 8 + 4 + 4 bytes, a 64-byte matrix and one trailing
-                        // byte, 81 bytes in all.
-                        arxForm.acModel.boneCount = (binReadIn.ReadInt32());
-                        if (arxForm.acModel.boneCount > 0)
-                        {
-                            arxForm.acModel.boneStruct = new arxForm.acBoneStruct[arxForm.acModel.boneCount];
+                            // Each bone record is 8 + 4 + 4 bytes, a 64-byte matrix and one trailing
+                            // byte, 81 bytes in all.
+                            arxForm.acModel.boneCount = (binReadIn.ReadInt32());
+                            if (arxForm.acModel.boneCount > 0)
+                            {
+                                arxForm.acModel.boneStruct = new arxForm.acBoneStruct[arxForm.acModel.boneCount];
 
-                            for (j = 0; j < arxForm.acModel.boneCount; j++)
-                            {
-                                // Only the ID uses X8 before padding to 16. The result is the same
-                                // 16-character hex string as X4 would give, because PadLeft fills
-                                // the rest.
-                                arxForm.acModel.boneStruct[j].boneID = string.Format("{0:X8}", binReadIn.ReadInt64()).PadLeft(16, '0');
-                                arxForm.acModel.boneStruct[j].boneType = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
-                                arxForm.acModel.boneStruct[j].boneName = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
-                                arxForm.acModel.boneStruct[j].transMatrix.M11 = (binReadIn.ReadSingle());
-                                arxForm.acModel.boneStruct[j].transMatrix.M12 = (binReadIn.ReadSingle());
-                                arxForm.acModel.boneStruct[j].transMatrix.M13 = (binReadIn.ReadSingle());
-                                arxForm.acModel.boneStruct[j].transMatrix.M14 = (binReadIn.ReadSingle());
-                                arxForm.acModel.boneStruct[j].transMatrix.M21 = (binReadIn.ReadSingle());
-                                arxForm.acModel.boneStruct[j].transMatrix.M22 = (binReadIn.ReadSingle());
-                                arxForm.acModel.boneStruct[j].transMatrix.M23 = (binReadIn.ReadSingle());
-                                arxForm.acModel.boneStruct[j].transMatrix.M24 = (binReadIn.ReadSingle());
-                                arxForm.acModel.boneStruct[j].transMatrix.M31 = (binReadIn.ReadSingle());
-                                arxForm.acModel.boneStruct[j].transMatrix.M32 = (binReadIn.ReadSingle());
-                                arxForm.acModel.boneStruct[j].transMatrix.M33 = (binReadIn.ReadSingle());
-                                arxForm.acModel.boneStruct[j].transMatrix.M34 = (binReadIn.ReadSingle());
-                                arxForm.acModel.boneStruct[j].transMatrix.M41 = (binReadIn.ReadSingle());
-                                arxForm.acModel.boneStruct[j].transMatrix.M42 = (binReadIn.ReadSingle());
-                                arxForm.acModel.boneStruct[j].transMatrix.M43 = (binReadIn.ReadSingle());
-                                arxForm.acModel.boneStruct[j].transMatrix.M44 = (binReadIn.ReadSingle());
-                                binReadIn.BaseStream.Position++;
-                                // boneStruct is an array of structs, so this call inverts the
-                                // stored matrix in place. Later users receive the inverse of the
-                                // matrix as stored in the file.
-                                arxForm.acModel.boneStruct[j].transMatrix.Invert();
+                                for (j = 0; j < arxForm.acModel.boneCount; j++)
+                                {
+                                    // Only the ID uses X8 before padding to 16. The result is the same
+                                    // 16-character hex string as X4 would give, because PadLeft fills
+                                    // the rest.
+                                    arxForm.acModel.boneStruct[j].boneID = string.Format("{0:X8}", binReadIn.ReadInt64()).PadLeft(16, '0');
+                                    arxForm.acModel.boneStruct[j].boneType = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
+                                    arxForm.acModel.boneStruct[j].boneName = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
+                                    arxForm.acModel.boneStruct[j].transMatrix.M11 = (binReadIn.ReadSingle());
+                                    arxForm.acModel.boneStruct[j].transMatrix.M12 = (binReadIn.ReadSingle());
+                                    arxForm.acModel.boneStruct[j].transMatrix.M13 = (binReadIn.ReadSingle());
+                                    arxForm.acModel.boneStruct[j].transMatrix.M14 = (binReadIn.ReadSingle());
+                                    arxForm.acModel.boneStruct[j].transMatrix.M21 = (binReadIn.ReadSingle());
+                                    arxForm.acModel.boneStruct[j].transMatrix.M22 = (binReadIn.ReadSingle());
+                                    arxForm.acModel.boneStruct[j].transMatrix.M23 = (binReadIn.ReadSingle());
+                                    arxForm.acModel.boneStruct[j].transMatrix.M24 = (binReadIn.ReadSingle());
+                                    arxForm.acModel.boneStruct[j].transMatrix.M31 = (binReadIn.ReadSingle());
+                                    arxForm.acModel.boneStruct[j].transMatrix.M32 = (binReadIn.ReadSingle());
+                                    arxForm.acModel.boneStruct[j].transMatrix.M33 = (binReadIn.ReadSingle());
+                                    arxForm.acModel.boneStruct[j].transMatrix.M34 = (binReadIn.ReadSingle());
+                                    arxForm.acModel.boneStruct[j].transMatrix.M41 = (binReadIn.ReadSingle());
+                                    arxForm.acModel.boneStruct[j].transMatrix.M42 = (binReadIn.ReadSingle());
+                                    arxForm.acModel.boneStruct[j].transMatrix.M43 = (binReadIn.ReadSingle());
+                                    arxForm.acModel.boneStruct[j].transMatrix.M44 = (binReadIn.ReadSingle());
+                                    binReadIn.BaseStream.Position++;
+                                    // boneStruct is an array of structs, so this call inverts the
+                                    // stored matrix in place. Later users receive the inverse of the
+                                    // matrix as stored in the file.
+                                    arxForm.acModel.boneStruct[j].transMatrix.Invert();
+                                }
                             }
-                        }
-                        binReadIn.BaseStream.Position += 41;
-                        // The model body is only read when this 4-byte value matches the expected
-                        // marker. Anything else stops the read as an error.
-                        cmLegacyString = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
-                        if (cmLegacyString == "FC9E1595")
-                        {
-                            binReadIn.BaseStream.Position += 4;
-                            arxForm.acModel.typeSwitch = (binReadIn.ReadInt32());
-                            // typeSwitch selects between two body layouts. In layout 0, the face
-                            // blocks and vertex table come before the mesh tables. In layout 3,
-                            // the mesh tables come first.
-                            switch (arxForm.acModel.typeSwitch)
+                            binReadIn.BaseStream.Position += 41;
+                            // The model body is only read when this 4-byte value matches the expected
+                            // marker. Anything else stops the read as an error.
+                            cmLegacyString = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
+                            if (cmLegacyString == "FC9E1595")
                             {
-                                case 0:
-                                    binReadIn.BaseStream.Position += 14;
-                                    // The vertex stride is read as an Int32 in layout 0 but as one
-                                    // byte in layout 3. The supported strides differ between the
-                                    // two.
-                                    arxForm.acModel.vertTableSize = binReadIn.ReadInt32();
-                                    arxForm.acModel.unkLng2 = binReadIn.ReadInt32();
-                                    binReadIn.BaseStream.Position += 24;
-                                    Int32 c1 = binReadIn.ReadInt32();
-                                    Int32 c2 = binReadIn.ReadInt32();
-                                    arxForm.acModel.meshFaceBlocks = new int[c1];
-                                    arxForm.acModel.shadowFaceBlocks = new int[c2];
-                                    for (cnt = 0; cnt < c1; cnt++)
-                                    {
-                                        arxForm.acModel.meshFaceBlocks[cnt] = binReadIn.ReadInt32();
-                                    }
-                                    for (cnt = 0; cnt < c2; cnt++)
-                                    {
-                                        arxForm.acModel.shadowFaceBlocks[cnt] = binReadIn.ReadInt32();
-                                    }
-                                    arxForm.acModel.unkLng = binReadIn.ReadInt32();
-                                    arxForm.acModel.UnknownByte = binReadIn.ReadByte();
-                                    Int32 verOffset = binReadIn.ReadInt32();
-                                    // The vertex count is the table's byte length divided by the
-                                    // stride; for example, 4000 bytes at stride 20 gives 200
-                                    // vertices. A length that is not a multiple of the stride
-                                    // drops the remainder, and the following face read starts in
-                                    // the wrong place. A stride of 0 throws DivideByZeroException.
-                                    arxForm.acModel.vertCount = verOffset / (Int32)arxForm.acModel.vertTableSize;
-                                    arxForm.acModel.vertData = new arxForm.acVertStruct[arxForm.acModel.vertCount];
-                                    for (i = 0; i < arxForm.acModel.vertCount; i++)
-                                    {
-                                        switch (arxForm.acModel.vertTableSize)
+                                binReadIn.BaseStream.Position += 4;
+                                arxForm.acModel.typeSwitch = (binReadIn.ReadInt32());
+                                // typeSwitch selects between two body layouts. In layout 0, the face
+                                // blocks and vertex table come before the mesh tables. In layout 3,
+                                // the mesh tables come first.
+                                switch (arxForm.acModel.typeSwitch)
+                                {
+                                    case 0:
+                                        binReadIn.BaseStream.Position += 14;
+                                        // The vertex stride is read as an Int32 in layout 0 but as one
+                                        // byte in layout 3. The supported strides differ between the
+                                        // two.
+                                        arxForm.acModel.vertTableSize = binReadIn.ReadInt32();
+                                        arxForm.acModel.unkLng2 = binReadIn.ReadInt32();
+                                        binReadIn.BaseStream.Position += 24;
+                                        Int32 c1 = binReadIn.ReadInt32();
+                                        Int32 c2 = binReadIn.ReadInt32();
+                                        arxForm.acModel.meshFaceBlocks = new int[c1];
+                                        arxForm.acModel.shadowFaceBlocks = new int[c2];
+                                        for (cnt = 0; cnt < c1; cnt++)
                                         {
-                                            case 16:
-                                                arxForm.acModel.vertData[i].vertex.X = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].vertex.Y = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].vertex.Z = (binReadIn.ReadInt16());
-                                                s = (binReadIn.ReadInt16());
-                                                // Positions are stored as 16-bit integers with a
-                                                // 16-bit divisor in the fourth slot. For example,
-                                                // 1024 with divisor 512 gives 2.0. Strides 24, 32,
-                                                // 36, 40 and 48 skip this slot and keep the raw
-                                                // integer values. Since the vertex fields are
-                                                // floating point, a divisor of 0 gives infinities or
-                                                // NaN rather than an exception.
-                                                arxForm.acModel.vertData[i].vertex.X /= s;
-                                                arxForm.acModel.vertData[i].vertex.Y /= s;
-                                                arxForm.acModel.vertData[i].vertex.Z /= s;
-                                                binReadIn.BaseStream.Position += 4;
-                                                arxForm.acModel.vertData[i].tVert.X = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].tVert.Y = (binReadIn.ReadInt16());
-                                                break;
-                                            case 20:
-                                                arxForm.acModel.vertData[i].vertex.X = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].vertex.Y = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].vertex.Z = (binReadIn.ReadInt16());
-                                                s = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].vertex.X /= s;
-                                                arxForm.acModel.vertData[i].vertex.Y /= s;
-                                                arxForm.acModel.vertData[i].vertex.Z /= s;
-                                                arxForm.acModel.vertData[i].normals.X = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].normals.Y = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].normals.Z = (binReadIn.ReadInt16());
-                                                binReadIn.BaseStream.Position += 2;
-                                                arxForm.acModel.vertData[i].tVert.X = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].tVert.Y = (binReadIn.ReadInt16());
-                                                break;
-                                            case 24:
-                                                arxForm.acModel.vertData[i].vertex.X = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].vertex.Y = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].vertex.Z = (binReadIn.ReadInt16());
-                                                binReadIn.BaseStream.Position += 2;
-                                                arxForm.acModel.vertData[i].normals.X = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].normals.Y = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].normals.Z = (binReadIn.ReadInt16());
-                                                binReadIn.BaseStream.Position += 6;
-                                                arxForm.acModel.vertData[i].tVert.X = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].tVert.Y = (binReadIn.ReadInt16());
-                                                break;
-                                            case 28:
-                                                arxForm.acModel.vertData[i].vertex.X = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].vertex.Y = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].vertex.Z = (binReadIn.ReadInt16());
-                                                s = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].vertex.X /= s;
-                                                arxForm.acModel.vertData[i].vertex.Y /= s;
-                                                arxForm.acModel.vertData[i].vertex.Z /= s;
-                                                arxForm.acModel.vertData[i].normals.X = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].normals.Y = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].normals.Z = (binReadIn.ReadInt16());
-                                                binReadIn.BaseStream.Position += 6;
-                                                arxForm.acModel.vertData[i].tVert.X = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].tVert.Y = (binReadIn.ReadInt16());
-                                                binReadIn.BaseStream.Position += 4;
-                                                break;
-                                            case 32:
-                                                arxForm.acModel.vertData[i].vertex.X = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].vertex.Y = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].vertex.Z = (binReadIn.ReadInt16());
-                                                binReadIn.BaseStream.Position += 2;
-                                                arxForm.acModel.vertData[i].normals.X = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].normals.Y = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].normals.Z = (binReadIn.ReadInt16());
-                                                binReadIn.BaseStream.Position += 6;
-                                                arxForm.acModel.vertData[i].tVert.X = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].tVert.Y = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].boneNum.X = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneNum.Y = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneNum.Z = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneNum.W = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneWgt.X = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneWgt.Y = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneWgt.Z = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneWgt.W = (binReadIn.ReadByte());
-                                                break;
-                                            case 36:
-                                                arxForm.acModel.vertData[i].vertex.X = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].vertex.Y = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].vertex.Z = (binReadIn.ReadInt16());
-                                                binReadIn.BaseStream.Position += 2;
-                                                arxForm.acModel.vertData[i].normals.X = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].normals.Y = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].normals.Z = (binReadIn.ReadInt16());
-                                                binReadIn.BaseStream.Position += 6;
-                                                arxForm.acModel.vertData[i].tVert.X = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].tVert.Y = (binReadIn.ReadInt16());
-                                                binReadIn.BaseStream.Position += 4;
-                                                arxForm.acModel.vertData[i].boneNum.X = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneNum.Y = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneNum.Z = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneNum.W = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneWgt.X = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneWgt.Y = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneWgt.Z = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneWgt.W = (binReadIn.ReadByte());
-                                                break;
-                                            case 40:
-                                                arxForm.acModel.vertData[i].vertex.X = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].vertex.Y = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].vertex.Z = (binReadIn.ReadInt16());
-                                                binReadIn.BaseStream.Position += 2;
-                                                arxForm.acModel.vertData[i].normals.X = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].normals.Y = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].normals.Z = (binReadIn.ReadInt16());
-                                                binReadIn.BaseStream.Position += 6;
-                                                arxForm.acModel.vertData[i].tVert.X = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].tVert.Y = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].boneNum.X = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneNum.Y = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneNum.Z = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneNum.W = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneNum2.X = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneNum2.Y = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneNum2.Z = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneNum2.W = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneWgt.X = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneWgt.Y = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneWgt.Z = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneWgt.W = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneWgt2.X = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneWgt2.Y = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneWgt2.Z = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneWgt2.W = (binReadIn.ReadByte());
-                                                break;
-                                            case 48:
-                                                arxForm.acModel.vertData[i].vertex.X = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].vertex.Y = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].vertex.Z = (binReadIn.ReadInt16());
-                                                binReadIn.BaseStream.Position += 2;
-                                                arxForm.acModel.vertData[i].normals.X = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].normals.Y = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].normals.Z = (binReadIn.ReadInt16());
-                                                binReadIn.BaseStream.Position += 6;
-                                                arxForm.acModel.vertData[i].tVert.X = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].tVert.Y = (binReadIn.ReadInt16());
-                                                binReadIn.BaseStream.Position += 4;
-                                                arxForm.acModel.vertData[i].boneNum.X = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneNum.Y = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneNum.Z = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneNum.W = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneNum2.X = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneNum2.Y = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneNum2.Z = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneNum2.W = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneWgt.X = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneWgt.Y = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneWgt.Z = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneWgt.W = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneWgt2.X = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneWgt2.Y = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneWgt2.Z = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneWgt2.W = (binReadIn.ReadByte());
-                                                binReadIn.BaseStream.Position += 4;
-                                                break;
-                                            default:
-                                                MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize, "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                                binReadIn.Close();
-                                                fileIn.Close();
-                                                return;
+                                            arxForm.acModel.meshFaceBlocks[cnt] = binReadIn.ReadInt32();
                                         }
-                                    }
-                                    // The face table length is in bytes, with three 16-bit indices
-                                    // per face, so it is divided by 6. For example, 1200 bytes
-                                    // gives 200 faces.
-                                    Int32 fceOffset = binReadIn.ReadInt32();
-                                    szF = fceOffset / 6;
-                                    arxForm.acModel.faceData = new arxForm.acFaceStruct[szF];
-                                    for (i = 0; i < szF; i++)
-                                    {
-                                        // The first index read is stored in Y and the second in X,
-                                        // which swaps the first two corners and so reverses the
-                                        // winding order of every face.
-                                        arxForm.acModel.faceData[i].faceIndex.Y = (binReadIn.ReadUInt16());
-                                        arxForm.acModel.faceData[i].faceIndex.X = (binReadIn.ReadUInt16());
-                                        arxForm.acModel.faceData[i].faceIndex.Z = (binReadIn.ReadUInt16());
-                                    }
-                                    // facesUsed counts the faces in the index table. faceCount is
-                                    // rebuilt below as the sum of the mesh face counts, and the
-                                    // two can differ.
-                                    arxForm.acModel.facesUsed = szF;
-                                    arxForm.acModel.CValues = new int[5];
-                                    // Five length-prefixed blocks are skipped here. Only their
-                                    // lengths are kept, in CValues.
-                                    for (i = 0; i < 5; i++)
-                                    {
-                                        arxForm.acModel.CValues[i] = binReadIn.ReadInt32();
-                                        binReadIn.BaseStream.Position += arxForm.acModel.CValues[i];
-                                    }
-                                    binReadIn.BaseStream.Position += 7;
-                                    arxForm.acModel.meshCount = binReadIn.ReadInt32();
-                                    arxForm.acModel.meshData = new arxForm.acMeshStruct[arxForm.acModel.meshCount];
-                                    arxForm.acModel.faceCount = 0;
-                                    for (i = 0; i < arxForm.acModel.meshCount; i++)
-                                    {
-                                        // Each mesh entry is 12 skipped bytes, X, 4 skipped bytes,
-                                        // Y, Z, W and 4 more skipped bytes, 40 bytes in all. W
-                                        // holds the mesh's face count.
-                                        binReadIn.BaseStream.Position += 12;
-                                        arxForm.acModel.meshData[i].meshTable.X = (binReadIn.ReadInt32());
-                                        binReadIn.BaseStream.Position += 4;
-                                        arxForm.acModel.meshData[i].meshTable.Y = (binReadIn.ReadInt32());
-                                        arxForm.acModel.meshData[i].meshTable.Z = (binReadIn.ReadInt32());
-                                        arxForm.acModel.meshData[i].meshTable.W = (binReadIn.ReadInt32());
-                                        binReadIn.BaseStream.Position += 4;
-                                        arxForm.acModel.faceCount += (Int32)arxForm.acModel.meshData[i].meshTable.W;
-                                    }
-                                    arxForm.acModel.shadowCount = (binReadIn.ReadInt32());
-                                    arxForm.acModel.shadowData = new arxForm.acMeshStruct[arxForm.acModel.shadowCount];
-                                    for (i = 0; i < arxForm.acModel.shadowCount; i++)
-                                    {
-                                        binReadIn.BaseStream.Position += 12;
-                                        arxForm.acModel.shadowData[i].meshTable.X = (binReadIn.ReadInt32());
-                                        binReadIn.BaseStream.Position += 4;
-                                        arxForm.acModel.shadowData[i].meshTable.Y = (binReadIn.ReadInt32());
-                                        arxForm.acModel.shadowData[i].meshTable.Z = (binReadIn.ReadInt32());
-                                        arxForm.acModel.shadowData[i].meshTable.W = (binReadIn.ReadInt32());
-                                        binReadIn.BaseStream.Position += 4;
-                                    }
-                                    // Two length-prefixed blocks at the end of layout 0 are
-                                    // skipped so that the skin data is reached.
-                                    for (i = 0; i < 2; i++)
-                                    {
-                                        Int32 skipSize = binReadIn.ReadInt32();
-                                        binReadIn.BaseStream.Position += skipSize;
-                                    }
-                                    break;
-                                case 3:
-                                    binReadIn.BaseStream.Position += 11;
-                                    // In layout 3 the stride is one byte and only strides 20, 32
-                                    // and 40 are handled. Every supported stride here applies the
-                                    // position divisor.
-                                    arxForm.acModel.vertTableSize = binReadIn.ReadByte();
-                                    arxForm.acModel.meshCount = binReadIn.ReadInt32();
-                                    arxForm.acModel.meshData = new arxForm.acMeshStruct[arxForm.acModel.meshCount];
-                                    for (i = 0; i < arxForm.acModel.meshCount; i++)
-                                    {
-                                        binReadIn.BaseStream.Position += 12;
-                                        arxForm.acModel.meshData[i].meshTable.X = binReadIn.ReadInt32();
-                                        binReadIn.BaseStream.Position += 4;
-                                        arxForm.acModel.meshData[i].meshTable.Y = binReadIn.ReadInt32();
-                                        arxForm.acModel.meshData[i].meshTable.Z = binReadIn.ReadInt32();
-                                        arxForm.acModel.meshData[i].meshTable.W = binReadIn.ReadInt32();
-                                        binReadIn.BaseStream.Position += 4;
-                                    }
-                                    arxForm.acModel.shadowCount = binReadIn.ReadInt32();
-                                    arxForm.acModel.shadowData = new arxForm.acMeshStruct[arxForm.acModel.shadowCount];
-                                    for (i = 0; i < arxForm.acModel.shadowCount; i++)
-                                    {
-                                        binReadIn.BaseStream.Position += 12;
-                                        arxForm.acModel.shadowData[i].meshTable.X = binReadIn.ReadInt32();
-                                        binReadIn.BaseStream.Position += 4;
-                                        arxForm.acModel.shadowData[i].meshTable.Y = binReadIn.ReadInt32();
-                                        arxForm.acModel.shadowData[i].meshTable.Z = binReadIn.ReadInt32();
-                                        arxForm.acModel.shadowData[i].meshTable.W = binReadIn.ReadInt32();
-                                        binReadIn.BaseStream.Position += 4;
-                                    }
-                                    Int32 tVertOffset = binReadIn.ReadInt32();
-                                    arxForm.acModel.vertCount = tVertOffset / (Int32)arxForm.acModel.vertTableSize;
-                                    arxForm.acModel.vertData = new arxForm.acVertStruct[arxForm.acModel.vertCount];
-                                    for (i = 0; i < arxForm.acModel.vertCount; i++)
-                                    {
-                                        switch(arxForm.acModel.vertTableSize)
+                                        for (cnt = 0; cnt < c2; cnt++)
                                         {
-                                            case 20:
-                                                arxForm.acModel.vertData[i].vertex.X = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].vertex.Y = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].vertex.Z = (binReadIn.ReadInt16());
-                                                s = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].vertex.X /= s;
-                                                arxForm.acModel.vertData[i].vertex.Y /= s;
-                                                arxForm.acModel.vertData[i].vertex.Z /= s;
-                                                arxForm.acModel.vertData[i].normals.X = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].normals.Y = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].normals.Z = (binReadIn.ReadInt16());
-                                                binReadIn.BaseStream.Position += 2;
-                                                arxForm.acModel.vertData[i].tVert.X = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].tVert.Y = (binReadIn.ReadInt16());
-                                                break;
-                                            case 32:
-                                                arxForm.acModel.vertData[i].vertex.X = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].vertex.Y = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].vertex.Z = (binReadIn.ReadInt16());
-                                                s = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].vertex.X /= s;
-                                                arxForm.acModel.vertData[i].vertex.Y /= s;
-                                                arxForm.acModel.vertData[i].vertex.Z /= s;
-                                                arxForm.acModel.vertData[i].normals.X = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].normals.Y = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].normals.Z = (binReadIn.ReadInt16());
-                                                binReadIn.BaseStream.Position += 6;
-                                                arxForm.acModel.vertData[i].tVert.X = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].tVert.Y = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].boneNum.X = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneNum.Y = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneNum.Z = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneNum.W = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneWgt.X = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneWgt.Y = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneWgt.Z = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneWgt.W = (binReadIn.ReadByte());
-                                                break;
-                                            case 40:
-                                                arxForm.acModel.vertData[i].vertex.X = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].vertex.Y = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].vertex.Z = (binReadIn.ReadInt16());
-                                                s = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].vertex.X /= s;
-                                                arxForm.acModel.vertData[i].vertex.Y /= s;
-                                                arxForm.acModel.vertData[i].vertex.Z /= s;
-                                                arxForm.acModel.vertData[i].normals.X = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].normals.Y = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].normals.Z = (binReadIn.ReadInt16());
-                                                binReadIn.BaseStream.Position += 6;
-                                                arxForm.acModel.vertData[i].tVert.X = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].tVert.Y = (binReadIn.ReadInt16());
-                                                arxForm.acModel.vertData[i].boneNum.X = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneNum.Y = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneNum.Z = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneNum.W = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneNum2.X = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneNum2.Y = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneNum2.Z = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneNum2.W = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneWgt.X = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneWgt.Y = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneWgt.Z = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneWgt.W = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneWgt2.X = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneWgt2.Y = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneWgt2.Z = (binReadIn.ReadByte());
-                                                arxForm.acModel.vertData[i].boneWgt2.W = (binReadIn.ReadByte());
-                                                break;
-                                            default:
-                                                MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize, "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                                binReadIn.Close();
-                                                fileIn.Close();
-                                                return;
+                                            arxForm.acModel.shadowFaceBlocks[cnt] = binReadIn.ReadInt32();
                                         }
-                                    }
-                                    Int32 tFceOffset = binReadIn.ReadInt32();
-                                    switch (resType)
-                                    {
-                                        case "HDMDL":
-                                            // Layout 3 stores HDMDL faces as three 32-bit indices
-                                            // (12 bytes) and MDL faces as three 16-bit indices (6
-                                            // bytes). For example, 2400 bytes is 200 faces for
-                                            // HDMDL but 400 for MDL.
-                                            arxForm.acModel.faceCount = tFceOffset / 12;
-                                            break;
-                                        case "MDL":
-                                            arxForm.acModel.faceCount = tFceOffset / 6;
-                                            break;
-                                    }
-                                    arxForm.acModel.faceData = new arxForm.acFaceStruct[arxForm.acModel.faceCount];
-                                    for (i = 0; i < arxForm.acModel.faceCount; i++)
-                                    {
+                                        arxForm.acModel.unkLng = binReadIn.ReadInt32();
+                                        arxForm.acModel.UnknownByte = binReadIn.ReadByte();
+                                        Int32 verOffset = binReadIn.ReadInt32();
+                                        // The vertex count is the table's byte length divided by the
+                                        // stride; for example, 4000 bytes at stride 20 gives 200
+                                        // vertices. A length that is not a multiple of the stride
+                                        // drops the remainder, and the following face read starts in
+                                        // the wrong place. A stride of 0 throws DivideByZeroException.
+                                        arxForm.acModel.vertCount = verOffset / (Int32)arxForm.acModel.vertTableSize;
+                                        arxForm.acModel.vertData = new arxForm.acVertStruct[arxForm.acModel.vertCount];
+                                        for (i = 0; i < arxForm.acModel.vertCount; i++)
+                                        {
+                                            switch (arxForm.acModel.vertTableSize)
+                                            {
+                                                case 16:
+                                                    arxForm.acModel.vertData[i].vertex.X = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].vertex.Y = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].vertex.Z = (binReadIn.ReadInt16());
+                                                    s = (binReadIn.ReadInt16());
+                                                    // Positions are stored as 16-bit integers with a
+                                                    // 16-bit divisor in the fourth slot. For example,
+                                                    // 1024 with divisor 512 gives 2.0. Strides 24, 32,
+                                                    // 36, 40 and 48 skip this slot and keep the raw
+                                                    // integer values. Since the vertex fields are
+                                                    // floating point, a divisor of 0 gives infinities or
+                                                    // NaN rather than an exception.
+                                                    arxForm.acModel.vertData[i].vertex.X /= s;
+                                                    arxForm.acModel.vertData[i].vertex.Y /= s;
+                                                    arxForm.acModel.vertData[i].vertex.Z /= s;
+                                                    binReadIn.BaseStream.Position += 4;
+                                                    arxForm.acModel.vertData[i].tVert.X = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].tVert.Y = (binReadIn.ReadInt16());
+                                                    break;
+                                                case 20:
+                                                    arxForm.acModel.vertData[i].vertex.X = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].vertex.Y = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].vertex.Z = (binReadIn.ReadInt16());
+                                                    s = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].vertex.X /= s;
+                                                    arxForm.acModel.vertData[i].vertex.Y /= s;
+                                                    arxForm.acModel.vertData[i].vertex.Z /= s;
+                                                    arxForm.acModel.vertData[i].normals.X = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].normals.Y = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].normals.Z = (binReadIn.ReadInt16());
+                                                    binReadIn.BaseStream.Position += 2;
+                                                    arxForm.acModel.vertData[i].tVert.X = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].tVert.Y = (binReadIn.ReadInt16());
+                                                    break;
+                                                case 24:
+                                                    arxForm.acModel.vertData[i].vertex.X = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].vertex.Y = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].vertex.Z = (binReadIn.ReadInt16());
+                                                    binReadIn.BaseStream.Position += 2;
+                                                    arxForm.acModel.vertData[i].normals.X = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].normals.Y = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].normals.Z = (binReadIn.ReadInt16());
+                                                    binReadIn.BaseStream.Position += 6;
+                                                    arxForm.acModel.vertData[i].tVert.X = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].tVert.Y = (binReadIn.ReadInt16());
+                                                    break;
+                                                case 28:
+                                                    arxForm.acModel.vertData[i].vertex.X = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].vertex.Y = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].vertex.Z = (binReadIn.ReadInt16());
+                                                    s = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].vertex.X /= s;
+                                                    arxForm.acModel.vertData[i].vertex.Y /= s;
+                                                    arxForm.acModel.vertData[i].vertex.Z /= s;
+                                                    arxForm.acModel.vertData[i].normals.X = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].normals.Y = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].normals.Z = (binReadIn.ReadInt16());
+                                                    binReadIn.BaseStream.Position += 6;
+                                                    arxForm.acModel.vertData[i].tVert.X = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].tVert.Y = (binReadIn.ReadInt16());
+                                                    binReadIn.BaseStream.Position += 4;
+                                                    break;
+                                                case 32:
+                                                    arxForm.acModel.vertData[i].vertex.X = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].vertex.Y = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].vertex.Z = (binReadIn.ReadInt16());
+                                                    binReadIn.BaseStream.Position += 2;
+                                                    arxForm.acModel.vertData[i].normals.X = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].normals.Y = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].normals.Z = (binReadIn.ReadInt16());
+                                                    binReadIn.BaseStream.Position += 6;
+                                                    arxForm.acModel.vertData[i].tVert.X = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].tVert.Y = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].boneNum.X = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneNum.Y = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneNum.Z = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneNum.W = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneWgt.X = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneWgt.Y = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneWgt.Z = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneWgt.W = (binReadIn.ReadByte());
+                                                    break;
+                                                case 36:
+                                                    arxForm.acModel.vertData[i].vertex.X = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].vertex.Y = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].vertex.Z = (binReadIn.ReadInt16());
+                                                    binReadIn.BaseStream.Position += 2;
+                                                    arxForm.acModel.vertData[i].normals.X = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].normals.Y = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].normals.Z = (binReadIn.ReadInt16());
+                                                    binReadIn.BaseStream.Position += 6;
+                                                    arxForm.acModel.vertData[i].tVert.X = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].tVert.Y = (binReadIn.ReadInt16());
+                                                    binReadIn.BaseStream.Position += 4;
+                                                    arxForm.acModel.vertData[i].boneNum.X = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneNum.Y = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneNum.Z = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneNum.W = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneWgt.X = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneWgt.Y = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneWgt.Z = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneWgt.W = (binReadIn.ReadByte());
+                                                    break;
+                                                case 40:
+                                                    arxForm.acModel.vertData[i].vertex.X = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].vertex.Y = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].vertex.Z = (binReadIn.ReadInt16());
+                                                    binReadIn.BaseStream.Position += 2;
+                                                    arxForm.acModel.vertData[i].normals.X = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].normals.Y = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].normals.Z = (binReadIn.ReadInt16());
+                                                    binReadIn.BaseStream.Position += 6;
+                                                    arxForm.acModel.vertData[i].tVert.X = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].tVert.Y = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].boneNum.X = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneNum.Y = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneNum.Z = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneNum.W = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneNum2.X = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneNum2.Y = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneNum2.Z = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneNum2.W = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneWgt.X = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneWgt.Y = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneWgt.Z = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneWgt.W = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneWgt2.X = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneWgt2.Y = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneWgt2.Z = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneWgt2.W = (binReadIn.ReadByte());
+                                                    break;
+                                                case 48:
+                                                    arxForm.acModel.vertData[i].vertex.X = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].vertex.Y = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].vertex.Z = (binReadIn.ReadInt16());
+                                                    binReadIn.BaseStream.Position += 2;
+                                                    arxForm.acModel.vertData[i].normals.X = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].normals.Y = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].normals.Z = (binReadIn.ReadInt16());
+                                                    binReadIn.BaseStream.Position += 6;
+                                                    arxForm.acModel.vertData[i].tVert.X = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].tVert.Y = (binReadIn.ReadInt16());
+                                                    binReadIn.BaseStream.Position += 4;
+                                                    arxForm.acModel.vertData[i].boneNum.X = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneNum.Y = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneNum.Z = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneNum.W = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneNum2.X = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneNum2.Y = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneNum2.Z = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneNum2.W = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneWgt.X = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneWgt.Y = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneWgt.Z = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneWgt.W = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneWgt2.X = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneWgt2.Y = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneWgt2.Z = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneWgt2.W = (binReadIn.ReadByte());
+                                                    binReadIn.BaseStream.Position += 4;
+                                                    break;
+                                                default:
+                                                    MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize, "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                                    binReadIn.Close();
+                                                    fileIn.Close();
+                                                    return;
+                                            }
+                                        }
+                                        // The face table length is in bytes, with three 16-bit indices
+                                        // per face, so it is divided by 6. For example, 1200 bytes
+                                        // gives 200 faces.
+                                        Int32 fceOffset = binReadIn.ReadInt32();
+                                        szF = fceOffset / 6;
+                                        arxForm.acModel.faceData = new arxForm.acFaceStruct[szF];
+                                        for (i = 0; i < szF; i++)
+                                        {
+                                            // The first index read is stored in Y and the second in X,
+                                            // which swaps the first two corners and so reverses the
+                                            // winding order of every face.
+                                            arxForm.acModel.faceData[i].faceIndex.Y = (binReadIn.ReadUInt16());
+                                            arxForm.acModel.faceData[i].faceIndex.X = (binReadIn.ReadUInt16());
+                                            arxForm.acModel.faceData[i].faceIndex.Z = (binReadIn.ReadUInt16());
+                                        }
+                                        // facesUsed counts the faces in the index table. faceCount is
+                                        // rebuilt below as the sum of the mesh face counts, and the
+                                        // two can differ.
+                                        arxForm.acModel.facesUsed = szF;
+                                        arxForm.acModel.CValues = new int[5];
+                                        // Five length-prefixed blocks are skipped here. Only their
+                                        // lengths are kept, in CValues.
+                                        for (i = 0; i < 5; i++)
+                                        {
+                                            arxForm.acModel.CValues[i] = binReadIn.ReadInt32();
+                                            binReadIn.BaseStream.Position += arxForm.acModel.CValues[i];
+                                        }
+                                        binReadIn.BaseStream.Position += 7;
+                                        arxForm.acModel.meshCount = binReadIn.ReadInt32();
+                                        arxForm.acModel.meshData = new arxForm.acMeshStruct[arxForm.acModel.meshCount];
+                                        arxForm.acModel.faceCount = 0;
+                                        for (i = 0; i < arxForm.acModel.meshCount; i++)
+                                        {
+                                            // Each mesh entry is 12 skipped bytes, X, 4 skipped bytes,
+                                            // Y, Z, W and 4 more skipped bytes, 40 bytes in all. W
+                                            // holds the mesh's face count.
+                                            binReadIn.BaseStream.Position += 12;
+                                            arxForm.acModel.meshData[i].meshTable.X = (binReadIn.ReadInt32());
+                                            binReadIn.BaseStream.Position += 4;
+                                            arxForm.acModel.meshData[i].meshTable.Y = (binReadIn.ReadInt32());
+                                            arxForm.acModel.meshData[i].meshTable.Z = (binReadIn.ReadInt32());
+                                            arxForm.acModel.meshData[i].meshTable.W = (binReadIn.ReadInt32());
+                                            binReadIn.BaseStream.Position += 4;
+                                            arxForm.acModel.faceCount += (Int32)arxForm.acModel.meshData[i].meshTable.W;
+                                        }
+                                        arxForm.acModel.shadowCount = (binReadIn.ReadInt32());
+                                        arxForm.acModel.shadowData = new arxForm.acMeshStruct[arxForm.acModel.shadowCount];
+                                        for (i = 0; i < arxForm.acModel.shadowCount; i++)
+                                        {
+                                            binReadIn.BaseStream.Position += 12;
+                                            arxForm.acModel.shadowData[i].meshTable.X = (binReadIn.ReadInt32());
+                                            binReadIn.BaseStream.Position += 4;
+                                            arxForm.acModel.shadowData[i].meshTable.Y = (binReadIn.ReadInt32());
+                                            arxForm.acModel.shadowData[i].meshTable.Z = (binReadIn.ReadInt32());
+                                            arxForm.acModel.shadowData[i].meshTable.W = (binReadIn.ReadInt32());
+                                            binReadIn.BaseStream.Position += 4;
+                                        }
+                                        // Two length-prefixed blocks at the end of layout 0 are
+                                        // skipped so that the skin data is reached.
+                                        for (i = 0; i < 2; i++)
+                                        {
+                                            Int32 skipSize = binReadIn.ReadInt32();
+                                            binReadIn.BaseStream.Position += skipSize;
+                                        }
+                                        break;
+                                    case 3:
+                                        binReadIn.BaseStream.Position += 11;
+                                        // In layout 3 the stride is one byte and only strides 20, 32
+                                        // and 40 are handled. Every supported stride here applies the
+                                        // position divisor.
+                                        arxForm.acModel.vertTableSize = binReadIn.ReadByte();
+                                        arxForm.acModel.meshCount = binReadIn.ReadInt32();
+                                        arxForm.acModel.meshData = new arxForm.acMeshStruct[arxForm.acModel.meshCount];
+                                        for (i = 0; i < arxForm.acModel.meshCount; i++)
+                                        {
+                                            binReadIn.BaseStream.Position += 12;
+                                            arxForm.acModel.meshData[i].meshTable.X = binReadIn.ReadInt32();
+                                            binReadIn.BaseStream.Position += 4;
+                                            arxForm.acModel.meshData[i].meshTable.Y = binReadIn.ReadInt32();
+                                            arxForm.acModel.meshData[i].meshTable.Z = binReadIn.ReadInt32();
+                                            arxForm.acModel.meshData[i].meshTable.W = binReadIn.ReadInt32();
+                                            binReadIn.BaseStream.Position += 4;
+                                        }
+                                        arxForm.acModel.shadowCount = binReadIn.ReadInt32();
+                                        arxForm.acModel.shadowData = new arxForm.acMeshStruct[arxForm.acModel.shadowCount];
+                                        for (i = 0; i < arxForm.acModel.shadowCount; i++)
+                                        {
+                                            binReadIn.BaseStream.Position += 12;
+                                            arxForm.acModel.shadowData[i].meshTable.X = binReadIn.ReadInt32();
+                                            binReadIn.BaseStream.Position += 4;
+                                            arxForm.acModel.shadowData[i].meshTable.Y = binReadIn.ReadInt32();
+                                            arxForm.acModel.shadowData[i].meshTable.Z = binReadIn.ReadInt32();
+                                            arxForm.acModel.shadowData[i].meshTable.W = binReadIn.ReadInt32();
+                                            binReadIn.BaseStream.Position += 4;
+                                        }
+                                        Int32 tVertOffset = binReadIn.ReadInt32();
+                                        arxForm.acModel.vertCount = tVertOffset / (Int32)arxForm.acModel.vertTableSize;
+                                        arxForm.acModel.vertData = new arxForm.acVertStruct[arxForm.acModel.vertCount];
+                                        for (i = 0; i < arxForm.acModel.vertCount; i++)
+                                        {
+                                            switch(arxForm.acModel.vertTableSize)
+                                            {
+                                                case 20:
+                                                    arxForm.acModel.vertData[i].vertex.X = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].vertex.Y = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].vertex.Z = (binReadIn.ReadInt16());
+                                                    s = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].vertex.X /= s;
+                                                    arxForm.acModel.vertData[i].vertex.Y /= s;
+                                                    arxForm.acModel.vertData[i].vertex.Z /= s;
+                                                    arxForm.acModel.vertData[i].normals.X = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].normals.Y = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].normals.Z = (binReadIn.ReadInt16());
+                                                    binReadIn.BaseStream.Position += 2;
+                                                    arxForm.acModel.vertData[i].tVert.X = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].tVert.Y = (binReadIn.ReadInt16());
+                                                    break;
+                                                case 32:
+                                                    arxForm.acModel.vertData[i].vertex.X = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].vertex.Y = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].vertex.Z = (binReadIn.ReadInt16());
+                                                    s = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].vertex.X /= s;
+                                                    arxForm.acModel.vertData[i].vertex.Y /= s;
+                                                    arxForm.acModel.vertData[i].vertex.Z /= s;
+                                                    arxForm.acModel.vertData[i].normals.X = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].normals.Y = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].normals.Z = (binReadIn.ReadInt16());
+                                                    binReadIn.BaseStream.Position += 6;
+                                                    arxForm.acModel.vertData[i].tVert.X = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].tVert.Y = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].boneNum.X = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneNum.Y = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneNum.Z = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneNum.W = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneWgt.X = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneWgt.Y = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneWgt.Z = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneWgt.W = (binReadIn.ReadByte());
+                                                    break;
+                                                case 40:
+                                                    arxForm.acModel.vertData[i].vertex.X = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].vertex.Y = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].vertex.Z = (binReadIn.ReadInt16());
+                                                    s = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].vertex.X /= s;
+                                                    arxForm.acModel.vertData[i].vertex.Y /= s;
+                                                    arxForm.acModel.vertData[i].vertex.Z /= s;
+                                                    arxForm.acModel.vertData[i].normals.X = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].normals.Y = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].normals.Z = (binReadIn.ReadInt16());
+                                                    binReadIn.BaseStream.Position += 6;
+                                                    arxForm.acModel.vertData[i].tVert.X = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].tVert.Y = (binReadIn.ReadInt16());
+                                                    arxForm.acModel.vertData[i].boneNum.X = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneNum.Y = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneNum.Z = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneNum.W = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneNum2.X = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneNum2.Y = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneNum2.Z = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneNum2.W = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneWgt.X = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneWgt.Y = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneWgt.Z = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneWgt.W = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneWgt2.X = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneWgt2.Y = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneWgt2.Z = (binReadIn.ReadByte());
+                                                    arxForm.acModel.vertData[i].boneWgt2.W = (binReadIn.ReadByte());
+                                                    break;
+                                                default:
+                                                    MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize, "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                                    binReadIn.Close();
+                                                    fileIn.Close();
+                                                    return;
+                                            }
+                                        }
+                                        Int32 tFceOffset = binReadIn.ReadInt32();
                                         switch (resType)
                                         {
                                             case "HDMDL":
-                                                arxForm.acModel.faceData[i].faceIndex.Y = (binReadIn.ReadUInt32());
-                                                arxForm.acModel.faceData[i].faceIndex.X = (binReadIn.ReadUInt32());
-                                                arxForm.acModel.faceData[i].faceIndex.Z = (binReadIn.ReadUInt32());
+                                                // Layout 3 stores HDMDL faces as three 32-bit indices
+                                                // (12 bytes) and MDL faces as three 16-bit indices (6
+                                                // bytes). For example, 2400 bytes is 200 faces for
+                                                // HDMDL but 400 for MDL.
+                                                arxForm.acModel.faceCount = tFceOffset / 12;
                                                 break;
                                             case "MDL":
-                                                arxForm.acModel.faceData[i].faceIndex.Y = (binReadIn.ReadUInt16());
-                                                arxForm.acModel.faceData[i].faceIndex.X = (binReadIn.ReadUInt16());
-                                                arxForm.acModel.faceData[i].faceIndex.Z = (binReadIn.ReadUInt16());
+                                                arxForm.acModel.faceCount = tFceOffset / 6;
                                                 break;
                                         }
-                                    }
-                                    break;
-                                default:
-                                    MessageBox.Show("New switchType found: " + arxForm.acModel.typeSwitch.ToString(), "New Switch", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                                    binReadIn.Close();
-                                    fileIn.Close();
-                                    return;
+                                        arxForm.acModel.faceData = new arxForm.acFaceStruct[arxForm.acModel.faceCount];
+                                        for (i = 0; i < arxForm.acModel.faceCount; i++)
+                                        {
+                                            switch (resType)
+                                            {
+                                                case "HDMDL":
+                                                    arxForm.acModel.faceData[i].faceIndex.Y = (binReadIn.ReadUInt32());
+                                                    arxForm.acModel.faceData[i].faceIndex.X = (binReadIn.ReadUInt32());
+                                                    arxForm.acModel.faceData[i].faceIndex.Z = (binReadIn.ReadUInt32());
+                                                    break;
+                                                case "MDL":
+                                                    arxForm.acModel.faceData[i].faceIndex.Y = (binReadIn.ReadUInt16());
+                                                    arxForm.acModel.faceData[i].faceIndex.X = (binReadIn.ReadUInt16());
+                                                    arxForm.acModel.faceData[i].faceIndex.Z = (binReadIn.ReadUInt16());
+                                                    break;
+                                            }
+                                        }
+                                        break;
+                                    default:
+                                        MessageBox.Show("New switchType found: " + arxForm.acModel.typeSwitch.ToString(), "New Switch", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                                        binReadIn.Close();
+                                        fileIn.Close();
+                                        return;
+                                }
                             }
-                        }
-                        else
-                        {
-                            MessageBox.Show("Error reading model file!", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                            binReadIn.Close();
-                            fileIn.Close();
-                            return;
-                        }
-                        // The skin count is read into i, which is reused as a counter only after
-                        // this point.
-                        i = binReadIn.ReadInt32();
-                        arxForm.acModel.skinData = new arxForm.acSkinStruct[i];
-                        for (j = 0; j < i; j++)
-                        {
-                            binReadIn.BaseStream.Position += 17;
-                            // The bone count is stored as Int16 but kept in a byte, so values
-                            // above 255 wrap around.
-                            arxForm.acModel.skinData[j].boneCount = (byte)(binReadIn.ReadInt16());
-                            binReadIn.BaseStream.Position += 11;
-                            arxForm.acModel.skinData[j].boneNo = new byte[arxForm.acModel.skinData[j].boneCount];
-                            for (int x = 0; x < arxForm.acModel.skinData[j].boneCount; x++)
+                            else
                             {
-                                arxForm.acModel.skinData[j].boneNo[x] = (byte)(binReadIn.ReadInt16());
+                                MessageBox.Show("Error reading model file!", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                binReadIn.Close();
+                                fileIn.Close();
+                                return;
                             }
-                            // Each skin entry reserves a fixed 256-byte area for bone numbers.
-                            // After reading count × 2 bytes the rest is skipped; for example, 10
-                            // bones skip 236 bytes. More than 128 bones would move the position
-                            // backwards.
-                            binReadIn.BaseStream.Position += 256 - (arxForm.acModel.skinData[j].boneCount * 2);
+                            // The skin count is read into i, which is reused as a counter only after
+                            // this point.
+                            i = binReadIn.ReadInt32();
+                            arxForm.acModel.skinData = new arxForm.acSkinStruct[i];
+                            for (j = 0; j < i; j++)
+                            {
+                                binReadIn.BaseStream.Position += 17;
+                                // The bone count is stored as Int16 but kept in a byte, so values
+                                // above 255 wrap around.
+                                arxForm.acModel.skinData[j].boneCount = (byte)(binReadIn.ReadInt16());
+                                binReadIn.BaseStream.Position += 11;
+                                arxForm.acModel.skinData[j].boneNo = new byte[arxForm.acModel.skinData[j].boneCount];
+                                for (int x = 0; x < arxForm.acModel.skinData[j].boneCount; x++)
+                                {
+                                    arxForm.acModel.skinData[j].boneNo[x] = (byte)(binReadIn.ReadInt16());
+                                }
+                                // Each skin entry reserves a fixed 256-byte area for bone numbers.
+                                // After reading count × 2 bytes the rest is skipped; for example, 10
+                                // bones skip 236 bytes. More than 128 bones would move the position
+                                // backwards.
+                                binReadIn.BaseStream.Position += 256 - (arxForm.acModel.skinData[j].boneCount * 2);
+                            }
+                            binReadIn.BaseStream.Position += 8;
+                            arxForm.acModel.modelScale = (binReadIn.ReadSingle());
+                            arxForm.acModel.materialCount = (binReadIn.ReadInt32());
+                            arxForm.acModel.materialId = new string[arxForm.acModel.materialCount];
+                            // One three-entry slot per material is created here for later texture
+                            // paths. The material IDs read below are 8 bytes, each preceded by 2
+                            // skipped bytes.
+                            arxForm.materialStruct.materials = new string[arxForm.acModel.materialCount][];
+                            for (j = 0; j < arxForm.acModel.materialCount; j++)
+                            {
+                                arxForm.materialStruct.materials[j] = new string[3];
+                                binReadIn.BaseStream.Position += 2;
+                                arxForm.acModel.materialId[j] = string.Format("{0:X4}", binReadIn.ReadInt64()).PadLeft(16, '0');
+                            }
+                            break;
                         }
-                        binReadIn.BaseStream.Position += 8;
-                        arxForm.acModel.modelScale = (binReadIn.ReadSingle());
-                        arxForm.acModel.materialCount = (binReadIn.ReadInt32());
-                        arxForm.acModel.materialId = new string[arxForm.acModel.materialCount];
-                        // One three-entry slot per material is created here for later texture
-                        // paths. The material IDs read below are 8 bytes, each preceded by 2
-                        // skipped bytes.
-                        arxForm.materialStruct.materials = new string[arxForm.acModel.materialCount][];
-                        for (j = 0; j < arxForm.acModel.materialCount; j++)
+                    // The soft-body layout is a fixed sequence of counted arrays. Each count is
+                    // immediately followed by its elements, so every block must be consumed in order.
+                    case "mdl_s":                                   // is a SoftBody Model?
                         {
-                            arxForm.materialStruct.materials[j] = new string[3];
+                            arxForm.acModel.modelType = (binReadIn.ReadInt32());
+                            arxForm.acModel.softBody = 1;
+                            arxForm.acModel.softMesh = new arxForm.acSoftMeshStruct();
                             binReadIn.BaseStream.Position += 2;
-                            arxForm.acModel.materialId[j] = string.Format("{0:X4}", binReadIn.ReadInt64()).PadLeft(16, '0');
-                        }
-                        break;
-                    }
-                // The soft-body layout is a fixed sequence of counted arrays. Each count is
-                // immediately followed by its elements, so every block must be consumed in order.
-                case "mdl_s":                                   // is a SoftBody Model?
-                    {
-                        arxForm.acModel.modelType = (binReadIn.ReadInt32());
-                        arxForm.acModel.softBody = 1;
-                        arxForm.acModel.softMesh = new arxForm.acSoftMeshStruct();
-                        binReadIn.BaseStream.Position += 2;
 
-                        arxForm.acModel.softMesh.HeaderId1 = (binReadIn.ReadInt64());
-                        arxForm.acModel.softMesh.HeaderType1 = (binReadIn.ReadInt32());
-                        binReadIn.BaseStream.Position += 2;
-                        arxForm.acModel.softMesh.ObjectId1 = (binReadIn.ReadInt64());
-                        arxForm.acModel.softMesh.UnknownInt = (binReadIn.ReadInt32());
-                        binReadIn.BaseStream.Position += 1;
-                        arxForm.acModel.softMesh.HeaderId2 = (binReadIn.ReadInt64());
-                        arxForm.acModel.softMesh.HeaderType2 = (binReadIn.ReadInt32());
-                        binReadIn.BaseStream.Position += 2;
-                        arxForm.acModel.softMesh.ObjectId2 = (binReadIn.ReadInt64());
-                        arxForm.acModel.softMesh.Count1 = (binReadIn.ReadInt32());
-                        arxForm.acModel.softMesh.ByteBlock1 = new byte[arxForm.acModel.softMesh.Count1];
+                            arxForm.acModel.softMesh.HeaderId1 = (binReadIn.ReadInt64());
+                            arxForm.acModel.softMesh.HeaderType1 = (binReadIn.ReadInt32());
+                            binReadIn.BaseStream.Position += 2;
+                            arxForm.acModel.softMesh.ObjectId1 = (binReadIn.ReadInt64());
+                            arxForm.acModel.softMesh.UnknownInt = (binReadIn.ReadInt32());
+                            binReadIn.BaseStream.Position += 1;
+                            arxForm.acModel.softMesh.HeaderId2 = (binReadIn.ReadInt64());
+                            arxForm.acModel.softMesh.HeaderType2 = (binReadIn.ReadInt32());
+                            binReadIn.BaseStream.Position += 2;
+                            arxForm.acModel.softMesh.ObjectId2 = (binReadIn.ReadInt64());
+                            arxForm.acModel.softMesh.Count1 = (binReadIn.ReadInt32());
+                            arxForm.acModel.softMesh.ByteBlock1 = new byte[arxForm.acModel.softMesh.Count1];
 
-                        for (i = 0; i < arxForm.acModel.softMesh.Count1; i++)
-                        {
-                            arxForm.acModel.softMesh.ByteBlock1[i] = (binReadIn.ReadByte());
-                        }
+                            for (i = 0; i < arxForm.acModel.softMesh.Count1; i++)
+                            {
+                                arxForm.acModel.softMesh.ByteBlock1[i] = (binReadIn.ReadByte());
+                            }
 
-                        arxForm.acModel.softMesh.Count2 = (binReadIn.ReadInt32());
-                        arxForm.acModel.softMesh.ByteBlock2 = new byte[arxForm.acModel.softMesh.Count2];
+                            arxForm.acModel.softMesh.Count2 = (binReadIn.ReadInt32());
+                            arxForm.acModel.softMesh.ByteBlock2 = new byte[arxForm.acModel.softMesh.Count2];
 
-                        for (i = 0; i < arxForm.acModel.softMesh.Count2; i++)
-                        {
-                            arxForm.acModel.softMesh.ByteBlock2[i] = (binReadIn.ReadByte());
-                        }
+                            for (i = 0; i < arxForm.acModel.softMesh.Count2; i++)
+                            {
+                                arxForm.acModel.softMesh.ByteBlock2[i] = (binReadIn.ReadByte());
+                            }
 
-                        arxForm.acModel.softMesh.Count3 = (binReadIn.ReadInt32());
-                        arxForm.acModel.softMesh.ByteBlock3 = new byte[arxForm.acModel.softMesh.Count3];
+                            arxForm.acModel.softMesh.Count3 = (binReadIn.ReadInt32());
+                            arxForm.acModel.softMesh.ByteBlock3 = new byte[arxForm.acModel.softMesh.Count3];
 
-                        for (i = 0; i < arxForm.acModel.softMesh.Count3; i++)
-                        {
-                            arxForm.acModel.softMesh.ByteBlock3[i] = (binReadIn.ReadByte());
-                        }
+                            for (i = 0; i < arxForm.acModel.softMesh.Count3; i++)
+                            {
+                                arxForm.acModel.softMesh.ByteBlock3[i] = (binReadIn.ReadByte());
+                            }
 
-                        arxForm.acModel.softMesh.Count4 = (binReadIn.ReadInt32());
-                        arxForm.acModel.softMesh.ByteBlock4 = new byte[arxForm.acModel.softMesh.Count4];
+                            arxForm.acModel.softMesh.Count4 = (binReadIn.ReadInt32());
+                            arxForm.acModel.softMesh.ByteBlock4 = new byte[arxForm.acModel.softMesh.Count4];
 
-                        for (i = 0; i < arxForm.acModel.softMesh.Count4; i++)
-                        {
-                            arxForm.acModel.softMesh.ByteBlock4[i] = (binReadIn.ReadByte());
-                        }
+                            for (i = 0; i < arxForm.acModel.softMesh.Count4; i++)
+                            {
+                                arxForm.acModel.softMesh.ByteBlock4[i] = (binReadIn.ReadByte());
+                            }
 
-                        arxForm.acModel.softMesh.Count5 = (binReadIn.ReadInt32());
-                        arxForm.acModel.softMesh.ByteBlock5 = new byte[arxForm.acModel.softMesh.Count5];
+                            arxForm.acModel.softMesh.Count5 = (binReadIn.ReadInt32());
+                            arxForm.acModel.softMesh.ByteBlock5 = new byte[arxForm.acModel.softMesh.Count5];
 
-                        for (i = 0; i < arxForm.acModel.softMesh.Count5; i++)
-                        {
-                            arxForm.acModel.softMesh.ByteBlock5[i] = (binReadIn.ReadByte());
-                        }
+                            for (i = 0; i < arxForm.acModel.softMesh.Count5; i++)
+                            {
+                                arxForm.acModel.softMesh.ByteBlock5[i] = (binReadIn.ReadByte());
+                            }
 
-                        arxForm.acModel.softMesh.Count6 = (binReadIn.ReadInt32());
-                        arxForm.acModel.softMesh.ByteBlock6 = new byte[arxForm.acModel.softMesh.Count6];
+                            arxForm.acModel.softMesh.Count6 = (binReadIn.ReadInt32());
+                            arxForm.acModel.softMesh.ByteBlock6 = new byte[arxForm.acModel.softMesh.Count6];
 
-                        for (i = 0; i < arxForm.acModel.softMesh.Count6; i++)
-                        {
-                            arxForm.acModel.softMesh.ByteBlock6[i] = (binReadIn.ReadByte());
-                        }
+                            for (i = 0; i < arxForm.acModel.softMesh.Count6; i++)
+                            {
+                                arxForm.acModel.softMesh.ByteBlock6[i] = (binReadIn.ReadByte());
+                            }
 
-                        arxForm.acModel.softMesh.Count7 = (binReadIn.ReadInt32());
-                        // Block 7 is skipped by its byte count and not stored.
-                        binReadIn.BaseStream.Position += arxForm.acModel.softMesh.Count7;
+                            arxForm.acModel.softMesh.Count7 = (binReadIn.ReadInt32());
+                            // Block 7 is skipped by its byte count and not stored.
+                            binReadIn.BaseStream.Position += arxForm.acModel.softMesh.Count7;
 
-                        arxForm.acModel.softMesh.Count8 = (binReadIn.ReadInt32());
-                        arxForm.acModel.softMesh.UShortArray8 = new ushort[arxForm.acModel.softMesh.Count8];
+                            arxForm.acModel.softMesh.Count8 = (binReadIn.ReadInt32());
+                            arxForm.acModel.softMesh.UShortArray8 = new ushort[arxForm.acModel.softMesh.Count8];
 
-                        for (i = 0; i < arxForm.acModel.softMesh.Count8; i++)
-                        {
-                            arxForm.acModel.softMesh.UShortArray8[i] = (binReadIn.ReadUInt16());
-                        }
+                            for (i = 0; i < arxForm.acModel.softMesh.Count8; i++)
+                            {
+                                arxForm.acModel.softMesh.UShortArray8[i] = (binReadIn.ReadUInt16());
+                            }
 
-                        arxForm.acModel.softMesh.Count9 = (binReadIn.ReadInt32());
-                        arxForm.acModel.softMesh.Vector3Array9 = new Vector3[arxForm.acModel.softMesh.Count9];
+                            arxForm.acModel.softMesh.Count9 = (binReadIn.ReadInt32());
+                            arxForm.acModel.softMesh.Vector3Array9 = new Vector3[arxForm.acModel.softMesh.Count9];
 
-                        for (i = 0; i < arxForm.acModel.softMesh.Count9; i++)
-                        {
-                            arxForm.acModel.softMesh.Vector3Array9[i].X = (binReadIn.ReadSingle());
-                            arxForm.acModel.softMesh.Vector3Array9[i].Y = (binReadIn.ReadSingle());
-                            arxForm.acModel.softMesh.Vector3Array9[i].Z = (binReadIn.ReadSingle());
-                        }
+                            for (i = 0; i < arxForm.acModel.softMesh.Count9; i++)
+                            {
+                                arxForm.acModel.softMesh.Vector3Array9[i].X = (binReadIn.ReadSingle());
+                                arxForm.acModel.softMesh.Vector3Array9[i].Y = (binReadIn.ReadSingle());
+                                arxForm.acModel.softMesh.Vector3Array9[i].Z = (binReadIn.ReadSingle());
+                            }
 
-                        arxForm.acModel.softMesh.Count10 = (binReadIn.ReadInt32());
-                        arxForm.acModel.softMesh.Vector3Array10 = new Vector3[arxForm.acModel.softMesh.Count10];
+                            arxForm.acModel.softMesh.Count10 = (binReadIn.ReadInt32());
+                            arxForm.acModel.softMesh.Vector3Array10 = new Vector3[arxForm.acModel.softMesh.Count10];
 
-                        for (i = 0; i < arxForm.acModel.softMesh.Count10; i++)
-                        {
-                            arxForm.acModel.softMesh.Vector3Array10[i].X = (binReadIn.ReadSingle());
-                            arxForm.acModel.softMesh.Vector3Array10[i].Y = (binReadIn.ReadSingle());
-                            arxForm.acModel.softMesh.Vector3Array10[i].Z = (binReadIn.ReadSingle());
-                        }
+                            for (i = 0; i < arxForm.acModel.softMesh.Count10; i++)
+                            {
+                                arxForm.acModel.softMesh.Vector3Array10[i].X = (binReadIn.ReadSingle());
+                                arxForm.acModel.softMesh.Vector3Array10[i].Y = (binReadIn.ReadSingle());
+                                arxForm.acModel.softMesh.Vector3Array10[i].Z = (binReadIn.ReadSingle());
+                            }
 
-                        arxForm.acModel.softMesh.Count11 = (binReadIn.ReadInt32());
-                        arxForm.acModel.softMesh.UShortArray11 = new ushort[arxForm.acModel.softMesh.Count11];
+                            arxForm.acModel.softMesh.Count11 = (binReadIn.ReadInt32());
+                            arxForm.acModel.softMesh.UShortArray11 = new ushort[arxForm.acModel.softMesh.Count11];
 
-                        for (i = 0; i < arxForm.acModel.softMesh.Count11; i++)
-                        {
-                            arxForm.acModel.softMesh.UShortArray11[i] = (binReadIn.ReadUInt16());
-                        }
+                            for (i = 0; i < arxForm.acModel.softMesh.Count11; i++)
+                            {
+                                arxForm.acModel.softMesh.UShortArray11[i] = (binReadIn.ReadUInt16());
+                            }
 
-                        arxForm.acModel.softMesh.Count12 = (binReadIn.ReadInt32());
-                        arxForm.acModel.softMesh.SoftMeshExtendedBlocks12 = new arxForm.acSoftMeshBlock31Struct[arxForm.acModel.softMesh.Count12];
-                        // vertSpan is set to a constant here and is not read from the file.
-                        arxForm.acModel.softMesh.vertSpan = 37;
+                            arxForm.acModel.softMesh.Count12 = (binReadIn.ReadInt32());
+                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks12 = new arxForm.acSoftMeshBlock31Struct[arxForm.acModel.softMesh.Count12];
+                            // vertSpan is set to a constant here and is not read from the file.
+                            arxForm.acModel.softMesh.vertSpan = 37;
 
-                        for (i = 0; i < arxForm.acModel.softMesh.Count12; i++)
-                        {
-                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks12[i].blockID = (binReadIn.ReadInt64());
-                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks12[i].blockType = (binReadIn.ReadInt32());
-                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks12[i].unkByte_1 = (binReadIn.ReadByte());
-                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks12[i].unkShort_1 = (binReadIn.ReadInt16());
-                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks12[i].unkByte_2 = (binReadIn.ReadByte());
-                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks12[i].unkFloat_1 = (binReadIn.ReadSingle());
-                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks12[i].unkByte_3 = (binReadIn.ReadByte());
-                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks12[i].unkUShort_2.X = (binReadIn.ReadUInt16());
-                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks12[i].unkUShort_2.Y = (binReadIn.ReadUInt16());
-                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks12[i].unkFloat_2.X = (binReadIn.ReadSingle());
-                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks12[i].unkFloat_2.Y = (binReadIn.ReadSingle());
-                            arxForm.acModel.softMesh.SoftMeshExtendedBlocks12[i].unkFloat_2.Z = (binReadIn.ReadSingle());
-                        }
+                            for (i = 0; i < arxForm.acModel.softMesh.Count12; i++)
+                            {
+                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks12[i].blockID = (binReadIn.ReadInt64());
+                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks12[i].blockType = (binReadIn.ReadInt32());
+                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks12[i].unkByte_1 = (binReadIn.ReadByte());
+                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks12[i].unkShort_1 = (binReadIn.ReadInt16());
+                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks12[i].unkByte_2 = (binReadIn.ReadByte());
+                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks12[i].unkFloat_1 = (binReadIn.ReadSingle());
+                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks12[i].unkByte_3 = (binReadIn.ReadByte());
+                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks12[i].unkUShort_2.X = (binReadIn.ReadUInt16());
+                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks12[i].unkUShort_2.Y = (binReadIn.ReadUInt16());
+                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks12[i].unkFloat_2.X = (binReadIn.ReadSingle());
+                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks12[i].unkFloat_2.Y = (binReadIn.ReadSingle());
+                                arxForm.acModel.softMesh.SoftMeshExtendedBlocks12[i].unkFloat_2.Z = (binReadIn.ReadSingle());
+                            }
 
-                        arxForm.acModel.softMesh.Count13 = (binReadIn.ReadInt32());
-                        arxForm.acModel.softMesh.SoftMeshHeaderBlocks = new arxForm.acSoftMeshBlock16Struct[arxForm.acModel.softMesh.Count13];
+                            arxForm.acModel.softMesh.Count13 = (binReadIn.ReadInt32());
+                            arxForm.acModel.softMesh.SoftMeshHeaderBlocks = new arxForm.acSoftMeshBlock16Struct[arxForm.acModel.softMesh.Count13];
 
-                        for (i = 0; i < arxForm.acModel.softMesh.Count13; i++)
-                        {
-                            arxForm.acModel.softMesh.SoftMeshHeaderBlocks[i].blockID = (binReadIn.ReadInt64());
-                            arxForm.acModel.softMesh.SoftMeshHeaderBlocks[i].blockType = (binReadIn.ReadInt32());
-                            arxForm.acModel.softMesh.SoftMeshHeaderBlocks[i].unkUShort_1.X = (binReadIn.ReadUInt16());
-                            arxForm.acModel.softMesh.SoftMeshHeaderBlocks[i].unkUShort_1.Y = (binReadIn.ReadUInt16());
-                        }
+                            for (i = 0; i < arxForm.acModel.softMesh.Count13; i++)
+                            {
+                                arxForm.acModel.softMesh.SoftMeshHeaderBlocks[i].blockID = (binReadIn.ReadInt64());
+                                arxForm.acModel.softMesh.SoftMeshHeaderBlocks[i].blockType = (binReadIn.ReadInt32());
+                                arxForm.acModel.softMesh.SoftMeshHeaderBlocks[i].unkUShort_1.X = (binReadIn.ReadUInt16());
+                                arxForm.acModel.softMesh.SoftMeshHeaderBlocks[i].unkUShort_1.Y = (binReadIn.ReadUInt16());
+                            }
 
-                        arxForm.acModel.softMesh.Count14 = (binReadIn.ReadInt32());
-                        arxForm.acModel.softMesh.UShortArray14 = new ushort[arxForm.acModel.softMesh.Count14];
+                            arxForm.acModel.softMesh.Count14 = (binReadIn.ReadInt32());
+                            arxForm.acModel.softMesh.UShortArray14 = new ushort[arxForm.acModel.softMesh.Count14];
                         
-                        for (i = 0; i < arxForm.acModel.softMesh.Count14; i++)
-                        {
-                            arxForm.acModel.softMesh.UShortArray14[i] = (binReadIn.ReadUInt16());
-                        }
+                            for (i = 0; i < arxForm.acModel.softMesh.Count14; i++)
+                            {
+                                arxForm.acModel.softMesh.UShortArray14[i] = (binReadIn.ReadUInt16());
+                            }
 
-                        arxForm.acModel.softMesh.Count15 = (binReadIn.ReadInt32());
-                        arxForm.acModel.softMesh.UShortArray15 = new ushort[arxForm.acModel.softMesh.Count15];
+                            arxForm.acModel.softMesh.Count15 = (binReadIn.ReadInt32());
+                            arxForm.acModel.softMesh.UShortArray15 = new ushort[arxForm.acModel.softMesh.Count15];
                         
-                        for (i = 0; i < arxForm.acModel.softMesh.Count15; i++)
-                        {
-                            arxForm.acModel.softMesh.UShortArray15[i] = (binReadIn.ReadUInt16());
-                        }
+                            for (i = 0; i < arxForm.acModel.softMesh.Count15; i++)
+                            {
+                                arxForm.acModel.softMesh.UShortArray15[i] = (binReadIn.ReadUInt16());
+                            }
 
-                        arxForm.acModel.softMesh.Count16 = (binReadIn.ReadInt32());
-                        arxForm.acModel.softMesh.Vector2Array16 = new Vector2[arxForm.acModel.softMesh.Count16];
+                            arxForm.acModel.softMesh.Count16 = (binReadIn.ReadInt32());
+                            arxForm.acModel.softMesh.Vector2Array16 = new Vector2[arxForm.acModel.softMesh.Count16];
                         
-                        for (i = 0; i < arxForm.acModel.softMesh.Count16; i++)
-                        {
-                            arxForm.acModel.softMesh.Vector2Array16[i].X = (binReadIn.ReadSingle());
-                            arxForm.acModel.softMesh.Vector2Array16[i].Y = (binReadIn.ReadSingle());
+                            for (i = 0; i < arxForm.acModel.softMesh.Count16; i++)
+                            {
+                                arxForm.acModel.softMesh.Vector2Array16[i].X = (binReadIn.ReadSingle());
+                                arxForm.acModel.softMesh.Vector2Array16[i].Y = (binReadIn.ReadSingle());
+                            }
+
+                            arxForm.acModel.softMesh.Count17 = (binReadIn.ReadInt32());
+                            arxForm.acModel.softMesh.IntArray17 = new int[arxForm.acModel.softMesh.Count17];
+
+                            for (i = 0; i < arxForm.acModel.softMesh.Count17; i++)
+                            {
+                                arxForm.acModel.softMesh.IntArray17[i] = (binReadIn.ReadInt32());
+                            }
+
+                            arxForm.acModel.softMesh.Count18 = (binReadIn.ReadInt32());
+
+                            // Counts 18 and 19 have no element layout here. A value that is not zero
+                            // is only reported, and the read continues as if their blocks were empty.
+                            if (arxForm.acModel.softMesh.Count18 > 0)
+                            {
+                                MessageBox.Show("Count 18 greater than zero!", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                            }
+
+                            arxForm.acModel.softMesh.Count19 = (binReadIn.ReadInt32());
+
+                            if (arxForm.acModel.softMesh.Count19 > 0)
+                            {
+                                MessageBox.Show("Count 19 greater than zero!", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                            }
+
+                            binReadIn.BaseStream.Position += 1;
+                            arxForm.acModel.softMesh.ObjectId3 = (binReadIn.ReadInt64());
+                            binReadIn.BaseStream.Position += 1;
+                            break;
                         }
-
-                        arxForm.acModel.softMesh.Count17 = (binReadIn.ReadInt32());
-                        arxForm.acModel.softMesh.IntArray17 = new int[arxForm.acModel.softMesh.Count17];
-
-                        for (i = 0; i < arxForm.acModel.softMesh.Count17; i++)
+                    default:
                         {
-                            arxForm.acModel.softMesh.IntArray17[i] = (binReadIn.ReadInt32());
+                            break;
                         }
-
-                        arxForm.acModel.softMesh.Count18 = (binReadIn.ReadInt32());
-
-                        // Counts 18 and 19 have no element layout here. A value that is not zero
-                        // is only reported, and the read continues as if their blocks were empty.
-                        if (arxForm.acModel.softMesh.Count18 > 0)
-                        {
-                            MessageBox.Show("Count 18 greater than zero!", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                        }
-
-                        arxForm.acModel.softMesh.Count19 = (binReadIn.ReadInt32());
-
-                        if (arxForm.acModel.softMesh.Count19 > 0)
-                        {
-                            MessageBox.Show("Count 19 greater than zero!", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                        }
-
-                        binReadIn.BaseStream.Position += 1;
-                        arxForm.acModel.softMesh.ObjectId3 = (binReadIn.ReadInt64());
-                        binReadIn.BaseStream.Position += 1;
-                        break;
-                    }
-                default:
-                    {
-                        break;
-                    }
+                }
             }
-            binReadIn.Close();
-            fileIn.Close();
+            finally
+            {
+                binReadIn.Close();
+                fileIn.Close();
+            }
         }
 
         /// <summary>
         /// Reads a skeleton record into arxForm.skeletonStruct. It first finds each bone by
         /// scanning forward for the bone marker, then reads each bone from the position it found.
-        /// No exception handling is present: a failed scan runs to the end of the stream and throws
-        /// to the caller.
+        /// No exception is caught: a failed scan runs to the end of the stream and throws to the
+        /// caller, after the file is closed.
         /// </summary>
         internal static void readSkeleton(TreeNode tNode)
         {
@@ -1918,85 +1945,91 @@ namespace ARchive_neXt
             pos = Convert.ToInt64(strings[2]);
             FileStream fileIn = new FileStream(inFile, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader binReadIn = new BinaryReader(fileIn);
-
-            // The bone count lies 19 bytes into the record.
-            binReadIn.BaseStream.Position = pos + 19;                                                   //Skeleton Stuff
-            aCount = (binReadIn.ReadInt32());
-            arxForm.skeletonStruct = new arxForm.acSkeletonStruct[aCount];
-            sPointer = new Int64[aCount];
-            for (Int32 i = 0; i < aCount; i++)
+            try
             {
-                boneCount = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
-                // A mismatch steps back 3 bytes after a 4-byte read, so the scan moves forward one
-                // byte at a time. Each search starts where the previous marker ended, so bones are
-                // found in file order.
-                while (boneCount != "95741049")
+
+                // The bone count lies 19 bytes into the record.
+                binReadIn.BaseStream.Position = pos + 19;                                                   //Skeleton Stuff
+                aCount = (binReadIn.ReadInt32());
+                arxForm.skeletonStruct = new arxForm.acSkeletonStruct[aCount];
+                sPointer = new Int64[aCount];
+                for (Int32 i = 0; i < aCount; i++)
                 {
-                    binReadIn.BaseStream.Position -= 3;
                     boneCount = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
-                }
-                // The bone record starts 12 bytes before the end of the marker. That is 8 bytes
-                // before the marker, where the bone ID and 4 skipped bytes sit.
-                sPointer[i] = (binReadIn.BaseStream.Position - 12);
-            }
-
-            Int32 marker = 0;
-            foreach (Int64 skPointer in sPointer)
-            {
-                binReadIn.BaseStream.Position = skPointer;
-                // This read re-checks the marker at a fixed offset from the stored pointer. A
-                // mismatch stops the loop, leaving later entries at their defaults.
-                arxForm.skeletonStruct[marker].boneID = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
-                binReadIn.BaseStream.Position += 4;
-                resType = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
-                arxForm.skeletonStruct[marker].linkTo = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
-                if (resType == "95741049")
-                {
-                    skipByte = (binReadIn.ReadByte());
-                    // A value of 3 here marks a bone without a parent. Any other value is followed
-                    // by a 4-byte parent ID and 4 skipped bytes.
-                    if (skipByte == 3)
+                    // A mismatch steps back 3 bytes after a 4-byte read, so the scan moves forward one
+                    // byte at a time. Each search starts where the previous marker ended, so bones are
+                    // found in file order.
+                    while (boneCount != "95741049")
                     {
-                        arxForm.skeletonStruct[marker].parent = "ROOT";
+                        binReadIn.BaseStream.Position -= 3;
+                        boneCount = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
+                    }
+                    // The bone record starts 12 bytes before the end of the marker. That is 8 bytes
+                    // before the marker, where the bone ID and 4 skipped bytes sit.
+                    sPointer[i] = (binReadIn.BaseStream.Position - 12);
+                }
+
+                Int32 marker = 0;
+                foreach (Int64 skPointer in sPointer)
+                {
+                    binReadIn.BaseStream.Position = skPointer;
+                    // This read re-checks the marker at a fixed offset from the stored pointer. A
+                    // mismatch stops the loop, leaving later entries at their defaults.
+                    arxForm.skeletonStruct[marker].boneID = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
+                    binReadIn.BaseStream.Position += 4;
+                    resType = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
+                    arxForm.skeletonStruct[marker].linkTo = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
+                    if (resType == "95741049")
+                    {
+                        skipByte = (binReadIn.ReadByte());
+                        // A value of 3 here marks a bone without a parent. Any other value is followed
+                        // by a 4-byte parent ID and 4 skipped bytes.
+                        if (skipByte == 3)
+                        {
+                            arxForm.skeletonStruct[marker].parent = "ROOT";
+                        }
+                        else
+                        {
+                            arxForm.skeletonStruct[marker].parent = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
+                            binReadIn.BaseStream.Position += 4;
+                        }
+                        skipByte = (binReadIn.ReadByte());
+                        // A value of 2 adds 8 bytes before the matrix. Unlike the model bones above,
+                        // the matrix is kept exactly as stored, without inversion.
+                        if (skipByte == 2)
+                        {
+                            binReadIn.BaseStream.Position += 8;
+                        }
+                        arxForm.skeletonStruct[marker].boneMatrix.M11 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[marker].boneMatrix.M12 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[marker].boneMatrix.M13 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[marker].boneMatrix.M14 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[marker].boneMatrix.M21 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[marker].boneMatrix.M22 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[marker].boneMatrix.M23 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[marker].boneMatrix.M24 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[marker].boneMatrix.M31 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[marker].boneMatrix.M32 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[marker].boneMatrix.M33 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[marker].boneMatrix.M34 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[marker].boneMatrix.M41 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[marker].boneMatrix.M42 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[marker].boneMatrix.M43 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[marker].boneMatrix.M44 = (binReadIn.ReadSingle());
                     }
                     else
                     {
-                        arxForm.skeletonStruct[marker].parent = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
-                        binReadIn.BaseStream.Position += 4;
+                        MessageBox.Show("Skeleton error at " + (binReadIn.BaseStream.Position - 4), "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        break;
                     }
-                    skipByte = (binReadIn.ReadByte());
-                    // A value of 2 adds 8 bytes before the matrix. Unlike the model bones above,
-                    // the matrix is kept exactly as stored, without inversion.
-                    if (skipByte == 2)
-                    {
-                        binReadIn.BaseStream.Position += 8;
-                    }
-                    arxForm.skeletonStruct[marker].boneMatrix.M11 = (binReadIn.ReadSingle());
-                    arxForm.skeletonStruct[marker].boneMatrix.M12 = (binReadIn.ReadSingle());
-                    arxForm.skeletonStruct[marker].boneMatrix.M13 = (binReadIn.ReadSingle());
-                    arxForm.skeletonStruct[marker].boneMatrix.M14 = (binReadIn.ReadSingle());
-                    arxForm.skeletonStruct[marker].boneMatrix.M21 = (binReadIn.ReadSingle());
-                    arxForm.skeletonStruct[marker].boneMatrix.M22 = (binReadIn.ReadSingle());
-                    arxForm.skeletonStruct[marker].boneMatrix.M23 = (binReadIn.ReadSingle());
-                    arxForm.skeletonStruct[marker].boneMatrix.M24 = (binReadIn.ReadSingle());
-                    arxForm.skeletonStruct[marker].boneMatrix.M31 = (binReadIn.ReadSingle());
-                    arxForm.skeletonStruct[marker].boneMatrix.M32 = (binReadIn.ReadSingle());
-                    arxForm.skeletonStruct[marker].boneMatrix.M33 = (binReadIn.ReadSingle());
-                    arxForm.skeletonStruct[marker].boneMatrix.M34 = (binReadIn.ReadSingle());
-                    arxForm.skeletonStruct[marker].boneMatrix.M41 = (binReadIn.ReadSingle());
-                    arxForm.skeletonStruct[marker].boneMatrix.M42 = (binReadIn.ReadSingle());
-                    arxForm.skeletonStruct[marker].boneMatrix.M43 = (binReadIn.ReadSingle());
-                    arxForm.skeletonStruct[marker].boneMatrix.M44 = (binReadIn.ReadSingle());
+                    marker++;
                 }
-                else
-                {
-                    MessageBox.Show("Skeleton error at " + (binReadIn.BaseStream.Position - 4), "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                    break;
-                }
-                marker++;
             }
-            binReadIn.Close();
-            fileIn.Close();
+            finally
+            {
+                binReadIn.Close();
+                fileIn.Close();
+            }
         }
     }
 }

@@ -186,6 +186,7 @@ namespace ARchive_neXt
             long dataPointer;
             string inText = "";
             string iFile = "";
+            FileStream outStream = null;
 
             string[] infoParse = new string[] { ","};
             infoParse = tNode.Tag.ToString().Split(infoParse, StringSplitOptions.None);
@@ -269,7 +270,7 @@ namespace ARchive_neXt
                         pgMark = 0;
                     
                     // Decompress blocks
-                    FileStream outStream = new FileStream(tFile, FileMode.Append, FileAccess.Write, FileShare.None);
+                    outStream = new FileStream(tFile, FileMode.Append, FileAccess.Write, FileShare.None);
                     BinaryWriter outWriter = new BinaryWriter(outStream);
                     for (int i = 0; i < colCount; i++)
                     {
@@ -327,6 +328,12 @@ namespace ARchive_neXt
             }
             catch (Exception ex)
             {
+                // close the output of a collection that failed midway
+                if (outStream != null)
+                {
+                    outStream.Close();
+                }
+
                 MessageBox.Show("Error expanding DATAFILE\n\n" + ex.Message + "\n\n" + ex.StackTrace,
                     "DATAFILE Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
@@ -357,80 +364,86 @@ namespace ARchive_neXt
             infoPointer = Convert.ToInt64(infoParse[2]) + 14;
             FileStream thisStream = new FileStream(srcFile, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader thisReader = new BinaryReader(thisStream);
-            thisReader.BaseStream.Position = infoPointer;
-
-            inText = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
-            TreeNode[] tMatName = rootNode.Nodes.Find(inText, true);
-            if (tMatName.Length != 0) // Found material node  
+            try
             {
-                arxForm.arxTexSetName = tMatName[0].Text;
-
-                // Read info pointer for material node
-                infoParse = tMatName[0].Tag.ToString().Split(',');
-                infoPointer = Convert.ToInt64(infoParse[2]) + 10;
                 thisReader.BaseStream.Position = infoPointer;
-                for (int i = 0; i < 3; i++)
-                {
-                    matList[i] = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
-                }
 
-                arxForm.arxMatInfoName = matList[0] + " - ";
-
-                for (int i = 0; i < 3; i++) // Read three node listings
+                inText = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
+                TreeNode[] tMatName = rootNode.Nodes.Find(inText, true);
+                if (tMatName.Length != 0) // Found material node  
                 {
-                    if (matList[i] != "00000000" && matList[i] != "NULL")
-                    // Node is not zero or null
+                    arxForm.arxTexSetName = tMatName[0].Text;
+
+                    // Read info pointer for material node
+                    infoParse = tMatName[0].Tag.ToString().Split(',');
+                    infoPointer = Convert.ToInt64(infoParse[2]) + 10;
+                    thisReader.BaseStream.Position = infoPointer;
+                    for (int i = 0; i < 3; i++)
                     {
-                        tMatName = rootNode.Nodes.Find(matList[i], true);
-                        if (tMatName.Length != 0)
-                        // Found node listing
+                        matList[i] = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
+                    }
+
+                    arxForm.arxMatInfoName = matList[0] + " - ";
+
+                    for (int i = 0; i < 3; i++) // Read three node listings
+                    {
+                        if (matList[i] != "00000000" && matList[i] != "NULL")
+                        // Node is not zero or null
                         {
-                            if (i == 0)
-                            // Set current pane for material information
-                            {
-                                arxForm.arxMatInfoName = tMatName[0].Text;
-                            }
-
-                            if (tMatName[0].Parent.Text.ToLower() == "material info")
-                            {
-                                // Read info pointer for material info node
-                                infoParse = tMatName[0].Tag.ToString().Split(',');
-                                infoPointer = Convert.ToInt64(infoParse[2]) + 96;
-                                thisReader.BaseStream.Position = infoPointer;
-                                matList[i] = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
-
-                                if (i == 0)
-                                // Set current pane for texture map
-                                {
-                                    arxForm.arxTexMapName = matList[0] + " - ";
-                                }
-                            }
-
-                            // Get material node for texture
                             tMatName = rootNode.Nodes.Find(matList[i], true);
                             if (tMatName.Length != 0)
+                            // Found node listing
                             {
                                 if (i == 0)
+                                // Set current pane for material information
                                 {
-                                    arxForm.arxTexMapName = tMatName[0].Text;
+                                    arxForm.arxMatInfoName = tMatName[0].Text;
                                 }
-                                matList[i] = tMatName[0].Text;
-                                mNodes[i] = tMatName[0];
+
+                                if (tMatName[0].Parent.Text.ToLower() == "material info")
+                                {
+                                    // Read info pointer for material info node
+                                    infoParse = tMatName[0].Tag.ToString().Split(',');
+                                    infoPointer = Convert.ToInt64(infoParse[2]) + 96;
+                                    thisReader.BaseStream.Position = infoPointer;
+                                    matList[i] = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
+
+                                    if (i == 0)
+                                    // Set current pane for texture map
+                                    {
+                                        arxForm.arxTexMapName = matList[0] + " - ";
+                                    }
+                                }
+
+                                // Get material node for texture
+                                tMatName = rootNode.Nodes.Find(matList[i], true);
+                                if (tMatName.Length != 0)
+                                {
+                                    if (i == 0)
+                                    {
+                                        arxForm.arxTexMapName = tMatName[0].Text;
+                                    }
+                                    matList[i] = tMatName[0].Text;
+                                    mNodes[i] = tMatName[0];
+                                }
+                                else
+                                {
+                                    matList[i] = "NULL";
+                                }
                             }
                             else
                             {
                                 matList[i] = "NULL";
                             }
                         }
-                        else
-                        {
-                            matList[i] = "NULL";
-                        }
                     }
                 }
             }
-            thisReader.Close();
-            thisStream.Close();
+            finally
+            {
+                thisReader.Close();
+                thisStream.Close();
+            }
 
             for (int i = 0; i < 3; i++)  // locate each texture file and build DDS if it does not exist
             {
@@ -814,18 +827,24 @@ namespace ARchive_neXt
             infoPointer = Convert.ToInt64(infoParse[2]);
             FileStream thisStream = new FileStream(srcFile, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader thisReader = new BinaryReader(thisStream);
+            try
+            {
 
-            thisReader.BaseStream.Position = infoPointer + 2;
-            arxForm.matStruct.fileID = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
-            arxForm.matStruct.resType = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
-            arxForm.matStruct.shaderRef = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
-            arxForm.matStruct.matSetRefA = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
-            arxForm.matStruct.matSetRefB = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
-            arxForm.matStruct.unkRefA = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
-            arxForm.matStruct.unkRefB = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
+                thisReader.BaseStream.Position = infoPointer + 2;
+                arxForm.matStruct.fileID = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
+                arxForm.matStruct.resType = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
+                arxForm.matStruct.shaderRef = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
+                arxForm.matStruct.matSetRefA = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
+                arxForm.matStruct.matSetRefB = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
+                arxForm.matStruct.unkRefA = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
+                arxForm.matStruct.unkRefB = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
                  
-            thisReader.Close();
-            thisStream.Close();
+            }
+            finally
+            {
+                thisReader.Close();
+                thisStream.Close();
+            }
 
         }
 
@@ -854,214 +873,157 @@ namespace ARchive_neXt
             srcFile = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + fileExt;
             FileStream thisStream = new FileStream(srcFile, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader thisReader = new BinaryReader(thisStream);
-            
-            thisReader.BaseStream.Position = infoPointer + 2;
-            arxForm.acModel.fileID = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
-            arxForm.acModel.fileType = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
-            arxForm.acModel.modelType = thisReader.ReadInt32();
-            thisReader.BaseStream.Position += 2;
-
-            arxForm.acModel.aCount = thisReader.ReadInt32();
-            if (arxForm.acModel.aCount > 0)
+            try
             {
-                
-                for (int a = 0; a < arxForm.acModel.aCount; a++)
+            
+                thisReader.BaseStream.Position = infoPointer + 2;
+                arxForm.acModel.fileID = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
+                arxForm.acModel.fileType = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
+                arxForm.acModel.modelType = thisReader.ReadInt32();
+                thisReader.BaseStream.Position += 2;
+
+                arxForm.acModel.aCount = thisReader.ReadInt32();
+                if (arxForm.acModel.aCount > 0)
                 {
-                    thisReader.BaseStream.Position += 1;
-                    for (int b = 0; b < 2; b++)
+                
+                    for (int a = 0; a < arxForm.acModel.aCount; a++)
                     {
-                        thisReader.BaseStream.Position += 12;  // no idea what this block is.
-                        matCount = thisReader.ReadInt32();
-                        thisReader.BaseStream.Position += matCount * 2;       // material IDs
-                        matCount = thisReader.ReadInt32();
-                        thisReader.BaseStream.Position += matCount * 4;       // face bytes
-                        matCount = thisReader.ReadInt32();
+                        thisReader.BaseStream.Position += 1;
+                        for (int b = 0; b < 2; b++)
+                        {
+                            thisReader.BaseStream.Position += 12;  // no idea what this block is.
+                            matCount = thisReader.ReadInt32();
+                            thisReader.BaseStream.Position += matCount * 2;       // material IDs
+                            matCount = thisReader.ReadInt32();
+                            thisReader.BaseStream.Position += matCount * 4;       // face bytes
+                            matCount = thisReader.ReadInt32();
                         
-                        // undetermined block A
-                        if (matCount > 0)
-                        {
-                            MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                            thisStream.Close();
-                            return;
-                        }
-                        
-                        matCount = thisReader.ReadInt32();
-                        thisReader.BaseStream.Position += matCount * 4;       // IDs
-
-                        matCount = thisReader.ReadInt32(); 
-                        thisReader.BaseStream.Position += matCount;           // IDs
-
-                        matCount = thisReader.ReadInt32();
-                        thisReader.BaseStream.Position += matCount * 12;      // Vertex X3 Float
-
-                        matCount = thisReader.ReadInt32();
-                        thisReader.BaseStream.Position += matCount * 12;      // Vertex X3 Float
-
-                        matCount = thisReader.ReadInt32();
-                        thisReader.BaseStream.Position += matCount * 12;      // Vertex X3 Float
-
-                        matCount = thisReader.ReadInt32();
-                        thisReader.BaseStream.Position += matCount * 12;      // Vertex X3 Float
-
-                        matCount = thisReader.ReadInt32();
-                        thisReader.BaseStream.Position += matCount * 4;       // IDs
-
-                        matCount = thisReader.ReadInt32();
-                        thisReader.BaseStream.Position += matCount * 4;       // IDs
-
-                        matCount = thisReader.ReadInt32();
-
-                        // undetermined block B
-                        if (matCount > 0)
-                        {
-                            MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                            thisStream.Close();
-                            return;
-                        }
-
-                        matCount = thisReader.ReadInt32();
-                        
-                        // undetermined block C
-                        if (matCount > 0)
-                        {
-                            MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                            thisStream.Close();
-                            return;
-                        }
-                        matCount = thisReader.ReadInt32();
-                        if (matCount > 0)
-                        {
-                            MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                            thisStream.Close();
-                            return;
-                        }                        
-                        matCount = thisReader.ReadInt32();
-                        if (matCount > 0)
-                        {
-                            MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                            thisStream.Close();
-                            return;
-                        }
-                        matCount = thisReader.ReadInt32();
-                        thisReader.BaseStream.Position += matCount * 4;        // anim IDs
-                        matCount = thisReader.ReadInt32();
-                        thisReader.BaseStream.Position += matCount * 4;        // anim IDs
-                        matCount = thisReader.ReadInt32();
-                        thisReader.BaseStream.Position += matCount * 4;        // anim IDs
-                        matCount = thisReader.ReadInt32();
-                        thisReader.BaseStream.Position += matCount * 4;        // anim IDs
-                        matCount = thisReader.ReadInt32();
-                        thisReader.BaseStream.Position += matCount * 16;       // Color RGB float x4
-
-                        // undetermined block D
-                        matCount = thisReader.ReadInt32();
-                        thisReader.BaseStream.Position += matCount;
-                        matCount = thisReader.ReadInt32();
-                        if (matCount > 0)
-                        {
-                            for (int c = 0; c < matCount; c++)
+                            // undetermined block A
+                            if (matCount > 0)
                             {
-                                thisReader.BaseStream.Position += 13;
-                                fcCount = thisReader.ReadInt32();
-                                thisReader.BaseStream.Position += fcCount * 8;
-                                fcCount = thisReader.ReadInt32();
-                                thisReader.BaseStream.Position += fcCount * 4;
+                                MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                thisStream.Close();
+                                return;
                             }
-                        }
-                        matCount = thisReader.ReadInt32();
                         
-                        // undetermined block E
-                        if (matCount > 0)
-                        {
-                            MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                            thisStream.Close();
-                            return;
-                        }
-                        matCount = thisReader.ReadInt32();
-                        if (matCount > 0)
-                        {
-                            for (int c = 0; c < matCount; c++)
+                            matCount = thisReader.ReadInt32();
+                            thisReader.BaseStream.Position += matCount * 4;       // IDs
+
+                            matCount = thisReader.ReadInt32(); 
+                            thisReader.BaseStream.Position += matCount;           // IDs
+
+                            matCount = thisReader.ReadInt32();
+                            thisReader.BaseStream.Position += matCount * 12;      // Vertex X3 Float
+
+                            matCount = thisReader.ReadInt32();
+                            thisReader.BaseStream.Position += matCount * 12;      // Vertex X3 Float
+
+                            matCount = thisReader.ReadInt32();
+                            thisReader.BaseStream.Position += matCount * 12;      // Vertex X3 Float
+
+                            matCount = thisReader.ReadInt32();
+                            thisReader.BaseStream.Position += matCount * 12;      // Vertex X3 Float
+
+                            matCount = thisReader.ReadInt32();
+                            thisReader.BaseStream.Position += matCount * 4;       // IDs
+
+                            matCount = thisReader.ReadInt32();
+                            thisReader.BaseStream.Position += matCount * 4;       // IDs
+
+                            matCount = thisReader.ReadInt32();
+
+                            // undetermined block B
+                            if (matCount > 0)
                             {
-                                thisReader.BaseStream.Position += 12;
-                                fcCount = thisReader.ReadInt32();
-                                thisReader.BaseStream.Position += fcCount * 2;         // Bone IDs
-                                fcCount = thisReader.ReadInt32();
-                                thisReader.BaseStream.Position += fcCount * 14;       // Bone axis
-                                fcCount = thisReader.ReadInt32();
-                                thisReader.BaseStream.Position += fcCount * 14;       // Bone axis
-                                fcCount = thisReader.ReadInt32();
-                                thisReader.BaseStream.Position += fcCount;             // Bone IDs
-                                thisReader.BaseStream.Position += 8;
+                                MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                thisStream.Close();
+                                return;
                             }
+
+                            matCount = thisReader.ReadInt32();
+                        
+                            // undetermined block C
+                            if (matCount > 0)
+                            {
+                                MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                thisStream.Close();
+                                return;
+                            }
+                            matCount = thisReader.ReadInt32();
+                            if (matCount > 0)
+                            {
+                                MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                thisStream.Close();
+                                return;
+                            }                        
+                            matCount = thisReader.ReadInt32();
+                            if (matCount > 0)
+                            {
+                                MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                thisStream.Close();
+                                return;
+                            }
+                            matCount = thisReader.ReadInt32();
+                            thisReader.BaseStream.Position += matCount * 4;        // anim IDs
+                            matCount = thisReader.ReadInt32();
+                            thisReader.BaseStream.Position += matCount * 4;        // anim IDs
+                            matCount = thisReader.ReadInt32();
+                            thisReader.BaseStream.Position += matCount * 4;        // anim IDs
+                            matCount = thisReader.ReadInt32();
+                            thisReader.BaseStream.Position += matCount * 4;        // anim IDs
+                            matCount = thisReader.ReadInt32();
+                            thisReader.BaseStream.Position += matCount * 16;       // Color RGB float x4
+
+                            // undetermined block D
+                            matCount = thisReader.ReadInt32();
+                            thisReader.BaseStream.Position += matCount;
+                            matCount = thisReader.ReadInt32();
+                            if (matCount > 0)
+                            {
+                                for (int c = 0; c < matCount; c++)
+                                {
+                                    thisReader.BaseStream.Position += 13;
+                                    fcCount = thisReader.ReadInt32();
+                                    thisReader.BaseStream.Position += fcCount * 8;
+                                    fcCount = thisReader.ReadInt32();
+                                    thisReader.BaseStream.Position += fcCount * 4;
+                                }
+                            }
+                            matCount = thisReader.ReadInt32();
+                        
+                            // undetermined block E
+                            if (matCount > 0)
+                            {
+                                MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                thisStream.Close();
+                                return;
+                            }
+                            matCount = thisReader.ReadInt32();
+                            if (matCount > 0)
+                            {
+                                for (int c = 0; c < matCount; c++)
+                                {
+                                    thisReader.BaseStream.Position += 12;
+                                    fcCount = thisReader.ReadInt32();
+                                    thisReader.BaseStream.Position += fcCount * 2;         // Bone IDs
+                                    fcCount = thisReader.ReadInt32();
+                                    thisReader.BaseStream.Position += fcCount * 14;       // Bone axis
+                                    fcCount = thisReader.ReadInt32();
+                                    thisReader.BaseStream.Position += fcCount * 14;       // Bone axis
+                                    fcCount = thisReader.ReadInt32();
+                                    thisReader.BaseStream.Position += fcCount;             // Bone IDs
+                                    thisReader.BaseStream.Position += 8;
+                                }
+                            }
+                            thisReader.BaseStream.Position += 8;
                         }
+
                         thisReader.BaseStream.Position += 8;
                     }
-
-                    thisReader.BaseStream.Position += 8;
                 }
-            }
             
-            arxForm.acModel.boneCount = thisReader.ReadInt32();
-            if (!fitsStream(thisReader, arxForm.acModel.boneCount, 76))
-            {
-                thisReader.Close();
-                thisStream.Close();
-                MessageBox.Show("Error reading model file!", 
-                    "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                return;
-            }
-            if (arxForm.acModel.boneCount > 0)
-            {
-                arxForm.acModel.boneStruct = new arxForm.acBoneStruct[arxForm.acModel.boneCount];
-
-                for (int a = 0; a < arxForm.acModel.boneCount; a++)
-                {
-                    arxForm.acModel.boneStruct[a].boneID = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
-                    arxForm.acModel.boneStruct[a].boneType = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
-                    arxForm.acModel.boneStruct[a].boneName = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
-                    arxForm.acModel.boneStruct[a].transMatrix.M11 = thisReader.ReadSingle();
-                    arxForm.acModel.boneStruct[a].transMatrix.M12 = thisReader.ReadSingle();
-                    arxForm.acModel.boneStruct[a].transMatrix.M13 = thisReader.ReadSingle();
-                    arxForm.acModel.boneStruct[a].transMatrix.M14 = thisReader.ReadSingle();
-                    arxForm.acModel.boneStruct[a].transMatrix.M21 = thisReader.ReadSingle();
-                    arxForm.acModel.boneStruct[a].transMatrix.M22 = thisReader.ReadSingle();
-                    arxForm.acModel.boneStruct[a].transMatrix.M23 = thisReader.ReadSingle();
-                    arxForm.acModel.boneStruct[a].transMatrix.M24 = thisReader.ReadSingle();
-                    arxForm.acModel.boneStruct[a].transMatrix.M31 = thisReader.ReadSingle();
-                    arxForm.acModel.boneStruct[a].transMatrix.M32 = thisReader.ReadSingle();
-                    arxForm.acModel.boneStruct[a].transMatrix.M33 = thisReader.ReadSingle();
-                    arxForm.acModel.boneStruct[a].transMatrix.M34 = thisReader.ReadSingle();
-                    arxForm.acModel.boneStruct[a].transMatrix.M41 = thisReader.ReadSingle();
-                    arxForm.acModel.boneStruct[a].transMatrix.M42 = thisReader.ReadSingle();
-                    arxForm.acModel.boneStruct[a].transMatrix.M43 = thisReader.ReadSingle();
-                    arxForm.acModel.boneStruct[a].transMatrix.M44 = thisReader.ReadSingle();
-
-                    arxForm.acModel.boneStruct[a].transMatrix.Invert();
-                }
-            }
-            thisReader.BaseStream.Position += 6;
-
-            // read info data and header
-            inModel = string.Format("{0:X4}", 
-                thisReader.ReadInt32()).PadLeft(8, '0');
-            if (inModel == "FC9E1595")
-            {
-                matData = thisReader.ReadInt32() + thisReader.BaseStream.Position;   // material ID data pointer
-                thisReader.BaseStream.Position += 4;
-                arxForm.acModel.vertTableSize = thisReader.ReadInt32();
-                vertSize = thisReader.ReadInt32();
-                faceSize = thisReader.ReadInt32();
-                thisReader.BaseStream.Position += 16;
-                arxForm.acModel.meshCount = thisReader.ReadInt32();
-                arxForm.acModel.shadowCount = thisReader.ReadInt32();
-                
-                skinData= thisReader.ReadInt32() + thisReader.BaseStream.Position ;
-
-                if (arxForm.acModel.vertTableSize <= 0
-                    || !fitsStream(thisReader, vertSize, 1)
-                    || !fitsStream(thisReader, faceSize, 1)
-                    || !fitsStream(thisReader, arxForm.acModel.meshCount, 24)
-                    || !fitsStream(thisReader, arxForm.acModel.shadowCount, 24))
+                arxForm.acModel.boneCount = thisReader.ReadInt32();
+                if (!fitsStream(thisReader, arxForm.acModel.boneCount, 76))
                 {
                     thisReader.Close();
                     thisStream.Close();
@@ -1069,183 +1031,246 @@ namespace ARchive_neXt
                         "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return;
                 }
-
-                arxForm.acModel.faceCount = faceSize / 6;
-                arxForm.acModel.vertCount = vertSize / arxForm.acModel.vertTableSize;
-
-                arxForm.acModel.vertData = new arxForm.acVertStruct[arxForm.acModel.vertCount];
-                for (int a = 0; a < arxForm.acModel.vertCount; a++)
+                if (arxForm.acModel.boneCount > 0)
                 {
-                    switch (arxForm.acModel.vertTableSize)
+                    arxForm.acModel.boneStruct = new arxForm.acBoneStruct[arxForm.acModel.boneCount];
+
+                    for (int a = 0; a < arxForm.acModel.boneCount; a++)
                     {
-                        case 12:
-                            arxForm.acModel.vertData[a].vertex.X = thisReader.ReadInt16();
-                            arxForm.acModel.vertData[a].vertex.Y = thisReader.ReadInt16();
-                            arxForm.acModel.vertData[a].vertex.Z = thisReader.ReadInt16();
-                            thisReader.BaseStream.Position += 2;
-                            arxForm.acModel.vertData[a].tVert.X = thisReader.ReadInt16();
-                            arxForm.acModel.vertData[a].tVert.Y = thisReader.ReadInt16();
-                            break;
-                        case 24:
-                            arxForm.acModel.vertData[a].vertex.X = thisReader.ReadInt16();
-                            arxForm.acModel.vertData[a].vertex.Y = thisReader.ReadInt16();
-                            arxForm.acModel.vertData[a].vertex.Z = thisReader.ReadInt16();
-                            thisReader.BaseStream.Position += 2;
-                            arxForm.acModel.vertData[a].normals.X = thisReader.ReadInt16();
-                            arxForm.acModel.vertData[a].normals.Y = thisReader.ReadInt16();
-                            arxForm.acModel.vertData[a].normals.Z = thisReader.ReadInt16();
-                            thisReader.BaseStream.Position += 6;
-                            arxForm.acModel.vertData[a].tVert.X = thisReader.ReadInt16();
-                            arxForm.acModel.vertData[a].tVert.Y = thisReader.ReadInt16();
-                            break;
-                        case 28:
-                            arxForm.acModel.vertData[a].vertex.X = thisReader.ReadInt16();
-                            arxForm.acModel.vertData[a].vertex.Y = thisReader.ReadInt16();
-                            arxForm.acModel.vertData[a].vertex.Z = thisReader.ReadInt16();
-                            w0 = thisReader.ReadInt16();
-                            arxForm.acModel.vertData[a].vertex.X = (float)(arxForm.acModel.vertData[a].vertex.X / w0);
-                            arxForm.acModel.vertData[a].vertex.Y = (float)(arxForm.acModel.vertData[a].vertex.Y / w0);
-                            arxForm.acModel.vertData[a].vertex.Z = (float)(arxForm.acModel.vertData[a].vertex.Z / w0);
-                            thisReader.BaseStream.Position += 6;
-                            arxForm.acModel.vertData[a].normals.X = thisReader.ReadInt16();
-                            arxForm.acModel.vertData[a].normals.Y = thisReader.ReadInt16();
-                            arxForm.acModel.vertData[a].normals.Z = thisReader.ReadInt16();
-                            arxForm.acModel.vertData[a].tVert.X = thisReader.ReadSingle();
-                            arxForm.acModel.vertData[a].tVert.Y = thisReader.ReadSingle();
-                            break;
-                        case 32:
-                            arxForm.acModel.vertData[a].vertex.X = thisReader.ReadInt16();
-                            arxForm.acModel.vertData[a].vertex.Y = thisReader.ReadInt16();
-                            arxForm.acModel.vertData[a].vertex.Z = thisReader.ReadInt16();
-                            thisReader.BaseStream.Position += 2;
-                            arxForm.acModel.vertData[a].normals.X = thisReader.ReadInt16();
-                            arxForm.acModel.vertData[a].normals.Y = thisReader.ReadInt16();
-                            arxForm.acModel.vertData[a].normals.Z = thisReader.ReadInt16();
-                            thisReader.BaseStream.Position += 6;
-                            arxForm.acModel.vertData[a].tVert.X = thisReader.ReadInt16();
-                            arxForm.acModel.vertData[a].tVert.Y = thisReader.ReadInt16();
-                            arxForm.acModel.vertData[a].boneNum.X = thisReader.ReadByte();
-                            arxForm.acModel.vertData[a].boneNum.Y = thisReader.ReadByte();
-                            arxForm.acModel.vertData[a].boneNum.Z = thisReader.ReadByte();
-                            arxForm.acModel.vertData[a].boneNum.W = thisReader.ReadByte();
-                            arxForm.acModel.vertData[a].boneWgt.X = thisReader.ReadByte();
-                            arxForm.acModel.vertData[a].boneWgt.Y = thisReader.ReadByte();
-                            arxForm.acModel.vertData[a].boneWgt.Z = thisReader.ReadByte();
-                            arxForm.acModel.vertData[a].boneWgt.W = thisReader.ReadByte();
-                            break;
-                        case 40:
-                            arxForm.acModel.vertData[a].vertex.X = thisReader.ReadSingle();
-                            arxForm.acModel.vertData[a].vertex.Y = thisReader.ReadSingle();
-                            arxForm.acModel.vertData[a].vertex.Z = thisReader.ReadSingle();
-                            thisReader.BaseStream.Position += 2;
-                            arxForm.acModel.vertData[a].normals.X = thisReader.ReadInt16();
-                            arxForm.acModel.vertData[a].normals.Y = thisReader.ReadInt16();
-                            arxForm.acModel.vertData[a].normals.Z = thisReader.ReadInt16();
-                            thisReader.BaseStream.Position += 4;
-                            arxForm.acModel.vertData[a].tVert.X = thisReader.ReadSingle();
-                            arxForm.acModel.vertData[a].tVert.Y = thisReader.ReadSingle();
-                            arxForm.acModel.vertData[a].boneNum.X = thisReader.ReadByte();
-                            arxForm.acModel.vertData[a].boneNum.Y = thisReader.ReadByte();
-                            arxForm.acModel.vertData[a].boneNum.Z = thisReader.ReadByte();
-                            arxForm.acModel.vertData[a].boneNum.W = thisReader.ReadByte();
-                            arxForm.acModel.vertData[a].boneWgt.X = thisReader.ReadByte();
-                            arxForm.acModel.vertData[a].boneWgt.Y = thisReader.ReadByte();
-                            arxForm.acModel.vertData[a].boneWgt.Z = thisReader.ReadByte();
-                            arxForm.acModel.vertData[a].boneWgt.W = thisReader.ReadByte();
-                            break;
-                        default:
-                            MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize,
-                            "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                            thisStream.Close();
-                            return;
+                        arxForm.acModel.boneStruct[a].boneID = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
+                        arxForm.acModel.boneStruct[a].boneType = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
+                        arxForm.acModel.boneStruct[a].boneName = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
+                        arxForm.acModel.boneStruct[a].transMatrix.M11 = thisReader.ReadSingle();
+                        arxForm.acModel.boneStruct[a].transMatrix.M12 = thisReader.ReadSingle();
+                        arxForm.acModel.boneStruct[a].transMatrix.M13 = thisReader.ReadSingle();
+                        arxForm.acModel.boneStruct[a].transMatrix.M14 = thisReader.ReadSingle();
+                        arxForm.acModel.boneStruct[a].transMatrix.M21 = thisReader.ReadSingle();
+                        arxForm.acModel.boneStruct[a].transMatrix.M22 = thisReader.ReadSingle();
+                        arxForm.acModel.boneStruct[a].transMatrix.M23 = thisReader.ReadSingle();
+                        arxForm.acModel.boneStruct[a].transMatrix.M24 = thisReader.ReadSingle();
+                        arxForm.acModel.boneStruct[a].transMatrix.M31 = thisReader.ReadSingle();
+                        arxForm.acModel.boneStruct[a].transMatrix.M32 = thisReader.ReadSingle();
+                        arxForm.acModel.boneStruct[a].transMatrix.M33 = thisReader.ReadSingle();
+                        arxForm.acModel.boneStruct[a].transMatrix.M34 = thisReader.ReadSingle();
+                        arxForm.acModel.boneStruct[a].transMatrix.M41 = thisReader.ReadSingle();
+                        arxForm.acModel.boneStruct[a].transMatrix.M42 = thisReader.ReadSingle();
+                        arxForm.acModel.boneStruct[a].transMatrix.M43 = thisReader.ReadSingle();
+                        arxForm.acModel.boneStruct[a].transMatrix.M44 = thisReader.ReadSingle();
+
+                        arxForm.acModel.boneStruct[a].transMatrix.Invert();
                     }
                 }
+                thisReader.BaseStream.Position += 6;
 
-                // get face data
-                arxForm.acModel.faceData = new arxForm.acFaceStruct[arxForm.acModel.faceCount];
-
-                for (int a = 0; a < arxForm.acModel.faceCount; a++)
+                // read info data and header
+                inModel = string.Format("{0:X4}", 
+                    thisReader.ReadInt32()).PadLeft(8, '0');
+                if (inModel == "FC9E1595")
                 {
-                    arxForm.acModel.faceData[a].faceIndex.Y = thisReader.ReadUInt16();
-                    arxForm.acModel.faceData[a].faceIndex.X = thisReader.ReadUInt16();
-                    arxForm.acModel.faceData[a].faceIndex.Z = thisReader.ReadUInt16();
-                }
+                    matData = thisReader.ReadInt32() + thisReader.BaseStream.Position;   // material ID data pointer
+                    thisReader.BaseStream.Position += 4;
+                    arxForm.acModel.vertTableSize = thisReader.ReadInt32();
+                    vertSize = thisReader.ReadInt32();
+                    faceSize = thisReader.ReadInt32();
+                    thisReader.BaseStream.Position += 16;
+                    arxForm.acModel.meshCount = thisReader.ReadInt32();
+                    arxForm.acModel.shadowCount = thisReader.ReadInt32();
+                
+                    skinData= thisReader.ReadInt32() + thisReader.BaseStream.Position ;
 
-                // get mesh block info
-                arxForm.acModel.meshData = new arxForm.acMeshStruct[arxForm.acModel.meshCount];
-                for (int a = 0; a < arxForm.acModel.meshCount; a++)
-                {
-                    thisReader.BaseStream.Position += 4;
-                    arxForm.acModel.meshData[a].meshTable.X = thisReader.ReadInt32(); // found face idx size)
-                    arxForm.acModel.meshData[a].meshTable.Y = thisReader.ReadInt32(); // found face start marker
-                    arxForm.acModel.meshData[a].meshTable.Z = thisReader.ReadInt32(); // ? (refs data in mat/info?)
-                    arxForm.acModel.meshData[a].meshTable.W = thisReader.ReadInt32(); // ? (refs data in model?)                   
-                    thisReader.BaseStream.Position += 4;
-                }
-
-                // get shadow mesh block info
-                arxForm.acModel.shadowData = new arxForm.acMeshStruct[arxForm.acModel.shadowCount];
-                for (int a = 0; a < arxForm.acModel.shadowCount; a++)
-                {
-                    thisReader.BaseStream.Position += 4;
-                    // x = face count
-                    // y = face begin mark
-                    // z = ? - ref material info?
-                    // w = ? - ref material flag?
-                    arxForm.acModel.shadowData[a].meshTable.X = thisReader.ReadInt32(); // found shadow idx size)
-                    arxForm.acModel.shadowData[a].meshTable.Y = thisReader.ReadInt32(); // found shadow face start marker
-                    arxForm.acModel.shadowData[a].meshTable.Z = thisReader.ReadInt32(); // ? (refs data in mat/info?)
-                    arxForm.acModel.shadowData[a].meshTable.W = thisReader.ReadInt32(); // ? (refs data in mat/info?)
-                    thisReader.BaseStream.Position += 4;
-                }
-
-                arxForm.acModel.skinData = new arxForm.acSkinStruct[arxForm.acModel.meshCount];
-                for (int a =0; a < arxForm.acModel.meshCount; a++)
-                {
-                    thisReader.BaseStream.Position += 2;
-                    arxForm.acModel.skinData[a].boneCount = thisReader.ReadByte();
-                    thisReader.BaseStream.Position += 4;
-                    arxForm.acModel.skinData[a].boneNo = new byte[arxForm.acModel.skinData[a].boneCount];
-                    for (int b = 0; b < arxForm.acModel.skinData[a].boneCount; b++)
+                    if (arxForm.acModel.vertTableSize <= 0
+                        || !fitsStream(thisReader, vertSize, 1)
+                        || !fitsStream(thisReader, faceSize, 1)
+                        || !fitsStream(thisReader, arxForm.acModel.meshCount, 24)
+                        || !fitsStream(thisReader, arxForm.acModel.shadowCount, 24))
                     {
-                        arxForm.acModel.skinData[a].boneNo[b] = thisReader.ReadByte();
+                        thisReader.Close();
+                        thisStream.Close();
+                        MessageBox.Show("Error reading model file!", 
+                            "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        return;
+                    }
+
+                    arxForm.acModel.faceCount = faceSize / 6;
+                    arxForm.acModel.vertCount = vertSize / arxForm.acModel.vertTableSize;
+
+                    arxForm.acModel.vertData = new arxForm.acVertStruct[arxForm.acModel.vertCount];
+                    for (int a = 0; a < arxForm.acModel.vertCount; a++)
+                    {
+                        switch (arxForm.acModel.vertTableSize)
+                        {
+                            case 12:
+                                arxForm.acModel.vertData[a].vertex.X = thisReader.ReadInt16();
+                                arxForm.acModel.vertData[a].vertex.Y = thisReader.ReadInt16();
+                                arxForm.acModel.vertData[a].vertex.Z = thisReader.ReadInt16();
+                                thisReader.BaseStream.Position += 2;
+                                arxForm.acModel.vertData[a].tVert.X = thisReader.ReadInt16();
+                                arxForm.acModel.vertData[a].tVert.Y = thisReader.ReadInt16();
+                                break;
+                            case 24:
+                                arxForm.acModel.vertData[a].vertex.X = thisReader.ReadInt16();
+                                arxForm.acModel.vertData[a].vertex.Y = thisReader.ReadInt16();
+                                arxForm.acModel.vertData[a].vertex.Z = thisReader.ReadInt16();
+                                thisReader.BaseStream.Position += 2;
+                                arxForm.acModel.vertData[a].normals.X = thisReader.ReadInt16();
+                                arxForm.acModel.vertData[a].normals.Y = thisReader.ReadInt16();
+                                arxForm.acModel.vertData[a].normals.Z = thisReader.ReadInt16();
+                                thisReader.BaseStream.Position += 6;
+                                arxForm.acModel.vertData[a].tVert.X = thisReader.ReadInt16();
+                                arxForm.acModel.vertData[a].tVert.Y = thisReader.ReadInt16();
+                                break;
+                            case 28:
+                                arxForm.acModel.vertData[a].vertex.X = thisReader.ReadInt16();
+                                arxForm.acModel.vertData[a].vertex.Y = thisReader.ReadInt16();
+                                arxForm.acModel.vertData[a].vertex.Z = thisReader.ReadInt16();
+                                w0 = thisReader.ReadInt16();
+                                arxForm.acModel.vertData[a].vertex.X = (float)(arxForm.acModel.vertData[a].vertex.X / w0);
+                                arxForm.acModel.vertData[a].vertex.Y = (float)(arxForm.acModel.vertData[a].vertex.Y / w0);
+                                arxForm.acModel.vertData[a].vertex.Z = (float)(arxForm.acModel.vertData[a].vertex.Z / w0);
+                                thisReader.BaseStream.Position += 6;
+                                arxForm.acModel.vertData[a].normals.X = thisReader.ReadInt16();
+                                arxForm.acModel.vertData[a].normals.Y = thisReader.ReadInt16();
+                                arxForm.acModel.vertData[a].normals.Z = thisReader.ReadInt16();
+                                arxForm.acModel.vertData[a].tVert.X = thisReader.ReadSingle();
+                                arxForm.acModel.vertData[a].tVert.Y = thisReader.ReadSingle();
+                                break;
+                            case 32:
+                                arxForm.acModel.vertData[a].vertex.X = thisReader.ReadInt16();
+                                arxForm.acModel.vertData[a].vertex.Y = thisReader.ReadInt16();
+                                arxForm.acModel.vertData[a].vertex.Z = thisReader.ReadInt16();
+                                thisReader.BaseStream.Position += 2;
+                                arxForm.acModel.vertData[a].normals.X = thisReader.ReadInt16();
+                                arxForm.acModel.vertData[a].normals.Y = thisReader.ReadInt16();
+                                arxForm.acModel.vertData[a].normals.Z = thisReader.ReadInt16();
+                                thisReader.BaseStream.Position += 6;
+                                arxForm.acModel.vertData[a].tVert.X = thisReader.ReadInt16();
+                                arxForm.acModel.vertData[a].tVert.Y = thisReader.ReadInt16();
+                                arxForm.acModel.vertData[a].boneNum.X = thisReader.ReadByte();
+                                arxForm.acModel.vertData[a].boneNum.Y = thisReader.ReadByte();
+                                arxForm.acModel.vertData[a].boneNum.Z = thisReader.ReadByte();
+                                arxForm.acModel.vertData[a].boneNum.W = thisReader.ReadByte();
+                                arxForm.acModel.vertData[a].boneWgt.X = thisReader.ReadByte();
+                                arxForm.acModel.vertData[a].boneWgt.Y = thisReader.ReadByte();
+                                arxForm.acModel.vertData[a].boneWgt.Z = thisReader.ReadByte();
+                                arxForm.acModel.vertData[a].boneWgt.W = thisReader.ReadByte();
+                                break;
+                            case 40:
+                                arxForm.acModel.vertData[a].vertex.X = thisReader.ReadSingle();
+                                arxForm.acModel.vertData[a].vertex.Y = thisReader.ReadSingle();
+                                arxForm.acModel.vertData[a].vertex.Z = thisReader.ReadSingle();
+                                thisReader.BaseStream.Position += 2;
+                                arxForm.acModel.vertData[a].normals.X = thisReader.ReadInt16();
+                                arxForm.acModel.vertData[a].normals.Y = thisReader.ReadInt16();
+                                arxForm.acModel.vertData[a].normals.Z = thisReader.ReadInt16();
+                                thisReader.BaseStream.Position += 4;
+                                arxForm.acModel.vertData[a].tVert.X = thisReader.ReadSingle();
+                                arxForm.acModel.vertData[a].tVert.Y = thisReader.ReadSingle();
+                                arxForm.acModel.vertData[a].boneNum.X = thisReader.ReadByte();
+                                arxForm.acModel.vertData[a].boneNum.Y = thisReader.ReadByte();
+                                arxForm.acModel.vertData[a].boneNum.Z = thisReader.ReadByte();
+                                arxForm.acModel.vertData[a].boneNum.W = thisReader.ReadByte();
+                                arxForm.acModel.vertData[a].boneWgt.X = thisReader.ReadByte();
+                                arxForm.acModel.vertData[a].boneWgt.Y = thisReader.ReadByte();
+                                arxForm.acModel.vertData[a].boneWgt.Z = thisReader.ReadByte();
+                                arxForm.acModel.vertData[a].boneWgt.W = thisReader.ReadByte();
+                                break;
+                            default:
+                                MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize,
+                                "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                thisStream.Close();
+                                return;
+                        }
+                    }
+
+                    // get face data
+                    arxForm.acModel.faceData = new arxForm.acFaceStruct[arxForm.acModel.faceCount];
+
+                    for (int a = 0; a < arxForm.acModel.faceCount; a++)
+                    {
+                        arxForm.acModel.faceData[a].faceIndex.Y = thisReader.ReadUInt16();
+                        arxForm.acModel.faceData[a].faceIndex.X = thisReader.ReadUInt16();
+                        arxForm.acModel.faceData[a].faceIndex.Z = thisReader.ReadUInt16();
+                    }
+
+                    // get mesh block info
+                    arxForm.acModel.meshData = new arxForm.acMeshStruct[arxForm.acModel.meshCount];
+                    for (int a = 0; a < arxForm.acModel.meshCount; a++)
+                    {
+                        thisReader.BaseStream.Position += 4;
+                        arxForm.acModel.meshData[a].meshTable.X = thisReader.ReadInt32(); // found face idx size)
+                        arxForm.acModel.meshData[a].meshTable.Y = thisReader.ReadInt32(); // found face start marker
+                        arxForm.acModel.meshData[a].meshTable.Z = thisReader.ReadInt32(); // ? (refs data in mat/info?)
+                        arxForm.acModel.meshData[a].meshTable.W = thisReader.ReadInt32(); // ? (refs data in model?)                   
+                        thisReader.BaseStream.Position += 4;
+                    }
+
+                    // get shadow mesh block info
+                    arxForm.acModel.shadowData = new arxForm.acMeshStruct[arxForm.acModel.shadowCount];
+                    for (int a = 0; a < arxForm.acModel.shadowCount; a++)
+                    {
+                        thisReader.BaseStream.Position += 4;
+                        // x = face count
+                        // y = face begin mark
+                        // z = ? - ref material info?
+                        // w = ? - ref material flag?
+                        arxForm.acModel.shadowData[a].meshTable.X = thisReader.ReadInt32(); // found shadow idx size)
+                        arxForm.acModel.shadowData[a].meshTable.Y = thisReader.ReadInt32(); // found shadow face start marker
+                        arxForm.acModel.shadowData[a].meshTable.Z = thisReader.ReadInt32(); // ? (refs data in mat/info?)
+                        arxForm.acModel.shadowData[a].meshTable.W = thisReader.ReadInt32(); // ? (refs data in mat/info?)
+                        thisReader.BaseStream.Position += 4;
+                    }
+
+                    arxForm.acModel.skinData = new arxForm.acSkinStruct[arxForm.acModel.meshCount];
+                    for (int a =0; a < arxForm.acModel.meshCount; a++)
+                    {
+                        thisReader.BaseStream.Position += 2;
+                        arxForm.acModel.skinData[a].boneCount = thisReader.ReadByte();
+                        thisReader.BaseStream.Position += 4;
+                        arxForm.acModel.skinData[a].boneNo = new byte[arxForm.acModel.skinData[a].boneCount];
+                        for (int b = 0; b < arxForm.acModel.skinData[a].boneCount; b++)
+                        {
+                            arxForm.acModel.skinData[a].boneNo[b] = thisReader.ReadByte();
+                        }
                     }
                 }
-            }
-            else
-            {
-                MessageBox.Show("Error reading model file!", 
-                    "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                thisStream.Close();
-                return;
-            }
+                else
+                {
+                    MessageBox.Show("Error reading model file!", 
+                        "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    thisStream.Close();
+                    return;
+                }
 
-            // get texture IDs
-            thisReader.BaseStream.Position = matData;
-            thisReader.BaseStream.Position += 8;
+                // get texture IDs
+                thisReader.BaseStream.Position = matData;
+                thisReader.BaseStream.Position += 8;
 
-            // get material ID info size (quantity of material IDs)
-            arxForm.acModel.materialCount = thisReader.ReadInt32();
-            if (!fitsStream(thisReader, arxForm.acModel.materialCount, 4))
+                // get material ID info size (quantity of material IDs)
+                arxForm.acModel.materialCount = thisReader.ReadInt32();
+                if (!fitsStream(thisReader, arxForm.acModel.materialCount, 4))
+                {
+                    thisReader.Close();
+                    thisStream.Close();
+                    MessageBox.Show("Error reading model file!", 
+                        "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    return;
+                }
+                arxForm.acModel.materialId = new string[arxForm.acModel.materialCount];
+                arxForm.materialStruct.materials = new string[arxForm.acModel.materialCount][];
+
+                //get material IDs
+                for (int a = 0; a < arxForm.acModel.materialCount; a++)
+                {
+                    arxForm.materialStruct.materials[a] = new string[3];
+                    arxForm.acModel.materialId[a] = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
+                }
+ 
+            }
+            finally
             {
                 thisReader.Close();
                 thisStream.Close();
-                MessageBox.Show("Error reading model file!", 
-                    "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                return;
             }
-            arxForm.acModel.materialId = new string[arxForm.acModel.materialCount];
-            arxForm.materialStruct.materials = new string[arxForm.acModel.materialCount][];
-
-            //get material IDs
-            for (int a = 0; a < arxForm.acModel.materialCount; a++)
-            {
-                arxForm.materialStruct.materials[a] = new string[3];
-                arxForm.acModel.materialId[a] = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
-            }
- 
-            thisReader.Close();
-            thisStream.Close();
         }
 
         internal static void readSkeleton(TreeNode tNode)
@@ -1268,88 +1293,94 @@ namespace ARchive_neXt
             infoPointer = Convert.ToInt64(infoParse[2]);
             FileStream thisStream = new FileStream(srcFile, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader thisReader = new BinaryReader(thisStream);
-            thisReader.BaseStream.Position = infoPointer + 14;
-            boneCount = thisReader.ReadInt32();
-            if (!fitsStream(thisReader, boneCount, 4))
+            try
             {
-                thisReader.Close();
-                thisStream.Close();
-                MessageBox.Show("Skeleton error at " + (infoPointer + 14),
-                    "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                return;
-            }
-
-            arxForm.skeletonStruct = new arxForm.acSkeletonStruct[boneCount];
-            boneReturn = new long[boneCount];
-
-            for (int i = 0; i < boneCount; i++)
-            {
-                inModel = string.Format("{0:X4}", thisReader.ReadInt32())
-                    .PadLeft(8, '0');
-                while (inModel != "95741049")
-                
+                thisReader.BaseStream.Position = infoPointer + 14;
+                boneCount = thisReader.ReadInt32();
+                if (!fitsStream(thisReader, boneCount, 4))
                 {
-                    thisReader.BaseStream.Position -= 3;
-                    inModel = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
+                    thisReader.Close();
+                    thisStream.Close();
+                    MessageBox.Show("Skeleton error at " + (infoPointer + 14),
+                        "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    return;
                 }
-                boneReturn[i] = thisReader.BaseStream.Position - 8;
-            }
 
-            var a = 0;
-            foreach (var returnPoint in boneReturn)
-            {
-                thisReader.BaseStream.Position = returnPoint;
-                arxForm.skeletonStruct[a].boneID = string.Format("{0:X4}",
-                    thisReader.ReadInt32()).PadLeft(8, '0');
+                arxForm.skeletonStruct = new arxForm.acSkeletonStruct[boneCount];
+                boneReturn = new long[boneCount];
 
-                inVal = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
-                arxForm.skeletonStruct[a].linkTo = string.Format("{0:X4}", thisReader.ReadInt32())
-                    .PadLeft(8, '0');
-
-                if (inVal == "95741049")
+                for (int i = 0; i < boneCount; i++)
                 {
-                    boneFlag = thisReader.ReadByte();
-                    if (boneFlag == 3)
+                    inModel = string.Format("{0:X4}", thisReader.ReadInt32())
+                        .PadLeft(8, '0');
+                    while (inModel != "95741049")
+                
                     {
-                        arxForm.skeletonStruct[a].parent = "ROOT";
+                        thisReader.BaseStream.Position -= 3;
+                        inModel = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
+                    }
+                    boneReturn[i] = thisReader.BaseStream.Position - 8;
+                }
+
+                var a = 0;
+                foreach (var returnPoint in boneReturn)
+                {
+                    thisReader.BaseStream.Position = returnPoint;
+                    arxForm.skeletonStruct[a].boneID = string.Format("{0:X4}",
+                        thisReader.ReadInt32()).PadLeft(8, '0');
+
+                    inVal = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
+                    arxForm.skeletonStruct[a].linkTo = string.Format("{0:X4}", thisReader.ReadInt32())
+                        .PadLeft(8, '0');
+
+                    if (inVal == "95741049")
+                    {
+                        boneFlag = thisReader.ReadByte();
+                        if (boneFlag == 3)
+                        {
+                            arxForm.skeletonStruct[a].parent = "ROOT";
+                        }
+                        else
+                        {
+                            arxForm.skeletonStruct[a].parent = string.Format("{0:X4}", thisReader.ReadInt32())
+                                .PadLeft(8, '0');
+                        }
+
+                        thisReader.BaseStream.Position += 9;
+
+                        arxForm.skeletonStruct[a].boneMatrix.M11 = thisReader.ReadSingle();
+                        arxForm.skeletonStruct[a].boneMatrix.M12 = thisReader.ReadSingle();
+                        arxForm.skeletonStruct[a].boneMatrix.M13 = thisReader.ReadSingle();
+                        arxForm.skeletonStruct[a].boneMatrix.M14 = thisReader.ReadSingle();
+                        arxForm.skeletonStruct[a].boneMatrix.M21 = thisReader.ReadSingle();
+                        arxForm.skeletonStruct[a].boneMatrix.M22 = thisReader.ReadSingle();
+                        arxForm.skeletonStruct[a].boneMatrix.M23 = thisReader.ReadSingle();
+                        arxForm.skeletonStruct[a].boneMatrix.M24 = thisReader.ReadSingle();
+                        arxForm.skeletonStruct[a].boneMatrix.M31 = thisReader.ReadSingle();
+                        arxForm.skeletonStruct[a].boneMatrix.M32 = thisReader.ReadSingle();
+                        arxForm.skeletonStruct[a].boneMatrix.M33 = thisReader.ReadSingle();
+                        arxForm.skeletonStruct[a].boneMatrix.M34 = thisReader.ReadSingle();
+                        arxForm.skeletonStruct[a].boneMatrix.M41 = thisReader.ReadSingle();
+                        arxForm.skeletonStruct[a].boneMatrix.M42 = thisReader.ReadSingle();
+                        arxForm.skeletonStruct[a].boneMatrix.M43 = thisReader.ReadSingle();
+                        arxForm.skeletonStruct[a].boneMatrix.M44 = thisReader.ReadSingle();
                     }
                     else
                     {
-                        arxForm.skeletonStruct[a].parent = string.Format("{0:X4}", thisReader.ReadInt32())
-                            .PadLeft(8, '0');
+                        MessageBox.Show("Skeleton error at " + (thisReader.BaseStream.Position - 4),
+                            "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        thisStream.Close();
+                        return;
                     }
-
-                    thisReader.BaseStream.Position += 9;
-
-                    arxForm.skeletonStruct[a].boneMatrix.M11 = thisReader.ReadSingle();
-                    arxForm.skeletonStruct[a].boneMatrix.M12 = thisReader.ReadSingle();
-                    arxForm.skeletonStruct[a].boneMatrix.M13 = thisReader.ReadSingle();
-                    arxForm.skeletonStruct[a].boneMatrix.M14 = thisReader.ReadSingle();
-                    arxForm.skeletonStruct[a].boneMatrix.M21 = thisReader.ReadSingle();
-                    arxForm.skeletonStruct[a].boneMatrix.M22 = thisReader.ReadSingle();
-                    arxForm.skeletonStruct[a].boneMatrix.M23 = thisReader.ReadSingle();
-                    arxForm.skeletonStruct[a].boneMatrix.M24 = thisReader.ReadSingle();
-                    arxForm.skeletonStruct[a].boneMatrix.M31 = thisReader.ReadSingle();
-                    arxForm.skeletonStruct[a].boneMatrix.M32 = thisReader.ReadSingle();
-                    arxForm.skeletonStruct[a].boneMatrix.M33 = thisReader.ReadSingle();
-                    arxForm.skeletonStruct[a].boneMatrix.M34 = thisReader.ReadSingle();
-                    arxForm.skeletonStruct[a].boneMatrix.M41 = thisReader.ReadSingle();
-                    arxForm.skeletonStruct[a].boneMatrix.M42 = thisReader.ReadSingle();
-                    arxForm.skeletonStruct[a].boneMatrix.M43 = thisReader.ReadSingle();
-                    arxForm.skeletonStruct[a].boneMatrix.M44 = thisReader.ReadSingle();
+                    a++;
                 }
-                else
-                {
-                    MessageBox.Show("Skeleton error at " + (thisReader.BaseStream.Position - 4),
-                        "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                    thisStream.Close();
-                    return;
-                }
-                a++;
-            }
             
-            thisReader.Close();
-            thisStream.Close();
+            }
+            finally
+            {
+                thisReader.Close();
+                thisStream.Close();
+            }
         }
 
         /// <summary>

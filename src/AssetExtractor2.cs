@@ -109,11 +109,17 @@ namespace ARchive_neXt
 
             System.IO.FileStream inStream = new System.IO.FileStream(sourceFile, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.None);
             System.IO.BinaryReader reader = new System.IO.BinaryReader(inStream);
-            reader.BaseStream.Position = dataPointer + 39L;
-            dataSize = reader.ReadInt32();
-            imageData = reader.ReadBytes((int)Math.Min(dataSize, reader.BaseStream.Length - reader.BaseStream.Position));
-            reader.Close();
-            inStream.Close();
+            try
+            {
+                reader.BaseStream.Position = dataPointer + 39L;
+                dataSize = reader.ReadInt32();
+                imageData = reader.ReadBytes((int)Math.Min(dataSize, reader.BaseStream.Length - reader.BaseStream.Position));
+            }
+            finally
+            {
+                reader.Close();
+                inStream.Close();
+            }
 
             System.IO.FileStream outStream = new System.IO.FileStream(targetFile, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.None);
             System.IO.BinaryWriter writer = new System.IO.BinaryWriter(outStream);
@@ -145,6 +151,7 @@ namespace ARchive_neXt
             string fileName = "";
             string signature = "";
             string outputFile = "";
+            System.IO.FileStream outStream = null;
             string[] tagParts = tNode.Tag.ToString().Split(new string[] { "," }, StringSplitOptions.None);
             dataPointer = Convert.ToInt64(tagParts[0]);
 
@@ -196,7 +203,7 @@ namespace ARchive_neXt
                         System.IO.Directory.CreateDirectory(arxForm.tempDir + "\\" + tNode.Parent.Text);
 
                     progressCount = 0;
-                    System.IO.FileStream outStream = new System.IO.FileStream(outputFile, System.IO.FileMode.Append, System.IO.FileAccess.Write, System.IO.FileShare.None);
+                    outStream = new System.IO.FileStream(outputFile, System.IO.FileMode.Append, System.IO.FileAccess.Write, System.IO.FileShare.None);
                     System.IO.BinaryWriter writer = new System.IO.BinaryWriter(outStream);
                     for (int chunk = 0; chunk < chunkCount; chunk++)
                     {
@@ -232,6 +239,9 @@ namespace ARchive_neXt
             }
             catch (Exception ex)
             {
+                // The output of a block that failed midway is still open
+                if (outStream != null)
+                    outStream.Close();
                 System.Windows.Forms.MessageBox.Show("Error expanding DATAFILE\n\n" + ex.Message + "\n\n" + ex.StackTrace, "DATAFILE Error", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
             }
             reader.Close();
@@ -519,38 +529,44 @@ namespace ARchive_neXt
 
             System.IO.FileStream inStream = new System.IO.FileStream(sourceFile, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.None);
             System.IO.BinaryReader reader = new System.IO.BinaryReader(inStream);
-            reader.BaseStream.Position = dataPointer;
-            textureSetID = string.Format("{0:X4}", reader.ReadInt64()).PadLeft(16, '0');
-            foundNodes = tNode.Parent.Parent.Nodes.Find(textureSetID, true);
-            if (foundNodes.Length != 0)
+            try
             {
-                arxForm.arxTexSetName = foundNodes[0].Text;
-                tagParts = foundNodes[0].Tag.ToString().Split(separator, StringSplitOptions.None);
-                reader.BaseStream.Position = Convert.ToInt64(tagParts[2]) + 17L;
-                for (int i = 0; i < 3; i++)
+                reader.BaseStream.Position = dataPointer;
+                textureSetID = string.Format("{0:X4}", reader.ReadInt64()).PadLeft(16, '0');
+                foundNodes = tNode.Parent.Parent.Nodes.Find(textureSetID, true);
+                if (foundNodes.Length != 0)
                 {
-                    textures[i] = string.Format("{0:X4}", reader.ReadInt64()).PadLeft(16, '0');
-                    reader.BaseStream.Position += 2L;
-                }
-                for (int i = 0; i < 3; i++)
-                {
-                    if (textures[i] != "00000000" && textures[i] != "NULL")
+                    arxForm.arxTexSetName = foundNodes[0].Text;
+                    tagParts = foundNodes[0].Tag.ToString().Split(separator, StringSplitOptions.None);
+                    reader.BaseStream.Position = Convert.ToInt64(tagParts[2]) + 17L;
+                    for (int i = 0; i < 3; i++)
                     {
-                        foundNodes = rootNode.Nodes.Find(textures[i], true);
-                        if (foundNodes.Length != 0)
+                        textures[i] = string.Format("{0:X4}", reader.ReadInt64()).PadLeft(16, '0');
+                        reader.BaseStream.Position += 2L;
+                    }
+                    for (int i = 0; i < 3; i++)
+                    {
+                        if (textures[i] != "00000000" && textures[i] != "NULL")
                         {
-                            textures[i] = foundNodes[0].Text;
-                            textureNodes[i] = foundNodes[0];
-                        }
-                        else
-                        {
-                            textures[i] = "NULL";
+                            foundNodes = rootNode.Nodes.Find(textures[i], true);
+                            if (foundNodes.Length != 0)
+                            {
+                                textures[i] = foundNodes[0].Text;
+                                textureNodes[i] = foundNodes[0];
+                            }
+                            else
+                            {
+                                textures[i] = "NULL";
+                            }
                         }
                     }
                 }
             }
-            reader.Close();
-            inStream.Close();
+            finally
+            {
+                reader.Close();
+                inStream.Close();
+            }
 
             for (int i = 0; i < 3; i++)
             {
@@ -579,111 +595,117 @@ namespace ARchive_neXt
 
             System.IO.FileStream inStream = new System.IO.FileStream(sourceFile, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.None);
             System.IO.BinaryReader reader = new System.IO.BinaryReader(inStream);
-            reader.BaseStream.Position = dataPointer + 3L;
-            arxForm.matStruct.fileID = string.Format("{0:X4}", reader.ReadInt64()).PadLeft(16, '0');
-            arxForm.matStruct.resType = string.Format("{0:X4}", reader.ReadInt32()).PadLeft(8, '0');
-            reader.BaseStream.Position += 2L;
-            arxForm.matStruct.shaderRef = string.Format("{0:X4}", reader.ReadInt64()).PadLeft(16, '0');
-            reader.BaseStream.Position += 2L;
-            arxForm.matStruct.matSetRefA = string.Format("{0:X4}", reader.ReadInt64()).PadLeft(16, '0');
-            reader.BaseStream.Position += 4L;
-            arxForm.matStruct.matSetRefB = string.Format("{0:X4}", reader.ReadInt32()).PadLeft(8, '0');
-            arxForm.matStruct.unkRefA = string.Format("{0:X4}", reader.ReadInt32()).PadLeft(8, '0');
-            reader.BaseStream.Position += 69L;
-            arxForm.matStruct.unkRefB = string.Format("{0:X4}", reader.ReadInt32()).PadLeft(8, '0');
-            reader.BaseStream.Position += 12L;
-            arxForm.matStruct.unkRefH = string.Format("{0:X4}", reader.ReadInt32()).PadLeft(8, '0');
-            reader.BaseStream.Position += 4L;
-            arxForm.matStruct.unkCount = reader.ReadInt32();
-            if (!countFits(reader, arxForm.matStruct.unkCount, 12L))
+            try
             {
-                System.Windows.Forms.MessageBox.Show("Error reading the material!", "Material Read Error", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
-                reader.Close();
-                inStream.Close();
-                return;
-            }
-
-            int count = arxForm.matStruct.unkCount;
-            arxForm.matStruct.instruction = new short[count];
-            arxForm.matStruct.unkRefC = new string[count];
-            arxForm.matStruct.unkRefD = new string[count];
-            arxForm.matStruct.unkFloat = new float[count];
-            arxForm.matStruct.unkVector4_1 = new Microsoft.DirectX.Vector4[count];
-            arxForm.matStruct.unkVector4_2 = new Microsoft.DirectX.Vector4[count];
-            arxForm.matStruct.unkRefE = new string[count];
-            arxForm.matStruct.unkRefF = new string[count];
-            arxForm.matStruct.unkIntA = new int[count];
-            arxForm.matStruct.unkIntB = new int[count];
-            arxForm.matStruct.unkIntC = new int[count];
-            arxForm.matStruct.unkIntD = new int[count];
-            arxForm.matStruct.unkRefG = new string[count];
-            arxForm.matStruct.unkRefI = new string[count];
-
-            for (int i = 0; i < count; i++)
-            {
-                arxForm.matStruct.unkRefC[i] = string.Format("{0:X4}", reader.ReadInt32()).PadLeft(8, '0');
-                arxForm.matStruct.unkRefD[i] = string.Format("{0:X4}", reader.ReadInt32()).PadLeft(8, '0');
+                reader.BaseStream.Position = dataPointer + 3L;
+                arxForm.matStruct.fileID = string.Format("{0:X4}", reader.ReadInt64()).PadLeft(16, '0');
+                arxForm.matStruct.resType = string.Format("{0:X4}", reader.ReadInt32()).PadLeft(8, '0');
                 reader.BaseStream.Position += 2L;
-                arxForm.matStruct.instruction[i] = reader.ReadInt16();
-                switch (arxForm.matStruct.instruction[i])
+                arxForm.matStruct.shaderRef = string.Format("{0:X4}", reader.ReadInt64()).PadLeft(16, '0');
+                reader.BaseStream.Position += 2L;
+                arxForm.matStruct.matSetRefA = string.Format("{0:X4}", reader.ReadInt64()).PadLeft(16, '0');
+                reader.BaseStream.Position += 4L;
+                arxForm.matStruct.matSetRefB = string.Format("{0:X4}", reader.ReadInt32()).PadLeft(8, '0');
+                arxForm.matStruct.unkRefA = string.Format("{0:X4}", reader.ReadInt32()).PadLeft(8, '0');
+                reader.BaseStream.Position += 69L;
+                arxForm.matStruct.unkRefB = string.Format("{0:X4}", reader.ReadInt32()).PadLeft(8, '0');
+                reader.BaseStream.Position += 12L;
+                arxForm.matStruct.unkRefH = string.Format("{0:X4}", reader.ReadInt32()).PadLeft(8, '0');
+                reader.BaseStream.Position += 4L;
+                arxForm.matStruct.unkCount = reader.ReadInt32();
+                if (!countFits(reader, arxForm.matStruct.unkCount, 12L))
                 {
-                    case 10:
-                        arxForm.matStruct.unkIntA[i] = reader.ReadInt32();
-                        arxForm.matStruct.unkFloat[i] = reader.ReadSingle();
-                        break;
-                    case 13:
-                        arxForm.matStruct.unkIntA[i] = reader.ReadInt32();
-                        arxForm.matStruct.unkVector4_1[i].X = reader.ReadSingle();
-                        arxForm.matStruct.unkVector4_1[i].Y = reader.ReadSingle();
-                        arxForm.matStruct.unkVector4_1[i].Z = reader.ReadSingle();
-                        arxForm.matStruct.unkVector4_1[i].W = reader.ReadSingle();
-                        break;
-                    case 19:
-                        switch (arxForm.matStruct.unkRefD[i])
-                        {
-                            case "7D08460D":
-                                reader.BaseStream.Position += 9L;
-                                arxForm.matStruct.unkRefE[i] = string.Format("{0:X4}", reader.ReadInt32()).PadLeft(8, '0');
-                                arxForm.matStruct.unkRefF[i] = string.Format("{0:X4}", reader.ReadInt32()).PadLeft(8, '0');
-                                reader.BaseStream.Position += 4L;
-                                arxForm.matStruct.unkIntA[i] = reader.ReadInt32();
-                                arxForm.matStruct.unkIntB[i] = reader.ReadInt32();
-                                arxForm.matStruct.unkIntC[i] = reader.ReadInt16();
-                                arxForm.matStruct.unkRefG[i] = string.Format("{0:X4}", reader.ReadInt64()).PadLeft(16, '0');
-                                arxForm.matStruct.unkIntD[i] = reader.ReadInt16();
-                                arxForm.matStruct.unkRefI[i] = string.Format("{0:X4}", reader.ReadInt64()).PadLeft(16, '0');
-                                reader.BaseStream.Position += 4L;
-                                break;
-                            case "C52E2125":
-                                arxForm.matStruct.unkRefE[i] = string.Format("{0:X4}", reader.ReadInt64()).PadLeft(16, '0');
-                                reader.BaseStream.Position += 4L;
-                                arxForm.matStruct.unkRefF[i] = string.Format("{0:X4}", reader.ReadInt32()).PadLeft(8, '0');
-                                arxForm.matStruct.unkVector4_1[i].X = reader.ReadSingle();
-                                arxForm.matStruct.unkVector4_1[i].Y = reader.ReadSingle();
-                                arxForm.matStruct.unkVector4_1[i].Z = reader.ReadSingle();
-                                arxForm.matStruct.unkVector4_1[i].W = reader.ReadSingle();
-                                arxForm.matStruct.unkVector4_2[i].X = reader.ReadSingle();
-                                arxForm.matStruct.unkVector4_2[i].Y = reader.ReadSingle();
-                                arxForm.matStruct.unkVector4_2[i].Z = reader.ReadSingle();
-                                arxForm.matStruct.unkVector4_2[i].W = reader.ReadSingle();
-                                arxForm.matStruct.unkIntA[i] = reader.ReadInt16();
-                                break;
-                            default:
-                                System.Windows.Forms.MessageBox.Show("New Block Type - " + arxForm.matStruct.unkRefD[i], "New Block Type", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk);
-                                reader.Close();
-                                inStream.Close();
-                                return;
-                        }
-                        break;
-                    default:
-                        System.Windows.Forms.MessageBox.Show("New Instruction Found - " + arxForm.matStruct.instruction[i].ToString(), "New Instruction", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk);
-                        reader.Close();
-                        inStream.Close();
-                        return;
+                    System.Windows.Forms.MessageBox.Show("Error reading the material!", "Material Read Error", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
+                    reader.Close();
+                    inStream.Close();
+                    return;
+                }
+
+                int count = arxForm.matStruct.unkCount;
+                arxForm.matStruct.instruction = new short[count];
+                arxForm.matStruct.unkRefC = new string[count];
+                arxForm.matStruct.unkRefD = new string[count];
+                arxForm.matStruct.unkFloat = new float[count];
+                arxForm.matStruct.unkVector4_1 = new Microsoft.DirectX.Vector4[count];
+                arxForm.matStruct.unkVector4_2 = new Microsoft.DirectX.Vector4[count];
+                arxForm.matStruct.unkRefE = new string[count];
+                arxForm.matStruct.unkRefF = new string[count];
+                arxForm.matStruct.unkIntA = new int[count];
+                arxForm.matStruct.unkIntB = new int[count];
+                arxForm.matStruct.unkIntC = new int[count];
+                arxForm.matStruct.unkIntD = new int[count];
+                arxForm.matStruct.unkRefG = new string[count];
+                arxForm.matStruct.unkRefI = new string[count];
+
+                for (int i = 0; i < count; i++)
+                {
+                    arxForm.matStruct.unkRefC[i] = string.Format("{0:X4}", reader.ReadInt32()).PadLeft(8, '0');
+                    arxForm.matStruct.unkRefD[i] = string.Format("{0:X4}", reader.ReadInt32()).PadLeft(8, '0');
+                    reader.BaseStream.Position += 2L;
+                    arxForm.matStruct.instruction[i] = reader.ReadInt16();
+                    switch (arxForm.matStruct.instruction[i])
+                    {
+                        case 10:
+                            arxForm.matStruct.unkIntA[i] = reader.ReadInt32();
+                            arxForm.matStruct.unkFloat[i] = reader.ReadSingle();
+                            break;
+                        case 13:
+                            arxForm.matStruct.unkIntA[i] = reader.ReadInt32();
+                            arxForm.matStruct.unkVector4_1[i].X = reader.ReadSingle();
+                            arxForm.matStruct.unkVector4_1[i].Y = reader.ReadSingle();
+                            arxForm.matStruct.unkVector4_1[i].Z = reader.ReadSingle();
+                            arxForm.matStruct.unkVector4_1[i].W = reader.ReadSingle();
+                            break;
+                        case 19:
+                            switch (arxForm.matStruct.unkRefD[i])
+                            {
+                                case "7D08460D":
+                                    reader.BaseStream.Position += 9L;
+                                    arxForm.matStruct.unkRefE[i] = string.Format("{0:X4}", reader.ReadInt32()).PadLeft(8, '0');
+                                    arxForm.matStruct.unkRefF[i] = string.Format("{0:X4}", reader.ReadInt32()).PadLeft(8, '0');
+                                    reader.BaseStream.Position += 4L;
+                                    arxForm.matStruct.unkIntA[i] = reader.ReadInt32();
+                                    arxForm.matStruct.unkIntB[i] = reader.ReadInt32();
+                                    arxForm.matStruct.unkIntC[i] = reader.ReadInt16();
+                                    arxForm.matStruct.unkRefG[i] = string.Format("{0:X4}", reader.ReadInt64()).PadLeft(16, '0');
+                                    arxForm.matStruct.unkIntD[i] = reader.ReadInt16();
+                                    arxForm.matStruct.unkRefI[i] = string.Format("{0:X4}", reader.ReadInt64()).PadLeft(16, '0');
+                                    reader.BaseStream.Position += 4L;
+                                    break;
+                                case "C52E2125":
+                                    arxForm.matStruct.unkRefE[i] = string.Format("{0:X4}", reader.ReadInt64()).PadLeft(16, '0');
+                                    reader.BaseStream.Position += 4L;
+                                    arxForm.matStruct.unkRefF[i] = string.Format("{0:X4}", reader.ReadInt32()).PadLeft(8, '0');
+                                    arxForm.matStruct.unkVector4_1[i].X = reader.ReadSingle();
+                                    arxForm.matStruct.unkVector4_1[i].Y = reader.ReadSingle();
+                                    arxForm.matStruct.unkVector4_1[i].Z = reader.ReadSingle();
+                                    arxForm.matStruct.unkVector4_1[i].W = reader.ReadSingle();
+                                    arxForm.matStruct.unkVector4_2[i].X = reader.ReadSingle();
+                                    arxForm.matStruct.unkVector4_2[i].Y = reader.ReadSingle();
+                                    arxForm.matStruct.unkVector4_2[i].Z = reader.ReadSingle();
+                                    arxForm.matStruct.unkVector4_2[i].W = reader.ReadSingle();
+                                    arxForm.matStruct.unkIntA[i] = reader.ReadInt16();
+                                    break;
+                                default:
+                                    System.Windows.Forms.MessageBox.Show("New Block Type - " + arxForm.matStruct.unkRefD[i], "New Block Type", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk);
+                                    reader.Close();
+                                    inStream.Close();
+                                    return;
+                            }
+                            break;
+                        default:
+                            System.Windows.Forms.MessageBox.Show("New Instruction Found - " + arxForm.matStruct.instruction[i].ToString(), "New Instruction", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk);
+                            reader.Close();
+                            inStream.Close();
+                            return;
+                    }
                 }
             }
-            reader.Close();
-            inStream.Close();
+            finally
+            {
+                reader.Close();
+                inStream.Close();
+            }
         }
         #endregion
 
@@ -1066,81 +1088,87 @@ namespace ARchive_neXt
 
             System.IO.FileStream inStream = new System.IO.FileStream(sourceFile, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.None);
             System.IO.BinaryReader reader = new System.IO.BinaryReader(inStream);
-            reader.BaseStream.Position = dataPointer + 19L;
-            boneCount = reader.ReadInt32();
-            if (!countFits(reader, boneCount, 4L))
+            try
             {
-                System.Windows.Forms.MessageBox.Show("Skeleton error at " + (reader.BaseStream.Position - 4L).ToString(), "Skeleton Error", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
-                reader.Close();
-                inStream.Close();
-                return;
-            }
-            arxForm.skeletonStruct = new arxForm.acSkeletonStruct[boneCount];
-            bonePointers = new long[boneCount];
-
-            // Find where each bone starts by scanning for the bone signature
-            for (int i = 0; i < boneCount; i++)
-            {
-                signature = string.Format("{0:X4}", reader.ReadInt32()).PadLeft(8, '0');
-                while (signature != "95741049")
-                {
-                    reader.BaseStream.Position -= 3L;
-                    signature = string.Format("{0:X4}", reader.ReadInt32()).PadLeft(8, '0');
-                }
-                bonePointers[i] = reader.BaseStream.Position - 12L;
-            }
-
-            boneIndex = 0;
-            foreach (long bonePointer in bonePointers)
-            {
-                reader.BaseStream.Position = bonePointer;
-                arxForm.skeletonStruct[boneIndex].boneID = string.Format("{0:X4}", reader.ReadInt32()).PadLeft(8, '0');
-                reader.BaseStream.Position += 4L;
-                blockType = string.Format("{0:X4}", reader.ReadInt32()).PadLeft(8, '0');
-                arxForm.skeletonStruct[boneIndex].linkTo = string.Format("{0:X4}", reader.ReadInt32()).PadLeft(8, '0');
-                if (blockType == "95741049")
-                {
-                    flag = reader.ReadByte();
-                    if (flag == 3)
-                    {
-                        arxForm.skeletonStruct[boneIndex].parent = "ROOT";
-                    }
-                    else
-                    {
-                        arxForm.skeletonStruct[boneIndex].parent = string.Format("{0:X4}", reader.ReadInt32()).PadLeft(8, '0');
-                        reader.BaseStream.Position += 4L;
-                    }
-                    flag = reader.ReadByte();
-                    if (flag == 2)
-                        reader.BaseStream.Position += 8L;
-                    arxForm.skeletonStruct[boneIndex].boneMatrix.M11 = reader.ReadSingle();
-                    arxForm.skeletonStruct[boneIndex].boneMatrix.M12 = reader.ReadSingle();
-                    arxForm.skeletonStruct[boneIndex].boneMatrix.M13 = reader.ReadSingle();
-                    arxForm.skeletonStruct[boneIndex].boneMatrix.M14 = reader.ReadSingle();
-                    arxForm.skeletonStruct[boneIndex].boneMatrix.M21 = reader.ReadSingle();
-                    arxForm.skeletonStruct[boneIndex].boneMatrix.M22 = reader.ReadSingle();
-                    arxForm.skeletonStruct[boneIndex].boneMatrix.M23 = reader.ReadSingle();
-                    arxForm.skeletonStruct[boneIndex].boneMatrix.M24 = reader.ReadSingle();
-                    arxForm.skeletonStruct[boneIndex].boneMatrix.M31 = reader.ReadSingle();
-                    arxForm.skeletonStruct[boneIndex].boneMatrix.M32 = reader.ReadSingle();
-                    arxForm.skeletonStruct[boneIndex].boneMatrix.M33 = reader.ReadSingle();
-                    arxForm.skeletonStruct[boneIndex].boneMatrix.M34 = reader.ReadSingle();
-                    arxForm.skeletonStruct[boneIndex].boneMatrix.M41 = reader.ReadSingle();
-                    arxForm.skeletonStruct[boneIndex].boneMatrix.M42 = reader.ReadSingle();
-                    arxForm.skeletonStruct[boneIndex].boneMatrix.M43 = reader.ReadSingle();
-                    arxForm.skeletonStruct[boneIndex].boneMatrix.M44 = reader.ReadSingle();
-                }
-                else
+                reader.BaseStream.Position = dataPointer + 19L;
+                boneCount = reader.ReadInt32();
+                if (!countFits(reader, boneCount, 4L))
                 {
                     System.Windows.Forms.MessageBox.Show("Skeleton error at " + (reader.BaseStream.Position - 4L).ToString(), "Skeleton Error", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
                     reader.Close();
                     inStream.Close();
                     return;
                 }
-                boneIndex++;
+                arxForm.skeletonStruct = new arxForm.acSkeletonStruct[boneCount];
+                bonePointers = new long[boneCount];
+
+                // Find where each bone starts by scanning for the bone signature
+                for (int i = 0; i < boneCount; i++)
+                {
+                    signature = string.Format("{0:X4}", reader.ReadInt32()).PadLeft(8, '0');
+                    while (signature != "95741049")
+                    {
+                        reader.BaseStream.Position -= 3L;
+                        signature = string.Format("{0:X4}", reader.ReadInt32()).PadLeft(8, '0');
+                    }
+                    bonePointers[i] = reader.BaseStream.Position - 12L;
+                }
+
+                boneIndex = 0;
+                foreach (long bonePointer in bonePointers)
+                {
+                    reader.BaseStream.Position = bonePointer;
+                    arxForm.skeletonStruct[boneIndex].boneID = string.Format("{0:X4}", reader.ReadInt32()).PadLeft(8, '0');
+                    reader.BaseStream.Position += 4L;
+                    blockType = string.Format("{0:X4}", reader.ReadInt32()).PadLeft(8, '0');
+                    arxForm.skeletonStruct[boneIndex].linkTo = string.Format("{0:X4}", reader.ReadInt32()).PadLeft(8, '0');
+                    if (blockType == "95741049")
+                    {
+                        flag = reader.ReadByte();
+                        if (flag == 3)
+                        {
+                            arxForm.skeletonStruct[boneIndex].parent = "ROOT";
+                        }
+                        else
+                        {
+                            arxForm.skeletonStruct[boneIndex].parent = string.Format("{0:X4}", reader.ReadInt32()).PadLeft(8, '0');
+                            reader.BaseStream.Position += 4L;
+                        }
+                        flag = reader.ReadByte();
+                        if (flag == 2)
+                            reader.BaseStream.Position += 8L;
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M11 = reader.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M12 = reader.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M13 = reader.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M14 = reader.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M21 = reader.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M22 = reader.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M23 = reader.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M24 = reader.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M31 = reader.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M32 = reader.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M33 = reader.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M34 = reader.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M41 = reader.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M42 = reader.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M43 = reader.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M44 = reader.ReadSingle();
+                    }
+                    else
+                    {
+                        System.Windows.Forms.MessageBox.Show("Skeleton error at " + (reader.BaseStream.Position - 4L).ToString(), "Skeleton Error", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
+                        reader.Close();
+                        inStream.Close();
+                        return;
+                    }
+                    boneIndex++;
+                }
             }
-            reader.Close();
-            inStream.Close();
+            finally
+            {
+                reader.Close();
+                inStream.Close();
+            }
         }
 
         // Tells whether count entries of entrySize bytes can still be read from the stream

@@ -228,6 +228,28 @@ namespace ARchive_neXt.Tests
             Assert.Equal(128 + bc7.Length, new FileInfo(path).Length);
         }
 
+        [Theory]
+        [InlineData("createTGA"), InlineData("findMaterial"), InlineData("readMaterial"), InlineData("readModel"), InlineData("readSkeleton")]
+        public void ReadingAnEntryCutShort_Throws_AndLeavesTheDatafileFree(string reader)
+        {
+            AssertEntryCutShortLeavesTheDatafileFree("acs", typeof(ArchiveExtractor2), reader);
+        }
+
+        /// <summary>
+        /// An entry with no payload, last in its datafile, makes the reader's method read past the end and throw: the
+        /// datafile is closed all the same, so the next read of it can open it.
+        /// </summary>
+        internal static void AssertEntryCutShortLeavesTheDatafileFree(string code, Type readerClass, string method)
+        {
+            AcsPopTfsForge cut = new AcsPopTfsForge(code);
+            Entry last = cut.Add(0x0ABCDEF9, Mdl, "Crate_Cut", w => { });
+            Tree t = cut.Browse();
+
+            Assert.ThrowsAny<Exception>(() => TestSupport.Answering(() => TestSupport.Call(readerClass, method, t.Node(last))));
+
+            new FileStream(arxForm.tempDir + @"\DataPC.forge\Props." + code, FileMode.Open, FileAccess.Read, FileShare.None).Dispose();
+        }
+
         [Fact]
         public void CreateTGA_WritesTheImageBytes()
         {

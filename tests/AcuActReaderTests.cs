@@ -70,6 +70,12 @@ namespace ARchive_neXt.Tests
             Assert.Equal(128 + 4096 * 2048, new FileInfo(dx9).Length);
         }
 
+        [Fact]
+        public void ReadModel_OfAnEntryCutShort_Throws_AndLeavesTheDatafileFree()
+        {
+            AssertEntryCutShortLeavesTheDatafileFree("readModel");
+        }
+
         // An acu forge stores its datafiles back to back, so the next one's group marker follows this
         // datafile directly; only the Tag length keeps the reader out of it.
         protected override byte[] Neighbour() { return Forge.Bytes(w => { w.Write(Forge.Marker); w.Write(new byte[32]); }); }
@@ -308,6 +314,28 @@ namespace ARchive_neXt.Tests
             TreeNode resource = datafile.Nodes.Cast<TreeNode>().Single();
             Assert.Equal(new[] { "SKEL", "DataA", "SKEL" }, new[] { resource.Name, resource.Text, resource.Tag.ToString() });
             Assert.Same(arxForm.arxSkeletons, resource.ContextMenuStrip);
+        }
+
+        [Theory]
+        [InlineData("createTGA"), InlineData("findMaterial"), InlineData("readMaterial"), InlineData("readSkeleton")]
+        public void ReadingAnEntryCutShort_Throws_AndLeavesTheDatafileFree(string reader)
+        {
+            AssertEntryCutShortLeavesTheDatafileFree(reader);
+        }
+
+        /// <summary>
+        /// An entry with no body, last in its datafile, makes the reader's method read past the end and throw: the
+        /// datafile is closed all the same, so the next read of it can open it.
+        /// </summary>
+        protected void AssertEntryCutShortLeavesTheDatafileFree(string reader)
+        {
+            Forge cut = NewForge();
+            cut.Add(0x0A000000000000D8, 0xAD11, "MDL", "cut_h", new byte[0]);
+            TreeNode node = TestSupport.Find(Browse(cut), "cut_h");
+
+            Assert.ThrowsAny<Exception>(() => TestSupport.Answering(() => TestSupport.Call(Reader, reader, node)));
+
+            new FileStream(Path.Combine(arxForm.tempDir, ForgeName, "DataA." + Code), FileMode.Open, FileAccess.Read, FileShare.None).Dispose();
         }
 
         // ---- error paths the readers report ----

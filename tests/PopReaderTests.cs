@@ -126,6 +126,13 @@ namespace ARchive_neXt.Tests
             AcsReaderTests.AssertSingleResourceDatafileShowsItsResource("pop");
         }
 
+        [Theory]
+        [InlineData("findMaterial"), InlineData("readMaterial"), InlineData("readModel"), InlineData("readSkeleton")]
+        public void ReadingAnEntryCutShort_Throws_AndLeavesTheDatafileFree(string reader)
+        {
+            AcsReaderTests.AssertEntryCutShortLeavesTheDatafileFree("pop", typeof(ArchiveLoader), reader);
+        }
+
         [Fact]
         public void NotAForge_IsReported()
         {
