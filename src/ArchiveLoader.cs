@@ -120,7 +120,7 @@ namespace ARchive_neXt
                     // DDS_PixelFlags
                     if (texCompression == 0 || texCompression == 7)
                     {
-                        // DDPF_FOURCC|DDPF_ALPHAPIXELS
+                        // DDPF_RGB (uncompressed)
                         desWriter.Write(64);
                     }
                     else

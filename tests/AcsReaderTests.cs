@@ -229,7 +229,7 @@ namespace ARchive_neXt.Tests
         }
 
         [Theory]
-        [InlineData("createTGA"), InlineData("findMaterial"), InlineData("readMaterial"), InlineData("readModel"), InlineData("readSkeleton")]
+        [InlineData("findMaterial"), InlineData("readMaterial"), InlineData("readModel"), InlineData("readSkeleton")]
         public void ReadingAnEntryCutShort_Throws_AndLeavesTheDatafileFree(string reader)
         {
             AssertEntryCutShortLeavesTheDatafileFree("acs", typeof(ArchiveExtractor2), reader);

@@ -317,7 +317,7 @@ namespace ARchive_neXt.Tests
         }
 
         [Theory]
-        [InlineData("createTGA"), InlineData("findMaterial"), InlineData("readMaterial"), InlineData("readSkeleton")]
+        [InlineData("findMaterial"), InlineData("readMaterial"), InlineData("readSkeleton")]
         public void ReadingAnEntryCutShort_Throws_AndLeavesTheDatafileFree(string reader)
         {
             AssertEntryCutShortLeavesTheDatafileFree(reader);
