@@ -252,7 +252,8 @@ namespace ARchive_neXt
                             {
                                 // Skipped slots still advance argCounter below, so slot 0 stays
                                 // diffuse, 1 bump and 2 specular.
-                                if (argBLP != "NULL" && argBLP != "00000000")
+                                // "" is a texture whose DDS could not be built
+                                if (argBLP != "NULL" && argBLP != "00000000" && argBLP != "")
                                 {
                                     switch (argCounter)
                                     {

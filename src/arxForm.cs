@@ -207,8 +207,9 @@ namespace ARchive_neXt {
                             {
                                 TreeNode mNode = tNodeFound[0];
                                 mainFile = mNode.Text;
-                                // m2tPath holds one entry per texture slot. "NULL" and "00000000" mark
-                                // empty slots and are written as "NULL" so slot positions are kept.
+                                // m2tPath holds one entry per texture slot. "NULL", "00000000" and ""
+                                // (a texture whose DDS could not be built) mark empty slots and are
+                                // written as "NULL" so slot positions are kept.
                                 string[] m2tPath = arxFindMaterial(acModel.materialId[i]);
                                 writeOut.Write(mainFile.Length);
                                 foreach (char c in mainFile)
@@ -217,7 +218,7 @@ namespace ARchive_neXt {
                                 }
                                 foreach (string fPath in m2tPath)
                                 {
-                                    if (fPath != "NULL" && fPath != "00000000")
+                                    if (fPath != "NULL" && fPath != "00000000" && fPath != "")
                                     {
                                         string qFixPath = "";
                                         // fPath is the path of the DDS the reader built. The texture name is its

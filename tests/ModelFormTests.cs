@@ -132,6 +132,22 @@ namespace ARchive_neXt.Tests
         }
 
         [Fact]
+        public void Export_OBJ_of_a_model_whose_texture_cannot_be_built_names_no_texture()
+        {
+            Browsed b = Browse("ac1", Datafile(4,
+                new Entry(0x00000102, Model, "mesh1", Mesh(1000)),
+                new Entry(0x85000001, Material, "mat1", Ac1ReaderTests.Ac1Material()),
+                new Entry(0xD7000001, TextureSet, "set1", Bytes(w => { w.Write(0L); w.Write(0x00000101); w.Write(0); w.Write(0); })),
+                new Entry(0x00000101, Texture, "tex1", Ac1ReaderTests.Cut(TexturePayload(8, 43, 8, 4, 1, 1, Dxt1(Red, Blue)), 20))), false, 1);
+            Assert.NotEqual(IntPtr.Zero, Get<TreeView>(b.Form, "tvwMain").Handle);
+            Answering(() => Select(b.Form, Find(b.Datafile, "mesh1")));
+            string dir = NewDir(), obj = Path.Combine(dir, "out.obj");
+
+            Assert.All(Click(b.Form, "tsmiModelsExportAs", "tsmiExportAs_Click_Hover", "tsmiOBJ", "tsmiExportModels_Click", obj), m => Assert.StartsWith("Image Read Error", m));
+            Assert.Equal(new[] { "newmtl mat1" }, File.ReadAllLines(Path.Combine(dir, "mesh1.mtl")).Where(l => Regex.IsMatch(l, "^(newmtl|map_)")));
+        }
+
+        [Fact]
         public void Export_ARX_writes_header_meshes_and_material_names()
         {
             Browsed b = ViewMesh1();
