@@ -942,7 +942,6 @@ namespace ARchive_neXt
                         if (refSize > 0)
                         {
                             MessageBox.Show("Undetermined block of model information.", "Block 1 Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                            strmModel.Close();
                             return;
                         }
                         refSize = rdrModel.ReadInt32();
@@ -967,7 +966,6 @@ namespace ARchive_neXt
                         if (refSize > 0)
                         {
                             MessageBox.Show("Undetermined block of model information.", "Block 11 Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                            strmModel.Close();
                             return;
                         }
                         rdrModel.BaseStream.Position += 1;
@@ -984,14 +982,12 @@ namespace ARchive_neXt
                             if (refSize > 0)
                             {
                                 MessageBox.Show("Undetermined block of model information.", "Block 15 Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                strmModel.Close();
                                 return;
                             }
                             refSize = rdrModel.ReadInt32();
                             if (refSize > 0)
                             {
                                 MessageBox.Show("Undetermined block of model information.", "Block 16 Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                strmModel.Close();
                                 return;
                             }
                             rdrModel.BaseStream.Position += 4;
@@ -999,7 +995,6 @@ namespace ARchive_neXt
                             if (refSize > 0)
                             {
                                 MessageBox.Show("Undetermined block of model information.", "Block 17 Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                strmModel.Close();
                                 return;
                             }
                             rdrModel.BaseStream.Position += 1;
@@ -1243,7 +1238,6 @@ namespace ARchive_neXt
 
                                     default:
                                         MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize, "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                        strmModel.Close();
                                         return;
                                 }
                             }
@@ -1404,7 +1398,6 @@ namespace ARchive_neXt
 
                                     default:
                                         MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize, "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                        strmModel.Close();
                                         return;
                                 }
                             }
@@ -1441,14 +1434,12 @@ namespace ARchive_neXt
 
                         default:
                             MessageBox.Show("New switchType found: " + faceSwitch, "New Switch", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                            strmModel.Close();
                             return;
                     }
                 }
                 else
                 {
                     MessageBox.Show("Error reading model file!", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                    strmModel.Close();
                     return;
                 }
 
@@ -1572,7 +1563,6 @@ namespace ARchive_neXt
                     else
                     {
                         MessageBox.Show("Skeleton error at " + (rdrSkeleton.BaseStream.Position - 4).ToString(), "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                        strmSkeleton.Close();
                         return;
                     }
                     k++;

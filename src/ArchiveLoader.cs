@@ -902,7 +902,6 @@ namespace ARchive_neXt
                             if (matCount > 0)
                             {
                                 MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                thisStream.Close();
                                 return;
                             }
                         
@@ -936,7 +935,6 @@ namespace ARchive_neXt
                             if (matCount > 0)
                             {
                                 MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                thisStream.Close();
                                 return;
                             }
 
@@ -946,21 +944,18 @@ namespace ARchive_neXt
                             if (matCount > 0)
                             {
                                 MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                thisStream.Close();
                                 return;
                             }
                             matCount = thisReader.ReadInt32();
                             if (matCount > 0)
                             {
                                 MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                thisStream.Close();
                                 return;
                             }                        
                             matCount = thisReader.ReadInt32();
                             if (matCount > 0)
                             {
                                 MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                thisStream.Close();
                                 return;
                             }
                             matCount = thisReader.ReadInt32();
@@ -995,7 +990,6 @@ namespace ARchive_neXt
                             if (matCount > 0)
                             {
                                 MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                thisStream.Close();
                                 return;
                             }
                             matCount = thisReader.ReadInt32();
@@ -1177,7 +1171,6 @@ namespace ARchive_neXt
                             default:
                                 MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize,
                                 "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                thisStream.Close();
                                 return;
                         }
                     }
@@ -1237,7 +1230,6 @@ namespace ARchive_neXt
                 {
                     MessageBox.Show("Error reading model file!", 
                         "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                    thisStream.Close();
                     return;
                 }
 
@@ -1369,7 +1361,6 @@ namespace ARchive_neXt
                     {
                         MessageBox.Show("Skeleton error at " + (thisReader.BaseStream.Position - 4),
                             "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                        thisStream.Close();
                         return;
                     }
                     a++;

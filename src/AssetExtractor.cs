@@ -785,7 +785,6 @@ namespace ARchive_neXt {
                                 unk = reader.ReadInt32();
                                 if (unk > 0) {
                                     MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                    theFile.Close();
                                     return;
                                 }
 
@@ -795,7 +794,6 @@ namespace ARchive_neXt {
                                 unk = reader.ReadInt32();
                                 if (unk > 0) {
                                     MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                    theFile.Close();
                                     return;
                                 }
 
@@ -819,7 +817,6 @@ namespace ARchive_neXt {
                                 unk = reader.ReadInt32();
                                 if (unk > 0) {
                                     MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                    theFile.Close();
                                     return;
                                 }
 
@@ -829,56 +826,48 @@ namespace ARchive_neXt {
                                 unk = reader.ReadInt32();
                                 if (unk > 0) {
                                     MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                    theFile.Close();
                                     return;
                                 }
 
                                 unk = reader.ReadInt32();
                                 if (unk > 0) {
                                     MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                    theFile.Close();
                                     return;
                                 }
 
                                 unk = reader.ReadInt32();
                                 if (unk > 0) {
                                     MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                    theFile.Close();
                                     return;
                                 }
 
                                 unk = reader.ReadInt32();
                                 if (unk > 0) {
                                     MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                    theFile.Close();
                                     return;
                                 }
 
                                 unk = reader.ReadInt32();
                                 if (unk > 0) {
                                     MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                    theFile.Close();
                                     return;
                                 }
 
                                 unk = reader.ReadInt32();
                                 if (unk > 0) {
                                     MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                    theFile.Close();
                                     return;
                                 }
 
                                 unk = reader.ReadInt32();
                                 if (unk > 0) {
                                     MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                    theFile.Close();
                                     return;
                                 }
 
                                 unk = reader.ReadInt32();
                                 if (unk > 0) {
                                     MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                    theFile.Close();
                                     return;
                                 }
 
@@ -1025,7 +1014,6 @@ namespace ARchive_neXt {
                                         break;
                                     default:
                                         MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize, "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                        theFile.Close();
                                         return;
                                 }
 
@@ -1044,7 +1032,6 @@ namespace ARchive_neXt {
                         } else {
                             // For now we'll just bail out at this point; file too corrupt to be usable
                             MessageBox.Show("Error reading model file!", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                            theFile.Close();
                             return;
                         }
 
@@ -1318,7 +1305,6 @@ namespace ARchive_neXt {
                         arxForm.skeletonStruct[j].boneMatrix.M44 = reader.ReadSingle();
                     } else {
                         MessageBox.Show("Skeleton error at " + (reader.BaseStream.Position - 4), "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                        theFile.Close();
                         return;
                     }
 

@@ -634,6 +634,7 @@ namespace ARchive_neXt
 
                         string[] forgeNumbers2 = forgeString.Split(new string[] { "," }, StringSplitOptions.None);
                         pgMeterVal = 0;
+                        System.Collections.Generic.List<int> droppedAt = new System.Collections.Generic.List<int>();
 
                         for (int i = Convert.ToInt32(forgeNumbers2[0]); i < Convert.ToInt32(forgeNumbers2[0]) + nextDatSize; i++)
                         {
@@ -649,6 +650,18 @@ namespace ARchive_neXt
                                 arxForm.fileStructs[i].fileDataID = br.ReadInt64();
 
                             arxForm.fileStructs[i].fileDataSize = br.ReadInt32();
+
+                            if (arxForm.fileStructs[i].fileDataSize == 0)
+                            {
+                                System.Collections.Generic.List<arxForm.acFileStruct> tempList = new System.Collections.Generic.List<arxForm.acFileStruct>(arxForm.fileStructs);
+                                tempList.RemoveAt(i);
+                                arxForm.fileStructs = tempList.ToArray();
+
+                                nextDatSize--;
+                                // The next entry takes this slot; the dropped entry's name record is passed over below
+                                droppedAt.Add(i);
+                                i--;
+                            }
 
                             if (arxForm.pgMeter)
                             {
@@ -671,6 +684,9 @@ namespace ARchive_neXt
 
                         for (int i = Convert.ToInt32(forgeNumbers2[0]); i < Convert.ToInt32(forgeNumbers2[0]) + nextDatSize; i++)
                         {
+                            while (droppedAt.Remove(i))
+                                br.BaseStream.Position += forgeEnum == 26 ? 188 : 192;
+
                             br.BaseStream.Position += 4;
                             arxForm.fileStructs[i].fileID = br.ReadInt64();
                             br.BaseStream.Position += 28;
@@ -696,16 +712,6 @@ namespace ARchive_neXt
                             arxForm.fileStructs[i].fileName = common.returnFilename(arxForm.fileStructs[i].fileName);
 
                             br.BaseStream.Position = nextStructOffset;
-
-                            if (arxForm.fileStructs[i].fileDataSize == 0)
-                            {
-                                System.Collections.Generic.List<arxForm.acFileStruct> tempList = new System.Collections.Generic.List<arxForm.acFileStruct>(arxForm.fileStructs);
-                                tempList.RemoveAt(i);
-                                arxForm.fileStructs = tempList.ToArray();
-
-                                nextDatSize--;
-                                i--;
-                            }
 
                             if (arxForm.pgMeter)
                             {
@@ -1072,7 +1078,6 @@ namespace ARchive_neXt
                                         else
                                         {
                                             MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                            fsDat.Close();
                                             return;
                                         }
                                     }
@@ -1085,7 +1090,6 @@ namespace ARchive_neXt
                                     if (countVal > 0)
                                     {
                                         MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                        fsDat.Close();
                                         return;
                                     }
 
@@ -1112,7 +1116,6 @@ namespace ARchive_neXt
                                     if (countVal > 0)
                                     {
                                         MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                        fsDat.Close();
                                         return;
                                     }
 
@@ -1127,7 +1130,6 @@ namespace ARchive_neXt
                                         else
                                         {
                                             MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                            fsDat.Close();
                                             return;
                                         }
                                     }
@@ -1140,7 +1142,6 @@ namespace ARchive_neXt
                                         else
                                         {
                                             MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                            fsDat.Close();
                                             return;
                                         }
                                     }
@@ -1153,7 +1154,6 @@ namespace ARchive_neXt
                                         else
                                         {
                                             MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                            fsDat.Close();
                                             return;
                                         }
                                     }
@@ -1162,7 +1162,6 @@ namespace ARchive_neXt
                                     if (countVal > 0)
                                     {
                                         MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                        fsDat.Close();
                                         return;
                                     }
 
@@ -1174,7 +1173,6 @@ namespace ARchive_neXt
                                         else
                                         {
                                             MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                            fsDat.Close();
                                             return;
                                         }
                                     }
@@ -1187,7 +1185,6 @@ namespace ARchive_neXt
                                         else
                                         {
                                             MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                            fsDat.Close();
                                             return;
                                         }
                                     }
@@ -1200,7 +1197,6 @@ namespace ARchive_neXt
                                         else
                                         {
                                             MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                            fsDat.Close();
                                             return;
                                         }
                                     }
@@ -1438,7 +1434,6 @@ namespace ARchive_neXt
                                         default:
                                             {
                                                 MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize, "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                                fsDat.Close();
                                                 return;
                                             }
                                     }
@@ -1458,7 +1453,6 @@ namespace ARchive_neXt
                             else
                             {
                                 MessageBox.Show("Error reading model file!", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                                fsDat.Close();
                                 return;
                             }
 
@@ -1832,7 +1826,6 @@ namespace ARchive_neXt
                     else
                     {
                         MessageBox.Show("Skeleton error at " + (brDat.BaseStream.Position - 4).ToString(), "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                        fsDat.Close();
                         return;
                     }
 

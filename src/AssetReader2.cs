@@ -928,7 +928,6 @@ namespace ARchive_neXt
                                 if (vInt > 0)
                                 {
                                     MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                    modelChunk.Close();
                                     return;
                                 }
 
@@ -955,7 +954,6 @@ namespace ARchive_neXt
                                 if (vInt > 0)
                                 {
                                     MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                    modelChunk.Close();
                                     return;
                                 }
 
@@ -975,7 +973,6 @@ namespace ARchive_neXt
                                 if (vInt > 0)
                                 {
                                     MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                    modelChunk.Close();
                                     return;
                                 }
 
@@ -1160,7 +1157,6 @@ namespace ARchive_neXt
                                         break;
                                     default:
                                         MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize, "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                        modelChunk.Close();
                                         return;
                                 }
                             }
@@ -1179,7 +1175,6 @@ namespace ARchive_neXt
                         else
                         {
                             MessageBox.Show("Error reading model file!", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                            modelChunk.Close();
                             return;
                         }
 
@@ -1206,7 +1201,6 @@ namespace ARchive_neXt
                                         break;
                                     default:
                                         MessageBox.Show("Unknown block of information!\nFound at " + (modelData.BaseStream.Position - 4).ToString(), "Unknown Block", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                                        modelChunk.Close();
                                         return;
                                 }
                             }
@@ -1485,7 +1479,6 @@ namespace ARchive_neXt
                     else
                     {
                         MessageBox.Show("Skeleton error at " + (reader.BaseStream.Position - 4).ToString(), "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                        skelDef.Close();
                         return;
                     }
 

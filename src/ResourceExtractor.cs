@@ -1112,7 +1112,6 @@ namespace ARchive_neXt
                                 if (intSize > 0)
                                 {
                                     MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                    acbFS.Close();
                                     return;
                                 }
 
@@ -1145,7 +1144,6 @@ namespace ARchive_neXt
                                 if (intSize > 0)
                                 {
                                     MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                    acbFS.Close();
                                     return;
                                 }
 
@@ -1170,7 +1168,6 @@ namespace ARchive_neXt
                                 if (intSize > 0)
                                 {
                                     MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                    acbFS.Close();
                                     return;
                                 }
 
@@ -1336,7 +1333,6 @@ namespace ARchive_neXt
 
                                     default:
                                         MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize, "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                        acbFS.Close();
                                         return;
                                 }
                             }
@@ -1357,7 +1353,6 @@ namespace ARchive_neXt
 
                         } else {
                             MessageBox.Show("Error reading model file!", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                            acbFS.Close();
                             return;
                         }
 
@@ -1391,7 +1386,6 @@ namespace ARchive_neXt
 
                                     default:
                                         MessageBox.Show("Unknown block of information!\nFound at " + (acbREAD.BaseStream.Position - 4).ToString(), "Unknown Block", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                                        acbFS.Close();
                                         return;
                                 }
                             }
@@ -1704,7 +1698,6 @@ namespace ARchive_neXt
 
                     } else {
                         MessageBox.Show("Skeleton error at " + (acbREAD.BaseStream.Position-4).ToString(), "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                        acbFS.Close();
                         return;
                     }
                  

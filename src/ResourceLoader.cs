@@ -911,7 +911,6 @@ namespace ARchive_neXt
 					            if (readCount > 0)
                                 {
                                     MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);	
-						            fileStream.Close();
 						            return;
 					            }
         				
@@ -938,7 +937,6 @@ namespace ARchive_neXt
 					            if (readCount > 0)
                                 {
                                     MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);	
-						            fileStream.Close();
 						            return;
 					            }
         					
@@ -959,7 +957,6 @@ namespace ARchive_neXt
                                 if (readCount > 0)
                                 {
                                     MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);	
-						            fileStream.Close();
 						            return;
 					            }
         					
@@ -1117,7 +1114,6 @@ namespace ARchive_neXt
 							        default:
 								        MessageBox.Show("Not yet implemented!\n\nvertTableSize = " + arxForm.acModel.vertTableSize, 
                                                 "Vert Read", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-								        fileStream.Close();
 								        return;
 					
 						        }
@@ -1142,7 +1138,6 @@ namespace ARchive_neXt
                         else
                         {
                             MessageBox.Show("Error reading model file!", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                            fileStream.Close();
                             return;
                         }
 
@@ -1179,7 +1174,6 @@ namespace ARchive_neXt
 							        default:
 								        MessageBox.Show("Unknown block of information!\nFound at " + (fileReader.BaseStream.Position - 4), "Unknown Block",
                                                             MessageBoxButtons.OK, MessageBoxIcon.Error);
-						                fileStream.Close();
 						                return;
 						        }	
 					        }
@@ -1458,7 +1452,6 @@ namespace ARchive_neXt
 				        {
                             MessageBox.Show("Skeleton error at " + (fileReader.BaseStream.Position - 4), 
                                                 "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Error);                    
-					        fileStream.Close();
 					        return;
 				        }
 
