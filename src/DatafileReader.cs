@@ -356,7 +356,7 @@ namespace ARchive_neXt
         // reads the datafile or *.fh file data in structures
         internal static void readDatafile(string strPath, TreeNode tNode)
         {
-            char tstchar;
+            char nameChar;
 
             int rootIndex = tNode.ImageIndex;
 
@@ -465,8 +465,8 @@ namespace ARchive_neXt
 
                             for (int j = 0; j < arxForm.dataStructs[i].dsFileNameSize; j++)
                             {
-                                tstchar = br.ReadChar();
-                                arxForm.dataStructs[i].dsFileName += tstchar.ToString();
+                                nameChar = br.ReadChar();
+                                arxForm.dataStructs[i].dsFileName += nameChar.ToString();
                             }
 
                             // Some files don't have names.
@@ -524,142 +524,142 @@ namespace ARchive_neXt
         // we don't have metadata means filenames though. they need to be extracted later.
         internal static void readForge(string strPath, TreeNode tNode)
         {
-            char tstchar;
+            char nameChar;
 
-            int chnk_Num, did_X_Num, did_X_WrtNum, did_Num, did_i, did_Start_Num, DS_Name_Num, Time_Num, cPiD;
+            int forgeID, nameCheckB, iMeter, entryCount, unkInt, firstIndex, nameCheckA, timeStamp, totalFiles;
 
-            long Data_FP_CP, Data_FP_DF, Data_FP_DID, Data_FP_CH, Data_FP_Databits;
+            long nextEntry, indexOffset, nameTableOffset, nextTable, headerOffset;
 
-            string testMode = "";
+            string signature = "";
 
             FileStream fs = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.None);
-            BinaryReader forgePath = new BinaryReader(fs);
+            BinaryReader br = new BinaryReader(fs);
 
             if (!arxForm.preLoad) { arxWaiting.updateMessageLabel("Reading forge file ..."); }
 
             try
             {
-                while ((tstchar = forgePath.ReadChar()) != 0)
+                while ((nameChar = br.ReadChar()) != 0)
                 {
-                    testMode += tstchar.ToString();
+                    signature += nameChar.ToString();
                 }
 
                 // we only support this type of forge file
-                if (testMode.ToLower() == "scimitar")
+                if (signature.ToLower() == "scimitar")
                 {
-                    chnk_Num = forgePath.ReadInt32();
-                    Data_FP_Databits = forgePath.ReadInt64();
-                    forgePath.BaseStream.Position = Data_FP_Databits;
-                    cPiD = forgePath.ReadInt32();
-                    forgePath.BaseStream.Position += 32;
-                    Data_FP_CH = forgePath.ReadInt64();
+                    forgeID = br.ReadInt32();
+                    headerOffset = br.ReadInt64();
+                    br.BaseStream.Position = headerOffset;
+                    totalFiles = br.ReadInt32();
+                    br.BaseStream.Position += 32;
+                    nextTable = br.ReadInt64();
 
-                    arxForm.fileStructs = new arxForm.acFileStruct[cPiD];
+                    arxForm.fileStructs = new arxForm.acFileStruct[totalFiles];
 
-                    while (Data_FP_CH != -1)
+                    while (nextTable != -1)
                     {
-                        forgePath.BaseStream.Position = Data_FP_CH;
+                        br.BaseStream.Position = nextTable;
 
-                        did_Num = forgePath.ReadInt32();
+                        entryCount = br.ReadInt32();
 
-                        forgePath.BaseStream.Position += 4;
+                        br.BaseStream.Position += 4;
 
-                        Data_FP_DF = forgePath.ReadInt64();
-                        Data_FP_CH = forgePath.ReadInt64();
+                        indexOffset = br.ReadInt64();
+                        nextTable = br.ReadInt64();
 
-                        did_Start_Num = forgePath.ReadInt32();
+                        firstIndex = br.ReadInt32();
 
-                        did_i = forgePath.ReadInt32();
+                        unkInt = br.ReadInt32();
 
-                        Data_FP_DID = forgePath.ReadInt64();
+                        nameTableOffset = br.ReadInt64();
 
-                        forgePath.BaseStream.Position = Data_FP_DF;
-                        did_X_WrtNum = 0;
-                        for (int did_Cnt_Num = did_Start_Num; did_Cnt_Num < did_Start_Num + did_Num; did_Cnt_Num++)
+                        br.BaseStream.Position = indexOffset;
+                        iMeter = 0;
+                        for (int i = firstIndex; i < firstIndex + entryCount; i++)
                         {
-                            arxForm.fileStructs[did_Cnt_Num] = new arxForm.acFileStruct();
-                            arxForm.fileStructs[did_Cnt_Num].forgeID = chnk_Num;
-                            arxForm.fileStructs[did_Cnt_Num].fileDataPointer = forgePath.ReadInt64();
-                            arxForm.fileStructs[did_Cnt_Num].fileDataID = forgePath.ReadInt64();
-                            arxForm.fileStructs[did_Cnt_Num].fileDataSize = forgePath.ReadInt32();
+                            arxForm.fileStructs[i] = new arxForm.acFileStruct();
+                            arxForm.fileStructs[i].forgeID = forgeID;
+                            arxForm.fileStructs[i].fileDataPointer = br.ReadInt64();
+                            arxForm.fileStructs[i].fileDataID = br.ReadInt64();
+                            arxForm.fileStructs[i].fileDataSize = br.ReadInt32();
 
                             if (arxForm.pgMeter)
                             {
-                                did_X_WrtNum += 1;
+                                iMeter += 1;
 
                                 // did we hit the refresh point?
-                                if (did_X_WrtNum == arxForm.pgRefresh)
+                                if (iMeter == arxForm.pgRefresh)
                                 {
                                     // exit if it's the end of the read
-                                    if (did_Cnt_Num + 1 != did_Start_Num + did_Num)
+                                    if (i + 1 != firstIndex + entryCount)
                                     {
-                                        int pgNow = (int)(((did_Cnt_Num + 1.0) / (1.0 * (did_Start_Num + did_Num))) * 360.0);
+                                        int pgNow = (int)(((i + 1.0) / (1.0 * (firstIndex + entryCount))) * 360.0);
                                         if (arxForm.waitForm != null) { arxWaiting.updateProgress(pgNow); }
-                                        did_X_WrtNum = 0;
+                                        iMeter = 0;
                                     }
                                 }
                             }
                         }
 
-                        forgePath.BaseStream.Position = Data_FP_DID;
-                        did_X_WrtNum = 0;
-                        for (int did_Cnt_Num = did_Start_Num; did_Cnt_Num < did_Start_Num + did_Num; did_Cnt_Num++)
+                        br.BaseStream.Position = nameTableOffset;
+                        iMeter = 0;
+                        for (int i = firstIndex; i < firstIndex + entryCount; i++)
                         {
-                            forgePath.BaseStream.Position += 4;
-                            arxForm.fileStructs[did_Cnt_Num].fileID = forgePath.ReadInt64();
-                            forgePath.BaseStream.Position += 16;
+                            br.BaseStream.Position += 4;
+                            arxForm.fileStructs[i].fileID = br.ReadInt64();
+                            br.BaseStream.Position += 16;
 
-                            DS_Name_Num = forgePath.ReadInt32();
-                            did_X_Num = forgePath.ReadInt32();
+                            nameCheckA = br.ReadInt32();
+                            nameCheckB = br.ReadInt32();
 
-                            forgePath.BaseStream.Position += 4;
-                            Time_Num = forgePath.ReadInt32();
-                            arxForm.fileStructs[did_Cnt_Num].timeStamp = Time_Num;
-                            Data_FP_CP = forgePath.BaseStream.Position + 148;
-                            arxForm.fileStructs[did_Cnt_Num].fileName = "";
+                            br.BaseStream.Position += 4;
+                            timeStamp = br.ReadInt32();
+                            arxForm.fileStructs[i].timeStamp = timeStamp;
+                            nextEntry = br.BaseStream.Position + 148;
+                            arxForm.fileStructs[i].fileName = "";
 
                             // is there any filename data?
-                            if ((DS_Name_Num == -1) && (did_X_Num == -1))
+                            if ((nameCheckA == -1) && (nameCheckB == -1))
                             {
-                                cPiD -= 1;
+                                totalFiles -= 1;
                             }
                             else
                             {
-                                while ((tstchar = forgePath.ReadChar()) != 0)
+                                while ((nameChar = br.ReadChar()) != 0)
                                 {
-                                    arxForm.fileStructs[did_Cnt_Num].fileName += tstchar.ToString();
+                                    arxForm.fileStructs[i].fileName += nameChar.ToString();
                                 }
 
                                 // some files don't have filename data that we can locate
                                 // let's give them a filename by the name of the forge + data ID
-                                if (arxForm.fileStructs[did_Cnt_Num].fileName == "")
+                                if (arxForm.fileStructs[i].fileName == "")
                                 {
                                     string[] acFile;
                                     string[] sep = { "\\", ".", "," };
 
                                     acFile = strPath.Split(sep, StringSplitOptions.None);
-                                    arxForm.fileStructs[did_Cnt_Num].fileName = acFile[acFile.Length - 2] + "_" + string.Format("{0:X4}", arxForm.fileStructs[did_Cnt_Num].fileDataID);
+                                    arxForm.fileStructs[i].fileName = acFile[acFile.Length - 2] + "_" + string.Format("{0:X4}", arxForm.fileStructs[i].fileDataID);
                                 }
 
-                                arxForm.fileStructs[did_Cnt_Num].fileName = common.returnFilename(arxForm.fileStructs[did_Cnt_Num].fileName);
+                                arxForm.fileStructs[i].fileName = common.returnFilename(arxForm.fileStructs[i].fileName);
 
                             }
 
-                            forgePath.BaseStream.Position = Data_FP_CP;
+                            br.BaseStream.Position = nextEntry;
 
                             if (arxForm.pgMeter)
                             {
-                                did_X_WrtNum += 1;
+                                iMeter += 1;
 
                                 // did we hit the refresh point?
-                                if (did_X_WrtNum == arxForm.pgRefresh)
+                                if (iMeter == arxForm.pgRefresh)
                                 {
                                     // exit if it's the end of the read
-                                    if (did_Cnt_Num + 1 != did_Start_Num + did_Num)
+                                    if (i + 1 != firstIndex + entryCount)
                                     {
-                                        int pgNow = (int)(((did_Cnt_Num + 1.0) / (1.0 * (did_Start_Num + did_Num))) * 360.0);
+                                        int pgNow = (int)(((i + 1.0) / (1.0 * (firstIndex + entryCount))) * 360.0);
                                         if (arxForm.waitForm != null) { arxWaiting.updateProgress(pgNow); }
-                                        did_X_WrtNum = 0;
+                                        iMeter = 0;
                                     }
                                 }
                             }
@@ -676,7 +676,7 @@ namespace ARchive_neXt
                 MessageBox.Show("Error reading the forge file!\n\n" + strPath + "\n\n" + ex.Message + "\n\n" + ex.StackTrace, "Forge File Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
 
-            forgePath.Close();
+            br.Close();
             fs.Close();
         }
 
