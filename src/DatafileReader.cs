@@ -220,28 +220,28 @@ namespace ARchive_neXt
             Archive_XLZO arxLZO = new Archive_XLZO();
             int iMeter;
 
-            long x;
+            long offset;
 
-            string xFilename = "";
-            string testFileID, xFile;
+            string fileName = "";
+            string blockMagic, tempFile;
             FileStream fs2 = null;
 
             string[] sep = { "," };
-            string[] bPos = tNode.Tag.ToString().Split(sep, StringSplitOptions.None);
+            string[] nodeTag = tNode.Tag.ToString().Split(sep, StringSplitOptions.None);
 
-            x = Convert.ToInt64(bPos[0]);
+            offset = Convert.ToInt64(nodeTag[0]);
 
             FileStream fs = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.Read);
-            BinaryReader Path = new BinaryReader(fs);
+            BinaryReader br = new BinaryReader(fs);
 
             if (!arxForm.preLoad) { arxWaiting.updateMessageLabel("Decompressing datafile ..."); }
 
             try
             {
-                Path.BaseStream.Position = x;
-                testFileID = (string.Format("{0:X8}", Path.ReadInt64())).PadLeft(16, '0');
+                br.BaseStream.Position = offset;
+                blockMagic = (string.Format("{0:X8}", br.ReadInt64())).PadLeft(16, '0');
 
-                if (testFileID != "1004FA9957FBAA33")
+                if (blockMagic != "1004FA9957FBAA33")
                 {
                     if (!arxForm.preLoad) 
                     {
@@ -250,33 +250,33 @@ namespace ARchive_neXt
                         arxForm.waitForm = null;
                     }
 
-                    Path.Close();
+                    br.Close();
                     fs.Close();
                     MessageBox.Show("This is not a compressed DATAFILE, and its contents are unknown.", "Not a Compressed DATAFILE", MessageBoxButtons.OK, MessageBoxIcon.Information);
                     return;
                 }
 
-                while ((testFileID == "1004FA9957FBAA33") && (Path.BaseStream.Position < Convert.ToInt64(bPos[0]) + Convert.ToInt64(bPos[2])))
+                while ((blockMagic == "1004FA9957FBAA33") && (br.BaseStream.Position < Convert.ToInt64(nodeTag[0]) + Convert.ToInt64(nodeTag[2])))
                 {
-                    Path.BaseStream.Position += 2;
-                    byte alg = Path.ReadByte();
+                    br.BaseStream.Position += 2;
+                    byte compMethod = br.ReadByte();
 
-                    short ida = Path.ReadInt16();
-                    short prefixa = Path.ReadInt16();
-                    int Data_FN_Num2 = Path.ReadInt16();
+                    short unkA = br.ReadInt16();
+                    short unkB = br.ReadInt16();
+                    int chunkCount = br.ReadInt16();
 
-                    ushort[] bCLen = new ushort[Data_FN_Num2];
-                    ushort[] CLen = new ushort[Data_FN_Num2];
-                    for (int i = 0; i < Data_FN_Num2; i++)
+                    ushort[] compLen = new ushort[chunkCount];
+                    ushort[] decompLen = new ushort[chunkCount];
+                    for (int i = 0; i < chunkCount; i++)
                     {
-                        CLen[i] = Path.ReadUInt16();
-                        bCLen[i] = Path.ReadUInt16();
+                        decompLen[i] = br.ReadUInt16();
+                        compLen[i] = br.ReadUInt16();
                     }
 
-                    if (xFilename == "") { xFilename = tNode.Text; }                 
-                    xFilename = common.returnFilename(xFilename);
+                    if (fileName == "") { fileName = tNode.Text; }                 
+                    fileName = common.returnFilename(fileName);
 
-                    xFile = tempPath(arxForm.tempDir + "\\" + tNode.Parent.Text + "\\" + xFilename + ".fh");
+                    tempFile = tempPath(arxForm.tempDir + "\\" + tNode.Parent.Text + "\\" + fileName + ".fh");
                     if (!Directory.Exists(arxForm.tempDir + "\\" + tNode.Parent.Text))
                     {
                         Directory.CreateDirectory(arxForm.tempDir + "\\" + tNode.Parent.Text);
@@ -284,28 +284,28 @@ namespace ARchive_neXt
 
                     iMeter = 0;
 
-                    fs2 = new FileStream(xFile, FileMode.Append, FileAccess.Write, FileShare.None);
-                    BinaryWriter Path2 = new BinaryWriter(fs2);
+                    fs2 = new FileStream(tempFile, FileMode.Append, FileAccess.Write, FileShare.None);
+                    BinaryWriter bw = new BinaryWriter(fs2);
 
-                    for (int i = 0; i < Data_FN_Num2; i++)
+                    for (int i = 0; i < chunkCount; i++)
                     {
-                        byte[] Dij1 = new byte[(int)bCLen[i]];
-                        byte[] Dij2 = new byte[(int)CLen[i]];
+                        byte[] compData = new byte[(int)compLen[i]];
+                        byte[] chunkData = new byte[(int)decompLen[i]];
 
-                        int itestb = Path.ReadInt32();
+                        int chunkPrefix = br.ReadInt32();
 
-                        Dij1 = Path.ReadBytes((int)(bCLen[i]));
+                        compData = br.ReadBytes((int)(compLen[i]));
 
-                        if (bCLen[i] != CLen[i])
+                        if (compLen[i] != decompLen[i])
                         {
-                            Dij2 = arxLZO.Decompress((short)alg, Dij1, CLen[i]);
+                            chunkData = arxLZO.Decompress((short)compMethod, compData, decompLen[i]);
                         }
                         else
                         {
-                            Dij2 = Dij1;
+                            chunkData = compData;
                         }
 
-                        Path2.Write(Dij2);
+                        bw.Write(chunkData);
 
                         // let's handle the progress bar now
                         if (arxForm.pgMeter)
@@ -316,9 +316,9 @@ namespace ARchive_neXt
                             if (iMeter == arxForm.pgRefresh)
                             {
                                 // exit if it's the end of the read
-                                if (i + 1 != Data_FN_Num2)
+                                if (i + 1 != chunkCount)
                                 {
-                                    int pgNow = (int)(((i + 1.0) / (1.0 * Data_FN_Num2)) * 360.0);
+                                    int pgNow = (int)(((i + 1.0) / (1.0 * chunkCount)) * 360.0);
                                     if (arxForm.waitForm != null) { arxWaiting.updateProgress(pgNow); }
                                     iMeter = 0;
                                 }
@@ -326,10 +326,10 @@ namespace ARchive_neXt
                         }
                     }
 
-                    testFileID = (string.Format("{0:X8}", Path.ReadInt64())).PadLeft(16, '0');
+                    blockMagic = (string.Format("{0:X8}", br.ReadInt64())).PadLeft(16, '0');
 
-                    Path2.Flush();
-                    Path2.Close();
+                    bw.Flush();
+                    bw.Close();
                     fs2.Close();
                 }
 
@@ -349,7 +349,7 @@ namespace ARchive_neXt
                 MessageBox.Show("Error expanding DATAFILE\n\n" + ex.Message + "\n\n" + ex.StackTrace, "DATAFILE Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
 
-            Path.Close();
+            br.Close();
             fs.Close();
         }
 
