@@ -289,16 +289,16 @@ namespace ARchive_neXt
 
                     for (int i = 0; i < chunkCount; i++)
                     {
-                        byte[] compData = new byte[(int)compLen[i]];
-                        byte[] chunkData = new byte[(int)decompLen[i]];
+                        byte[] compData;
+                        byte[] chunkData;
 
                         int chunkPrefix = br.ReadInt32();
 
-                        compData = br.ReadBytes((int)(compLen[i]));
+                        compData = br.ReadBytes(compLen[i]);
 
                         if (compLen[i] != decompLen[i])
                         {
-                            chunkData = arxLZO.Decompress((short)compMethod, compData, decompLen[i]);
+                            chunkData = arxLZO.Decompress(compMethod, compData, decompLen[i]);
                         }
                         else
                         {
