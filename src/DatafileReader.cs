@@ -18,7 +18,7 @@ namespace ARchive_neXt
             bool dx9convert = false, errFound = false;
 
             byte[] imgData = new byte[0], imgBuffer = new byte[0];
-            int  imgWidth = 0, imgHeight = 0, imgSwitch = 0, imgType = 0, imgLength = 0;
+            int  imgWidth = 0, imgHeight = 0, mipCount = 0, imgType = 0, imgLength = 0;
 
             long imgPointer;
 
@@ -64,7 +64,7 @@ namespace ARchive_neXt
 
                         br.BaseStream.Position += 12;
 
-                        imgSwitch = br.ReadInt32();
+                        mipCount = br.ReadInt32();
                         break;
                     case "dds_2":
                         br.BaseStream.Position = imgPointer + 37;
@@ -78,7 +78,7 @@ namespace ARchive_neXt
 
                         br.BaseStream.Position += 12;
 
-                        imgSwitch = br.ReadInt32();
+                        mipCount = br.ReadInt32();
 
                         br.BaseStream.Position += 9;
 
@@ -119,7 +119,7 @@ namespace ARchive_neXt
 
                     bw.Write(0);
 
-                    bw.Write(imgSwitch);
+                    bw.Write(mipCount);
 
                     // header padding
                     for (int i = 0; i < 11; i++) { bw.Write(0); }
@@ -423,16 +423,16 @@ namespace ARchive_neXt
                     {
                         // this appears to be a datafile
                         // read the available data and pointers now
-                        int iCounter = 0;
+                        int unnamedCount = 0;
 
                         iMeter = 0;
 
-                        string[] testID = new string[dataCount];
+                        string[] fileIDs = new string[dataCount];
                         arxForm.dataStructs = new arxForm.acDataStruct[dataCount];
 
                         for (int i = 0; i < dataCount; i++)
                         {
-                            testID[i] = (string.Format("{0:X4}", br.ReadInt64())).PadLeft(16, '0');
+                            fileIDs[i] = (string.Format("{0:X4}", br.ReadInt64())).PadLeft(16, '0');
                             br.BaseStream.Position += 4;
 
                             // let's handle the progress bar now
@@ -457,7 +457,7 @@ namespace ARchive_neXt
                         for (int i = 0; i < dataCount; i++)
                         {
                             arxForm.dataStructs[i] = new arxForm.acDataStruct();
-                            arxForm.dataStructs[i].dsFileID = testID[i];
+                            arxForm.dataStructs[i].dsFileID = fileIDs[i];
                             arxForm.dataStructs[i].dsDataID = br.ReadInt32();
                             arxForm.dataStructs[i].dsDataSize = br.ReadInt32();
                             arxForm.dataStructs[i].dsFileNameSize = br.ReadInt32();
@@ -473,8 +473,8 @@ namespace ARchive_neXt
                             // Count them and provide them with a default name + count.
                             if (arxForm.dataStructs[i].dsFileName == "")
                             {
-                                arxForm.dataStructs[i].dsFileName = "Unnamed_" + iCounter.ToString().PadLeft(4, '0');
-                                iCounter += 1;
+                                arxForm.dataStructs[i].dsFileName = "Unnamed_" + unnamedCount.ToString().PadLeft(4, '0');
+                                unnamedCount += 1;
                             }
 
 
