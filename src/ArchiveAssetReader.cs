@@ -25,7 +25,7 @@ namespace ARchive_neXt
             string[] arrSplit;
             string[] ddsHeader = new string[] { "D", "D", "S", " " };
             ext = common.returnExtension(tNode);
-            TreeNode TroppoNodus = common.returnRoot(tNode);
+            TreeNode root = common.returnRoot(tNode);
             arrSplit = tNode.Tag.ToString().Split(arrSep, StringSplitOptions.None);
             filePath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + ext;
             ddsPath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Text + "." + arrSplit[1];
@@ -186,7 +186,7 @@ namespace ARchive_neXt
             string[] arrSep = new string[] { ";" };
             string[] nameSep = new string[] { "\\", "." };
             string[] ddsHeader = new string[] { "D", "D", "S", " " };
-            TreeNode TroppoNodus = common.returnRoot(arxForm.treeView.SelectedNode);
+            TreeNode root = common.returnRoot(arxForm.treeView.SelectedNode);
             arrSplit = imageInfo.Split(arrSep, StringSplitOptions.None);
             filePath = arrSplit[0];
             nameSplit = filePath.Split(nameSep, StringSplitOptions.None);
@@ -233,7 +233,7 @@ namespace ARchive_neXt
                     {
                         defineStructs = dataInfo;
                         foundInfo = defineStructs.Split(arrSep, StringSplitOptions.None);
-                        foundNodes = TroppoNodus.Nodes.Cast<TreeNode>().Where(node => node.Text == foundInfo[1]).ToArray();
+                        foundNodes = root.Nodes.Cast<TreeNode>().Where(node => node.Text == foundInfo[1]).ToArray();
                         resID = foundNodes[0].Name;
                         fileID = foundInfo[2];
                         dataPtr = Convert.ToInt64(foundInfo[3]);
@@ -554,9 +554,9 @@ namespace ARchive_neXt
             string[] arrSep = new string[] { "," };
             extName = common.returnExtension(tNode);                                // get working extension
             string[] foundStrings;
-            TreeNode TroppoNodus = common.returnRoot(tNode);
+            TreeNode root = common.returnRoot(tNode);
             TreeNode[] texNodes = new TreeNode[3];
-            TreeNode[] foundNodes = TroppoNodus.Nodes.Find(searchID, true);         // we're looking for the matID within the current file first...
+            TreeNode[] foundNodes = root.Nodes.Find(searchID, true);         // we're looking for the matID within the current file first...
             if (foundNodes.Length != 0)                                             // it's there!
             {
                 foundStrings = foundNodes[0].Tag.ToString().Split(arrSep, StringSplitOptions.None);
@@ -584,7 +584,7 @@ namespace ARchive_neXt
                     {
                         ddsFile = dataItem;                                             // found a match!
                         arrScatter = ddsFile.Split(arrSplit, StringSplitOptions.None);
-                        foundNodes = TroppoNodus.Nodes.Cast<TreeNode>().Where(node => node.Text == arrScatter[1]).ToArray();
+                        foundNodes = root.Nodes.Cast<TreeNode>().Where(node => node.Text == arrScatter[1]).ToArray();
                         resID = foundNodes[0].Name;
                         fileID = arrScatter[2];
                         dataPtr = Convert.ToInt64(arrScatter[3]);
@@ -617,7 +617,7 @@ namespace ARchive_neXt
                     }
                 }
             }
-            foundNodes = TroppoNodus.Nodes.Find(searchID, true);                    // ok, now we're looking for the texID within the current file first...
+            foundNodes = root.Nodes.Find(searchID, true);                    // ok, now we're looking for the texID within the current file first...
             if (foundNodes.Length != 0)                                             // it's there!
             {
                 foundStrings = foundNodes[0].Tag.ToString().Split(arrSep, StringSplitOptions.None);
@@ -650,7 +650,7 @@ namespace ARchive_neXt
                     {
                         ddsFile = dataItem;                                         // found a match!
                         arrScatter = ddsFile.Split(arrSplit, StringSplitOptions.None);
-                        foundNodes = TroppoNodus.Nodes.Cast<TreeNode>().Where(node => node.Text == arrScatter[1]).ToArray();
+                        foundNodes = root.Nodes.Cast<TreeNode>().Where(node => node.Text == arrScatter[1]).ToArray();
                         resID = foundNodes[0].Name;
                         fileID = arrScatter[2];
                         dataPtr = Convert.ToInt64(arrScatter[3]);
@@ -692,7 +692,7 @@ namespace ARchive_neXt
             {
                 if ((matStrings[ctrt] != "0000000000000000") && (matStrings[ctrt] != "NULL"))
                 {
-                    foundNodes = TroppoNodus.Nodes.Find(matStrings[ctrt], true);        // got truetex file ID's
+                    foundNodes = root.Nodes.Find(matStrings[ctrt], true);        // got truetex file ID's
                     if (foundNodes.Length != 0)                                         // ok, it's there!
                     {
                         matStrings[ctrt] = foundNodes[0].Text;
@@ -706,7 +706,7 @@ namespace ARchive_neXt
                             {
                                 searchID = dataItem;                                    // found a match!
                                 arrScatter = searchID.Split(arrSplit, StringSplitOptions.None);
-                                foundNodes = TroppoNodus.Nodes.Cast<TreeNode>().Where(node => node.Text == arrScatter[1]).ToArray();
+                                foundNodes = root.Nodes.Cast<TreeNode>().Where(node => node.Text == arrScatter[1]).ToArray();
                                 resID = foundNodes[0].Name;
                                 fileID = arrScatter[2];
                                 dataPtr = Convert.ToInt64(arrScatter[3]);
@@ -765,8 +765,8 @@ namespace ARchive_neXt
             string fileID = "", filePath = "", ext = "";
             string[] arrSep = new string[] { "," };
             ext = common.returnExtension(tNode);
-            TreeNode TroppoNodus = common.returnRoot(tNode);
-            TreeNode[] foundNodes = TroppoNodus.Nodes.Find(imgTopMip, true);
+            TreeNode root = common.returnRoot(tNode);
+            TreeNode[] foundNodes = root.Nodes.Find(imgTopMip, true);
             if (foundNodes.Length != 0)
             {
                 filePath = arxForm.tempDir + "\\" + foundNodes[0].Parent.Parent.Parent.Text + "\\" + foundNodes[0].Parent.Parent.Text + "." + ext;
@@ -1047,7 +1047,7 @@ namespace ARchive_neXt
             string[] arrSep = new string[] { "," };
             ext = common.returnExtension(tNode);
             string[] arrFile;
-            TreeNode TroppoNodus = common.returnRoot(tNode);
+            TreeNode root = common.returnRoot(tNode);
 
             filePath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + ext;
             arrFile = tNode.Tag.ToString().Split(arrSep, StringSplitOptions.None);
@@ -1083,7 +1083,7 @@ namespace ARchive_neXt
             string[] arrSep = new string[] { "," };
             ext = common.returnExtension(tNode);
             string[] arrFile;
-            TreeNode TroppoNodus = common.returnRoot(tNode);
+            TreeNode root = common.returnRoot(tNode);
             arxForm.acModel = new arxForm.acModelStruct();
             arxForm.acModel.modelScale = 1.0f;
             arxForm.acModel.typeSwitch = 3;
@@ -1277,7 +1277,7 @@ namespace ARchive_neXt
             string[] arrSep = new string[] { "," };
             ext = common.returnExtension(tNode);
             string[] arrFile;
-            TreeNode TroppoNodus = common.returnRoot(tNode);
+            TreeNode root = common.returnRoot(tNode);
 
             filePath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + ext;
             arrFile = tNode.Tag.ToString().Split(arrSep, StringSplitOptions.None);
