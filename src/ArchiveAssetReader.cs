@@ -807,7 +807,7 @@ namespace ARchive_neXt
         internal static void readDatafile(string strPath, TreeNode tNode)
         {
             char scChar;
-            int rID = tNode.ImageIndex;
+            int forgeID = tNode.ImageIndex;
             if (File.Exists(strPath))
             {
                 int counter;
@@ -826,16 +826,16 @@ namespace ARchive_neXt
                         string fileFormat = "";
                         string[] arrPath = new string[] { "\\", "." };
                         string[] arrType;
-                        TreeNode hackVoodoo = tNode;
+                        TreeNode datafileNode = tNode;
                         for (int ctr = 0; ctr < 4; ctr++)
                         {
                             fileExt += bReader.ReadChar().ToString();
                         }
                         arrType = strPath.Split(arrPath, StringSplitOptions.None);
                         fileFormat = fileExt;
-                        hackVoodoo.Nodes.Add(fileExt, arrType[arrType.Length - 2]);
-                        hackVoodoo.LastNode.Tag = fileFormat;
-                        switch (hackVoodoo.LastNode.Name)
+                        datafileNode.Nodes.Add(fileExt, arrType[arrType.Length - 2]);
+                        datafileNode.LastNode.Tag = fileFormat;
+                        switch (datafileNode.LastNode.Name)
                         {
                             case "DDS":
                             case "TGA":
@@ -853,19 +853,19 @@ namespace ARchive_neXt
                                 arxMenu = arxForm.arxExport;
                                 break;
                         }
-                        hackVoodoo.LastNode.ContextMenuStrip = arxMenu;
+                        datafileNode.LastNode.ContextMenuStrip = arxMenu;
                     }
                     else                            // read data as normal...
                     {
-                        byte compMethod;
-                        int uHack = 0;
+                        byte entryFlag;
+                        int unnamedCount = 0;
                         counter = 0;
-                        int blockSize, strLength;
-                        string[] noReallyHackingHereNow = new string[fileNum];
+                        int entryCount, strLength;
+                        string[] fileIDs = new string[fileNum];
                         arxForm.dataStructs = new arxForm.acDataStruct[fileNum];
                         for (int ctr = 0; ctr < fileNum; ctr++)       // loop through the first seek until pointers & store
                         {
-                            noReallyHackingHereNow[ctr] = String.Format("{0:X4}", bReader.ReadInt64()).PadLeft(16, '0');
+                            fileIDs[ctr] = String.Format("{0:X4}", bReader.ReadInt64()).PadLeft(16, '0');
                             bReader.BaseStream.Position += 4;
                             strLength = bReader.ReadInt16();
                             bReader.BaseStream.Position += strLength * 2;
@@ -883,8 +883,8 @@ namespace ARchive_neXt
                         }
                         for (int ctr = 0; ctr < fileNum; ctr++)       // loop through the second seek to store data.
                         {
-                            arxForm.dataStructs[ctr].forgeID = rID;
-                            arxForm.dataStructs[ctr].dsFileID = noReallyHackingHereNow[ctr];
+                            arxForm.dataStructs[ctr].forgeID = forgeID;
+                            arxForm.dataStructs[ctr].dsFileID = fileIDs[ctr];
                             arxForm.dataStructs[ctr].dsDataID = bReader.ReadInt32();
                             arxForm.dataStructs[ctr].dsDataSize = bReader.ReadInt32();
                             arxForm.dataStructs[ctr].dsFileNameSize = bReader.ReadInt32();
@@ -896,17 +896,17 @@ namespace ARchive_neXt
                             }
                             if (arxForm.dataStructs[ctr].dsFileName == "")              // fix for unnamed images
                             {
-                                arxForm.dataStructs[ctr].dsFileName = "Unnamed_" + uHack.ToString().PadLeft(4, '0');
-                                uHack++;
+                                arxForm.dataStructs[ctr].dsFileName = "Unnamed_" + unnamedCount.ToString().PadLeft(4, '0');
+                                unnamedCount++;
                             }
                             arxForm.dataStructs[ctr].dsFileName = common.returnFilename(arxForm.dataStructs[ctr].dsFileName);
                             arxForm.dataStructs[ctr].dsDataPointer = bReader.BaseStream.Position - 1;
-                            compMethod = bReader.ReadByte();
-                            if (compMethod == 1)
+                            entryFlag = bReader.ReadByte();
+                            if (entryFlag == 1)
                             {
                                 bReader.BaseStream.Position += 3;
-                                blockSize = bReader.ReadInt32();
-                                bReader.BaseStream.Position += (12 * blockSize);
+                                entryCount = bReader.ReadInt32();
+                                bReader.BaseStream.Position += (12 * entryCount);
                             }
                             bReader.BaseStream.Position += arxForm.dataStructs[ctr].dsDataSize;
                             if (arxForm.pgMeter)
