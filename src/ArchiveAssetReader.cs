@@ -806,7 +806,7 @@ namespace ARchive_neXt
         }
         internal static void readDatafile(string strPath, TreeNode tNode)
         {
-            char scChar;
+            char nameChar;
             int forgeID = tNode.ImageIndex;
             if (File.Exists(strPath))
             {
@@ -891,8 +891,8 @@ namespace ARchive_neXt
                             arxForm.dataStructs[ctr].dsFileName = "";
                             for (int writeCtr = 0; writeCtr < arxForm.dataStructs[ctr].dsFileNameSize; writeCtr++)
                             {
-                                scChar = bReader.ReadChar();
-                                arxForm.dataStructs[ctr].dsFileName += scChar.ToString();
+                                nameChar = bReader.ReadChar();
+                                arxForm.dataStructs[ctr].dsFileName += nameChar.ToString();
                             }
                             if (arxForm.dataStructs[ctr].dsFileName == "")              // fix for unnamed images
                             {
@@ -937,21 +937,21 @@ namespace ARchive_neXt
         }
         internal static void readForge(string strPath, TreeNode tNode)
         {
-            char scChar;
-            int forgeID, fileWait, firstChunk, counter;
+            char nameChar;
+            int forgeID, entryCount, totalFiles, counter;
             long startPtr, filesPtr, nextChunk, tempPtr;
-            string fileType = "";
+            string signature = "";
             FileStream scStream = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader bReader = new BinaryReader(scStream);
             if (!arxForm.preLoad)
                 arxWaiting.updateMessageLabel("Reading forge file ...");
             try
             {
-                while ((scChar = bReader.ReadChar()) != 0)
+                while ((nameChar = bReader.ReadChar()) != 0)
                 {
-                    fileType += scChar.ToString();
+                    signature += nameChar.ToString();
                 }
-                if (fileType.ToLower() != "scimitar")
+                if (signature.ToLower() != "scimitar")
                 {
                     MessageBox.Show("Not a valid forge file!", "Not a Valid File", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     bReader.Close();
@@ -961,23 +961,23 @@ namespace ARchive_neXt
                 forgeID = bReader.ReadInt32();
                 filesPtr = bReader.ReadInt64();
                 bReader.BaseStream.Position = filesPtr;
-                firstChunk = bReader.ReadInt32();
+                totalFiles = bReader.ReadInt32();
                 bReader.BaseStream.Position += 32;
                 nextChunk = bReader.ReadInt64();
-                arxForm.fileStructs = new arxForm.acFileStruct[firstChunk];
+                arxForm.fileStructs = new arxForm.acFileStruct[totalFiles];
                 while (nextChunk != -1)
                 {
                     bReader.BaseStream.Position = nextChunk;
-                    fileWait = bReader.ReadInt32();
+                    entryCount = bReader.ReadInt32();
                     bReader.BaseStream.Position += 4;
                     startPtr = bReader.ReadInt64();
                     nextChunk = bReader.ReadInt64();
                     int firstIndex = bReader.ReadInt32();
                     int chunkSize = bReader.ReadInt32();
-                    long nextOffset = bReader.ReadInt64();
+                    long nameTableOffset = bReader.ReadInt64();
                     bReader.BaseStream.Position = startPtr;
                     counter = 0;
-                    for (int ctr = firstIndex; ctr < firstIndex + fileWait; ctr++)
+                    for (int ctr = firstIndex; ctr < firstIndex + entryCount; ctr++)
                     {
                         arxForm.fileStructs[ctr] = new arxForm.acFileStruct();
                         arxForm.fileStructs[ctr].forgeID = forgeID;
@@ -987,18 +987,18 @@ namespace ARchive_neXt
                         if (arxForm.pgMeter)
                         {
                             counter++;
-                            if (counter == arxForm.pgRefresh && ctr + 1 != firstIndex + fileWait)
+                            if (counter == arxForm.pgRefresh && ctr + 1 != firstIndex + entryCount)
                             {
-                                int pgStep = (int)((double)((ctr + 1) / (double)(firstIndex + fileWait)) * 360);
+                                int pgStep = (int)((double)((ctr + 1) / (double)(firstIndex + entryCount)) * 360);
                                 if (arxForm.waitForm != null)
                                     arxWaiting.updateProgress(pgStep);
                                 counter = 0;
                             }
                         }
                     }
-                    bReader.BaseStream.Position = nextOffset;
+                    bReader.BaseStream.Position = nameTableOffset;
                     counter = 0;
-                    for (int ctr = firstIndex; ctr < firstIndex + fileWait; ctr++)
+                    for (int ctr = firstIndex; ctr < firstIndex + entryCount; ctr++)
                     {
                         bReader.BaseStream.Position += 4;
                         arxForm.fileStructs[ctr].fileID = bReader.ReadInt64();
@@ -1006,9 +1006,9 @@ namespace ARchive_neXt
                         arxForm.fileStructs[ctr].timeStamp = bReader.ReadInt32();
                         tempPtr = bReader.BaseStream.Position + 148;
                         arxForm.fileStructs[ctr].fileName = "";
-                        while ((scChar = bReader.ReadChar()) != 0)
+                        while ((nameChar = bReader.ReadChar()) != 0)
                         {
-                            arxForm.fileStructs[ctr].fileName += scChar.ToString();
+                            arxForm.fileStructs[ctr].fileName += nameChar.ToString();
                         }
                         if (arxForm.fileStructs[ctr].fileName == "")            // fix for unnamed models
                         {
@@ -1021,9 +1021,9 @@ namespace ARchive_neXt
                         if (arxForm.pgMeter)
                         {
                             counter++;
-                            if (counter == arxForm.pgRefresh && ctr + 1 != firstIndex + fileWait)
+                            if (counter == arxForm.pgRefresh && ctr + 1 != firstIndex + entryCount)
                             {
-                                int pgStep = (int)((double)((ctr + 1) / (double)(firstIndex + fileWait)) * 360);
+                                int pgStep = (int)((double)((ctr + 1) / (double)(firstIndex + entryCount)) * 360);
                                 if (arxForm.waitForm != null)
                                     arxWaiting.updateProgress(pgStep);
                                 counter = 0;
