@@ -151,13 +151,13 @@ namespace ARchive_neXt
                     {
                         string texconv = Application.StartupPath + "\\texconv.exe";
                         string arguments = "";
-                        string parameter1 = "-fl 9.1 -px ";
-                        string parameter2 = "";
-                        string parameter3 = " -f BC3_UNORM \"" + ddsPath + "\"";
+                        string optionArgs = "-fl 9.1 -px ";
+                        string prefixArg = "";
+                        string inputArgs = " -f BC3_UNORM \"" + ddsPath + "\"";
 
-                        parameter2 = "\"" + arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\dx9_\"";
+                        prefixArg = "\"" + arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\dx9_\"";
                         ddsPath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\dx9_" + tNode.Text + "." + arrSplit[1];
-                        arguments = parameter1 + parameter2 + parameter3;
+                        arguments = optionArgs + prefixArg + inputArgs;
                         using (System.Diagnostics.Process texProcess = System.Diagnostics.Process.Start(texconv, arguments))
                             texProcess.WaitForExit();
                     }
@@ -337,13 +337,13 @@ namespace ARchive_neXt
                 {
                     string texconv = Application.StartupPath + "\\texconv.exe";
                     string arguments = "";
-                    string parameter1 = "-fl 9.1 -px ";
-                    string parameter2 = "";
-                    string parameter3 = " -f BC3_UNORM \"" + ddsPath + "\"";
+                    string optionArgs = "-fl 9.1 -px ";
+                    string prefixArg = "";
+                    string inputArgs = " -f BC3_UNORM \"" + ddsPath + "\"";
 
-                    parameter2 = "\"" + arxForm.tempDir + "\\dx9_\"";
+                    prefixArg = "\"" + arxForm.tempDir + "\\dx9_\"";
                     ddsPath = arxForm.tempDir + "\\dx9_" + nameSplit[nameSplit.Length - 2] + ".DDS";
-                    arguments = parameter1 + parameter2 + parameter3;
+                    arguments = optionArgs + prefixArg + inputArgs;
                     using (System.Diagnostics.Process texProcess = System.Diagnostics.Process.Start(texconv, arguments))
                         texProcess.WaitForExit();
                 }
@@ -418,7 +418,7 @@ namespace ARchive_neXt
                     {
                         byte[] inBuffer = new byte[compSizes[ctr]];
                         byte[] outBuffer = new byte[decompSizes[ctr]];
-                        int numSizes = bReader.ReadInt32();
+                        int chunkPrefix = bReader.ReadInt32();
                         inBuffer = bReader.ReadBytes(compSizes[ctr]);
                         if (compSizes[ctr] != decompSizes[ctr])
                         {
@@ -505,7 +505,7 @@ namespace ARchive_neXt
                     {
                         byte[] inBuffer = new byte[compSizes[ctr]];
                         byte[] outBuffer = new byte[decompSizes[ctr]];
-                        int formWorks = bReader.ReadInt32();
+                        int chunkPrefix = bReader.ReadInt32();
                         inBuffer = bReader.ReadBytes(compSizes[ctr]);
                         if (compSizes[ctr] != decompSizes[ctr])
                         {
