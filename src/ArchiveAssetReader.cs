@@ -16,7 +16,7 @@ namespace ARchive_neXt
             bool errFound = false;
             byte[] imgFull = new byte[0];
             byte[][] imgMips = new byte[0][];
-            int imgHeight = 0, imgWidth = 0, dxVersion = 0, bitsPxl = 0, fnameSize = 0, mipCount = 0;
+            int imgHeight = 0, imgWidth = 0, dxVersion = 0, mipLevels = 0, dataSize = 0, mipCount = 0;
             long offset = 0;
             string ext, filePath, ddsPath;
             string[] dxCodec = new string[] { "D", "X" };
@@ -40,7 +40,7 @@ namespace ARchive_neXt
                 bReader.BaseStream.Position += 4;
                 dxVersion = bReader.ReadInt32();        // 0 & 7 are DX1, 9 is DX10
                 bReader.BaseStream.Position += 8;
-                bitsPxl = bReader.ReadInt32();
+                mipLevels = bReader.ReadInt32();
                 bReader.BaseStream.Position += 14;
                 mipCount = bReader.ReadInt32();
                 arrMips = new string[mipCount];                             // new array for Mip File ID's
@@ -50,9 +50,9 @@ namespace ARchive_neXt
                     arrMips[ctr] = String.Format("{0:X8}", bReader.ReadInt64()).PadLeft(16, '0');
                 }
                 bReader.BaseStream.Position += 61;                          // skip ahead to last DXT size integer
-                fnameSize = bReader.ReadInt32();
-                imgFull = new byte[fnameSize];
-                imgFull = bReader.ReadBytes(fnameSize);
+                dataSize = bReader.ReadInt32();
+                imgFull = new byte[dataSize];
+                imgFull = bReader.ReadBytes(dataSize);
             }
             catch (Exception ex)
             {
@@ -69,7 +69,7 @@ namespace ARchive_neXt
                 if (arrMips[ctr] != "0000000000000000")
                 {
                     imgMips[ctr] = findTopMip(ctr, arrMips[ctr], tNode);        // put the mips IDd in arrMips into an array
-                    fnameSize += imgMips[ctr].Length;                           // recalculate size of image for new header
+                    dataSize += imgMips[ctr].Length;                            // recalculate size of image for new header
                     hasMips = true;
                 }
             }
@@ -88,9 +88,9 @@ namespace ARchive_neXt
                     ddsWriter.Write(659463);                                    // DWORD (CAPS)
                     ddsWriter.Write(imgWidth);                                  // DWORD (width)
                     ddsWriter.Write(imgHeight);                                 // DWORD (height)
-                    ddsWriter.Write(fnameSize);                                 // DWORD (bytes)
+                    ddsWriter.Write(dataSize);                                  // DWORD (bytes)
                     ddsWriter.Write(0);                                         // DWORD (n/a)
-                    ddsWriter.Write(bitsPxl);                                   // DWORD (mip count)
+                    ddsWriter.Write(mipLevels);                                 // DWORD (mip count)
                     for (int ctr = 0; ctr < 11; ctr++)      // DWORD (initialize as blank)
                     {
                         ddsWriter.Write(0);
@@ -177,7 +177,7 @@ namespace ARchive_neXt
             string[] foundInfo;
             byte[] dxtData;
             byte[][] dxtPixels;
-            int fnameSize, imgHeight, imgWidth = 0, dxVersion = 0, bitsPxl = 0, mipCount = 0, dataSize = 0, mipSize;
+            int fnameSize, imgHeight, imgWidth = 0, dxVersion = 0, mipLevels = 0, mipCount = 0, dataSize = 0, mipSize;
             List<string> dataStructs = new List<string>();
             long offset, dataPtr, dataID;
             string resID, fileID, defineStructs, extension, filePath, ddsPath;
@@ -205,7 +205,7 @@ namespace ARchive_neXt
                 bReader.BaseStream.Position += 4;
                 dxVersion = bReader.ReadInt32();        // 0 & 7 are DX1, 9 is DX10
                 bReader.BaseStream.Position += 8;
-                bitsPxl = bReader.ReadInt32();
+                mipLevels = bReader.ReadInt32();
                 bReader.BaseStream.Position += 14;
                 mipCount = bReader.ReadInt32();
                 arrFiles = new string[mipCount];                             // new array for Mip File ID's
@@ -285,7 +285,7 @@ namespace ARchive_neXt
             ddsWriter.Write(imgHeight);                                 // DWORD (height)
             ddsWriter.Write(dataSize);                                  // DWORD (bytes)
             ddsWriter.Write(0);                                         // DWORD (n/a)
-            ddsWriter.Write(bitsPxl);                                   // DWORD (mip count)
+            ddsWriter.Write(mipLevels);                                 // DWORD (mip count)
             for (int ctr = 0; ctr < 11; ctr++)      // DWORD (initialize as blank)
             {
                 ddsWriter.Write(0);
@@ -757,7 +757,7 @@ namespace ARchive_neXt
                 throw new IOException("Path lies outside the temporary folder: " + path);
             return path;
         }
-        private static byte[] findTopMip(int mipCount, string imgTopMip, TreeNode tNode)
+        private static byte[] findTopMip(int mipIndex, string mipID, TreeNode tNode)
         {
             byte[] imgDXT = new byte[0];
             int dataSize;
@@ -766,7 +766,7 @@ namespace ARchive_neXt
             string[] arrSep = new string[] { "," };
             ext = common.returnExtension(tNode);
             TreeNode root = common.returnRoot(tNode);
-            TreeNode[] foundNodes = root.Nodes.Find(imgTopMip, true);
+            TreeNode[] foundNodes = root.Nodes.Find(mipID, true);
             if (foundNodes.Length != 0)
             {
                 filePath = arxForm.tempDir + "\\" + foundNodes[0].Parent.Parent.Parent.Text + "\\" + foundNodes[0].Parent.Parent.Text + "." + ext;
@@ -791,14 +791,14 @@ namespace ARchive_neXt
             }
             else
             {
-                foundNodes = tNode.Parent.Parent.Parent.Nodes.Cast<TreeNode>().Where(r => r.Text == tNode.Text + "_Mip" + mipCount.ToString()).ToArray();
+                foundNodes = tNode.Parent.Parent.Parent.Nodes.Cast<TreeNode>().Where(r => r.Text == tNode.Text + "_Mip" + mipIndex.ToString()).ToArray();
                 if (foundNodes.Length != 0)
                 {
                     expandDatafile(foundNodes[0].Parent.Name, foundNodes[0]);
                     filePath = arxForm.tempDir + "\\" + foundNodes[0].Parent.Text + "\\" + foundNodes[0].Text + "." + ext;
                     readDatafile(filePath, foundNodes[0]);
                     arxForm.arxPopData(foundNodes[0]);
-                    imgDXT = findTopMip(mipCount, imgTopMip, tNode);
+                    imgDXT = findTopMip(mipIndex, mipID, tNode);
                 }
             }
 
