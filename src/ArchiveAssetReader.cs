@@ -51,7 +51,6 @@ namespace ARchive_neXt
                 }
                 bReader.BaseStream.Position += 61;                          // skip ahead to last DXT size integer
                 dataSize = bReader.ReadInt32();
-                imgFull = new byte[dataSize];
                 imgFull = bReader.ReadBytes(dataSize);
             }
             catch (Exception ex)
@@ -216,7 +215,6 @@ namespace ARchive_neXt
                 }
                 bReader.BaseStream.Position += 61;                          // skip ahead to last DXT size integer
                 dataSize = bReader.ReadInt32();
-                dxtData = new byte[dataSize];
                 dxtData = bReader.ReadBytes(dataSize);
             }
             finally
@@ -261,7 +259,6 @@ namespace ARchive_neXt
                     fnameSize = bReader.ReadInt32();
                     bReader.BaseStream.Position += fnameSize + 14;
                     mipSize = bReader.ReadInt32();
-                    dxtPixels[imgCtr] = new byte[mipSize];
                     dxtPixels[imgCtr] = bReader.ReadBytes(mipSize);
                 }
                 finally
@@ -416,8 +413,8 @@ namespace ARchive_neXt
                     BinaryWriter scratchWriter = new BinaryWriter(scratchStream);
                     for (int ctr = 0; ctr < blockNum; ctr++)
                     {
-                        byte[] inBuffer = new byte[compSizes[ctr]];
-                        byte[] outBuffer = new byte[decompSizes[ctr]];
+                        byte[] inBuffer;
+                        byte[] outBuffer;
                         int chunkPrefix = bReader.ReadInt32();
                         inBuffer = bReader.ReadBytes(compSizes[ctr]);
                         if (compSizes[ctr] != decompSizes[ctr])
@@ -503,8 +500,8 @@ namespace ARchive_neXt
                     BinaryWriter scratchWriter = new BinaryWriter(scratchStream);
                     for (int ctr = 0; ctr < numSizes; ctr++)
                     {
-                        byte[] inBuffer = new byte[compSizes[ctr]];
-                        byte[] outBuffer = new byte[decompSizes[ctr]];
+                        byte[] inBuffer;
+                        byte[] outBuffer;
                         int chunkPrefix = bReader.ReadInt32();
                         inBuffer = bReader.ReadBytes(compSizes[ctr]);
                         if (compSizes[ctr] != decompSizes[ctr])
@@ -778,7 +775,6 @@ namespace ARchive_neXt
                 {
                     bReader.BaseStream.Position = offset;
                     dataSize = bReader.ReadInt32();
-                    imgDXT = new byte[dataSize];
                     imgDXT = bReader.ReadBytes(dataSize);
                     bReader.BaseStream.Position++;
                     fileID = String.Format("{0:X4}", bReader.ReadInt64()).PadLeft(16, '0');
