@@ -431,7 +431,7 @@ namespace ARchive_neXt
                             pgCtr++;
                             if (pgCtr == arxForm.pgRefresh && ctr + 1 != blockNum)
                             {
-                                int pgStep = (int)((double)((ctr + 1) / (double)blockNum) * 360);
+                                int pgStep = (int)(((ctr + 1) / (double)blockNum) * 360);
                                 if (arxForm.waitForm != null)
                                     arxWaiting.updateProgress(pgStep);
                                 pgCtr = 0;
@@ -870,7 +870,7 @@ namespace ARchive_neXt
                                 counter++;
                                 if (counter == arxForm.pgRefresh && ctr + 1 != fileNum)
                                 {
-                                    int pgStep = (int)((double)((ctr + 1) / (double)fileNum) * 360);
+                                    int pgStep = (int)(((ctr + 1) / (double)fileNum) * 360);
                                     if (arxForm.waitForm != null)
                                         arxWaiting.updateProgress(pgStep);
                                     counter = 0;
@@ -910,7 +910,7 @@ namespace ARchive_neXt
                                 counter++;
                                 if (counter == arxForm.pgRefresh && ctr + 1 != fileNum)
                                 {
-                                    int pgStep = (int)((double)((ctr + 1) / (double)fileNum) * 360);
+                                    int pgStep = (int)(((ctr + 1) / (double)fileNum) * 360);
                                     if (arxForm.waitForm != null)
                                         arxWaiting.updateProgress(pgStep);
                                     counter = 0;
@@ -985,7 +985,7 @@ namespace ARchive_neXt
                             counter++;
                             if (counter == arxForm.pgRefresh && ctr + 1 != firstIndex + entryCount)
                             {
-                                int pgStep = (int)((double)((ctr + 1) / (double)(firstIndex + entryCount)) * 360);
+                                int pgStep = (int)(((ctr + 1) / (double)(firstIndex + entryCount)) * 360);
                                 if (arxForm.waitForm != null)
                                     arxWaiting.updateProgress(pgStep);
                                 counter = 0;
@@ -1019,7 +1019,7 @@ namespace ARchive_neXt
                             counter++;
                             if (counter == arxForm.pgRefresh && ctr + 1 != firstIndex + entryCount)
                             {
-                                int pgStep = (int)((double)((ctr + 1) / (double)(firstIndex + entryCount)) * 360);
+                                int pgStep = (int)(((ctr + 1) / (double)(firstIndex + entryCount)) * 360);
                                 if (arxForm.waitForm != null)
                                     arxWaiting.updateProgress(pgStep);
                                 counter = 0;
