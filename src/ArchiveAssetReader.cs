@@ -1070,10 +1070,10 @@ namespace ARchive_neXt
         }
         internal static void readModel(TreeNode tNode)
         {
-            int modelCount, decCode;
+            int modelCount, byteCount;
             long offset;
             string fileDef = "";
-            string fileType = "";
+            string meshMarker = "";
             string filePath = "";
             string ext = "";
             string[] arrSep = new string[] { "," };
@@ -1124,8 +1124,8 @@ namespace ARchive_neXt
                         }
                     }
                     mdlReader.BaseStream.Position += 41;
-                    fileType = String.Format("{0:X4}", mdlReader.ReadInt32()).PadLeft(8, '0');
-                    if (fileType == "FC9E1595")
+                    meshMarker = String.Format("{0:X4}", mdlReader.ReadInt32()).PadLeft(8, '0');
+                    if (meshMarker == "FC9E1595")
                     {
                         mdlReader.BaseStream.Position += 22;
                         arxForm.acModel.vertTableSize = mdlReader.ReadInt32();
@@ -1136,8 +1136,8 @@ namespace ARchive_neXt
                         modelCount = mdlReader.ReadInt32();
                         mdlReader.BaseStream.Position += modelCount * 4;
                         mdlReader.BaseStream.Position += 1;
-                        decCode = mdlReader.ReadInt32();
-                        arxForm.acModel.vertCount = decCode / arxForm.acModel.vertTableSize;
+                        byteCount = mdlReader.ReadInt32();
+                        arxForm.acModel.vertCount = byteCount / arxForm.acModel.vertTableSize;
                         arxForm.acModel.vertData = new arxForm.acVertStruct[arxForm.acModel.vertCount];
                         for (int ctr = 0; ctr < arxForm.acModel.vertCount; ctr++)
                         {
@@ -1196,8 +1196,8 @@ namespace ARchive_neXt
                                     return;
                             }
                         }
-                        decCode = mdlReader.ReadInt32();
-                        arxForm.acModel.faceCount = decCode / 6;
+                        byteCount = mdlReader.ReadInt32();
+                        arxForm.acModel.faceCount = byteCount / 6;
                         arxForm.acModel.faceData = new arxForm.acFaceStruct[arxForm.acModel.faceCount];
                         for (int ctr = 0; ctr < arxForm.acModel.faceCount; ctr++)
                         {
@@ -1205,8 +1205,8 @@ namespace ARchive_neXt
                             arxForm.acModel.faceData[ctr].faceIndex.X = mdlReader.ReadUInt16();
                             arxForm.acModel.faceData[ctr].faceIndex.Z = mdlReader.ReadUInt16();
                         }
-                        decCode = mdlReader.ReadInt32();
-                        mdlReader.BaseStream.Position += decCode;
+                        byteCount = mdlReader.ReadInt32();
+                        mdlReader.BaseStream.Position += byteCount;
                         mdlReader.BaseStream.Position += 15;
                         arxForm.acModel.meshCount = mdlReader.ReadInt32();
                         arxForm.acModel.meshData = new arxForm.acMeshStruct[arxForm.acModel.meshCount];
@@ -1269,7 +1269,7 @@ namespace ARchive_neXt
             byte checkFlag;
             int boneCount;
             long offset;
-            string fileID, filePath, ext;
+            string boneMarker, filePath, ext;
             string[] arrSep = new string[] { "," };
             ext = common.returnExtension(tNode);
             string[] arrFile;
@@ -1289,9 +1289,9 @@ namespace ARchive_neXt
                 {
                     skReader.BaseStream.Position += 1;
                     arxForm.skeletonStruct[ctr].boneID = String.Format("{0:X8}", skReader.ReadInt64()).PadLeft(16, '0');
-                    fileID = String.Format("{0:X4}", skReader.ReadInt32()).PadLeft(8, '0');
+                    boneMarker = String.Format("{0:X4}", skReader.ReadInt32()).PadLeft(8, '0');
                     arxForm.skeletonStruct[ctr].linkTo = String.Format("{0:X4}", skReader.ReadInt32()).PadLeft(8, '0');
-                    if (fileID == "95741049")
+                    if (boneMarker == "95741049")
                     {
                         checkFlag = skReader.ReadByte();
                         if (checkFlag == 3)
