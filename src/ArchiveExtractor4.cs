@@ -182,7 +182,7 @@ namespace ARchive_neXt
 			int pgCounter;
 			long curOffset;
 			string newFilename = "";
-			string varCheck, curFilePath;
+			string blockMagic, curFilePath;
 			FileStream arxTemp = null;
 
 			string[] tSeps = new string[] { "," };
@@ -203,10 +203,10 @@ namespace ARchive_neXt
 			{
 				// Compressed datafiles should have this kind of header in front
 				brRead.BaseStream.Position = curOffset + 440;
-				varCheck = String.Format("{0:X8}", brRead.ReadInt64()).PadLeft(16, '0');
+				blockMagic = String.Format("{0:X8}", brRead.ReadInt64()).PadLeft(16, '0');
 
 				// Check to see if the file is a .XLZO
-				if (varCheck != "1004FA9957FBAA33")
+				if (blockMagic != "1004FA9957FBAA33")
 				{
 					if (!arxForm.preLoad)
 					{
@@ -226,7 +226,7 @@ namespace ARchive_neXt
 					return;
 				}
 
-				while (varCheck == "1004FA9957FBAA33")
+				while (blockMagic == "1004FA9957FBAA33")
 				{
 					// Skip two bytes, then read the compressor type and the block table
 					brRead.BaseStream.Position += 2;
@@ -275,24 +275,24 @@ namespace ARchive_neXt
 					// Start decompressing the datafile
 					for (int i = 0; i < compCount; i++)
 					{
-						byte[] dataInputA = new byte[compLen[i]];
-						byte[] dataInputB = new byte[decompLen[i]];
-						int unKnown = brRead.ReadInt32();
+						byte[] compData = new byte[compLen[i]];
+						byte[] chunkData = new byte[decompLen[i]];
+						int chunkPrefix = brRead.ReadInt32();
 
-						dataInputA = brRead.ReadBytes(compLen[i]);
+						compData = brRead.ReadBytes(compLen[i]);
 
 						if (!(compLen[i] == decompLen[i]))
 						{
-							dataInputB = arxXLZO.Decompress((short)compType, dataInputA, decompLen[i]);
+							chunkData = arxXLZO.Decompress((short)compType, compData, decompLen[i]);
 						}
 						else
 						{
 							// Uncompressed data we set as is
-							dataInputB = dataInputA;
+							chunkData = compData;
 						}
 
 						// Write to the temp file
-						brTemp.Write(dataInputB);
+						brTemp.Write(chunkData);
 
 						//Increment the progress meter
 						if (arxForm.pgMeter)
@@ -311,7 +311,7 @@ namespace ARchive_neXt
 					}
 
 					// Check to see if we have anymore data to extract
-					varCheck = String.Format("{0:X8}", brRead.ReadInt64()).PadLeft(16, '0');
+					blockMagic = String.Format("{0:X8}", brRead.ReadInt64()).PadLeft(16, '0');
 
 					// Close out temp file
 					brTemp.Flush();
@@ -476,7 +476,7 @@ namespace ARchive_neXt
 		#region -- Read DATAFILE --
 		internal static void readDatafile(string strPath, TreeNode tNode)
 		{
-			char varCheck;
+			char nameChar;
 			int imgIndex = tNode.ImageIndex;
 
 			if (File.Exists(strPath))
@@ -544,7 +544,7 @@ namespace ARchive_neXt
 						{
 							// File is a .DATAFILE or some other collection of CAP files
 							byte subType;
-							int zSet = 0;
+							int unnamedCount = 0;
 							int pgCounter = 0;
 							string[] fileID = new string[typeCount];
 							arxForm.dataStructs = new arxForm.acDataStruct[typeCount];
@@ -584,18 +584,18 @@ namespace ARchive_neXt
 								arxForm.dataStructs[i].dsFileName = "";
 								for (int j = 0; j < arxForm.dataStructs[i].dsFileNameSize; j++)
 								{
-									varCheck = brRead.ReadChar();
-									arxForm.dataStructs[i].dsFileName += varCheck.ToString();
+									nameChar = brRead.ReadChar();
+									arxForm.dataStructs[i].dsFileName += nameChar.ToString();
 								}
 
 								// Make sure we copy a filename to the node now
 								// so we don't end up with any nodes with blank names.
 								if (arxForm.dataStructs[i].dsFileName == "")
 								{
-									arxForm.dataStructs[i].dsFileName = "Unnamed_" + zSet.ToString().PadLeft(4, '0');
+									arxForm.dataStructs[i].dsFileName = "Unnamed_" + unnamedCount.ToString().PadLeft(4, '0');
 
 									// Up the zStrings
-									zSet++;
+									unnamedCount++;
 								}
 
 								// Trim the string just in case
@@ -652,11 +652,11 @@ namespace ARchive_neXt
 		#region -- Read FORGE --
 		internal static void readForge(string strPath, TreeNode tNode)
 		{
-			char varCheck;
-			int numFiles, curImage;
+			char nameChar;
+			int numFiles, pgCounter;
 			int maxBase, maxFile, maxUsed, maxUnK1;
 			long related, tableOffset;
-			string varTag = "";
+			string signature = "";
 
 			FileStream arxRead = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.None);
 			BinaryReader brRead = new BinaryReader(arxRead);
@@ -668,12 +668,12 @@ namespace ARchive_neXt
 
 			try
 			{
-				while ((varCheck = brRead.ReadChar()) != 0)
+				while ((nameChar = brRead.ReadChar()) != 0)
 				{
-					varTag += varCheck.ToString();
+					signature += nameChar.ToString();
 				}
 
-				if (varTag.ToLower() == "scimitar")
+				if (signature.ToLower() == "scimitar")
 				{
 					// Move ahead unknown 4 bytes
 					brRead.BaseStream.Position += 4;
@@ -699,7 +699,7 @@ namespace ARchive_neXt
 					// Offset of the file table
 					tableOffset = brRead.ReadInt64();
 					brRead.BaseStream.Position += 8;
-					curImage = 0;
+					pgCounter = 0;
 
 					// Never read more entries than the file count allows
 					numFiles = maxBase;
@@ -719,15 +719,15 @@ namespace ARchive_neXt
 						//Increment the progress meter
 						if (arxForm.pgMeter)
 						{
-							curImage++;
-							if ((curImage == arxForm.pgRefresh) && ((i + 1) != numFiles))
+							pgCounter++;
+							if ((pgCounter == arxForm.pgRefresh) && ((i + 1) != numFiles))
 							{
 								int tValue = (int)(((double)(i + 1) / (double)numFiles) * 360);
 								if (arxForm.waitForm != null)
 								{
 									arxWaiting.updateProgress(tValue);
 								}
-								curImage = 0;
+								pgCounter = 0;
 							}
 						}
 					}
@@ -736,7 +736,7 @@ namespace ARchive_neXt
 					brRead.BaseStream.Position = tableOffset;
 
 					// Setup and parse the allocated file table
-					curImage = 0;
+					pgCounter = 0;
 					for (int i = 0; i < numFiles; i++)
 					{
 						// Add a unk4
@@ -753,9 +753,9 @@ namespace ARchive_neXt
 						long fileOffset = brRead.BaseStream.Position + 144;
 						arxForm.fileStructs[i].fileName = "";
 
-						while ((varCheck = brRead.ReadChar()) != 0)
+						while ((nameChar = brRead.ReadChar()) != 0)
 						{
-							arxForm.fileStructs[i].fileName += varCheck.ToString();
+							arxForm.fileStructs[i].fileName += nameChar.ToString();
 						}
 
 						// If a filename isn't specified, create one based on the forge title and the DDS ID
@@ -775,15 +775,15 @@ namespace ARchive_neXt
 						//Increment the progress meter
 						if (arxForm.pgMeter)
 						{
-							curImage++;
-							if ((curImage == arxForm.pgRefresh) && ((i + 1) != numFiles))
+							pgCounter++;
+							if ((pgCounter == arxForm.pgRefresh) && ((i + 1) != numFiles))
 							{
 								int tValue = (int)(((double)(i + 1) / (double)numFiles) * 360);
 								if (arxForm.waitForm != null)
 								{
 									arxWaiting.updateProgress(tValue);
 								}
-								curImage = 0;
+								pgCounter = 0;
 							}
 						}
 					}
