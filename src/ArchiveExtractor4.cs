@@ -73,7 +73,6 @@ namespace ARchive_neXt
 				// Read the DDS data
 				brRead.BaseStream.Position += 43;
 				ddsDataSize = brRead.ReadInt32();
-				ddsDataHex = new byte[ddsDataSize];
 				ddsDataHex = brRead.ReadBytes(ddsDataSize);
 			}
 			catch (Exception ex)
@@ -275,8 +274,8 @@ namespace ARchive_neXt
 					// Start decompressing the datafile
 					for (int i = 0; i < compCount; i++)
 					{
-						byte[] compData = new byte[compLen[i]];
-						byte[] chunkData = new byte[decompLen[i]];
+						byte[] compData;
+						byte[] chunkData;
 						int chunkPrefix = brRead.ReadInt32();
 
 						compData = brRead.ReadBytes(compLen[i]);
