@@ -104,32 +104,32 @@ namespace ARchive_neXt
 					{
 						ddsData.Write(Convert.ToChar(ddsMagic[i]));
 					}
-					ddsData.Write((int)0x7C);
-					ddsData.Write((int)0xA1007);
+					ddsData.Write(0x7C);
+					ddsData.Write(0xA1007);
 					ddsData.Write(imgWidth);
 					ddsData.Write(imgHeight);
 					ddsData.Write(ddsDataSize);
 
-					ddsData.Write((int)0x0);
+					ddsData.Write(0x0);
 					ddsData.Write(imgPitch);
 
 					// Write fill-in data
 					for (int i = 0; i < 11; i++)
 					{
-						ddsData.Write((int)0x0);
+						ddsData.Write(0x0);
 					}
 
 					// Continue 
-					ddsData.Write((int)0x20);
+					ddsData.Write(0x20);
 
 					// Write flag based on image type
 					if (imgType == 0 || imgType == 7)
 					{
-						ddsData.Write((int)0x40);
+						ddsData.Write(0x40);
 					}
 					else
 					{
-						ddsData.Write((int)0x04);
+						ddsData.Write(0x04);
 					}
 
 					// Get and write fourCC types
@@ -142,15 +142,15 @@ namespace ARchive_neXt
 					// More fill-in data
 					for (int i = 0; i < 5; i++)
 					{
-						ddsData.Write((int)0x0);
+						ddsData.Write(0x0);
 					}
 
-					ddsData.Write((int)0x401008);
+					ddsData.Write(0x401008);
 
 					// And more fill in data
 					for (int i = 0; i < 4; i++)
 					{
-						ddsData.Write((int)0x0);
+						ddsData.Write(0x0);
 					}
 
 					// Write the actual DDS data
@@ -282,7 +282,7 @@ namespace ARchive_neXt
 
 						if (!(compLen[i] == decompLen[i]))
 						{
-							chunkData = arxXLZO.Decompress((short)compType, compData, decompLen[i]);
+							chunkData = arxXLZO.Decompress(compType, compData, decompLen[i]);
 						}
 						else
 						{
@@ -1230,7 +1230,7 @@ namespace ARchive_neXt
 
 				#region - Find the Material List -
 				// Move to the new offset
-				brRead.BaseStream.Position = (long)mainOffset;
+				brRead.BaseStream.Position = mainOffset;
 
 				brRead.BaseStream.Position += 8;
 
