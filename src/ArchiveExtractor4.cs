@@ -32,7 +32,7 @@ namespace ARchive_neXt
 			bool hasMipmaps = false, errFound = false;
 			byte[] ddsDataHex = new byte[0];
 			int imgHeight = 0, imgWidth = 0;
-			int imgType = 0, imgPitch = 0;
+			int imgType = 0, mipCount = 0;
 			int ddsDataSize = 0;
 			long readPosition;
 			string curFileExt, tFilePath, ddsFilePath;
@@ -68,7 +68,7 @@ namespace ARchive_neXt
 				brRead.BaseStream.Position += 4;
 				imgType = brRead.ReadInt32();
 				brRead.BaseStream.Position += 8;
-				imgPitch = brRead.ReadInt32();
+				mipCount = brRead.ReadInt32();
 
 				// Read the DDS data
 				brRead.BaseStream.Position += 43;
@@ -111,7 +111,7 @@ namespace ARchive_neXt
 					ddsData.Write(ddsDataSize);
 
 					ddsData.Write(0x0);
-					ddsData.Write(imgPitch);
+					ddsData.Write(mipCount);
 
 					// Write fill-in data
 					for (int i = 0; i < 11; i++)
@@ -843,7 +843,7 @@ namespace ARchive_neXt
 			// Primitive Vars
 			int flagCheck, tableRead;
 			int dataA, dataB;
-			int mainOffset, mainType;
+			int materialOffset, mainType;
 
 			string mainID, dataTable, curFileExt;
 			string[] tSeps = new string[] { "," };
@@ -1057,7 +1057,7 @@ namespace ARchive_neXt
 
 				if (mainID == "FC9E1595")
 				{
-					mainOffset = brRead.ReadInt32() + (int)brRead.BaseStream.Position;
+					materialOffset = brRead.ReadInt32() + (int)brRead.BaseStream.Position;
 					brRead.BaseStream.Position += 4;
 
 					arxForm.acModel.vertTableSize = brRead.ReadInt32();
@@ -1230,7 +1230,7 @@ namespace ARchive_neXt
 
 				#region - Find the Material List -
 				// Move to the new offset
-				brRead.BaseStream.Position = mainOffset;
+				brRead.BaseStream.Position = materialOffset;
 
 				brRead.BaseStream.Position += 8;
 
@@ -1258,7 +1258,7 @@ namespace ARchive_neXt
 		{
 			byte readBone;
 			int boneCount, mainPos;
-			long[] jFilePos;
+			long[] boneOffsets;
 			string tFilePath, curFileExt, hexCheck;
 
 			string[] tSeps = new string[] { "," };
@@ -1278,7 +1278,7 @@ namespace ARchive_neXt
 				boneCount = brRead.ReadInt32();
 				arxForm.skeletonStruct = new arxForm.acSkeletonStruct[boneCount];
 
-				jFilePos = new long[boneCount];
+				boneOffsets = new long[boneCount];
 				for (int i = 0; i < boneCount; i++)
 				{
 					// Search for first header '95 74 10 49'
@@ -1292,11 +1292,11 @@ namespace ARchive_neXt
 					}
 
 					// We should be at the beginning of the 1st bone header, so store this for now
-					jFilePos[i] = brRead.BaseStream.Position - 8;
+					boneOffsets[i] = brRead.BaseStream.Position - 8;
 				}
 
 				mainPos = 0;
-				foreach (long bone in jFilePos)
+				foreach (long bone in boneOffsets)
 				{
 					brRead.BaseStream.Position = bone;
 					arxForm.skeletonStruct[mainPos].boneID = String.Format("{0:X4}", brRead.ReadInt32()).PadLeft(8, '0');
