@@ -30,23 +30,23 @@ namespace ARchive_neXt
        
 
             ext = common.returnExtension(tNode);
-            string[] endNode;
+            string[] nodeTag;
             TreeNode root = common.returnRoot(tNode);
 
-            endNode = tNode.Tag.ToString().Split(sep,StringSplitOptions.None);
+            nodeTag = tNode.Tag.ToString().Split(sep,StringSplitOptions.None);
             imgSrc = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + ext;
 
             // temp location for the ddsImg image
-            imgDst = tempPath(arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Text + "." + endNode[1]);
+            imgDst = tempPath(arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Text + "." + nodeTag[1]);
 
-            imgPointer = Convert.ToInt64(endNode[2]);
+            imgPointer = Convert.ToInt64(nodeTag[2]);
             FileStream fs = new FileStream(imgSrc, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader br = new BinaryReader(fs);
 
             try
             {
                 // read image datafile
-                switch (endNode[1].ToLower())
+                switch (nodeTag[1].ToLower())
                 {
                     // read only needed image header information for DDS and TGA
                     case "dds":
@@ -185,7 +185,7 @@ namespace ARchive_neXt
                     string argsEnd = " -f BC3_UNORM \"" + imgDst + "\"";
 
                     argsOut = "\"" + arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\dx9_\"";
-                    imgDst = tempPath(arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\dx9_" + tNode.Text + "." + endNode[1]);
+                    imgDst = tempPath(arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\dx9_" + tNode.Text + "." + nodeTag[1]);
                     args = argsCmd + argsOut + argsEnd;
 
                     using (Process texProcess = Process.Start(exePath, args)) { texProcess.WaitForExit(); }
@@ -694,7 +694,7 @@ namespace ARchive_neXt
             string pathStart, modelPath, vartest, modelType, xTest;
 
             string ext, acSrc;
-            string[] endNode;
+            string[] nodeTag;
 
             string[] sep = { "," };
 
@@ -707,9 +707,9 @@ namespace ARchive_neXt
             arxForm.acModel.modelScale = 1.0f;
             arxForm.acModel.typeSwitch = 3;
 
-            endNode = tNode.Tag.ToString().Split(sep,StringSplitOptions.None);
-            modelType = endNode[1];
-            endPointer = Convert.ToInt64(endNode[2]) + 1;
+            nodeTag = tNode.Tag.ToString().Split(sep,StringSplitOptions.None);
+            modelType = nodeTag[1];
+            endPointer = Convert.ToInt64(nodeTag[2]) + 1;
             modelPath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + ext;
 
             FileStream fs = new FileStream(modelPath, FileMode.Open, FileAccess.Read, FileShare.None);
@@ -721,7 +721,7 @@ namespace ARchive_neXt
                 arxForm.acModel.fileID = (string.Format("{0:X4}", br.ReadInt64())).PadLeft(16, '0');
                 arxForm.acModel.fileType = (string.Format("{0:X4}", br.ReadInt32())).PadLeft(8, '0');
 
-                switch (endNode[1].ToLower())
+                switch (nodeTag[1].ToLower())
                 {
                     case "mdl":
                         arxForm.acModel.aCount = br.ReadInt32();
@@ -738,7 +738,7 @@ namespace ARchive_neXt
                     default:
                         br.Close();
                         fs.Close();
-                        MessageBox.Show("There will be an error viewing this modxel.\n\nNew model type found: " + endNode[1], "Model Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                        MessageBox.Show("There will be an error viewing this modxel.\n\nNew model type found: " + nodeTag[1], "Model Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         return;
                 }
 
