@@ -57,7 +57,6 @@ namespace ARchive_neXt
                         br.BaseStream.Position += 72;
 
                         imgLength = br.ReadInt32();
-                        imgData = new byte[imgLength];
                         imgData = br.ReadBytes(imgLength);
                         imgWidth = br.ReadInt32();
                         imgHeight = br.ReadInt32();
@@ -70,7 +69,6 @@ namespace ARchive_neXt
                         br.BaseStream.Position = imgPointer + 37;
 
                         imgLength = br.ReadInt32();
-                        imgData = new byte[imgLength];
                         imgData = br.ReadBytes(imgLength);
 
                         imgWidth = br.ReadInt32();
