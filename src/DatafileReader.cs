@@ -685,11 +685,11 @@ namespace ARchive_neXt
 
             int headerSize = 0;
             int meshWriter, meshReader = 0;
-            int bVar, cSize, dSize, eSize, fSize, gSize, hSize, iSize, jSize, kSize, endSize, testVar, uVar, pVar, qVar, rVar, sVar, tVar, zVar;
+            int bSize, cSize, dSize, eSize, fSize, gSize, hSize, iSize, jSize, headerEnd, endSize, testVar, uVar, pVar, qVar, rVar, sVar, tVar, zVar;
 
             long endPointer;
 
-            string pathStart, modelPath, vartest, modelType, xTest;
+            string pathStart, modelPath, meshMarker, modelType, xTest;
 
             string ext, acSrc;
             string[] nodeTag;
@@ -778,9 +778,9 @@ namespace ARchive_neXt
                 arxForm.acModel.typeSwitch = br.ReadByte();
                 xTest = (string.Format("{0:X8}", br.ReadInt64())).PadLeft(16, '0');
                 br.BaseStream.Position += 10;
-                vartest = (string.Format("{0:X4}", br.ReadInt32())).PadLeft(8, '0');
+                meshMarker = (string.Format("{0:X4}", br.ReadInt32())).PadLeft(8, '0');
 
-                if (vartest == "FC9E1595")
+                if (meshMarker == "FC9E1595")
                 {
                     switch (arxForm.acModel.typeSwitch)
                     {
@@ -788,7 +788,7 @@ namespace ARchive_neXt
                             pathStart = br.ReadInt32() + (br.BaseStream.Position) + "";
                             br.BaseStream.Position += 8;
                             arxForm.acModel.vertTableSize = br.ReadInt32();
-                            bVar = br.ReadInt32();
+                            bSize = br.ReadInt32();
                             cSize = br.ReadInt32();
                             dSize = br.ReadInt32();
                             eSize = br.ReadInt32();
@@ -802,9 +802,9 @@ namespace ARchive_neXt
                             br.BaseStream.Position += 12;
 
                             jSize = br.ReadInt32() + (int)(br.BaseStream.Position);
-                            kSize = (int)(br.BaseStream.Position);
+                            headerEnd = (int)(br.BaseStream.Position);
 
-                            br.BaseStream.Position += bVar + cSize + dSize + eSize + fSize;
+                            br.BaseStream.Position += bSize + cSize + dSize + eSize + fSize;
 
                             // build the mesh table structures
                             arxForm.acModel.meshData = new arxForm.acMeshStruct[arxForm.acModel.meshCount * hSize];
@@ -845,7 +845,7 @@ namespace ARchive_neXt
                                 br.BaseStream.Position += 28;
                             }
 
-                            br.BaseStream.Position = kSize;
+                            br.BaseStream.Position = headerEnd;
 
                             break;
 
