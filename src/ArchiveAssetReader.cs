@@ -16,7 +16,7 @@ namespace ARchive_neXt
             bool errFound = false;
             byte[] imgFull = new byte[0];
             byte[][] imgMips = new byte[0][];
-            int imgHeight = 0, imgWidth = 0, dxVersion = 0, bitsPxl = 0, fnameSize = 0, mipCount = 0;
+            int imgHeight = 0, imgWidth = 0, dxVersion = 0, mipLevels = 0, dataSize = 0, mipCount = 0;
             long offset = 0;
             string ext, filePath, ddsPath;
             string[] dxCodec = new string[] { "D", "X" };
@@ -25,7 +25,7 @@ namespace ARchive_neXt
             string[] arrSplit;
             string[] ddsHeader = new string[] { "D", "D", "S", " " };
             ext = common.returnExtension(tNode);
-            TreeNode TroppoNodus = common.returnRoot(tNode);
+            TreeNode root = common.returnRoot(tNode);
             arrSplit = tNode.Tag.ToString().Split(arrSep, StringSplitOptions.None);
             filePath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + ext;
             ddsPath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Text + "." + arrSplit[1];
@@ -40,7 +40,7 @@ namespace ARchive_neXt
                 bReader.BaseStream.Position += 4;
                 dxVersion = bReader.ReadInt32();        // 0 & 7 are DX1, 9 is DX10
                 bReader.BaseStream.Position += 8;
-                bitsPxl = bReader.ReadInt32();
+                mipLevels = bReader.ReadInt32();
                 bReader.BaseStream.Position += 14;
                 mipCount = bReader.ReadInt32();
                 arrMips = new string[mipCount];                             // new array for Mip File ID's
@@ -50,9 +50,8 @@ namespace ARchive_neXt
                     arrMips[ctr] = String.Format("{0:X8}", bReader.ReadInt64()).PadLeft(16, '0');
                 }
                 bReader.BaseStream.Position += 61;                          // skip ahead to last DXT size integer
-                fnameSize = bReader.ReadInt32();
-                imgFull = new byte[fnameSize];
-                imgFull = bReader.ReadBytes(fnameSize);
+                dataSize = bReader.ReadInt32();
+                imgFull = bReader.ReadBytes(dataSize);
             }
             catch (Exception ex)
             {
@@ -69,7 +68,7 @@ namespace ARchive_neXt
                 if (arrMips[ctr] != "0000000000000000")
                 {
                     imgMips[ctr] = findTopMip(ctr, arrMips[ctr], tNode);        // put the mips IDd in arrMips into an array
-                    fnameSize += imgMips[ctr].Length;                           // recalculate size of image for new header
+                    dataSize += imgMips[ctr].Length;                            // recalculate size of image for new header
                     hasMips = true;
                 }
             }
@@ -88,9 +87,9 @@ namespace ARchive_neXt
                     ddsWriter.Write(659463);                                    // DWORD (CAPS)
                     ddsWriter.Write(imgWidth);                                  // DWORD (width)
                     ddsWriter.Write(imgHeight);                                 // DWORD (height)
-                    ddsWriter.Write(fnameSize);                                 // DWORD (bytes)
+                    ddsWriter.Write(dataSize);                                  // DWORD (bytes)
                     ddsWriter.Write(0);                                         // DWORD (n/a)
-                    ddsWriter.Write(bitsPxl);                                   // DWORD (mip count)
+                    ddsWriter.Write(mipLevels);                                 // DWORD (mip count)
                     for (int ctr = 0; ctr < 11; ctr++)      // DWORD (initialize as blank)
                     {
                         ddsWriter.Write(0);
@@ -151,13 +150,13 @@ namespace ARchive_neXt
                     {
                         string texconv = Application.StartupPath + "\\texconv.exe";
                         string arguments = "";
-                        string parameter1 = "-fl 9.1 -px ";
-                        string parameter2 = "";
-                        string parameter3 = " -f BC3_UNORM \"" + ddsPath + "\"";
+                        string optionArgs = "-fl 9.1 -px ";
+                        string prefixArg = "";
+                        string inputArgs = " -f BC3_UNORM \"" + ddsPath + "\"";
 
-                        parameter2 = "\"" + arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\dx9_\"";
+                        prefixArg = "\"" + arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\dx9_\"";
                         ddsPath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\dx9_" + tNode.Text + "." + arrSplit[1];
-                        arguments = parameter1 + parameter2 + parameter3;
+                        arguments = optionArgs + prefixArg + inputArgs;
                         using (System.Diagnostics.Process texProcess = System.Diagnostics.Process.Start(texconv, arguments))
                             texProcess.WaitForExit();
                     }
@@ -177,7 +176,7 @@ namespace ARchive_neXt
             string[] foundInfo;
             byte[] dxtData;
             byte[][] dxtPixels;
-            int fnameSize, imgHeight, imgWidth = 0, dxVersion = 0, bitsPxl = 0, mipCount = 0, dataSize = 0, mipSize;
+            int fnameSize, imgHeight, imgWidth = 0, dxVersion = 0, mipLevels = 0, mipCount = 0, dataSize = 0, mipSize;
             List<string> dataStructs = new List<string>();
             long offset, dataPtr, dataID;
             string resID, fileID, defineStructs, extension, filePath, ddsPath;
@@ -186,7 +185,7 @@ namespace ARchive_neXt
             string[] arrSep = new string[] { ";" };
             string[] nameSep = new string[] { "\\", "." };
             string[] ddsHeader = new string[] { "D", "D", "S", " " };
-            TreeNode TroppoNodus = common.returnRoot(arxForm.treeView.SelectedNode);
+            TreeNode root = common.returnRoot(arxForm.treeView.SelectedNode);
             arrSplit = imageInfo.Split(arrSep, StringSplitOptions.None);
             filePath = arrSplit[0];
             nameSplit = filePath.Split(nameSep, StringSplitOptions.None);
@@ -205,7 +204,7 @@ namespace ARchive_neXt
                 bReader.BaseStream.Position += 4;
                 dxVersion = bReader.ReadInt32();        // 0 & 7 are DX1, 9 is DX10
                 bReader.BaseStream.Position += 8;
-                bitsPxl = bReader.ReadInt32();
+                mipLevels = bReader.ReadInt32();
                 bReader.BaseStream.Position += 14;
                 mipCount = bReader.ReadInt32();
                 arrFiles = new string[mipCount];                             // new array for Mip File ID's
@@ -216,7 +215,6 @@ namespace ARchive_neXt
                 }
                 bReader.BaseStream.Position += 61;                          // skip ahead to last DXT size integer
                 dataSize = bReader.ReadInt32();
-                dxtData = new byte[dataSize];
                 dxtData = bReader.ReadBytes(dataSize);
             }
             finally
@@ -233,7 +231,7 @@ namespace ARchive_neXt
                     {
                         defineStructs = dataInfo;
                         foundInfo = defineStructs.Split(arrSep, StringSplitOptions.None);
-                        foundNodes = TroppoNodus.Nodes.Cast<TreeNode>().Where(node => node.Text == foundInfo[1]).ToArray();
+                        foundNodes = root.Nodes.Cast<TreeNode>().Where(node => node.Text == foundInfo[1]).ToArray();
                         resID = foundNodes[0].Name;
                         fileID = foundInfo[2];
                         dataPtr = Convert.ToInt64(foundInfo[3]);
@@ -261,7 +259,6 @@ namespace ARchive_neXt
                     fnameSize = bReader.ReadInt32();
                     bReader.BaseStream.Position += fnameSize + 14;
                     mipSize = bReader.ReadInt32();
-                    dxtPixels[imgCtr] = new byte[mipSize];
                     dxtPixels[imgCtr] = bReader.ReadBytes(mipSize);
                 }
                 finally
@@ -285,7 +282,7 @@ namespace ARchive_neXt
             ddsWriter.Write(imgHeight);                                 // DWORD (height)
             ddsWriter.Write(dataSize);                                  // DWORD (bytes)
             ddsWriter.Write(0);                                         // DWORD (n/a)
-            ddsWriter.Write(bitsPxl);                                   // DWORD (mip count)
+            ddsWriter.Write(mipLevels);                                 // DWORD (mip count)
             for (int ctr = 0; ctr < 11; ctr++)      // DWORD (initialize as blank)
             {
                 ddsWriter.Write(0);
@@ -337,13 +334,13 @@ namespace ARchive_neXt
                 {
                     string texconv = Application.StartupPath + "\\texconv.exe";
                     string arguments = "";
-                    string parameter1 = "-fl 9.1 -px ";
-                    string parameter2 = "";
-                    string parameter3 = " -f BC3_UNORM \"" + ddsPath + "\"";
+                    string optionArgs = "-fl 9.1 -px ";
+                    string prefixArg = "";
+                    string inputArgs = " -f BC3_UNORM \"" + ddsPath + "\"";
 
-                    parameter2 = "\"" + arxForm.tempDir + "\\dx9_\"";
+                    prefixArg = "\"" + arxForm.tempDir + "\\dx9_\"";
                     ddsPath = arxForm.tempDir + "\\dx9_" + nameSplit[nameSplit.Length - 2] + ".DDS";
-                    arguments = parameter1 + parameter2 + parameter3;
+                    arguments = optionArgs + prefixArg + inputArgs;
                     using (System.Diagnostics.Process texProcess = System.Diagnostics.Process.Start(texconv, arguments))
                         texProcess.WaitForExit();
                 }
@@ -416,9 +413,9 @@ namespace ARchive_neXt
                     BinaryWriter scratchWriter = new BinaryWriter(scratchStream);
                     for (int ctr = 0; ctr < blockNum; ctr++)
                     {
-                        byte[] inBuffer = new byte[compSizes[ctr]];
-                        byte[] outBuffer = new byte[decompSizes[ctr]];
-                        int numSizes = bReader.ReadInt32();
+                        byte[] inBuffer;
+                        byte[] outBuffer;
+                        int chunkPrefix = bReader.ReadInt32();
                         inBuffer = bReader.ReadBytes(compSizes[ctr]);
                         if (compSizes[ctr] != decompSizes[ctr])
                         {
@@ -434,7 +431,7 @@ namespace ARchive_neXt
                             pgCtr++;
                             if (pgCtr == arxForm.pgRefresh && ctr + 1 != blockNum)
                             {
-                                int pgStep = (int)((double)((ctr + 1) / (double)blockNum) * 360);
+                                int pgStep = (int)(((ctr + 1) / (double)blockNum) * 360);
                                 if (arxForm.waitForm != null)
                                     arxWaiting.updateProgress(pgStep);
                                 pgCtr = 0;
@@ -503,9 +500,9 @@ namespace ARchive_neXt
                     BinaryWriter scratchWriter = new BinaryWriter(scratchStream);
                     for (int ctr = 0; ctr < numSizes; ctr++)
                     {
-                        byte[] inBuffer = new byte[compSizes[ctr]];
-                        byte[] outBuffer = new byte[decompSizes[ctr]];
-                        int formWorks = bReader.ReadInt32();
+                        byte[] inBuffer;
+                        byte[] outBuffer;
+                        int chunkPrefix = bReader.ReadInt32();
                         inBuffer = bReader.ReadBytes(compSizes[ctr]);
                         if (compSizes[ctr] != decompSizes[ctr])
                         {
@@ -554,9 +551,9 @@ namespace ARchive_neXt
             string[] arrSep = new string[] { "," };
             extName = common.returnExtension(tNode);                                // get working extension
             string[] foundStrings;
-            TreeNode TroppoNodus = common.returnRoot(tNode);
+            TreeNode root = common.returnRoot(tNode);
             TreeNode[] texNodes = new TreeNode[3];
-            TreeNode[] foundNodes = TroppoNodus.Nodes.Find(searchID, true);         // we're looking for the matID within the current file first...
+            TreeNode[] foundNodes = root.Nodes.Find(searchID, true);         // we're looking for the matID within the current file first...
             if (foundNodes.Length != 0)                                             // it's there!
             {
                 foundStrings = foundNodes[0].Tag.ToString().Split(arrSep, StringSplitOptions.None);
@@ -584,7 +581,7 @@ namespace ARchive_neXt
                     {
                         ddsFile = dataItem;                                             // found a match!
                         arrScatter = ddsFile.Split(arrSplit, StringSplitOptions.None);
-                        foundNodes = TroppoNodus.Nodes.Cast<TreeNode>().Where(node => node.Text == arrScatter[1]).ToArray();
+                        foundNodes = root.Nodes.Cast<TreeNode>().Where(node => node.Text == arrScatter[1]).ToArray();
                         resID = foundNodes[0].Name;
                         fileID = arrScatter[2];
                         dataPtr = Convert.ToInt64(arrScatter[3]);
@@ -617,7 +614,7 @@ namespace ARchive_neXt
                     }
                 }
             }
-            foundNodes = TroppoNodus.Nodes.Find(searchID, true);                    // ok, now we're looking for the texID within the current file first...
+            foundNodes = root.Nodes.Find(searchID, true);                    // ok, now we're looking for the texID within the current file first...
             if (foundNodes.Length != 0)                                             // it's there!
             {
                 foundStrings = foundNodes[0].Tag.ToString().Split(arrSep, StringSplitOptions.None);
@@ -650,7 +647,7 @@ namespace ARchive_neXt
                     {
                         ddsFile = dataItem;                                         // found a match!
                         arrScatter = ddsFile.Split(arrSplit, StringSplitOptions.None);
-                        foundNodes = TroppoNodus.Nodes.Cast<TreeNode>().Where(node => node.Text == arrScatter[1]).ToArray();
+                        foundNodes = root.Nodes.Cast<TreeNode>().Where(node => node.Text == arrScatter[1]).ToArray();
                         resID = foundNodes[0].Name;
                         fileID = arrScatter[2];
                         dataPtr = Convert.ToInt64(arrScatter[3]);
@@ -692,7 +689,7 @@ namespace ARchive_neXt
             {
                 if ((matStrings[ctrt] != "0000000000000000") && (matStrings[ctrt] != "NULL"))
                 {
-                    foundNodes = TroppoNodus.Nodes.Find(matStrings[ctrt], true);        // got truetex file ID's
+                    foundNodes = root.Nodes.Find(matStrings[ctrt], true);        // got truetex file ID's
                     if (foundNodes.Length != 0)                                         // ok, it's there!
                     {
                         matStrings[ctrt] = foundNodes[0].Text;
@@ -706,7 +703,7 @@ namespace ARchive_neXt
                             {
                                 searchID = dataItem;                                    // found a match!
                                 arrScatter = searchID.Split(arrSplit, StringSplitOptions.None);
-                                foundNodes = TroppoNodus.Nodes.Cast<TreeNode>().Where(node => node.Text == arrScatter[1]).ToArray();
+                                foundNodes = root.Nodes.Cast<TreeNode>().Where(node => node.Text == arrScatter[1]).ToArray();
                                 resID = foundNodes[0].Name;
                                 fileID = arrScatter[2];
                                 dataPtr = Convert.ToInt64(arrScatter[3]);
@@ -757,7 +754,7 @@ namespace ARchive_neXt
                 throw new IOException("Path lies outside the temporary folder: " + path);
             return path;
         }
-        private static byte[] findTopMip(int mipCount, string imgTopMip, TreeNode tNode)
+        private static byte[] findTopMip(int mipIndex, string mipID, TreeNode tNode)
         {
             byte[] imgDXT = new byte[0];
             int dataSize;
@@ -765,8 +762,8 @@ namespace ARchive_neXt
             string fileID = "", filePath = "", ext = "";
             string[] arrSep = new string[] { "," };
             ext = common.returnExtension(tNode);
-            TreeNode TroppoNodus = common.returnRoot(tNode);
-            TreeNode[] foundNodes = TroppoNodus.Nodes.Find(imgTopMip, true);
+            TreeNode root = common.returnRoot(tNode);
+            TreeNode[] foundNodes = root.Nodes.Find(mipID, true);
             if (foundNodes.Length != 0)
             {
                 filePath = arxForm.tempDir + "\\" + foundNodes[0].Parent.Parent.Parent.Text + "\\" + foundNodes[0].Parent.Parent.Text + "." + ext;
@@ -778,7 +775,6 @@ namespace ARchive_neXt
                 {
                     bReader.BaseStream.Position = offset;
                     dataSize = bReader.ReadInt32();
-                    imgDXT = new byte[dataSize];
                     imgDXT = bReader.ReadBytes(dataSize);
                     bReader.BaseStream.Position++;
                     fileID = String.Format("{0:X4}", bReader.ReadInt64()).PadLeft(16, '0');
@@ -791,14 +787,14 @@ namespace ARchive_neXt
             }
             else
             {
-                foundNodes = tNode.Parent.Parent.Parent.Nodes.Cast<TreeNode>().Where(r => r.Text == tNode.Text + "_Mip" + mipCount.ToString()).ToArray();
+                foundNodes = tNode.Parent.Parent.Parent.Nodes.Cast<TreeNode>().Where(r => r.Text == tNode.Text + "_Mip" + mipIndex.ToString()).ToArray();
                 if (foundNodes.Length != 0)
                 {
                     expandDatafile(foundNodes[0].Parent.Name, foundNodes[0]);
                     filePath = arxForm.tempDir + "\\" + foundNodes[0].Parent.Text + "\\" + foundNodes[0].Text + "." + ext;
                     readDatafile(filePath, foundNodes[0]);
                     arxForm.arxPopData(foundNodes[0]);
-                    imgDXT = findTopMip(mipCount, imgTopMip, tNode);
+                    imgDXT = findTopMip(mipIndex, mipID, tNode);
                 }
             }
 
@@ -806,8 +802,8 @@ namespace ARchive_neXt
         }
         internal static void readDatafile(string strPath, TreeNode tNode)
         {
-            char scChar;
-            int rID = tNode.ImageIndex;
+            char nameChar;
+            int forgeID = tNode.ImageIndex;
             if (File.Exists(strPath))
             {
                 int counter;
@@ -826,16 +822,16 @@ namespace ARchive_neXt
                         string fileFormat = "";
                         string[] arrPath = new string[] { "\\", "." };
                         string[] arrType;
-                        TreeNode hackVoodoo = tNode;
+                        TreeNode datafileNode = tNode;
                         for (int ctr = 0; ctr < 4; ctr++)
                         {
                             fileExt += bReader.ReadChar().ToString();
                         }
                         arrType = strPath.Split(arrPath, StringSplitOptions.None);
                         fileFormat = fileExt;
-                        hackVoodoo.Nodes.Add(fileExt, arrType[arrType.Length - 2]);
-                        hackVoodoo.LastNode.Tag = fileFormat;
-                        switch (hackVoodoo.LastNode.Name)
+                        datafileNode.Nodes.Add(fileExt, arrType[arrType.Length - 2]);
+                        datafileNode.LastNode.Tag = fileFormat;
+                        switch (datafileNode.LastNode.Name)
                         {
                             case "DDS":
                             case "TGA":
@@ -853,19 +849,19 @@ namespace ARchive_neXt
                                 arxMenu = arxForm.arxExport;
                                 break;
                         }
-                        hackVoodoo.LastNode.ContextMenuStrip = arxMenu;
+                        datafileNode.LastNode.ContextMenuStrip = arxMenu;
                     }
                     else                            // read data as normal...
                     {
-                        byte compMethod;
-                        int uHack = 0;
+                        byte entryFlag;
+                        int unnamedCount = 0;
                         counter = 0;
-                        int blockSize, strLength;
-                        string[] noReallyHackingHereNow = new string[fileNum];
+                        int entryCount, strLength;
+                        string[] fileIDs = new string[fileNum];
                         arxForm.dataStructs = new arxForm.acDataStruct[fileNum];
                         for (int ctr = 0; ctr < fileNum; ctr++)       // loop through the first seek until pointers & store
                         {
-                            noReallyHackingHereNow[ctr] = String.Format("{0:X4}", bReader.ReadInt64()).PadLeft(16, '0');
+                            fileIDs[ctr] = String.Format("{0:X4}", bReader.ReadInt64()).PadLeft(16, '0');
                             bReader.BaseStream.Position += 4;
                             strLength = bReader.ReadInt16();
                             bReader.BaseStream.Position += strLength * 2;
@@ -874,7 +870,7 @@ namespace ARchive_neXt
                                 counter++;
                                 if (counter == arxForm.pgRefresh && ctr + 1 != fileNum)
                                 {
-                                    int pgStep = (int)((double)((ctr + 1) / (double)fileNum) * 360);
+                                    int pgStep = (int)(((ctr + 1) / (double)fileNum) * 360);
                                     if (arxForm.waitForm != null)
                                         arxWaiting.updateProgress(pgStep);
                                     counter = 0;
@@ -883,30 +879,30 @@ namespace ARchive_neXt
                         }
                         for (int ctr = 0; ctr < fileNum; ctr++)       // loop through the second seek to store data.
                         {
-                            arxForm.dataStructs[ctr].forgeID = rID;
-                            arxForm.dataStructs[ctr].dsFileID = noReallyHackingHereNow[ctr];
+                            arxForm.dataStructs[ctr].forgeID = forgeID;
+                            arxForm.dataStructs[ctr].dsFileID = fileIDs[ctr];
                             arxForm.dataStructs[ctr].dsDataID = bReader.ReadInt32();
                             arxForm.dataStructs[ctr].dsDataSize = bReader.ReadInt32();
                             arxForm.dataStructs[ctr].dsFileNameSize = bReader.ReadInt32();
                             arxForm.dataStructs[ctr].dsFileName = "";
                             for (int writeCtr = 0; writeCtr < arxForm.dataStructs[ctr].dsFileNameSize; writeCtr++)
                             {
-                                scChar = bReader.ReadChar();
-                                arxForm.dataStructs[ctr].dsFileName += scChar.ToString();
+                                nameChar = bReader.ReadChar();
+                                arxForm.dataStructs[ctr].dsFileName += nameChar.ToString();
                             }
                             if (arxForm.dataStructs[ctr].dsFileName == "")              // fix for unnamed images
                             {
-                                arxForm.dataStructs[ctr].dsFileName = "Unnamed_" + uHack.ToString().PadLeft(4, '0');
-                                uHack++;
+                                arxForm.dataStructs[ctr].dsFileName = "Unnamed_" + unnamedCount.ToString().PadLeft(4, '0');
+                                unnamedCount++;
                             }
                             arxForm.dataStructs[ctr].dsFileName = common.returnFilename(arxForm.dataStructs[ctr].dsFileName);
                             arxForm.dataStructs[ctr].dsDataPointer = bReader.BaseStream.Position - 1;
-                            compMethod = bReader.ReadByte();
-                            if (compMethod == 1)
+                            entryFlag = bReader.ReadByte();
+                            if (entryFlag == 1)
                             {
                                 bReader.BaseStream.Position += 3;
-                                blockSize = bReader.ReadInt32();
-                                bReader.BaseStream.Position += (12 * blockSize);
+                                entryCount = bReader.ReadInt32();
+                                bReader.BaseStream.Position += (12 * entryCount);
                             }
                             bReader.BaseStream.Position += arxForm.dataStructs[ctr].dsDataSize;
                             if (arxForm.pgMeter)
@@ -914,7 +910,7 @@ namespace ARchive_neXt
                                 counter++;
                                 if (counter == arxForm.pgRefresh && ctr + 1 != fileNum)
                                 {
-                                    int pgStep = (int)((double)((ctr + 1) / (double)fileNum) * 360);
+                                    int pgStep = (int)(((ctr + 1) / (double)fileNum) * 360);
                                     if (arxForm.waitForm != null)
                                         arxWaiting.updateProgress(pgStep);
                                     counter = 0;
@@ -937,21 +933,21 @@ namespace ARchive_neXt
         }
         internal static void readForge(string strPath, TreeNode tNode)
         {
-            char scChar;
-            int forgeID, fileWait, firstChunk, counter;
+            char nameChar;
+            int forgeID, entryCount, totalFiles, counter;
             long startPtr, filesPtr, nextChunk, tempPtr;
-            string fileType = "";
+            string signature = "";
             FileStream scStream = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader bReader = new BinaryReader(scStream);
             if (!arxForm.preLoad)
                 arxWaiting.updateMessageLabel("Reading forge file ...");
             try
             {
-                while ((scChar = bReader.ReadChar()) != 0)
+                while ((nameChar = bReader.ReadChar()) != 0)
                 {
-                    fileType += scChar.ToString();
+                    signature += nameChar.ToString();
                 }
-                if (fileType.ToLower() != "scimitar")
+                if (signature.ToLower() != "scimitar")
                 {
                     MessageBox.Show("Not a valid forge file!", "Not a Valid File", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     bReader.Close();
@@ -961,23 +957,23 @@ namespace ARchive_neXt
                 forgeID = bReader.ReadInt32();
                 filesPtr = bReader.ReadInt64();
                 bReader.BaseStream.Position = filesPtr;
-                firstChunk = bReader.ReadInt32();
+                totalFiles = bReader.ReadInt32();
                 bReader.BaseStream.Position += 32;
                 nextChunk = bReader.ReadInt64();
-                arxForm.fileStructs = new arxForm.acFileStruct[firstChunk];
+                arxForm.fileStructs = new arxForm.acFileStruct[totalFiles];
                 while (nextChunk != -1)
                 {
                     bReader.BaseStream.Position = nextChunk;
-                    fileWait = bReader.ReadInt32();
+                    entryCount = bReader.ReadInt32();
                     bReader.BaseStream.Position += 4;
                     startPtr = bReader.ReadInt64();
                     nextChunk = bReader.ReadInt64();
                     int firstIndex = bReader.ReadInt32();
                     int chunkSize = bReader.ReadInt32();
-                    long nextOffset = bReader.ReadInt64();
+                    long nameTableOffset = bReader.ReadInt64();
                     bReader.BaseStream.Position = startPtr;
                     counter = 0;
-                    for (int ctr = firstIndex; ctr < firstIndex + fileWait; ctr++)
+                    for (int ctr = firstIndex; ctr < firstIndex + entryCount; ctr++)
                     {
                         arxForm.fileStructs[ctr] = new arxForm.acFileStruct();
                         arxForm.fileStructs[ctr].forgeID = forgeID;
@@ -987,18 +983,18 @@ namespace ARchive_neXt
                         if (arxForm.pgMeter)
                         {
                             counter++;
-                            if (counter == arxForm.pgRefresh && ctr + 1 != firstIndex + fileWait)
+                            if (counter == arxForm.pgRefresh && ctr + 1 != firstIndex + entryCount)
                             {
-                                int pgStep = (int)((double)((ctr + 1) / (double)(firstIndex + fileWait)) * 360);
+                                int pgStep = (int)(((ctr + 1) / (double)(firstIndex + entryCount)) * 360);
                                 if (arxForm.waitForm != null)
                                     arxWaiting.updateProgress(pgStep);
                                 counter = 0;
                             }
                         }
                     }
-                    bReader.BaseStream.Position = nextOffset;
+                    bReader.BaseStream.Position = nameTableOffset;
                     counter = 0;
-                    for (int ctr = firstIndex; ctr < firstIndex + fileWait; ctr++)
+                    for (int ctr = firstIndex; ctr < firstIndex + entryCount; ctr++)
                     {
                         bReader.BaseStream.Position += 4;
                         arxForm.fileStructs[ctr].fileID = bReader.ReadInt64();
@@ -1006,9 +1002,9 @@ namespace ARchive_neXt
                         arxForm.fileStructs[ctr].timeStamp = bReader.ReadInt32();
                         tempPtr = bReader.BaseStream.Position + 148;
                         arxForm.fileStructs[ctr].fileName = "";
-                        while ((scChar = bReader.ReadChar()) != 0)
+                        while ((nameChar = bReader.ReadChar()) != 0)
                         {
-                            arxForm.fileStructs[ctr].fileName += scChar.ToString();
+                            arxForm.fileStructs[ctr].fileName += nameChar.ToString();
                         }
                         if (arxForm.fileStructs[ctr].fileName == "")            // fix for unnamed models
                         {
@@ -1021,9 +1017,9 @@ namespace ARchive_neXt
                         if (arxForm.pgMeter)
                         {
                             counter++;
-                            if (counter == arxForm.pgRefresh && ctr + 1 != firstIndex + fileWait)
+                            if (counter == arxForm.pgRefresh && ctr + 1 != firstIndex + entryCount)
                             {
-                                int pgStep = (int)((double)((ctr + 1) / (double)(firstIndex + fileWait)) * 360);
+                                int pgStep = (int)(((ctr + 1) / (double)(firstIndex + entryCount)) * 360);
                                 if (arxForm.waitForm != null)
                                     arxWaiting.updateProgress(pgStep);
                                 counter = 0;
@@ -1047,7 +1043,7 @@ namespace ARchive_neXt
             string[] arrSep = new string[] { "," };
             ext = common.returnExtension(tNode);
             string[] arrFile;
-            TreeNode TroppoNodus = common.returnRoot(tNode);
+            TreeNode root = common.returnRoot(tNode);
 
             filePath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + ext;
             arrFile = tNode.Tag.ToString().Split(arrSep, StringSplitOptions.None);
@@ -1074,16 +1070,16 @@ namespace ARchive_neXt
         }
         internal static void readModel(TreeNode tNode)
         {
-            int modelCount, decCode;
+            int modelCount, byteCount;
             long offset;
             string fileDef = "";
-            string fileType = "";
+            string meshMarker = "";
             string filePath = "";
             string ext = "";
             string[] arrSep = new string[] { "," };
             ext = common.returnExtension(tNode);
             string[] arrFile;
-            TreeNode TroppoNodus = common.returnRoot(tNode);
+            TreeNode root = common.returnRoot(tNode);
             arxForm.acModel = new arxForm.acModelStruct();
             arxForm.acModel.modelScale = 1.0f;
             arxForm.acModel.typeSwitch = 3;
@@ -1128,8 +1124,8 @@ namespace ARchive_neXt
                         }
                     }
                     mdlReader.BaseStream.Position += 41;
-                    fileType = String.Format("{0:X4}", mdlReader.ReadInt32()).PadLeft(8, '0');
-                    if (fileType == "FC9E1595")
+                    meshMarker = String.Format("{0:X4}", mdlReader.ReadInt32()).PadLeft(8, '0');
+                    if (meshMarker == "FC9E1595")
                     {
                         mdlReader.BaseStream.Position += 22;
                         arxForm.acModel.vertTableSize = mdlReader.ReadInt32();
@@ -1140,8 +1136,8 @@ namespace ARchive_neXt
                         modelCount = mdlReader.ReadInt32();
                         mdlReader.BaseStream.Position += modelCount * 4;
                         mdlReader.BaseStream.Position += 1;
-                        decCode = mdlReader.ReadInt32();
-                        arxForm.acModel.vertCount = decCode / arxForm.acModel.vertTableSize;
+                        byteCount = mdlReader.ReadInt32();
+                        arxForm.acModel.vertCount = byteCount / arxForm.acModel.vertTableSize;
                         arxForm.acModel.vertData = new arxForm.acVertStruct[arxForm.acModel.vertCount];
                         for (int ctr = 0; ctr < arxForm.acModel.vertCount; ctr++)
                         {
@@ -1200,8 +1196,8 @@ namespace ARchive_neXt
                                     return;
                             }
                         }
-                        decCode = mdlReader.ReadInt32();
-                        arxForm.acModel.faceCount = decCode / 6;
+                        byteCount = mdlReader.ReadInt32();
+                        arxForm.acModel.faceCount = byteCount / 6;
                         arxForm.acModel.faceData = new arxForm.acFaceStruct[arxForm.acModel.faceCount];
                         for (int ctr = 0; ctr < arxForm.acModel.faceCount; ctr++)
                         {
@@ -1209,8 +1205,8 @@ namespace ARchive_neXt
                             arxForm.acModel.faceData[ctr].faceIndex.X = mdlReader.ReadUInt16();
                             arxForm.acModel.faceData[ctr].faceIndex.Z = mdlReader.ReadUInt16();
                         }
-                        decCode = mdlReader.ReadInt32();
-                        mdlReader.BaseStream.Position += decCode;
+                        byteCount = mdlReader.ReadInt32();
+                        mdlReader.BaseStream.Position += byteCount;
                         mdlReader.BaseStream.Position += 15;
                         arxForm.acModel.meshCount = mdlReader.ReadInt32();
                         arxForm.acModel.meshData = new arxForm.acMeshStruct[arxForm.acModel.meshCount];
@@ -1273,11 +1269,11 @@ namespace ARchive_neXt
             byte checkFlag;
             int boneCount;
             long offset;
-            string fileID, filePath, ext;
+            string boneMarker, filePath, ext;
             string[] arrSep = new string[] { "," };
             ext = common.returnExtension(tNode);
             string[] arrFile;
-            TreeNode TroppoNodus = common.returnRoot(tNode);
+            TreeNode root = common.returnRoot(tNode);
 
             filePath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + ext;
             arrFile = tNode.Tag.ToString().Split(arrSep, StringSplitOptions.None);
@@ -1293,9 +1289,9 @@ namespace ARchive_neXt
                 {
                     skReader.BaseStream.Position += 1;
                     arxForm.skeletonStruct[ctr].boneID = String.Format("{0:X8}", skReader.ReadInt64()).PadLeft(16, '0');
-                    fileID = String.Format("{0:X4}", skReader.ReadInt32()).PadLeft(8, '0');
+                    boneMarker = String.Format("{0:X4}", skReader.ReadInt32()).PadLeft(8, '0');
                     arxForm.skeletonStruct[ctr].linkTo = String.Format("{0:X4}", skReader.ReadInt32()).PadLeft(8, '0');
-                    if (fileID == "95741049")
+                    if (boneMarker == "95741049")
                     {
                         checkFlag = skReader.ReadByte();
                         if (checkFlag == 3)

@@ -32,7 +32,7 @@ namespace ARchive_neXt
 			bool hasMipmaps = false, errFound = false;
 			byte[] ddsDataHex = new byte[0];
 			int imgHeight = 0, imgWidth = 0;
-			int imgType = 0, imgPitch = 0;
+			int imgType = 0, mipCount = 0;
 			int ddsDataSize = 0;
 			long readPosition;
 			string curFileExt, tFilePath, ddsFilePath;
@@ -68,12 +68,11 @@ namespace ARchive_neXt
 				brRead.BaseStream.Position += 4;
 				imgType = brRead.ReadInt32();
 				brRead.BaseStream.Position += 8;
-				imgPitch = brRead.ReadInt32();
+				mipCount = brRead.ReadInt32();
 
 				// Read the DDS data
 				brRead.BaseStream.Position += 43;
 				ddsDataSize = brRead.ReadInt32();
-				ddsDataHex = new byte[ddsDataSize];
 				ddsDataHex = brRead.ReadBytes(ddsDataSize);
 			}
 			catch (Exception ex)
@@ -105,32 +104,32 @@ namespace ARchive_neXt
 					{
 						ddsData.Write(Convert.ToChar(ddsMagic[i]));
 					}
-					ddsData.Write((int)0x7C);
-					ddsData.Write((int)0xA1007);
+					ddsData.Write(0x7C);
+					ddsData.Write(0xA1007);
 					ddsData.Write(imgWidth);
 					ddsData.Write(imgHeight);
 					ddsData.Write(ddsDataSize);
 
-					ddsData.Write((int)0x0);
-					ddsData.Write(imgPitch);
+					ddsData.Write(0x0);
+					ddsData.Write(mipCount);
 
 					// Write fill-in data
 					for (int i = 0; i < 11; i++)
 					{
-						ddsData.Write((int)0x0);
+						ddsData.Write(0x0);
 					}
 
 					// Continue 
-					ddsData.Write((int)0x20);
+					ddsData.Write(0x20);
 
 					// Write flag based on image type
 					if (imgType == 0 || imgType == 7)
 					{
-						ddsData.Write((int)0x40);
+						ddsData.Write(0x40);
 					}
 					else
 					{
-						ddsData.Write((int)0x04);
+						ddsData.Write(0x04);
 					}
 
 					// Get and write fourCC types
@@ -143,15 +142,15 @@ namespace ARchive_neXt
 					// More fill-in data
 					for (int i = 0; i < 5; i++)
 					{
-						ddsData.Write((int)0x0);
+						ddsData.Write(0x0);
 					}
 
-					ddsData.Write((int)0x401008);
+					ddsData.Write(0x401008);
 
 					// And more fill in data
 					for (int i = 0; i < 4; i++)
 					{
-						ddsData.Write((int)0x0);
+						ddsData.Write(0x0);
 					}
 
 					// Write the actual DDS data
@@ -182,7 +181,7 @@ namespace ARchive_neXt
 			int pgCounter;
 			long curOffset;
 			string newFilename = "";
-			string varCheck, curFilePath;
+			string blockMagic, curFilePath;
 			FileStream arxTemp = null;
 
 			string[] tSeps = new string[] { "," };
@@ -203,10 +202,10 @@ namespace ARchive_neXt
 			{
 				// Compressed datafiles should have this kind of header in front
 				brRead.BaseStream.Position = curOffset + 440;
-				varCheck = String.Format("{0:X8}", brRead.ReadInt64()).PadLeft(16, '0');
+				blockMagic = String.Format("{0:X8}", brRead.ReadInt64()).PadLeft(16, '0');
 
 				// Check to see if the file is a .XLZO
-				if (varCheck != "1004FA9957FBAA33")
+				if (blockMagic != "1004FA9957FBAA33")
 				{
 					if (!arxForm.preLoad)
 					{
@@ -226,7 +225,7 @@ namespace ARchive_neXt
 					return;
 				}
 
-				while (varCheck == "1004FA9957FBAA33")
+				while (blockMagic == "1004FA9957FBAA33")
 				{
 					// Skip two bytes, then read the compressor type and the block table
 					brRead.BaseStream.Position += 2;
@@ -275,24 +274,24 @@ namespace ARchive_neXt
 					// Start decompressing the datafile
 					for (int i = 0; i < compCount; i++)
 					{
-						byte[] dataInputA = new byte[compLen[i]];
-						byte[] dataInputB = new byte[decompLen[i]];
-						int unKnown = brRead.ReadInt32();
+						byte[] compData;
+						byte[] chunkData;
+						int chunkPrefix = brRead.ReadInt32();
 
-						dataInputA = brRead.ReadBytes(compLen[i]);
+						compData = brRead.ReadBytes(compLen[i]);
 
 						if (!(compLen[i] == decompLen[i]))
 						{
-							dataInputB = arxXLZO.Decompress((short)compType, dataInputA, decompLen[i]);
+							chunkData = arxXLZO.Decompress(compType, compData, decompLen[i]);
 						}
 						else
 						{
 							// Uncompressed data we set as is
-							dataInputB = dataInputA;
+							chunkData = compData;
 						}
 
 						// Write to the temp file
-						brTemp.Write(dataInputB);
+						brTemp.Write(chunkData);
 
 						//Increment the progress meter
 						if (arxForm.pgMeter)
@@ -311,7 +310,7 @@ namespace ARchive_neXt
 					}
 
 					// Check to see if we have anymore data to extract
-					varCheck = String.Format("{0:X8}", brRead.ReadInt64()).PadLeft(16, '0');
+					blockMagic = String.Format("{0:X8}", brRead.ReadInt64()).PadLeft(16, '0');
 
 					// Close out temp file
 					brTemp.Flush();
@@ -476,7 +475,7 @@ namespace ARchive_neXt
 		#region -- Read DATAFILE --
 		internal static void readDatafile(string strPath, TreeNode tNode)
 		{
-			char varCheck;
+			char nameChar;
 			int imgIndex = tNode.ImageIndex;
 
 			if (File.Exists(strPath))
@@ -544,7 +543,7 @@ namespace ARchive_neXt
 						{
 							// File is a .DATAFILE or some other collection of CAP files
 							byte subType;
-							int zSet = 0;
+							int unnamedCount = 0;
 							int pgCounter = 0;
 							string[] fileID = new string[typeCount];
 							arxForm.dataStructs = new arxForm.acDataStruct[typeCount];
@@ -584,18 +583,18 @@ namespace ARchive_neXt
 								arxForm.dataStructs[i].dsFileName = "";
 								for (int j = 0; j < arxForm.dataStructs[i].dsFileNameSize; j++)
 								{
-									varCheck = brRead.ReadChar();
-									arxForm.dataStructs[i].dsFileName += varCheck.ToString();
+									nameChar = brRead.ReadChar();
+									arxForm.dataStructs[i].dsFileName += nameChar.ToString();
 								}
 
 								// Make sure we copy a filename to the node now
 								// so we don't end up with any nodes with blank names.
 								if (arxForm.dataStructs[i].dsFileName == "")
 								{
-									arxForm.dataStructs[i].dsFileName = "Unnamed_" + zSet.ToString().PadLeft(4, '0');
+									arxForm.dataStructs[i].dsFileName = "Unnamed_" + unnamedCount.ToString().PadLeft(4, '0');
 
 									// Up the zStrings
-									zSet++;
+									unnamedCount++;
 								}
 
 								// Trim the string just in case
@@ -652,11 +651,11 @@ namespace ARchive_neXt
 		#region -- Read FORGE --
 		internal static void readForge(string strPath, TreeNode tNode)
 		{
-			char varCheck;
-			int numFiles, curImage;
+			char nameChar;
+			int numFiles, pgCounter;
 			int maxBase, maxFile, maxUsed, maxUnK1;
 			long related, tableOffset;
-			string varTag = "";
+			string signature = "";
 
 			FileStream arxRead = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.None);
 			BinaryReader brRead = new BinaryReader(arxRead);
@@ -668,12 +667,12 @@ namespace ARchive_neXt
 
 			try
 			{
-				while ((varCheck = brRead.ReadChar()) != 0)
+				while ((nameChar = brRead.ReadChar()) != 0)
 				{
-					varTag += varCheck.ToString();
+					signature += nameChar.ToString();
 				}
 
-				if (varTag.ToLower() == "scimitar")
+				if (signature.ToLower() == "scimitar")
 				{
 					// Move ahead unknown 4 bytes
 					brRead.BaseStream.Position += 4;
@@ -699,7 +698,7 @@ namespace ARchive_neXt
 					// Offset of the file table
 					tableOffset = brRead.ReadInt64();
 					brRead.BaseStream.Position += 8;
-					curImage = 0;
+					pgCounter = 0;
 
 					// Never read more entries than the file count allows
 					numFiles = maxBase;
@@ -719,15 +718,15 @@ namespace ARchive_neXt
 						//Increment the progress meter
 						if (arxForm.pgMeter)
 						{
-							curImage++;
-							if ((curImage == arxForm.pgRefresh) && ((i + 1) != numFiles))
+							pgCounter++;
+							if ((pgCounter == arxForm.pgRefresh) && ((i + 1) != numFiles))
 							{
 								int tValue = (int)(((double)(i + 1) / (double)numFiles) * 360);
 								if (arxForm.waitForm != null)
 								{
 									arxWaiting.updateProgress(tValue);
 								}
-								curImage = 0;
+								pgCounter = 0;
 							}
 						}
 					}
@@ -736,7 +735,7 @@ namespace ARchive_neXt
 					brRead.BaseStream.Position = tableOffset;
 
 					// Setup and parse the allocated file table
-					curImage = 0;
+					pgCounter = 0;
 					for (int i = 0; i < numFiles; i++)
 					{
 						// Add a unk4
@@ -753,9 +752,9 @@ namespace ARchive_neXt
 						long fileOffset = brRead.BaseStream.Position + 144;
 						arxForm.fileStructs[i].fileName = "";
 
-						while ((varCheck = brRead.ReadChar()) != 0)
+						while ((nameChar = brRead.ReadChar()) != 0)
 						{
-							arxForm.fileStructs[i].fileName += varCheck.ToString();
+							arxForm.fileStructs[i].fileName += nameChar.ToString();
 						}
 
 						// If a filename isn't specified, create one based on the forge title and the DDS ID
@@ -775,15 +774,15 @@ namespace ARchive_neXt
 						//Increment the progress meter
 						if (arxForm.pgMeter)
 						{
-							curImage++;
-							if ((curImage == arxForm.pgRefresh) && ((i + 1) != numFiles))
+							pgCounter++;
+							if ((pgCounter == arxForm.pgRefresh) && ((i + 1) != numFiles))
 							{
 								int tValue = (int)(((double)(i + 1) / (double)numFiles) * 360);
 								if (arxForm.waitForm != null)
 								{
 									arxWaiting.updateProgress(tValue);
 								}
-								curImage = 0;
+								pgCounter = 0;
 							}
 						}
 					}
@@ -844,7 +843,7 @@ namespace ARchive_neXt
 			// Primitive Vars
 			int flagCheck, tableRead;
 			int dataA, dataB;
-			int mainOffset, mainType;
+			int materialOffset, mainType;
 
 			string mainID, dataTable, curFileExt;
 			string[] tSeps = new string[] { "," };
@@ -1058,7 +1057,7 @@ namespace ARchive_neXt
 
 				if (mainID == "FC9E1595")
 				{
-					mainOffset = brRead.ReadInt32() + (int)brRead.BaseStream.Position;
+					materialOffset = brRead.ReadInt32() + (int)brRead.BaseStream.Position;
 					brRead.BaseStream.Position += 4;
 
 					arxForm.acModel.vertTableSize = brRead.ReadInt32();
@@ -1231,7 +1230,7 @@ namespace ARchive_neXt
 
 				#region - Find the Material List -
 				// Move to the new offset
-				brRead.BaseStream.Position = (long)mainOffset;
+				brRead.BaseStream.Position = materialOffset;
 
 				brRead.BaseStream.Position += 8;
 
@@ -1259,7 +1258,7 @@ namespace ARchive_neXt
 		{
 			byte readBone;
 			int boneCount, mainPos;
-			long[] jFilePos;
+			long[] boneOffsets;
 			string tFilePath, curFileExt, hexCheck;
 
 			string[] tSeps = new string[] { "," };
@@ -1279,7 +1278,7 @@ namespace ARchive_neXt
 				boneCount = brRead.ReadInt32();
 				arxForm.skeletonStruct = new arxForm.acSkeletonStruct[boneCount];
 
-				jFilePos = new long[boneCount];
+				boneOffsets = new long[boneCount];
 				for (int i = 0; i < boneCount; i++)
 				{
 					// Search for first header '95 74 10 49'
@@ -1293,11 +1292,11 @@ namespace ARchive_neXt
 					}
 
 					// We should be at the beginning of the 1st bone header, so store this for now
-					jFilePos[i] = brRead.BaseStream.Position - 8;
+					boneOffsets[i] = brRead.BaseStream.Position - 8;
 				}
 
 				mainPos = 0;
-				foreach (long bone in jFilePos)
+				foreach (long bone in boneOffsets)
 				{
 					brRead.BaseStream.Position = bone;
 					arxForm.skeletonStruct[mainPos].boneID = String.Format("{0:X4}", brRead.ReadInt32()).PadLeft(8, '0');

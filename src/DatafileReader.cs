@@ -18,7 +18,7 @@ namespace ARchive_neXt
             bool dx9convert = false, errFound = false;
 
             byte[] imgData = new byte[0], imgBuffer = new byte[0];
-            int  imgWidth = 0, imgHeight = 0, imgSwitch = 0, imgType = 0, imgLength = 0;
+            int  imgWidth = 0, imgHeight = 0, mipCount = 0, imgType = 0, imgLength = 0;
 
             long imgPointer;
 
@@ -30,23 +30,23 @@ namespace ARchive_neXt
        
 
             ext = common.returnExtension(tNode);
-            string[] endNode;
+            string[] nodeTag;
             TreeNode root = common.returnRoot(tNode);
 
-            endNode = tNode.Tag.ToString().Split(sep,StringSplitOptions.None);
+            nodeTag = tNode.Tag.ToString().Split(sep,StringSplitOptions.None);
             imgSrc = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + ext;
 
             // temp location for the ddsImg image
-            imgDst = tempPath(arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Text + "." + endNode[1]);
+            imgDst = tempPath(arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Text + "." + nodeTag[1]);
 
-            imgPointer = Convert.ToInt64(endNode[2]);
+            imgPointer = Convert.ToInt64(nodeTag[2]);
             FileStream fs = new FileStream(imgSrc, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader br = new BinaryReader(fs);
 
             try
             {
                 // read image datafile
-                switch (endNode[1].ToLower())
+                switch (nodeTag[1].ToLower())
                 {
                     // read only needed image header information for DDS and TGA
                     case "dds":
@@ -57,20 +57,18 @@ namespace ARchive_neXt
                         br.BaseStream.Position += 72;
 
                         imgLength = br.ReadInt32();
-                        imgData = new byte[imgLength];
                         imgData = br.ReadBytes(imgLength);
                         imgWidth = br.ReadInt32();
                         imgHeight = br.ReadInt32();
 
                         br.BaseStream.Position += 12;
 
-                        imgSwitch = br.ReadInt32();
+                        mipCount = br.ReadInt32();
                         break;
                     case "dds_2":
                         br.BaseStream.Position = imgPointer + 37;
 
                         imgLength = br.ReadInt32();
-                        imgData = new byte[imgLength];
                         imgData = br.ReadBytes(imgLength);
 
                         imgWidth = br.ReadInt32();
@@ -78,7 +76,7 @@ namespace ARchive_neXt
 
                         br.BaseStream.Position += 12;
 
-                        imgSwitch = br.ReadInt32();
+                        mipCount = br.ReadInt32();
 
                         br.BaseStream.Position += 9;
 
@@ -119,7 +117,7 @@ namespace ARchive_neXt
 
                     bw.Write(0);
 
-                    bw.Write(imgSwitch);
+                    bw.Write(mipCount);
 
                     // header padding
                     for (int i = 0; i < 11; i++) { bw.Write(0); }
@@ -185,7 +183,7 @@ namespace ARchive_neXt
                     string argsEnd = " -f BC3_UNORM \"" + imgDst + "\"";
 
                     argsOut = "\"" + arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\dx9_\"";
-                    imgDst = tempPath(arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\dx9_" + tNode.Text + "." + endNode[1]);
+                    imgDst = tempPath(arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\dx9_" + tNode.Text + "." + nodeTag[1]);
                     args = argsCmd + argsOut + argsEnd;
 
                     using (Process texProcess = Process.Start(exePath, args)) { texProcess.WaitForExit(); }
@@ -220,28 +218,28 @@ namespace ARchive_neXt
             Archive_XLZO arxLZO = new Archive_XLZO();
             int iMeter;
 
-            long x;
+            long offset;
 
-            string xFilename = "";
-            string testFileID, xFile;
+            string fileName = "";
+            string blockMagic, tempFile;
             FileStream fs2 = null;
 
             string[] sep = { "," };
-            string[] bPos = tNode.Tag.ToString().Split(sep, StringSplitOptions.None);
+            string[] nodeTag = tNode.Tag.ToString().Split(sep, StringSplitOptions.None);
 
-            x = Convert.ToInt64(bPos[0]);
+            offset = Convert.ToInt64(nodeTag[0]);
 
             FileStream fs = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.Read);
-            BinaryReader Path = new BinaryReader(fs);
+            BinaryReader br = new BinaryReader(fs);
 
             if (!arxForm.preLoad) { arxWaiting.updateMessageLabel("Decompressing datafile ..."); }
 
             try
             {
-                Path.BaseStream.Position = x;
-                testFileID = (string.Format("{0:X8}", Path.ReadInt64())).PadLeft(16, '0');
+                br.BaseStream.Position = offset;
+                blockMagic = (string.Format("{0:X8}", br.ReadInt64())).PadLeft(16, '0');
 
-                if (testFileID != "1004FA9957FBAA33")
+                if (blockMagic != "1004FA9957FBAA33")
                 {
                     if (!arxForm.preLoad) 
                     {
@@ -250,33 +248,33 @@ namespace ARchive_neXt
                         arxForm.waitForm = null;
                     }
 
-                    Path.Close();
+                    br.Close();
                     fs.Close();
                     MessageBox.Show("This is not a compressed DATAFILE, and its contents are unknown.", "Not a Compressed DATAFILE", MessageBoxButtons.OK, MessageBoxIcon.Information);
                     return;
                 }
 
-                while ((testFileID == "1004FA9957FBAA33") && (Path.BaseStream.Position < Convert.ToInt64(bPos[0]) + Convert.ToInt64(bPos[2])))
+                while ((blockMagic == "1004FA9957FBAA33") && (br.BaseStream.Position < Convert.ToInt64(nodeTag[0]) + Convert.ToInt64(nodeTag[2])))
                 {
-                    Path.BaseStream.Position += 2;
-                    byte alg = Path.ReadByte();
+                    br.BaseStream.Position += 2;
+                    byte compMethod = br.ReadByte();
 
-                    short ida = Path.ReadInt16();
-                    short prefixa = Path.ReadInt16();
-                    int Data_FN_Num2 = Path.ReadInt16();
+                    short unkA = br.ReadInt16();
+                    short unkB = br.ReadInt16();
+                    int chunkCount = br.ReadInt16();
 
-                    ushort[] bCLen = new ushort[Data_FN_Num2];
-                    ushort[] CLen = new ushort[Data_FN_Num2];
-                    for (int i = 0; i < Data_FN_Num2; i++)
+                    ushort[] compLen = new ushort[chunkCount];
+                    ushort[] decompLen = new ushort[chunkCount];
+                    for (int i = 0; i < chunkCount; i++)
                     {
-                        CLen[i] = Path.ReadUInt16();
-                        bCLen[i] = Path.ReadUInt16();
+                        decompLen[i] = br.ReadUInt16();
+                        compLen[i] = br.ReadUInt16();
                     }
 
-                    if (xFilename == "") { xFilename = tNode.Text; }                 
-                    xFilename = common.returnFilename(xFilename);
+                    if (fileName == "") { fileName = tNode.Text; }                 
+                    fileName = common.returnFilename(fileName);
 
-                    xFile = tempPath(arxForm.tempDir + "\\" + tNode.Parent.Text + "\\" + xFilename + ".fh");
+                    tempFile = tempPath(arxForm.tempDir + "\\" + tNode.Parent.Text + "\\" + fileName + ".fh");
                     if (!Directory.Exists(arxForm.tempDir + "\\" + tNode.Parent.Text))
                     {
                         Directory.CreateDirectory(arxForm.tempDir + "\\" + tNode.Parent.Text);
@@ -284,28 +282,28 @@ namespace ARchive_neXt
 
                     iMeter = 0;
 
-                    fs2 = new FileStream(xFile, FileMode.Append, FileAccess.Write, FileShare.None);
-                    BinaryWriter Path2 = new BinaryWriter(fs2);
+                    fs2 = new FileStream(tempFile, FileMode.Append, FileAccess.Write, FileShare.None);
+                    BinaryWriter bw = new BinaryWriter(fs2);
 
-                    for (int i = 0; i < Data_FN_Num2; i++)
+                    for (int i = 0; i < chunkCount; i++)
                     {
-                        byte[] Dij1 = new byte[(int)bCLen[i]];
-                        byte[] Dij2 = new byte[(int)CLen[i]];
+                        byte[] compData;
+                        byte[] chunkData;
 
-                        int itestb = Path.ReadInt32();
+                        int chunkPrefix = br.ReadInt32();
 
-                        Dij1 = Path.ReadBytes((int)(bCLen[i]));
+                        compData = br.ReadBytes(compLen[i]);
 
-                        if (bCLen[i] != CLen[i])
+                        if (compLen[i] != decompLen[i])
                         {
-                            Dij2 = arxLZO.Decompress((short)alg, Dij1, CLen[i]);
+                            chunkData = arxLZO.Decompress(compMethod, compData, decompLen[i]);
                         }
                         else
                         {
-                            Dij2 = Dij1;
+                            chunkData = compData;
                         }
 
-                        Path2.Write(Dij2);
+                        bw.Write(chunkData);
 
                         // let's handle the progress bar now
                         if (arxForm.pgMeter)
@@ -316,9 +314,9 @@ namespace ARchive_neXt
                             if (iMeter == arxForm.pgRefresh)
                             {
                                 // exit if it's the end of the read
-                                if (i + 1 != Data_FN_Num2)
+                                if (i + 1 != chunkCount)
                                 {
-                                    int pgNow = (int)(((i + 1.0) / (1.0 * Data_FN_Num2)) * 360.0);
+                                    int pgNow = (int)(((i + 1.0) / (1.0 * chunkCount)) * 360.0);
                                     if (arxForm.waitForm != null) { arxWaiting.updateProgress(pgNow); }
                                     iMeter = 0;
                                 }
@@ -326,10 +324,10 @@ namespace ARchive_neXt
                         }
                     }
 
-                    testFileID = (string.Format("{0:X8}", Path.ReadInt64())).PadLeft(16, '0');
+                    blockMagic = (string.Format("{0:X8}", br.ReadInt64())).PadLeft(16, '0');
 
-                    Path2.Flush();
-                    Path2.Close();
+                    bw.Flush();
+                    bw.Close();
                     fs2.Close();
                 }
 
@@ -349,14 +347,14 @@ namespace ARchive_neXt
                 MessageBox.Show("Error expanding DATAFILE\n\n" + ex.Message + "\n\n" + ex.StackTrace, "DATAFILE Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
 
-            Path.Close();
+            br.Close();
             fs.Close();
         }
 
         // reads the datafile or *.fh file data in structures
         internal static void readDatafile(string strPath, TreeNode tNode)
         {
-            char tstchar;
+            char nameChar;
 
             int rootIndex = tNode.ImageIndex;
 
@@ -423,16 +421,16 @@ namespace ARchive_neXt
                     {
                         // this appears to be a datafile
                         // read the available data and pointers now
-                        int iCounter = 0;
+                        int unnamedCount = 0;
 
                         iMeter = 0;
 
-                        string[] testID = new string[dataCount];
+                        string[] fileIDs = new string[dataCount];
                         arxForm.dataStructs = new arxForm.acDataStruct[dataCount];
 
                         for (int i = 0; i < dataCount; i++)
                         {
-                            testID[i] = (string.Format("{0:X4}", br.ReadInt64())).PadLeft(16, '0');
+                            fileIDs[i] = (string.Format("{0:X4}", br.ReadInt64())).PadLeft(16, '0');
                             br.BaseStream.Position += 4;
 
                             // let's handle the progress bar now
@@ -457,7 +455,7 @@ namespace ARchive_neXt
                         for (int i = 0; i < dataCount; i++)
                         {
                             arxForm.dataStructs[i] = new arxForm.acDataStruct();
-                            arxForm.dataStructs[i].dsFileID = testID[i];
+                            arxForm.dataStructs[i].dsFileID = fileIDs[i];
                             arxForm.dataStructs[i].dsDataID = br.ReadInt32();
                             arxForm.dataStructs[i].dsDataSize = br.ReadInt32();
                             arxForm.dataStructs[i].dsFileNameSize = br.ReadInt32();
@@ -465,16 +463,16 @@ namespace ARchive_neXt
 
                             for (int j = 0; j < arxForm.dataStructs[i].dsFileNameSize; j++)
                             {
-                                tstchar = br.ReadChar();
-                                arxForm.dataStructs[i].dsFileName += tstchar.ToString();
+                                nameChar = br.ReadChar();
+                                arxForm.dataStructs[i].dsFileName += nameChar.ToString();
                             }
 
                             // Some files don't have names.
                             // Count them and provide them with a default name + count.
                             if (arxForm.dataStructs[i].dsFileName == "")
                             {
-                                arxForm.dataStructs[i].dsFileName = "Unnamed_" + iCounter.ToString().PadLeft(4, '0');
-                                iCounter += 1;
+                                arxForm.dataStructs[i].dsFileName = "Unnamed_" + unnamedCount.ToString().PadLeft(4, '0');
+                                unnamedCount += 1;
                             }
 
 
@@ -524,142 +522,142 @@ namespace ARchive_neXt
         // we don't have metadata means filenames though. they need to be extracted later.
         internal static void readForge(string strPath, TreeNode tNode)
         {
-            char tstchar;
+            char nameChar;
 
-            int chnk_Num, did_X_Num, did_X_WrtNum, did_Num, did_i, did_Start_Num, DS_Name_Num, Time_Num, cPiD;
+            int forgeID, nameCheckB, iMeter, entryCount, unkInt, firstIndex, nameCheckA, timeStamp, totalFiles;
 
-            long Data_FP_CP, Data_FP_DF, Data_FP_DID, Data_FP_CH, Data_FP_Databits;
+            long nextEntry, indexOffset, nameTableOffset, nextTable, headerOffset;
 
-            string testMode = "";
+            string signature = "";
 
             FileStream fs = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.None);
-            BinaryReader forgePath = new BinaryReader(fs);
+            BinaryReader br = new BinaryReader(fs);
 
             if (!arxForm.preLoad) { arxWaiting.updateMessageLabel("Reading forge file ..."); }
 
             try
             {
-                while ((tstchar = forgePath.ReadChar()) != 0)
+                while ((nameChar = br.ReadChar()) != 0)
                 {
-                    testMode += tstchar.ToString();
+                    signature += nameChar.ToString();
                 }
 
                 // we only support this type of forge file
-                if (testMode.ToLower() == "scimitar")
+                if (signature.ToLower() == "scimitar")
                 {
-                    chnk_Num = forgePath.ReadInt32();
-                    Data_FP_Databits = forgePath.ReadInt64();
-                    forgePath.BaseStream.Position = Data_FP_Databits;
-                    cPiD = forgePath.ReadInt32();
-                    forgePath.BaseStream.Position += 32;
-                    Data_FP_CH = forgePath.ReadInt64();
+                    forgeID = br.ReadInt32();
+                    headerOffset = br.ReadInt64();
+                    br.BaseStream.Position = headerOffset;
+                    totalFiles = br.ReadInt32();
+                    br.BaseStream.Position += 32;
+                    nextTable = br.ReadInt64();
 
-                    arxForm.fileStructs = new arxForm.acFileStruct[cPiD];
+                    arxForm.fileStructs = new arxForm.acFileStruct[totalFiles];
 
-                    while (Data_FP_CH != -1)
+                    while (nextTable != -1)
                     {
-                        forgePath.BaseStream.Position = Data_FP_CH;
+                        br.BaseStream.Position = nextTable;
 
-                        did_Num = forgePath.ReadInt32();
+                        entryCount = br.ReadInt32();
 
-                        forgePath.BaseStream.Position += 4;
+                        br.BaseStream.Position += 4;
 
-                        Data_FP_DF = forgePath.ReadInt64();
-                        Data_FP_CH = forgePath.ReadInt64();
+                        indexOffset = br.ReadInt64();
+                        nextTable = br.ReadInt64();
 
-                        did_Start_Num = forgePath.ReadInt32();
+                        firstIndex = br.ReadInt32();
 
-                        did_i = forgePath.ReadInt32();
+                        unkInt = br.ReadInt32();
 
-                        Data_FP_DID = forgePath.ReadInt64();
+                        nameTableOffset = br.ReadInt64();
 
-                        forgePath.BaseStream.Position = Data_FP_DF;
-                        did_X_WrtNum = 0;
-                        for (int did_Cnt_Num = did_Start_Num; did_Cnt_Num < did_Start_Num + did_Num; did_Cnt_Num++)
+                        br.BaseStream.Position = indexOffset;
+                        iMeter = 0;
+                        for (int i = firstIndex; i < firstIndex + entryCount; i++)
                         {
-                            arxForm.fileStructs[did_Cnt_Num] = new arxForm.acFileStruct();
-                            arxForm.fileStructs[did_Cnt_Num].forgeID = chnk_Num;
-                            arxForm.fileStructs[did_Cnt_Num].fileDataPointer = forgePath.ReadInt64();
-                            arxForm.fileStructs[did_Cnt_Num].fileDataID = forgePath.ReadInt64();
-                            arxForm.fileStructs[did_Cnt_Num].fileDataSize = forgePath.ReadInt32();
+                            arxForm.fileStructs[i] = new arxForm.acFileStruct();
+                            arxForm.fileStructs[i].forgeID = forgeID;
+                            arxForm.fileStructs[i].fileDataPointer = br.ReadInt64();
+                            arxForm.fileStructs[i].fileDataID = br.ReadInt64();
+                            arxForm.fileStructs[i].fileDataSize = br.ReadInt32();
 
                             if (arxForm.pgMeter)
                             {
-                                did_X_WrtNum += 1;
+                                iMeter += 1;
 
                                 // did we hit the refresh point?
-                                if (did_X_WrtNum == arxForm.pgRefresh)
+                                if (iMeter == arxForm.pgRefresh)
                                 {
                                     // exit if it's the end of the read
-                                    if (did_Cnt_Num + 1 != did_Start_Num + did_Num)
+                                    if (i + 1 != firstIndex + entryCount)
                                     {
-                                        int pgNow = (int)(((did_Cnt_Num + 1.0) / (1.0 * (did_Start_Num + did_Num))) * 360.0);
+                                        int pgNow = (int)(((i + 1.0) / (1.0 * (firstIndex + entryCount))) * 360.0);
                                         if (arxForm.waitForm != null) { arxWaiting.updateProgress(pgNow); }
-                                        did_X_WrtNum = 0;
+                                        iMeter = 0;
                                     }
                                 }
                             }
                         }
 
-                        forgePath.BaseStream.Position = Data_FP_DID;
-                        did_X_WrtNum = 0;
-                        for (int did_Cnt_Num = did_Start_Num; did_Cnt_Num < did_Start_Num + did_Num; did_Cnt_Num++)
+                        br.BaseStream.Position = nameTableOffset;
+                        iMeter = 0;
+                        for (int i = firstIndex; i < firstIndex + entryCount; i++)
                         {
-                            forgePath.BaseStream.Position += 4;
-                            arxForm.fileStructs[did_Cnt_Num].fileID = forgePath.ReadInt64();
-                            forgePath.BaseStream.Position += 16;
+                            br.BaseStream.Position += 4;
+                            arxForm.fileStructs[i].fileID = br.ReadInt64();
+                            br.BaseStream.Position += 16;
 
-                            DS_Name_Num = forgePath.ReadInt32();
-                            did_X_Num = forgePath.ReadInt32();
+                            nameCheckA = br.ReadInt32();
+                            nameCheckB = br.ReadInt32();
 
-                            forgePath.BaseStream.Position += 4;
-                            Time_Num = forgePath.ReadInt32();
-                            arxForm.fileStructs[did_Cnt_Num].timeStamp = Time_Num;
-                            Data_FP_CP = forgePath.BaseStream.Position + 148;
-                            arxForm.fileStructs[did_Cnt_Num].fileName = "";
+                            br.BaseStream.Position += 4;
+                            timeStamp = br.ReadInt32();
+                            arxForm.fileStructs[i].timeStamp = timeStamp;
+                            nextEntry = br.BaseStream.Position + 148;
+                            arxForm.fileStructs[i].fileName = "";
 
                             // is there any filename data?
-                            if ((DS_Name_Num == -1) && (did_X_Num == -1))
+                            if ((nameCheckA == -1) && (nameCheckB == -1))
                             {
-                                cPiD -= 1;
+                                totalFiles -= 1;
                             }
                             else
                             {
-                                while ((tstchar = forgePath.ReadChar()) != 0)
+                                while ((nameChar = br.ReadChar()) != 0)
                                 {
-                                    arxForm.fileStructs[did_Cnt_Num].fileName += tstchar.ToString();
+                                    arxForm.fileStructs[i].fileName += nameChar.ToString();
                                 }
 
                                 // some files don't have filename data that we can locate
                                 // let's give them a filename by the name of the forge + data ID
-                                if (arxForm.fileStructs[did_Cnt_Num].fileName == "")
+                                if (arxForm.fileStructs[i].fileName == "")
                                 {
                                     string[] acFile;
                                     string[] sep = { "\\", ".", "," };
 
                                     acFile = strPath.Split(sep, StringSplitOptions.None);
-                                    arxForm.fileStructs[did_Cnt_Num].fileName = acFile[acFile.Length - 2] + "_" + string.Format("{0:X4}", arxForm.fileStructs[did_Cnt_Num].fileDataID);
+                                    arxForm.fileStructs[i].fileName = acFile[acFile.Length - 2] + "_" + string.Format("{0:X4}", arxForm.fileStructs[i].fileDataID);
                                 }
 
-                                arxForm.fileStructs[did_Cnt_Num].fileName = common.returnFilename(arxForm.fileStructs[did_Cnt_Num].fileName);
+                                arxForm.fileStructs[i].fileName = common.returnFilename(arxForm.fileStructs[i].fileName);
 
                             }
 
-                            forgePath.BaseStream.Position = Data_FP_CP;
+                            br.BaseStream.Position = nextEntry;
 
                             if (arxForm.pgMeter)
                             {
-                                did_X_WrtNum += 1;
+                                iMeter += 1;
 
                                 // did we hit the refresh point?
-                                if (did_X_WrtNum == arxForm.pgRefresh)
+                                if (iMeter == arxForm.pgRefresh)
                                 {
                                     // exit if it's the end of the read
-                                    if (did_Cnt_Num + 1 != did_Start_Num + did_Num)
+                                    if (i + 1 != firstIndex + entryCount)
                                     {
-                                        int pgNow = (int)(((did_Cnt_Num + 1.0) / (1.0 * (did_Start_Num + did_Num))) * 360.0);
+                                        int pgNow = (int)(((i + 1.0) / (1.0 * (firstIndex + entryCount))) * 360.0);
                                         if (arxForm.waitForm != null) { arxWaiting.updateProgress(pgNow); }
-                                        did_X_WrtNum = 0;
+                                        iMeter = 0;
                                     }
                                 }
                             }
@@ -676,7 +674,7 @@ namespace ARchive_neXt
                 MessageBox.Show("Error reading the forge file!\n\n" + strPath + "\n\n" + ex.Message + "\n\n" + ex.StackTrace, "Forge File Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
 
-            forgePath.Close();
+            br.Close();
             fs.Close();
         }
 
@@ -687,14 +685,14 @@ namespace ARchive_neXt
 
             int headerSize = 0;
             int meshWriter, meshReader = 0;
-            int bVar, cSize, dSize, eSize, fSize, gSize, hSize, iSize, jSize, kSize, endSize, testVar, uVar, pVar, qVar, rVar, sVar, tVar, zVar;
+            int bSize, cSize, dSize, eSize, fSize, gSize, hSize, iSize, jSize, headerEnd, endSize, testVar, uVar, pVar, qVar, rVar, sVar, tVar, zVar;
 
             long endPointer;
 
-            string pathStart, modelPath, vartest, modelType, xTest;
+            string pathStart, modelPath, meshMarker, modelType, xTest;
 
             string ext, acSrc;
-            string[] endNode;
+            string[] nodeTag;
 
             string[] sep = { "," };
 
@@ -707,9 +705,9 @@ namespace ARchive_neXt
             arxForm.acModel.modelScale = 1.0f;
             arxForm.acModel.typeSwitch = 3;
 
-            endNode = tNode.Tag.ToString().Split(sep,StringSplitOptions.None);
-            modelType = endNode[1];
-            endPointer = Convert.ToInt64(endNode[2]) + 1;
+            nodeTag = tNode.Tag.ToString().Split(sep,StringSplitOptions.None);
+            modelType = nodeTag[1];
+            endPointer = Convert.ToInt64(nodeTag[2]) + 1;
             modelPath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + ext;
 
             FileStream fs = new FileStream(modelPath, FileMode.Open, FileAccess.Read, FileShare.None);
@@ -721,7 +719,7 @@ namespace ARchive_neXt
                 arxForm.acModel.fileID = (string.Format("{0:X4}", br.ReadInt64())).PadLeft(16, '0');
                 arxForm.acModel.fileType = (string.Format("{0:X4}", br.ReadInt32())).PadLeft(8, '0');
 
-                switch (endNode[1].ToLower())
+                switch (nodeTag[1].ToLower())
                 {
                     case "mdl":
                         arxForm.acModel.aCount = br.ReadInt32();
@@ -738,7 +736,7 @@ namespace ARchive_neXt
                     default:
                         br.Close();
                         fs.Close();
-                        MessageBox.Show("There will be an error viewing this modxel.\n\nNew model type found: " + endNode[1], "Model Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                        MessageBox.Show("There will be an error viewing this modxel.\n\nNew model type found: " + nodeTag[1], "Model Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         return;
                 }
 
@@ -780,9 +778,9 @@ namespace ARchive_neXt
                 arxForm.acModel.typeSwitch = br.ReadByte();
                 xTest = (string.Format("{0:X8}", br.ReadInt64())).PadLeft(16, '0');
                 br.BaseStream.Position += 10;
-                vartest = (string.Format("{0:X4}", br.ReadInt32())).PadLeft(8, '0');
+                meshMarker = (string.Format("{0:X4}", br.ReadInt32())).PadLeft(8, '0');
 
-                if (vartest == "FC9E1595")
+                if (meshMarker == "FC9E1595")
                 {
                     switch (arxForm.acModel.typeSwitch)
                     {
@@ -790,7 +788,7 @@ namespace ARchive_neXt
                             pathStart = br.ReadInt32() + (br.BaseStream.Position) + "";
                             br.BaseStream.Position += 8;
                             arxForm.acModel.vertTableSize = br.ReadInt32();
-                            bVar = br.ReadInt32();
+                            bSize = br.ReadInt32();
                             cSize = br.ReadInt32();
                             dSize = br.ReadInt32();
                             eSize = br.ReadInt32();
@@ -804,9 +802,9 @@ namespace ARchive_neXt
                             br.BaseStream.Position += 12;
 
                             jSize = br.ReadInt32() + (int)(br.BaseStream.Position);
-                            kSize = (int)(br.BaseStream.Position);
+                            headerEnd = (int)(br.BaseStream.Position);
 
-                            br.BaseStream.Position += bVar + cSize + dSize + eSize + fSize;
+                            br.BaseStream.Position += bSize + cSize + dSize + eSize + fSize;
 
                             // build the mesh table structures
                             arxForm.acModel.meshData = new arxForm.acMeshStruct[arxForm.acModel.meshCount * hSize];
@@ -847,7 +845,7 @@ namespace ARchive_neXt
                                 br.BaseStream.Position += 28;
                             }
 
-                            br.BaseStream.Position = kSize;
+                            br.BaseStream.Position = headerEnd;
 
                             break;
 
