@@ -255,7 +255,7 @@ namespace ARchive_neXt
         /// preferences, extensions and indexes load on the UI thread. label1 gets the total load
         /// time.
         /// </summary>
-        private void Form1_Load(object sender, EventArgs e)
+        private void arxForm_Load(object sender, EventArgs e)
         {
             DateTime t1 = DateTime.Now;
 

@@ -916,7 +916,7 @@ namespace ARchive_neXt
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "ARchive_neXt";
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.arxForm_FormClosing);
-            this.Load += new System.EventHandler(this.Form1_Load);
+            this.Load += new System.EventHandler(this.arxForm_Load);
             this.mnuMain.ResumeLayout(false);
             this.mnuMain.PerformLayout();
             this.cmsFile.ResumeLayout(false);
