@@ -9,8 +9,8 @@ namespace ARchive_neXt
 
         #region Windows UI Code
 
-        //NOTE: The following procedure is required by the Windows UI Designer.
-        //It can be modified using the Windows UI Designer.  
+        //NOTE: The following procedure is required by the Windows Form Designer.
+        //It can be modified using the Windows Form Designer.  
         //Do not modify it using the code editor.
         private void InitializeComponent()
         {
