@@ -7,7 +7,7 @@ namespace ARchive_neXt
     public class arxMessage
     {
         public Color Color;
-        public Microsoft.DirectX.Direct3D.Font Style;
+        public Microsoft.DirectX.Direct3D.Font Font;
         public Point Location;
         public string Text;
         /// <summary>
@@ -15,7 +15,7 @@ namespace ARchive_neXt
         /// </summary>
         public arxMessage(Device dev, Size size, FontWeight weight, string fontname, string text, Point loc, Color col)
         {
-            Style = new Microsoft.DirectX.Direct3D.Font(dev, size.Height, size.Width, weight, 0, false, CharacterSet.Default, Precision.Default, FontQuality.Default, PitchAndFamily.DefaultPitch, fontname);
+            Font = new Microsoft.DirectX.Direct3D.Font(dev, size.Height, size.Width, weight, 0, false, CharacterSet.Default, Precision.Default, FontQuality.Default, PitchAndFamily.DefaultPitch, fontname);
             this.Text = text;
             // Copies the coordinates into a new Point; since Point is a value type, later changes
             // to loc do not affect this message.
@@ -29,7 +29,7 @@ namespace ARchive_neXt
             {
                 // Any exception from drawing is caught and dropped, so a failed draw skips this
                 // message and rendering goes on.
-                Style.DrawText(spr, Text, Location, Color);
+                Font.DrawText(spr, Text, Location, Color);
             }
             catch { }
         }
