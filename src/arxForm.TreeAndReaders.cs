@@ -418,46 +418,46 @@ namespace ARchive_neXt
         }
 
         /// <summary>
-        /// The five arrays are parallel and indexed by argCounter, so an entry added to one must be
+        /// The five arrays are parallel and indexed by gameIndex, so an entry added to one must be
         /// added at the same position in all of them. Two names can map to one node and code,
         /// covering different registry layouts of the same game.
         /// </summary>
         private void arxFindGames()
         {
-            short argCounter = 0;
+            short gameIndex = 0;
             // Open registry sub-tree at HKEY_LOCAL_MACHINE\SOFTWARE\Ubisoft
-            RegistryKey argKey = Registry.LocalMachine.OpenSubKey("SOFTWARE").OpenSubKey("Ubisoft");
-            string argPath = "";
-            string[] argCodeName = new string[] { "ac1", "ac1", "ac2", "acb", "acr", "ac3", "acl", "ac4", "acu", "act", "pop", "pop", "tfs" }; // this is the default values
-            string[] argGameName = new string[] { "Assassin's Creed", "Assassins Creed Directors Cut", "Assassin's Creed II", "Assassin's Creed Brotherhood", "Assassin's Creed Revelations", "Assassin's Creed 3", "Assassin's Creed Liberation HD", "Assassin's Creed IV Black Flag", "Assassin's Creed Unity", "Assassin's Creed Rogue", "Prince of Persia", "Prince Of Persia", "Prince of Persia - The Forgotten Sands" };
-            string[] argGameNodes = new string[] { "Assassin's Creed", "Assassin's Creed", "Assassin's Creed II", "AC: Brotherhood", "AC: Revelations", "Assassin's Creed III", "AC III: Liberation", "AC IV: Black Flag", "Assassin's Creed Unity", "Assassin's Creed Rogue", "Prince of Persia (2008)", "Prince of Persia (2008)", "POP: The Forgotten Sands" };
-            string[] argGameRegKeys = new string[] { "InstallDir", "InstallPath", "InstallDir", "InstallDir", "InstallDir", "InstallDir", "installdir", "installdir", "installdir", "InstallDir", "InstallDir", "InstallPath", "InstallDir" };
-            string[] argTagGames = new string[] { "*.forge", "*.forge", "*.forge", "*.forge", "*.forge", "*.forge", "*.forge", "*.forge", "*.forge", "*.forge", "*.forge", "*.forge", "*.forge" };
+            RegistryKey publisherKey = Registry.LocalMachine.OpenSubKey("SOFTWARE").OpenSubKey("Ubisoft");
+            string installPath = "";
+            string[] gameCodes = new string[] { "ac1", "ac1", "ac2", "acb", "acr", "ac3", "acl", "ac4", "acu", "act", "pop", "pop", "tfs" }; // this is the default values
+            string[] regGameNames = new string[] { "Assassin's Creed", "Assassins Creed Directors Cut", "Assassin's Creed II", "Assassin's Creed Brotherhood", "Assassin's Creed Revelations", "Assassin's Creed 3", "Assassin's Creed Liberation HD", "Assassin's Creed IV Black Flag", "Assassin's Creed Unity", "Assassin's Creed Rogue", "Prince of Persia", "Prince Of Persia", "Prince of Persia - The Forgotten Sands" };
+            string[] nodeNames = new string[] { "Assassin's Creed", "Assassin's Creed", "Assassin's Creed II", "AC: Brotherhood", "AC: Revelations", "Assassin's Creed III", "AC III: Liberation", "AC IV: Black Flag", "Assassin's Creed Unity", "Assassin's Creed Rogue", "Prince of Persia (2008)", "Prince of Persia (2008)", "POP: The Forgotten Sands" };
+            string[] installValues = new string[] { "InstallDir", "InstallPath", "InstallDir", "InstallDir", "InstallDir", "InstallDir", "installdir", "installdir", "installdir", "InstallDir", "InstallDir", "InstallPath", "InstallDir" };
+            string[] forgeFilters = new string[] { "*.forge", "*.forge", "*.forge", "*.forge", "*.forge", "*.forge", "*.forge", "*.forge", "*.forge", "*.forge", "*.forge", "*.forge", "*.forge" };
             
             lstGames = new List<string>();
 
             // Search the registry
-            foreach (string objGameName in argGameName)
+            foreach (string regGameName in regGameNames)
             {
                 try
                 {
-                    // A missing game key or value throws. The catch clears argPath so the game is
+                    // A missing game key or value throws. The catch clears installPath so the game is
                     // skipped.
-                    argPath = argKey.OpenSubKey(objGameName).GetValue(argGameRegKeys[argCounter]).ToString();
+                    installPath = publisherKey.OpenSubKey(regGameName).GetValue(installValues[gameIndex]).ToString();
                 }
                 catch
                 {
-                    argPath = "";
+                    installPath = "";
                 }
                 
-                if (argPath != "")
+                if (installPath != "")
                 {
-                    tsslProgressMessage.Text = "Searching for Games... Found " + argGameNodes[argCounter];
-                    arxAddGame(argPath, argGameNodes[argCounter], argTagGames[argCounter], argCodeName[argCounter]);
+                    tsslProgressMessage.Text = "Searching for Games... Found " + nodeNames[gameIndex];
+                    arxAddGame(installPath, nodeNames[gameIndex], forgeFilters[gameIndex], gameCodes[gameIndex]);
                     // Same "enabled,path,code" format that arxLoadPrefs stores in lstGames.
-                    lstGames.Add("True," + argPath + "," + argCodeName[argCounter]);
+                    lstGames.Add("True," + installPath + "," + gameCodes[gameIndex]);
                 }
-                argCounter++;
+                gameIndex++;
             }
         }
 
