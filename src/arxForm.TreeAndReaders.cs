@@ -32,12 +32,12 @@ namespace ARchive_neXt
             string ddsPath = "";                     // Candidate path of the extracted dx9 DDS image
             string copyPath = "";                    // Destination path of the texture copied beside the model
             string matPath = "";                     // Holds the material directory path
-            string mtlPath = "";                     // Source path of the texture to copy
+            string texSource = "";                   // Source path of the texture to copy
             string tName = "";                       // Holds the current texture name - Used to locate the diffuse maps
-            string[] argBLPs;
+            string[] texPaths;
             string[] pathTest;                       // Array to split the path's by "\"
-            string[] exportTypes = { "," };
-            string[] exportPath = tNode.Tag.ToString().Split(exportTypes, StringSplitOptions.None);   // Table of stings created by spliting the node's tag
+            string[] tagSplit = { "," };
+            string[] elemTag = tNode.Tag.ToString().Split(tagSplit, StringSplitOptions.None);   // Table of stings created by spliting the node's tag
             TreeNode rootNode;
 
             mdlExt = common.returnExtension(tNode);
@@ -172,8 +172,8 @@ namespace ARchive_neXt
                     {
                         // A materialId shorter than meshData throws here. The catch lets the group
                         // be written without a usemtl line.
-                        argBLPs = arxFindMaterial(acModel.materialId[i]);
-                        if (argBLPs[0] != "NULL")
+                        texPaths = arxFindMaterial(acModel.materialId[i]);
+                        if (texPaths[0] != "NULL")
                         {
                             TreeNode[] matNode = rootNode.Nodes.Find(acModel.materialId[i], true);
                             // usemtl is written only when the material node exists, which keeps it
@@ -232,10 +232,10 @@ namespace ARchive_neXt
                         // mesh past the end of materialId) is written without one.
                         try
                         {
-                            argBLPs = arxFindMaterial(acModel.materialId[i]);
+                            texPaths = arxFindMaterial(acModel.materialId[i]);
                         }
                         catch { continue; }
-                        if (argBLPs[0] != "NULL")
+                        if (texPaths[0] != "NULL")
                         {
                             TreeNode[] matNode = rootNode.Nodes.Find(acModel.materialId[i], true);
                             // If the node is not found, the Ka, Kd and Ks lines still follow
@@ -247,15 +247,15 @@ namespace ARchive_neXt
                             sw.WriteLine(@"Ns 0.000");
 
                             // Add additional Texture Maps / 0 Diffuse - 1 Bump - 2 Specular - 
-                            int argCounter = 0;
-                            foreach (string argBLP in argBLPs)
+                            int slotIndex = 0;
+                            foreach (string texPath in texPaths)
                             {
-                                // Skipped slots still advance argCounter below, so slot 0 stays
+                                // Skipped slots still advance slotIndex below, so slot 0 stays
                                 // diffuse, 1 bump and 2 specular.
                                 // "" is a texture whose DDS could not be built
-                                if (argBLP != "NULL" && argBLP != "00000000" && argBLP != "")
+                                if (texPath != "NULL" && texPath != "00000000" && texPath != "")
                                 {
-                                    switch (argCounter)
+                                    switch (slotIndex)
                                     {
                                         case 0: sw.Write(@"map_Kd "); break;
                                         case 1: sw.Write(@"bump -bm 0.300 "); break;
@@ -264,23 +264,23 @@ namespace ARchive_neXt
 
                                     // For ArchiveX when extracting texture maps of Creed games, there is a dds_tga folder that contains TGA images.
                                     // When ArchiveX is tasked to extract to DDS, 3 folders are created BLP-All-Levels + dds_tga and dx9_LVL1
-                                    // argBLP is the path of the DDS the reader built; prefer the dx9 DDS beside it when it exists.
-                                    tName = Path.GetFileNameWithoutExtension(argBLP.Replace('\\', '/'));
-                                    ddsPath = argBLP.Substring(0, argBLP.LastIndexOfAny(new char[] { '\\', '/' }) + 1) + "dx9_" + tName + ".dds";
-                                    if (File.Exists(ddsPath)) { mtlPath = ddsPath; }
-                                    else { mtlPath = argBLP; }
+                                    // texPath is the path of the DDS the reader built; prefer the dx9 DDS beside it when it exists.
+                                    tName = Path.GetFileNameWithoutExtension(texPath.Replace('\\', '/'));
+                                    ddsPath = texPath.Substring(0, texPath.LastIndexOfAny(new char[] { '\\', '/' }) + 1) + "dx9_" + tName + ".dds";
+                                    if (File.Exists(ddsPath)) { texSource = ddsPath; }
+                                    else { texSource = texPath; }
                                     copyPath = matPath + tName + ".dds";
                                     // The MTL always names the copy beside the model, even
                                     // when neither source exists.
                                     sw.WriteLine(tName + ".dds");
 
                                     // Check to see if the DDS exists and copy it to the model folder to make it easy to load material into model
-                                    if (File.Exists(mtlPath) && !File.Exists(copyPath))
+                                    if (File.Exists(texSource) && !File.Exists(copyPath))
                                     {
-                                        File.Copy(mtlPath, copyPath);
+                                        File.Copy(texSource, copyPath);
                                     }
                                 }
-                                argCounter++;
+                                slotIndex++;
                             }
                             sw.WriteLine();
                         }
@@ -300,9 +300,9 @@ namespace ARchive_neXt
         /// </summary>
         private void arxExportSkeletons(String fileExt)
         {
-            int argCounter = 0,
-                fileNum = 0;
-            string argPath = "",
+            int pgCount = 0,
+                refreshBar = 0;
+            string savePath = "",
                    exportPath = "";
             string[] pathTest;
             TreeNode arxNode = tvwMain.SelectedNode;
@@ -316,7 +316,7 @@ namespace ARchive_neXt
                 // Launch a folder dialog to get the directory to save the files to
                 if (fbdBrowseFolders.ShowDialog() == DialogResult.OK)
                 {
-                    argPath = fbdBrowseFolders.SelectedPath;
+                    savePath = fbdBrowseFolders.SelectedPath;
                 }
                 // If the dialog is cancelled, nothing is exported.
                 else return;
@@ -344,7 +344,7 @@ namespace ARchive_neXt
                 //
 
                 // Loop through the nodes and export the skeletons
-                fileNum = 0;
+                refreshBar = 0;
                 foreach (TreeNode node in arxNodes)
                 {
                     // Loads the skeleton into shared state, which the export call that follows
@@ -353,21 +353,21 @@ namespace ARchive_neXt
                     switch (fileExt.ToLower())
                     {
                         case "arxs":
-                            arxExportARXS(node, argPath);
+                            arxExportARXS(node, savePath);
                             break;
                     }
 
                     if (pgMeter)
                     {
-                        argCounter++;
-                        fileNum++;
-                        if (fileNum == pgRefresh && argCounter != arxNodes.Count)
+                        pgCount++;
+                        refreshBar++;
+                        if (refreshBar == pgRefresh && pgCount != arxNodes.Count)
                         {
                             // Progress runs on a 0 to 360 scale, so 50 of 200 nodes gives 90. It
                             // updates only every pgRefresh files and is skipped on the last one.
-                            int progResult = (int)(((double)argCounter / arxNodes.Count) * 360);
+                            int progResult = (int)(((double)pgCount / arxNodes.Count) * 360);
                             if (waitForm != null) arxWaiting.updateProgress(progResult);
-                            fileNum = 0;
+                            refreshBar = 0;
                         }
                     }
                 }
@@ -398,13 +398,13 @@ namespace ARchive_neXt
                 // Launch a file save dialog to set the name and location of the file to be saved
                 if (sfdSaveFile.ShowDialog() == DialogResult.OK)
                 {
-                    // argPath becomes the folder without a trailing backslash, but the export
+                    // savePath becomes the folder without a trailing backslash, but the export
                     // itself is given the full file name.
                     pathTest = sfdSaveFile.FileName.Split('\\');
                     for (int i = 0; i < pathTest.Length - 1; i++)
                     {
-                        argPath += pathTest[i];
-                        if (i < pathTest.Length - 2) { argPath += @"\"; }
+                        savePath += pathTest[i];
+                        if (i < pathTest.Length - 2) { savePath += @"\"; }
                     }
 
                     switch (fileExt.ToLower())
