@@ -782,27 +782,27 @@ namespace ARchive_neXt
         /// </summary>
         private string[] arxFindMaterial(string matID)
         {
-            string arxSig;               // To determine the game of which the model came from so we can send back correct BLP textures
-            TreeNode dLinks = tvwMain.SelectedNode;
-            TreeNode dRoot;
+            string gameExt;              // To determine the game of which the model came from so we can send back correct BLP textures
+            TreeNode sNode = tvwMain.SelectedNode;
+            TreeNode rNode;
 
             // These resets let a type with no lookup, or a matID with no node, return all "NULL".
             dnsID[0] = "NULL";
             dnsID[1] = "NULL";
             dnsID[2] = "NULL";
-            arxSig = common.returnExtension(dLinks);
-            dRoot = common.returnRoot(dLinks);
+            gameExt = common.returnExtension(sNode);
+            rNode = common.returnRoot(sNode);
             arxMatInfoName = "";
             arxTexMapName = "";
             arxTexSetName = "";
 
             // run this first because of the "GRW" signature
-            switch (arxSig)
+            switch (gameExt)
             {
                 // grw is resolved from the ID and selected node directly, before the node search
                 // that the other types need.
                 case "grw":
-                    dnsID = ArchiveAssetReader.findMaterial(matID, dLinks);
+                    dnsID = ArchiveAssetReader.findMaterial(matID, sNode);
                     break;
             }
 
@@ -810,46 +810,46 @@ namespace ARchive_neXt
             // nothing.
             if (dnsID[0] == "NULL")
             {
-                TreeNode[] argNode = dRoot.Nodes.Find(matID, true);
-                if (argNode.Length != 0)
+                TreeNode[] matNodes = rNode.Nodes.Find(matID, true);
+                if (matNodes.Length != 0)
                 {
-                    switch (arxSig)
+                    switch (gameExt)
                     {
                         case "ac1":
-                            dnsID = ArchiveExtractor.findMaterial(argNode[0]);
+                            dnsID = ArchiveExtractor.findMaterial(matNodes[0]);
                             break;
                         case "ac2":
-                            dnsID = ResourceLoader.findMaterial(argNode[0]);
+                            dnsID = ResourceLoader.findMaterial(matNodes[0]);
                             break;
                         case "ac3":
-                            dnsID = ArchiveAssetImporter.findMaterial(argNode[0]);
+                            dnsID = ArchiveAssetImporter.findMaterial(matNodes[0]);
                             break;
                         case "ac4":
-                            dnsID = AssetReader.findMaterial(argNode[0]);
+                            dnsID = AssetReader.findMaterial(matNodes[0]);
                             break;
                         case "acb":
-                            dnsID = ResourceExtractor.findMaterial(argNode[0]);
+                            dnsID = ResourceExtractor.findMaterial(matNodes[0]);
                             break;
                         case "acl":
-                            dnsID = AssetExtractor.findMaterial(argNode[0]);
+                            dnsID = AssetExtractor.findMaterial(matNodes[0]);
                             break;
                         case "acr":
-                            dnsID = AssetReader2.findMaterial(argNode[0]);
+                            dnsID = AssetReader2.findMaterial(matNodes[0]);
                             break;
                         case "acs":
-                            dnsID = ArchiveExtractor2.findMaterial(argNode[0]);
+                            dnsID = ArchiveExtractor2.findMaterial(matNodes[0]);
                             break;
                         case "act":
-                            dnsID = AssetExtractor2.findMaterial(argNode[0]);
+                            dnsID = AssetExtractor2.findMaterial(matNodes[0]);
                             break;
                         case "acu":
-                            dnsID = ArchiveExtractor3.findMaterial(argNode[0]);
+                            dnsID = ArchiveExtractor3.findMaterial(matNodes[0]);
                             break;
                         case "pop":
-                            dnsID = ArchiveLoader.findMaterial(argNode[0]);
+                            dnsID = ArchiveLoader.findMaterial(matNodes[0]);
                             break;
                         case "tfs":
-                            dnsID = ArchiveExtractor4.findMaterial(argNode[0]);
+                            dnsID = ArchiveExtractor4.findMaterial(matNodes[0]);
                             break;
                     }
                 }
@@ -870,10 +870,10 @@ namespace ARchive_neXt
             string nodeText;
             TreeNode arxRoot = common.returnRoot(tvwMain.SelectedNode);
 
-            TreeNode[] arxNode= arxRoot.Nodes.Find(nodeRef, true);
-            if (arxNode.Length != 0)
+            TreeNode[] foundNodes= arxRoot.Nodes.Find(nodeRef, true);
+            if (foundNodes.Length != 0)
             {
-                nodeText = arxNode[0].Text;
+                nodeText = foundNodes[0].Text;
             }
             else
             {
