@@ -286,7 +286,7 @@ namespace ARchive_neXt
         /// Starts as three "NULL" strings so readers can index 0 to 2 before any real values are
         /// assigned.
         /// </summary>
-        public static string[] dnsID = new string[] { "NULL", "NULL", "NULL" };
+        public static string[] textureRefs = new string[] { "NULL", "NULL", "NULL" };
         public static acModelStruct acModel;
         public static acMatStruct matStruct;
         public static acMaterialStruct materialStruct;

@@ -778,7 +778,7 @@ namespace ARchive_neXt
         /// <summary>
         /// Returns three texture references, diffuse, bump and specular, with "NULL" meaning none.
         /// The source is chosen by the extension of the selected node's game. The result is the
-        /// shared dnsID field, so callers see later overwrites.
+        /// shared textureRefs field, so callers see later overwrites.
         /// </summary>
         private string[] arxFindMaterial(string matID)
         {
@@ -787,9 +787,9 @@ namespace ARchive_neXt
             TreeNode rNode;
 
             // These resets let a type with no lookup, or a matID with no node, return all "NULL".
-            dnsID[0] = "NULL";
-            dnsID[1] = "NULL";
-            dnsID[2] = "NULL";
+            textureRefs[0] = "NULL";
+            textureRefs[1] = "NULL";
+            textureRefs[2] = "NULL";
             gameExt = common.returnExtension(sNode);
             rNode = common.returnRoot(sNode);
             arxMatInfoName = "";
@@ -802,13 +802,13 @@ namespace ARchive_neXt
                 // grw is resolved from the ID and selected node directly, before the node search
                 // that the other types need.
                 case "grw":
-                    dnsID = ArchiveAssetReader.findMaterial(matID, sNode);
+                    textureRefs = ArchiveAssetReader.findMaterial(matID, sNode);
                     break;
             }
 
             // Other games need the material node itself. The search runs only when grw found
             // nothing.
-            if (dnsID[0] == "NULL")
+            if (textureRefs[0] == "NULL")
             {
                 TreeNode[] matNodes = rNode.Nodes.Find(matID, true);
                 if (matNodes.Length != 0)
@@ -816,40 +816,40 @@ namespace ARchive_neXt
                     switch (gameExt)
                     {
                         case "ac1":
-                            dnsID = ArchiveExtractor.findMaterial(matNodes[0]);
+                            textureRefs = ArchiveExtractor.findMaterial(matNodes[0]);
                             break;
                         case "ac2":
-                            dnsID = ResourceLoader.findMaterial(matNodes[0]);
+                            textureRefs = ResourceLoader.findMaterial(matNodes[0]);
                             break;
                         case "ac3":
-                            dnsID = ArchiveAssetImporter.findMaterial(matNodes[0]);
+                            textureRefs = ArchiveAssetImporter.findMaterial(matNodes[0]);
                             break;
                         case "ac4":
-                            dnsID = AssetReader.findMaterial(matNodes[0]);
+                            textureRefs = AssetReader.findMaterial(matNodes[0]);
                             break;
                         case "acb":
-                            dnsID = ResourceExtractor.findMaterial(matNodes[0]);
+                            textureRefs = ResourceExtractor.findMaterial(matNodes[0]);
                             break;
                         case "acl":
-                            dnsID = AssetExtractor.findMaterial(matNodes[0]);
+                            textureRefs = AssetExtractor.findMaterial(matNodes[0]);
                             break;
                         case "acr":
-                            dnsID = AssetReader2.findMaterial(matNodes[0]);
+                            textureRefs = AssetReader2.findMaterial(matNodes[0]);
                             break;
                         case "acs":
-                            dnsID = ArchiveExtractor2.findMaterial(matNodes[0]);
+                            textureRefs = ArchiveExtractor2.findMaterial(matNodes[0]);
                             break;
                         case "act":
-                            dnsID = AssetExtractor2.findMaterial(matNodes[0]);
+                            textureRefs = AssetExtractor2.findMaterial(matNodes[0]);
                             break;
                         case "acu":
-                            dnsID = ArchiveExtractor3.findMaterial(matNodes[0]);
+                            textureRefs = ArchiveExtractor3.findMaterial(matNodes[0]);
                             break;
                         case "pop":
-                            dnsID = ArchiveLoader.findMaterial(matNodes[0]);
+                            textureRefs = ArchiveLoader.findMaterial(matNodes[0]);
                             break;
                         case "tfs":
-                            dnsID = ArchiveExtractor4.findMaterial(matNodes[0]);
+                            textureRefs = ArchiveExtractor4.findMaterial(matNodes[0]);
                             break;
                     }
                 }
@@ -858,7 +858,7 @@ namespace ARchive_neXt
             // Hack to display string containing the texture set name
             if (arxTexSetName == "") { arxTexSetName = "Not Found!"; }
             // arxTexSetName is set to "Not Found!" above only when no reader filled it in.
-            return dnsID;
+            return textureRefs;
         }
 
         /// <summary>
