@@ -886,9 +886,7 @@ namespace ARchive_neXt
         {
             // Local Variables
             string mdlExt = "";
-            // This local hides the static tempDir field. The field is reached below through
-            // arxForm.tempDir.
-            string tempDir = "";
+            string texFile = "";
             TreeNode imNode,
                      tNode = tvwMain.SelectedNode;
 
@@ -990,14 +988,14 @@ namespace ARchive_neXt
                         arxMeshMaterials[i] = arxExtMats[i].Material3D;
                         // Textures are looked up in the extracted temp folder of the model's game,
                         // three levels up the tree.
-                        tempDir = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + arxExtMats[i].TextureFilename;
+                        texFile = tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + arxExtMats[i].TextureFilename;
 
                         // To load the file, we're going to use the texture loader class and D3DX - Includes a hack in the event that a texture fails to load
                         if (arxExtMats[i].TextureFilename != null && arxExtMats[i].TextureFilename != string.Empty)
                         {
                             try
                             {
-                                arxMeshTextures[i] = TextureLoader.FromFile(arxDevice, tempDir);
+                                arxMeshTextures[i] = TextureLoader.FromFile(arxDevice, texFile);
                             }
                             // bad image, load a placeholder instead
                             catch
