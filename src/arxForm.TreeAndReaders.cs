@@ -1023,10 +1023,10 @@ namespace ARchive_neXt
         public static void arxPopData(TreeNode tNode)
         {
             bool arxUnknown;
-            int argCounter = 0,
+            int pgCount = 0,
                 arxRow,                                     // row in the data file extension list
                 arxShow = 0;                                // check whether the data file extension is known/unknown if KnownOnly is TRUE
-            int fileNum;
+            int refreshBar;
             string arxDescription,
                 arxExtension,
                 arxFound;                                   // ID found in the data file extension list
@@ -1039,8 +1039,8 @@ namespace ARchive_neXt
             IEnumerable<acDataStruct> query = dataStructs.OrderBy(dS => dS.dsDataID);
             arxWaiting.updateMessageLabel("Populating datafiles ...");
 
-            fileNum = 0;
-            foreach (acDataStruct objdataStructs in query)
+            refreshBar = 0;
+            foreach (acDataStruct dataStruct in query)
             {
                 // An unknown ID is appended to all three lists with itself as extension and
                 // description. The second pass then finds it and breaks, so the loop always ends
@@ -1055,7 +1055,7 @@ namespace ARchive_neXt
                     arxFound = null;
                     // The ID as hex padded to 8 digits, so 0x1A2B becomes "00001A2B". This must
                     // match the ID column of fileExt.arx.
-                    arxExtension = string.Format("{0:X4}", objdataStructs.dsDataID).PadLeft(8, '0');
+                    arxExtension = string.Format("{0:X4}", dataStruct.dsDataID).PadLeft(8, '0');
                     arxRow = lstIDs.IndexOf(arxExtension);
                     
                     if (arxRow > -1)
@@ -1112,13 +1112,13 @@ namespace ARchive_neXt
                     }
 
                     // add data node and set it's Tag property as csv and set it's image indexes
-                    arxTree.Nodes.Add(objdataStructs.dsFileID, objdataStructs.dsFileName);
+                    arxTree.Nodes.Add(dataStruct.dsFileID, dataStruct.dsFileName);
                     // The tag is comma separated: root name, extension, pointer, size and ID.
                     // Readers split it by position, so the field order must not change.
-                    arxTree.LastNode.Tag = (tNode.Name).ToLower() + "," + arxExtension + "," + objdataStructs.dsDataPointer + "," + objdataStructs.dsDataSize + "," + objdataStructs.dsDataID;
+                    arxTree.LastNode.Tag = (tNode.Name).ToLower() + "," + arxExtension + "," + dataStruct.dsDataPointer + "," + dataStruct.dsDataSize + "," + dataStruct.dsDataID;
                     
                     // The forge index doubles as the image list index.
-                    arxTree.LastNode.ImageIndex = objdataStructs.forgeID;
+                    arxTree.LastNode.ImageIndex = dataStruct.forgeID;
 
                     // attach context menu strips
                     switch (arxExtension)
@@ -1143,13 +1143,13 @@ namespace ARchive_neXt
 
                 if (pgMeter)
                 {
-                    argCounter++;
-                    fileNum++;
-                    if (fileNum == pgRefresh && argCounter != dataStructs.Length)
+                    pgCount++;
+                    refreshBar++;
+                    if (refreshBar == pgRefresh && pgCount != dataStructs.Length)
                     {
-                        int progResult = (int)(((double)argCounter / dataStructs.Length) * 360);
+                        int progResult = (int)(((double)pgCount / dataStructs.Length) * 360);
                         if (waitForm != null) arxWaiting.updateProgress(progResult);
-                        fileNum = 0;
+                        refreshBar = 0;
                     }
                 }
             }
