@@ -1159,15 +1159,15 @@ namespace ARchive_neXt
         {
             // Each line is "ID;extension;description". Lines without a ';' are skipped. A line
             // needs three fields.
-            string tc_arg = Application.StartupPath + @"\fileExt.arx";
-            string[] arg = new string[] { ";" };
+            string extsPath = Application.StartupPath + @"\fileExt.arx";
+            string[] semicolonSplit = new string[] { ";" };
 
             FileStream fs;
             StreamReader sr;
 
-            if (File.Exists(tc_arg))
+            if (File.Exists(extsPath))
             {
-                fs = new FileStream(tc_arg, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+                fs = new FileStream(extsPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 sr = new StreamReader(fs);
                 {
                     // The three lists stay parallel: the same index gives a type's ID, extension
@@ -1176,15 +1176,15 @@ namespace ARchive_neXt
                     lstIDs = new List<string>();
                     lstTypes = new List<string>();
 
-                    string[] argArray;                            // string Table to hold the three arguments from the lines in fileExt.arx
+                    string[] extFields;                           // string Table to hold the three arguments from the lines in fileExt.arx
                     while (sr.EndOfStream != true)
                     {
-                        argArray = sr.ReadLine().Split(arg, StringSplitOptions.None);
-                        if (argArray.Length > 1)
+                        extFields = sr.ReadLine().Split(semicolonSplit, StringSplitOptions.None);
+                        if (extFields.Length > 1)
                         {
-                            lstExtns.Add(argArray[1]);
-                            lstIDs.Add(argArray[0]);
-                            lstTypes.Add(argArray[2]);
+                            lstExtns.Add(extFields[1]);
+                            lstIDs.Add(extFields[0]);
+                            lstTypes.Add(extFields[2]);
                         }
                     }
                     sr.Close();
@@ -1200,9 +1200,9 @@ namespace ARchive_neXt
 
         private void arxLoadIndex()
         {
-            int tCounter = 0;                                                // For the list - "versionNo"
+            int indexNo = 0;                                                 // For the list - "versionNo"
             string arxDataDir = Application.StartupPath + @"\Data";
-            string tString;
+            string indexLine;
             // Index files are paired with gameList by position, in the order of their names.
             string[] idxFiles = Directory.GetFiles(arxDataDir, "mini*.arx");
             Array.Sort(idxFiles, StringComparer.Ordinal);
@@ -1211,20 +1211,20 @@ namespace ARchive_neXt
 
             foreach (string idxFile in idxFiles)
             {
-                lstData[tCounter] = new List<string>();
-                arxWaiting.updateMessageLabel("Loading " + gameList[tCounter] + " Search Index ... Please wait");
+                lstData[indexNo] = new List<string>();
+                arxWaiting.updateMessageLabel("Loading " + gameList[indexNo] + " Search Index ... Please wait");
                 FileStream fs = new FileStream(idxFile, FileMode.Open, FileAccess.Read, FileShare.None);
                 StreamReader sr = new StreamReader(fs);
                 {
                     while (sr.EndOfStream == false)
                     {
-                        tString = sr.ReadLine();
-                        lstData[tCounter].Add(tString);
+                        indexLine = sr.ReadLine();
+                        lstData[indexNo].Add(indexLine);
                     }
                     sr.Close();
                 }
                 fs.Close();
-                tCounter++;
+                indexNo++;
             }
         }
 
