@@ -1232,8 +1232,8 @@ namespace ARchive_neXt
         {
             string prefsPath = "";
             string[] arxArray;
-            string arg = "", matArray = "";
-            string[] tc_arg = new string[] { "," };
+            string gameLine = "", csvLine = "";
+            string[] commaSplit = new string[] { "," };
 
             // Line forms: "G,enabled,node text,path,code", "T,key,value" for the temp folder and
             // its cleanup, and "V,key,values" for view settings.
@@ -1247,8 +1247,8 @@ namespace ARchive_neXt
                 {
                     while (sr.EndOfStream == false)
                     {
-                        matArray = sr.ReadLine();
-                        arxArray = matArray.Split(tc_arg, StringSplitOptions.None);
+                        csvLine = sr.ReadLine();
+                        arxArray = csvLine.Split(commaSplit, StringSplitOptions.None);
                         switch (arxArray[0])
                         {
                             case "G":
@@ -1321,15 +1321,15 @@ namespace ARchive_neXt
                     sw.WriteLine(@"V,3,255,100,149,237");
                     sw.WriteLine(@"V,6,True");
                     sw.WriteLine(@"V,7,5");
-                    foreach (TreeNode argNode in tvwMain.Nodes)
+                    foreach (TreeNode gameNode in tvwMain.Nodes)
                     {
-                        arg = "";
-                        matArray = argNode.Tag.ToString();
-                        arxArray = matArray.Split(tc_arg, StringSplitOptions.None);
+                        gameLine = "";
+                        csvLine = gameNode.Tag.ToString();
+                        arxArray = csvLine.Split(commaSplit, StringSplitOptions.None);
                         // The code comes from the second tag field and must stay the fifth field,
                         // which is read as arxArray[4].
-                        arg = @"G,True," + argNode.Text + @"," + argNode.Name + @"," + arxArray[1].ToUpper(); // must be last argument
-                        sw.WriteLine(arg);
+                        gameLine = @"G,True," + gameNode.Text + @"," + gameNode.Name + @"," + arxArray[1].ToUpper(); // must be last argument
+                        sw.WriteLine(gameLine);
                     }
                     sw.Flush(); sw.Close();
                 }
@@ -1341,8 +1341,8 @@ namespace ARchive_neXt
             {
                 // With no games in the tree, the preferences dialog is shown. If it requests a
                 // reload, prefs are read again from scratch.
-                Form argform = new arxPrefs();
-                argform.ShowDialog();
+                Form prefsForm = new arxPrefs();
+                prefsForm.ShowDialog();
 
                 if (reload == true)
                 {
