@@ -48,7 +48,7 @@ namespace ARchive_neXt {
             char[] aNull = { 'N', 'U', 'L', 'L' };
             float aScale;
             int vColor, pOff;
-            string mainPath = "";
+            string dx9Path = "";
             string fileExt = "";
             string texFileN = "";
             string texPath = "";
@@ -207,31 +207,31 @@ namespace ARchive_neXt {
                             {
                                 TreeNode mNode = tNodeFound[0];
                                 mainFile = mNode.Text;
-                                // m2tPath holds one entry per texture slot. "NULL", "00000000" and ""
+                                // texPaths holds one entry per texture slot. "NULL", "00000000" and ""
                                 // (a texture whose DDS could not be built) mark empty slots and are
                                 // written as "NULL" so slot positions are kept.
-                                string[] m2tPath = arxFindMaterial(acModel.materialId[i]);
+                                string[] texPaths = arxFindMaterial(acModel.materialId[i]);
                                 writeOut.Write(mainFile.Length);
                                 foreach (char c in mainFile)
                                 {
                                     writeOut.Write(c);
                                 }
-                                foreach (string fPath in m2tPath)
+                                foreach (string fPath in texPaths)
                                 {
                                     if (fPath != "NULL" && fPath != "00000000" && fPath != "")
                                     {
-                                        string qFixPath = "";
+                                        string texSource = "";
                                         // fPath is the path of the DDS the reader built. The texture name is its
                                         // file name, and "dx9_<name>.dds" beside it is preferred when it exists.
                                         texFileN = Path.GetFileNameWithoutExtension(fPath.Replace('\\', '/'));
-                                        mainPath = fPath.Substring(0, fPath.LastIndexOfAny(new char[] { '\\', '/' }) + 1) + "dx9_" + texFileN + ".dds";
-                                        if (File.Exists(mainPath))
+                                        dx9Path = fPath.Substring(0, fPath.LastIndexOfAny(new char[] { '\\', '/' }) + 1) + "dx9_" + texFileN + ".dds";
+                                        if (File.Exists(dx9Path))
                                         {
-                                            qFixPath = mainPath;
+                                            texSource = dx9Path;
                                         }
                                         else
                                         {
-                                            qFixPath = fPath;
+                                            texSource = fPath;
                                         }
                                         texPath = mainDir + texFileN + ".dds";
                                         writeOut.Write(texFileN.Length);
@@ -243,9 +243,9 @@ namespace ARchive_neXt {
                                         // exists and no copy is already there. An existing file is
                                         // never overwritten, and a missing source just skips the copy
                                         // while the name is still written.
-                                        if (File.Exists(qFixPath) && !File.Exists(texPath))
+                                        if (File.Exists(texSource) && !File.Exists(texPath))
                                         {
-                                            File.Copy(qFixPath, texPath);
+                                            File.Copy(texSource, texPath);
                                         }
                                     }
                                     else
@@ -401,9 +401,9 @@ namespace ARchive_neXt {
         /// </summary>
         private void arxExportFile(TreeNode tNode)
         {
-            byte gZip;
-            byte[] svar;
-            int vlen, len;
+            byte headerFlag;
+            byte[] rawData;
+            int recordCount, len;
             long offset;
             string dataFile = "", fileExtS = "", ext = "";
             string[] elemTag = { "," };
@@ -432,7 +432,7 @@ namespace ARchive_neXt {
             fileExtS = "RAW" + tNode.Parent.Name;
             offset = Convert.ToInt64(elemTag[2]);
             len = Convert.ToInt32(elemTag[3]);
-            svar = new byte[len];
+            rawData = new byte[len];
             sfdSaveFile.Filter = "(." + fileExtS + ") ARchive_neXt Raw Data File|*." + fileExtS;
             sfdSaveFile.FileName = tNode.Text;
             if (sfdSaveFile.ShowDialog() == DialogResult.OK)
@@ -459,33 +459,33 @@ namespace ARchive_neXt {
                             offset = offset + 1;
                         }
                         readIn.BaseStream.Position = offset;
-                        gZip = readIn.ReadByte();
+                        headerFlag = readIn.ReadByte();
                         // A flag of 1 means a header precedes the data: 3 padding bytes, an int
                         // count, then count 12-byte records, all skipped. With count 2 that is 3 +
                         // 4 + 24 = 31 bytes after the flag.
-                        if (gZip == 1)
+                        if (headerFlag == 1)
                         {
                             readIn.BaseStream.Position += 3;
-                            vlen = readIn.ReadInt32();
-                            readIn.BaseStream.Position += vlen * 12;
+                            recordCount = readIn.ReadInt32();
+                            readIn.BaseStream.Position += recordCount * 12;
                         }
                         // ReadBytes returns fewer than len bytes near the end of the stream. If
                         // the read fails, nothing is written.
-                        svar = readIn.ReadBytes(len);
+                        rawData = readIn.ReadBytes(len);
                     }
                     catch (Exception e)
                     {
                         MessageBox.Show("Error reading file!" + "\n\n" + e.Message + "\n\n" + e.StackTrace, "Read Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                        svar = null;
+                        rawData = null;
                     }
                     readIn.Close();
                     fileIn.Close();
-                    if (svar == null) return;
+                    if (rawData == null) return;
                     FileStream fileOut = new FileStream(sfdSaveFile.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
                     BinaryWriter writeOut = new BinaryWriter(fileOut);
                     try
                     {
-                        writeOut.Write(svar);
+                        writeOut.Write(rawData);
                     }
                     catch (Exception e)
                     {
@@ -507,15 +507,15 @@ namespace ARchive_neXt {
         {
             int pgCount = 0;
             int refreshBar;
-            string fileExt2 = "";
+            string gameExt = "";
             TreeNode rNode;
             TreeNode sNode = tvwMain.SelectedNode;
-            fileExt2 = common.returnExtension(sNode);
+            gameExt = common.returnExtension(sNode);
             rNode = common.returnRoot(sNode);
             if (exportAll)
             {
                 string savePath = "";
-                string[] fileSplit2 = { "\\", "/", "." };
+                string[] nameParts = { "\\", "/", "." };
                 string[] elemTag = { "," };
                 // If the folder dialog is cancelled, nothing is exported.
                 if (fbdBrowseFolders.ShowDialog() == DialogResult.OK)
@@ -555,7 +555,7 @@ namespace ARchive_neXt {
                             case "a2b7e917":
                             case "53cec390":
                             case "dds":
-                                switch (fileExt2)
+                                switch (gameExt)
                                 {
                                     case "ac1":
                                         exportFile = ArchiveExtractor.createDDS(imgNode);
@@ -628,9 +628,9 @@ namespace ARchive_neXt {
                     }
                     // The save name is the source file's base name. Splitting "C:\t\img.dds"
                     // yields "img" and then "img.<fileExt>".
-                    fileSplit2 = exportFile.Split(new string[] { "\\", "/", "." }, StringSplitOptions.None);
-                    if (fileSplit2.Length < 2) continue;
-                    saveName = savePath + "\\" + fileSplit2[fileSplit2.Length - 2] + "." + fileExt;
+                    nameParts = exportFile.Split(new string[] { "\\", "/", "." }, StringSplitOptions.None);
+                    if (nameParts.Length < 2) continue;
+                    saveName = savePath + "\\" + nameParts[nameParts.Length - 2] + "." + fileExt;
                     try
                     {
                         if (exportAs)
