@@ -228,7 +228,7 @@ namespace ARchive_neXt
                 pbxModelViewer.Visible = true;
                 pbxModelViewer.Dock = DockStyle.Fill;
 
-                // Index 1 is only a path after line 215 has run once for this node. Otherwise it
+                // Index 1 is only a path after the tag is rewritten below for this node. Otherwise it
                 // is the format key, the file check fails, and the model is extracted.
                 if (File.Exists(model[1])) //has already been extracted
                 {
