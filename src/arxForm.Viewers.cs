@@ -20,7 +20,7 @@ namespace ARchive_neXt
             // The tag is a comma-separated list. Before extraction index 0 holds the game code,
             // such as "acu", and index 1 the extension. After extraction the tag is rewritten so
             // index 1 holds the extracted .x path.
-            string[] model = tNode.Tag.ToString().Split(new string[] { "," }, StringSplitOptions.None);
+            string[] modelTag = tNode.Tag.ToString().Split(new string[] { "," }, StringSplitOptions.None);
             if (acModel.softBody == 1)
             {
                 string id_1Hex = "";
@@ -31,7 +31,7 @@ namespace ARchive_neXt
                 string type_2Hex = "";
                 string meshID_2Hex = "";
 
-                switch (model[0].ToLower())
+                switch (modelTag[0].ToLower())
                 {
                     case "acu":
                         // "X4" gives at least four hex digits and PadLeft widens the result to 16,
@@ -230,7 +230,7 @@ namespace ARchive_neXt
 
                 // Index 1 is only a path after the tag is rewritten below for this node. Otherwise it
                 // is the format key, the file check fails, and the model is extracted.
-                if (File.Exists(model[1])) //has already been extracted
+                if (File.Exists(modelTag[1])) //has already been extracted
                 {
                     // written again: arxCreateModel also sets the centre, radius and lights of this model
                     modelName = arxCreateModel(tNode);
@@ -247,7 +247,7 @@ namespace ARchive_neXt
                     // becomes "acu," + tempDir + "\Chars\Body.x". On the next visit File.Exists
                     // finds that path, so the model is not created again. This line needs three
                     // ancestor nodes, or Parent is null and it throws.
-                    tNode.Tag = model[1] + "," + tempDir + @"\" + tNode.Parent.Parent.Parent.Text + @"\" + tNode.Text + ".x";
+                    tNode.Tag = modelTag[1] + "," + tempDir + @"\" + tNode.Parent.Parent.Parent.Text + @"\" + tNode.Text + ".x";
                 }
 
                 // viewModel must be true before painting, because OnPaint draws only while it is
