@@ -320,8 +320,8 @@ namespace ARchive_neXt
 
         private void tsmiAbout_Click(object sender, EventArgs e)
         {
-            Form arxAbout = new arxAbout();
-            arxAbout.ShowDialog();
+            Form aboutForm = new arxAbout();
+            aboutForm.ShowDialog();
         }
 
         private void tsmiExit_Click(object sender, EventArgs e)
@@ -368,13 +368,13 @@ namespace ARchive_neXt
         {
             string exportType = "";
             string[] delim = { "," };
-            string[] temp;
+            string[] tagFields;
 
             ToolStripMenuItem tsmi = (ToolStripMenuItem)sender;
 
             // The node Tag is a comma separated list; its first field is used as the export type
             // when exporting a single file without a type change.
-            temp = tvwMain.SelectedNode.Tag.ToString().Split(delim, StringSplitOptions.None);
+            tagFields = tvwMain.SelectedNode.Tag.ToString().Split(delim, StringSplitOptions.None);
 
             // Menu items tagged "exp..." override the flag set by hovering: only "expall" means
             // export all.
@@ -409,7 +409,7 @@ namespace ARchive_neXt
                 }
                 else
                 {
-                    exportType = temp[0];
+                    exportType = tagFields[0];
                 }
             }
 
@@ -441,8 +441,8 @@ namespace ARchive_neXt
 
         private void tsmiPrefs_Click(object sender, EventArgs e)
         {
-            Form arxPrefs = new arxPrefs();
-            arxPrefs.ShowDialog();
+            Form prefsForm = new arxPrefs();
+            prefsForm.ShowDialog();
 
             // reload is read after the modal prefs dialog closes, so the dialog sets it to ask for
             // the tree to be cleared and preferences loaded again.
@@ -458,8 +458,8 @@ namespace ARchive_neXt
 
         private void tsmiWordWrap_Click(object sender, EventArgs e)
         {
-            ToolStripMenuItem tsmiWraped = (ToolStripMenuItem)sender;
-            bool bCheck = tsmiWraped.Checked;
+            ToolStripMenuItem tsmiWrap = (ToolStripMenuItem)sender;
+            bool bCheck = tsmiWrap.Checked;
 
             if (bCheck)
             {
@@ -514,17 +514,17 @@ namespace ARchive_neXt
             string op = "";
             string[] delim = { "," };
             string[] odelim = { "." };
-            string[] temp;
+            string[] tagFields;
 
             TreeNode tnHold;
             TreeNode tn = e.Node;
 
             // With more than two comma fields, the second field chooses the viewer; otherwise the
             // first field does.
-            temp = tn.Tag.ToString().Split(delim, StringSplitOptions.None);
+            tagFields = tn.Tag.ToString().Split(delim, StringSplitOptions.None);
 
-            if (temp.Length > 2) op = temp[1];
-            else op = temp[0];
+            if (tagFields.Length > 2) op = tagFields[1];
+            else op = tagFields[0];
 
             ext = common.returnExtension(tn);
 
