@@ -45,7 +45,7 @@ namespace ARchive_neXt
 
             double distX = 0;
             double distY = 0;
-            float distZ = 0;
+            float radius = 0;
 
             Keys kc = e.KeyData;
 
@@ -64,66 +64,66 @@ namespace ARchive_neXt
                         // Radius is measured in the X/Y plane only, so the camera's height above
                         // the model center never feeds into the orbit distance. Example: offset
                         // (30, 40) gives a radius of 50.
-                        distZ = (float)Math.Sqrt((distX * distX) + (distY * distY));
+                        radius = (float)Math.Sqrt((distX * distX) + (distY * distY));
                         // The camera and all four lights are placed by the same call with the same
                         // radius and angle, so the lights always sit at the camera's position
                         // after an orbit or dolly.
-                        arxCameraPosition = arxUpdateCamera(distZ, arxAngle, arxVertexAvg);
+                        arxCameraPosition = arxUpdateCamera(radius, arxAngle, arxVertexAvg);
 
                         // Update the lights
-                        arxDevice.Lights[0].Position = arxUpdateCamera(distZ, arxAngle, arxVertexAvg);
-                        arxDevice.Lights[1].Position = arxUpdateCamera(distZ, arxAngle, arxVertexAvg);
-                        arxDevice.Lights[2].Position = arxUpdateCamera(distZ, arxAngle, arxVertexAvg);
-                        arxDevice.Lights[3].Position = arxUpdateCamera(distZ, arxAngle, arxVertexAvg);
+                        arxDevice.Lights[0].Position = arxUpdateCamera(radius, arxAngle, arxVertexAvg);
+                        arxDevice.Lights[1].Position = arxUpdateCamera(radius, arxAngle, arxVertexAvg);
+                        arxDevice.Lights[2].Position = arxUpdateCamera(radius, arxAngle, arxVertexAvg);
+                        arxDevice.Lights[3].Position = arxUpdateCamera(radius, arxAngle, arxVertexAvg);
 
                         break;
                     case Keys.Right: // Clockwise one degree orbit
                         arxAngle++;
                         distX = arxCameraPosition.X - arxVertexAvg.X;
                         distY = arxCameraPosition.Y - arxVertexAvg.Y;
-                        distZ = (float)Math.Sqrt((distX * distX) + (distY * distY));
-                        arxCameraPosition = arxUpdateCamera(distZ, arxAngle, arxVertexAvg);
+                        radius = (float)Math.Sqrt((distX * distX) + (distY * distY));
+                        arxCameraPosition = arxUpdateCamera(radius, arxAngle, arxVertexAvg);
 
                         // Update the lights
-                        arxDevice.Lights[0].Position = arxUpdateCamera(distZ, arxAngle, arxVertexAvg);
-                        arxDevice.Lights[1].Position = arxUpdateCamera(distZ, arxAngle, arxVertexAvg);
-                        arxDevice.Lights[2].Position = arxUpdateCamera(distZ, arxAngle, arxVertexAvg);
-                        arxDevice.Lights[3].Position = arxUpdateCamera(distZ, arxAngle, arxVertexAvg);
+                        arxDevice.Lights[0].Position = arxUpdateCamera(radius, arxAngle, arxVertexAvg);
+                        arxDevice.Lights[1].Position = arxUpdateCamera(radius, arxAngle, arxVertexAvg);
+                        arxDevice.Lights[2].Position = arxUpdateCamera(radius, arxAngle, arxVertexAvg);
+                        arxDevice.Lights[3].Position = arxUpdateCamera(radius, arxAngle, arxVertexAvg);
 
                         break;
                     case Keys.Up: // Dolly camera in 50 units, not closer than the minimum radius from the model center
                         distX = arxCameraPosition.X - arxVertexAvg.X;
                         distY = arxCameraPosition.Y - arxVertexAvg.Y;
-                        distZ = (float)Math.Sqrt((distX * distX) + (distY * distY));
-                        distZ -= 50;
+                        radius = (float)Math.Sqrt((distX * distX) + (distY * distY));
+                        radius -= 50;
 
                         // Clamp after subtracting so repeated Up presses stop at arxMinRadius
                         // instead of passing through the center or going negative.
-                        if (distZ < arxMinRadius) distZ = arxMinRadius;
+                        if (radius < arxMinRadius) radius = arxMinRadius;
 
-                        arxCameraPosition = arxUpdateCamera(distZ, arxAngle, arxVertexAvg);
+                        arxCameraPosition = arxUpdateCamera(radius, arxAngle, arxVertexAvg);
 
                         // Update the lights
-                        arxDevice.Lights[0].Position = arxUpdateCamera(distZ, arxAngle, arxVertexAvg);
-                        arxDevice.Lights[1].Position = arxUpdateCamera(distZ, arxAngle, arxVertexAvg);
-                        arxDevice.Lights[2].Position = arxUpdateCamera(distZ, arxAngle, arxVertexAvg);
-                        arxDevice.Lights[3].Position = arxUpdateCamera(distZ, arxAngle, arxVertexAvg);
+                        arxDevice.Lights[0].Position = arxUpdateCamera(radius, arxAngle, arxVertexAvg);
+                        arxDevice.Lights[1].Position = arxUpdateCamera(radius, arxAngle, arxVertexAvg);
+                        arxDevice.Lights[2].Position = arxUpdateCamera(radius, arxAngle, arxVertexAvg);
+                        arxDevice.Lights[3].Position = arxUpdateCamera(radius, arxAngle, arxVertexAvg);
 
                         break;
                     case Keys.Down: // Dolly camera out 50 units
                         distX = arxCameraPosition.X - arxVertexAvg.X;
                         distY = arxCameraPosition.Y - arxVertexAvg.Y;
-                        distZ = (float)Math.Sqrt((distX * distX) + (distY * distY));
+                        radius = (float)Math.Sqrt((distX * distX) + (distY * distY));
                         // Dolly out has no upper bound; the radius grows by 50 on every press.
-                        distZ += 50;
+                        radius += 50;
 
-                        arxCameraPosition = arxUpdateCamera(distZ, arxAngle, arxVertexAvg);
+                        arxCameraPosition = arxUpdateCamera(radius, arxAngle, arxVertexAvg);
 
                         // Update the lights
-                        arxDevice.Lights[0].Position = arxUpdateCamera(distZ, arxAngle, arxVertexAvg);
-                        arxDevice.Lights[1].Position = arxUpdateCamera(distZ, arxAngle, arxVertexAvg);
-                        arxDevice.Lights[2].Position = arxUpdateCamera(distZ, arxAngle, arxVertexAvg);
-                        arxDevice.Lights[3].Position = arxUpdateCamera(distZ, arxAngle, arxVertexAvg);
+                        arxDevice.Lights[0].Position = arxUpdateCamera(radius, arxAngle, arxVertexAvg);
+                        arxDevice.Lights[1].Position = arxUpdateCamera(radius, arxAngle, arxVertexAvg);
+                        arxDevice.Lights[2].Position = arxUpdateCamera(radius, arxAngle, arxVertexAvg);
+                        arxDevice.Lights[3].Position = arxUpdateCamera(radius, arxAngle, arxVertexAvg);
 
                         break;
 
