@@ -239,8 +239,8 @@ namespace ARchive_neXt
       string tmpPrefsFile    = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\TBotR\\ARchive_neXt\\prefs.arx";
       // FileMode.Create truncates an existing file, so any line not written below is lost.
       // FileShare.None blocks other readers until the stream is closed.
-      FileStream arxPrefs    = new FileStream(tmpPrefsFile, FileMode.Create, FileAccess.Write, FileShare.None);
-      StreamWriter arxWriter = new StreamWriter(arxPrefs);
+      FileStream prefsStream = new FileStream(tmpPrefsFile, FileMode.Create, FileAccess.Write, FileShare.None);
+      StreamWriter arxWriter = new StreamWriter(prefsStream);
       arxWriter.WriteLine("S,1,"     + chkPreLoad.Checked.ToString());
       arxWriter.WriteLine("T,1,"     + tbxTempLoc.Text);
       arxWriter.WriteLine("T,2,"     + chkDelTemp.Checked.ToString());
@@ -289,7 +289,7 @@ namespace ARchive_neXt
       // may never reach the file.
       arxWriter.Flush();
       arxWriter.Close();
-      arxPrefs.Close();
+      prefsStream.Close();
       // This must be cleared before Close, or FormClosing would ask the user to discard changes
       // that were just saved.
       isDirty = false;
@@ -391,7 +391,7 @@ namespace ARchive_neXt
     /// </summary>
     private void arxPrefs_Load(object sender, System.EventArgs e)
     {
-      bool tmpblnBG = false;
+      bool tmpShowBrowse = false;
       string[] tmpLine;
       string[] tmpDelim = {","};
       chkPreLoad.Checked    = arxForm.preLoad;
@@ -503,56 +503,56 @@ namespace ARchive_neXt
           {
             // A Browse button stays visible only while its path box is empty. This matches
             // btnGame_Click, which hides the button once a folder is chosen.
-            if (tmpBox.Text == "") { tmpblnBG = true; } else { tmpblnBG = false; }
+            if (tmpBox.Text == "") { tmpShowBrowse = true; } else { tmpShowBrowse = false; }
             switch (tmpBox.Tag.ToString())
             {
               case "AC1":
-                btnAC1.Visible = tmpblnBG;
+                btnAC1.Visible = tmpShowBrowse;
                 break;
               case "AC2":
-                btnAC2.Visible = tmpblnBG;
+                btnAC2.Visible = tmpShowBrowse;
                 break;
               case "AC3":
-                btnAC3.Visible = tmpblnBG;
+                btnAC3.Visible = tmpShowBrowse;
                 break;
               case "AC4":
-                btnAC4.Visible = tmpblnBG;
+                btnAC4.Visible = tmpShowBrowse;
                 break;
               case "ACB":
-                btnACB.Visible = tmpblnBG;
+                btnACB.Visible = tmpShowBrowse;
                 break;
               case "ACL":
-                btnACL.Visible = tmpblnBG;
+                btnACL.Visible = tmpShowBrowse;
                 break;
               case "ACR":
-                btnACR.Visible = tmpblnBG;
+                btnACR.Visible = tmpShowBrowse;
                 break;
               case "ACS":
-                btnACS.Visible = tmpblnBG;
+                btnACS.Visible = tmpShowBrowse;
                 break;
               case "ACT":
-                btnACT.Visible = tmpblnBG;
+                btnACT.Visible = tmpShowBrowse;
                 break;
               case "ACU":
-                btnACU.Visible = tmpblnBG;
+                btnACU.Visible = tmpShowBrowse;
                 break;
               case "FH":
-                btnFH.Visible = tmpblnBG;
+                btnFH.Visible = tmpShowBrowse;
                 break;
               case "GRW":
-                btnGRW.Visible = tmpblnBG;
+                btnGRW.Visible = tmpShowBrowse;
                 break;
               case "POP":
-                btnPOP.Visible = tmpblnBG;
+                btnPOP.Visible = tmpShowBrowse;
                 break;
               case "RSS":
-                btnRSS.Visible = tmpblnBG;
+                btnRSS.Visible = tmpShowBrowse;
                 break;
               case "STP":
-                btnSTP.Visible = tmpblnBG;
+                btnSTP.Visible = tmpShowBrowse;
                 break;
               case "TFS":
-                btnTFS.Visible = tmpblnBG;
+                btnTFS.Visible = tmpShowBrowse;
                 break;
             }
           }
