@@ -1032,8 +1032,8 @@ namespace ARchive_neXt
                 arxFound;                                   // ID found in the data file extension list
             // create a class of the TreeNode to be populated and a class of tag
             ContextMenuStrip arxCon;
-            TreeNode arxTree = new TreeNode();
-            TreeNode[] arxNode;
+            TreeNode groupNode = new TreeNode();
+            TreeNode[] foundGroups;
             
             // Create a LINQ query to sort the dataStructs by dsDataId
             IEnumerable<acDataStruct> query = dataStructs.OrderBy(dS => dS.dsDataID);
@@ -1078,10 +1078,10 @@ namespace ARchive_neXt
                 
                 if (arxShow == 0)
                 {
-                    arxNode = tNode.Nodes.Find(arxExtension, true);
-                    if (arxNode.Length != 0)
+                    foundGroups = tNode.Nodes.Find(arxExtension, true);
+                    if (foundGroups.Length != 0)
                     {
-                        arxTree = arxNode[0];
+                        groupNode = foundGroups[0];
                     }
                     else
                     {
@@ -1092,33 +1092,33 @@ namespace ARchive_neXt
                             arxUnknown = true;
                         }
                         tNode.Nodes.Add(arxExtension, arxDescription);
-                        arxTree = tNode.LastNode;
-                        arxTree.Tag = 0;
+                        groupNode = tNode.LastNode;
+                        groupNode.Tag = 0;
 
-                        if (arxUnknown) arxTree.BackColor = Color.Yellow;
+                        if (arxUnknown) groupNode.BackColor = Color.Yellow;
 
                         // attach context menu strip
                         switch (arxExtension.ToLower())
                         {
-                            case "dds": arxTree.ContextMenuStrip = arxAllImages;
+                            case "dds": groupNode.ContextMenuStrip = arxAllImages;
                                 break;
                             case "hdmdl":
                             case "mdl":
-                            case "mdl_2": arxTree.ContextMenuStrip = arxAllModels;
+                            case "mdl_2": groupNode.ContextMenuStrip = arxAllModels;
                                 break;
-                            case "skel": arxTree.ContextMenuStrip = arxAllSkeletons;
+                            case "skel": groupNode.ContextMenuStrip = arxAllSkeletons;
                                 break;
                         }
                     }
 
                     // add data node and set it's Tag property as csv and set it's image indexes
-                    arxTree.Nodes.Add(dataStruct.dsFileID, dataStruct.dsFileName);
+                    groupNode.Nodes.Add(dataStruct.dsFileID, dataStruct.dsFileName);
                     // The tag is comma separated: root name, extension, pointer, size and ID.
                     // Readers split it by position, so the field order must not change.
-                    arxTree.LastNode.Tag = (tNode.Name).ToLower() + "," + arxExtension + "," + dataStruct.dsDataPointer + "," + dataStruct.dsDataSize + "," + dataStruct.dsDataID;
+                    groupNode.LastNode.Tag = (tNode.Name).ToLower() + "," + arxExtension + "," + dataStruct.dsDataPointer + "," + dataStruct.dsDataSize + "," + dataStruct.dsDataID;
                     
                     // The forge index doubles as the image list index.
-                    arxTree.LastNode.ImageIndex = dataStruct.forgeID;
+                    groupNode.LastNode.ImageIndex = dataStruct.forgeID;
 
                     // attach context menu strips
                     switch (arxExtension)
@@ -1138,7 +1138,7 @@ namespace ARchive_neXt
                             arxCon = arxExport;
                             break;
                     }
-                    arxTree.LastNode.ContextMenuStrip = arxCon;
+                    groupNode.LastNode.ContextMenuStrip = arxCon;
                 }
 
                 if (pgMeter)
