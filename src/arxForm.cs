@@ -148,9 +148,9 @@ namespace ARchive_neXt {
                     // blocks hold exactly Y entries per mesh.
                     for (int j = offsetIV; j < offsetV + offsetIV && j < acModel.vertData.Length; j++)
                     {
-                        writeOut.Write((float)acModel.vertData[j].vertex.X / aScale);
-                        writeOut.Write((float)acModel.vertData[j].vertex.Y / aScale);
-                        writeOut.Write((float)acModel.vertData[j].vertex.Z / aScale);
+                        writeOut.Write(acModel.vertData[j].vertex.X / aScale);
+                        writeOut.Write(acModel.vertData[j].vertex.Y / aScale);
+                        writeOut.Write(acModel.vertData[j].vertex.Z / aScale);
                     }
                     for (int j = offsetIV; j < offsetV + offsetIV && j < acModel.vertData.Length; j++)
                     {
@@ -170,8 +170,8 @@ namespace ARchive_neXt {
                                 vColor = 2048;
                                 break;
                         }
-                        writeOut.Write((float)acModel.vertData[j].tVert.X / vColor);
-                        writeOut.Write((float)acModel.vertData[j].tVert.Y / vColor);
+                        writeOut.Write(acModel.vertData[j].tVert.X / vColor);
+                        writeOut.Write(acModel.vertData[j].tVert.Y / vColor);
                     }
                     // vColor is reused here as an index rebase, not a colour. For typeSwitch 3 non-grw
                     // models, face indices are global and are made mesh-local by subtracting the
