@@ -1045,7 +1045,7 @@ namespace ARchive_neXt
                 // An unknown ID is appended to all three lists with itself as extension and
                 // description. The second pass then finds it and breaks, so the loop always ends
                 // on that pass.
-                while (true == true)
+                while (true)
                 {
                     arxUnknown = false;
                     arxCon = new ContextMenuStrip();
