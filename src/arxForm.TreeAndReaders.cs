@@ -35,7 +35,7 @@ namespace ARchive_neXt
             string texSource = "";                   // Source path of the texture to copy
             string tName = "";                       // Holds the current texture name - Used to locate the diffuse maps
             string[] texPaths;
-            string[] pathTest;                       // Array to split the path's by "\"
+            string[] fileSplit;                      // Array to split the path's by "\"
             string[] tagSplit = { "," };
             string[] elemTag = tNode.Tag.ToString().Split(tagSplit, StringSplitOptions.None);   // Table of stings created by spliting the node's tag
             TreeNode rootNode;
@@ -47,14 +47,14 @@ namespace ARchive_neXt
             // When exporting everything, savePath arrives as a folder, so the file name is built
             // from the node text.
             if (exportAll) { savePath = savePath + @"\" + tNode.Text + ".obj"; }
-            pathTest = savePath.Split('\\', '/');
+            fileSplit = savePath.Split('\\', '/');
 
             // iterate to get to the last folder to set export directory for MTL
-            for (int i = 0; i < pathTest.Length - 1; i++)
+            for (int i = 0; i < fileSplit.Length - 1; i++)
             {
                 // Keeps the trailing backslash, so "C:\out\m.obj" gives "C:\out\". The MTL file
                 // and the copied textures are written here.
-                matPath = matPath + pathTest[i] + @"\";
+                matPath = matPath + fileSplit[i] + @"\";
             }
 
             // Set the vertex scale to scale the model
@@ -304,7 +304,7 @@ namespace ARchive_neXt
                 refreshBar = 0;
             string savePath = "",
                    exportPath = "";
-            string[] pathTest;
+            string[] fileSplit;
             TreeNode arxNode = tvwMain.SelectedNode;
 
             // If export all then create an array of TreeNode's
@@ -400,11 +400,11 @@ namespace ARchive_neXt
                 {
                     // savePath becomes the folder without a trailing backslash, but the export
                     // itself is given the full file name.
-                    pathTest = sfdSaveFile.FileName.Split('\\');
-                    for (int i = 0; i < pathTest.Length - 1; i++)
+                    fileSplit = sfdSaveFile.FileName.Split('\\');
+                    for (int i = 0; i < fileSplit.Length - 1; i++)
                     {
-                        savePath += pathTest[i];
-                        if (i < pathTest.Length - 2) { savePath += @"\"; }
+                        savePath += fileSplit[i];
+                        if (i < fileSplit.Length - 2) { savePath += @"\"; }
                     }
 
                     switch (fileExt.ToLower())
