@@ -502,17 +502,17 @@ namespace ARchive_neXt
             {
                 // FileShare.None opens the file exclusively. The open fails if another process
                 // already has the file open.
-                FileStream FS = new FileStream(pathName, FileMode.Open, FileAccess.Read, FileShare.None);
-                StreamReader SR = new StreamReader(FS);
-                while (!SR.EndOfStream)
+                FileStream fs = new FileStream(pathName, FileMode.Open, FileAccess.Read, FileShare.None);
+                StreamReader sr = new StreamReader(fs);
+                while (!sr.EndOfStream)
                 {
                     // ReadLine removes the line ending, so "\n" is added back. Both CRLF and LF
                     // input end up as LF in the viewer.
-                    rtbTextViewer.AppendText(SR.ReadLine());
+                    rtbTextViewer.AppendText(sr.ReadLine());
                     rtbTextViewer.AppendText("\n");
                 }
-                SR.Close();
-                FS.Close();
+                sr.Close();
+                fs.Close();
             }
             tsslProgressMessage.Text = "Viewing... " + tNode.Text;
         }
