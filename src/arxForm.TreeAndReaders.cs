@@ -32,12 +32,12 @@ namespace ARchive_neXt
             string ddsPath = "";                     // Candidate path of the extracted dx9 DDS image
             string copyPath = "";                    // Destination path of the texture copied beside the model
             string matPath = "";                     // Holds the material directory path
-            string mtlPath = "";                     // Source path of the texture to copy
+            string texSource = "";                   // Source path of the texture to copy
             string tName = "";                       // Holds the current texture name - Used to locate the diffuse maps
-            string[] argBLPs;
-            string[] pathTest;                       // Array to split the path's by "\"
-            string[] exportTypes = { "," };
-            string[] exportPath = tNode.Tag.ToString().Split(exportTypes, StringSplitOptions.None);   // Table of stings created by spliting the node's tag
+            string[] texPaths;
+            string[] fileSplit;                      // Array to split the path's by "\"
+            string[] tagSplit = { "," };
+            string[] elemTag = tNode.Tag.ToString().Split(tagSplit, StringSplitOptions.None);   // Table of stings created by spliting the node's tag
             TreeNode rootNode;
 
             mdlExt = common.returnExtension(tNode);
@@ -47,14 +47,14 @@ namespace ARchive_neXt
             // When exporting everything, savePath arrives as a folder, so the file name is built
             // from the node text.
             if (exportAll) { savePath = savePath + @"\" + tNode.Text + ".obj"; }
-            pathTest = savePath.Split('\\', '/');
+            fileSplit = savePath.Split('\\', '/');
 
             // iterate to get to the last folder to set export directory for MTL
-            for (int i = 0; i < pathTest.Length - 1; i++)
+            for (int i = 0; i < fileSplit.Length - 1; i++)
             {
                 // Keeps the trailing backslash, so "C:\out\m.obj" gives "C:\out\". The MTL file
                 // and the copied textures are written here.
-                matPath = matPath + pathTest[i] + @"\";
+                matPath = matPath + fileSplit[i] + @"\";
             }
 
             // Set the vertex scale to scale the model
@@ -172,8 +172,8 @@ namespace ARchive_neXt
                     {
                         // A materialId shorter than meshData throws here. The catch lets the group
                         // be written without a usemtl line.
-                        argBLPs = arxFindMaterial(acModel.materialId[i]);
-                        if (argBLPs[0] != "NULL")
+                        texPaths = arxFindMaterial(acModel.materialId[i]);
+                        if (texPaths[0] != "NULL")
                         {
                             TreeNode[] matNode = rootNode.Nodes.Find(acModel.materialId[i], true);
                             // usemtl is written only when the material node exists, which keeps it
@@ -232,10 +232,10 @@ namespace ARchive_neXt
                         // mesh past the end of materialId) is written without one.
                         try
                         {
-                            argBLPs = arxFindMaterial(acModel.materialId[i]);
+                            texPaths = arxFindMaterial(acModel.materialId[i]);
                         }
                         catch { continue; }
-                        if (argBLPs[0] != "NULL")
+                        if (texPaths[0] != "NULL")
                         {
                             TreeNode[] matNode = rootNode.Nodes.Find(acModel.materialId[i], true);
                             // If the node is not found, the Ka, Kd and Ks lines still follow
@@ -247,15 +247,15 @@ namespace ARchive_neXt
                             sw.WriteLine(@"Ns 0.000");
 
                             // Add additional Texture Maps / 0 Diffuse - 1 Bump - 2 Specular - 
-                            int argCounter = 0;
-                            foreach (string argBLP in argBLPs)
+                            int slotIndex = 0;
+                            foreach (string texPath in texPaths)
                             {
-                                // Skipped slots still advance argCounter below, so slot 0 stays
+                                // Skipped slots still advance slotIndex below, so slot 0 stays
                                 // diffuse, 1 bump and 2 specular.
                                 // "" is a texture whose DDS could not be built
-                                if (argBLP != "NULL" && argBLP != "00000000" && argBLP != "")
+                                if (texPath != "NULL" && texPath != "00000000" && texPath != "")
                                 {
-                                    switch (argCounter)
+                                    switch (slotIndex)
                                     {
                                         case 0: sw.Write(@"map_Kd "); break;
                                         case 1: sw.Write(@"bump -bm 0.300 "); break;
@@ -264,23 +264,23 @@ namespace ARchive_neXt
 
                                     // For ArchiveX when extracting texture maps of Creed games, there is a dds_tga folder that contains TGA images.
                                     // When ArchiveX is tasked to extract to DDS, 3 folders are created BLP-All-Levels + dds_tga and dx9_LVL1
-                                    // argBLP is the path of the DDS the reader built; prefer the dx9 DDS beside it when it exists.
-                                    tName = Path.GetFileNameWithoutExtension(argBLP.Replace('\\', '/'));
-                                    ddsPath = argBLP.Substring(0, argBLP.LastIndexOfAny(new char[] { '\\', '/' }) + 1) + "dx9_" + tName + ".dds";
-                                    if (File.Exists(ddsPath)) { mtlPath = ddsPath; }
-                                    else { mtlPath = argBLP; }
+                                    // texPath is the path of the DDS the reader built; prefer the dx9 DDS beside it when it exists.
+                                    tName = Path.GetFileNameWithoutExtension(texPath.Replace('\\', '/'));
+                                    ddsPath = texPath.Substring(0, texPath.LastIndexOfAny(new char[] { '\\', '/' }) + 1) + "dx9_" + tName + ".dds";
+                                    if (File.Exists(ddsPath)) { texSource = ddsPath; }
+                                    else { texSource = texPath; }
                                     copyPath = matPath + tName + ".dds";
                                     // The MTL always names the copy beside the model, even
                                     // when neither source exists.
                                     sw.WriteLine(tName + ".dds");
 
                                     // Check to see if the DDS exists and copy it to the model folder to make it easy to load material into model
-                                    if (File.Exists(mtlPath) && !File.Exists(copyPath))
+                                    if (File.Exists(texSource) && !File.Exists(copyPath))
                                     {
-                                        File.Copy(mtlPath, copyPath);
+                                        File.Copy(texSource, copyPath);
                                     }
                                 }
-                                argCounter++;
+                                slotIndex++;
                             }
                             sw.WriteLine();
                         }
@@ -300,11 +300,11 @@ namespace ARchive_neXt
         /// </summary>
         private void arxExportSkeletons(String fileExt)
         {
-            int argCounter = 0,
-                fileNum = 0;
-            string argPath = "",
+            int pgCount = 0,
+                refreshBar = 0;
+            string savePath = "",
                    exportPath = "";
-            string[] pathTest;
+            string[] fileSplit;
             TreeNode arxNode = tvwMain.SelectedNode;
 
             // If export all then create an array of TreeNode's
@@ -316,7 +316,7 @@ namespace ARchive_neXt
                 // Launch a folder dialog to get the directory to save the files to
                 if (fbdBrowseFolders.ShowDialog() == DialogResult.OK)
                 {
-                    argPath = fbdBrowseFolders.SelectedPath;
+                    savePath = fbdBrowseFolders.SelectedPath;
                 }
                 // If the dialog is cancelled, nothing is exported.
                 else return;
@@ -344,7 +344,7 @@ namespace ARchive_neXt
                 //
 
                 // Loop through the nodes and export the skeletons
-                fileNum = 0;
+                refreshBar = 0;
                 foreach (TreeNode node in arxNodes)
                 {
                     // Loads the skeleton into shared state, which the export call that follows
@@ -353,21 +353,21 @@ namespace ARchive_neXt
                     switch (fileExt.ToLower())
                     {
                         case "arxs":
-                            arxExportARXS(node, argPath);
+                            arxExportARXS(node, savePath);
                             break;
                     }
 
                     if (pgMeter)
                     {
-                        argCounter++;
-                        fileNum++;
-                        if (fileNum == pgRefresh && argCounter != arxNodes.Count)
+                        pgCount++;
+                        refreshBar++;
+                        if (refreshBar == pgRefresh && pgCount != arxNodes.Count)
                         {
                             // Progress runs on a 0 to 360 scale, so 50 of 200 nodes gives 90. It
                             // updates only every pgRefresh files and is skipped on the last one.
-                            int progResult = (int)(((double)argCounter / arxNodes.Count) * 360);
+                            int progResult = (int)(((double)pgCount / arxNodes.Count) * 360);
                             if (waitForm != null) arxWaiting.updateProgress(progResult);
-                            fileNum = 0;
+                            refreshBar = 0;
                         }
                     }
                 }
@@ -398,13 +398,13 @@ namespace ARchive_neXt
                 // Launch a file save dialog to set the name and location of the file to be saved
                 if (sfdSaveFile.ShowDialog() == DialogResult.OK)
                 {
-                    // argPath becomes the folder without a trailing backslash, but the export
+                    // savePath becomes the folder without a trailing backslash, but the export
                     // itself is given the full file name.
-                    pathTest = sfdSaveFile.FileName.Split('\\');
-                    for (int i = 0; i < pathTest.Length - 1; i++)
+                    fileSplit = sfdSaveFile.FileName.Split('\\');
+                    for (int i = 0; i < fileSplit.Length - 1; i++)
                     {
-                        argPath += pathTest[i];
-                        if (i < pathTest.Length - 2) { argPath += @"\"; }
+                        savePath += fileSplit[i];
+                        if (i < fileSplit.Length - 2) { savePath += @"\"; }
                     }
 
                     switch (fileExt.ToLower())
@@ -418,46 +418,46 @@ namespace ARchive_neXt
         }
 
         /// <summary>
-        /// The five arrays are parallel and indexed by argCounter, so an entry added to one must be
+        /// The five arrays are parallel and indexed by gameIndex, so an entry added to one must be
         /// added at the same position in all of them. Two names can map to one node and code,
         /// covering different registry layouts of the same game.
         /// </summary>
         private void arxFindGames()
         {
-            short argCounter = 0;
+            short gameIndex = 0;
             // Open registry sub-tree at HKEY_LOCAL_MACHINE\SOFTWARE\Ubisoft
-            RegistryKey argKey = Registry.LocalMachine.OpenSubKey("SOFTWARE").OpenSubKey("Ubisoft");
-            string argPath = "";
-            string[] argCodeName = new string[] { "ac1", "ac1", "ac2", "acb", "acr", "ac3", "acl", "ac4", "acu", "act", "pop", "pop", "tfs" }; // this is the default values
-            string[] argGameName = new string[] { "Assassin's Creed", "Assassins Creed Directors Cut", "Assassin's Creed II", "Assassin's Creed Brotherhood", "Assassin's Creed Revelations", "Assassin's Creed 3", "Assassin's Creed Liberation HD", "Assassin's Creed IV Black Flag", "Assassin's Creed Unity", "Assassin's Creed Rogue", "Prince of Persia", "Prince Of Persia", "Prince of Persia - The Forgotten Sands" };
-            string[] argGameNodes = new string[] { "Assassin's Creed", "Assassin's Creed", "Assassin's Creed II", "AC: Brotherhood", "AC: Revelations", "Assassin's Creed III", "AC III: Liberation", "AC IV: Black Flag", "Assassin's Creed Unity", "Assassin's Creed Rogue", "Prince of Persia (2008)", "Prince of Persia (2008)", "POP: The Forgotten Sands" };
-            string[] argGameRegKeys = new string[] { "InstallDir", "InstallPath", "InstallDir", "InstallDir", "InstallDir", "InstallDir", "installdir", "installdir", "installdir", "InstallDir", "InstallDir", "InstallPath", "InstallDir" };
-            string[] argTagGames = new string[] { "*.forge", "*.forge", "*.forge", "*.forge", "*.forge", "*.forge", "*.forge", "*.forge", "*.forge", "*.forge", "*.forge", "*.forge", "*.forge" };
+            RegistryKey publisherKey = Registry.LocalMachine.OpenSubKey("SOFTWARE").OpenSubKey("Ubisoft");
+            string installPath = "";
+            string[] gameCodes = new string[] { "ac1", "ac1", "ac2", "acb", "acr", "ac3", "acl", "ac4", "acu", "act", "pop", "pop", "tfs" }; // this is the default values
+            string[] regGameNames = new string[] { "Assassin's Creed", "Assassins Creed Directors Cut", "Assassin's Creed II", "Assassin's Creed Brotherhood", "Assassin's Creed Revelations", "Assassin's Creed 3", "Assassin's Creed Liberation HD", "Assassin's Creed IV Black Flag", "Assassin's Creed Unity", "Assassin's Creed Rogue", "Prince of Persia", "Prince Of Persia", "Prince of Persia - The Forgotten Sands" };
+            string[] nodeNames = new string[] { "Assassin's Creed", "Assassin's Creed", "Assassin's Creed II", "AC: Brotherhood", "AC: Revelations", "Assassin's Creed III", "AC III: Liberation", "AC IV: Black Flag", "Assassin's Creed Unity", "Assassin's Creed Rogue", "Prince of Persia (2008)", "Prince of Persia (2008)", "POP: The Forgotten Sands" };
+            string[] installValues = new string[] { "InstallDir", "InstallPath", "InstallDir", "InstallDir", "InstallDir", "InstallDir", "installdir", "installdir", "installdir", "InstallDir", "InstallDir", "InstallPath", "InstallDir" };
+            string[] forgeFilters = new string[] { "*.forge", "*.forge", "*.forge", "*.forge", "*.forge", "*.forge", "*.forge", "*.forge", "*.forge", "*.forge", "*.forge", "*.forge", "*.forge" };
             
             lstGames = new List<string>();
 
             // Search the registry
-            foreach (string objGameName in argGameName)
+            foreach (string regGameName in regGameNames)
             {
                 try
                 {
-                    // A missing game key or value throws. The catch clears argPath so the game is
+                    // A missing game key or value throws. The catch clears installPath so the game is
                     // skipped.
-                    argPath = argKey.OpenSubKey(objGameName).GetValue(argGameRegKeys[argCounter]).ToString();
+                    installPath = publisherKey.OpenSubKey(regGameName).GetValue(installValues[gameIndex]).ToString();
                 }
                 catch
                 {
-                    argPath = "";
+                    installPath = "";
                 }
                 
-                if (argPath != "")
+                if (installPath != "")
                 {
-                    tsslProgressMessage.Text = "Searching for Games... Found " + argGameNodes[argCounter];
-                    arxAddGame(argPath, argGameNodes[argCounter], argTagGames[argCounter], argCodeName[argCounter]);
+                    tsslProgressMessage.Text = "Searching for Games... Found " + nodeNames[gameIndex];
+                    arxAddGame(installPath, nodeNames[gameIndex], forgeFilters[gameIndex], gameCodes[gameIndex]);
                     // Same "enabled,path,code" format that arxLoadPrefs stores in lstGames.
-                    lstGames.Add("True," + argPath + "," + argCodeName[argCounter]);
+                    lstGames.Add("True," + installPath + "," + gameCodes[gameIndex]);
                 }
-                argCounter++;
+                gameIndex++;
             }
         }
 
@@ -778,78 +778,78 @@ namespace ARchive_neXt
         /// <summary>
         /// Returns three texture references, diffuse, bump and specular, with "NULL" meaning none.
         /// The source is chosen by the extension of the selected node's game. The result is the
-        /// shared dnsID field, so callers see later overwrites.
+        /// shared textureRefs field, so callers see later overwrites.
         /// </summary>
         private string[] arxFindMaterial(string matID)
         {
-            string arxSig;               // To determine the game of which the model came from so we can send back correct BLP textures
-            TreeNode dLinks = tvwMain.SelectedNode;
-            TreeNode dRoot;
+            string gameExt;              // To determine the game of which the model came from so we can send back correct BLP textures
+            TreeNode sNode = tvwMain.SelectedNode;
+            TreeNode rNode;
 
             // These resets let a type with no lookup, or a matID with no node, return all "NULL".
-            dnsID[0] = "NULL";
-            dnsID[1] = "NULL";
-            dnsID[2] = "NULL";
-            arxSig = common.returnExtension(dLinks);
-            dRoot = common.returnRoot(dLinks);
+            textureRefs[0] = "NULL";
+            textureRefs[1] = "NULL";
+            textureRefs[2] = "NULL";
+            gameExt = common.returnExtension(sNode);
+            rNode = common.returnRoot(sNode);
             arxMatInfoName = "";
             arxTexMapName = "";
             arxTexSetName = "";
 
             // run this first because of the "GRW" signature
-            switch (arxSig)
+            switch (gameExt)
             {
                 // grw is resolved from the ID and selected node directly, before the node search
                 // that the other types need.
                 case "grw":
-                    dnsID = ArchiveAssetReader.findMaterial(matID, dLinks);
+                    textureRefs = ArchiveAssetReader.findMaterial(matID, sNode);
                     break;
             }
 
             // Other games need the material node itself. The search runs only when grw found
             // nothing.
-            if (dnsID[0] == "NULL")
+            if (textureRefs[0] == "NULL")
             {
-                TreeNode[] argNode = dRoot.Nodes.Find(matID, true);
-                if (argNode.Length != 0)
+                TreeNode[] matNodes = rNode.Nodes.Find(matID, true);
+                if (matNodes.Length != 0)
                 {
-                    switch (arxSig)
+                    switch (gameExt)
                     {
                         case "ac1":
-                            dnsID = ArchiveExtractor.findMaterial(argNode[0]);
+                            textureRefs = ArchiveExtractor.findMaterial(matNodes[0]);
                             break;
                         case "ac2":
-                            dnsID = ResourceLoader.findMaterial(argNode[0]);
+                            textureRefs = ResourceLoader.findMaterial(matNodes[0]);
                             break;
                         case "ac3":
-                            dnsID = ArchiveAssetImporter.findMaterial(argNode[0]);
+                            textureRefs = ArchiveAssetImporter.findMaterial(matNodes[0]);
                             break;
                         case "ac4":
-                            dnsID = AssetReader.findMaterial(argNode[0]);
+                            textureRefs = AssetReader.findMaterial(matNodes[0]);
                             break;
                         case "acb":
-                            dnsID = ResourceExtractor.findMaterial(argNode[0]);
+                            textureRefs = ResourceExtractor.findMaterial(matNodes[0]);
                             break;
                         case "acl":
-                            dnsID = AssetExtractor.findMaterial(argNode[0]);
+                            textureRefs = AssetExtractor.findMaterial(matNodes[0]);
                             break;
                         case "acr":
-                            dnsID = AssetReader2.findMaterial(argNode[0]);
+                            textureRefs = AssetReader2.findMaterial(matNodes[0]);
                             break;
                         case "acs":
-                            dnsID = ArchiveExtractor2.findMaterial(argNode[0]);
+                            textureRefs = ArchiveExtractor2.findMaterial(matNodes[0]);
                             break;
                         case "act":
-                            dnsID = AssetExtractor2.findMaterial(argNode[0]);
+                            textureRefs = AssetExtractor2.findMaterial(matNodes[0]);
                             break;
                         case "acu":
-                            dnsID = ArchiveExtractor3.findMaterial(argNode[0]);
+                            textureRefs = ArchiveExtractor3.findMaterial(matNodes[0]);
                             break;
                         case "pop":
-                            dnsID = ArchiveLoader.findMaterial(argNode[0]);
+                            textureRefs = ArchiveLoader.findMaterial(matNodes[0]);
                             break;
                         case "tfs":
-                            dnsID = ArchiveExtractor4.findMaterial(argNode[0]);
+                            textureRefs = ArchiveExtractor4.findMaterial(matNodes[0]);
                             break;
                     }
                 }
@@ -858,7 +858,7 @@ namespace ARchive_neXt
             // Hack to display string containing the texture set name
             if (arxTexSetName == "") { arxTexSetName = "Not Found!"; }
             // arxTexSetName is set to "Not Found!" above only when no reader filled it in.
-            return dnsID;
+            return textureRefs;
         }
 
         /// <summary>
@@ -870,10 +870,10 @@ namespace ARchive_neXt
             string nodeText;
             TreeNode arxRoot = common.returnRoot(tvwMain.SelectedNode);
 
-            TreeNode[] arxNode= arxRoot.Nodes.Find(nodeRef, true);
-            if (arxNode.Length != 0)
+            TreeNode[] foundNodes= arxRoot.Nodes.Find(nodeRef, true);
+            if (foundNodes.Length != 0)
             {
-                nodeText = arxNode[0].Text;
+                nodeText = foundNodes[0].Text;
             }
             else
             {
@@ -886,9 +886,7 @@ namespace ARchive_neXt
         {
             // Local Variables
             string mdlExt = "";
-            // This local hides the static tempDir field. The field is reached below through
-            // arxForm.tempDir.
-            string tempDir = "";
+            string texFile = "";
             TreeNode imNode,
                      tNode = tvwMain.SelectedNode;
 
@@ -990,14 +988,14 @@ namespace ARchive_neXt
                         arxMeshMaterials[i] = arxExtMats[i].Material3D;
                         // Textures are looked up in the extracted temp folder of the model's game,
                         // three levels up the tree.
-                        tempDir = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + arxExtMats[i].TextureFilename;
+                        texFile = tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + arxExtMats[i].TextureFilename;
 
                         // To load the file, we're going to use the texture loader class and D3DX - Includes a hack in the event that a texture fails to load
                         if (arxExtMats[i].TextureFilename != null && arxExtMats[i].TextureFilename != string.Empty)
                         {
                             try
                             {
-                                arxMeshTextures[i] = TextureLoader.FromFile(arxDevice, tempDir);
+                                arxMeshTextures[i] = TextureLoader.FromFile(arxDevice, texFile);
                             }
                             // bad image, load a placeholder instead
                             catch
@@ -1025,29 +1023,29 @@ namespace ARchive_neXt
         public static void arxPopData(TreeNode tNode)
         {
             bool arxUnknown;
-            int argCounter = 0,
+            int pgCount = 0,
                 arxRow,                                     // row in the data file extension list
                 arxShow = 0;                                // check whether the data file extension is known/unknown if KnownOnly is TRUE
-            int fileNum;
+            int refreshBar;
             string arxDescription,
                 arxExtension,
                 arxFound;                                   // ID found in the data file extension list
             // create a class of the TreeNode to be populated and a class of tag
             ContextMenuStrip arxCon;
-            TreeNode arxTree = new TreeNode();
-            TreeNode[] arxNode;
+            TreeNode groupNode = new TreeNode();
+            TreeNode[] foundGroups;
             
             // Create a LINQ query to sort the dataStructs by dsDataId
             IEnumerable<acDataStruct> query = dataStructs.OrderBy(dS => dS.dsDataID);
             arxWaiting.updateMessageLabel("Populating datafiles ...");
 
-            fileNum = 0;
-            foreach (acDataStruct objdataStructs in query)
+            refreshBar = 0;
+            foreach (acDataStruct dataStruct in query)
             {
                 // An unknown ID is appended to all three lists with itself as extension and
                 // description. The second pass then finds it and breaks, so the loop always ends
                 // on that pass.
-                while (true == true)
+                while (true)
                 {
                     arxUnknown = false;
                     arxCon = new ContextMenuStrip();
@@ -1057,7 +1055,7 @@ namespace ARchive_neXt
                     arxFound = null;
                     // The ID as hex padded to 8 digits, so 0x1A2B becomes "00001A2B". This must
                     // match the ID column of fileExt.arx.
-                    arxExtension = string.Format("{0:X4}", objdataStructs.dsDataID).PadLeft(8, '0');
+                    arxExtension = string.Format("{0:X4}", dataStruct.dsDataID).PadLeft(8, '0');
                     arxRow = lstIDs.IndexOf(arxExtension);
                     
                     if (arxRow > -1)
@@ -1080,10 +1078,10 @@ namespace ARchive_neXt
                 
                 if (arxShow == 0)
                 {
-                    arxNode = tNode.Nodes.Find(arxExtension, true);
-                    if (arxNode.Length != 0)
+                    foundGroups = tNode.Nodes.Find(arxExtension, true);
+                    if (foundGroups.Length != 0)
                     {
-                        arxTree = arxNode[0];
+                        groupNode = foundGroups[0];
                     }
                     else
                     {
@@ -1094,33 +1092,33 @@ namespace ARchive_neXt
                             arxUnknown = true;
                         }
                         tNode.Nodes.Add(arxExtension, arxDescription);
-                        arxTree = tNode.LastNode;
-                        arxTree.Tag = 0;
+                        groupNode = tNode.LastNode;
+                        groupNode.Tag = 0;
 
-                        if (arxUnknown) arxTree.BackColor = Color.Yellow;
+                        if (arxUnknown) groupNode.BackColor = Color.Yellow;
 
                         // attach context menu strip
                         switch (arxExtension.ToLower())
                         {
-                            case "dds": arxTree.ContextMenuStrip = arxAllImages;
+                            case "dds": groupNode.ContextMenuStrip = arxAllImages;
                                 break;
                             case "hdmdl":
                             case "mdl":
-                            case "mdl_2": arxTree.ContextMenuStrip = arxAllModels;
+                            case "mdl_2": groupNode.ContextMenuStrip = arxAllModels;
                                 break;
-                            case "skel": arxTree.ContextMenuStrip = arxAllSkeletons;
+                            case "skel": groupNode.ContextMenuStrip = arxAllSkeletons;
                                 break;
                         }
                     }
 
                     // add data node and set it's Tag property as csv and set it's image indexes
-                    arxTree.Nodes.Add(objdataStructs.dsFileID, objdataStructs.dsFileName);
+                    groupNode.Nodes.Add(dataStruct.dsFileID, dataStruct.dsFileName);
                     // The tag is comma separated: root name, extension, pointer, size and ID.
                     // Readers split it by position, so the field order must not change.
-                    arxTree.LastNode.Tag = (tNode.Name).ToLower() + "," + arxExtension + "," + objdataStructs.dsDataPointer + "," + objdataStructs.dsDataSize + "," + objdataStructs.dsDataID;
+                    groupNode.LastNode.Tag = (tNode.Name).ToLower() + "," + arxExtension + "," + dataStruct.dsDataPointer + "," + dataStruct.dsDataSize + "," + dataStruct.dsDataID;
                     
                     // The forge index doubles as the image list index.
-                    arxTree.LastNode.ImageIndex = objdataStructs.forgeID;
+                    groupNode.LastNode.ImageIndex = dataStruct.forgeID;
 
                     // attach context menu strips
                     switch (arxExtension)
@@ -1140,18 +1138,18 @@ namespace ARchive_neXt
                             arxCon = arxExport;
                             break;
                     }
-                    arxTree.LastNode.ContextMenuStrip = arxCon;
+                    groupNode.LastNode.ContextMenuStrip = arxCon;
                 }
 
                 if (pgMeter)
                 {
-                    argCounter++;
-                    fileNum++;
-                    if (fileNum == pgRefresh && argCounter != dataStructs.Length)
+                    pgCount++;
+                    refreshBar++;
+                    if (refreshBar == pgRefresh && pgCount != dataStructs.Length)
                     {
-                        int progResult = (int)(((double)argCounter / dataStructs.Length) * 360);
+                        int progResult = (int)(((double)pgCount / dataStructs.Length) * 360);
                         if (waitForm != null) arxWaiting.updateProgress(progResult);
-                        fileNum = 0;
+                        refreshBar = 0;
                     }
                 }
             }
@@ -1161,15 +1159,15 @@ namespace ARchive_neXt
         {
             // Each line is "ID;extension;description". Lines without a ';' are skipped. A line
             // needs three fields.
-            string tc_arg = Application.StartupPath + @"\fileExt.arx";
-            string[] arg = new string[] { ";" };
+            string extsPath = Application.StartupPath + @"\fileExt.arx";
+            string[] semicolonSplit = new string[] { ";" };
 
             FileStream fs;
             StreamReader sr;
 
-            if (File.Exists(tc_arg))
+            if (File.Exists(extsPath))
             {
-                fs = new FileStream(tc_arg, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+                fs = new FileStream(extsPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 sr = new StreamReader(fs);
                 {
                     // The three lists stay parallel: the same index gives a type's ID, extension
@@ -1178,15 +1176,15 @@ namespace ARchive_neXt
                     lstIDs = new List<string>();
                     lstTypes = new List<string>();
 
-                    string[] argArray;                            // string Table to hold the three arguments from the lines in fileExt.arx
+                    string[] extFields;                           // string Table to hold the three arguments from the lines in fileExt.arx
                     while (sr.EndOfStream != true)
                     {
-                        argArray = sr.ReadLine().Split(arg, StringSplitOptions.None);
-                        if (argArray.Length > 1)
+                        extFields = sr.ReadLine().Split(semicolonSplit, StringSplitOptions.None);
+                        if (extFields.Length > 1)
                         {
-                            lstExtns.Add(argArray[1]);
-                            lstIDs.Add(argArray[0]);
-                            lstTypes.Add(argArray[2]);
+                            lstExtns.Add(extFields[1]);
+                            lstIDs.Add(extFields[0]);
+                            lstTypes.Add(extFields[2]);
                         }
                     }
                     sr.Close();
@@ -1202,9 +1200,9 @@ namespace ARchive_neXt
 
         private void arxLoadIndex()
         {
-            int tCounter = 0;                                                // For the list - "versionNo"
+            int indexNo = 0;                                                 // For the list - "versionNo"
             string arxDataDir = Application.StartupPath + @"\Data";
-            string tString;
+            string indexLine;
             // Index files are paired with gameList by position, in the order of their names.
             string[] idxFiles = Directory.GetFiles(arxDataDir, "mini*.arx");
             Array.Sort(idxFiles, StringComparer.Ordinal);
@@ -1213,20 +1211,20 @@ namespace ARchive_neXt
 
             foreach (string idxFile in idxFiles)
             {
-                lstData[tCounter] = new List<string>();
-                arxWaiting.updateMessageLabel("Loading " + gameList[tCounter] + " Search Index ... Please wait");
+                lstData[indexNo] = new List<string>();
+                arxWaiting.updateMessageLabel("Loading " + gameList[indexNo] + " Search Index ... Please wait");
                 FileStream fs = new FileStream(idxFile, FileMode.Open, FileAccess.Read, FileShare.None);
                 StreamReader sr = new StreamReader(fs);
                 {
                     while (sr.EndOfStream == false)
                     {
-                        tString = sr.ReadLine();
-                        lstData[tCounter].Add(tString);
+                        indexLine = sr.ReadLine();
+                        lstData[indexNo].Add(indexLine);
                     }
                     sr.Close();
                 }
                 fs.Close();
-                tCounter++;
+                indexNo++;
             }
         }
 
@@ -1234,8 +1232,8 @@ namespace ARchive_neXt
         {
             string prefsPath = "";
             string[] arxArray;
-            string arg = "", matArray = "";
-            string[] tc_arg = new string[] { "," };
+            string gameLine = "", csvLine = "";
+            string[] commaSplit = new string[] { "," };
 
             // Line forms: "G,enabled,node text,path,code", "T,key,value" for the temp folder and
             // its cleanup, and "V,key,values" for view settings.
@@ -1249,8 +1247,8 @@ namespace ARchive_neXt
                 {
                     while (sr.EndOfStream == false)
                     {
-                        matArray = sr.ReadLine();
-                        arxArray = matArray.Split(tc_arg, StringSplitOptions.None);
+                        csvLine = sr.ReadLine();
+                        arxArray = csvLine.Split(commaSplit, StringSplitOptions.None);
                         switch (arxArray[0])
                         {
                             case "G":
@@ -1323,15 +1321,15 @@ namespace ARchive_neXt
                     sw.WriteLine(@"V,3,255,100,149,237");
                     sw.WriteLine(@"V,6,True");
                     sw.WriteLine(@"V,7,5");
-                    foreach (TreeNode argNode in tvwMain.Nodes)
+                    foreach (TreeNode gameNode in tvwMain.Nodes)
                     {
-                        arg = "";
-                        matArray = argNode.Tag.ToString();
-                        arxArray = matArray.Split(tc_arg, StringSplitOptions.None);
+                        gameLine = "";
+                        csvLine = gameNode.Tag.ToString();
+                        arxArray = csvLine.Split(commaSplit, StringSplitOptions.None);
                         // The code comes from the second tag field and must stay the fifth field,
                         // which is read as arxArray[4].
-                        arg = @"G,True," + argNode.Text + @"," + argNode.Name + @"," + arxArray[1].ToUpper(); // must be last argument
-                        sw.WriteLine(arg);
+                        gameLine = @"G,True," + gameNode.Text + @"," + gameNode.Name + @"," + arxArray[1].ToUpper(); // must be last argument
+                        sw.WriteLine(gameLine);
                     }
                     sw.Flush(); sw.Close();
                 }
@@ -1343,8 +1341,8 @@ namespace ARchive_neXt
             {
                 // With no games in the tree, the preferences dialog is shown. If it requests a
                 // reload, prefs are read again from scratch.
-                Form argform = new arxPrefs();
-                argform.ShowDialog();
+                Form prefsForm = new arxPrefs();
+                prefsForm.ShowDialog();
 
                 if (reload == true)
                 {

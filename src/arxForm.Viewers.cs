@@ -20,7 +20,7 @@ namespace ARchive_neXt
             // The tag is a comma-separated list. Before extraction index 0 holds the game code,
             // such as "acu", and index 1 the extension. After extraction the tag is rewritten so
             // index 1 holds the extracted .x path.
-            string[] model = tNode.Tag.ToString().Split(new string[] { "," }, StringSplitOptions.None);
+            string[] modelTag = tNode.Tag.ToString().Split(new string[] { "," }, StringSplitOptions.None);
             if (acModel.softBody == 1)
             {
                 string id_1Hex = "";
@@ -31,7 +31,7 @@ namespace ARchive_neXt
                 string type_2Hex = "";
                 string meshID_2Hex = "";
 
-                switch (model[0].ToLower())
+                switch (modelTag[0].ToLower())
                 {
                     case "acu":
                         // "X4" gives at least four hex digits and PadLeft widens the result to 16,
@@ -228,9 +228,9 @@ namespace ARchive_neXt
                 pbxModelViewer.Visible = true;
                 pbxModelViewer.Dock = DockStyle.Fill;
 
-                // Index 1 is only a path after line 215 has run once for this node. Otherwise it
+                // Index 1 is only a path after the tag is rewritten below for this node. Otherwise it
                 // is the format key, the file check fails, and the model is extracted.
-                if (File.Exists(model[1])) //has already been extracted
+                if (File.Exists(modelTag[1])) //has already been extracted
                 {
                     // written again: arxCreateModel also sets the centre, radius and lights of this model
                     modelName = arxCreateModel(tNode);
@@ -247,7 +247,7 @@ namespace ARchive_neXt
                     // becomes "acu," + tempDir + "\Chars\Body.x". On the next visit File.Exists
                     // finds that path, so the model is not created again. This line needs three
                     // ancestor nodes, or Parent is null and it throws.
-                    tNode.Tag = model[1] + "," + tempDir + @"\" + tNode.Parent.Parent.Parent.Text + @"\" + tNode.Text + ".x";
+                    tNode.Tag = modelTag[1] + "," + tempDir + @"\" + tNode.Parent.Parent.Parent.Text + @"\" + tNode.Text + ".x";
                 }
 
                 // viewModel must be true before painting, because OnPaint draws only while it is
@@ -502,17 +502,17 @@ namespace ARchive_neXt
             {
                 // FileShare.None opens the file exclusively. The open fails if another process
                 // already has the file open.
-                FileStream FS = new FileStream(pathName, FileMode.Open, FileAccess.Read, FileShare.None);
-                StreamReader SR = new StreamReader(FS);
-                while (!SR.EndOfStream)
+                FileStream fs = new FileStream(pathName, FileMode.Open, FileAccess.Read, FileShare.None);
+                StreamReader sr = new StreamReader(fs);
+                while (!sr.EndOfStream)
                 {
                     // ReadLine removes the line ending, so "\n" is added back. Both CRLF and LF
                     // input end up as LF in the viewer.
-                    rtbTextViewer.AppendText(SR.ReadLine());
+                    rtbTextViewer.AppendText(sr.ReadLine());
                     rtbTextViewer.AppendText("\n");
                 }
-                SR.Close();
-                FS.Close();
+                sr.Close();
+                fs.Close();
             }
             tsslProgressMessage.Text = "Viewing... " + tNode.Text;
         }

@@ -45,7 +45,7 @@ namespace ARchive_neXt
 
             double distX = 0;
             double distY = 0;
-            float distZ = 0;
+            float radius = 0;
 
             Keys kc = e.KeyData;
 
@@ -64,66 +64,66 @@ namespace ARchive_neXt
                         // Radius is measured in the X/Y plane only, so the camera's height above
                         // the model center never feeds into the orbit distance. Example: offset
                         // (30, 40) gives a radius of 50.
-                        distZ = (float)Math.Sqrt((distX * distX) + (distY * distY));
+                        radius = (float)Math.Sqrt((distX * distX) + (distY * distY));
                         // The camera and all four lights are placed by the same call with the same
                         // radius and angle, so the lights always sit at the camera's position
                         // after an orbit or dolly.
-                        arxCameraPosition = arxUpdateCamera(distZ, arxAngle, arxVertexAvg);
+                        arxCameraPosition = arxUpdateCamera(radius, arxAngle, arxVertexAvg);
 
                         // Update the lights
-                        arxDevice.Lights[0].Position = arxUpdateCamera(distZ, arxAngle, arxVertexAvg);
-                        arxDevice.Lights[1].Position = arxUpdateCamera(distZ, arxAngle, arxVertexAvg);
-                        arxDevice.Lights[2].Position = arxUpdateCamera(distZ, arxAngle, arxVertexAvg);
-                        arxDevice.Lights[3].Position = arxUpdateCamera(distZ, arxAngle, arxVertexAvg);
+                        arxDevice.Lights[0].Position = arxUpdateCamera(radius, arxAngle, arxVertexAvg);
+                        arxDevice.Lights[1].Position = arxUpdateCamera(radius, arxAngle, arxVertexAvg);
+                        arxDevice.Lights[2].Position = arxUpdateCamera(radius, arxAngle, arxVertexAvg);
+                        arxDevice.Lights[3].Position = arxUpdateCamera(radius, arxAngle, arxVertexAvg);
 
                         break;
                     case Keys.Right: // Clockwise one degree orbit
                         arxAngle++;
                         distX = arxCameraPosition.X - arxVertexAvg.X;
                         distY = arxCameraPosition.Y - arxVertexAvg.Y;
-                        distZ = (float)Math.Sqrt((distX * distX) + (distY * distY));
-                        arxCameraPosition = arxUpdateCamera(distZ, arxAngle, arxVertexAvg);
+                        radius = (float)Math.Sqrt((distX * distX) + (distY * distY));
+                        arxCameraPosition = arxUpdateCamera(radius, arxAngle, arxVertexAvg);
 
                         // Update the lights
-                        arxDevice.Lights[0].Position = arxUpdateCamera(distZ, arxAngle, arxVertexAvg);
-                        arxDevice.Lights[1].Position = arxUpdateCamera(distZ, arxAngle, arxVertexAvg);
-                        arxDevice.Lights[2].Position = arxUpdateCamera(distZ, arxAngle, arxVertexAvg);
-                        arxDevice.Lights[3].Position = arxUpdateCamera(distZ, arxAngle, arxVertexAvg);
+                        arxDevice.Lights[0].Position = arxUpdateCamera(radius, arxAngle, arxVertexAvg);
+                        arxDevice.Lights[1].Position = arxUpdateCamera(radius, arxAngle, arxVertexAvg);
+                        arxDevice.Lights[2].Position = arxUpdateCamera(radius, arxAngle, arxVertexAvg);
+                        arxDevice.Lights[3].Position = arxUpdateCamera(radius, arxAngle, arxVertexAvg);
 
                         break;
                     case Keys.Up: // Dolly camera in 50 units, not closer than the minimum radius from the model center
                         distX = arxCameraPosition.X - arxVertexAvg.X;
                         distY = arxCameraPosition.Y - arxVertexAvg.Y;
-                        distZ = (float)Math.Sqrt((distX * distX) + (distY * distY));
-                        distZ -= 50;
+                        radius = (float)Math.Sqrt((distX * distX) + (distY * distY));
+                        radius -= 50;
 
                         // Clamp after subtracting so repeated Up presses stop at arxMinRadius
                         // instead of passing through the center or going negative.
-                        if (distZ < arxMinRadius) distZ = arxMinRadius;
+                        if (radius < arxMinRadius) radius = arxMinRadius;
 
-                        arxCameraPosition = arxUpdateCamera(distZ, arxAngle, arxVertexAvg);
+                        arxCameraPosition = arxUpdateCamera(radius, arxAngle, arxVertexAvg);
 
                         // Update the lights
-                        arxDevice.Lights[0].Position = arxUpdateCamera(distZ, arxAngle, arxVertexAvg);
-                        arxDevice.Lights[1].Position = arxUpdateCamera(distZ, arxAngle, arxVertexAvg);
-                        arxDevice.Lights[2].Position = arxUpdateCamera(distZ, arxAngle, arxVertexAvg);
-                        arxDevice.Lights[3].Position = arxUpdateCamera(distZ, arxAngle, arxVertexAvg);
+                        arxDevice.Lights[0].Position = arxUpdateCamera(radius, arxAngle, arxVertexAvg);
+                        arxDevice.Lights[1].Position = arxUpdateCamera(radius, arxAngle, arxVertexAvg);
+                        arxDevice.Lights[2].Position = arxUpdateCamera(radius, arxAngle, arxVertexAvg);
+                        arxDevice.Lights[3].Position = arxUpdateCamera(radius, arxAngle, arxVertexAvg);
 
                         break;
                     case Keys.Down: // Dolly camera out 50 units
                         distX = arxCameraPosition.X - arxVertexAvg.X;
                         distY = arxCameraPosition.Y - arxVertexAvg.Y;
-                        distZ = (float)Math.Sqrt((distX * distX) + (distY * distY));
+                        radius = (float)Math.Sqrt((distX * distX) + (distY * distY));
                         // Dolly out has no upper bound; the radius grows by 50 on every press.
-                        distZ += 50;
+                        radius += 50;
 
-                        arxCameraPosition = arxUpdateCamera(distZ, arxAngle, arxVertexAvg);
+                        arxCameraPosition = arxUpdateCamera(radius, arxAngle, arxVertexAvg);
 
                         // Update the lights
-                        arxDevice.Lights[0].Position = arxUpdateCamera(distZ, arxAngle, arxVertexAvg);
-                        arxDevice.Lights[1].Position = arxUpdateCamera(distZ, arxAngle, arxVertexAvg);
-                        arxDevice.Lights[2].Position = arxUpdateCamera(distZ, arxAngle, arxVertexAvg);
-                        arxDevice.Lights[3].Position = arxUpdateCamera(distZ, arxAngle, arxVertexAvg);
+                        arxDevice.Lights[0].Position = arxUpdateCamera(radius, arxAngle, arxVertexAvg);
+                        arxDevice.Lights[1].Position = arxUpdateCamera(radius, arxAngle, arxVertexAvg);
+                        arxDevice.Lights[2].Position = arxUpdateCamera(radius, arxAngle, arxVertexAvg);
+                        arxDevice.Lights[3].Position = arxUpdateCamera(radius, arxAngle, arxVertexAvg);
 
                         break;
 
@@ -255,7 +255,7 @@ namespace ARchive_neXt
         /// preferences, extensions and indexes load on the UI thread. label1 gets the total load
         /// time.
         /// </summary>
-        private void Form1_Load(object sender, EventArgs e)
+        private void arxForm_Load(object sender, EventArgs e)
         {
             DateTime t1 = DateTime.Now;
 
@@ -320,8 +320,8 @@ namespace ARchive_neXt
 
         private void tsmiAbout_Click(object sender, EventArgs e)
         {
-            Form arxAbout = new arxAbout();
-            arxAbout.ShowDialog();
+            Form aboutForm = new arxAbout();
+            aboutForm.ShowDialog();
         }
 
         private void tsmiExit_Click(object sender, EventArgs e)
@@ -368,13 +368,13 @@ namespace ARchive_neXt
         {
             string exportType = "";
             string[] delim = { "," };
-            string[] temp;
+            string[] tagFields;
 
             ToolStripMenuItem tsmi = (ToolStripMenuItem)sender;
 
             // The node Tag is a comma separated list; its first field is used as the export type
             // when exporting a single file without a type change.
-            temp = tvwMain.SelectedNode.Tag.ToString().Split(delim, StringSplitOptions.None);
+            tagFields = tvwMain.SelectedNode.Tag.ToString().Split(delim, StringSplitOptions.None);
 
             // Menu items tagged "exp..." override the flag set by hovering: only "expall" means
             // export all.
@@ -409,7 +409,7 @@ namespace ARchive_neXt
                 }
                 else
                 {
-                    exportType = temp[0];
+                    exportType = tagFields[0];
                 }
             }
 
@@ -441,8 +441,8 @@ namespace ARchive_neXt
 
         private void tsmiPrefs_Click(object sender, EventArgs e)
         {
-            Form arxPrefs = new arxPrefs();
-            arxPrefs.ShowDialog();
+            Form prefsForm = new arxPrefs();
+            prefsForm.ShowDialog();
 
             // reload is read after the modal prefs dialog closes, so the dialog sets it to ask for
             // the tree to be cleared and preferences loaded again.
@@ -458,8 +458,8 @@ namespace ARchive_neXt
 
         private void tsmiWordWrap_Click(object sender, EventArgs e)
         {
-            ToolStripMenuItem tsmiWraped = (ToolStripMenuItem)sender;
-            bool bCheck = tsmiWraped.Checked;
+            ToolStripMenuItem tsmiWrap = (ToolStripMenuItem)sender;
+            bool bCheck = tsmiWrap.Checked;
 
             if (bCheck)
             {
@@ -514,17 +514,17 @@ namespace ARchive_neXt
             string op = "";
             string[] delim = { "," };
             string[] odelim = { "." };
-            string[] temp;
+            string[] tagFields;
 
             TreeNode tnHold;
             TreeNode tn = e.Node;
 
             // With more than two comma fields, the second field chooses the viewer; otherwise the
             // first field does.
-            temp = tn.Tag.ToString().Split(delim, StringSplitOptions.None);
+            tagFields = tn.Tag.ToString().Split(delim, StringSplitOptions.None);
 
-            if (temp.Length > 2) op = temp[1];
-            else op = temp[0];
+            if (tagFields.Length > 2) op = tagFields[1];
+            else op = tagFields[0];
 
             ext = common.returnExtension(tn);
 

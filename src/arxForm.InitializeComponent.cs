@@ -9,8 +9,8 @@ namespace ARchive_neXt
 
         #region Windows UI Code
 
-        //NOTE: The following procedure is required by the Windows UI Designer.
-        //It can be modified using the Windows UI Designer.  
+        //NOTE: The following procedure is required by the Windows Form Designer.
+        //It can be modified using the Windows Form Designer.  
         //Do not modify it using the code editor.
         private void InitializeComponent()
         {
@@ -916,7 +916,7 @@ namespace ARchive_neXt
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "ARchive_neXt";
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.arxForm_FormClosing);
-            this.Load += new System.EventHandler(this.Form1_Load);
+            this.Load += new System.EventHandler(this.arxForm_Load);
             this.mnuMain.ResumeLayout(false);
             this.mnuMain.PerformLayout();
             this.cmsFile.ResumeLayout(false);
