@@ -19,10 +19,6 @@ namespace ARchive_neXt
         /// </summary>
         internal static string createDDS(TreeNode tNode)
         {
-            /// <summary>
-            /// creates a DDS file from the data struct passed
-            /// </summary>
-
             // general variables
             bool noDirectory = false;   // set when the texture cannot be read
             byte[] imgData = new byte[0]; // data space for image data
@@ -45,7 +41,6 @@ namespace ARchive_neXt
             strPath = common.returnExtension(tNode);
             TreeNode tempNode = common.returnRoot(tNode);
 
-            //  HANDLE DDS INFO
             string[] delTokenD = { @"," };
             // Fields are read by position (1 = extension, 2 = offset), so the Tag's field order is
             // part of the contract with whoever fills the tree.
@@ -351,10 +346,6 @@ namespace ARchive_neXt
         /// </summary>
         internal static string[] findMaterial(TreeNode tNode)
         {
-            /// <summary>
-            /// returns a list of possible DDS images for an ac1's texture
-            /// </summary>
-
             // general variables
             long matPointer;    // datafile pointer for start of material data
 
@@ -472,10 +463,6 @@ namespace ARchive_neXt
         /// </summary>
         internal static void readDatafile(string strPath, TreeNode tNode)
         {
-            /// <summary>
-            /// loads all data references from the datafile 
-            /// </summary>
-
             // integer forge id
             int forgeID = tNode.ImageIndex;
 
@@ -657,10 +644,6 @@ namespace ARchive_neXt
         /// </summary>
         internal static void readForge(string strPath, TreeNode tNode)
         {
-            /// <summary>
-            /// loads all file name references from the forge file 
-            /// </summary>
-
             // file specific variables
             string fileType;    // inits a scimitar forge file read
             int forgeID;        // unique id of forge file archive, grabbed from each file in datafile
@@ -821,10 +804,6 @@ namespace ARchive_neXt
         /// </summary>
         internal static void readMaterial(TreeNode tNode)
         {
-            /// <summary>
-            /// reads the material info from ac1 (material info - FEA3CFB2)
-            /// </summary>
-
             // constant vars
             long matPointer;    // datafile pointer for start of material data
             string strPath = "";     // forge path on disk
@@ -951,10 +930,6 @@ namespace ARchive_neXt
         /// </summary>
         internal static void readModel(TreeNode tNode)
         {
-            /// <summary>
-            /// reads the material and model info from ac1
-            /// </summary>
-
             // general vars
             int unkCount;    // reserved data counter
             long modelPointer;    // datafile pointer for start of material data
@@ -1254,10 +1229,6 @@ namespace ARchive_neXt
         /// </summary>
         internal static void readSkeleton(TreeNode tNode)
         {
-            /// <summary>
-            /// reads the bone info from ac1
-            /// </summary>
-
             // general vars
             byte typeFlag;
             int structNo;    // number of structs for skeleton
