@@ -20,15 +20,15 @@ namespace ARchive_neXt
         internal static string createDDS(TreeNode tNode)
         {
             // general variables
-            bool noDirectory = false;   // set when the texture cannot be read
+            bool readFailed = false;    // set when the texture cannot be read
             byte[] imgData = new byte[0]; // data space for image data
 
             // texture header data
             int texWidth = 0;           // texture width
             int texHeight = 0;          // texture height
             int texFormat = 0;          // texture format
-            int texRows = 0;            // texture rows (mipmap count)
-            int imgDepth = 0;           // texture data size
+            int texMipCount = 0;        // mipmap count
+            int texDataSize = 0;        // texture data size
 
             long imgPointer = 0; // datafile pointer for start of texture data
 
@@ -38,14 +38,14 @@ namespace ARchive_neXt
             string ddsPath = "";    // file path on disk
 
             // get node info
-            strPath = common.returnExtension(tNode);
+            string strExtension = common.returnExtension(tNode);
             TreeNode tempNode = common.returnRoot(tNode);
 
             string[] delTokenD = { @"," };
             // Fields are read by position (1 = extension, 2 = offset), so the Tag's field order is
             // part of the contract with whoever fills the tree.
             tempArray = tNode.Tag.ToString().Split(delTokenD, System.StringSplitOptions.None);
-            strPath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + strPath;
+            strPath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + strExtension;
             ddsPath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Text + "." + tempArray[1];
             // The 10 bytes after the stored offset lie before the width field. For example, an
             // offset of 5000 starts reading at 5010.
@@ -66,25 +66,25 @@ namespace ARchive_neXt
                 bIn.BaseStream.Position += 4;    // skip 4 bytes
                 texFormat = bIn.ReadInt32();  // texture type
                 bIn.BaseStream.Position += 8;    // skip 8 bytes
-                texRows = bIn.ReadInt32();  // texture rows
+                texMipCount = bIn.ReadInt32();  // mipmap count
                 bIn.BaseStream.Position += 43;   // skip 43 bytes
-                imgDepth = bIn.ReadInt32();  // texture data size
+                texDataSize = bIn.ReadInt32();  // texture data size
                 // The read is clamped to the bytes that remain, so a size field larger than the
                 // file gives a short image instead of an exception. For example, a size of 100000
                 // with 60000 bytes left reads 60000.
-                imgData = bIn.ReadBytes((int)Math.Min((long)imgDepth, bIn.BaseStream.Length - bIn.BaseStream.Position));
+                imgData = bIn.ReadBytes((int)Math.Min((long)texDataSize, bIn.BaseStream.Length - bIn.BaseStream.Position));
             }
             catch (Exception e)
             {
                 MessageBox.Show("Error reading the image file!\n\n" + e.Message + "\n\n" + e.StackTrace, "Image Read Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                noDirectory = true;
+                readFailed = true;
             }
             // The reader is closed outside the try block, so a failed read still releases the
             // file. A failed read writes no DDS and leaves the node as it was.
             bIn.Close();
             fIn.Close();
 
-            if (noDirectory == false)
+            if (readFailed == false)
             {
                 // write texture header and data
                 FileStream fOut = new FileStream(ddsPath, FileMode.Create, FileAccess.Write, FileShare.None);
@@ -92,12 +92,12 @@ namespace ARchive_neXt
                 try
                 {
                     // dds data
-                    char[] tagSCED = { 'D', 'D', 'S', ' ' };    // begin dds header
-                    string[] texname;                           // results of string query
+                    char[] ddsMagic = { 'D', 'D', 'S', ' ' };   // begin dds header
+                    string[] fourCC;                            // FourCC from returnDXT
 
                     // write dds magic
-                    for (int s = 0; s < tagSCED.Length; s++)
-                        bOut.Write(Convert.ToChar(tagSCED[s]));
+                    for (int s = 0; s < ddsMagic.Length; s++)
+                        bOut.Write(Convert.ToChar(ddsMagic[s]));
 
                     // write dds header
                     bOut.Write((int)124);     // dds header length
@@ -109,9 +109,9 @@ namespace ARchive_neXt
                     // read from the source.
                     bOut.Write((int)texHeight);   // texture height
                     bOut.Write((int)texWidth);  // texture width
-                    bOut.Write((int)imgDepth);  // texture data size
+                    bOut.Write((int)texDataSize);  // texture data size
                     bOut.Write((int)0);     // depth
-                    bOut.Write((int)texRows);   // mipmap count
+                    bOut.Write((int)texMipCount);   // mipmap count
                     // The 124-byte header is 7 ints (28 bytes), 11 reserved ints (44), a 32-byte
                     // pixel format and 5 caps/reserved ints (20), giving 28 + 44 + 32 + 20 = 124.
                     // Adding or dropping a write here shifts the image data.
@@ -123,13 +123,13 @@ namespace ARchive_neXt
                     // decides the compression.
                     if ((texFormat == 0) || (texFormat == 7)) bOut.Write((int)64);    // decoded by direct x
                     else bOut.Write((int)4);    // compressed format
-                    texname = common.returnDXT(texFormat);
+                    fourCC = common.returnDXT(texFormat);
                     // Each element is converted with Convert.ToChar, so each entry returned by
                     // returnDXT must be a one-character string. Four of them fill the FourCC
                     // field. Written through BinaryWriter's default encoding, an ASCII char takes
                     // one byte.
-                    for (int s = 0; s < texname.Length; s++)
-                        bOut.Write(Convert.ToChar(texname[s]));    // texture type
+                    for (int s = 0; s < fourCC.Length; s++)
+                        bOut.Write(Convert.ToChar(fourCC[s]));    // texture type
                     // These five zeros fill the rest of the 32-byte pixel format: 4 (size) + 4
                     // (flags) + 4 (FourCC) + 20 = 32.
                     for (int t = 0; t < 5; t++)
