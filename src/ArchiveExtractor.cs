@@ -72,7 +72,7 @@ namespace ARchive_neXt
                 // The read is clamped to the bytes that remain, so a size field larger than the
                 // file gives a short image instead of an exception. For example, a size of 100000
                 // with 60000 bytes left reads 60000.
-                imgData = bIn.ReadBytes((int)Math.Min((long)texDataSize, bIn.BaseStream.Length - bIn.BaseStream.Position));
+                imgData = bIn.ReadBytes((int)Math.Min(texDataSize, bIn.BaseStream.Length - bIn.BaseStream.Position));
             }
             catch (Exception e)
             {
@@ -97,32 +97,32 @@ namespace ARchive_neXt
 
                     // write dds magic
                     for (int s = 0; s < ddsMagic.Length; s++)
-                        bOut.Write(Convert.ToChar(ddsMagic[s]));
+                        bOut.Write(ddsMagic[s]);
 
                     // write dds header
-                    bOut.Write((int)124);     // dds header length
+                    bOut.Write(124);     // dds header length
                     // 659463 is 0xA1007, the standard DDS header flags for caps, height, width,
                     // pixel format, mipmap count and linear size. The size field written below is
                     // therefore read as a linear size.
-                    bOut.Write((int)659463);  // dxt dds flag
+                    bOut.Write(659463);  // dxt dds flag
                     // DDS stores height before width, which is the reverse of the order they were
                     // read from the source.
-                    bOut.Write((int)texHeight);   // texture height
-                    bOut.Write((int)texWidth);  // texture width
-                    bOut.Write((int)texDataSize);  // texture data size
-                    bOut.Write((int)0);     // depth
-                    bOut.Write((int)texMipCount);   // mipmap count
+                    bOut.Write(texHeight);   // texture height
+                    bOut.Write(texWidth);  // texture width
+                    bOut.Write(texDataSize);  // texture data size
+                    bOut.Write(0);     // depth
+                    bOut.Write(texMipCount);   // mipmap count
                     // The 124-byte header is 7 ints (28 bytes), 11 reserved ints (44), a 32-byte
                     // pixel format and 5 caps/reserved ints (20), giving 28 + 44 + 32 + 20 = 124.
                     // Adding or dropping a write here shifts the image data.
                     for (int r = 0; r < 11; r++)
-                        bOut.Write((int)0);     // 11 blank reserved values
-                    bOut.Write((int)32);    // pixel format size
+                        bOut.Write(0);     // 11 blank reserved values
+                    bOut.Write(32);    // pixel format size
                     // Formats 0 and 7 get flag 64 (uncompressed RGB in the DDS pixel format).
                     // Every other format gets 4 (FourCC), and the four-character code written next
                     // decides the compression.
-                    if ((texFormat == 0) || (texFormat == 7)) bOut.Write((int)64);    // decoded by direct x
-                    else bOut.Write((int)4);    // compressed format
+                    if ((texFormat == 0) || (texFormat == 7)) bOut.Write(64);    // decoded by direct x
+                    else bOut.Write(4);    // compressed format
                     fourCC = common.returnDXT(texFormat);
                     // Each element is converted with Convert.ToChar, so each entry returned by
                     // returnDXT must be a one-character string. Four of them fill the FourCC
@@ -133,11 +133,11 @@ namespace ARchive_neXt
                     // These five zeros fill the rest of the 32-byte pixel format: 4 (size) + 4
                     // (flags) + 4 (FourCC) + 20 = 32.
                     for (int t = 0; t < 5; t++)
-                        bOut.Write((int)0);    // 5 blank reserved values
+                        bOut.Write(0);    // 5 blank reserved values
                     // 4198408 is 0x401008: complex, texture and mipmap caps.
-                    bOut.Write((int)4198408);    // caps flags
+                    bOut.Write(4198408);    // caps flags
                     for (int u = 0; u < 4; u++)
-                        bOut.Write((int)0);    // 4 blank reserved values
+                        bOut.Write(0);    // 4 blank reserved values
                     // texture data
                     bOut.Write(imgData);
                 }
@@ -293,7 +293,7 @@ namespace ARchive_neXt
                         // Equal sizes mark a block stored without compression, which is copied as
                         // is.
                         if (bufLen[y] != dataLen[y])
-                            compBuf = arxXLZO.Decompress((short)ctrlID, dataBuffer, dataLen[y]);
+                            compBuf = arxXLZO.Decompress(ctrlID, dataBuffer, dataLen[y]);
                         else
                             compBuf = dataBuffer;
                         bOut.Write(compBuf);
@@ -307,7 +307,7 @@ namespace ARchive_neXt
                             {
                                 if (y + 1 != dataBlocks)
                                 {
-                                    int fProg = (int)((((double)y + 1) / (double)dataBlocks) * 360);
+                                    int fProg = (int)((((double)y + 1) / dataBlocks) * 360);
                                     if (arxForm.waitForm != null)
                                     {
                                         arxWaiting.updateProgress(fProg);
@@ -546,7 +546,7 @@ namespace ARchive_neXt
                                 {
                                     if (x + 1 != dataStructs)
                                     {
-                                        int fProg = (int)((((double)x + 1) / (double)dataStructs) * 360);
+                                        int fProg = (int)((((double)x + 1) / dataStructs) * 360);
                                         if (arxForm.waitForm != null)
                                         {
                                             arxWaiting.updateProgress(fProg);
@@ -614,7 +614,7 @@ namespace ARchive_neXt
                                 {
                                     if (j + 1 != dataStructs)
                                     {
-                                        int fProg = (int)((((double)j + 1) / (double)dataStructs) * 360);
+                                        int fProg = (int)((((double)j + 1) / dataStructs) * 360);
                                         if (arxForm.waitForm != null)
                                         {
                                             arxWaiting.updateProgress(fProg);
@@ -717,7 +717,7 @@ namespace ARchive_neXt
                             {
                                 if (i + 1 != dataCount)
                                 {
-                                    int fProg = (int)((((double)i + 1) / (double)dataCount) * 360);
+                                    int fProg = (int)((((double)i + 1) / dataCount) * 360);
                                     if (arxForm.waitForm != null)
                                     {
                                         arxWaiting.updateProgress(fProg);
@@ -770,7 +770,7 @@ namespace ARchive_neXt
                             {
                                 if (j + 1 != dataCount)
                                 {
-                                    int fProg = (int)((((double)j + 1) / (double)dataCount) * 360);
+                                    int fProg = (int)((((double)j + 1) / dataCount) * 360);
                                     if (arxForm.waitForm != null)
                                     {
                                         arxWaiting.updateProgress(fProg);
