@@ -177,7 +177,7 @@ namespace ARchive_neXt
             BinaryWriter bOut;
 
             // progress bar
-            int cProg;
+            int refreshCounter;
 
             // data
             short maxCtrLen;    // value unused
@@ -278,7 +278,7 @@ namespace ARchive_neXt
                     byte[] compBuf; // uncompressed data
 
                     // decompress and write data out
-                    cProg = 0;
+                    refreshCounter = 0;
                     // The output is opened in Append mode, so chunks join one after another. A
                     // file already left by an earlier run is extended, not replaced.
                     fOut = new FileStream(strPath, FileMode.Append, FileAccess.Write, FileShare.None);
@@ -299,20 +299,20 @@ namespace ARchive_neXt
                         bOut.Write(compBuf);
                         if (arxForm.pgMeter)
                         {
-                            cProg++;
+                            refreshCounter++;
                             // The meter is refreshed only every pgRefresh blocks and never on the
                             // last block. The value is scaled to 0–360. For example, block 50 of
                             // 200 gives 90.
-                            if (cProg == arxForm.pgRefresh)
+                            if (refreshCounter == arxForm.pgRefresh)
                             {
                                 if (y + 1 != dataBlocks)
                                 {
-                                    int fProg = (int)((((double)y + 1) / dataBlocks) * 360);
+                                    int progressValue = (int)((((double)y + 1) / dataBlocks) * 360);
                                     if (arxForm.waitForm != null)
                                     {
-                                        arxWaiting.updateProgress(fProg);
+                                        arxWaiting.updateProgress(progressValue);
                                     }
-                                    cProg = 0;
+                                    refreshCounter = 0;
                                 }
                             }
                         }
@@ -482,8 +482,8 @@ namespace ARchive_neXt
                 {
                     // The first Int16 is the entry count. It must be followed by count pairs of
                     // (ID, 4 skipped bytes), then by the same number of entry records.
-                    Int16 dataStructs = bIn.ReadInt16();
-                    if (dataStructs == 0)
+                    Int16 entryCount = bIn.ReadInt16();
+                    if (entryCount == 0)
                     {
                         // set memory objects for TreeView
                         ContextMenuStrip menuStrip = new ContextMenuStrip();
@@ -522,17 +522,17 @@ namespace ARchive_neXt
                     else
                     {
                         // progress bar counter
-                        int cProg = 0;
+                        int refreshCounter = 0;
 
                         byte particleFlag;
                         int blockLen;
                         int noName = 0;
-                        String[] strDataIDs = new String[dataStructs];
+                        String[] strDataIDs = new String[entryCount];
 
-                        arxForm.dataStructs = new arxForm.acDataStruct[dataStructs];
+                        arxForm.dataStructs = new arxForm.acDataStruct[entryCount];
 
                         // build list
-                        for (int x = 0; x < dataStructs; x++)
+                        for (int x = 0; x < entryCount; x++)
                         {
                             // The first pass reads only the 8-byte ID records. The second loop
                             // then reads the entry records that follow, using the IDs in the same
@@ -541,24 +541,24 @@ namespace ARchive_neXt
                             bIn.BaseStream.Position += 4;
                             if (arxForm.pgMeter)
                             {
-                                cProg++;
-                                if (cProg == arxForm.pgRefresh)
+                                refreshCounter++;
+                                if (refreshCounter == arxForm.pgRefresh)
                                 {
-                                    if (x + 1 != dataStructs)
+                                    if (x + 1 != entryCount)
                                     {
-                                        int fProg = (int)((((double)x + 1) / dataStructs) * 360);
+                                        int progressValue = (int)((((double)x + 1) / entryCount) * 360);
                                         if (arxForm.waitForm != null)
                                         {
-                                            arxWaiting.updateProgress(fProg);
+                                            arxWaiting.updateProgress(progressValue);
                                         }
-                                        cProg = 0;
+                                        refreshCounter = 0;
                                     }
                                 }
                             }
                         }
 
-                        cProg = 0;
-                        for (int j = 0; j < dataStructs; j++)
+                        refreshCounter = 0;
+                        for (int j = 0; j < entryCount; j++)
                         {
                             arxForm.dataStructs[j] = new arxForm.acDataStruct();
                             arxForm.dataStructs[j].forgeID = forgeID;
@@ -609,17 +609,17 @@ namespace ARchive_neXt
                             bIn.BaseStream.Position += arxForm.dataStructs[j].dsDataSize; // size of data
                             if (arxForm.pgMeter)
                             {
-                                cProg++;
-                                if (cProg == arxForm.pgRefresh)
+                                refreshCounter++;
+                                if (refreshCounter == arxForm.pgRefresh)
                                 {
-                                    if (j + 1 != dataStructs)
+                                    if (j + 1 != entryCount)
                                     {
-                                        int fProg = (int)((((double)j + 1) / dataStructs) * 360);
+                                        int progressValue = (int)((((double)j + 1) / entryCount) * 360);
                                         if (arxForm.waitForm != null)
                                         {
-                                            arxWaiting.updateProgress(fProg);
+                                            arxWaiting.updateProgress(progressValue);
                                         }
-                                        cProg = 0;
+                                        refreshCounter = 0;
                                     }
                                 }
                             }
@@ -654,7 +654,7 @@ namespace ARchive_neXt
             char filenameChar;  // temporary string variable
 
             // progress bar operand
-            int cProg;
+            int refreshCounter;
 
             // get filename
             fileType = "";
@@ -700,7 +700,7 @@ namespace ARchive_neXt
                     arxForm.fileStructs = new arxForm.acFileStruct[dataCount];
 
                     // progress bar counter
-                    cProg = 0;
+                    refreshCounter = 0;
 
                     for (int i = 0; i < dataCount; i++)
                     {
@@ -712,17 +712,17 @@ namespace ARchive_neXt
 
                         if (arxForm.pgMeter)
                         {
-                            cProg++;
-                            if (cProg == arxForm.pgRefresh)
+                            refreshCounter++;
+                            if (refreshCounter == arxForm.pgRefresh)
                             {
                                 if (i + 1 != dataCount)
                                 {
-                                    int fProg = (int)((((double)i + 1) / dataCount) * 360);
+                                    int progressValue = (int)((((double)i + 1) / dataCount) * 360);
                                     if (arxForm.waitForm != null)
                                     {
-                                        arxWaiting.updateProgress(fProg);
+                                        arxWaiting.updateProgress(progressValue);
                                     }
-                                    cProg = 0;
+                                    refreshCounter = 0;
                                 }
                             }
                         }
@@ -730,7 +730,7 @@ namespace ARchive_neXt
 
                     // set filename pointer
                     bIn.BaseStream.Position = fileNamePtr;
-                    cProg = 0;
+                    refreshCounter = 0;
 
                     for (int j = 0; j < dataCount; j++)
                     {
@@ -765,17 +765,17 @@ namespace ARchive_neXt
 
                         if (arxForm.pgMeter)
                         {
-                            cProg++;
-                            if (cProg == arxForm.pgRefresh)
+                            refreshCounter++;
+                            if (refreshCounter == arxForm.pgRefresh)
                             {
                                 if (j + 1 != dataCount)
                                 {
-                                    int fProg = (int)((((double)j + 1) / dataCount) * 360);
+                                    int progressValue = (int)((((double)j + 1) / dataCount) * 360);
                                     if (arxForm.waitForm != null)
                                     {
-                                        arxWaiting.updateProgress(fProg);
+                                        arxWaiting.updateProgress(progressValue);
                                     }
-                                    cProg = 0;
+                                    refreshCounter = 0;
                                 }
                             }
                         }
