@@ -181,7 +181,7 @@ namespace ARchive_neXt
 
             // data
             short maxCtrLen;    // value unused
-            byte ctrlID;
+            byte compType;
             short dataBlocks;
             short dataLenMax;   // value unused
 
@@ -192,15 +192,15 @@ namespace ARchive_neXt
             string strFileName = "";
 
             // string checkers
-            string typeFlag = "";
+            string chunkMarker = "";
 
             // pointer for compressed file
             long datafilePointer = 0;
 
             string[] delToken = { @"," };
-            string[] datafileName = tNode.Tag.ToString().Split(delToken, System.StringSplitOptions.None);
+            string[] tagFields = tNode.Tag.ToString().Split(delToken, System.StringSplitOptions.None);
             // Field 0 of the Tag is the byte offset of the entry inside the forge file.
-            datafilePointer = Convert.ToInt64(datafileName[0]);
+            datafilePointer = Convert.ToInt64(tagFields[0]);
 
             // read datafile compression information
             fIn = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.None);
@@ -214,10 +214,10 @@ namespace ARchive_neXt
                 // An Int64 formatted as X8 already gives all 16 digits when its top bits are set.
                 // PadLeft makes smaller values 16 characters too, so the string comparison below
                 // always sees the same width.
-                typeFlag = String.Format("{0:X8}", bIn.ReadInt64()).PadLeft(16, '0');
+                chunkMarker = String.Format("{0:X8}", bIn.ReadInt64()).PadLeft(16, '0');
 
                 // check for decompression block id
-                if (typeFlag != "1004FA9957FBAA33")
+                if (chunkMarker != "1004FA9957FBAA33")
                 {
                     // The wait form exists only when not preloading, so it is closed and cleared
                     // here before the message box. Otherwise it would stay open over the dialog.
@@ -239,13 +239,13 @@ namespace ARchive_neXt
                 }
 
                 // check for additional decompression blocks
-                while (typeFlag == "1004FA9957FBAA33")
+                while (chunkMarker == "1004FA9957FBAA33")
                 {
                     // read in header
                     bIn.BaseStream.Position += 2;
                     // The header is 2 skipped bytes, a 1-byte method id passed on to the
                     // decompressor, two unused shorts and the block count.
-                    ctrlID = bIn.ReadByte();
+                    compType = bIn.ReadByte();
                     maxCtrLen = bIn.ReadInt16(); // value unused (var maxCtrLen)
                     dataLenMax = bIn.ReadInt16(); // value unused (var dataLenMax)
                     dataBlocks = bIn.ReadInt16();   // number of data blocks to read
@@ -275,7 +275,7 @@ namespace ARchive_neXt
 
                     // init memory buffers
                     byte[] dataBuffer; // compressed data
-                    byte[] compBuf; // uncompressed data
+                    byte[] decompBuf; // uncompressed data
 
                     // decompress and write data out
                     refreshCounter = 0;
@@ -286,17 +286,17 @@ namespace ARchive_neXt
                     for (int y = 0; y < dataBlocks; y++)
                     {
                         dataBuffer = new byte[bufLen[y]];   // compressed data
-                        compBuf = new byte[dataLen[y]];     // decompressed data
+                        decompBuf = new byte[dataLen[y]];     // decompressed data
                         // A 4-byte field before each compressed block is skipped.
                         bIn.BaseStream.Position += 4;
                         dataBuffer = bIn.ReadBytes(bufLen[y]);
                         // Equal sizes mark a block stored without compression, which is copied as
                         // is.
                         if (bufLen[y] != dataLen[y])
-                            compBuf = arxXLZO.Decompress(ctrlID, dataBuffer, dataLen[y]);
+                            decompBuf = arxXLZO.Decompress(compType, dataBuffer, dataLen[y]);
                         else
-                            compBuf = dataBuffer;
-                        bOut.Write(compBuf);
+                            decompBuf = dataBuffer;
+                        bOut.Write(decompBuf);
                         if (arxForm.pgMeter)
                         {
                             refreshCounter++;
@@ -319,7 +319,7 @@ namespace ARchive_neXt
                     }
 
                     // read for next header
-                    typeFlag = String.Format("{0:X8}", bIn.ReadInt64()).PadLeft(16, '0');
+                    chunkMarker = String.Format("{0:X8}", bIn.ReadInt64()).PadLeft(16, '0');
                     bOut.Flush();
                     bOut.Close();
                     fOut.Close();
@@ -351,7 +351,7 @@ namespace ARchive_neXt
 
             string matPath = "";    // forge path on disk
             string ddsPath = "";    // dds path on disk
-            string typeFlag = "";   // hex flag for next structure
+            string texSetID = "";   // ID of the texture set entry
             string strExtension = "";   // file extension
 
             // Slots start as "NULL" so that links which are zero or cannot be resolved stay "NULL"
@@ -381,8 +381,8 @@ namespace ARchive_neXt
                 bIn.BaseStream.Position = matPointer;
                 // IDs are turned into 8-digit upper-case hex so they match the tree node keys used by
                 // Nodes.Find.
-                typeFlag = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
-                nodeRetrieved = tempNode.Nodes.Find(typeFlag, true);
+                texSetID = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
+                nodeRetrieved = tempNode.Nodes.Find(texSetID, true);
 
                 if (nodeRetrieved.Length != 0)
                 {
@@ -936,7 +936,7 @@ namespace ARchive_neXt
 
             // string vargs
             string strPath = "";     // forge path on disk
-            string strType1;
+            string modelSignature;
             string strExtension;
 
             string[] delToken = { @"," };
@@ -952,7 +952,7 @@ namespace ARchive_neXt
             // identify material from selected node
             strExtension = common.returnExtension(tNode);
             string[] tagTemp = tNode.Tag.ToString().Split(delToken, System.StringSplitOptions.None);
-            strType1 = tagTemp[1];
+            modelSignature = tagTemp[1];
             // The model fields start 2 bytes after the stored offset.
             modelPointer = Convert.ToInt64(tagTemp[2]) + 2;
             strPath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + strExtension;
@@ -1069,15 +1069,15 @@ namespace ARchive_neXt
                 bIn.BaseStream.Position += 6;
 
                 // find model data
-                strType1 = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
-                if (strType1 == "FC9E1595") // model data header signature
+                modelSignature = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
+                if (modelSignature == "FC9E1595") // model data header signature
                 {
                     // build mesh data
                     modelPointer = bIn.ReadInt32() + bIn.BaseStream.Position;
                     bIn.BaseStream.Position += 4;
                     arxForm.acModel.vertTableSize = bIn.ReadInt32();
-                    int tempVertInfo = bIn.ReadInt32();
-                    int tempFaceInfo = bIn.ReadInt32();
+                    int vertDataSize = bIn.ReadInt32();
+                    int faceDataSize = bIn.ReadInt32();
                     bIn.BaseStream.Position += 8;
                     arxForm.acModel.meshCount = bIn.ReadInt32();
                     arxForm.acModel.shadowCount = bIn.ReadInt32();
@@ -1086,8 +1086,8 @@ namespace ARchive_neXt
                     long strLookup = bIn.ReadInt32() + bIn.BaseStream.Position;
 
                     // calculate vert, face count
-                    arxForm.acModel.faceCount = (tempFaceInfo / 6);
-                    arxForm.acModel.vertCount = (tempVertInfo / arxForm.acModel.vertTableSize);
+                    arxForm.acModel.faceCount = (faceDataSize / 6);
+                    arxForm.acModel.vertCount = (vertDataSize / arxForm.acModel.vertTableSize);
 
                     // build vert data
                     checkCount(bIn, arxForm.acModel.vertCount, 1);
@@ -1238,7 +1238,7 @@ namespace ARchive_neXt
 
             // string vargs
             string strPath = "";     // forge path on disk
-            string strType1;
+            string boneMarker;
             string strExtension;
             string strMarker;
 
@@ -1283,39 +1283,39 @@ namespace ARchive_neXt
                     skelStructPointer[a] = bIn.BaseStream.Position - 8;
                 }
 
-                int q = 0;
+                int boneIndex = 0;
                 foreach (long structCore in skelStructPointer)
                 {
                     bIn.BaseStream.Position = structCore;
-                    arxForm.skeletonStruct[q].boneID = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
-                    strType1 = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
-                    arxForm.skeletonStruct[q].linkTo = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
-                    if (strType1 == "95741049")
+                    arxForm.skeletonStruct[boneIndex].boneID = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
+                    boneMarker = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
+                    arxForm.skeletonStruct[boneIndex].linkTo = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
+                    if (boneMarker == "95741049")
                     {
                         typeFlag = bIn.ReadByte();
                         // Type 3 marks the root bone, which has no parent ID. Other types read a
                         // 4-byte parent, so the later fields are 4 bytes further on for non-root
                         // bones.
                         if (typeFlag == 3)
-                            arxForm.skeletonStruct[q].parent = "ROOT";
-                        else arxForm.skeletonStruct[q].parent = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
+                            arxForm.skeletonStruct[boneIndex].parent = "ROOT";
+                        else arxForm.skeletonStruct[boneIndex].parent = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
                         bIn.BaseStream.Position += 9;
-                        arxForm.skeletonStruct[q].boneMatrix.M11 = bIn.ReadSingle();
-                        arxForm.skeletonStruct[q].boneMatrix.M12 = bIn.ReadSingle();
-                        arxForm.skeletonStruct[q].boneMatrix.M13 = bIn.ReadSingle();
-                        arxForm.skeletonStruct[q].boneMatrix.M14 = bIn.ReadSingle();
-                        arxForm.skeletonStruct[q].boneMatrix.M21 = bIn.ReadSingle();
-                        arxForm.skeletonStruct[q].boneMatrix.M22 = bIn.ReadSingle();
-                        arxForm.skeletonStruct[q].boneMatrix.M23 = bIn.ReadSingle();
-                        arxForm.skeletonStruct[q].boneMatrix.M24 = bIn.ReadSingle();
-                        arxForm.skeletonStruct[q].boneMatrix.M31 = bIn.ReadSingle();
-                        arxForm.skeletonStruct[q].boneMatrix.M32 = bIn.ReadSingle();
-                        arxForm.skeletonStruct[q].boneMatrix.M33 = bIn.ReadSingle();
-                        arxForm.skeletonStruct[q].boneMatrix.M34 = bIn.ReadSingle();
-                        arxForm.skeletonStruct[q].boneMatrix.M41 = bIn.ReadSingle();
-                        arxForm.skeletonStruct[q].boneMatrix.M42 = bIn.ReadSingle();
-                        arxForm.skeletonStruct[q].boneMatrix.M43 = bIn.ReadSingle();
-                        arxForm.skeletonStruct[q].boneMatrix.M44 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M11 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M12 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M13 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M14 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M21 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M22 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M23 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M24 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M31 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M32 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M33 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M34 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M41 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M42 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M43 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M44 = bIn.ReadSingle();
                     }
                     else
                     {
@@ -1324,7 +1324,7 @@ namespace ARchive_neXt
                         fIn.Close();
                         return;
                     }
-                    q += 1;
+                    boneIndex += 1;
                 }
             }
             finally
