@@ -285,8 +285,6 @@ namespace ARchive_neXt
                     bOut = new BinaryWriter(fOut);
                     for (int y = 0; y < dataBlocks; y++)
                     {
-                        dataBuffer = new byte[bufLen[y]];   // compressed data
-                        decompBuf = new byte[dataLen[y]];     // decompressed data
                         // A 4-byte field before each compressed block is skipped.
                         bIn.BaseStream.Position += 4;
                         dataBuffer = bIn.ReadBytes(bufLen[y]);
@@ -486,7 +484,7 @@ namespace ARchive_neXt
                     if (entryCount == 0)
                     {
                         // set memory objects for TreeView
-                        ContextMenuStrip menuStrip = new ContextMenuStrip();
+                        ContextMenuStrip menuStrip;
                         String dataID = "";
                         String subtype = "";
                         String[] delToken = { @"\", "." };
@@ -952,7 +950,6 @@ namespace ARchive_neXt
             // identify material from selected node
             strExtension = common.returnExtension(tNode);
             string[] tagTemp = tNode.Tag.ToString().Split(delToken, System.StringSplitOptions.None);
-            modelSignature = tagTemp[1];
             // The model fields start 2 bytes after the stored offset.
             modelPointer = Convert.ToInt64(tagTemp[2]) + 2;
             strPath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + strExtension;
