@@ -39,7 +39,6 @@ namespace ARchive_neXt
 
             // get node info
             string strExtension = common.returnExtension(tNode);
-            TreeNode tempNode = common.returnRoot(tNode);
 
             string[] delTokenD = { @"," };
             // Fields are read by position (1 = extension, 2 = offset), so the Tag's field order is
@@ -811,9 +810,6 @@ namespace ARchive_neXt
 
             string[] delToken = { @"," };
 
-            // nodes to read
-            TreeNode tempNode = common.returnRoot(tNode);
-
             // identify material from selected node
             strExtension = common.returnExtension(tNode);
             string[] tagTemp = tNode.Tag.ToString().Split(delToken, System.StringSplitOptions.None);
@@ -938,9 +934,6 @@ namespace ARchive_neXt
             string strExtension;
 
             string[] delToken = { @"," };
-
-            // nodes to read
-            TreeNode tempNode = common.returnRoot(tNode);
 
             // model reset
             arxForm.acModel = new arxForm.acModelStruct();
@@ -1240,9 +1233,6 @@ namespace ARchive_neXt
             string strMarker;
 
             string[] delToken = { @"," };
-
-            // nodes to read
-            TreeNode tempNode = common.returnRoot(tNode);
 
             // identify material from selected node
             strExtension = common.returnExtension(tNode);
