@@ -357,7 +357,7 @@ namespace ARchive_neXt
             string[] delToken = { @"," };
 
             // nodes to read
-            TreeNode tempNode = common.returnRoot(tNode);
+            TreeNode rootNode = common.returnRoot(tNode);
             TreeNode[] nodeMat = new TreeNode[3];
             TreeNode[] nodeRetrieved;
 
@@ -379,7 +379,7 @@ namespace ARchive_neXt
                 // IDs are turned into 8-digit upper-case hex so they match the tree node keys used by
                 // Nodes.Find.
                 texSetID = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
-                nodeRetrieved = tempNode.Nodes.Find(texSetID, true);
+                nodeRetrieved = rootNode.Nodes.Find(texSetID, true);
 
                 if (nodeRetrieved.Length != 0)
                 {
@@ -396,7 +396,7 @@ namespace ARchive_neXt
                         // A zero reference means the slot is unused.
                         if (returnTex[r] != "00000000" && returnTex[r] != "NULL")
                         {
-                            nodeRetrieved = tempNode.Nodes.Find(returnTex[r], true);
+                            nodeRetrieved = rootNode.Nodes.Find(returnTex[r], true);
                             if (nodeRetrieved.Length != 0)
                             {
                                 if (r == 0)
@@ -412,7 +412,7 @@ namespace ARchive_neXt
                                     if (r == 0)
                                         arxForm.arxTexMapName = returnTex[0] + " - ";
                                 }
-                                nodeRetrieved = tempNode.Nodes.Find(returnTex[r], true);
+                                nodeRetrieved = rootNode.Nodes.Find(returnTex[r], true);
                                 if (nodeRetrieved.Length != 0)
                                 {
                                     if (r == 0)
@@ -522,7 +522,7 @@ namespace ARchive_neXt
                         int refreshCounter = 0;
 
                         byte particleFlag;
-                        int blockLen;
+                        int particleCount;
                         int noName = 0;
                         String[] strDataIDs = new String[entryCount];
 
@@ -598,8 +598,8 @@ namespace ARchive_neXt
                             if (particleFlag == 1)
                             {
                                 bIn.BaseStream.Position += 3;
-                                blockLen = bIn.ReadInt32();
-                                bIn.BaseStream.Position += (12 * blockLen);
+                                particleCount = bIn.ReadInt32();
+                                bIn.BaseStream.Position += (12 * particleCount);
                             }
                             // The data itself is skipped, so the next record starts right after
                             // it.
@@ -740,7 +740,7 @@ namespace ARchive_neXt
                         arxForm.fileStructs[j].timeStamp = bIn.ReadInt32();
                         // The next record's start is computed before the name is read, so a name
                         // of any length inside the 144 bytes leaves the position correct.
-                        long startFilePos = bIn.BaseStream.Position + 144;
+                        long nextRecordPos = bIn.BaseStream.Position + 144;
 
                         arxForm.fileStructs[j].fileName = "";
                         while ((filenameChar = bIn.ReadChar()) != 0) // returns '\0' at end of string
@@ -758,7 +758,7 @@ namespace ARchive_neXt
                         // strip special characters from file name
                         arxForm.fileStructs[j].fileName = common.returnFilename(arxForm.fileStructs[j].fileName);
 
-                        bIn.BaseStream.Position = startFilePos;
+                        bIn.BaseStream.Position = nextRecordPos;
 
                         if (arxForm.pgMeter)
                         {
@@ -1271,9 +1271,9 @@ namespace ARchive_neXt
                 }
 
                 int boneIndex = 0;
-                foreach (long structCore in skelStructPointer)
+                foreach (long bonePointer in skelStructPointer)
                 {
-                    bIn.BaseStream.Position = structCore;
+                    bIn.BaseStream.Position = bonePointer;
                     arxForm.skeletonStruct[boneIndex].boneID = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
                     boneMarker = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
                     arxForm.skeletonStruct[boneIndex].linkTo = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
