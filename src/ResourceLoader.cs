@@ -29,9 +29,9 @@ namespace ARchive_neXt
 
         internal static string createDDS(TreeNode tNode)
         {
-            bool nodeType = false;
+            bool readFailed = false;
             byte[] texData = new byte[0];
-            int texVerDim = 0, texHorDim = 0, texMipMapCount = 0, texFormat = 0, texDataSize = 0;
+            int texWidth = 0, texHeight = 0, texMipMapCount = 0, texFormat = 0, texDataSize = 0;
             long dataOffset = 0;
             string fileExt = "", imgOrgPath = "", imgSavPath = "";
             string[] ddsMagicBytes = {"D", "D", "S", " "};
@@ -58,8 +58,8 @@ namespace ARchive_neXt
             {
                 textureOrgReader.BaseStream.Position = dataOffset;
 
-                texVerDim       = textureOrgReader.ReadInt32();
-                texHorDim       = textureOrgReader.ReadInt32();
+                texWidth        = textureOrgReader.ReadInt32();
+                texHeight       = textureOrgReader.ReadInt32();
                 textureOrgReader.BaseStream.Position += 4;
                 texFormat       = textureOrgReader.ReadInt32();
                 textureOrgReader.BaseStream.Position += 8;
@@ -74,13 +74,13 @@ namespace ARchive_neXt
             {
                 MessageBox.Show("Error reading the image file!\n\n" + ex.Message + "\n\n" + ex.StackTrace,
                                 "Image Read Error", MessageBoxButtons.OK, MessageBoxIcon.Error);                    
-                nodeType = true;
+                readFailed = true;
             }
 
 		    textureOrgReader.Close();
 		    textureOrgFile.Close();
             
-            if (!nodeType)
+            if (!readFailed)
             {
                 FileStream textureSavFile = new FileStream(imgSavPath, FileMode.Create,
                                                         FileAccess.Write, FileShare.None);
@@ -96,8 +96,8 @@ namespace ARchive_neXt
                     textureSavWriter.Write(124);
                     textureSavWriter.Write(659463);
 
-                    textureSavWriter.Write(texHorDim);
-                    textureSavWriter.Write(texVerDim);
+                    textureSavWriter.Write(texHeight);
+                    textureSavWriter.Write(texWidth);
                     textureSavWriter.Write(texDataSize);
                     textureSavWriter.Write(0);
                     textureSavWriter.Write(texMipMapCount);
@@ -164,7 +164,7 @@ namespace ARchive_neXt
 
             int refreshCounter, chunkCount;
             long dataOffset;
-            string fileExt = "", headerCheck = "", filePath = "";
+            string fileName = "", headerCheck = "", filePath = "";
             string[] splitString = {","};
             string[] tagParsed = tNode.Tag.ToString().Split(splitString, StringSplitOptions.None);
 
@@ -224,16 +224,16 @@ namespace ARchive_neXt
                         encBlockSize[i] = fileReader.ReadUInt16();
                     }
 
-                    if (fileExt == "")
+                    if (fileName == "")
                     {
 
-                        fileExt = tNode.Text;
+                        fileName = tNode.Text;
                         
                     }
                     
-                    fileExt = common.returnFilename(fileExt);
+                    fileName = common.returnFilename(fileName);
 
-                    filePath = arxForm.tempDir + "\\" + tNode.Parent.Text + "\\" + fileExt + ".ac2";
+                    filePath = arxForm.tempDir + "\\" + tNode.Parent.Text + "\\" + fileName + ".ac2";
 
                     if (!Directory.Exists(arxForm.tempDir + "\\" + tNode.Parent.Text))
                     {
@@ -271,11 +271,11 @@ namespace ARchive_neXt
 
                             if (refreshCounter == arxForm.pgRefresh && !(i + 1 == blockCount))
                             {
-                                int prcValue = (int)((double)(i + 1) / (double)blockCount * 360);
+                                int progressValue = (int)((double)(i + 1) / (double)blockCount * 360);
 
                                 if (arxForm.waitForm != null)
                                 {
-                                    arxWaiting.updateProgress(prcValue);
+                                    arxWaiting.updateProgress(progressValue);
                                 }
 
                                 refreshCounter = 0;
@@ -310,7 +310,7 @@ namespace ARchive_neXt
         internal static string[] findMaterial(TreeNode tNode)
         {
             long dataOffset;
-            string strImgPath = "", fileExt = "", readString = "";
+            string strImgPath = "", fileExt = "", texSetID = "";
             string[] strTexRef = {"NULL", "NULL", "NULL"};
             string[] splitString = {","};
             fileExt = common.returnExtension(tNode);
@@ -329,9 +329,9 @@ namespace ARchive_neXt
             try
             {
                 fileReader.BaseStream.Position = dataOffset;
-                readString = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
+                texSetID = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
 
-                TreeNode[] nodeCollection = tRoot.Nodes.Find(readString, true);
+                TreeNode[] nodeCollection = tRoot.Nodes.Find(texSetID, true);
 
                 if (nodeCollection.Length != 0)
                 {
@@ -472,7 +472,7 @@ namespace ARchive_neXt
                         // Scan for fileIDs and store them.
                         string[] strFileID = new string[(int)fileCount];
                         arxForm.dataStructs = new arxForm.acDataStruct[(int)fileCount];
-                        byte instanceOne;
+                        byte particleFlag;
 
                         for (int i = 0; i < fileCount; i++)
                         {
@@ -485,11 +485,11 @@ namespace ARchive_neXt
 
                                 if (refreshCounter == arxForm.pgRefresh && !(i + 1 == fileCount))
                                 {
-                                    int prcValue = (int)((double)(i + 1) / (double)fileCount * 360);
+                                    int progressValue = (int)((double)(i + 1) / (double)fileCount * 360);
 
                                     if (arxForm.waitForm != null)
                                     {
-                                        arxWaiting.updateProgress(prcValue);
+                                        arxWaiting.updateProgress(progressValue);
                                     }
 
                                     refreshCounter = 0;
@@ -534,11 +534,11 @@ namespace ARchive_neXt
 
                             arxForm.dataStructs[m].dsDataPointer = fileReader.BaseStream.Position - 1;
 
-                            instanceOne = fileReader.ReadByte();
+                            particleFlag = fileReader.ReadByte();
 
                             // A 0x01 instance is mostly only where the file has jumps in it, 
                             // most likely a texture file.
-                            if (instanceOne == 0x01)
+                            if (particleFlag == 0x01)
 					        {
                                 fileReader.BaseStream.Position += 0x03;
 						        int skipSize = fileReader.ReadInt32();
@@ -553,11 +553,11 @@ namespace ARchive_neXt
 
                                 if (refreshCounter == arxForm.pgRefresh && !(m + 1 == fileCount))
                                 {
-                                    int prcValue = (int)((double)(m + 1) / (double)fileCount * 360);
+                                    int progressValue = (int)((double)(m + 1) / (double)fileCount * 360);
 
                                     if (arxForm.waitForm != null)
                                     {
-                                        arxWaiting.updateProgress(prcValue);
+                                        arxWaiting.updateProgress(progressValue);
                                     }
 
                                     refreshCounter = 0;
@@ -585,7 +585,7 @@ namespace ARchive_neXt
         internal static void readForge(string strPath, TreeNode tNode)
         {
             char singleChar;
-            int refreshCounter, forgeCount, fileCount, fileIndex, subIndex, loopSkipEvery;
+            int refreshCounter, forgeID, fileCount, fileIndex, tableCount, loopSkipEvery;
             long indexOffset, fileOffset, idOffset, nextIndex;
             string forgeTest = "";
 
@@ -599,7 +599,7 @@ namespace ARchive_neXt
 
                 if (forgeTest.ToLower() == "scimitar")
                 {
-                    forgeCount = forgeReader.ReadInt32();
+                    forgeID = forgeReader.ReadInt32();
                     indexOffset = forgeReader.ReadInt64();
 
                     forgeReader.BaseStream.Position = indexOffset;
@@ -619,7 +619,7 @@ namespace ARchive_neXt
                     {
                         forgeReader.BaseStream.Position = nextIndex;
 
-                        subIndex = forgeReader.ReadInt32();
+                        tableCount = forgeReader.ReadInt32();
                         forgeReader.BaseStream.Position += 0x04;
                         
                         fileOffset = forgeReader.ReadInt64();
@@ -629,7 +629,7 @@ namespace ARchive_neXt
                         loopSkipEvery = forgeReader.ReadInt32();
                         idOffset = forgeReader.ReadInt64();
 
-                        if (fileIndex < 0 || subIndex < 0 || (long)fileIndex + subIndex > fileCount)
+                        if (fileIndex < 0 || tableCount < 0 || (long)fileIndex + tableCount > fileCount)
                         {
                             throw new InvalidDataException("Forge index block lies outside the file table.");
                         }
@@ -637,11 +637,11 @@ namespace ARchive_neXt
                         forgeReader.BaseStream.Position = fileOffset;
 
                         refreshCounter = 0;
-                        for (int i = fileIndex; i < (fileIndex + subIndex); i++)
+                        for (int i = fileIndex; i < (fileIndex + tableCount); i++)
                         {
                             arxForm.fileStructs[i] = new arxForm.acFileStruct();
 
-                            arxForm.fileStructs[i].forgeID           = forgeCount;
+                            arxForm.fileStructs[i].forgeID           = forgeID;
 
                             arxForm.fileStructs[i].fileDataPointer   = forgeReader.ReadInt64();
                             arxForm.fileStructs[i].fileDataID        = forgeReader.ReadInt32();
@@ -651,13 +651,13 @@ namespace ARchive_neXt
                             {
                                 refreshCounter = refreshCounter + 1;
 
-                                if (refreshCounter == arxForm.pgRefresh && !(i + 1 == (fileIndex + subIndex)))
+                                if (refreshCounter == arxForm.pgRefresh && !(i + 1 == (fileIndex + tableCount)))
                                 {
-                                    int prcValue = (int)((double)(i + 1) / (double)(fileIndex + subIndex) * 360);
+                                    int progressValue = (int)((double)(i + 1) / (double)(fileIndex + tableCount) * 360);
 
                                     if (arxForm.waitForm != null)
                                     {
-                                        arxWaiting.updateProgress(prcValue);
+                                        arxWaiting.updateProgress(progressValue);
                                     }
 
                                     refreshCounter = 0;
@@ -668,7 +668,7 @@ namespace ARchive_neXt
                         forgeReader.BaseStream.Position = idOffset;
 
                         refreshCounter = 0;
-                        for (int i = fileIndex; i < (fileIndex + subIndex); i++)
+                        for (int i = fileIndex; i < (fileIndex + tableCount); i++)
                         {
                             forgeReader.BaseStream.Position += 0x04;
                             arxForm.fileStructs[i].fileID            = forgeReader.ReadInt64();
@@ -702,13 +702,13 @@ namespace ARchive_neXt
                             {
                                 refreshCounter = refreshCounter + 1;
 
-                                if (refreshCounter == arxForm.pgRefresh && !(i + 1 == (fileIndex + subIndex)))
+                                if (refreshCounter == arxForm.pgRefresh && !(i + 1 == (fileIndex + tableCount)))
                                 {
-                                    int prcValue = (int)((double)(i + 1) / (double)(fileIndex + subIndex) * 360);
+                                    int progressValue = (int)((double)(i + 1) / (double)(fileIndex + tableCount) * 360);
 
                                     if (arxForm.waitForm != null)
                                     {
-                                        arxWaiting.updateProgress(prcValue);
+                                        arxWaiting.updateProgress(progressValue);
                                     }
 
                                     refreshCounter = 0;
@@ -857,7 +857,7 @@ namespace ARchive_neXt
 
             int readCount;
             long dataOffset;
-            string readByteA = "", strMdlPath = "", strMdlName = "", fileExt = "";
+            string modelSignature = "", strMdlPath = "", strMdlName = "", fileExt = "";
             string[] splitString = {","};
 
             fileExt = common.returnExtension(tNode);
@@ -985,9 +985,9 @@ namespace ARchive_neXt
         				
 				        fileReader.BaseStream.Position += 5;
         				
-				        readByteA   = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
+				        modelSignature   = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
 
-				        if (readByteA == "FC9E1595")
+				        if (modelSignature == "FC9E1595")
 				        {
 					        fileReader.BaseStream.Position += 14;		
 
