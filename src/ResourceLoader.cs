@@ -214,8 +214,8 @@ namespace ARchive_neXt
                     encSize = fileReader.ReadInt16();
                     blockCount = fileReader.ReadInt16();
 
-                    ushort[] encBlockSize = new ushort[(int)blockCount];
-                    ushort[] decBlockSize = new ushort[(int)blockCount];
+                    ushort[] encBlockSize = new ushort[blockCount];
+                    ushort[] decBlockSize = new ushort[blockCount];
 
                     // Scan blocks and store the encoded and decoded sizes.
                     for (int i = 0; i < blockCount; i++)
@@ -248,13 +248,13 @@ namespace ARchive_neXt
                     // Scan through blocks.
                     for (int i = 0; i < blockCount; i++)
                     {
-                        byte[] encData = new byte[(int)encBlockSize[i]];
-                        byte[] decData = new byte[(int)decBlockSize[i]];
+                        byte[] encData = new byte[encBlockSize[i]];
+                        byte[] decData = new byte[decBlockSize[i]];
 
                         // Skip the type info block
                         int blockType = fileReader.ReadInt32();
 
-                        encData = fileReader.ReadBytes((int)encBlockSize[i]);
+                        encData = fileReader.ReadBytes(encBlockSize[i]);
 
                         // Check to see if the block needs decompression. Otherwise just copy the data.
                         if (encBlockSize[i] != decBlockSize[i])
@@ -271,7 +271,7 @@ namespace ARchive_neXt
 
                             if (refreshCounter == arxForm.pgRefresh && !(i + 1 == blockCount))
                             {
-                                int progressValue = (int)((double)(i + 1) / (double)blockCount * 360);
+                                int progressValue = (int)((double)(i + 1) / blockCount * 360);
 
                                 if (arxForm.waitForm != null)
                                 {
@@ -470,8 +470,8 @@ namespace ARchive_neXt
                         refreshCounter = 0;
 
                         // Scan for fileIDs and store them.
-                        string[] strFileID = new string[(int)fileCount];
-                        arxForm.dataStructs = new arxForm.acDataStruct[(int)fileCount];
+                        string[] strFileID = new string[fileCount];
+                        arxForm.dataStructs = new arxForm.acDataStruct[fileCount];
                         byte particleFlag;
 
                         for (int i = 0; i < fileCount; i++)
@@ -485,7 +485,7 @@ namespace ARchive_neXt
 
                                 if (refreshCounter == arxForm.pgRefresh && !(i + 1 == fileCount))
                                 {
-                                    int progressValue = (int)((double)(i + 1) / (double)fileCount * 360);
+                                    int progressValue = (int)((double)(i + 1) / fileCount * 360);
 
                                     if (arxForm.waitForm != null)
                                     {
@@ -553,7 +553,7 @@ namespace ARchive_neXt
 
                                 if (refreshCounter == arxForm.pgRefresh && !(m + 1 == fileCount))
                                 {
-                                    int progressValue = (int)((double)(m + 1) / (double)fileCount * 360);
+                                    int progressValue = (int)((double)(m + 1) / fileCount * 360);
 
                                     if (arxForm.waitForm != null)
                                     {
@@ -653,7 +653,7 @@ namespace ARchive_neXt
 
                                 if (refreshCounter == arxForm.pgRefresh && !(i + 1 == (fileIndex + tableCount)))
                                 {
-                                    int progressValue = (int)((double)(i + 1) / (double)(fileIndex + tableCount) * 360);
+                                    int progressValue = (int)((double)(i + 1) / (fileIndex + tableCount) * 360);
 
                                     if (arxForm.waitForm != null)
                                     {
@@ -704,7 +704,7 @@ namespace ARchive_neXt
 
                                 if (refreshCounter == arxForm.pgRefresh && !(i + 1 == (fileIndex + tableCount)))
                                 {
-                                    int progressValue = (int)((double)(i + 1) / (double)(fileIndex + tableCount) * 360);
+                                    int progressValue = (int)((double)(i + 1) / (fileIndex + tableCount) * 360);
 
                                     if (arxForm.waitForm != null)
                                     {
@@ -1161,7 +1161,7 @@ namespace ARchive_neXt
 								            arxForm.acModel.skinData[j].boneCount = fileReader.ReadByte();
 								            fileReader.BaseStream.Position += 9;
 							
-								            arxForm.acModel.skinData[j].boneNo    = new byte[(int)arxForm.acModel.skinData[j].boneCount];
+								            arxForm.acModel.skinData[j].boneNo    = new byte[arxForm.acModel.skinData[j].boneCount];
 							
 								            for (int k = 0; k < arxForm.acModel.skinData[j].boneCount; k++)
 								            {
