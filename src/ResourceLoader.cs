@@ -35,7 +35,7 @@ namespace ARchive_neXt
             long dataOffset = 0;
             string fileExt = "", imgOrgPath = "", imgSavPath = "";
             string[] ddsMagicBytes = {"D", "D", "S", " "};
-            string[] ddsFourCC = {"D", "X"};
+            string[] ddsFourCC;
             string[] texNodeParsed, splitString = {","};
             fileExt = common.returnExtension(tNode);
             TreeNode tRoot = common.returnRoot(tNode);
@@ -67,7 +67,7 @@ namespace ARchive_neXt
                 textureOrgReader.BaseStream.Position += 44;
                 texDataSize     = textureOrgReader.ReadInt32();
 
-                texData         = new byte[checkCount(textureOrgReader, texDataSize, 1)];
+                checkCount(textureOrgReader, texDataSize, 1);
                 texData         = textureOrgReader.ReadBytes(texDataSize);
             }
             catch (Exception ex)
@@ -248,8 +248,8 @@ namespace ARchive_neXt
                     // Scan through blocks.
                     for (int i = 0; i < blockCount; i++)
                     {
-                        byte[] encData = new byte[encBlockSize[i]];
-                        byte[] decData = new byte[decBlockSize[i]];
+                        byte[] encData;
+                        byte[] decData;
 
                         // Skip the type info block
                         int blockType = fileReader.ReadInt32();
@@ -430,7 +430,7 @@ namespace ARchive_neXt
                     // There's not really a standard format for them, so I'm grabbing filenames only.
                     if (fileCount == 0x00)
                     {
-                        ContextMenuStrip cMenuName = new ContextMenuStrip();
+                        ContextMenuStrip cMenuName;
                         string tFile = "", strKey = "";
                         string[] splitStrings = {"\\", "."};
                         TreeNode newNode = tNode;
