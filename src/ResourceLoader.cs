@@ -38,7 +38,6 @@ namespace ARchive_neXt
             string[] ddsFourCC;
             string[] texNodeParsed, splitString = {","};
             fileExt = common.returnExtension(tNode);
-            TreeNode tRoot = common.returnRoot(tNode);
 
             texNodeParsed = tNode.Tag.ToString().Split(splitString, StringSplitOptions.None);
             imgOrgPath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\"
@@ -741,7 +740,6 @@ namespace ARchive_neXt
             string[] splitString = {","};
 
             string fileExt = common.returnExtension(tNode);
-            TreeNode tRoot = common.returnRoot(tNode);
                                 
             strMatPath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\"
                                     + tNode.Parent.Parent.Text + "." + fileExt;
@@ -861,7 +859,6 @@ namespace ARchive_neXt
             string[] splitString = {","};
 
             fileExt = common.returnExtension(tNode);
-            TreeNode tRoot = common.returnRoot(tNode);
 
             arxForm.acModel = new arxForm.acModelStruct();
             arxForm.acModel.modelScale = 1;
@@ -1366,7 +1363,6 @@ namespace ARchive_neXt
             string[] splitString = {","};
 
             fileExt = common.returnExtension(tNode);
-            TreeNode tRoot = common.returnRoot(tNode);
 
             strPath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\"
                                     + tNode.Parent.Parent.Text + "." + fileExt;
