@@ -106,39 +106,39 @@ namespace ARchive_neXt
                     }
 
                     // Header Size - 4 bytes - 124 always ???
-                    ddsWRITE.Write((int)124);
+                    ddsWRITE.Write(124);
 
                     // Header Flags - 4 bytes - 659463 always ???
-                    ddsWRITE.Write((int)659463);
+                    ddsWRITE.Write(659463);
 
                     // Height - 4 bytes
-                    ddsWRITE.Write((int)iHeight);
+                    ddsWRITE.Write(iHeight);
 
                     // Width - 4 bytes
-                    ddsWRITE.Write((int)iWidth);
+                    ddsWRITE.Write(iWidth);
 
                     // Texture Size - 4 bytes
-                    ddsWRITE.Write((int)iSize);
+                    ddsWRITE.Write(iSize);
 
                     // Unknown Flag - 4 bytes
-                    ddsWRITE.Write((int)0);
+                    ddsWRITE.Write(0);
 
                     // MipCount - ##
-                    ddsWRITE.Write((int)iMip);
+                    ddsWRITE.Write(iMip);
 
                     // Unknown Values - 44 bytes
                     for(int i=0; i<11; i++) {
-                        ddsWRITE.Write((int)0);
+                        ddsWRITE.Write(0);
                     }
 
                     // Pixel info - Flags - 4 bytes - always 32?
-                    ddsWRITE.Write((int)32);
+                    ddsWRITE.Write(32);
 
                     // Pixel info - Flag 2 - Diabled then (0x00 00 00 00) else 0x04 00 00 00
                     if(iFormat == 0 || iFormat == 7){
-                        ddsWRITE.Write((int)64);
+                        ddsWRITE.Write(64);
                     } else {
-                        ddsWRITE.Write((int)4);
+                        ddsWRITE.Write(4);
                     }
                     
 
@@ -151,16 +151,16 @@ namespace ARchive_neXt
 
                     // Pixel info - Flags (unknown)- 20 bytes
                     for(int i=0; i<5; i++) {
-                        ddsWRITE.Write((int)0);
+                        ddsWRITE.Write(0);
                     }
 
                     // DDS Surface Flags - 4 bytes - ends in C10 when different
-                    ddsWRITE.Write((int)4198408);
+                    ddsWRITE.Write(4198408);
 
                     // DDS Unknown Flags - 16 bytes - last flag is 0000038C
                     for (int i = 0; i < 4; i++)
                     {
-                        ddsWRITE.Write((int)0);
+                        ddsWRITE.Write(0);
                     }
 
                     // The texture data - iSize
@@ -352,7 +352,7 @@ namespace ARchive_neXt
                 }
 
                 // Nudge this node to expand the datafile
-                tNode.Tag = (int)0;
+                tNode.Tag = 0;
 
                 // This change the file's identity so it won't loop forever
                 tNode.Name = "acb";
