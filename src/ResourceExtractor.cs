@@ -187,14 +187,14 @@ namespace ARchive_neXt
         {
             Archive_XLZO DECMP = new Archive_XLZO();
             int intCount;
-            long intStart;
-            string intName = "";
-            string intFlag = "";
+            long dataStart;
+            string fileName = "";
+            string chunkMarker = "";
             string tempPath = "";
             string[] splitChar = new string[1] { "," };
             string[] tempInfo = tNode.Tag.ToString().Split(splitChar, StringSplitOptions.None);
 
-            intStart = Convert.ToInt64(tempInfo[0]);
+            dataStart = Convert.ToInt64(tempInfo[0]);
 
             FileStream acbFS = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.Read);
             BinaryReader acbREAD = new BinaryReader(acbFS);
@@ -207,7 +207,7 @@ namespace ARchive_neXt
 
             try
             {
-                acbREAD.BaseStream.Position = intStart + 440;   // 244 Data start block count
+                acbREAD.BaseStream.Position = dataStart + 440;   // 244 Data start block count
                                                                 // REF - 224 (Files)
                                                                 // REF - 48  (Actual Categories)
                                                                 // Source - DataFormats_Types.ksy from Katamari Wiki
@@ -217,8 +217,8 @@ namespace ARchive_neXt
                 acbREAD.BaseStream.Position += (intCount * 8);
 
                 // Confirm first bytes are XLZO
-                intFlag = String.Format("{0:X8}", acbREAD.ReadInt64()).PadLeft(16, '0');
-                if (intFlag != "1004FA9957FBAA33")
+                chunkMarker = String.Format("{0:X8}", acbREAD.ReadInt64()).PadLeft(16, '0');
+                if (chunkMarker != "1004FA9957FBAA33")
                 {
                     if(!arxForm.preLoad) {
                         arxForm.waitForm.Invoke(new Action(arxForm.waitForm.Close));
@@ -237,13 +237,13 @@ namespace ARchive_neXt
                 // The Category flag still exists within the header
                 // this will only expand one category, but will continut to expand all files
                 // within that category, no matter the count
-                while (intFlag == "1004FA9957FBAA33")
+                while (chunkMarker == "1004FA9957FBAA33")
                 {
                     // Skip the Flag - 1000
                     acbREAD.BaseStream.Position += 2;
 
                     // Zero or one (0x0D or 0x0E)
-                    byte chunkCount = acbREAD.ReadByte();
+                    byte compType = acbREAD.ReadByte();
 
                     // Unknown Int - 2 bytes
                     short unkINT1 = acbREAD.ReadInt16();
@@ -265,20 +265,20 @@ namespace ARchive_neXt
                     }
 
                     // Update filename on first pass only
-                    if (intName == "")
+                    if (fileName == "")
                     {
-                        intName = tNode.Text;
+                        fileName = tNode.Text;
                     }
 
                     // Remove the extension if it exists
-                    intName = common.returnFilename(intName);
+                    fileName = common.returnFilename(fileName);
 
                     // Give the datafile its own directory
-                    tempPath = arxForm.tempDir + "\\" + tNode.Parent.Text + "\\" + intName + ".acb";
+                    tempPath = arxForm.tempDir + "\\" + tNode.Parent.Text + "\\" + fileName + ".acb";
 
                     if (!isInTempDir(tempPath) || !isInTempDir(arxForm.tempDir + "\\" + tNode.Parent.Text + "\\"))
                     {
-                        throw new IOException("Invalid file name: " + intName);
+                        throw new IOException("Invalid file name: " + fileName);
                     }
 
                     // Check for directory and create if missing
@@ -290,7 +290,7 @@ namespace ARchive_neXt
 
                     // Create a new file for adding the decompressed data blocks
                     ddFile = new FileStream(tempPath, FileMode.Append, FileAccess.Write, FileShare.None);
-                    BinaryWriter ddREAD = new BinaryWriter(ddFile);
+                    BinaryWriter ddWRITE = new BinaryWriter(ddFile);
 
                     // Loop through the decompressed blocks
                     for (int i = 0; i < blockCount; i++)
@@ -310,7 +310,7 @@ namespace ARchive_neXt
                         // Expand it if the stored size differs from the expanded size
                         if (blockOrigin[i] != blockSize[i])
                         {
-                            ddExp = DECMP.Decompress(chunkCount, ddTemp, blockOrigin[i]);
+                            ddExp = DECMP.Decompress(compType, ddTemp, blockOrigin[i]);
                         }
                         else
                         {
@@ -318,7 +318,7 @@ namespace ARchive_neXt
                         }
 
                         // Append data to the new temp file for that datafile
-                        ddREAD.Write(ddExp);
+                        ddWRITE.Write(ddExp);
 
                         // Update the waitForm progress bar if needed
                         if(arxForm.pgMeter) {
@@ -344,10 +344,10 @@ namespace ARchive_neXt
 
                     // Check for another block of compression
                     // Search for the XLZO tag 1004FA9957FBAA33
-                    intFlag = String.Format("{0:X8}", acbREAD.ReadInt64()).PadLeft(16, '0');
+                    chunkMarker = String.Format("{0:X8}", acbREAD.ReadInt64()).PadLeft(16, '0');
 
-                    ddREAD.Flush();
-                    ddREAD.Close();
+                    ddWRITE.Flush();
+                    ddWRITE.Close();
                     ddFile.Close();
                 }
 
@@ -458,13 +458,13 @@ namespace ARchive_neXt
         }
         internal static void readDatafile(string strPath, TreeNode tNode)
         {
-            byte[] aChar = new byte[1];
-            int refINT = tNode.ImageIndex;
+            byte[] nameByte = new byte[1];
+            int forgeID = tNode.ImageIndex;
                 
             if (File.Exists(strPath))
             {
                 int intCount, intSize, unkCount;
-                short intFlag;
+                short fileCount;
                 FileStream acbFS = new System.IO.FileStream(strPath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.None);
                 BinaryReader acbREAD = new System.IO.BinaryReader(acbFS);
 
@@ -476,10 +476,10 @@ namespace ARchive_neXt
                 try
                 {
                     acbREAD.BaseStream.Position = 0;
-                    intFlag = acbREAD.ReadInt16();
+                    fileCount = acbREAD.ReadInt16();
 
                     // Not nudged yet, load the root terminal
-                    if (intFlag == 0)
+                    if (fileCount == 0)
                     {
                         ContextMenuStrip ctx = new ContextMenuStrip();
                         string dataName = "";
@@ -519,7 +519,7 @@ namespace ARchive_neXt
 
                     } else {
                         byte flagBYTE;
-                        int tableLink = 0;
+                        int unnamedCount = 0;
                         int pgCount = 0;
 
                         intCount = 0;
@@ -529,12 +529,12 @@ namespace ARchive_neXt
                         // intSize = filename table size (-4)
 
                         // File count - 2 bytes
-                        string[] pdFileID = new string[intFlag];
+                        string[] pdFileID = new string[fileCount];
 
-                        arxForm.dataStructs = new arxForm.acDataStruct[intFlag];
+                        arxForm.dataStructs = new arxForm.acDataStruct[fileCount];
 
                         // These are the first-level files that are contained in the header
-                        for (int i = 0; i < intFlag; i++)
+                        for (int i = 0; i < fileCount; i++)
                         {
                             // File index within the node table - 4 bytes
                             pdFileID[i] = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
@@ -550,9 +550,9 @@ namespace ARchive_neXt
                                 // If the meter counter hits our refreshrate, update the progressbar
                                 if(pgCount == arxForm.pgRefresh) {
                                     // If this equals the value of the meter counter, don't update, as we're done here
-                                    if(i+1 != intFlag) {
+                                    if(i+1 != fileCount) {
                                         // pContent is our progress scaled to 360
-                                        int pContent = (int)(((double)(i + 1) / intFlag) * 360d);
+                                        int pContent = (int)(((double)(i + 1) / fileCount) * 360d);
                                         // Check to see if our waitForm still exists, update if it does
                                         if(arxForm.waitForm != null) {
                                             arxWaiting.updateProgress(pContent);
@@ -574,12 +574,12 @@ namespace ARchive_neXt
                         acbREAD.BaseStream.Position += intCount;
 
                         // Begin reading the info for the data
-                        for (int i = 0; i < intFlag; i++)
+                        for (int i = 0; i < fileCount; i++)
                         {
                             arxForm.dataStructs[i] = new arxForm.acDataStruct();
 
                             // Add the forge reference;
-                            arxForm.dataStructs[i].forgeID = refINT;
+                            arxForm.dataStructs[i].forgeID = forgeID;
 
                             // Datafile link-ref - node of the other tree
                             arxForm.dataStructs[i].dsFileID = pdFileID[i];
@@ -597,15 +597,15 @@ namespace ARchive_neXt
                             arxForm.dataStructs[i].dsFileName = "";
                             for (int j = 0; j < arxForm.dataStructs[i].dsFileNameSize; j++)
                             {
-                                aChar[0] = acbREAD.ReadByte();
-                                arxForm.dataStructs[i].dsFileName += System.Text.Encoding.ASCII.GetString(aChar);
+                                nameByte[0] = acbREAD.ReadByte();
+                                arxForm.dataStructs[i].dsFileName += System.Text.Encoding.ASCII.GetString(nameByte);
                             }
 
                             // If the filename was empty, default as "Unnamed_00ZZ"
                             if (arxForm.dataStructs[i].dsFileName == "")
                             {
-                                arxForm.dataStructs[i].dsFileName = "Unnamed_" + tableLink.ToString().PadLeft(4, '0');
-                                tableLink++;
+                                arxForm.dataStructs[i].dsFileName = "Unnamed_" + unnamedCount.ToString().PadLeft(4, '0');
+                                unnamedCount++;
                             }
 
                             // Remove the extension if it exists
@@ -639,9 +639,9 @@ namespace ARchive_neXt
                                 // If the meter counter hits our refreshrate, update the progressbar
                                 if(pgCount == arxForm.pgRefresh) {
                                     // If this equals the value of the meter counter, don't update, as we're done here
-                                    if(i+1 != intFlag) {
+                                    if(i+1 != fileCount) {
                                         // pContent is our progress scaled to 360
-                                        int pContent = (int)(((double)(i + 1) / intFlag) * 360d);
+                                        int pContent = (int)(((double)(i + 1) / fileCount) * 360d);
                                         // Check to see if our waitForm still exists, update if it does
                                         if(arxForm.waitForm != null) {
                                             arxWaiting.updateProgress(pContent);
@@ -666,15 +666,15 @@ namespace ARchive_neXt
         }
         internal static void readForge(string strPath, System.Windows.Forms.TreeNode tNode)
         {
-            byte[] aChar = new byte[1];
+            byte[] nameByte = new byte[1];
             char bChar;
-            int acbIdentity = 0;
+            int forgeID = 0;
             int fileCNT = 0;
             int subCNT = 0;
             int subOFF = 0;
-            long nameOFF = 0;
+            long dataOFF = 0;
             long subOFFSET = 0;
-            string acbPath = "";
+            string forgeTag = "";
             
             FileStream acbFS = new System.IO.FileStream(strPath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.None);
             BinaryReader acbREAD = new BinaryReader(acbFS);
@@ -689,14 +689,14 @@ namespace ARchive_neXt
                 // File header
                 while ((bChar = acbREAD.ReadChar()) != 0)
                 {
-                    acbPath += bChar.ToString();
+                    forgeTag += bChar.ToString();
                 }
                 
-                if(acbPath.ToLower() == "scimitar") {
+                if(forgeTag.ToLower() == "scimitar") {
                     // 1 - identifier       4 bytes (int: always 1)
-                    acbIdentity = acbREAD.ReadInt32();
+                    forgeID = acbREAD.ReadInt32();
 
-                    // Skip past the acbPath's null terminator to get at the 8 byte long
+                    // Skip past the forgeTag's null terminator to get at the 8 byte long
                     subOFFSET = acbREAD.ReadInt64();
 
                     // 2 - nOffset          8 bytes
@@ -729,7 +729,7 @@ namespace ARchive_neXt
                         acbREAD.BaseStream.Position += 4;
 
                         // Save the subOffset3                8 bytes
-                        nameOFF = acbREAD.ReadInt64();
+                        dataOFF = acbREAD.ReadInt64();
 
                         // Save the next subOffsetLength      8 bytes
                         subOFFSET = acbREAD.ReadInt64();
@@ -741,10 +741,10 @@ namespace ARchive_neXt
                         fileCNT = acbREAD.ReadInt32();      // total file count of the forge
                                 
                         // Save the 7 nMetaSection Length     8 bytes
-                        long metaLength = acbREAD.ReadInt64();
+                        long nameOFF = acbREAD.ReadInt64();
 
                         // Move to the file metadata
-                        acbREAD.BaseStream.Position = nameOFF;
+                        acbREAD.BaseStream.Position = dataOFF;
                         int pgCount = 0;
 
                         for (int i = subOFF; i < (subOFF+subCNT); i++)
@@ -753,7 +753,7 @@ namespace ARchive_neXt
 
                             // File offset - can find content from this address? To compare referenced values?
                             arxForm.fileStructs[i] = new arxForm.acFileStruct();
-                            arxForm.fileStructs[i].forgeID = acbIdentity;
+                            arxForm.fileStructs[i].forgeID = forgeID;
                             arxForm.fileStructs[i].fileDataPointer = acbREAD.ReadInt64();
 
                             // FileID to reference in the InstanceIndex node of forge file
@@ -785,7 +785,7 @@ namespace ARchive_neXt
                         }
 
                         // Move to the metaSection
-                        acbREAD.BaseStream.Position = metaLength;
+                        acbREAD.BaseStream.Position = nameOFF;
 
                         // Reset the count
                         pgCount = 0;
@@ -809,9 +809,9 @@ namespace ARchive_neXt
 
                             // Read the filename
                             arxForm.fileStructs[i].fileName = "";
-                            while ((aChar[0] = acbREAD.ReadByte()) != 0)
+                            while ((nameByte[0] = acbREAD.ReadByte()) != 0)
                             {
-                                arxForm.fileStructs[i].fileName += System.Text.Encoding.ASCII.GetString(aChar);
+                                arxForm.fileStructs[i].fileName += System.Text.Encoding.ASCII.GetString(nameByte);
                             }
 
                             // Filenames appear here ... lol - MDL, DDS, ATX only ... no AUDIO here ...
@@ -1042,7 +1042,7 @@ namespace ARchive_neXt
 
             int vCount, fCount;
             int intSize;
-            short sIndicator;
+            short recordFlag;
             long mtrlStart;
             string mtrlOrg, mtrlPath;
             string extPath = "";
@@ -1199,10 +1199,10 @@ namespace ARchive_neXt
                         acbREAD.BaseStream.Position += 5;
 
                         // Switch from texture model to flat model
-                        string nCheck = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
+                        string modelSignature = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
 
                         // A model with a body flag here!
-                        if (nCheck == "FC9E1595")
+                        if (modelSignature == "FC9E1595")
                         {
                             // This is the vertex size - 20, 24, or 32
                             acbREAD.BaseStream.Position += 14;
@@ -1375,8 +1375,8 @@ namespace ARchive_neXt
                                         for (int j = 0; j < arxForm.acModel.CValues[i]; j++)
                                         {
                                             acbREAD.BaseStream.Position += 14;
-                                            sIndicator = acbREAD.ReadByte();
-                                            if (sIndicator == 1)
+                                            recordFlag = acbREAD.ReadByte();
+                                            if (recordFlag == 1)
                                             {
                                                 acbREAD.BaseStream.Position += 4;
                                             }
@@ -1603,7 +1603,7 @@ namespace ARchive_neXt
             int skCount;
             long skStart;
             long[] skPTR;
-            string mFlag, extPath, acbPath;
+            string boneMarker, extPath, acbPath;
             string[] mtrlInfo = new string[3];
             string[] splitChar = new string[1] { "," };
             extPath = common.returnExtension(tNode);
@@ -1633,10 +1633,10 @@ namespace ARchive_neXt
 
                 // Count skeleton start blocks ahead of time and find the ptr
                 for (int i = 0; i < skCount; i++) {
-                    mFlag = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
-                    while (mFlag != "95741049") {
+                    boneMarker = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
+                    while (boneMarker != "95741049") {
                         acbREAD.BaseStream.Position -= 3;
-                        mFlag = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
+                        boneMarker = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
                     }
                     // Get the pointer to the start of that block
                     skPTR[i] = acbREAD.BaseStream.Position-8;
@@ -1653,13 +1653,13 @@ namespace ARchive_neXt
                     arxForm.skeletonStruct[skStep].boneID = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
 
                     // Push past and get the flag
-                    mFlag = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
+                    boneMarker = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
 
                     // Get the linkTo reference - 4 bytes , convert it to hex
                     arxForm.skeletonStruct[skStep].linkTo = String.Format("{0:X4}", acbREAD.ReadInt32()).PadLeft(8, '0');
 
                     // Push past the head and look for the bone info
-                    if (mFlag == "95741049")
+                    if (boneMarker == "95741049")
                     {
                         // Bone parent - 1 byte
                         bFlag = acbREAD.ReadByte();
