@@ -33,7 +33,7 @@ namespace ARchive_neXt
             string acbPath = "";
             string ddsPath = "";
             string[] ddsFlag = new string[4] { "D", "D", "S", " " };
-            string[] comFlag = new string[2] { "D", "X" };
+            string[] comFlag;
             string[] splitChar = new string[1] { "," };
             extPath = common.returnExtension(tNode);
             TreeNode tRoot = common.returnRoot(tNode);
@@ -296,10 +296,10 @@ namespace ARchive_neXt
                     for (int i = 0; i < blockCount; i++)
                     {
                         // ddTemp contains the compressed file's block data
-                        byte[] ddTemp = new byte[blockOrigin[i]];
+                        byte[] ddTemp;
 
                         // ddExp contains the expanded blocks
-                        byte[] ddExp = new byte[blockSize[i]];
+                        byte[] ddExp;
 
                         // Skip the beginning portion of the decompressed block
                         int unkBYTE = acbREAD.ReadInt32();
@@ -378,7 +378,7 @@ namespace ARchive_neXt
             string ddsPath = "";
             string ddsRef = "";
             string[] texStruct = new string[3] { "NULL", "NULL", "NULL" };
-            string[] mtrlInfo = new string[3];
+            string[] mtrlInfo;
             string[] splitChar = new string[1] { "," };
             extPath = common.returnExtension(tNode);
             TreeNode tRoot = common.returnRoot(tNode);
@@ -481,7 +481,7 @@ namespace ARchive_neXt
                     // Not nudged yet, load the root terminal
                     if (fileCount == 0)
                     {
-                        ContextMenuStrip ctx = new ContextMenuStrip();
+                        ContextMenuStrip ctx;
                         string dataName = "";
                         string dataPath = "";
                         string[] splitChar = new string[2] { "\\", "." };
@@ -868,7 +868,7 @@ namespace ARchive_neXt
             long mtrlStart;
             string mtrlOrg;
             string extPath = "";
-            string[] mtrlInfo = new string[3];
+            string[] mtrlInfo;
             string[] splitChar = new string[1] { "," };
             extPath = common.returnExtension(tNode);
             TreeNode tRoot = common.returnRoot(tNode);
@@ -1046,7 +1046,7 @@ namespace ARchive_neXt
             long mtrlStart;
             string mtrlOrg, mtrlPath;
             string extPath = "";
-            string[] mtrlInfo = new string[3];
+            string[] mtrlInfo;
             string[] splitChar = new string[1] { "," };
             extPath = common.returnExtension(tNode);
             TreeNode tRoot = common.returnRoot(tNode);
@@ -1604,7 +1604,7 @@ namespace ARchive_neXt
             long skStart;
             long[] skPTR;
             string boneMarker, extPath, acbPath;
-            string[] mtrlInfo = new string[3];
+            string[] mtrlInfo;
             string[] splitChar = new string[1] { "," };
             extPath = common.returnExtension(tNode);
             TreeNode tRoot = common.returnRoot(tNode);
