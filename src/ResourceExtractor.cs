@@ -36,7 +36,6 @@ namespace ARchive_neXt
             string[] comFlag;
             string[] splitChar = new string[1] { "," };
             extPath = common.returnExtension(tNode);
-            TreeNode tRoot = common.returnRoot(tNode);
             string[] tInfo = tNode.Tag.ToString().Split(splitChar, StringSplitOptions.None);
             acbPath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + extPath;
             ddsPath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Text + "." + tInfo[1];
@@ -871,7 +870,6 @@ namespace ARchive_neXt
             string[] mtrlInfo;
             string[] splitChar = new string[1] { "," };
             extPath = common.returnExtension(tNode);
-            TreeNode tRoot = common.returnRoot(tNode);
 
             // acb - Texture
             mtrlOrg = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + extPath;
@@ -1049,7 +1047,6 @@ namespace ARchive_neXt
             string[] mtrlInfo;
             string[] splitChar = new string[1] { "," };
             extPath = common.returnExtension(tNode);
-            TreeNode tRoot = common.returnRoot(tNode);
 
             // Create global model structure
             arxForm.acModel = new arxForm.acModelStruct();
@@ -1607,7 +1604,6 @@ namespace ARchive_neXt
             string[] mtrlInfo;
             string[] splitChar = new string[1] { "," };
             extPath = common.returnExtension(tNode);
-            TreeNode tRoot = common.returnRoot(tNode);
 
             // acb - MDL_S
             acbPath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + extPath;
