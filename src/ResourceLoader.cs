@@ -1355,10 +1355,10 @@ namespace ARchive_neXt
 
         internal static void readSkeleton(TreeNode tNode)
         {
-            byte byteA;
+            byte boneFlag;
             int skCount;
             long dataOffset;
-            long[] lSkInfo;
+            long[] bonePointers;
             string boneTypeStr = "", strPath = "", last32Check = "", fileExt = "";
             string[] splitString = {","};
 
@@ -1380,7 +1380,7 @@ namespace ARchive_neXt
                 skCount                         = checkCount(fileReader, fileReader.ReadInt32(), 4);
                 arxForm.skeletonStruct          = new arxForm.acSkeletonStruct[skCount];
 
-                lSkInfo                         = new long[skCount];
+                bonePointers                    = new long[skCount];
 
                 for (int i = 0; i < skCount; i++)
                 {
@@ -1392,12 +1392,12 @@ namespace ARchive_neXt
                         last32Check = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
                     }
 
-                    lSkInfo[i] = (fileReader.BaseStream.Position - 8);
+                    bonePointers[i] = (fileReader.BaseStream.Position - 8);
                 }
 
                 int m = 0;
 
-                foreach (long readOffset in lSkInfo)
+                foreach (long readOffset in bonePointers)
                 {
                     fileReader.BaseStream.Position = readOffset;
                         arxForm.skeletonStruct[m].boneID    = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
@@ -1406,9 +1406,9 @@ namespace ARchive_neXt
 				
 				        if (boneTypeStr == "95741049")
 				        {					
-					        byteA = fileReader.ReadByte();
+					        boneFlag = fileReader.ReadByte();
 					
-					        if (byteA == 0x03)
+					        if (boneFlag == 0x03)
 					        {
 						        arxForm.skeletonStruct[m].parent    = "ROOT";
 					        }
@@ -1417,9 +1417,9 @@ namespace ARchive_neXt
 						        arxForm.skeletonStruct[m].parent    = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
 					        }
 					
-					        byteA = fileReader.ReadByte();
+					        boneFlag = fileReader.ReadByte();
 					
-					        if (byteA == 0x02)
+					        if (boneFlag == 0x02)
 					        {
 						        fileReader.BaseStream.Position      += 4;
 					        }
