@@ -206,7 +206,7 @@ namespace ARchive_neXt
 
             try
             {
-                acbREAD.BaseStream.Position = dataStart + 440;   // 244 Data start block count
+                acbREAD.BaseStream.Position = dataStart + 440;  // 244 Data start block count
                                                                 // REF - 224 (Files)
                                                                 // REF - 48  (Actual Categories)
                                                                 // Source - DataFormats_Types.ksy from Katamari Wiki
