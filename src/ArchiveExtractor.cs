@@ -19,20 +19,16 @@ namespace ARchive_neXt
         /// </summary>
         internal static string createDDS(TreeNode tNode)
         {
-            /// <summary>
-            /// creates a DDS file from the data struct passed
-            /// </summary>
-
             // general variables
-            bool noDirectory = false;   // set when the texture cannot be read
+            bool readFailed = false;    // set when the texture cannot be read
             byte[] imgData = new byte[0]; // data space for image data
 
             // texture header data
             int texWidth = 0;           // texture width
             int texHeight = 0;          // texture height
             int texFormat = 0;          // texture format
-            int texRows = 0;            // texture rows (mipmap count)
-            int imgDepth = 0;           // texture data size
+            int texMipCount = 0;        // mipmap count
+            int texDataSize = 0;        // texture data size
 
             long imgPointer = 0; // datafile pointer for start of texture data
 
@@ -42,15 +38,13 @@ namespace ARchive_neXt
             string ddsPath = "";    // file path on disk
 
             // get node info
-            strPath = common.returnExtension(tNode);
-            TreeNode tempNode = common.returnRoot(tNode);
+            string strExtension = common.returnExtension(tNode);
 
-            //  HANDLE DDS INFO
             string[] delTokenD = { @"," };
             // Fields are read by position (1 = extension, 2 = offset), so the Tag's field order is
             // part of the contract with whoever fills the tree.
             tempArray = tNode.Tag.ToString().Split(delTokenD, System.StringSplitOptions.None);
-            strPath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + strPath;
+            strPath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + strExtension;
             ddsPath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Text + "." + tempArray[1];
             // The 10 bytes after the stored offset lie before the width field. For example, an
             // offset of 5000 starts reading at 5010.
@@ -71,25 +65,25 @@ namespace ARchive_neXt
                 bIn.BaseStream.Position += 4;    // skip 4 bytes
                 texFormat = bIn.ReadInt32();  // texture type
                 bIn.BaseStream.Position += 8;    // skip 8 bytes
-                texRows = bIn.ReadInt32();  // texture rows
+                texMipCount = bIn.ReadInt32();  // mipmap count
                 bIn.BaseStream.Position += 43;   // skip 43 bytes
-                imgDepth = bIn.ReadInt32();  // texture data size
+                texDataSize = bIn.ReadInt32();  // texture data size
                 // The read is clamped to the bytes that remain, so a size field larger than the
                 // file gives a short image instead of an exception. For example, a size of 100000
                 // with 60000 bytes left reads 60000.
-                imgData = bIn.ReadBytes((int)Math.Min((long)imgDepth, bIn.BaseStream.Length - bIn.BaseStream.Position));
+                imgData = bIn.ReadBytes((int)Math.Min(texDataSize, bIn.BaseStream.Length - bIn.BaseStream.Position));
             }
             catch (Exception e)
             {
                 MessageBox.Show("Error reading the image file!\n\n" + e.Message + "\n\n" + e.StackTrace, "Image Read Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                noDirectory = true;
+                readFailed = true;
             }
             // The reader is closed outside the try block, so a failed read still releases the
             // file. A failed read writes no DDS and leaves the node as it was.
             bIn.Close();
             fIn.Close();
 
-            if (noDirectory == false)
+            if (readFailed == false)
             {
                 // write texture header and data
                 FileStream fOut = new FileStream(ddsPath, FileMode.Create, FileAccess.Write, FileShare.None);
@@ -97,52 +91,52 @@ namespace ARchive_neXt
                 try
                 {
                     // dds data
-                    char[] tagSCED = { 'D', 'D', 'S', ' ' };    // begin dds header
-                    string[] texname;                           // results of string query
+                    char[] ddsMagic = { 'D', 'D', 'S', ' ' };   // begin dds header
+                    string[] fourCC;                            // FourCC from returnDXT
 
                     // write dds magic
-                    for (int s = 0; s < tagSCED.Length; s++)
-                        bOut.Write(Convert.ToChar(tagSCED[s]));
+                    for (int s = 0; s < ddsMagic.Length; s++)
+                        bOut.Write(ddsMagic[s]);
 
                     // write dds header
-                    bOut.Write((int)124);     // dds header length
+                    bOut.Write(124);     // dds header length
                     // 659463 is 0xA1007, the standard DDS header flags for caps, height, width,
                     // pixel format, mipmap count and linear size. The size field written below is
                     // therefore read as a linear size.
-                    bOut.Write((int)659463);  // dxt dds flag
+                    bOut.Write(659463);  // dxt dds flag
                     // DDS stores height before width, which is the reverse of the order they were
                     // read from the source.
-                    bOut.Write((int)texHeight);   // texture height
-                    bOut.Write((int)texWidth);  // texture width
-                    bOut.Write((int)imgDepth);  // texture data size
-                    bOut.Write((int)0);     // depth
-                    bOut.Write((int)texRows);   // mipmap count
+                    bOut.Write(texHeight);   // texture height
+                    bOut.Write(texWidth);  // texture width
+                    bOut.Write(texDataSize);  // texture data size
+                    bOut.Write(0);     // depth
+                    bOut.Write(texMipCount);   // mipmap count
                     // The 124-byte header is 7 ints (28 bytes), 11 reserved ints (44), a 32-byte
                     // pixel format and 5 caps/reserved ints (20), giving 28 + 44 + 32 + 20 = 124.
                     // Adding or dropping a write here shifts the image data.
                     for (int r = 0; r < 11; r++)
-                        bOut.Write((int)0);     // 11 blank reserved values
-                    bOut.Write((int)32);    // pixel format size
+                        bOut.Write(0);     // 11 blank reserved values
+                    bOut.Write(32);    // pixel format size
                     // Formats 0 and 7 get flag 64 (uncompressed RGB in the DDS pixel format).
                     // Every other format gets 4 (FourCC), and the four-character code written next
                     // decides the compression.
-                    if ((texFormat == 0) || (texFormat == 7)) bOut.Write((int)64);    // decoded by direct x
-                    else bOut.Write((int)4);    // compressed format
-                    texname = common.returnDXT(texFormat);
+                    if ((texFormat == 0) || (texFormat == 7)) bOut.Write(64);    // decoded by direct x
+                    else bOut.Write(4);    // compressed format
+                    fourCC = common.returnDXT(texFormat);
                     // Each element is converted with Convert.ToChar, so each entry returned by
                     // returnDXT must be a one-character string. Four of them fill the FourCC
                     // field. Written through BinaryWriter's default encoding, an ASCII char takes
                     // one byte.
-                    for (int s = 0; s < texname.Length; s++)
-                        bOut.Write(Convert.ToChar(texname[s]));    // texture type
+                    for (int s = 0; s < fourCC.Length; s++)
+                        bOut.Write(Convert.ToChar(fourCC[s]));    // texture type
                     // These five zeros fill the rest of the 32-byte pixel format: 4 (size) + 4
                     // (flags) + 4 (FourCC) + 20 = 32.
                     for (int t = 0; t < 5; t++)
-                        bOut.Write((int)0);    // 5 blank reserved values
+                        bOut.Write(0);    // 5 blank reserved values
                     // 4198408 is 0x401008: complex, texture and mipmap caps.
-                    bOut.Write((int)4198408);    // caps flags
+                    bOut.Write(4198408);    // caps flags
                     for (int u = 0; u < 4; u++)
-                        bOut.Write((int)0);    // 4 blank reserved values
+                        bOut.Write(0);    // 4 blank reserved values
                     // texture data
                     bOut.Write(imgData);
                 }
@@ -182,11 +176,11 @@ namespace ARchive_neXt
             BinaryWriter bOut;
 
             // progress bar
-            int cProg;
+            int refreshCounter;
 
             // data
             short maxCtrLen;    // value unused
-            byte ctrlID;
+            byte compType;
             short dataBlocks;
             short dataLenMax;   // value unused
 
@@ -197,15 +191,15 @@ namespace ARchive_neXt
             string strFileName = "";
 
             // string checkers
-            string typeFlag = "";
+            string chunkMarker = "";
 
             // pointer for compressed file
             long datafilePointer = 0;
 
             string[] delToken = { @"," };
-            string[] datafileName = tNode.Tag.ToString().Split(delToken, System.StringSplitOptions.None);
+            string[] tagFields = tNode.Tag.ToString().Split(delToken, System.StringSplitOptions.None);
             // Field 0 of the Tag is the byte offset of the entry inside the forge file.
-            datafilePointer = Convert.ToInt64(datafileName[0]);
+            datafilePointer = Convert.ToInt64(tagFields[0]);
 
             // read datafile compression information
             fIn = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.None);
@@ -219,10 +213,10 @@ namespace ARchive_neXt
                 // An Int64 formatted as X8 already gives all 16 digits when its top bits are set.
                 // PadLeft makes smaller values 16 characters too, so the string comparison below
                 // always sees the same width.
-                typeFlag = String.Format("{0:X8}", bIn.ReadInt64()).PadLeft(16, '0');
+                chunkMarker = String.Format("{0:X8}", bIn.ReadInt64()).PadLeft(16, '0');
 
                 // check for decompression block id
-                if (typeFlag != "1004FA9957FBAA33")
+                if (chunkMarker != "1004FA9957FBAA33")
                 {
                     // The wait form exists only when not preloading, so it is closed and cleared
                     // here before the message box. Otherwise it would stay open over the dialog.
@@ -244,13 +238,13 @@ namespace ARchive_neXt
                 }
 
                 // check for additional decompression blocks
-                while (typeFlag == "1004FA9957FBAA33")
+                while (chunkMarker == "1004FA9957FBAA33")
                 {
                     // read in header
                     bIn.BaseStream.Position += 2;
                     // The header is 2 skipped bytes, a 1-byte method id passed on to the
                     // decompressor, two unused shorts and the block count.
-                    ctrlID = bIn.ReadByte();
+                    compType = bIn.ReadByte();
                     maxCtrLen = bIn.ReadInt16(); // value unused (var maxCtrLen)
                     dataLenMax = bIn.ReadInt16(); // value unused (var dataLenMax)
                     dataBlocks = bIn.ReadInt16();   // number of data blocks to read
@@ -280,51 +274,49 @@ namespace ARchive_neXt
 
                     // init memory buffers
                     byte[] dataBuffer; // compressed data
-                    byte[] compBuf; // uncompressed data
+                    byte[] decompBuf; // uncompressed data
 
                     // decompress and write data out
-                    cProg = 0;
+                    refreshCounter = 0;
                     // The output is opened in Append mode, so chunks join one after another. A
                     // file already left by an earlier run is extended, not replaced.
                     fOut = new FileStream(strPath, FileMode.Append, FileAccess.Write, FileShare.None);
                     bOut = new BinaryWriter(fOut);
                     for (int y = 0; y < dataBlocks; y++)
                     {
-                        dataBuffer = new byte[bufLen[y]];   // compressed data
-                        compBuf = new byte[dataLen[y]];     // decompressed data
                         // A 4-byte field before each compressed block is skipped.
                         bIn.BaseStream.Position += 4;
                         dataBuffer = bIn.ReadBytes(bufLen[y]);
                         // Equal sizes mark a block stored without compression, which is copied as
                         // is.
                         if (bufLen[y] != dataLen[y])
-                            compBuf = arxXLZO.Decompress((short)ctrlID, dataBuffer, dataLen[y]);
+                            decompBuf = arxXLZO.Decompress(compType, dataBuffer, dataLen[y]);
                         else
-                            compBuf = dataBuffer;
-                        bOut.Write(compBuf);
+                            decompBuf = dataBuffer;
+                        bOut.Write(decompBuf);
                         if (arxForm.pgMeter)
                         {
-                            cProg++;
+                            refreshCounter++;
                             // The meter is refreshed only every pgRefresh blocks and never on the
                             // last block. The value is scaled to 0–360. For example, block 50 of
                             // 200 gives 90.
-                            if (cProg == arxForm.pgRefresh)
+                            if (refreshCounter == arxForm.pgRefresh)
                             {
                                 if (y + 1 != dataBlocks)
                                 {
-                                    int fProg = (int)((((double)y + 1) / (double)dataBlocks) * 360);
+                                    int progressValue = (int)((((double)y + 1) / dataBlocks) * 360);
                                     if (arxForm.waitForm != null)
                                     {
-                                        arxWaiting.updateProgress(fProg);
+                                        arxWaiting.updateProgress(progressValue);
                                     }
-                                    cProg = 0;
+                                    refreshCounter = 0;
                                 }
                             }
                         }
                     }
 
                     // read for next header
-                    typeFlag = String.Format("{0:X8}", bIn.ReadInt64()).PadLeft(16, '0');
+                    chunkMarker = String.Format("{0:X8}", bIn.ReadInt64()).PadLeft(16, '0');
                     bOut.Flush();
                     bOut.Close();
                     fOut.Close();
@@ -351,16 +343,12 @@ namespace ARchive_neXt
         /// </summary>
         internal static string[] findMaterial(TreeNode tNode)
         {
-            /// <summary>
-            /// returns a list of possible DDS images for an ac1's texture
-            /// </summary>
-
             // general variables
             long matPointer;    // datafile pointer for start of material data
 
             string matPath = "";    // forge path on disk
             string ddsPath = "";    // dds path on disk
-            string typeFlag = "";   // hex flag for next structure
+            string texSetID = "";   // ID of the texture set entry
             string strExtension = "";   // file extension
 
             // Slots start as "NULL" so that links which are zero or cannot be resolved stay "NULL"
@@ -369,7 +357,7 @@ namespace ARchive_neXt
             string[] delToken = { @"," };
 
             // nodes to read
-            TreeNode tempNode = common.returnRoot(tNode);
+            TreeNode rootNode = common.returnRoot(tNode);
             TreeNode[] nodeMat = new TreeNode[3];
             TreeNode[] nodeRetrieved;
 
@@ -390,8 +378,8 @@ namespace ARchive_neXt
                 bIn.BaseStream.Position = matPointer;
                 // IDs are turned into 8-digit upper-case hex so they match the tree node keys used by
                 // Nodes.Find.
-                typeFlag = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
-                nodeRetrieved = tempNode.Nodes.Find(typeFlag, true);
+                texSetID = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
+                nodeRetrieved = rootNode.Nodes.Find(texSetID, true);
 
                 if (nodeRetrieved.Length != 0)
                 {
@@ -408,7 +396,7 @@ namespace ARchive_neXt
                         // A zero reference means the slot is unused.
                         if (returnTex[r] != "00000000" && returnTex[r] != "NULL")
                         {
-                            nodeRetrieved = tempNode.Nodes.Find(returnTex[r], true);
+                            nodeRetrieved = rootNode.Nodes.Find(returnTex[r], true);
                             if (nodeRetrieved.Length != 0)
                             {
                                 if (r == 0)
@@ -424,7 +412,7 @@ namespace ARchive_neXt
                                     if (r == 0)
                                         arxForm.arxTexMapName = returnTex[0] + " - ";
                                 }
-                                nodeRetrieved = tempNode.Nodes.Find(returnTex[r], true);
+                                nodeRetrieved = rootNode.Nodes.Find(returnTex[r], true);
                                 if (nodeRetrieved.Length != 0)
                                 {
                                     if (r == 0)
@@ -472,10 +460,6 @@ namespace ARchive_neXt
         /// </summary>
         internal static void readDatafile(string strPath, TreeNode tNode)
         {
-            /// <summary>
-            /// loads all data references from the datafile 
-            /// </summary>
-
             // integer forge id
             int forgeID = tNode.ImageIndex;
 
@@ -495,11 +479,11 @@ namespace ARchive_neXt
                 {
                     // The first Int16 is the entry count. It must be followed by count pairs of
                     // (ID, 4 skipped bytes), then by the same number of entry records.
-                    Int16 dataStructs = bIn.ReadInt16();
-                    if (dataStructs == 0)
+                    Int16 entryCount = bIn.ReadInt16();
+                    if (entryCount == 0)
                     {
                         // set memory objects for TreeView
-                        ContextMenuStrip menuStrip = new ContextMenuStrip();
+                        ContextMenuStrip menuStrip;
                         String dataID = "";
                         String subtype = "";
                         String[] delToken = { @"\", "." };
@@ -535,17 +519,17 @@ namespace ARchive_neXt
                     else
                     {
                         // progress bar counter
-                        int cProg = 0;
+                        int refreshCounter = 0;
 
                         byte particleFlag;
-                        int blockLen;
+                        int particleCount;
                         int noName = 0;
-                        String[] strDataIDs = new String[dataStructs];
+                        String[] strDataIDs = new String[entryCount];
 
-                        arxForm.dataStructs = new arxForm.acDataStruct[dataStructs];
+                        arxForm.dataStructs = new arxForm.acDataStruct[entryCount];
 
                         // build list
-                        for (int x = 0; x < dataStructs; x++)
+                        for (int x = 0; x < entryCount; x++)
                         {
                             // The first pass reads only the 8-byte ID records. The second loop
                             // then reads the entry records that follow, using the IDs in the same
@@ -554,24 +538,24 @@ namespace ARchive_neXt
                             bIn.BaseStream.Position += 4;
                             if (arxForm.pgMeter)
                             {
-                                cProg++;
-                                if (cProg == arxForm.pgRefresh)
+                                refreshCounter++;
+                                if (refreshCounter == arxForm.pgRefresh)
                                 {
-                                    if (x + 1 != dataStructs)
+                                    if (x + 1 != entryCount)
                                     {
-                                        int fProg = (int)((((double)x + 1) / (double)dataStructs) * 360);
+                                        int progressValue = (int)((((double)x + 1) / entryCount) * 360);
                                         if (arxForm.waitForm != null)
                                         {
-                                            arxWaiting.updateProgress(fProg);
+                                            arxWaiting.updateProgress(progressValue);
                                         }
-                                        cProg = 0;
+                                        refreshCounter = 0;
                                     }
                                 }
                             }
                         }
 
-                        cProg = 0;
-                        for (int j = 0; j < dataStructs; j++)
+                        refreshCounter = 0;
+                        for (int j = 0; j < entryCount; j++)
                         {
                             arxForm.dataStructs[j] = new arxForm.acDataStruct();
                             arxForm.dataStructs[j].forgeID = forgeID;
@@ -614,25 +598,25 @@ namespace ARchive_neXt
                             if (particleFlag == 1)
                             {
                                 bIn.BaseStream.Position += 3;
-                                blockLen = bIn.ReadInt32();
-                                bIn.BaseStream.Position += (12 * blockLen);
+                                particleCount = bIn.ReadInt32();
+                                bIn.BaseStream.Position += (12 * particleCount);
                             }
                             // The data itself is skipped, so the next record starts right after
                             // it.
                             bIn.BaseStream.Position += arxForm.dataStructs[j].dsDataSize; // size of data
                             if (arxForm.pgMeter)
                             {
-                                cProg++;
-                                if (cProg == arxForm.pgRefresh)
+                                refreshCounter++;
+                                if (refreshCounter == arxForm.pgRefresh)
                                 {
-                                    if (j + 1 != dataStructs)
+                                    if (j + 1 != entryCount)
                                     {
-                                        int fProg = (int)((((double)j + 1) / (double)dataStructs) * 360);
+                                        int progressValue = (int)((((double)j + 1) / entryCount) * 360);
                                         if (arxForm.waitForm != null)
                                         {
-                                            arxWaiting.updateProgress(fProg);
+                                            arxWaiting.updateProgress(progressValue);
                                         }
-                                        cProg = 0;
+                                        refreshCounter = 0;
                                     }
                                 }
                             }
@@ -657,10 +641,6 @@ namespace ARchive_neXt
         /// </summary>
         internal static void readForge(string strPath, TreeNode tNode)
         {
-            /// <summary>
-            /// loads all file name references from the forge file 
-            /// </summary>
-
             // file specific variables
             string fileType;    // inits a scimitar forge file read
             int forgeID;        // unique id of forge file archive, grabbed from each file in datafile
@@ -671,7 +651,7 @@ namespace ARchive_neXt
             char filenameChar;  // temporary string variable
 
             // progress bar operand
-            int cProg;
+            int refreshCounter;
 
             // get filename
             fileType = "";
@@ -717,7 +697,7 @@ namespace ARchive_neXt
                     arxForm.fileStructs = new arxForm.acFileStruct[dataCount];
 
                     // progress bar counter
-                    cProg = 0;
+                    refreshCounter = 0;
 
                     for (int i = 0; i < dataCount; i++)
                     {
@@ -729,17 +709,17 @@ namespace ARchive_neXt
 
                         if (arxForm.pgMeter)
                         {
-                            cProg++;
-                            if (cProg == arxForm.pgRefresh)
+                            refreshCounter++;
+                            if (refreshCounter == arxForm.pgRefresh)
                             {
                                 if (i + 1 != dataCount)
                                 {
-                                    int fProg = (int)((((double)i + 1) / (double)dataCount) * 360);
+                                    int progressValue = (int)((((double)i + 1) / dataCount) * 360);
                                     if (arxForm.waitForm != null)
                                     {
-                                        arxWaiting.updateProgress(fProg);
+                                        arxWaiting.updateProgress(progressValue);
                                     }
-                                    cProg = 0;
+                                    refreshCounter = 0;
                                 }
                             }
                         }
@@ -747,7 +727,7 @@ namespace ARchive_neXt
 
                     // set filename pointer
                     bIn.BaseStream.Position = fileNamePtr;
-                    cProg = 0;
+                    refreshCounter = 0;
 
                     for (int j = 0; j < dataCount; j++)
                     {
@@ -760,7 +740,7 @@ namespace ARchive_neXt
                         arxForm.fileStructs[j].timeStamp = bIn.ReadInt32();
                         // The next record's start is computed before the name is read, so a name
                         // of any length inside the 144 bytes leaves the position correct.
-                        long startFilePos = bIn.BaseStream.Position + 144;
+                        long nextRecordPos = bIn.BaseStream.Position + 144;
 
                         arxForm.fileStructs[j].fileName = "";
                         while ((filenameChar = bIn.ReadChar()) != 0) // returns '\0' at end of string
@@ -778,21 +758,21 @@ namespace ARchive_neXt
                         // strip special characters from file name
                         arxForm.fileStructs[j].fileName = common.returnFilename(arxForm.fileStructs[j].fileName);
 
-                        bIn.BaseStream.Position = startFilePos;
+                        bIn.BaseStream.Position = nextRecordPos;
 
                         if (arxForm.pgMeter)
                         {
-                            cProg++;
-                            if (cProg == arxForm.pgRefresh)
+                            refreshCounter++;
+                            if (refreshCounter == arxForm.pgRefresh)
                             {
                                 if (j + 1 != dataCount)
                                 {
-                                    int fProg = (int)((((double)j + 1) / (double)dataCount) * 360);
+                                    int progressValue = (int)((((double)j + 1) / dataCount) * 360);
                                     if (arxForm.waitForm != null)
                                     {
-                                        arxWaiting.updateProgress(fProg);
+                                        arxWaiting.updateProgress(progressValue);
                                     }
-                                    cProg = 0;
+                                    refreshCounter = 0;
                                 }
                             }
                         }
@@ -821,10 +801,6 @@ namespace ARchive_neXt
         /// </summary>
         internal static void readMaterial(TreeNode tNode)
         {
-            /// <summary>
-            /// reads the material info from ac1 (material info - FEA3CFB2)
-            /// </summary>
-
             // constant vars
             long matPointer;    // datafile pointer for start of material data
             string strPath = "";     // forge path on disk
@@ -833,9 +809,6 @@ namespace ARchive_neXt
             string strExtension;
 
             string[] delToken = { @"," };
-
-            // nodes to read
-            TreeNode tempNode = common.returnRoot(tNode);
 
             // identify material from selected node
             strExtension = common.returnExtension(tNode);
@@ -951,23 +924,16 @@ namespace ARchive_neXt
         /// </summary>
         internal static void readModel(TreeNode tNode)
         {
-            /// <summary>
-            /// reads the material and model info from ac1
-            /// </summary>
-
             // general vars
             int unkCount;    // reserved data counter
             long modelPointer;    // datafile pointer for start of material data
 
             // string vargs
             string strPath = "";     // forge path on disk
-            string strType1;
+            string modelSignature;
             string strExtension;
 
             string[] delToken = { @"," };
-
-            // nodes to read
-            TreeNode tempNode = common.returnRoot(tNode);
 
             // model reset
             arxForm.acModel = new arxForm.acModelStruct();
@@ -977,7 +943,6 @@ namespace ARchive_neXt
             // identify material from selected node
             strExtension = common.returnExtension(tNode);
             string[] tagTemp = tNode.Tag.ToString().Split(delToken, System.StringSplitOptions.None);
-            strType1 = tagTemp[1];
             // The model fields start 2 bytes after the stored offset.
             modelPointer = Convert.ToInt64(tagTemp[2]) + 2;
             strPath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + strExtension;
@@ -1094,15 +1059,15 @@ namespace ARchive_neXt
                 bIn.BaseStream.Position += 6;
 
                 // find model data
-                strType1 = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
-                if (strType1 == "FC9E1595") // model data header signature
+                modelSignature = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
+                if (modelSignature == "FC9E1595") // model data header signature
                 {
                     // build mesh data
                     modelPointer = bIn.ReadInt32() + bIn.BaseStream.Position;
                     bIn.BaseStream.Position += 4;
                     arxForm.acModel.vertTableSize = bIn.ReadInt32();
-                    int tempVertInfo = bIn.ReadInt32();
-                    int tempFaceInfo = bIn.ReadInt32();
+                    int vertDataSize = bIn.ReadInt32();
+                    int faceDataSize = bIn.ReadInt32();
                     bIn.BaseStream.Position += 8;
                     arxForm.acModel.meshCount = bIn.ReadInt32();
                     arxForm.acModel.shadowCount = bIn.ReadInt32();
@@ -1111,8 +1076,8 @@ namespace ARchive_neXt
                     long strLookup = bIn.ReadInt32() + bIn.BaseStream.Position;
 
                     // calculate vert, face count
-                    arxForm.acModel.faceCount = (tempFaceInfo / 6);
-                    arxForm.acModel.vertCount = (tempVertInfo / arxForm.acModel.vertTableSize);
+                    arxForm.acModel.faceCount = (faceDataSize / 6);
+                    arxForm.acModel.vertCount = (vertDataSize / arxForm.acModel.vertTableSize);
 
                     // build vert data
                     checkCount(bIn, arxForm.acModel.vertCount, 1);
@@ -1254,10 +1219,6 @@ namespace ARchive_neXt
         /// </summary>
         internal static void readSkeleton(TreeNode tNode)
         {
-            /// <summary>
-            /// reads the bone info from ac1
-            /// </summary>
-
             // general vars
             byte typeFlag;
             int structNo;    // number of structs for skeleton
@@ -1267,14 +1228,11 @@ namespace ARchive_neXt
 
             // string vargs
             string strPath = "";     // forge path on disk
-            string strType1;
+            string boneMarker;
             string strExtension;
             string strMarker;
 
             string[] delToken = { @"," };
-
-            // nodes to read
-            TreeNode tempNode = common.returnRoot(tNode);
 
             // identify material from selected node
             strExtension = common.returnExtension(tNode);
@@ -1312,39 +1270,39 @@ namespace ARchive_neXt
                     skelStructPointer[a] = bIn.BaseStream.Position - 8;
                 }
 
-                int q = 0;
-                foreach (long structCore in skelStructPointer)
+                int boneIndex = 0;
+                foreach (long bonePointer in skelStructPointer)
                 {
-                    bIn.BaseStream.Position = structCore;
-                    arxForm.skeletonStruct[q].boneID = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
-                    strType1 = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
-                    arxForm.skeletonStruct[q].linkTo = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
-                    if (strType1 == "95741049")
+                    bIn.BaseStream.Position = bonePointer;
+                    arxForm.skeletonStruct[boneIndex].boneID = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
+                    boneMarker = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
+                    arxForm.skeletonStruct[boneIndex].linkTo = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
+                    if (boneMarker == "95741049")
                     {
                         typeFlag = bIn.ReadByte();
                         // Type 3 marks the root bone, which has no parent ID. Other types read a
                         // 4-byte parent, so the later fields are 4 bytes further on for non-root
                         // bones.
                         if (typeFlag == 3)
-                            arxForm.skeletonStruct[q].parent = "ROOT";
-                        else arxForm.skeletonStruct[q].parent = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
+                            arxForm.skeletonStruct[boneIndex].parent = "ROOT";
+                        else arxForm.skeletonStruct[boneIndex].parent = String.Format("{0:X4}", bIn.ReadInt32()).PadLeft(8, '0');
                         bIn.BaseStream.Position += 9;
-                        arxForm.skeletonStruct[q].boneMatrix.M11 = bIn.ReadSingle();
-                        arxForm.skeletonStruct[q].boneMatrix.M12 = bIn.ReadSingle();
-                        arxForm.skeletonStruct[q].boneMatrix.M13 = bIn.ReadSingle();
-                        arxForm.skeletonStruct[q].boneMatrix.M14 = bIn.ReadSingle();
-                        arxForm.skeletonStruct[q].boneMatrix.M21 = bIn.ReadSingle();
-                        arxForm.skeletonStruct[q].boneMatrix.M22 = bIn.ReadSingle();
-                        arxForm.skeletonStruct[q].boneMatrix.M23 = bIn.ReadSingle();
-                        arxForm.skeletonStruct[q].boneMatrix.M24 = bIn.ReadSingle();
-                        arxForm.skeletonStruct[q].boneMatrix.M31 = bIn.ReadSingle();
-                        arxForm.skeletonStruct[q].boneMatrix.M32 = bIn.ReadSingle();
-                        arxForm.skeletonStruct[q].boneMatrix.M33 = bIn.ReadSingle();
-                        arxForm.skeletonStruct[q].boneMatrix.M34 = bIn.ReadSingle();
-                        arxForm.skeletonStruct[q].boneMatrix.M41 = bIn.ReadSingle();
-                        arxForm.skeletonStruct[q].boneMatrix.M42 = bIn.ReadSingle();
-                        arxForm.skeletonStruct[q].boneMatrix.M43 = bIn.ReadSingle();
-                        arxForm.skeletonStruct[q].boneMatrix.M44 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M11 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M12 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M13 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M14 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M21 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M22 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M23 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M24 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M31 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M32 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M33 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M34 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M41 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M42 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M43 = bIn.ReadSingle();
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M44 = bIn.ReadSingle();
                     }
                     else
                     {
@@ -1353,7 +1311,7 @@ namespace ARchive_neXt
                         fIn.Close();
                         return;
                     }
-                    q += 1;
+                    boneIndex += 1;
                 }
             }
             finally

@@ -29,16 +29,15 @@ namespace ARchive_neXt
 
         internal static string createDDS(TreeNode tNode)
         {
-            bool nodeType = false;
+            bool readFailed = false;
             byte[] texData = new byte[0];
-            int texVerDim = 0, texHorDim = 0, texMipMapCount = 0, texFormat = 0, texDataSize = 0;
+            int texWidth = 0, texHeight = 0, texMipMapCount = 0, texFormat = 0, texDataSize = 0;
             long dataOffset = 0;
             string fileExt = "", imgOrgPath = "", imgSavPath = "";
             string[] ddsMagicBytes = {"D", "D", "S", " "};
-            string[] ddsFourCC = {"D", "X"};
+            string[] ddsFourCC;
             string[] texNodeParsed, splitString = {","};
             fileExt = common.returnExtension(tNode);
-            TreeNode tRoot = common.returnRoot(tNode);
 
             texNodeParsed = tNode.Tag.ToString().Split(splitString, StringSplitOptions.None);
             imgOrgPath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\"
@@ -58,8 +57,8 @@ namespace ARchive_neXt
             {
                 textureOrgReader.BaseStream.Position = dataOffset;
 
-                texVerDim       = textureOrgReader.ReadInt32();
-                texHorDim       = textureOrgReader.ReadInt32();
+                texWidth        = textureOrgReader.ReadInt32();
+                texHeight       = textureOrgReader.ReadInt32();
                 textureOrgReader.BaseStream.Position += 4;
                 texFormat       = textureOrgReader.ReadInt32();
                 textureOrgReader.BaseStream.Position += 8;
@@ -67,20 +66,20 @@ namespace ARchive_neXt
                 textureOrgReader.BaseStream.Position += 44;
                 texDataSize     = textureOrgReader.ReadInt32();
 
-                texData         = new byte[checkCount(textureOrgReader, texDataSize, 1)];
+                checkCount(textureOrgReader, texDataSize, 1);
                 texData         = textureOrgReader.ReadBytes(texDataSize);
             }
             catch (Exception ex)
             {
                 MessageBox.Show("Error reading the image file!\n\n" + ex.Message + "\n\n" + ex.StackTrace,
                                 "Image Read Error", MessageBoxButtons.OK, MessageBoxIcon.Error);                    
-                nodeType = true;
+                readFailed = true;
             }
 
 		    textureOrgReader.Close();
 		    textureOrgFile.Close();
             
-            if (!nodeType)
+            if (!readFailed)
             {
                 FileStream textureSavFile = new FileStream(imgSavPath, FileMode.Create,
                                                         FileAccess.Write, FileShare.None);
@@ -96,8 +95,8 @@ namespace ARchive_neXt
                     textureSavWriter.Write(124);
                     textureSavWriter.Write(659463);
 
-                    textureSavWriter.Write(texHorDim);
-                    textureSavWriter.Write(texVerDim);
+                    textureSavWriter.Write(texHeight);
+                    textureSavWriter.Write(texWidth);
                     textureSavWriter.Write(texDataSize);
                     textureSavWriter.Write(0);
                     textureSavWriter.Write(texMipMapCount);
@@ -164,7 +163,7 @@ namespace ARchive_neXt
 
             int refreshCounter, chunkCount;
             long dataOffset;
-            string fileExt = "", headerCheck = "", filePath = "";
+            string fileName = "", headerCheck = "", filePath = "";
             string[] splitString = {","};
             string[] tagParsed = tNode.Tag.ToString().Split(splitString, StringSplitOptions.None);
 
@@ -214,8 +213,8 @@ namespace ARchive_neXt
                     encSize = fileReader.ReadInt16();
                     blockCount = fileReader.ReadInt16();
 
-                    ushort[] encBlockSize = new ushort[(int)blockCount];
-                    ushort[] decBlockSize = new ushort[(int)blockCount];
+                    ushort[] encBlockSize = new ushort[blockCount];
+                    ushort[] decBlockSize = new ushort[blockCount];
 
                     // Scan blocks and store the encoded and decoded sizes.
                     for (int i = 0; i < blockCount; i++)
@@ -224,16 +223,16 @@ namespace ARchive_neXt
                         encBlockSize[i] = fileReader.ReadUInt16();
                     }
 
-                    if (fileExt == "")
+                    if (fileName == "")
                     {
 
-                        fileExt = tNode.Text;
+                        fileName = tNode.Text;
                         
                     }
                     
-                    fileExt = common.returnFilename(fileExt);
+                    fileName = common.returnFilename(fileName);
 
-                    filePath = arxForm.tempDir + "\\" + tNode.Parent.Text + "\\" + fileExt + ".ac2";
+                    filePath = arxForm.tempDir + "\\" + tNode.Parent.Text + "\\" + fileName + ".ac2";
 
                     if (!Directory.Exists(arxForm.tempDir + "\\" + tNode.Parent.Text))
                     {
@@ -248,13 +247,13 @@ namespace ARchive_neXt
                     // Scan through blocks.
                     for (int i = 0; i < blockCount; i++)
                     {
-                        byte[] encData = new byte[(int)encBlockSize[i]];
-                        byte[] decData = new byte[(int)decBlockSize[i]];
+                        byte[] encData;
+                        byte[] decData;
 
                         // Skip the type info block
                         int blockType = fileReader.ReadInt32();
 
-                        encData = fileReader.ReadBytes((int)encBlockSize[i]);
+                        encData = fileReader.ReadBytes(encBlockSize[i]);
 
                         // Check to see if the block needs decompression. Otherwise just copy the data.
                         if (encBlockSize[i] != decBlockSize[i])
@@ -271,11 +270,11 @@ namespace ARchive_neXt
 
                             if (refreshCounter == arxForm.pgRefresh && !(i + 1 == blockCount))
                             {
-                                int prcValue = (int)((double)(i + 1) / (double)blockCount * 360);
+                                int progressValue = (int)((double)(i + 1) / blockCount * 360);
 
                                 if (arxForm.waitForm != null)
                                 {
-                                    arxWaiting.updateProgress(prcValue);
+                                    arxWaiting.updateProgress(progressValue);
                                 }
 
                                 refreshCounter = 0;
@@ -310,7 +309,7 @@ namespace ARchive_neXt
         internal static string[] findMaterial(TreeNode tNode)
         {
             long dataOffset;
-            string strImgPath = "", fileExt = "", readString = "";
+            string strImgPath = "", fileExt = "", texSetID = "";
             string[] strTexRef = {"NULL", "NULL", "NULL"};
             string[] splitString = {","};
             fileExt = common.returnExtension(tNode);
@@ -329,9 +328,9 @@ namespace ARchive_neXt
             try
             {
                 fileReader.BaseStream.Position = dataOffset;
-                readString = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
+                texSetID = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
 
-                TreeNode[] nodeCollection = tRoot.Nodes.Find(readString, true);
+                TreeNode[] nodeCollection = tRoot.Nodes.Find(texSetID, true);
 
                 if (nodeCollection.Length != 0)
                 {
@@ -430,7 +429,7 @@ namespace ARchive_neXt
                     // There's not really a standard format for them, so I'm grabbing filenames only.
                     if (fileCount == 0x00)
                     {
-                        ContextMenuStrip cMenuName = new ContextMenuStrip();
+                        ContextMenuStrip cMenuName;
                         string tFile = "", strKey = "";
                         string[] splitStrings = {"\\", "."};
                         TreeNode newNode = tNode;
@@ -470,9 +469,9 @@ namespace ARchive_neXt
                         refreshCounter = 0;
 
                         // Scan for fileIDs and store them.
-                        string[] strFileID = new string[(int)fileCount];
-                        arxForm.dataStructs = new arxForm.acDataStruct[(int)fileCount];
-                        byte instanceOne;
+                        string[] strFileID = new string[fileCount];
+                        arxForm.dataStructs = new arxForm.acDataStruct[fileCount];
+                        byte particleFlag;
 
                         for (int i = 0; i < fileCount; i++)
                         {
@@ -485,11 +484,11 @@ namespace ARchive_neXt
 
                                 if (refreshCounter == arxForm.pgRefresh && !(i + 1 == fileCount))
                                 {
-                                    int prcValue = (int)((double)(i + 1) / (double)fileCount * 360);
+                                    int progressValue = (int)((double)(i + 1) / fileCount * 360);
 
                                     if (arxForm.waitForm != null)
                                     {
-                                        arxWaiting.updateProgress(prcValue);
+                                        arxWaiting.updateProgress(progressValue);
                                     }
 
                                     refreshCounter = 0;
@@ -534,11 +533,11 @@ namespace ARchive_neXt
 
                             arxForm.dataStructs[m].dsDataPointer = fileReader.BaseStream.Position - 1;
 
-                            instanceOne = fileReader.ReadByte();
+                            particleFlag = fileReader.ReadByte();
 
                             // A 0x01 instance is mostly only where the file has jumps in it, 
                             // most likely a texture file.
-                            if (instanceOne == 0x01)
+                            if (particleFlag == 0x01)
 					        {
                                 fileReader.BaseStream.Position += 0x03;
 						        int skipSize = fileReader.ReadInt32();
@@ -553,11 +552,11 @@ namespace ARchive_neXt
 
                                 if (refreshCounter == arxForm.pgRefresh && !(m + 1 == fileCount))
                                 {
-                                    int prcValue = (int)((double)(m + 1) / (double)fileCount * 360);
+                                    int progressValue = (int)((double)(m + 1) / fileCount * 360);
 
                                     if (arxForm.waitForm != null)
                                     {
-                                        arxWaiting.updateProgress(prcValue);
+                                        arxWaiting.updateProgress(progressValue);
                                     }
 
                                     refreshCounter = 0;
@@ -585,7 +584,7 @@ namespace ARchive_neXt
         internal static void readForge(string strPath, TreeNode tNode)
         {
             char singleChar;
-            int refreshCounter, forgeCount, fileCount, fileIndex, subIndex, loopSkipEvery;
+            int refreshCounter, forgeID, fileCount, fileIndex, tableCount, loopSkipEvery;
             long indexOffset, fileOffset, idOffset, nextIndex;
             string forgeTest = "";
 
@@ -599,7 +598,7 @@ namespace ARchive_neXt
 
                 if (forgeTest.ToLower() == "scimitar")
                 {
-                    forgeCount = forgeReader.ReadInt32();
+                    forgeID = forgeReader.ReadInt32();
                     indexOffset = forgeReader.ReadInt64();
 
                     forgeReader.BaseStream.Position = indexOffset;
@@ -619,7 +618,7 @@ namespace ARchive_neXt
                     {
                         forgeReader.BaseStream.Position = nextIndex;
 
-                        subIndex = forgeReader.ReadInt32();
+                        tableCount = forgeReader.ReadInt32();
                         forgeReader.BaseStream.Position += 0x04;
                         
                         fileOffset = forgeReader.ReadInt64();
@@ -629,7 +628,7 @@ namespace ARchive_neXt
                         loopSkipEvery = forgeReader.ReadInt32();
                         idOffset = forgeReader.ReadInt64();
 
-                        if (fileIndex < 0 || subIndex < 0 || (long)fileIndex + subIndex > fileCount)
+                        if (fileIndex < 0 || tableCount < 0 || (long)fileIndex + tableCount > fileCount)
                         {
                             throw new InvalidDataException("Forge index block lies outside the file table.");
                         }
@@ -637,11 +636,11 @@ namespace ARchive_neXt
                         forgeReader.BaseStream.Position = fileOffset;
 
                         refreshCounter = 0;
-                        for (int i = fileIndex; i < (fileIndex + subIndex); i++)
+                        for (int i = fileIndex; i < (fileIndex + tableCount); i++)
                         {
                             arxForm.fileStructs[i] = new arxForm.acFileStruct();
 
-                            arxForm.fileStructs[i].forgeID           = forgeCount;
+                            arxForm.fileStructs[i].forgeID           = forgeID;
 
                             arxForm.fileStructs[i].fileDataPointer   = forgeReader.ReadInt64();
                             arxForm.fileStructs[i].fileDataID        = forgeReader.ReadInt32();
@@ -651,13 +650,13 @@ namespace ARchive_neXt
                             {
                                 refreshCounter = refreshCounter + 1;
 
-                                if (refreshCounter == arxForm.pgRefresh && !(i + 1 == (fileIndex + subIndex)))
+                                if (refreshCounter == arxForm.pgRefresh && !(i + 1 == (fileIndex + tableCount)))
                                 {
-                                    int prcValue = (int)((double)(i + 1) / (double)(fileIndex + subIndex) * 360);
+                                    int progressValue = (int)((double)(i + 1) / (fileIndex + tableCount) * 360);
 
                                     if (arxForm.waitForm != null)
                                     {
-                                        arxWaiting.updateProgress(prcValue);
+                                        arxWaiting.updateProgress(progressValue);
                                     }
 
                                     refreshCounter = 0;
@@ -668,7 +667,7 @@ namespace ARchive_neXt
                         forgeReader.BaseStream.Position = idOffset;
 
                         refreshCounter = 0;
-                        for (int i = fileIndex; i < (fileIndex + subIndex); i++)
+                        for (int i = fileIndex; i < (fileIndex + tableCount); i++)
                         {
                             forgeReader.BaseStream.Position += 0x04;
                             arxForm.fileStructs[i].fileID            = forgeReader.ReadInt64();
@@ -702,13 +701,13 @@ namespace ARchive_neXt
                             {
                                 refreshCounter = refreshCounter + 1;
 
-                                if (refreshCounter == arxForm.pgRefresh && !(i + 1 == (fileIndex + subIndex)))
+                                if (refreshCounter == arxForm.pgRefresh && !(i + 1 == (fileIndex + tableCount)))
                                 {
-                                    int prcValue = (int)((double)(i + 1) / (double)(fileIndex + subIndex) * 360);
+                                    int progressValue = (int)((double)(i + 1) / (fileIndex + tableCount) * 360);
 
                                     if (arxForm.waitForm != null)
                                     {
-                                        arxWaiting.updateProgress(prcValue);
+                                        arxWaiting.updateProgress(progressValue);
                                     }
 
                                     refreshCounter = 0;
@@ -741,7 +740,6 @@ namespace ARchive_neXt
             string[] splitString = {","};
 
             string fileExt = common.returnExtension(tNode);
-            TreeNode tRoot = common.returnRoot(tNode);
                                 
             strMatPath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\"
                                     + tNode.Parent.Parent.Text + "." + fileExt;
@@ -857,11 +855,10 @@ namespace ARchive_neXt
 
             int readCount;
             long dataOffset;
-            string readByteA = "", strMdlPath = "", strMdlName = "", fileExt = "";
+            string modelSignature = "", strMdlPath = "", strMdlName = "", fileExt = "";
             string[] splitString = {","};
 
             fileExt = common.returnExtension(tNode);
-            TreeNode tRoot = common.returnRoot(tNode);
 
             arxForm.acModel = new arxForm.acModelStruct();
             arxForm.acModel.modelScale = 1;
@@ -985,9 +982,9 @@ namespace ARchive_neXt
         				
 				        fileReader.BaseStream.Position += 5;
         				
-				        readByteA   = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
+				        modelSignature   = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
 
-				        if (readByteA == "FC9E1595")
+				        if (modelSignature == "FC9E1595")
 				        {
 					        fileReader.BaseStream.Position += 14;		
 
@@ -1161,7 +1158,7 @@ namespace ARchive_neXt
 								            arxForm.acModel.skinData[j].boneCount = fileReader.ReadByte();
 								            fileReader.BaseStream.Position += 9;
 							
-								            arxForm.acModel.skinData[j].boneNo    = new byte[(int)arxForm.acModel.skinData[j].boneCount];
+								            arxForm.acModel.skinData[j].boneNo    = new byte[arxForm.acModel.skinData[j].boneCount];
 							
 								            for (int k = 0; k < arxForm.acModel.skinData[j].boneCount; k++)
 								            {
@@ -1358,15 +1355,14 @@ namespace ARchive_neXt
 
         internal static void readSkeleton(TreeNode tNode)
         {
-            byte byteA;
+            byte boneFlag;
             int skCount;
             long dataOffset;
-            long[] lSkInfo;
+            long[] bonePointers;
             string boneTypeStr = "", strPath = "", last32Check = "", fileExt = "";
             string[] splitString = {","};
 
             fileExt = common.returnExtension(tNode);
-            TreeNode tRoot = common.returnRoot(tNode);
 
             strPath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\"
                                     + tNode.Parent.Parent.Text + "." + fileExt;
@@ -1384,7 +1380,7 @@ namespace ARchive_neXt
                 skCount                         = checkCount(fileReader, fileReader.ReadInt32(), 4);
                 arxForm.skeletonStruct          = new arxForm.acSkeletonStruct[skCount];
 
-                lSkInfo                         = new long[skCount];
+                bonePointers                    = new long[skCount];
 
                 for (int i = 0; i < skCount; i++)
                 {
@@ -1396,12 +1392,12 @@ namespace ARchive_neXt
                         last32Check = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
                     }
 
-                    lSkInfo[i] = (fileReader.BaseStream.Position - 8);
+                    bonePointers[i] = (fileReader.BaseStream.Position - 8);
                 }
 
                 int m = 0;
 
-                foreach (long readOffset in lSkInfo)
+                foreach (long readOffset in bonePointers)
                 {
                     fileReader.BaseStream.Position = readOffset;
                         arxForm.skeletonStruct[m].boneID    = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
@@ -1410,9 +1406,9 @@ namespace ARchive_neXt
 				
 				        if (boneTypeStr == "95741049")
 				        {					
-					        byteA = fileReader.ReadByte();
+					        boneFlag = fileReader.ReadByte();
 					
-					        if (byteA == 0x03)
+					        if (boneFlag == 0x03)
 					        {
 						        arxForm.skeletonStruct[m].parent    = "ROOT";
 					        }
@@ -1421,9 +1417,9 @@ namespace ARchive_neXt
 						        arxForm.skeletonStruct[m].parent    = string.Format("{0:X4}", fileReader.ReadInt32()).PadLeft(8, '0');
 					        }
 					
-					        byteA = fileReader.ReadByte();
+					        boneFlag = fileReader.ReadByte();
 					
-					        if (byteA == 0x02)
+					        if (boneFlag == 0x02)
 					        {
 						        fileReader.BaseStream.Position      += 4;
 					        }
