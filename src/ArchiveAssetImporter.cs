@@ -10,56 +10,56 @@ namespace ARchive_neXt
 	{
 		internal static string createDDS(TreeNode tNode)
 		{
-			byte[] array = new byte[0];
-			string[] array2 = new string[]
+			byte[] data = new byte[0];
+			string[] header = new string[]
 			{
 				"D",
 				"D",
 				"S",
 				" "
 			};
-			string[] array3 = new string[]
+			string[] dxtHeader = new string[]
 			{
 				"D",
 				"X"
 			};
-			string[] array4 = new string[]
+			string[] separator = new string[]
 			{
 				","
 			};
-			string empty = string.Empty;
-			string[] tagParts = tNode.Tag.ToString().Split(array4, StringSplitOptions.None);
-			empty = common.returnExtension(tNode);
-			string text2 = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + empty;
-			string text3 = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Text + "." + tagParts[1];
-			int num = tNode.ImageIndex;
-			long num2;
-			if (num == 25)
+			string ext = string.Empty;
+			string[] tagParts = tNode.Tag.ToString().Split(separator, StringSplitOptions.None);
+			ext = common.returnExtension(tNode);
+			string src = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + ext;
+			string dest = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Text + "." + tagParts[1];
+			int imageIndex = tNode.ImageIndex;
+			long pointer;
+			if (imageIndex == 25)
 			{
-				num2 = Convert.ToInt64(tagParts[2]) + 11L;
+				pointer = Convert.ToInt64(tagParts[2]) + 11L;
 			}
 			else
 			{
-				num2 = Convert.ToInt64(tagParts[2]) + 15L;
+				pointer = Convert.ToInt64(tagParts[2]) + 15L;
 			}
-			int num3 = 0;
-			int num4 = 0;
-			int value = 0;
-			int value2 = 0;
-			int num5 = 0;
+			int width = 0;
+			int height = 0;
+			int dxt = 0;
+			int mipCount = 0;
+			int size = 0;
 			bool errFound = false;
-			FileStream input = new FileStream(text2, FileMode.Open, FileAccess.Read, FileShare.None);
+			FileStream input = new FileStream(src, FileMode.Open, FileAccess.Read, FileShare.None);
 			BinaryReader binaryReader = new BinaryReader(input);
 			try
 			{
-				binaryReader.BaseStream.Position = num2;
-				num3 = binaryReader.ReadInt32();
-				num4 = binaryReader.ReadInt32();
+				binaryReader.BaseStream.Position = pointer;
+				width = binaryReader.ReadInt32();
+				height = binaryReader.ReadInt32();
 				binaryReader.BaseStream.Position += 4L;
-				value = binaryReader.ReadInt32();
+				dxt = binaryReader.ReadInt32();
 				binaryReader.BaseStream.Position += 8L;
-				value2 = binaryReader.ReadInt32();
-				if (num == 25)
+				mipCount = binaryReader.ReadInt32();
+				if (imageIndex == 25)
 				{
 					binaryReader.BaseStream.Position += 48L;
 				}
@@ -67,9 +67,8 @@ namespace ARchive_neXt
 				{
 					binaryReader.BaseStream.Position += 117L;
 				}
-				num5 = binaryReader.ReadInt32();
-				array = new byte[num5];
-				array = binaryReader.ReadBytes(num5);
+				size = binaryReader.ReadInt32();
+				data = binaryReader.ReadBytes(size);
 			}
 			catch (Exception ex)
 			{
@@ -82,27 +81,27 @@ namespace ARchive_neXt
 			{
 				return "";
 			}
-			FileStream output = new FileStream(text3, FileMode.Create, FileAccess.Write, FileShare.None);
+			FileStream output = new FileStream(dest, FileMode.Create, FileAccess.Write, FileShare.None);
 			BinaryWriter binaryWriter = new BinaryWriter(output);
 			try
 			{
-				for (int i = 0; i < array2.Length; i++)
+				for (int i = 0; i < header.Length; i++)
 				{
-					binaryWriter.Write(Convert.ToChar(array2[i]));
+					binaryWriter.Write(Convert.ToChar(header[i]));
 				}
 				binaryWriter.Write(124);
 				binaryWriter.Write(659463);
-				binaryWriter.Write(num4);
-				binaryWriter.Write(num3);
-				binaryWriter.Write(num5);
+				binaryWriter.Write(height);
+				binaryWriter.Write(width);
+				binaryWriter.Write(size);
 				binaryWriter.Write(0);
-				binaryWriter.Write(value2);
+				binaryWriter.Write(mipCount);
 				for (int i = 0; i < 11; i++)
 				{
 					binaryWriter.Write(0);
 				}
 				binaryWriter.Write(32);
-				if (value == 0 || value == 7)
+				if (dxt == 0 || dxt == 7)
 				{
 					binaryWriter.Write(64);
 				}
@@ -110,10 +109,10 @@ namespace ARchive_neXt
 				{
 					binaryWriter.Write(4);
 				}
-				array3 = common.returnDXT(value);
-				for (int i = 0; i < array3.Length; i++)
+				dxtHeader = common.returnDXT(dxt);
+				for (int i = 0; i < dxtHeader.Length; i++)
 				{
-					binaryWriter.Write(Convert.ToChar(array3[i]));
+					binaryWriter.Write(Convert.ToChar(dxtHeader[i]));
 				}
 				for (int i = 0; i < 5; i++)
 				{
@@ -124,7 +123,7 @@ namespace ARchive_neXt
 				{
 					binaryWriter.Write(0);
 				}
-				binaryWriter.Write(array);
+				binaryWriter.Write(data);
 			}
 			catch (Exception ex2)
 			{
@@ -134,8 +133,8 @@ namespace ARchive_neXt
 			binaryWriter.Close();
 			output.Close();
 			tNode.ImageKey = tNode.Tag.ToString();
-			tNode.Tag = tNode.Parent.Name + "," + text3;
-			return text3;
+			tNode.Tag = tNode.Parent.Name + "," + dest;
+			return dest;
 		}
 
 		internal static void expandDatafile(string strPath, TreeNode tNode)
