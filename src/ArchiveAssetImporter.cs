@@ -140,18 +140,18 @@ namespace ARchive_neXt
 		internal static void expandDatafile(string strPath, TreeNode tNode)
 		{
 			Archive_XLZO archive_XLZO = new Archive_XLZO();
-			string[] array = new string[]
+			string[] separator = new string[]
 			{
 				","
 			};
-			string s = tNode.Tag.ToString().Split(array, StringSplitOptions.None)[0];
-			long num = Convert.ToInt64(s);
+			string tagOffset = tNode.Tag.ToString().Split(separator, StringSplitOptions.None)[0];
+			long pointer = Convert.ToInt64(tagOffset);
 			int imageIndex = tNode.ImageIndex;
 			FileStream input = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.None);
 			BinaryReader binaryReader = new BinaryReader(input);
-			string left = "";
-			string str = "";
-			string text = "";
+			string marker = "";
+			string fileName = "";
+			string outPath = "";
 			FileStream output = null;
 			if (!arxForm.preLoad)
 			{
@@ -161,17 +161,17 @@ namespace ARchive_neXt
 			{
 				if (imageIndex == 25)
 				{
-					num += 440L;
+					pointer += 440L;
 				}
-				binaryReader.BaseStream.Position = num;
-				int num2 = binaryReader.ReadInt32();
+				binaryReader.BaseStream.Position = pointer;
+				int skipSize = binaryReader.ReadInt32();
 				if (imageIndex == 25)
 				{
-					num2 *= 8;
+					skipSize *= 8;
 				}
-				binaryReader.BaseStream.Position += (long)num2;
-				left = string.Format(CultureInfo.InvariantCulture, "{0:X8}", binaryReader.ReadInt64()).PadLeft(16, '0');
-				if (left != "1004FA9957FBAA33")
+				binaryReader.BaseStream.Position += skipSize;
+				marker = string.Format(CultureInfo.InvariantCulture, "{0:X8}", binaryReader.ReadInt64()).PadLeft(16, '0');
+				if (marker != "1004FA9957FBAA33")
 				{
 					if (!arxForm.preLoad)
 					{
@@ -184,66 +184,65 @@ namespace ARchive_neXt
 					MessageBox.Show("This is not a compressed DATAFILE, and its contents are unknown.", "Not a Compressed DATAFILE", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 					return;
 				}
-				while (left == "1004FA9957FBAA33")
+				while (marker == "1004FA9957FBAA33")
 				{
 					binaryReader.BaseStream.Position += 2L;
-					byte b = binaryReader.ReadByte();
-					int num3 = (int)binaryReader.ReadInt16();
-					int num4 = (int)binaryReader.ReadInt16();
-					int num5 = (int)binaryReader.ReadInt16();
-					ushort[] array2 = new ushort[num5];
-					ushort[] array3 = new ushort[num5];
-					for (int i = 0; i < num5; i++)
+					byte algorithm = binaryReader.ReadByte();
+					int unkShort1 = binaryReader.ReadInt16();
+					int unkShort2 = binaryReader.ReadInt16();
+					int blockCount = binaryReader.ReadInt16();
+					ushort[] compressedSizes = new ushort[blockCount];
+					ushort[] uncompressedSizes = new ushort[blockCount];
+					for (int i = 0; i < blockCount; i++)
 					{
-						array3[i] = binaryReader.ReadUInt16();
-						array2[i] = binaryReader.ReadUInt16();
+						uncompressedSizes[i] = binaryReader.ReadUInt16();
+						compressedSizes[i] = binaryReader.ReadUInt16();
 					}
-					if (str == "")
+					if (fileName == "")
 					{
-						str = tNode.Text;
+						fileName = tNode.Text;
 					}
-					str = common.returnFilename(str);
-					text = arxForm.tempDir + "\\" + tNode.Parent.Text + "\\" + str + ".ac3";
+					fileName = common.returnFilename(fileName);
+					outPath = arxForm.tempDir + "\\" + tNode.Parent.Text + "\\" + fileName + ".ac3";
 					if (!Directory.Exists(arxForm.tempDir + "\\" + tNode.Parent.Text))
 					{
 						Directory.CreateDirectory(arxForm.tempDir + "\\" + tNode.Parent.Text);
 					}
-					int num6 = 0;
-					output = new FileStream(text, FileMode.Append, FileAccess.Write, FileShare.None);
+					int pgCount = 0;
+					output = new FileStream(outPath, FileMode.Append, FileAccess.Write, FileShare.None);
 					BinaryWriter binaryWriter = new BinaryWriter(output);
-					for (int j = 0; j < num5; j++)
+					for (int j = 0; j < blockCount; j++)
 					{
-						byte[] array4 = new byte[(int)array2[j]];
-						byte[] value = new byte[(int)array3[j]];
-						int num7 = binaryReader.ReadInt32();
-						array4 = binaryReader.ReadBytes((int)array2[j]);
-						if (array2[j] != array3[j])
+						byte[] block;
+						int unkInt = binaryReader.ReadInt32();
+						byte[] compressedBlock = binaryReader.ReadBytes(compressedSizes[j]);
+						if (compressedSizes[j] != uncompressedSizes[j])
 						{
-							value = archive_XLZO.Decompress((short)b, array4, array3[j]);
+							block = archive_XLZO.Decompress(algorithm, compressedBlock, uncompressedSizes[j]);
 						}
 						else
 						{
-							value = array4;
+							block = compressedBlock;
 						}
-						binaryWriter.Write(value);
+						binaryWriter.Write(block);
 						if (arxForm.pgMeter)
 						{
-							num6++;
-							if (num6 == arxForm.pgRefresh)
+							pgCount++;
+							if (pgCount == arxForm.pgRefresh)
 							{
-								if (j + 1 != num5)
+								if (j + 1 != blockCount)
 								{
-									int num8 = (int)((double)(j + 1) / (double)num5 * 360.0);
+									int pgVal = (int)((double)(j + 1) / (double)blockCount * 360.0);
 									if (arxForm.waitForm != null)
 									{
-										arxWaiting.updateProgress(num8);
+										arxWaiting.updateProgress(pgVal);
 									}
-									num6 = 0;
+									pgCount = 0;
 								}
 							}
 						}
 					}
-					left = string.Format(CultureInfo.InvariantCulture, "{0:X8}", binaryReader.ReadInt64()).PadLeft(16, '0');
+					marker = string.Format(CultureInfo.InvariantCulture, "{0:X8}", binaryReader.ReadInt64()).PadLeft(16, '0');
 					binaryWriter.Flush();
 					binaryWriter.Close();
 					output.Close();
