@@ -265,96 +265,96 @@ namespace ARchive_neXt
 
 		internal static string[] findMaterial(TreeNode tNode)
 		{
-			string[] array = new string[]
+			string[] texSetRef = new string[]
 			{
 				"NULL",
 				"NULL",
 				"NULL"
 			};
-			string[] array2 = new string[]
+			string[] separator = new string[]
 			{
 				","
 			};
-			string empty = string.Empty;
-			string empty2 = string.Empty;
-			string walks = string.Empty;
-			empty2 = common.returnExtension(tNode);
-			TreeNode parent = common.returnRoot(tNode);
-			TreeNode[] array3 = new TreeNode[3];
-			string[] tagParts = tNode.Tag.ToString().Split(array2, StringSplitOptions.None);
+			string src = string.Empty;
+			string ext = string.Empty;
+			string texSetID = string.Empty;
+			ext = common.returnExtension(tNode);
+			TreeNode rootNode = common.returnRoot(tNode);
+			TreeNode[] texNodes = new TreeNode[3];
+			string[] tagParts = tNode.Tag.ToString().Split(separator, StringSplitOptions.None);
 			int imageIndex = tNode.ImageIndex;
-			empty = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + empty2;
-			long num;
+			src = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + ext;
+			long pointer;
 			if (imageIndex == 25)
 			{
-				num = Convert.ToInt64(tagParts[2]) + 19L;
+				pointer = Convert.ToInt64(tagParts[2]) + 19L;
 			}
 			else
 			{
-				num = Convert.ToInt64(tagParts[2]) + 27L;
+				pointer = Convert.ToInt64(tagParts[2]) + 27L;
 			}
-			TreeNode[] array4;
-			using (FileStream fileStream = new FileStream(empty, FileMode.Open, FileAccess.Read, FileShare.None))
+			TreeNode[] foundResults;
+			using (FileStream fileStream = new FileStream(src, FileMode.Open, FileAccess.Read, FileShare.None))
 			{
 				BinaryReader binaryReader = new BinaryReader(fileStream);
-				binaryReader.BaseStream.Position = num;
+				binaryReader.BaseStream.Position = pointer;
 				if (imageIndex == 25)
 				{
-					walks = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+					texSetID = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
 				}
 				else
 				{
-					walks = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt64()).PadLeft(16, '0');
+					texSetID = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt64()).PadLeft(16, '0');
 				}
-				array4 = parent.Nodes.Find(walks, true);
-				if (array4.Length != 0)
+				foundResults = rootNode.Nodes.Find(texSetID, true);
+				if (foundResults.Length != 0)
 				{
-					arxForm.arxTexSetName = array4[0].Text;
-					tagParts = array4[0].Tag.ToString().Split(array2, StringSplitOptions.None);
+					arxForm.arxTexSetName = foundResults[0].Text;
+					tagParts = foundResults[0].Tag.ToString().Split(separator, StringSplitOptions.None);
 					if (imageIndex == 25)
 					{
-						num = Convert.ToInt64(tagParts[2]) + 13L;
+						pointer = Convert.ToInt64(tagParts[2]) + 13L;
 					}
 					else
 					{
-						num = Convert.ToInt64(tagParts[2]) + 17L;
+						pointer = Convert.ToInt64(tagParts[2]) + 17L;
 					}
-					binaryReader.BaseStream.Position = num;
+					binaryReader.BaseStream.Position = pointer;
 					for (int i = 0; i < 3; i++)
 					{
 						if (imageIndex == 25)
 						{
-							array[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+							texSetRef[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
 						}
 						else
 						{
-							array[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt64()).PadLeft(16, '0');
+							texSetRef[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt64()).PadLeft(16, '0');
 						}
 						binaryReader.BaseStream.Position += 2L;
 					}
 					for (int j = 0; j < 3; j++)
 					{
-						if (!(array[j] == "00000000"))
+						if (!(texSetRef[j] == "00000000"))
 						{
-							if (!(array[j] == "NULL"))
+							if (!(texSetRef[j] == "NULL"))
 							{
-								array4 = parent.Nodes.Find(array[j], true);
-								if (array4.Length != 0)
+								foundResults = rootNode.Nodes.Find(texSetRef[j], true);
+								if (foundResults.Length != 0)
 								{
-									array4 = parent.Nodes.Find(array[j], true);
-									if (array4.Length != 0)
+									foundResults = rootNode.Nodes.Find(texSetRef[j], true);
+									if (foundResults.Length != 0)
 									{
-										array[j] = array4[0].Text;
-										array3[j] = array4[0];
+										texSetRef[j] = foundResults[0].Text;
+										texNodes[j] = foundResults[0];
 									}
 									else
 									{
-										array[j] = "NULL";
+										texSetRef[j] = "NULL";
 									}
 								}
 								else
 								{
-									array[j] = "NULL";
+									texSetRef[j] = "NULL";
 								}
 							}
 						}
@@ -364,16 +364,16 @@ namespace ARchive_neXt
 			for (int k = 0; k < 3; k++)
 			{
 				string path;
-				if (!(array[k] == "NULL"))
+				if (!(texSetRef[k] == "NULL"))
 				{
-					if (!(array[k] == "00000000"))
+					if (!(texSetRef[k] == "00000000"))
 					{
-						path = arxForm.tempDir + "\\" + array3[k].Parent.Parent.Parent.Text + "\\" + array[k] + ".DDS";
-						array[k] = ((!File.Exists(path)) ? createDDS(array3[k]) : path);
+						path = arxForm.tempDir + "\\" + texNodes[k].Parent.Parent.Parent.Text + "\\" + texSetRef[k] + ".DDS";
+						texSetRef[k] = ((!File.Exists(path)) ? createDDS(texNodes[k]) : path);
 					}
 				}
 			}
-			return array;
+			return texSetRef;
 		}
 
 		internal static void readDatafile(string strPath, TreeNode tNode)
