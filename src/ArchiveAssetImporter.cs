@@ -389,25 +389,25 @@ namespace ARchive_neXt
 				}
 				try
 				{
-					short num = binaryReader.ReadInt16();
-					if (num == 0)
+					short entryCount = binaryReader.ReadInt16();
+					if (entryCount == 0)
 					{
 						ContextMenuStrip contextMenuStrip = new ContextMenuStrip();
-						string text = "";
+						string fileType = "";
 						string tag = "";
 						string[] separator = new string[]
 						{
 							"\\",
 							"."
 						};
-						string[] array = strPath.Split(separator, StringSplitOptions.None);
+						string[] pathParts = strPath.Split(separator, StringSplitOptions.None);
 						TreeNode treeNode = tNode;
 						for (int i = 0; i < 4; i++)
 						{
-							text += binaryReader.ReadChar().ToString();
+							fileType += binaryReader.ReadChar().ToString();
 						}
-						tag = text;
-						treeNode.Nodes.Add(text, array[array.Length - 2]);
+						tag = fileType;
+						treeNode.Nodes.Add(fileType, pathParts[pathParts.Length - 2]);
 						treeNode.LastNode.Tag = tag;
 						string name = treeNode.LastNode.Name;
 						if (name != null)
@@ -446,84 +446,84 @@ namespace ARchive_neXt
 					}
 					else
 					{
-						int num2 = 0;
-						int num3 = 0;
-						string[] array2 = new string[(int)num];
-						arxForm.dataStructs = new arxForm.acDataStruct[(int)num];
-						for (int j = 0; j < (int)num; j++)
+						int pgCount = 0;
+						int unnamedCount = 0;
+						string[] fileIDs = new string[entryCount];
+						arxForm.dataStructs = new arxForm.acDataStruct[entryCount];
+						for (int j = 0; j < entryCount; j++)
 						{
 							if (imageIndex == 25)
 							{
-								array2[j] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+								fileIDs[j] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
 							}
 							else
 							{
-								array2[j] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt64()).PadLeft(16, '0');
+								fileIDs[j] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt64()).PadLeft(16, '0');
 							}
 							binaryReader.BaseStream.Position += 6L;
 							if (arxForm.pgMeter)
 							{
-								num2++;
-								if (num2 == arxForm.pgRefresh)
+								pgCount++;
+								if (pgCount == arxForm.pgRefresh)
 								{
-									if (j + 1 != (int)num)
+									if (j + 1 != entryCount)
 									{
-										int num5 = (int)((double)(j + 1) / (double)num * 360.0);
+										int pgVal = (int)((double)(j + 1) / (double)entryCount * 360.0);
 										if (arxForm.waitForm != null)
 										{
-											arxWaiting.updateProgress(num5);
+											arxWaiting.updateProgress(pgVal);
 										}
-										num2 = 0;
+										pgCount = 0;
 									}
 								}
 							}
 						}
 						if (imageIndex == 25)
 						{
-							int num6 = binaryReader.ReadInt32();
-							binaryReader.BaseStream.Position += (long)num6;
+							int skipSize = binaryReader.ReadInt32();
+							binaryReader.BaseStream.Position += skipSize;
 						}
-						for (int k = 0; k < (int)num; k++)
+						for (int k = 0; k < entryCount; k++)
 						{
 							arxForm.dataStructs[k] = default(arxForm.acDataStruct);
 							arxForm.dataStructs[k].forgeID = imageIndex;
-							arxForm.dataStructs[k].dsFileID = array2[k];
+							arxForm.dataStructs[k].dsFileID = fileIDs[k];
 							arxForm.dataStructs[k].dsDataID = binaryReader.ReadInt32();
 							arxForm.dataStructs[k].dsDataSize = binaryReader.ReadInt32();
 							arxForm.dataStructs[k].dsFileNameSize = binaryReader.ReadInt32();
 							arxForm.dataStructs[k].dsFileName = "";
 							for (int l = 0; l < arxForm.dataStructs[k].dsFileNameSize; l++)
 							{
-								char value = binaryReader.ReadChar();
-								arxForm.dataStructs[k].dsFileName += value.ToString();
+								char nameChar = binaryReader.ReadChar();
+								arxForm.dataStructs[k].dsFileName += nameChar.ToString();
 							}
 							if (arxForm.dataStructs[k].dsFileName == "")
 							{
-								arxForm.dataStructs[k].dsFileName = "Unnamed_" + num3.ToString().PadLeft(4, '0');
-								num3++;
+								arxForm.dataStructs[k].dsFileName = "Unnamed_" + unnamedCount.ToString().PadLeft(4, '0');
+								unnamedCount++;
 							}
 							arxForm.dataStructs[k].dsFileName = common.returnFilename(arxForm.dataStructs[k].dsFileName);
 							arxForm.dataStructs[k].dsDataPointer = binaryReader.BaseStream.Position - 1L;
 							if (binaryReader.ReadByte() == 1)
 							{
 								binaryReader.BaseStream.Position += 3L;
-								int num7 = binaryReader.ReadInt32();
-								binaryReader.BaseStream.Position += (long)(12 * num7);
+								int extraCount = binaryReader.ReadInt32();
+								binaryReader.BaseStream.Position += 12 * extraCount;
 							}
 							binaryReader.BaseStream.Position += (long)arxForm.dataStructs[k].dsDataSize;
 							if (arxForm.pgMeter)
 							{
-								num2++;
-								if (num2 == arxForm.pgRefresh)
+								pgCount++;
+								if (pgCount == arxForm.pgRefresh)
 								{
-									if (k + 1 != (int)num)
+									if (k + 1 != entryCount)
 									{
-										int num8 = (int)((double)(k + 1) / (double)num * 360.0);
+										int pgVal = (int)((double)(k + 1) / (double)entryCount * 360.0);
 										if (arxForm.waitForm != null)
 										{
-											arxWaiting.updateProgress(num8);
+											arxWaiting.updateProgress(pgVal);
 										}
-										num2 = 0;
+										pgCount = 0;
 									}
 								}
 							}
