@@ -551,19 +551,19 @@ namespace ARchive_neXt
 			}
 			try
 			{
-				string text = "";
+				string signature = "";
 				char c;
 				while ((c = binaryReader.ReadChar()) != '\0')
 				{
-					text += c.ToString();
+					signature += c.ToString();
 				}
-				if (text.ToLower() == "scimitar")
+				if (signature.ToLower() == "scimitar")
 				{
-					int num = binaryReader.ReadInt32();
-					long position = binaryReader.ReadInt64();
-					binaryReader.BaseStream.Position = position;
-					int num2 = binaryReader.ReadInt32();
-					if (num == 25)
+					int forgeID = binaryReader.ReadInt32();
+					long headerOffset = binaryReader.ReadInt64();
+					binaryReader.BaseStream.Position = headerOffset;
+					int fileCount = binaryReader.ReadInt32();
+					if (forgeID == 25)
 					{
 						binaryReader.BaseStream.Position += 28L;
 					}
@@ -571,26 +571,26 @@ namespace ARchive_neXt
 					{
 						binaryReader.BaseStream.Position += 32L;
 					}
-					long num3 = binaryReader.ReadInt64();
-					arxForm.fileStructs = new arxForm.acFileStruct[num2];
-					while (num3 != -1L)
+					long tableOffset = binaryReader.ReadInt64();
+					arxForm.fileStructs = new arxForm.acFileStruct[fileCount];
+					while (tableOffset != -1L)
 					{
-						binaryReader.BaseStream.Position = num3;
-						int num4 = binaryReader.ReadInt32();
+						binaryReader.BaseStream.Position = tableOffset;
+						int entryCount = binaryReader.ReadInt32();
 						binaryReader.BaseStream.Position += 4L;
-						long num5 = binaryReader.ReadInt64();
-						num3 = binaryReader.ReadInt64();
-						int num6 = binaryReader.ReadInt32();
-						int num7 = binaryReader.ReadInt32();
-						long num8 = binaryReader.ReadInt64();
-						binaryReader.BaseStream.Position = num5;
-						int num9 = 0;
-						for (int i = num6; i < num6 + num4; i++)
+						long dataOffset = binaryReader.ReadInt64();
+						tableOffset = binaryReader.ReadInt64();
+						int firstIndex = binaryReader.ReadInt32();
+						int secondIndex = binaryReader.ReadInt32();
+						long nameOffset = binaryReader.ReadInt64();
+						binaryReader.BaseStream.Position = dataOffset;
+						int pgCount = 0;
+						for (int i = firstIndex; i < firstIndex + entryCount; i++)
 						{
 							arxForm.fileStructs[i] = default(arxForm.acFileStruct);
-							arxForm.fileStructs[i].forgeID = num;
+							arxForm.fileStructs[i].forgeID = forgeID;
 							arxForm.fileStructs[i].fileDataPointer = binaryReader.ReadInt64();
-							if (num == 25)
+							if (forgeID == 25)
 							{
 								arxForm.fileStructs[i].fileDataID = (long)binaryReader.ReadInt32();
 							}
@@ -601,37 +601,37 @@ namespace ARchive_neXt
 							arxForm.fileStructs[i].fileDataSize = binaryReader.ReadInt32();
 							if (arxForm.pgMeter)
 							{
-								num9++;
-								if (num9 == arxForm.pgRefresh)
+								pgCount++;
+								if (pgCount == arxForm.pgRefresh)
 								{
-									if (i + 1 != num6 + num4)
+									if (i + 1 != firstIndex + entryCount)
 									{
-										int num10 = (int)((double)(i + 1) / (double)(num6 + num4) * 360.0);
+										int pgVal = (int)((double)(i + 1) / (double)(firstIndex + entryCount) * 360.0);
 										if (arxForm.waitForm != null)
 										{
-											arxWaiting.updateProgress(num10);
+											arxWaiting.updateProgress(pgVal);
 										}
-										num9 = 0;
+										pgCount = 0;
 									}
 								}
 							}
 						}
-						binaryReader.BaseStream.Position = num8;
-						num9 = 0;
-						for (int j = num6; j < num6 + num4; j++)
+						binaryReader.BaseStream.Position = nameOffset;
+						pgCount = 0;
+						for (int j = firstIndex; j < firstIndex + entryCount; j++)
 						{
 							binaryReader.BaseStream.Position += 4L;
 							arxForm.fileStructs[j].fileID = binaryReader.ReadInt64();
 							binaryReader.BaseStream.Position += 28L;
 							arxForm.fileStructs[j].timeStamp = binaryReader.ReadInt32();
-							long num11;
-							if (num == 25)
+							long nextName;
+							if (forgeID == 25)
 							{
-								num11 = binaryReader.BaseStream.Position + 144L;
+								nextName = binaryReader.BaseStream.Position + 144L;
 							}
 							else
 							{
-								num11 = binaryReader.BaseStream.Position + 148L;
+								nextName = binaryReader.BaseStream.Position + 148L;
 							}
 							arxForm.fileStructs[j].fileName = "";
 							while ((c = binaryReader.ReadChar()) != '\0')
@@ -646,24 +646,24 @@ namespace ARchive_neXt
 									".",
 									","
 								};
-								string[] array2 = strPath.Split(separator, StringSplitOptions.None);
-								arxForm.fileStructs[j].fileName = array2[array2.Length - 2] + "_" + string.Format(CultureInfo.InvariantCulture, "{0:X4}", arxForm.fileStructs[j].fileDataID);
+								string[] pathParts = strPath.Split(separator, StringSplitOptions.None);
+								arxForm.fileStructs[j].fileName = pathParts[pathParts.Length - 2] + "_" + string.Format(CultureInfo.InvariantCulture, "{0:X4}", arxForm.fileStructs[j].fileDataID);
 							}
 							arxForm.fileStructs[j].fileName = common.returnFilename(arxForm.fileStructs[j].fileName);
-							binaryReader.BaseStream.Position = num11;
+							binaryReader.BaseStream.Position = nextName;
 							if (arxForm.pgMeter)
 							{
-								num9++;
-								if (num9 == arxForm.pgRefresh)
+								pgCount++;
+								if (pgCount == arxForm.pgRefresh)
 								{
-									if (j + 1 != num6 + num4)
+									if (j + 1 != firstIndex + entryCount)
 									{
-										int num12 = (int)((double)(j + 1) / (double)(num6 + num4) * 360.0);
+										int pgVal = (int)((double)(j + 1) / (double)(firstIndex + entryCount) * 360.0);
 										if (arxForm.waitForm != null)
 										{
-											arxWaiting.updateProgress(num12);
+											arxWaiting.updateProgress(pgVal);
 										}
-										num9 = 0;
+										pgCount = 0;
 									}
 								}
 							}
