@@ -684,14 +684,14 @@ namespace ARchive_neXt
 		}
 		internal static void readMaterial(TreeNode tNode)
 		{
-			string[] array = new string[]
+			string[] separator = new string[]
 			{
 				","
 			};
-			string empty = string.Empty;
-			empty = common.returnExtension(tNode);
-			string path = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + empty;
-			string[] tagParts = tNode.Tag.ToString().Split(array, StringSplitOptions.None);
+			string ext = string.Empty;
+			ext = common.returnExtension(tNode);
+			string path = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + ext;
+			string[] tagParts = tNode.Tag.ToString().Split(separator, StringSplitOptions.None);
 			int imageIndex = tNode.ImageIndex;
 			long position = Convert.ToInt64(tagParts[2]);
 			FileStream input = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.None);
@@ -1494,69 +1494,68 @@ namespace ARchive_neXt
 		}
 		internal static void readSkeleton(TreeNode tNode)
 		{
-			string[] array = new string[]
+			string[] separator = new string[]
 			{
 				","
 			};
-			string text = string.Empty;
-			string empty = string.Empty;
-			string s = string.Empty;
-			string text2 = string.Empty;
-			text = common.returnExtension(tNode);
-			empty = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + text;
-			string[] array2 = tNode.Tag.ToString().Split(array, StringSplitOptions.None);
+			string ext = string.Empty;
+			string src = string.Empty;
+			string markerID = string.Empty;
+			string checkID = string.Empty;
+			ext = common.returnExtension(tNode);
+			src = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + ext;
+			string[] tagParts = tNode.Tag.ToString().Split(separator, StringSplitOptions.None);
 			int imageIndex = tNode.ImageIndex;
-			long num = Convert.ToInt64(array2[2]);
-			FileStream input = new FileStream(empty, FileMode.Open, FileAccess.Read, FileShare.None);
+			long pointer = Convert.ToInt64(tagParts[2]);
+			FileStream input = new FileStream(src, FileMode.Open, FileAccess.Read, FileShare.None);
 			BinaryReader binaryReader = new BinaryReader(input);
 			try
 			{
-				binaryReader.BaseStream.Position = num + 15L;
+				binaryReader.BaseStream.Position = pointer + 15L;
 				if (imageIndex != 25)
 				{
 					binaryReader.BaseStream.Position += 4L;
 				}
-				int num2 = binaryReader.ReadInt32();
-				arxForm.skeletonStruct = new arxForm.acSkeletonStruct[num2];
-				long[] array3 = new long[num2];
-				for (int i = 0; i < num2; i++)
+				int boneCount = binaryReader.ReadInt32();
+				arxForm.skeletonStruct = new arxForm.acSkeletonStruct[boneCount];
+				long[] boneOffsets = new long[boneCount];
+				for (int i = 0; i < boneCount; i++)
 				{
-					text2 = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
-					while (text2 != "95741049")
+					checkID = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+					while (checkID != "95741049")
 					{
 						binaryReader.BaseStream.Position -= 3L;
-						text2 = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+						checkID = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
 					}
-					array3[i] = binaryReader.BaseStream.Position - 8L;
+					boneOffsets[i] = binaryReader.BaseStream.Position - 8L;
 					if (imageIndex != 25)
 					{
-						array3[i] -= 4L;
+						boneOffsets[i] -= 4L;
 					}
 				}
-				int num3 = 0;
-				long[] array4 = array3;
-				for (int j = 0; j < array4.Length; j++)
+				int boneIndex = 0;
+				for (int j = 0; j < boneOffsets.Length; j++)
 				{
-					long position = array4[j];
+					long position = boneOffsets[j];
 					binaryReader.BaseStream.Position = position;
-					arxForm.skeletonStruct[num3].boneID = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+					arxForm.skeletonStruct[boneIndex].boneID = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
 					if (imageIndex != 25)
 					{
 						binaryReader.BaseStream.Position += 4L;
 					}
-					s = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
-					arxForm.skeletonStruct[num3].linkTo = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
-					if (!(s == "95741049"))
+					markerID = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+					arxForm.skeletonStruct[boneIndex].linkTo = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+					if (!(markerID == "95741049"))
 					{
 						MessageBox.Show("Skeleton error at " + (binaryReader.BaseStream.Position - 4L).ToString(CultureInfo.InvariantCulture), "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 						binaryReader.Close();
 						input.Close();
 						return;
 					}
-					byte b = binaryReader.ReadByte();
-					if (b != 3)
+					byte flag = binaryReader.ReadByte();
+					if (flag != 3)
 					{
-						arxForm.skeletonStruct[num3].parent = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+						arxForm.skeletonStruct[boneIndex].parent = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
 						if (imageIndex != 25)
 						{
 							binaryReader.BaseStream.Position += 4L;
@@ -1564,10 +1563,10 @@ namespace ARchive_neXt
 					}
 					else
 					{
-						arxForm.skeletonStruct[num3].parent = "ROOT";
+						arxForm.skeletonStruct[boneIndex].parent = "ROOT";
 					}
-					b = binaryReader.ReadByte();
-					if (b == 2)
+					flag = binaryReader.ReadByte();
+					if (flag == 2)
 					{
 						binaryReader.BaseStream.Position += 4L;
 						if (imageIndex != 25)
@@ -1575,23 +1574,23 @@ namespace ARchive_neXt
 							binaryReader.BaseStream.Position += 4L;
 						}
 					}
-					arxForm.skeletonStruct[num3].boneMatrix.M11 = binaryReader.ReadSingle();
-					arxForm.skeletonStruct[num3].boneMatrix.M12 = binaryReader.ReadSingle();
-					arxForm.skeletonStruct[num3].boneMatrix.M13 = binaryReader.ReadSingle();
-					arxForm.skeletonStruct[num3].boneMatrix.M14 = binaryReader.ReadSingle();
-					arxForm.skeletonStruct[num3].boneMatrix.M21 = binaryReader.ReadSingle();
-					arxForm.skeletonStruct[num3].boneMatrix.M22 = binaryReader.ReadSingle();
-					arxForm.skeletonStruct[num3].boneMatrix.M23 = binaryReader.ReadSingle();
-					arxForm.skeletonStruct[num3].boneMatrix.M24 = binaryReader.ReadSingle();
-					arxForm.skeletonStruct[num3].boneMatrix.M31 = binaryReader.ReadSingle();
-					arxForm.skeletonStruct[num3].boneMatrix.M32 = binaryReader.ReadSingle();
-					arxForm.skeletonStruct[num3].boneMatrix.M33 = binaryReader.ReadSingle();
-					arxForm.skeletonStruct[num3].boneMatrix.M34 = binaryReader.ReadSingle();
-					arxForm.skeletonStruct[num3].boneMatrix.M41 = binaryReader.ReadSingle();
-					arxForm.skeletonStruct[num3].boneMatrix.M42 = binaryReader.ReadSingle();
-					arxForm.skeletonStruct[num3].boneMatrix.M43 = binaryReader.ReadSingle();
-					arxForm.skeletonStruct[num3].boneMatrix.M44 = binaryReader.ReadSingle();
-					num3++;
+					arxForm.skeletonStruct[boneIndex].boneMatrix.M11 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[boneIndex].boneMatrix.M12 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[boneIndex].boneMatrix.M13 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[boneIndex].boneMatrix.M14 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[boneIndex].boneMatrix.M21 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[boneIndex].boneMatrix.M22 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[boneIndex].boneMatrix.M23 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[boneIndex].boneMatrix.M24 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[boneIndex].boneMatrix.M31 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[boneIndex].boneMatrix.M32 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[boneIndex].boneMatrix.M33 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[boneIndex].boneMatrix.M34 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[boneIndex].boneMatrix.M41 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[boneIndex].boneMatrix.M42 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[boneIndex].boneMatrix.M43 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[boneIndex].boneMatrix.M44 = binaryReader.ReadSingle();
+					boneIndex++;
 				}
 			}
 			finally
