@@ -878,151 +878,150 @@ namespace ARchive_neXt
 
 		internal static void readModel(TreeNode tNode)
 		{
-			string[] array = new string[]
+			string[] separator = new string[]
 			{
 				","
 			};
-			string empty = string.Empty;
-			empty = common.returnExtension(tNode);
-			string text = string.Empty;
-			string empty2 = string.Empty;
+			string ext = string.Empty;
+			ext = common.returnExtension(tNode);
+			string signature = string.Empty;
+			string src = string.Empty;
 			arxForm.acModel = default(arxForm.acModelStruct);
 			arxForm.acModel.modelScale = 1f;
 			arxForm.acModel.typeSwitch = 3;
-			string[] array2 = tNode.Tag.ToString().Split(array, StringSplitOptions.None);
+			string[] tagParts = tNode.Tag.ToString().Split(separator, StringSplitOptions.None);
 			// The datafile node keeps the forge version: a viewed model's ImageKey resets its own ImageIndex
 			int imageIndex = tNode.Parent.Parent.ImageIndex;
-			long num;
+			long pointer;
 			if (imageIndex == 25)
 			{
-				num = Convert.ToInt64(array2[2]) + 11L;
+				pointer = Convert.ToInt64(tagParts[2]) + 11L;
 			}
 			else
 			{
-				num = Convert.ToInt64(array2[2]) + 15L;
+				pointer = Convert.ToInt64(tagParts[2]) + 15L;
 			}
-			empty2 = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + empty;
-			FileStream input = new FileStream(empty2, FileMode.Open, FileAccess.Read, FileShare.None);
+			src = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + ext;
+			FileStream input = new FileStream(src, FileMode.Open, FileAccess.Read, FileShare.None);
 			BinaryReader binaryReader = new BinaryReader(input);
 			try
 			{
-				binaryReader.BaseStream.Position = num;
+				binaryReader.BaseStream.Position = pointer;
 				arxForm.acModel.modelType = binaryReader.ReadInt32();
-				string a = array2[1].ToLower();
-				int num2;
-				if (a == "mdl")
+				string modelExt = tagParts[1].ToLower();
+				if (modelExt == "mdl")
 				{
 					binaryReader.BaseStream.Position += 1L;
 					arxForm.acModel.aCount = binaryReader.ReadInt32();
 					if (arxForm.acModel.aCount > 0)
 					{
 						binaryReader.BaseStream.Position += 1L;
-						for (num2 = 0; num2 < 2; num2++)
+						for (int block = 0; block < 2; block++)
 						{
 							binaryReader.BaseStream.Position += 12L;
-							int num8 = binaryReader.ReadInt32();
-							if (num8 > 0)
+							int count = binaryReader.ReadInt32();
+							if (count > 0)
 							{
 								if (imageIndex != 25)
 								{
 									MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 									return;
 								}
-								binaryReader.BaseStream.Position += (long)(num8 * 4);
+								binaryReader.BaseStream.Position += count * 4;
 							}
-							num8 = binaryReader.ReadInt32();
-							binaryReader.BaseStream.Position += (long)(num8 * 4);
-							num8 = binaryReader.ReadInt32();
-							if (num8 > 0)
+							count = binaryReader.ReadInt32();
+							binaryReader.BaseStream.Position += count * 4;
+							count = binaryReader.ReadInt32();
+							if (count > 0)
 							{
 								MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 								return;
 							}
-							num8 = binaryReader.ReadInt32();
-							binaryReader.BaseStream.Position += (long)(num8 * 4);
-							num8 = binaryReader.ReadInt32();
-							binaryReader.BaseStream.Position += (long)num8;
-							num8 = binaryReader.ReadInt32();
-							binaryReader.BaseStream.Position += (long)(num8 * 12);
-							num8 = binaryReader.ReadInt32();
-							binaryReader.BaseStream.Position += (long)(num8 * 12);
-							num8 = binaryReader.ReadInt32();
-							binaryReader.BaseStream.Position += (long)(num8 * 12);
-							num8 = binaryReader.ReadInt32();
-							binaryReader.BaseStream.Position += (long)(num8 * 12);
-							num8 = binaryReader.ReadInt32();
-							if (num8 > 0)
+							count = binaryReader.ReadInt32();
+							binaryReader.BaseStream.Position += count * 4;
+							count = binaryReader.ReadInt32();
+							binaryReader.BaseStream.Position += count;
+							count = binaryReader.ReadInt32();
+							binaryReader.BaseStream.Position += count * 12;
+							count = binaryReader.ReadInt32();
+							binaryReader.BaseStream.Position += count * 12;
+							count = binaryReader.ReadInt32();
+							binaryReader.BaseStream.Position += count * 12;
+							count = binaryReader.ReadInt32();
+							binaryReader.BaseStream.Position += count * 12;
+							count = binaryReader.ReadInt32();
+							if (count > 0)
 							{
 								MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 								return;
 							}
-							num8 = binaryReader.ReadInt32();
-							binaryReader.BaseStream.Position += (long)(num8 * 4);
-							num8 = binaryReader.ReadInt32();
-							if (num8 > 0)
+							count = binaryReader.ReadInt32();
+							binaryReader.BaseStream.Position += count * 4;
+							count = binaryReader.ReadInt32();
+							if (count > 0)
 							{
 								if (imageIndex != 25)
 								{
 									MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 									return;
 								}
-								binaryReader.BaseStream.Position += (long)(num8 * 4);
+								binaryReader.BaseStream.Position += count * 4;
 							}
-							num8 = binaryReader.ReadInt32();
-							if (num8 > 0)
+							count = binaryReader.ReadInt32();
+							if (count > 0)
 							{
 								if (imageIndex != 25)
 								{
 									MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 									return;
 								}
-								binaryReader.BaseStream.Position += (long)(num8 * 16);
+								binaryReader.BaseStream.Position += count * 16;
 							}
-							num8 = binaryReader.ReadInt32();
-							if (num8 > 0)
+							count = binaryReader.ReadInt32();
+							if (count > 0)
 							{
 								if (imageIndex != 25)
 								{
 									MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 									return;
 								}
-								binaryReader.BaseStream.Position += (long)num8;
+								binaryReader.BaseStream.Position += count;
 							}
-							num8 = binaryReader.ReadInt32();
-							if (num8 > 0)
+							count = binaryReader.ReadInt32();
+							if (count > 0)
 							{
 								MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 								return;
 							}
-							num8 = binaryReader.ReadInt32();
-							if (num8 > 0)
+							count = binaryReader.ReadInt32();
+							if (count > 0)
 							{
 								if (imageIndex != 25)
 								{
 									MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 									return;
 								}
-								binaryReader.BaseStream.Position += (long)(num8 * 13);
+								binaryReader.BaseStream.Position += count * 13;
 							}
-							num8 = binaryReader.ReadInt32();
-							if (num8 > 0)
+							count = binaryReader.ReadInt32();
+							if (count > 0)
 							{
 								if (imageIndex != 25)
 								{
 									MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 									return;
 								}
-								binaryReader.BaseStream.Position += (long)(num8 * 8);
+								binaryReader.BaseStream.Position += count * 8;
 							}
-							num8 = binaryReader.ReadInt32();
-							if (num8 > 0)
+							count = binaryReader.ReadInt32();
+							if (count > 0)
 							{
 								if (imageIndex != 25)
 								{
 									MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 									return;
 								}
-								binaryReader.BaseStream.Position += (long)(num8 * 4);
+								binaryReader.BaseStream.Position += count * 4;
 							}
 							if (imageIndex == 25)
 							{
@@ -1037,7 +1036,7 @@ namespace ARchive_neXt
 					arxForm.acModel.boneCount = binaryReader.ReadInt32();
 					if (arxForm.acModel.boneCount > 0)
 					{
-						for (int num9 = 0; num9 < arxForm.acModel.boneCount; num9++)
+						for (int i = 0; i < arxForm.acModel.boneCount; i++)
 						{
 							if (imageIndex == 25)
 							{
@@ -1057,8 +1056,8 @@ namespace ARchive_neXt
 					{
 						binaryReader.BaseStream.Position += 9L;
 					}
-					text = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
-					if (text == "FC9E1595")
+					signature = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+					if (signature == "FC9E1595")
 					{
 						if (imageIndex == 25)
 						{
@@ -1071,7 +1070,7 @@ namespace ARchive_neXt
 						arxForm.acModel.vertTableSize = (int)binaryReader.ReadByte();
 						arxForm.acModel.meshCount = binaryReader.ReadInt32();
 						arxForm.acModel.meshData = new arxForm.acMeshStruct[arxForm.acModel.meshCount];
-						for (int num10 = 0; num10 < arxForm.acModel.meshCount; num10++)
+						for (int i = 0; i < arxForm.acModel.meshCount; i++)
 						{
 							if (imageIndex == 25)
 							{
@@ -1081,16 +1080,16 @@ namespace ARchive_neXt
 							{
 								binaryReader.BaseStream.Position += 12L;
 							}
-							arxForm.acModel.meshData[num10].meshTable.X = binaryReader.ReadInt32();
+							arxForm.acModel.meshData[i].meshTable.X = binaryReader.ReadInt32();
 							binaryReader.BaseStream.Position += 4L;
-							arxForm.acModel.meshData[num10].meshTable.Y = binaryReader.ReadInt32();
-							arxForm.acModel.meshData[num10].meshTable.Z = binaryReader.ReadInt32();
-							arxForm.acModel.meshData[num10].meshTable.W = binaryReader.ReadInt32();
+							arxForm.acModel.meshData[i].meshTable.Y = binaryReader.ReadInt32();
+							arxForm.acModel.meshData[i].meshTable.Z = binaryReader.ReadInt32();
+							arxForm.acModel.meshData[i].meshTable.W = binaryReader.ReadInt32();
 							binaryReader.BaseStream.Position += 4L;
 						}
 						arxForm.acModel.shadowCount = binaryReader.ReadInt32();
 						arxForm.acModel.shadowData = new arxForm.acMeshStruct[arxForm.acModel.shadowCount];
-						for (int num11 = 0; num11 < arxForm.acModel.shadowCount; num11++)
+						for (int i = 0; i < arxForm.acModel.shadowCount; i++)
 						{
 							if (imageIndex == 25)
 							{
@@ -1100,15 +1099,15 @@ namespace ARchive_neXt
 							{
 								binaryReader.BaseStream.Position += 12L;
 							}
-							arxForm.acModel.shadowData[num11].meshTable.X = binaryReader.ReadInt32();
+							arxForm.acModel.shadowData[i].meshTable.X = binaryReader.ReadInt32();
 							binaryReader.BaseStream.Position += 4L;
-							arxForm.acModel.shadowData[num11].meshTable.Y = binaryReader.ReadInt32();
-							arxForm.acModel.shadowData[num11].meshTable.Z = binaryReader.ReadInt32();
-							arxForm.acModel.shadowData[num11].meshTable.W = binaryReader.ReadInt32();
+							arxForm.acModel.shadowData[i].meshTable.Y = binaryReader.ReadInt32();
+							arxForm.acModel.shadowData[i].meshTable.Z = binaryReader.ReadInt32();
+							arxForm.acModel.shadowData[i].meshTable.W = binaryReader.ReadInt32();
 							binaryReader.BaseStream.Position += 4L;
 						}
-						int num12 = binaryReader.ReadInt32();
-						arxForm.acModel.vertCount = num12 / arxForm.acModel.vertTableSize;
+						int vertBytes = binaryReader.ReadInt32();
+						arxForm.acModel.vertCount = vertBytes / arxForm.acModel.vertTableSize;
 						arxForm.acModel.vertData = new arxForm.acVertStruct[arxForm.acModel.vertCount];
 						for (int num13 = 0; num13 < arxForm.acModel.vertCount; num13++)
 						{
@@ -1119,10 +1118,10 @@ namespace ARchive_neXt
 								arxForm.acModel.vertData[num13].vertex.X = (float)binaryReader.ReadInt16();
 								arxForm.acModel.vertData[num13].vertex.Y = (float)binaryReader.ReadInt16();
 								arxForm.acModel.vertData[num13].vertex.Z = (float)binaryReader.ReadInt16();
-								float num14 = (float)binaryReader.ReadInt16();
-								arxForm.acModel.vertData[num13].vertex.X /= num14;
-								arxForm.acModel.vertData[num13].vertex.Y /= num14;
-								arxForm.acModel.vertData[num13].vertex.Z /= num14;
+								float scale = binaryReader.ReadInt16();
+								arxForm.acModel.vertData[num13].vertex.X /= scale;
+								arxForm.acModel.vertData[num13].vertex.Y /= scale;
+								arxForm.acModel.vertData[num13].vertex.Z /= scale;
 								binaryReader.BaseStream.Position += 4L;
 								arxForm.acModel.vertData[num13].tVert.X = (float)binaryReader.ReadInt16();
 								arxForm.acModel.vertData[num13].tVert.Y = (float)binaryReader.ReadInt16();
@@ -1133,12 +1132,12 @@ namespace ARchive_neXt
 								arxForm.acModel.vertData[num13].vertex.X = (float)binaryReader.ReadInt16();
 								arxForm.acModel.vertData[num13].vertex.Y = (float)binaryReader.ReadInt16();
 								arxForm.acModel.vertData[num13].vertex.Z = (float)binaryReader.ReadInt16();
-								float num15 = (float)binaryReader.ReadInt16();
+								float scale = binaryReader.ReadInt16();
 								if (imageIndex != 25)
 								{
-									arxForm.acModel.vertData[num13].vertex.X /= num15;
-									arxForm.acModel.vertData[num13].vertex.Y /= num15;
-									arxForm.acModel.vertData[num13].vertex.Z /= num15;
+									arxForm.acModel.vertData[num13].vertex.X /= scale;
+									arxForm.acModel.vertData[num13].vertex.Y /= scale;
+									arxForm.acModel.vertData[num13].vertex.Z /= scale;
 								}
 								arxForm.acModel.vertData[num13].normals.X = (float)binaryReader.ReadInt16();
 								arxForm.acModel.vertData[num13].normals.Y = (float)binaryReader.ReadInt16();
@@ -1153,12 +1152,12 @@ namespace ARchive_neXt
 								arxForm.acModel.vertData[num13].vertex.X = (float)binaryReader.ReadInt16();
 								arxForm.acModel.vertData[num13].vertex.Y = (float)binaryReader.ReadInt16();
 								arxForm.acModel.vertData[num13].vertex.Z = (float)binaryReader.ReadInt16();
-								float num16 = (float)binaryReader.ReadInt16();
+								float scale = binaryReader.ReadInt16();
 								if (imageIndex != 25)
 								{
-									arxForm.acModel.vertData[num13].vertex.X /= num16;
-									arxForm.acModel.vertData[num13].vertex.Y /= num16;
-									arxForm.acModel.vertData[num13].vertex.Z /= num16;
+									arxForm.acModel.vertData[num13].vertex.X /= scale;
+									arxForm.acModel.vertData[num13].vertex.Y /= scale;
+									arxForm.acModel.vertData[num13].vertex.Z /= scale;
 								}
 								arxForm.acModel.vertData[num13].normals.X = (float)binaryReader.ReadInt16();
 								arxForm.acModel.vertData[num13].normals.Y = (float)binaryReader.ReadInt16();
@@ -1173,10 +1172,10 @@ namespace ARchive_neXt
 								arxForm.acModel.vertData[num13].vertex.X = (float)binaryReader.ReadInt16();
 								arxForm.acModel.vertData[num13].vertex.Y = (float)binaryReader.ReadInt16();
 								arxForm.acModel.vertData[num13].vertex.Z = (float)binaryReader.ReadInt16();
-								float num17 = (float)binaryReader.ReadInt16();
-								arxForm.acModel.vertData[num13].vertex.X /= num17;
-								arxForm.acModel.vertData[num13].vertex.Y /= num17;
-								arxForm.acModel.vertData[num13].vertex.Z /= num17;
+								float scale = binaryReader.ReadInt16();
+								arxForm.acModel.vertData[num13].vertex.X /= scale;
+								arxForm.acModel.vertData[num13].vertex.Y /= scale;
+								arxForm.acModel.vertData[num13].vertex.Z /= scale;
 								binaryReader.BaseStream.Position += 6L;
 								arxForm.acModel.vertData[num13].normals.X = (float)binaryReader.ReadInt16();
 								arxForm.acModel.vertData[num13].normals.Y = (float)binaryReader.ReadInt16();
@@ -1235,14 +1234,14 @@ namespace ARchive_neXt
 								return;
 							}
 						}
-						int num18 = binaryReader.ReadInt32();
-						arxForm.acModel.faceCount = num18 / 6;
+						int faceBytes = binaryReader.ReadInt32();
+						arxForm.acModel.faceCount = faceBytes / 6;
 						arxForm.acModel.faceData = new arxForm.acFaceStruct[arxForm.acModel.faceCount];
-						for (int num19 = 0; num19 < arxForm.acModel.faceCount; num19++)
+						for (int i = 0; i < arxForm.acModel.faceCount; i++)
 						{
-							arxForm.acModel.faceData[num19].faceIndex.Y = (int)binaryReader.ReadUInt16();
-							arxForm.acModel.faceData[num19].faceIndex.X = (int)binaryReader.ReadUInt16();
-							arxForm.acModel.faceData[num19].faceIndex.Z = (int)binaryReader.ReadUInt16();
+							arxForm.acModel.faceData[i].faceIndex.Y = (int)binaryReader.ReadUInt16();
+							arxForm.acModel.faceData[i].faceIndex.X = (int)binaryReader.ReadUInt16();
+							arxForm.acModel.faceData[i].faceIndex.Z = (int)binaryReader.ReadUInt16();
 						}
 					}
 					else
@@ -1258,12 +1257,12 @@ namespace ARchive_neXt
 					{
 						binaryReader.BaseStream.Position += 8L;
 					}
-					num2 = binaryReader.ReadInt32();
-					if (num2 > 0)
+					int recordCount = binaryReader.ReadInt32();
+					if (recordCount > 0)
 					{
 						if (imageIndex == 25)
 						{
-							for (int num20 = 0; num20 < num2; num20++)
+							for (int i = 0; i < recordCount; i++)
 							{
 								binaryReader.BaseStream.Position += 14L;
 								if (binaryReader.ReadByte() == 1)
@@ -1275,7 +1274,7 @@ namespace ARchive_neXt
 						}
 						else
 						{
-							binaryReader.BaseStream.Position += (long)(num2 * 69);
+							binaryReader.BaseStream.Position += recordCount * 69;
 						}
 					}
 					binaryReader.BaseStream.Position += 8L;
@@ -1286,21 +1285,21 @@ namespace ARchive_neXt
 					arxForm.acModel.materialCount = binaryReader.ReadInt32();
 					arxForm.acModel.materialId = new string[arxForm.acModel.materialCount];
 					arxForm.materialStruct.materials = new string[arxForm.acModel.materialCount][];
-					for (int num21 = 0; num21 < arxForm.acModel.materialCount; num21++)
+					for (int i = 0; i < arxForm.acModel.materialCount; i++)
 					{
-						arxForm.materialStruct.materials[num21] = new string[3];
+						arxForm.materialStruct.materials[i] = new string[3];
 						binaryReader.BaseStream.Position += 2L;
 						if (imageIndex == 25)
 						{
-							arxForm.acModel.materialId[num21] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+							arxForm.acModel.materialId[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
 						}
 						else
 						{
-							arxForm.acModel.materialId[num21] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt64()).PadLeft(16, '0');
+							arxForm.acModel.materialId[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt64()).PadLeft(16, '0');
 						}
 					}
 				}
-				else if (a == "mdl_s")
+				else if (modelExt == "mdl_s")
 				{
 					arxForm.acModel.softBody = 1;
 					arxForm.acModel.softMesh = default(arxForm.acSoftMeshStruct);
