@@ -18,14 +18,14 @@ namespace ARchive_neXt
 
         internal static string createDDS(TreeNode tNode)
         {
-            bool snag = false;
+            bool errFound = false;
 
             byte[] data = new byte[0];
 
-            int rowBytes = 0;
+            int width = 0;
             int height = 0;
             int dxt = 0;
-            int flag = 0;
+            int mipCount = 0;
             int size = 0;
 
             long pointer = 0;
@@ -57,22 +57,21 @@ namespace ARchive_neXt
             try
             {
                 inReader.BaseStream.Position = pointer;
-                rowBytes = inReader.ReadInt32();
+                width = inReader.ReadInt32();
                 height = inReader.ReadInt32();
                 inReader.BaseStream.Position += 4;
                 dxt = inReader.ReadInt32();
                 inReader.BaseStream.Position += 8;
-                flag = inReader.ReadInt32();
+                mipCount = inReader.ReadInt32();
                 inReader.BaseStream.Position += 48;
                 size = inReader.ReadInt32();
 
-                data = new byte[size];
                 data = inReader.ReadBytes(size);
             }
             catch (Exception ex)
             {
                 MessageBox.Show("Error reading the image file!\n\n" + ex.Message + "\n\n" + ex.StackTrace, "Image Read Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                snag = true;
+                errFound = true;
             }
 
             inReader.Close();
@@ -80,11 +79,11 @@ namespace ARchive_neXt
 
             if (!isInsideTempDir(dest))
             {
-                snag = true;
+                errFound = true;
                 MessageBox.Show("Error writing the image file!\n\nInvalid output path: " + dest, "Image Write Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
 
-            if (!snag)
+            if (!errFound)
             {
                 FileStream outFile = new FileStream(dest, FileMode.Create, FileAccess.Write, FileShare.None);
                 BinaryWriter outWriter = new BinaryWriter(outFile);
@@ -99,10 +98,10 @@ namespace ARchive_neXt
                     outWriter.Write(0x7C);
                     outWriter.Write(0xA1007);
                     outWriter.Write(height);
-                    outWriter.Write(rowBytes);
+                    outWriter.Write(width);
                     outWriter.Write(size);
                     outWriter.Write(0);
-                    outWriter.Write(flag);
+                    outWriter.Write(mipCount);
                     for (int i = 0; i < 11; i++)
                     {
                         outWriter.Write(0);
@@ -145,7 +144,7 @@ namespace ARchive_neXt
                 outFile.Close();
             }
 
-            if (snag)
+            if (errFound)
             {
                 return "";
             }
@@ -576,14 +575,14 @@ namespace ARchive_neXt
         internal static void readForge(string strPath, TreeNode tNode)
         {
             byte[] nameData = new byte[1];
-            char searchResult;
+            char nextChar;
 
             int forgeID = 0, totalFiles = 0;
-            int s32;
-            long firstBlock, secondnitiary, currPos;
-            long startPos = 0;
+            int entryCount;
+            long firstBlock, tableOffset, nameOffset;
+            long firstIndex = 0;
 
-            string scimString = "";
+            string signature = "";
 
             FileStream inFile = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader inReader = new BinaryReader(inFile);
@@ -595,37 +594,37 @@ namespace ARchive_neXt
 
             try
             {
-                while ((searchResult = inReader.ReadChar()) != (char)0)
+                while ((nextChar = inReader.ReadChar()) != (char)0)
                 {
-                    scimString = scimString + searchResult;
+                    signature = signature + nextChar;
                 }
 
-                if (scimString.ToLower() == "scimitar")
+                if (signature.ToLower() == "scimitar")
                 {
                     forgeID = inReader.ReadInt32();
                     firstBlock = inReader.ReadInt64();
                     inReader.BaseStream.Position = firstBlock;
                     totalFiles = inReader.ReadInt32();
                     inReader.BaseStream.Position += 28;
-                    secondnitiary = inReader.ReadInt64();
+                    tableOffset = inReader.ReadInt64();
 
                     arxForm.fileStructs = new arxForm.acFileStruct[totalFiles];
 
-                    while (secondnitiary != -1)
+                    while (tableOffset != -1)
                     {
-                        inReader.BaseStream.Position = secondnitiary;
-                        s32 = inReader.ReadInt32();
+                        inReader.BaseStream.Position = tableOffset;
+                        entryCount = inReader.ReadInt32();
                         inReader.BaseStream.Position += 4;
                         firstBlock = inReader.ReadInt64();
-                        secondnitiary = inReader.ReadInt64();
-                        startPos = inReader.ReadInt32();
+                        tableOffset = inReader.ReadInt64();
+                        firstIndex = inReader.ReadInt32();
                         inReader.BaseStream.Position += 4;
-                        currPos = inReader.ReadInt64();
+                        nameOffset = inReader.ReadInt64();
                         inReader.BaseStream.Position = firstBlock;
 
                         int pgCount = 0;
 
-                        for (int i = (int)startPos; i < startPos + s32; i++)
+                        for (int i = (int)firstIndex; i < firstIndex + entryCount; i++)
                         {
                             arxForm.fileStructs[i] = new arxForm.acFileStruct();
 
@@ -637,9 +636,9 @@ namespace ARchive_neXt
                             if (arxForm.pgMeter)
                             {
                                 pgCount++;
-                                if (pgCount == arxForm.pgRefresh && i + 1 != startPos + s32)
+                                if (pgCount == arxForm.pgRefresh && i + 1 != firstIndex + entryCount)
                                 {
-                                    int pgVal = (int)(((double)(i + 1) / (double)(startPos + s32)) * 360);
+                                    int pgVal = (int)(((double)(i + 1) / (double)(firstIndex + entryCount)) * 360);
 
                                     if (arxForm.waitForm != null)
                                     {
@@ -650,11 +649,11 @@ namespace ARchive_neXt
                             }
                         }
 
-                        inReader.BaseStream.Position = currPos;
+                        inReader.BaseStream.Position = nameOffset;
 
                         pgCount = 0;
 
-                        for (int i = (int)startPos; i < startPos + s32; i++)
+                        for (int i = (int)firstIndex; i < firstIndex + entryCount; i++)
                         {
                             inReader.BaseStream.Position += 4;
                             arxForm.fileStructs[i].fileID = inReader.ReadInt64();
@@ -686,9 +685,9 @@ namespace ARchive_neXt
                             if (arxForm.pgMeter)
                             {
                                 pgCount++;
-                                if (pgCount == arxForm.pgRefresh && i + 1 != startPos + s32)
+                                if (pgCount == arxForm.pgRefresh && i + 1 != firstIndex + entryCount)
                                 {
-                                    int pgVal = (int)(((double)(i + 1) / (double)(startPos + s32)) * 360);
+                                    int pgVal = (int)(((double)(i + 1) / (double)(firstIndex + entryCount)) * 360);
 
                                     if (arxForm.waitForm != null)
                                     {
