@@ -22,7 +22,7 @@ namespace ARchive_neXt {
             byte[] tmpData = new byte[0];
 
             int height = 0, width = 0, dataSize = 0, dataFormat = 0,
-                headOffset = 15, hDataSize = 0;
+                headOffset = 15, mipCount = 0;
             long imgOffset = 0;
 
             string ext = "", inFilePath = "", outFilePath = "";
@@ -48,15 +48,14 @@ namespace ARchive_neXt {
 
             try {
                 reader.BaseStream.Position = imgOffset;
-                height = reader.ReadInt32();
                 width = reader.ReadInt32();
+                height = reader.ReadInt32();
                 reader.BaseStream.Position += 4;
                 dataFormat = reader.ReadInt32();
                 reader.BaseStream.Position += 8;
-                hDataSize = reader.ReadInt32();
+                mipCount = reader.ReadInt32();
                 reader.BaseStream.Position += 113;
                 dataSize = checkCount(reader, reader.ReadInt32(), 1);
-                tmpData = new byte[dataSize];
                 tmpData = reader.ReadBytes(dataSize);
 
             } catch (Exception ex) {
@@ -82,12 +81,12 @@ namespace ARchive_neXt {
                     writer.Write(Convert.ToInt32(0x7C));
 
                     writer.Write(Convert.ToInt32(0x000A1007));
-                    writer.Write(Convert.ToInt32(width));
-                    writer.Write(Convert.ToInt32(height));
+                    writer.Write(height);
+                    writer.Write(width);
                     writer.Write(Convert.ToInt32(dataSize));
                     writer.Write(Convert.ToInt32(0x00));
 
-                    writer.Write(Convert.ToInt32(hDataSize));
+                    writer.Write(mipCount);
 
                     for (int i = 0; i < 11; i++) {
                         writer.Write(Convert.ToInt32(0));
