@@ -185,14 +185,14 @@ namespace ARchive_neXt {
                         chunks = reader.ReadInt16();
 
                     ushort[] chunkSize,
-                        chunkSizeComp;
+                        chunkSizeUncomp;
 
-                    chunkSizeComp = new ushort[chunks];
+                    chunkSizeUncomp = new ushort[chunks];
                     chunkSize = new ushort[chunks];
 
                     // Current storage for chunk information
                     for (int i = 0; i < chunks; i++) {
-                        chunkSizeComp[i] = reader.ReadUInt16();
+                        chunkSizeUncomp[i] = reader.ReadUInt16();
                         chunkSize[i] = reader.ReadUInt16();
                     }
 
@@ -216,16 +216,13 @@ namespace ARchive_neXt {
                         byte[] tmpData, uncompData;
                         int tmpInt;
 
-                        tmpData = new byte[chunkSize[i]];
-                        uncompData = new byte[chunkSizeComp[i]];
-
                         tmpInt = reader.ReadInt32();
 
                         // Read the data into a temporary variable
                         tmpData = reader.ReadBytes(chunkSize[i]);
 
-                        if (chunkSize[i] != chunkSizeComp[i]) {
-                            uncompData = ax.Decompress(compTag, tmpData, chunkSizeComp[i]);
+                        if (chunkSize[i] != chunkSizeUncomp[i]) {
+                            uncompData = ax.Decompress(compTag, tmpData, chunkSizeUncomp[i]);
                         } else {
                             uncompData = tmpData;
                         }
@@ -482,8 +479,8 @@ namespace ARchive_neXt {
             #region *** File Info ***
 
             char tmpChar;
-            int totalFiles, tableCount, l, k, tableOffset;
-            long tableOfs, idOfs, nameOfs, lastTableOfs, ddataOfs;
+            int totalFiles, tableCount, entryCount, firstIndex, tableOffset;
+            long tableOfs, idOfs, nameOfs, headerOfs, ddataOfs;
             string strCheck = "";
 
             #endregion
@@ -506,9 +503,9 @@ namespace ARchive_neXt {
                     int forgeID = reader.ReadInt32();
 
                     // Reading the forge file
-                    lastTableOfs = reader.ReadInt64();
+                    headerOfs = reader.ReadInt64();
 
-                    reader.BaseStream.Position = lastTableOfs;
+                    reader.BaseStream.Position = headerOfs;
 
                     totalFiles = checkCount(reader, reader.ReadInt32(), 20);
 
@@ -521,7 +518,7 @@ namespace ARchive_neXt {
                     while (idOfs != -1L) {
                         reader.BaseStream.Position = idOfs;
 
-                        l = reader.ReadInt32();
+                        entryCount = reader.ReadInt32();
 
                         reader.BaseStream.Position += 4;
 
@@ -529,7 +526,7 @@ namespace ARchive_neXt {
 
                         idOfs = reader.ReadInt64();
 
-                        k = reader.ReadInt32();
+                        firstIndex = reader.ReadInt32();
 
                         tableCount = reader.ReadInt32();
 
@@ -539,7 +536,7 @@ namespace ARchive_neXt {
 
                         int counter = 0;
 
-                        for (int i = k; i < (k + l); i++) {
+                        for (int i = firstIndex; i < (firstIndex + entryCount); i++) {
                             arxForm.fileStructs[i] = new arxForm.acFileStruct();
 
                             arxForm.fileStructs[i].forgeID = forgeID;
@@ -549,8 +546,8 @@ namespace ARchive_neXt {
 
                             if (arxForm.pgMeter) {
                                 counter++;
-                                if (counter == arxForm.pgRefresh && i + 1 != k + l) {
-                                    int pg = (int)((double)(i + 1) / (k + l) * 360);
+                                if (counter == arxForm.pgRefresh && i + 1 != firstIndex + entryCount) {
+                                    int pg = (int)((double)(i + 1) / (firstIndex + entryCount) * 360);
                                     if (arxForm.waitForm != null)
                                         arxWaiting.updateProgress(pg);
                                     counter = 0;
@@ -562,7 +559,7 @@ namespace ARchive_neXt {
 
                         counter = 0;
 
-                        for (int i = k; i < (k + l); i++) {
+                        for (int i = firstIndex; i < (firstIndex + entryCount); i++) {
                             tableOffset = reader.ReadInt32();
 
                             // Actually getting the File Hash/ID
@@ -595,8 +592,8 @@ namespace ARchive_neXt {
 
                             if (arxForm.pgMeter) {
                                 counter++;
-                                if (counter == arxForm.pgRefresh && i + 1 != k + l) {
-                                    int pg = (int)((double)(i + 1) / (k + l) * 360);
+                                if (counter == arxForm.pgRefresh && i + 1 != firstIndex + entryCount) {
+                                    int pg = (int)((double)(i + 1) / (firstIndex + entryCount) * 360);
                                     if (arxForm.waitForm != null)
                                         arxWaiting.updateProgress(pg);
                                     counter = 0;
