@@ -262,21 +262,21 @@ namespace ARchive_neXt {
 
         internal static string[] findMaterial(TreeNode tNode) {
             long ofs;
-            string imgPath = "", idCheck = "", datPath = "";
+            string matPath = "", idCheck = "", ext = "";
             string[] matIDs = new string[] { "NULL", "NULL", "NULL" },
                 split = new string[] { "," };
 
-            datPath = common.returnExtension(tNode);
+            ext = common.returnExtension(tNode);
 
             TreeNode rootNode = common.returnRoot(tNode);
             TreeNode[] foundNodes = new TreeNode[3];
 
             string[] tmpTag = tNode.Tag.ToString().Split(split, StringSplitOptions.None);
-            imgPath = arxForm.tempDir + @"\" + tNode.Parent.Parent.Parent.Text + @"\" + tNode.Parent.Parent.Text + "." + datPath;
+            matPath = arxForm.tempDir + @"\" + tNode.Parent.Parent.Parent.Text + @"\" + tNode.Parent.Parent.Text + "." + ext;
 
             ofs = (Convert.ToInt64(tmpTag[2]) + 27);
 
-            FileStream theFile = new FileStream(imgPath, FileMode.Open, FileAccess.Read, FileShare.None);
+            FileStream theFile = new FileStream(matPath, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader reader = new BinaryReader(theFile);
 
             try {
@@ -617,14 +617,14 @@ namespace ARchive_neXt {
 
         internal static void readMaterial(TreeNode tNode) {
             long ofs;
-            string matPath = "", datPath = "";
+            string matPath = "", ext = "";
             string[] split = new string[] { "," };
 
-            datPath = common.returnExtension(tNode);
+            ext = common.returnExtension(tNode);
 
             TreeNode rootNode = common.returnRoot(tNode);
 
-            matPath = arxForm.tempDir + @"\" + tNode.Parent.Parent.Parent.Text + @"\" + tNode.Parent.Parent.Text + "." + datPath;
+            matPath = arxForm.tempDir + @"\" + tNode.Parent.Parent.Parent.Text + @"\" + tNode.Parent.Parent.Text + "." + ext;
 
             string[] tmpTag = tNode.Tag.ToString().Split(split, StringSplitOptions.None);
 
@@ -735,14 +735,14 @@ namespace ARchive_neXt {
         }
 
         internal static void readModel(TreeNode tNode) {
-            int unk, vertCount, faceDataSize;
+            int unk, vertDataSize, faceDataSize;
             long ofs;
-            short skip;
+            short scale;
 
-            string matPath = "", idCheck = "", bNumA = "", datPath = "";
+            string modelPath = "", idCheck = "", modelExt = "", ext = "";
             string[] split = new string[] { "," };
 
-            datPath = common.returnExtension(tNode);
+            ext = common.returnExtension(tNode);
 
             TreeNode rootNode = common.returnRoot(tNode);
 
@@ -752,12 +752,12 @@ namespace ARchive_neXt {
 
             string[] tmpTag = tNode.Tag.ToString().Split(split, StringSplitOptions.None);
 
-            bNumA = tmpTag[1];
+            modelExt = tmpTag[1];
             ofs = (Convert.ToInt64(tmpTag[2]) + 3);
 
-            matPath = arxForm.tempDir + @"\" + tNode.Parent.Parent.Parent.Text + @"\" + tNode.Parent.Parent.Text + "." + datPath;
+            modelPath = arxForm.tempDir + @"\" + tNode.Parent.Parent.Parent.Text + @"\" + tNode.Parent.Parent.Text + "." + ext;
 
-            FileStream theFile = new FileStream(matPath, FileMode.Open, FileAccess.Read, FileShare.None);
+            FileStream theFile = new FileStream(modelPath, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader reader = new BinaryReader(theFile);
 
             try {
@@ -767,7 +767,7 @@ namespace ARchive_neXt {
                 arxForm.acModel.fileType = string.Format("{0:X4}", reader.ReadInt32()).PadLeft(8, '0');
                 arxForm.acModel.modelType = reader.ReadInt32();
 
-                switch (bNumA.ToLower()) {
+                switch (modelExt.ToLower()) {
                     case "mdl":
                         reader.BaseStream.Position += 1;
                         arxForm.acModel.aCount = reader.ReadInt32();
@@ -917,9 +917,9 @@ namespace ARchive_neXt {
                                 reader.BaseStream.Position += 4;
                             }
 
-                            vertCount = checkCount(reader, reader.ReadInt32(), 1);
+                            vertDataSize = checkCount(reader, reader.ReadInt32(), 1);
 
-                            arxForm.acModel.vertCount = (vertCount / arxForm.acModel.vertTableSize);
+                            arxForm.acModel.vertCount = (vertDataSize / arxForm.acModel.vertTableSize);
 
                             arxForm.acModel.vertData = new arxForm.acVertStruct[arxForm.acModel.vertCount];
 
@@ -929,10 +929,10 @@ namespace ARchive_neXt {
                                         arxForm.acModel.vertData[k].vertex.X = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].vertex.Y = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].vertex.Z = reader.ReadInt16();
-                                        skip = reader.ReadInt16();
-                                        arxForm.acModel.vertData[k].vertex.X /= skip;
-                                        arxForm.acModel.vertData[k].vertex.Y /= skip;
-                                        arxForm.acModel.vertData[k].vertex.Z /= skip;
+                                        scale = reader.ReadInt16();
+                                        arxForm.acModel.vertData[k].vertex.X /= scale;
+                                        arxForm.acModel.vertData[k].vertex.Y /= scale;
+                                        arxForm.acModel.vertData[k].vertex.Z /= scale;
                                         reader.BaseStream.Position += 4;
                                         arxForm.acModel.vertData[k].tVert.X = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].tVert.Y = reader.ReadInt16();
@@ -941,10 +941,10 @@ namespace ARchive_neXt {
                                         arxForm.acModel.vertData[k].vertex.X = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].vertex.Y = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].vertex.Z = reader.ReadInt16();
-                                        skip = reader.ReadInt16();
-                                        arxForm.acModel.vertData[k].vertex.X /= skip;
-                                        arxForm.acModel.vertData[k].vertex.Y /= skip;
-                                        arxForm.acModel.vertData[k].vertex.Z /= skip;
+                                        scale = reader.ReadInt16();
+                                        arxForm.acModel.vertData[k].vertex.X /= scale;
+                                        arxForm.acModel.vertData[k].vertex.Y /= scale;
+                                        arxForm.acModel.vertData[k].vertex.Z /= scale;
                                         arxForm.acModel.vertData[k].normals.X = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].normals.Y = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].normals.Z = reader.ReadInt16();
@@ -956,10 +956,10 @@ namespace ARchive_neXt {
                                         arxForm.acModel.vertData[k].vertex.X = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].vertex.Y = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].vertex.Z = reader.ReadInt16();
-                                        skip = reader.ReadInt16();
-                                        arxForm.acModel.vertData[k].vertex.X /= skip;
-                                        arxForm.acModel.vertData[k].vertex.Y /= skip;
-                                        arxForm.acModel.vertData[k].vertex.Z /= skip;
+                                        scale = reader.ReadInt16();
+                                        arxForm.acModel.vertData[k].vertex.X /= scale;
+                                        arxForm.acModel.vertData[k].vertex.Y /= scale;
+                                        arxForm.acModel.vertData[k].vertex.Z /= scale;
                                         arxForm.acModel.vertData[k].normals.X = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].normals.Y = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].normals.Z = reader.ReadInt16();
@@ -971,7 +971,7 @@ namespace ARchive_neXt {
                                         arxForm.acModel.vertData[k].vertex.X = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].vertex.Y = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].vertex.Z = reader.ReadInt16();
-                                        skip = reader.ReadInt16();
+                                        scale = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].normals.X = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].normals.Y = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].normals.Z = reader.ReadInt16();
@@ -991,7 +991,7 @@ namespace ARchive_neXt {
                                         arxForm.acModel.vertData[k].vertex.X = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].vertex.Y = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].vertex.Z = reader.ReadInt16();
-                                        skip = reader.ReadInt16();
+                                        scale = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].normals.X = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].normals.Y = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].normals.Z = reader.ReadInt16();
@@ -1216,15 +1216,15 @@ namespace ARchive_neXt {
             long ofs;
             long[] bOfs;
 
-            string modelPath, idCheck, bNumA;
+            string modelPath, idCheck, ext;
 
             string[] split = new string[] { "," };
 
-            bNumA = common.returnExtension(tNode);
+            ext = common.returnExtension(tNode);
 
             TreeNode rootNode = common.returnRoot(tNode);
 
-            modelPath = arxForm.tempDir + @"\" + tNode.Parent.Parent.Parent.Text + @"\" + tNode.Parent.Parent.Text + "." + bNumA;
+            modelPath = arxForm.tempDir + @"\" + tNode.Parent.Parent.Parent.Text + @"\" + tNode.Parent.Parent.Text + "." + ext;
 
             string[] tmpTag = tNode.Tag.ToString().Split(split, StringSplitOptions.None);
 
@@ -1255,8 +1255,8 @@ namespace ARchive_neXt {
 
                 int j = 0;
 
-                foreach (long junk in bOfs) {
-                    reader.BaseStream.Position = junk;
+                foreach (long boneOfs in bOfs) {
+                    reader.BaseStream.Position = boneOfs;
 
                     arxForm.skeletonStruct[j].boneID = string.Format("{0:X4}", reader.ReadInt32()).PadLeft(8, '0');
 
