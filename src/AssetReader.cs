@@ -51,8 +51,8 @@ namespace ARchive_neXt
             {
                 brDat.BaseStream.Position = dataOffset;
 
-                imageHeight = brDat.ReadInt32();
                 imageWidth = brDat.ReadInt32();
+                imageHeight = brDat.ReadInt32();
 
                 brDat.BaseStream.Position += 4;
 
@@ -77,7 +77,6 @@ namespace ARchive_neXt
                 }
 
                 imageFileSize = checkCount(brDat, brDat.ReadInt32(), 1);
-                imageByteArray = new byte[imageFileSize];
                 imageByteArray = brDat.ReadBytes(imageFileSize);
             }
             catch (Exception e)
@@ -104,8 +103,8 @@ namespace ARchive_neXt
 
                     brImage.Write(0x7C);
                     brImage.Write(0xA1007);
-                    brImage.Write(imageWidth);
                     brImage.Write(imageHeight);
+                    brImage.Write(imageWidth);
                     brImage.Write(imageFileSize);
                     brImage.Write(0);
                     brImage.Write(imageMipCount);
@@ -154,7 +153,7 @@ namespace ARchive_neXt
         {
             ArchiveX.Archive_XLZO a_XLZO = new ArchiveX.Archive_XLZO();
 
-            int forgeIndex, pgMeterVal, pgMeterRefreshCount;
+            int forgeIndex, pgMeterVal, skipSize;
             long nextOffset;
             string xlzoCheck = "";
             string tempStr = "";
@@ -180,12 +179,12 @@ namespace ARchive_neXt
 
                 brDat.BaseStream.Position = nextOffset;
 
-                pgMeterRefreshCount = brDat.ReadInt32();
+                skipSize = brDat.ReadInt32();
 
                 if (forgeIndex == 26)
-                    pgMeterRefreshCount *= 8;
+                    skipSize *= 8;
 
-                brDat.BaseStream.Position += pgMeterRefreshCount;
+                brDat.BaseStream.Position += skipSize;
 
                 xlzoCheck = string.Format("{0:X8}", brDat.ReadInt64()).PadLeft(16, '0');
 
@@ -212,16 +211,16 @@ namespace ARchive_neXt
 
                     byte level = brDat.ReadByte();
 
-                    short unknown_2;
+                    short blockCount;
                     short decompressedBufferSize_2 = brDat.ReadInt16();
                     short decompressedBufferSize_1 = brDat.ReadInt16();
 
-                    unknown_2 = brDat.ReadInt16();
+                    blockCount = brDat.ReadInt16();
 
-                    ushort[] compressedSize = new ushort[unknown_2];
-                    ushort[] decompressedSize = new ushort[unknown_2];
+                    ushort[] compressedSize = new ushort[blockCount];
+                    ushort[] decompressedSize = new ushort[blockCount];
 
-                    for (int i = 0; i < unknown_2; i++)
+                    for (int i = 0; i < blockCount; i++)
                     {
                         decompressedSize[i] = brDat.ReadUInt16();
                         compressedSize[i] = brDat.ReadUInt16();
@@ -242,7 +241,7 @@ namespace ARchive_neXt
                     fsDats = new FileStream(datsFilepath, FileMode.Append, FileAccess.Write, FileShare.None);
                     BinaryWriter bwDats = new BinaryWriter(fsDats);
 
-                    for (int i = 0; i < unknown_2; i++)
+                    for (int i = 0; i < blockCount; i++)
                     {
                         byte[] compressedBlock = new byte[compressedSize[i]];
                         byte[] decompressedBlock = new byte[decompressedSize[i]];
@@ -262,9 +261,9 @@ namespace ARchive_neXt
                         {
                             pgMeterVal++;
 
-                            if (pgMeterVal == arxForm.pgRefresh && (i + 1) != unknown_2)
+                            if (pgMeterVal == arxForm.pgRefresh && (i + 1) != blockCount)
                             {
-                                int currentStep = (int)(((double)(i + 1) / (double)unknown_2) * 360);
+                                int currentStep = (int)(((double)(i + 1) / (double)blockCount) * 360);
 
                                 if(arxForm.waitForm != null)
                                     arxWaiting.updateProgress(currentStep);
@@ -470,7 +469,7 @@ namespace ARchive_neXt
                         pgMeterVal = 0;
 
                         byte countCheck;
-                        int officialCount = 0, unknownsSize;
+                        int unnamedCount = 0, unknownsSize;
                         string[] datsIDs = new string[datsCount];
 
                         arxForm.dataStructs = new arxForm.acDataStruct[datsCount];
@@ -536,8 +535,8 @@ namespace ARchive_neXt
 
                             if (arxForm.dataStructs[i].dsFileName == "")
                             {
-                                arxForm.dataStructs[i].dsFileName = "Unnamed_" + officialCount.ToString().PadLeft(4, '0');
-                                officialCount++;
+                                arxForm.dataStructs[i].dsFileName = "Unnamed_" + unnamedCount.ToString().PadLeft(4, '0');
+                                unnamedCount++;
                             }
 
                             arxForm.dataStructs[i].dsFileName = common.returnFilename(arxForm.dataStructs[i].dsFileName);
@@ -588,8 +587,8 @@ namespace ARchive_neXt
         internal static void readForge(string strPath, TreeNode tNode)
         {
             char nextChar;
-            int forgeEnum, datsCount, nextDatSize, pgMeterVal;
-            long initialBlockOffset, nextDatOffset, nextBlockOffset, datsNamesOffset, nextStructOffset;
+            int forgeEnum, datsCount, entryCount, pgMeterVal;
+            long initialBlockOffset, dataOffset, nextBlockOffset, datsNamesOffset, nextStructOffset;
 
             string forgeString = "";
             FileStream fs = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.None);
@@ -623,20 +622,20 @@ namespace ARchive_neXt
                     while (nextBlockOffset != -1)
                     {
                         br.BaseStream.Position = nextBlockOffset;
-                        nextDatSize = br.ReadInt32();
+                        entryCount = br.ReadInt32();
                         br.BaseStream.Position += 4;
-                        nextDatOffset = br.ReadInt64();
+                        dataOffset = br.ReadInt64();
                         nextBlockOffset = br.ReadInt64();
                         // The first index is lowered by the entries of size zero already dropped from the array
                         forgeString = (br.ReadInt32() - (datsCount - arxForm.fileStructs.Length)).ToString() + "," + br.ReadInt32().ToString();
                         datsNamesOffset = br.ReadInt64();
-                        br.BaseStream.Position = nextDatOffset;
+                        br.BaseStream.Position = dataOffset;
 
                         string[] forgeNumbers2 = forgeString.Split(new string[] { "," }, StringSplitOptions.None);
                         pgMeterVal = 0;
                         System.Collections.Generic.List<int> droppedAt = new System.Collections.Generic.List<int>();
 
-                        for (int i = Convert.ToInt32(forgeNumbers2[0]); i < Convert.ToInt32(forgeNumbers2[0]) + nextDatSize; i++)
+                        for (int i = Convert.ToInt32(forgeNumbers2[0]); i < Convert.ToInt32(forgeNumbers2[0]) + entryCount; i++)
                         {
                             arxForm.fileStructs[i] = new ARchive_neXt.arxForm.acFileStruct();
 
@@ -657,7 +656,7 @@ namespace ARchive_neXt
                                 tempList.RemoveAt(i);
                                 arxForm.fileStructs = tempList.ToArray();
 
-                                nextDatSize--;
+                                entryCount--;
                                 // The next entry takes this slot; the dropped entry's name record is passed over below
                                 droppedAt.Add(i);
                                 i--;
@@ -667,9 +666,9 @@ namespace ARchive_neXt
                             {
                                 pgMeterVal++;
 
-                                if (pgMeterVal == arxForm.pgRefresh && (i + 1) != (Convert.ToInt32(forgeNumbers2[0]) + nextDatSize))
+                                if (pgMeterVal == arxForm.pgRefresh && (i + 1) != (Convert.ToInt32(forgeNumbers2[0]) + entryCount))
                                 {
-                                    int currentStep = (int)(((double)(i + 1) / ((double)Convert.ToInt32(forgeNumbers2[0]) + (double)nextDatSize)) * 360);
+                                    int currentStep = (int)(((double)(i + 1) / ((double)Convert.ToInt32(forgeNumbers2[0]) + (double)entryCount)) * 360);
 
                                     if (arxForm.waitForm != null)
                                         arxWaiting.updateProgress(currentStep);
@@ -682,7 +681,7 @@ namespace ARchive_neXt
                         br.BaseStream.Position = datsNamesOffset;
                         pgMeterVal = 0;
 
-                        for (int i = Convert.ToInt32(forgeNumbers2[0]); i < Convert.ToInt32(forgeNumbers2[0]) + nextDatSize; i++)
+                        for (int i = Convert.ToInt32(forgeNumbers2[0]); i < Convert.ToInt32(forgeNumbers2[0]) + entryCount; i++)
                         {
                             while (droppedAt.Remove(i))
                                 br.BaseStream.Position += forgeEnum == 26 ? 188 : 192;
@@ -717,9 +716,9 @@ namespace ARchive_neXt
                             {
                                 pgMeterVal++;
 
-                                if (pgMeterVal == arxForm.pgRefresh && (i + 1) != (Convert.ToInt32(forgeNumbers2[0]) + nextDatSize))
+                                if (pgMeterVal == arxForm.pgRefresh && (i + 1) != (Convert.ToInt32(forgeNumbers2[0]) + entryCount))
                                 {
-                                    int currentStep = (int)(((double)(i + 1) / ((double)Convert.ToInt32(forgeNumbers2[0]) + (double)nextDatSize)) * 360);
+                                    int currentStep = (int)(((double)(i + 1) / ((double)Convert.ToInt32(forgeNumbers2[0]) + (double)entryCount)) * 360);
                                     
                                     if(arxForm.waitForm != null)
                                         arxWaiting.updateProgress(currentStep);
@@ -749,10 +748,10 @@ namespace ARchive_neXt
             string datFilepath, extReturn;
             string[] dataSpliter = new string[] { "," };
             string[] tagVars;
-            TreeNode nodeTemp = tNode;
+            TreeNode rootNode = tNode;
 
             extReturn = common.returnExtension(tNode);
-            nodeTemp = common.returnRoot(tNode);
+            rootNode = common.returnRoot(tNode);
 
             datFilepath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + extReturn;
 
@@ -1018,14 +1017,14 @@ namespace ARchive_neXt
         {
             int index, forgeIndex, countVal;
             long dataOffset;
-            short vertUVModifier;
+            short vertScale;
             string datFilepath, extReturn, fileExt;
             string[] dataSpliter = new string[] { "," };
             string[] tagVars;
-            TreeNode nodeTemp = tNode;
+            TreeNode rootNode = tNode;
 
             extReturn = common.returnExtension(tNode);
-            nodeTemp = common.returnRoot(tNode);
+            rootNode = common.returnRoot(tNode);
 
             arxForm.acModel = new ARchive_neXt.arxForm.acModelStruct();
 
@@ -1294,11 +1293,11 @@ namespace ARchive_neXt
                                                 arxForm.acModel.vertData[xx].vertex.Y = brDat.ReadInt16();
                                                 arxForm.acModel.vertData[xx].vertex.Z = brDat.ReadInt16();
 
-                                                vertUVModifier = brDat.ReadInt16();
+                                                vertScale = brDat.ReadInt16();
 
-                                                arxForm.acModel.vertData[xx].vertex.X /= vertUVModifier;
-                                                arxForm.acModel.vertData[xx].vertex.Y /= vertUVModifier;
-                                                arxForm.acModel.vertData[xx].vertex.Z /= vertUVModifier;
+                                                arxForm.acModel.vertData[xx].vertex.X /= vertScale;
+                                                arxForm.acModel.vertData[xx].vertex.Y /= vertScale;
+                                                arxForm.acModel.vertData[xx].vertex.Z /= vertScale;
 
                                                 brDat.BaseStream.Position += 4;
 
@@ -1312,11 +1311,11 @@ namespace ARchive_neXt
                                                 arxForm.acModel.vertData[xx].vertex.Y = brDat.ReadInt16();
                                                 arxForm.acModel.vertData[xx].vertex.Z = brDat.ReadInt16();
 
-                                                vertUVModifier = brDat.ReadInt16();
+                                                vertScale = brDat.ReadInt16();
 
-                                                arxForm.acModel.vertData[xx].vertex.X /= vertUVModifier;
-                                                arxForm.acModel.vertData[xx].vertex.Y /= vertUVModifier;
-                                                arxForm.acModel.vertData[xx].vertex.Z /= vertUVModifier;
+                                                arxForm.acModel.vertData[xx].vertex.X /= vertScale;
+                                                arxForm.acModel.vertData[xx].vertex.Y /= vertScale;
+                                                arxForm.acModel.vertData[xx].vertex.Z /= vertScale;
 
                                                 arxForm.acModel.vertData[xx].normals.X = brDat.ReadInt16();
                                                 arxForm.acModel.vertData[xx].normals.Y = brDat.ReadInt16();
@@ -1334,11 +1333,11 @@ namespace ARchive_neXt
                                                 arxForm.acModel.vertData[xx].vertex.Y = brDat.ReadInt16();
                                                 arxForm.acModel.vertData[xx].vertex.Z = brDat.ReadInt16();
 
-                                                vertUVModifier = brDat.ReadInt16();
+                                                vertScale = brDat.ReadInt16();
 
-                                                arxForm.acModel.vertData[xx].vertex.X /= vertUVModifier;
-                                                arxForm.acModel.vertData[xx].vertex.Y /= vertUVModifier;
-                                                arxForm.acModel.vertData[xx].vertex.Z /= vertUVModifier;
+                                                arxForm.acModel.vertData[xx].vertex.X /= vertScale;
+                                                arxForm.acModel.vertData[xx].vertex.Y /= vertScale;
+                                                arxForm.acModel.vertData[xx].vertex.Z /= vertScale;
 
                                                 arxForm.acModel.vertData[xx].normals.X = brDat.ReadInt16();
                                                 arxForm.acModel.vertData[xx].normals.Y = brDat.ReadInt16();
@@ -1356,11 +1355,11 @@ namespace ARchive_neXt
                                                 arxForm.acModel.vertData[xx].vertex.Y = brDat.ReadInt16();
                                                 arxForm.acModel.vertData[xx].vertex.Z = brDat.ReadInt16();
 
-                                                vertUVModifier = brDat.ReadInt16();
+                                                vertScale = brDat.ReadInt16();
 
-                                                arxForm.acModel.vertData[xx].vertex.X /= vertUVModifier;
-                                                arxForm.acModel.vertData[xx].vertex.Y /= vertUVModifier;
-                                                arxForm.acModel.vertData[xx].vertex.Z /= vertUVModifier;
+                                                arxForm.acModel.vertData[xx].vertex.X /= vertScale;
+                                                arxForm.acModel.vertData[xx].vertex.Y /= vertScale;
+                                                arxForm.acModel.vertData[xx].vertex.Z /= vertScale;
 
                                                 brDat.BaseStream.Position += 6;
 
@@ -1379,7 +1378,7 @@ namespace ARchive_neXt
                                                 arxForm.acModel.vertData[xx].vertex.Y = brDat.ReadInt16();
                                                 arxForm.acModel.vertData[xx].vertex.Z = brDat.ReadInt16();
 
-                                                vertUVModifier = brDat.ReadInt16();
+                                                vertScale = brDat.ReadInt16();
 
                                                 arxForm.acModel.vertData[xx].normals.X = brDat.ReadInt16();
                                                 arxForm.acModel.vertData[xx].normals.Y = brDat.ReadInt16();
@@ -1407,7 +1406,7 @@ namespace ARchive_neXt
                                                 arxForm.acModel.vertData[xx].vertex.Y = brDat.ReadInt16();
                                                 arxForm.acModel.vertData[xx].vertex.Z = brDat.ReadInt16();
 
-                                                vertUVModifier = brDat.ReadInt16();
+                                                vertScale = brDat.ReadInt16();
 
                                                 arxForm.acModel.vertData[xx].normals.X = brDat.ReadInt16();
                                                 arxForm.acModel.vertData[xx].normals.Y = brDat.ReadInt16();
@@ -1719,16 +1718,16 @@ namespace ARchive_neXt
         internal static void readSkeleton(TreeNode tNode)
         {
             byte heads;
-            int forgeIndex, datsCount;
+            int forgeIndex, boneCount;
             long datOffset;
-            long[] nextOffset;
+            long[] boneOffsets;
             string headsStr, datFilepath, extReturn, snippetID;
             string[] dataSpliter = new string[] { "," };
             string[] tagVars;
-            TreeNode nodeTemp = tNode;
+            TreeNode rootNode = tNode;
 
             extReturn = common.returnExtension(tNode);
-            nodeTemp = common.returnRoot(tNode);
+            rootNode = common.returnRoot(tNode);
 
             datFilepath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + extReturn;
 
@@ -1746,13 +1745,13 @@ namespace ARchive_neXt
                 if (forgeIndex != 26)
                     brDat.BaseStream.Position += 4;
 
-                datsCount = checkCount(brDat, brDat.ReadInt32(), 4);
+                boneCount = checkCount(brDat, brDat.ReadInt32(), 4);
 
-                arxForm.skeletonStruct = new ARchive_neXt.arxForm.acSkeletonStruct[datsCount];
+                arxForm.skeletonStruct = new ARchive_neXt.arxForm.acSkeletonStruct[boneCount];
 
-                nextOffset = new long[datsCount];
+                boneOffsets = new long[boneCount];
 
-                for (int i = 0; i < datsCount; i++)
+                for (int i = 0; i < boneCount; i++)
                 {
                     snippetID = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
 
@@ -1762,17 +1761,17 @@ namespace ARchive_neXt
                         snippetID = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
                     }
 
-                    nextOffset[i] = brDat.BaseStream.Position - 8;
+                    boneOffsets[i] = brDat.BaseStream.Position - 8;
 
                     if (forgeIndex != 26)
-                        nextOffset[i] -= 4;
+                        boneOffsets[i] -= 4;
                 }
 
                 int idx = 0;
 
-                foreach (long nx in nextOffset)
+                foreach (long boneOffset in boneOffsets)
                 {
-                    brDat.BaseStream.Position = nx;
+                    brDat.BaseStream.Position = boneOffset;
 
                     arxForm.skeletonStruct[idx].boneID = string.Format("{0:X4}", brDat.ReadInt32()).PadLeft(8, '0');
 
