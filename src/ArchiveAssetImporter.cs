@@ -1239,9 +1239,9 @@ namespace ARchive_neXt
 						arxForm.acModel.faceData = new arxForm.acFaceStruct[arxForm.acModel.faceCount];
 						for (int i = 0; i < arxForm.acModel.faceCount; i++)
 						{
-							arxForm.acModel.faceData[i].faceIndex.Y = (int)binaryReader.ReadUInt16();
-							arxForm.acModel.faceData[i].faceIndex.X = (int)binaryReader.ReadUInt16();
-							arxForm.acModel.faceData[i].faceIndex.Z = (int)binaryReader.ReadUInt16();
+							arxForm.acModel.faceData[i].faceIndex.Y = binaryReader.ReadUInt16();
+							arxForm.acModel.faceData[i].faceIndex.X = binaryReader.ReadUInt16();
+							arxForm.acModel.faceData[i].faceIndex.Z = binaryReader.ReadUInt16();
 						}
 					}
 					else
@@ -1384,84 +1384,84 @@ namespace ARchive_neXt
 					}
 					arxForm.acModel.softMesh.Count7 = binaryReader.ReadInt32();
 					arxForm.acModel.softMesh.SoftMeshDataBlocks = new arxForm.acSoftMeshBlock20Struct[arxForm.acModel.softMesh.Count7];
-					for (int num3 = 0; num3 < arxForm.acModel.softMesh.Count7; num3++)
+					for (int i = 0; i < arxForm.acModel.softMesh.Count7; i++)
 					{
 						if (imageIndex == 25)
 						{
-							arxForm.acModel.softMesh.SoftMeshDataBlocks[num3].blockID = (long)binaryReader.ReadInt32();
+							arxForm.acModel.softMesh.SoftMeshDataBlocks[i].blockID = binaryReader.ReadInt32();
 						}
 						else
 						{
-							arxForm.acModel.softMesh.SoftMeshDataBlocks[num3].blockID = binaryReader.ReadInt64();
+							arxForm.acModel.softMesh.SoftMeshDataBlocks[i].blockID = binaryReader.ReadInt64();
 						}
-						arxForm.acModel.softMesh.SoftMeshDataBlocks[num3].blockType = binaryReader.ReadInt32();
-						arxForm.acModel.softMesh.SoftMeshDataBlocks[num3].unkShort_1 = binaryReader.ReadInt16();
-						arxForm.acModel.softMesh.SoftMeshDataBlocks[num3].unkShort_2 = binaryReader.ReadInt16();
-						arxForm.acModel.softMesh.SoftMeshDataBlocks[num3].unkFloat_1 = binaryReader.ReadSingle();
+						arxForm.acModel.softMesh.SoftMeshDataBlocks[i].blockType = binaryReader.ReadInt32();
+						arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkShort_1 = binaryReader.ReadInt16();
+						arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkShort_2 = binaryReader.ReadInt16();
+						arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkFloat_1 = binaryReader.ReadSingle();
 						if (imageIndex == 25)
 						{
-							arxForm.acModel.softMesh.SoftMeshDataBlocks[num3].unkID = (long)binaryReader.ReadInt32();
+							arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkID = binaryReader.ReadInt32();
 						}
 						else
 						{
 							binaryReader.BaseStream.Position += 1L;
-							arxForm.acModel.softMesh.SoftMeshDataBlocks[num3].unkID = (long)binaryReader.ReadInt16();
+							arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkID = binaryReader.ReadInt16();
 						}
 					}
 					arxForm.acModel.softMesh.Count8 = binaryReader.ReadInt32();
 					arxForm.acModel.softMesh.SoftMeshExtendedBlocks8 = new arxForm.acSoftMeshBlock31Struct[arxForm.acModel.softMesh.Count8];
 					arxForm.acModel.softMesh.vertSpan = 31;
-					for (int num4 = 0; num4 < arxForm.acModel.softMesh.Count8; num4++)
+					for (int i = 0; i < arxForm.acModel.softMesh.Count8; i++)
 					{
 						if (imageIndex == 25)
 						{
-							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].blockID = (long)binaryReader.ReadInt32();
+							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].blockID = binaryReader.ReadInt32();
 						}
 						else
 						{
-							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].blockID = binaryReader.ReadInt64();
+							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].blockID = binaryReader.ReadInt64();
 						}
-						arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].blockType = binaryReader.ReadInt32();
-						arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].unkByte_1 = binaryReader.ReadByte();
+						arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].blockType = binaryReader.ReadInt32();
+						arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkByte_1 = binaryReader.ReadByte();
 						if (imageIndex == 27)
 						{
-							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].unkShort_1 = binaryReader.ReadInt16();
+							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkShort_1 = binaryReader.ReadInt16();
 						}
-						arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].unkFloat_1 = binaryReader.ReadSingle();
-						arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].unkUShort_1.X = binaryReader.ReadUInt16();
-						arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].unkUShort_1.Y = binaryReader.ReadUInt16();
-						arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].unkUShort_1.Z = binaryReader.ReadUInt16();
+						arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_1 = binaryReader.ReadSingle();
+						arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkUShort_1.X = binaryReader.ReadUInt16();
+						arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkUShort_1.Y = binaryReader.ReadUInt16();
+						arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkUShort_1.Z = binaryReader.ReadUInt16();
 						if (imageIndex == 25)
 						{
-							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].unkFloat_2.X = binaryReader.ReadSingle();
-							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].unkFloat_2.Y = binaryReader.ReadSingle();
-							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].unkFloat_2.Z = binaryReader.ReadSingle();
+							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.X = binaryReader.ReadSingle();
+							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.Y = binaryReader.ReadSingle();
+							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.Z = binaryReader.ReadSingle();
 						}
 						else
 						{
-							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].unkFloat_2.X = (float)binaryReader.ReadInt16();
-							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].unkFloat_2.Y = (float)binaryReader.ReadInt16();
-							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].unkFloat_2.Z = (float)binaryReader.ReadInt16();
+							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.X = binaryReader.ReadInt16();
+							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.Y = binaryReader.ReadInt16();
+							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.Z = binaryReader.ReadInt16();
 						}
 					}
 					arxForm.acModel.softMesh.Count9 = binaryReader.ReadInt32();
 					arxForm.acModel.softMesh.UShortArray9 = new ushort[arxForm.acModel.softMesh.Count9];
-					for (int num5 = 0; num5 < arxForm.acModel.softMesh.Count9; num5++)
+					for (int i = 0; i < arxForm.acModel.softMesh.Count9; i++)
 					{
-						arxForm.acModel.softMesh.UShortArray9[num5] = binaryReader.ReadUInt16();
+						arxForm.acModel.softMesh.UShortArray9[i] = binaryReader.ReadUInt16();
 					}
 					arxForm.acModel.softMesh.Count10 = binaryReader.ReadInt32();
 					arxForm.acModel.softMesh.Vector2Array10 = new Vector2[arxForm.acModel.softMesh.Count10];
-					for (int num6 = 0; num6 < arxForm.acModel.softMesh.Count10; num6++)
+					for (int i = 0; i < arxForm.acModel.softMesh.Count10; i++)
 					{
-						arxForm.acModel.softMesh.Vector2Array10[num6].X = binaryReader.ReadSingle();
-						arxForm.acModel.softMesh.Vector2Array10[num6].Y = binaryReader.ReadSingle();
+						arxForm.acModel.softMesh.Vector2Array10[i].X = binaryReader.ReadSingle();
+						arxForm.acModel.softMesh.Vector2Array10[i].Y = binaryReader.ReadSingle();
 					}
 					arxForm.acModel.softMesh.Count11 = binaryReader.ReadInt32();
 					arxForm.acModel.softMesh.IntArray11 = new int[arxForm.acModel.softMesh.Count11];
-					for (int num7 = 0; num7 < arxForm.acModel.softMesh.Count11; num7++)
+					for (int i = 0; i < arxForm.acModel.softMesh.Count11; i++)
 					{
-						arxForm.acModel.softMesh.IntArray11[num7] = binaryReader.ReadInt32();
+						arxForm.acModel.softMesh.IntArray11[i] = binaryReader.ReadInt32();
 					}
 					arxForm.acModel.softMesh.Count12 = binaryReader.ReadInt32();
 					if (arxForm.acModel.softMesh.Count12 > 0)
