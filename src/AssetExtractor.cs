@@ -78,26 +78,26 @@ namespace ARchive_neXt {
                         writer.Write(Convert.ToChar(fourCC[i]));
                     }
 
-                    writer.Write(Convert.ToInt32(0x7C));
+                    writer.Write(0x7C);
 
-                    writer.Write(Convert.ToInt32(0x000A1007));
+                    writer.Write(0x000A1007);
                     writer.Write(height);
                     writer.Write(width);
-                    writer.Write(Convert.ToInt32(dataSize));
-                    writer.Write(Convert.ToInt32(0x00));
+                    writer.Write(dataSize);
+                    writer.Write(0x00);
 
                     writer.Write(mipCount);
 
                     for (int i = 0; i < 11; i++) {
-                        writer.Write(Convert.ToInt32(0));
+                        writer.Write(0);
                     }
 
-                    writer.Write(Convert.ToInt32(0x20));
+                    writer.Write(0x20);
 
                     if (dataFormat == 0 || dataFormat == 7) {
-                        writer.Write(Convert.ToInt32(0x40));
+                        writer.Write(0x40);
                     } else {
-                        writer.Write(Convert.ToInt32(0x04));
+                        writer.Write(0x04);
                     }
 
                     pfFourCC = common.returnDXT(dataFormat);
@@ -107,13 +107,13 @@ namespace ARchive_neXt {
                     }
 
                     for (int i = 0; i < 5; i++) {
-                        writer.Write(Convert.ToInt32(0x00));
+                        writer.Write(0x00);
                     }
 
-                    writer.Write(Convert.ToInt32(0x401008));
+                    writer.Write(0x401008);
 
                     for (int i = 0; i < 4; i++) {
-                        writer.Write(Convert.ToInt32(0x00));
+                        writer.Write(0x00);
                     }
 
                     writer.Write(tmpData);
