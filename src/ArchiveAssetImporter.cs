@@ -592,7 +592,7 @@ namespace ARchive_neXt
 							arxForm.fileStructs[i].fileDataPointer = binaryReader.ReadInt64();
 							if (forgeID == 25)
 							{
-								arxForm.fileStructs[i].fileDataID = (long)binaryReader.ReadInt32();
+								arxForm.fileStructs[i].fileDataID = binaryReader.ReadInt32();
 							}
 							else
 							{
@@ -762,7 +762,7 @@ namespace ARchive_neXt
 									arxForm.matStruct.unkVector4_2[i].Y = binaryReader.ReadSingle();
 									arxForm.matStruct.unkVector4_2[i].Z = binaryReader.ReadSingle();
 									arxForm.matStruct.unkVector4_2[i].W = binaryReader.ReadSingle();
-									arxForm.matStruct.unkIntA[i] = (int)binaryReader.ReadInt16();
+									arxForm.matStruct.unkIntA[i] = binaryReader.ReadInt16();
 								}
 							}
 							else
@@ -772,9 +772,9 @@ namespace ARchive_neXt
 								arxForm.matStruct.unkRefF[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
 								arxForm.matStruct.unkIntA[i] = binaryReader.ReadInt32();
 								arxForm.matStruct.unkIntB[i] = binaryReader.ReadInt32();
-								arxForm.matStruct.unkIntC[i] = (int)binaryReader.ReadInt16();
+								arxForm.matStruct.unkIntC[i] = binaryReader.ReadInt16();
 								arxForm.matStruct.unkRefG[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
-								arxForm.matStruct.unkIntD[i] = (int)binaryReader.ReadInt16();
+								arxForm.matStruct.unkIntD[i] = binaryReader.ReadInt16();
 								arxForm.matStruct.unkRefI[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
 							}
 							break;
@@ -855,9 +855,9 @@ namespace ARchive_neXt
 							binaryReader.BaseStream.Position += 4L;
 							arxForm.matStruct.unkIntA[j] = binaryReader.ReadInt32();
 							arxForm.matStruct.unkIntB[j] = binaryReader.ReadInt32();
-							arxForm.matStruct.unkIntC[j] = (int)binaryReader.ReadInt16();
+							arxForm.matStruct.unkIntC[j] = binaryReader.ReadInt16();
 							arxForm.matStruct.unkRefG[j] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt64()).PadLeft(16, '0');
-							arxForm.matStruct.unkIntD[j] = (int)binaryReader.ReadInt16();
+							arxForm.matStruct.unkIntD[j] = binaryReader.ReadInt16();
 							arxForm.matStruct.unkRefI[j] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt64()).PadLeft(16, '0');
 							break;
 						default:
@@ -1067,7 +1067,7 @@ namespace ARchive_neXt
 						{
 							binaryReader.BaseStream.Position += 18L;
 						}
-						arxForm.acModel.vertTableSize = (int)binaryReader.ReadByte();
+						arxForm.acModel.vertTableSize = binaryReader.ReadByte();
 						arxForm.acModel.meshCount = binaryReader.ReadInt32();
 						arxForm.acModel.meshData = new arxForm.acMeshStruct[arxForm.acModel.meshCount];
 						for (int i = 0; i < arxForm.acModel.meshCount; i++)
@@ -1306,7 +1306,7 @@ namespace ARchive_neXt
 					binaryReader.BaseStream.Position += 2L;
 					if (imageIndex == 25)
 					{
-						arxForm.acModel.softMesh.HeaderId1 = (long)binaryReader.ReadInt32();
+						arxForm.acModel.softMesh.HeaderId1 = binaryReader.ReadInt32();
 					}
 					else
 					{
@@ -1316,7 +1316,7 @@ namespace ARchive_neXt
 					binaryReader.BaseStream.Position += 2L;
 					if (imageIndex == 25)
 					{
-						arxForm.acModel.softMesh.ObjectId1 = (long)binaryReader.ReadInt32();
+						arxForm.acModel.softMesh.ObjectId1 = binaryReader.ReadInt32();
 					}
 					else
 					{
@@ -1326,7 +1326,7 @@ namespace ARchive_neXt
 					binaryReader.BaseStream.Position += 1L;
 					if (imageIndex == 25)
 					{
-						arxForm.acModel.softMesh.HeaderId2 = (long)binaryReader.ReadInt32();
+						arxForm.acModel.softMesh.HeaderId2 = binaryReader.ReadInt32();
 					}
 					else
 					{
@@ -1336,7 +1336,7 @@ namespace ARchive_neXt
 					binaryReader.BaseStream.Position += 2L;
 					if (imageIndex == 25)
 					{
-						arxForm.acModel.softMesh.ObjectId2 = (long)binaryReader.ReadInt32();
+						arxForm.acModel.softMesh.ObjectId2 = binaryReader.ReadInt32();
 					}
 					else
 					{
@@ -1476,7 +1476,7 @@ namespace ARchive_neXt
 					binaryReader.BaseStream.Position += 1L;
 					if (imageIndex == 25)
 					{
-						arxForm.acModel.softMesh.ObjectId3 = (long)binaryReader.ReadInt32();
+						arxForm.acModel.softMesh.ObjectId3 = binaryReader.ReadInt32();
 					}
 					else
 					{
