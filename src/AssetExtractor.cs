@@ -476,14 +476,10 @@ namespace ARchive_neXt {
         #region File Read
 
         internal static void readForge(string strPath, TreeNode tNode) {
-            #region *** File Info ***
-
             char tmpChar;
             int totalFiles, tableCount, entryCount, firstIndex, tableOffset;
             long tableOfs, idOfs, nameOfs, headerOfs, ddataOfs;
             string strCheck = "";
-
-            #endregion
 
             FileStream theFile = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader reader = new BinaryReader(theFile);
@@ -494,8 +490,6 @@ namespace ARchive_neXt {
                 while ((tmpChar = reader.ReadChar()) != '\0') {
                     strCheck += tmpChar.ToString();
                 }
-
-                #region *** Main Read ***
 
                 // Basic scan to make sure it's a valid .forge
                 if (strCheck.ToLower() == "scimitar") {
@@ -605,8 +599,6 @@ namespace ARchive_neXt {
                     // Not a .forge
                     MessageBox.Show("Not a valid forge file!", "Not a Valid File", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
-
-                #endregion
             } catch (Exception ex) {
                 MessageBox.Show("Error reading the forge file!\n\n" + ex.Message.ToString() + "\n\n" + ex.StackTrace.ToString(), "Forge File Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
