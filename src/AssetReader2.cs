@@ -1386,7 +1386,7 @@ namespace ARchive_neXt
             byte bType;
             int skelCount;
             long pointer;
-            long[] stack;
+            long[] boneOffsets;
             string src;
             string checkInt, currInt;
             string unpack = "";
@@ -1413,7 +1413,7 @@ namespace ARchive_neXt
 
                 arxForm.skeletonStruct = new arxForm.acSkeletonStruct[skelCount];
 
-                stack = new long[skelCount];
+                boneOffsets = new long[skelCount];
 
                 for (int i = 0; i < skelCount; i++)
                 {
@@ -1425,14 +1425,14 @@ namespace ARchive_neXt
                         checkInt = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
                     }
 
-                    stack[i] = reader.BaseStream.Position - 8;
+                    boneOffsets[i] = reader.BaseStream.Position - 8;
                 }
 
                 int r = 0;
 
-                foreach (long val in stack)
+                foreach (long boneOffset in boneOffsets)
                 {
-                    reader.BaseStream.Position = val;
+                    reader.BaseStream.Position = boneOffset;
 
                     arxForm.skeletonStruct[r].boneID = (string.Format("{0:X4}", reader.ReadInt32())).PadLeft(8, '0');
 
