@@ -10,56 +10,56 @@ namespace ARchive_neXt
 	{
 		internal static string createDDS(TreeNode tNode)
 		{
-			byte[] array = new byte[0];
-			string[] array2 = new string[]
+			byte[] data = new byte[0];
+			string[] header = new string[]
 			{
 				"D",
 				"D",
 				"S",
 				" "
 			};
-			string[] array3 = new string[]
+			string[] dxtHeader = new string[]
 			{
 				"D",
 				"X"
 			};
-			string[] array4 = new string[]
+			string[] separator = new string[]
 			{
 				","
 			};
-			string empty = string.Empty;
-			string[] tagParts = tNode.Tag.ToString().Split(array4, StringSplitOptions.None);
-			empty = common.returnExtension(tNode);
-			string text2 = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + empty;
-			string text3 = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Text + "." + tagParts[1];
-			int num = tNode.ImageIndex;
-			long num2;
-			if (num == 25)
+			string ext = string.Empty;
+			string[] tagParts = tNode.Tag.ToString().Split(separator, StringSplitOptions.None);
+			ext = common.returnExtension(tNode);
+			string src = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + ext;
+			string dest = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Text + "." + tagParts[1];
+			int imageIndex = tNode.ImageIndex;
+			long pointer;
+			if (imageIndex == 25)
 			{
-				num2 = Convert.ToInt64(tagParts[2]) + 11L;
+				pointer = Convert.ToInt64(tagParts[2]) + 11L;
 			}
 			else
 			{
-				num2 = Convert.ToInt64(tagParts[2]) + 15L;
+				pointer = Convert.ToInt64(tagParts[2]) + 15L;
 			}
-			int num3 = 0;
-			int num4 = 0;
-			int value = 0;
-			int value2 = 0;
-			int num5 = 0;
+			int width = 0;
+			int height = 0;
+			int dxt = 0;
+			int mipCount = 0;
+			int size = 0;
 			bool errFound = false;
-			FileStream input = new FileStream(text2, FileMode.Open, FileAccess.Read, FileShare.None);
+			FileStream input = new FileStream(src, FileMode.Open, FileAccess.Read, FileShare.None);
 			BinaryReader binaryReader = new BinaryReader(input);
 			try
 			{
-				binaryReader.BaseStream.Position = num2;
-				num3 = binaryReader.ReadInt32();
-				num4 = binaryReader.ReadInt32();
+				binaryReader.BaseStream.Position = pointer;
+				width = binaryReader.ReadInt32();
+				height = binaryReader.ReadInt32();
 				binaryReader.BaseStream.Position += 4L;
-				value = binaryReader.ReadInt32();
+				dxt = binaryReader.ReadInt32();
 				binaryReader.BaseStream.Position += 8L;
-				value2 = binaryReader.ReadInt32();
-				if (num == 25)
+				mipCount = binaryReader.ReadInt32();
+				if (imageIndex == 25)
 				{
 					binaryReader.BaseStream.Position += 48L;
 				}
@@ -67,9 +67,8 @@ namespace ARchive_neXt
 				{
 					binaryReader.BaseStream.Position += 117L;
 				}
-				num5 = binaryReader.ReadInt32();
-				array = new byte[num5];
-				array = binaryReader.ReadBytes(num5);
+				size = binaryReader.ReadInt32();
+				data = binaryReader.ReadBytes(size);
 			}
 			catch (Exception ex)
 			{
@@ -82,27 +81,27 @@ namespace ARchive_neXt
 			{
 				return "";
 			}
-			FileStream output = new FileStream(text3, FileMode.Create, FileAccess.Write, FileShare.None);
+			FileStream output = new FileStream(dest, FileMode.Create, FileAccess.Write, FileShare.None);
 			BinaryWriter binaryWriter = new BinaryWriter(output);
 			try
 			{
-				for (int i = 0; i < array2.Length; i++)
+				for (int i = 0; i < header.Length; i++)
 				{
-					binaryWriter.Write(Convert.ToChar(array2[i]));
+					binaryWriter.Write(Convert.ToChar(header[i]));
 				}
 				binaryWriter.Write(124);
 				binaryWriter.Write(659463);
-				binaryWriter.Write(num4);
-				binaryWriter.Write(num3);
-				binaryWriter.Write(num5);
+				binaryWriter.Write(height);
+				binaryWriter.Write(width);
+				binaryWriter.Write(size);
 				binaryWriter.Write(0);
-				binaryWriter.Write(value2);
+				binaryWriter.Write(mipCount);
 				for (int i = 0; i < 11; i++)
 				{
 					binaryWriter.Write(0);
 				}
 				binaryWriter.Write(32);
-				if (value == 0 || value == 7)
+				if (dxt == 0 || dxt == 7)
 				{
 					binaryWriter.Write(64);
 				}
@@ -110,10 +109,10 @@ namespace ARchive_neXt
 				{
 					binaryWriter.Write(4);
 				}
-				array3 = common.returnDXT(value);
-				for (int i = 0; i < array3.Length; i++)
+				dxtHeader = common.returnDXT(dxt);
+				for (int i = 0; i < dxtHeader.Length; i++)
 				{
-					binaryWriter.Write(Convert.ToChar(array3[i]));
+					binaryWriter.Write(Convert.ToChar(dxtHeader[i]));
 				}
 				for (int i = 0; i < 5; i++)
 				{
@@ -124,7 +123,7 @@ namespace ARchive_neXt
 				{
 					binaryWriter.Write(0);
 				}
-				binaryWriter.Write(array);
+				binaryWriter.Write(data);
 			}
 			catch (Exception ex2)
 			{
@@ -134,25 +133,25 @@ namespace ARchive_neXt
 			binaryWriter.Close();
 			output.Close();
 			tNode.ImageKey = tNode.Tag.ToString();
-			tNode.Tag = tNode.Parent.Name + "," + text3;
-			return text3;
+			tNode.Tag = tNode.Parent.Name + "," + dest;
+			return dest;
 		}
 
 		internal static void expandDatafile(string strPath, TreeNode tNode)
 		{
 			Archive_XLZO archive_XLZO = new Archive_XLZO();
-			string[] array = new string[]
+			string[] separator = new string[]
 			{
 				","
 			};
-			string s = tNode.Tag.ToString().Split(array, StringSplitOptions.None)[0];
-			long num = Convert.ToInt64(s);
+			string tagOffset = tNode.Tag.ToString().Split(separator, StringSplitOptions.None)[0];
+			long pointer = Convert.ToInt64(tagOffset);
 			int imageIndex = tNode.ImageIndex;
 			FileStream input = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.None);
 			BinaryReader binaryReader = new BinaryReader(input);
-			string left = "";
-			string str = "";
-			string text = "";
+			string marker = "";
+			string fileName = "";
+			string outPath = "";
 			FileStream output = null;
 			if (!arxForm.preLoad)
 			{
@@ -162,17 +161,17 @@ namespace ARchive_neXt
 			{
 				if (imageIndex == 25)
 				{
-					num += 440L;
+					pointer += 440L;
 				}
-				binaryReader.BaseStream.Position = num;
-				int num2 = binaryReader.ReadInt32();
+				binaryReader.BaseStream.Position = pointer;
+				int skipSize = binaryReader.ReadInt32();
 				if (imageIndex == 25)
 				{
-					num2 *= 8;
+					skipSize *= 8;
 				}
-				binaryReader.BaseStream.Position += (long)num2;
-				left = string.Format(CultureInfo.InvariantCulture, "{0:X8}", binaryReader.ReadInt64()).PadLeft(16, '0');
-				if (left != "1004FA9957FBAA33")
+				binaryReader.BaseStream.Position += skipSize;
+				marker = string.Format(CultureInfo.InvariantCulture, "{0:X8}", binaryReader.ReadInt64()).PadLeft(16, '0');
+				if (marker != "1004FA9957FBAA33")
 				{
 					if (!arxForm.preLoad)
 					{
@@ -185,66 +184,65 @@ namespace ARchive_neXt
 					MessageBox.Show("This is not a compressed DATAFILE, and its contents are unknown.", "Not a Compressed DATAFILE", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 					return;
 				}
-				while (left == "1004FA9957FBAA33")
+				while (marker == "1004FA9957FBAA33")
 				{
 					binaryReader.BaseStream.Position += 2L;
-					byte b = binaryReader.ReadByte();
-					int num3 = (int)binaryReader.ReadInt16();
-					int num4 = (int)binaryReader.ReadInt16();
-					int num5 = (int)binaryReader.ReadInt16();
-					ushort[] array2 = new ushort[num5];
-					ushort[] array3 = new ushort[num5];
-					for (int i = 0; i < num5; i++)
+					byte algorithm = binaryReader.ReadByte();
+					int unkShort1 = binaryReader.ReadInt16();
+					int unkShort2 = binaryReader.ReadInt16();
+					int blockCount = binaryReader.ReadInt16();
+					ushort[] compressedSizes = new ushort[blockCount];
+					ushort[] uncompressedSizes = new ushort[blockCount];
+					for (int i = 0; i < blockCount; i++)
 					{
-						array3[i] = binaryReader.ReadUInt16();
-						array2[i] = binaryReader.ReadUInt16();
+						uncompressedSizes[i] = binaryReader.ReadUInt16();
+						compressedSizes[i] = binaryReader.ReadUInt16();
 					}
-					if (str == "")
+					if (fileName == "")
 					{
-						str = tNode.Text;
+						fileName = tNode.Text;
 					}
-					str = common.returnFilename(str);
-					text = arxForm.tempDir + "\\" + tNode.Parent.Text + "\\" + str + ".ac3";
+					fileName = common.returnFilename(fileName);
+					outPath = arxForm.tempDir + "\\" + tNode.Parent.Text + "\\" + fileName + ".ac3";
 					if (!Directory.Exists(arxForm.tempDir + "\\" + tNode.Parent.Text))
 					{
 						Directory.CreateDirectory(arxForm.tempDir + "\\" + tNode.Parent.Text);
 					}
-					int num6 = 0;
-					output = new FileStream(text, FileMode.Append, FileAccess.Write, FileShare.None);
+					int pgCount = 0;
+					output = new FileStream(outPath, FileMode.Append, FileAccess.Write, FileShare.None);
 					BinaryWriter binaryWriter = new BinaryWriter(output);
-					for (int j = 0; j < num5; j++)
+					for (int j = 0; j < blockCount; j++)
 					{
-						byte[] array4 = new byte[(int)array2[j]];
-						byte[] value = new byte[(int)array3[j]];
-						int num7 = binaryReader.ReadInt32();
-						array4 = binaryReader.ReadBytes((int)array2[j]);
-						if (array2[j] != array3[j])
+						byte[] block;
+						int unkInt = binaryReader.ReadInt32();
+						byte[] compressedBlock = binaryReader.ReadBytes(compressedSizes[j]);
+						if (compressedSizes[j] != uncompressedSizes[j])
 						{
-							value = archive_XLZO.Decompress((short)b, array4, array3[j]);
+							block = archive_XLZO.Decompress(algorithm, compressedBlock, uncompressedSizes[j]);
 						}
 						else
 						{
-							value = array4;
+							block = compressedBlock;
 						}
-						binaryWriter.Write(value);
+						binaryWriter.Write(block);
 						if (arxForm.pgMeter)
 						{
-							num6++;
-							if (num6 == arxForm.pgRefresh)
+							pgCount++;
+							if (pgCount == arxForm.pgRefresh)
 							{
-								if (j + 1 != num5)
+								if (j + 1 != blockCount)
 								{
-									int num8 = (int)((double)(j + 1) / (double)num5 * 360.0);
+									int pgVal = (int)((double)(j + 1) / (double)blockCount * 360.0);
 									if (arxForm.waitForm != null)
 									{
-										arxWaiting.updateProgress(num8);
+										arxWaiting.updateProgress(pgVal);
 									}
-									num6 = 0;
+									pgCount = 0;
 								}
 							}
 						}
 					}
-					left = string.Format(CultureInfo.InvariantCulture, "{0:X8}", binaryReader.ReadInt64()).PadLeft(16, '0');
+					marker = string.Format(CultureInfo.InvariantCulture, "{0:X8}", binaryReader.ReadInt64()).PadLeft(16, '0');
 					binaryWriter.Flush();
 					binaryWriter.Close();
 					output.Close();
@@ -267,96 +265,96 @@ namespace ARchive_neXt
 
 		internal static string[] findMaterial(TreeNode tNode)
 		{
-			string[] array = new string[]
+			string[] texSetRef = new string[]
 			{
 				"NULL",
 				"NULL",
 				"NULL"
 			};
-			string[] array2 = new string[]
+			string[] separator = new string[]
 			{
 				","
 			};
-			string empty = string.Empty;
-			string empty2 = string.Empty;
-			string walks = string.Empty;
-			empty2 = common.returnExtension(tNode);
-			TreeNode parent = common.returnRoot(tNode);
-			TreeNode[] array3 = new TreeNode[3];
-			string[] tagParts = tNode.Tag.ToString().Split(array2, StringSplitOptions.None);
+			string src = string.Empty;
+			string ext = string.Empty;
+			string texSetID = string.Empty;
+			ext = common.returnExtension(tNode);
+			TreeNode rootNode = common.returnRoot(tNode);
+			TreeNode[] texNodes = new TreeNode[3];
+			string[] tagParts = tNode.Tag.ToString().Split(separator, StringSplitOptions.None);
 			int imageIndex = tNode.ImageIndex;
-			empty = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + empty2;
-			long num;
+			src = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + ext;
+			long pointer;
 			if (imageIndex == 25)
 			{
-				num = Convert.ToInt64(tagParts[2]) + 19L;
+				pointer = Convert.ToInt64(tagParts[2]) + 19L;
 			}
 			else
 			{
-				num = Convert.ToInt64(tagParts[2]) + 27L;
+				pointer = Convert.ToInt64(tagParts[2]) + 27L;
 			}
-			TreeNode[] array4;
-			using (FileStream fileStream = new FileStream(empty, FileMode.Open, FileAccess.Read, FileShare.None))
+			TreeNode[] foundResults;
+			using (FileStream fileStream = new FileStream(src, FileMode.Open, FileAccess.Read, FileShare.None))
 			{
 				BinaryReader binaryReader = new BinaryReader(fileStream);
-				binaryReader.BaseStream.Position = num;
+				binaryReader.BaseStream.Position = pointer;
 				if (imageIndex == 25)
 				{
-					walks = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+					texSetID = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
 				}
 				else
 				{
-					walks = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt64()).PadLeft(16, '0');
+					texSetID = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt64()).PadLeft(16, '0');
 				}
-				array4 = parent.Nodes.Find(walks, true);
-				if (array4.Length != 0)
+				foundResults = rootNode.Nodes.Find(texSetID, true);
+				if (foundResults.Length != 0)
 				{
-					arxForm.arxTexSetName = array4[0].Text;
-					tagParts = array4[0].Tag.ToString().Split(array2, StringSplitOptions.None);
+					arxForm.arxTexSetName = foundResults[0].Text;
+					tagParts = foundResults[0].Tag.ToString().Split(separator, StringSplitOptions.None);
 					if (imageIndex == 25)
 					{
-						num = Convert.ToInt64(tagParts[2]) + 13L;
+						pointer = Convert.ToInt64(tagParts[2]) + 13L;
 					}
 					else
 					{
-						num = Convert.ToInt64(tagParts[2]) + 17L;
+						pointer = Convert.ToInt64(tagParts[2]) + 17L;
 					}
-					binaryReader.BaseStream.Position = num;
+					binaryReader.BaseStream.Position = pointer;
 					for (int i = 0; i < 3; i++)
 					{
 						if (imageIndex == 25)
 						{
-							array[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+							texSetRef[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
 						}
 						else
 						{
-							array[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt64()).PadLeft(16, '0');
+							texSetRef[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt64()).PadLeft(16, '0');
 						}
 						binaryReader.BaseStream.Position += 2L;
 					}
 					for (int j = 0; j < 3; j++)
 					{
-						if (!(array[j] == "00000000"))
+						if (!(texSetRef[j] == "00000000"))
 						{
-							if (!(array[j] == "NULL"))
+							if (!(texSetRef[j] == "NULL"))
 							{
-								array4 = parent.Nodes.Find(array[j], true);
-								if (array4.Length != 0)
+								foundResults = rootNode.Nodes.Find(texSetRef[j], true);
+								if (foundResults.Length != 0)
 								{
-									array4 = parent.Nodes.Find(array[j], true);
-									if (array4.Length != 0)
+									foundResults = rootNode.Nodes.Find(texSetRef[j], true);
+									if (foundResults.Length != 0)
 									{
-										array[j] = array4[0].Text;
-										array3[j] = array4[0];
+										texSetRef[j] = foundResults[0].Text;
+										texNodes[j] = foundResults[0];
 									}
 									else
 									{
-										array[j] = "NULL";
+										texSetRef[j] = "NULL";
 									}
 								}
 								else
 								{
-									array[j] = "NULL";
+									texSetRef[j] = "NULL";
 								}
 							}
 						}
@@ -366,16 +364,16 @@ namespace ARchive_neXt
 			for (int k = 0; k < 3; k++)
 			{
 				string path;
-				if (!(array[k] == "NULL"))
+				if (!(texSetRef[k] == "NULL"))
 				{
-					if (!(array[k] == "00000000"))
+					if (!(texSetRef[k] == "00000000"))
 					{
-						path = arxForm.tempDir + "\\" + array3[k].Parent.Parent.Parent.Text + "\\" + array[k] + ".DDS";
-						array[k] = ((!File.Exists(path)) ? createDDS(array3[k]) : path);
+						path = arxForm.tempDir + "\\" + texNodes[k].Parent.Parent.Parent.Text + "\\" + texSetRef[k] + ".DDS";
+						texSetRef[k] = ((!File.Exists(path)) ? createDDS(texNodes[k]) : path);
 					}
 				}
 			}
-			return array;
+			return texSetRef;
 		}
 
 		internal static void readDatafile(string strPath, TreeNode tNode)
@@ -391,25 +389,25 @@ namespace ARchive_neXt
 				}
 				try
 				{
-					short num = binaryReader.ReadInt16();
-					if (num == 0)
+					short entryCount = binaryReader.ReadInt16();
+					if (entryCount == 0)
 					{
 						ContextMenuStrip contextMenuStrip = new ContextMenuStrip();
-						string text = "";
+						string fileType = "";
 						string tag = "";
 						string[] separator = new string[]
 						{
 							"\\",
 							"."
 						};
-						string[] array = strPath.Split(separator, StringSplitOptions.None);
+						string[] pathParts = strPath.Split(separator, StringSplitOptions.None);
 						TreeNode treeNode = tNode;
 						for (int i = 0; i < 4; i++)
 						{
-							text += binaryReader.ReadChar().ToString();
+							fileType += binaryReader.ReadChar().ToString();
 						}
-						tag = text;
-						treeNode.Nodes.Add(text, array[array.Length - 2]);
+						tag = fileType;
+						treeNode.Nodes.Add(fileType, pathParts[pathParts.Length - 2]);
 						treeNode.LastNode.Tag = tag;
 						string name = treeNode.LastNode.Name;
 						if (name != null)
@@ -448,84 +446,84 @@ namespace ARchive_neXt
 					}
 					else
 					{
-						int num2 = 0;
-						int num3 = 0;
-						string[] array2 = new string[(int)num];
-						arxForm.dataStructs = new arxForm.acDataStruct[(int)num];
-						for (int j = 0; j < (int)num; j++)
+						int pgCount = 0;
+						int unnamedCount = 0;
+						string[] fileIDs = new string[entryCount];
+						arxForm.dataStructs = new arxForm.acDataStruct[entryCount];
+						for (int j = 0; j < entryCount; j++)
 						{
 							if (imageIndex == 25)
 							{
-								array2[j] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+								fileIDs[j] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
 							}
 							else
 							{
-								array2[j] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt64()).PadLeft(16, '0');
+								fileIDs[j] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt64()).PadLeft(16, '0');
 							}
 							binaryReader.BaseStream.Position += 6L;
 							if (arxForm.pgMeter)
 							{
-								num2++;
-								if (num2 == arxForm.pgRefresh)
+								pgCount++;
+								if (pgCount == arxForm.pgRefresh)
 								{
-									if (j + 1 != (int)num)
+									if (j + 1 != entryCount)
 									{
-										int num5 = (int)((double)(j + 1) / (double)num * 360.0);
+										int pgVal = (int)((double)(j + 1) / (double)entryCount * 360.0);
 										if (arxForm.waitForm != null)
 										{
-											arxWaiting.updateProgress(num5);
+											arxWaiting.updateProgress(pgVal);
 										}
-										num2 = 0;
+										pgCount = 0;
 									}
 								}
 							}
 						}
 						if (imageIndex == 25)
 						{
-							int num6 = binaryReader.ReadInt32();
-							binaryReader.BaseStream.Position += (long)num6;
+							int skipSize = binaryReader.ReadInt32();
+							binaryReader.BaseStream.Position += skipSize;
 						}
-						for (int k = 0; k < (int)num; k++)
+						for (int k = 0; k < entryCount; k++)
 						{
 							arxForm.dataStructs[k] = default(arxForm.acDataStruct);
 							arxForm.dataStructs[k].forgeID = imageIndex;
-							arxForm.dataStructs[k].dsFileID = array2[k];
+							arxForm.dataStructs[k].dsFileID = fileIDs[k];
 							arxForm.dataStructs[k].dsDataID = binaryReader.ReadInt32();
 							arxForm.dataStructs[k].dsDataSize = binaryReader.ReadInt32();
 							arxForm.dataStructs[k].dsFileNameSize = binaryReader.ReadInt32();
 							arxForm.dataStructs[k].dsFileName = "";
 							for (int l = 0; l < arxForm.dataStructs[k].dsFileNameSize; l++)
 							{
-								char value = binaryReader.ReadChar();
-								arxForm.dataStructs[k].dsFileName += value.ToString();
+								char nameChar = binaryReader.ReadChar();
+								arxForm.dataStructs[k].dsFileName += nameChar.ToString();
 							}
 							if (arxForm.dataStructs[k].dsFileName == "")
 							{
-								arxForm.dataStructs[k].dsFileName = "Unnamed_" + num3.ToString().PadLeft(4, '0');
-								num3++;
+								arxForm.dataStructs[k].dsFileName = "Unnamed_" + unnamedCount.ToString().PadLeft(4, '0');
+								unnamedCount++;
 							}
 							arxForm.dataStructs[k].dsFileName = common.returnFilename(arxForm.dataStructs[k].dsFileName);
 							arxForm.dataStructs[k].dsDataPointer = binaryReader.BaseStream.Position - 1L;
 							if (binaryReader.ReadByte() == 1)
 							{
 								binaryReader.BaseStream.Position += 3L;
-								int num7 = binaryReader.ReadInt32();
-								binaryReader.BaseStream.Position += (long)(12 * num7);
+								int extraCount = binaryReader.ReadInt32();
+								binaryReader.BaseStream.Position += 12 * extraCount;
 							}
 							binaryReader.BaseStream.Position += (long)arxForm.dataStructs[k].dsDataSize;
 							if (arxForm.pgMeter)
 							{
-								num2++;
-								if (num2 == arxForm.pgRefresh)
+								pgCount++;
+								if (pgCount == arxForm.pgRefresh)
 								{
-									if (k + 1 != (int)num)
+									if (k + 1 != entryCount)
 									{
-										int num8 = (int)((double)(k + 1) / (double)num * 360.0);
+										int pgVal = (int)((double)(k + 1) / (double)entryCount * 360.0);
 										if (arxForm.waitForm != null)
 										{
-											arxWaiting.updateProgress(num8);
+											arxWaiting.updateProgress(pgVal);
 										}
-										num2 = 0;
+										pgCount = 0;
 									}
 								}
 							}
@@ -553,19 +551,19 @@ namespace ARchive_neXt
 			}
 			try
 			{
-				string text = "";
+				string signature = "";
 				char c;
 				while ((c = binaryReader.ReadChar()) != '\0')
 				{
-					text += c.ToString();
+					signature += c.ToString();
 				}
-				if (text.ToLower() == "scimitar")
+				if (signature.ToLower() == "scimitar")
 				{
-					int num = binaryReader.ReadInt32();
-					long position = binaryReader.ReadInt64();
-					binaryReader.BaseStream.Position = position;
-					int num2 = binaryReader.ReadInt32();
-					if (num == 25)
+					int forgeID = binaryReader.ReadInt32();
+					long headerOffset = binaryReader.ReadInt64();
+					binaryReader.BaseStream.Position = headerOffset;
+					int fileCount = binaryReader.ReadInt32();
+					if (forgeID == 25)
 					{
 						binaryReader.BaseStream.Position += 28L;
 					}
@@ -573,28 +571,28 @@ namespace ARchive_neXt
 					{
 						binaryReader.BaseStream.Position += 32L;
 					}
-					long num3 = binaryReader.ReadInt64();
-					arxForm.fileStructs = new arxForm.acFileStruct[num2];
-					while (num3 != -1L)
+					long tableOffset = binaryReader.ReadInt64();
+					arxForm.fileStructs = new arxForm.acFileStruct[fileCount];
+					while (tableOffset != -1L)
 					{
-						binaryReader.BaseStream.Position = num3;
-						int num4 = binaryReader.ReadInt32();
+						binaryReader.BaseStream.Position = tableOffset;
+						int entryCount = binaryReader.ReadInt32();
 						binaryReader.BaseStream.Position += 4L;
-						long num5 = binaryReader.ReadInt64();
-						num3 = binaryReader.ReadInt64();
-						int num6 = binaryReader.ReadInt32();
-						int num7 = binaryReader.ReadInt32();
-						long num8 = binaryReader.ReadInt64();
-						binaryReader.BaseStream.Position = num5;
-						int num9 = 0;
-						for (int i = num6; i < num6 + num4; i++)
+						long dataOffset = binaryReader.ReadInt64();
+						tableOffset = binaryReader.ReadInt64();
+						int firstIndex = binaryReader.ReadInt32();
+						int secondIndex = binaryReader.ReadInt32();
+						long nameOffset = binaryReader.ReadInt64();
+						binaryReader.BaseStream.Position = dataOffset;
+						int pgCount = 0;
+						for (int i = firstIndex; i < firstIndex + entryCount; i++)
 						{
 							arxForm.fileStructs[i] = default(arxForm.acFileStruct);
-							arxForm.fileStructs[i].forgeID = num;
+							arxForm.fileStructs[i].forgeID = forgeID;
 							arxForm.fileStructs[i].fileDataPointer = binaryReader.ReadInt64();
-							if (num == 25)
+							if (forgeID == 25)
 							{
-								arxForm.fileStructs[i].fileDataID = (long)binaryReader.ReadInt32();
+								arxForm.fileStructs[i].fileDataID = binaryReader.ReadInt32();
 							}
 							else
 							{
@@ -603,37 +601,37 @@ namespace ARchive_neXt
 							arxForm.fileStructs[i].fileDataSize = binaryReader.ReadInt32();
 							if (arxForm.pgMeter)
 							{
-								num9++;
-								if (num9 == arxForm.pgRefresh)
+								pgCount++;
+								if (pgCount == arxForm.pgRefresh)
 								{
-									if (i + 1 != num6 + num4)
+									if (i + 1 != firstIndex + entryCount)
 									{
-										int num10 = (int)((double)(i + 1) / (double)(num6 + num4) * 360.0);
+										int pgVal = (int)((double)(i + 1) / (double)(firstIndex + entryCount) * 360.0);
 										if (arxForm.waitForm != null)
 										{
-											arxWaiting.updateProgress(num10);
+											arxWaiting.updateProgress(pgVal);
 										}
-										num9 = 0;
+										pgCount = 0;
 									}
 								}
 							}
 						}
-						binaryReader.BaseStream.Position = num8;
-						num9 = 0;
-						for (int j = num6; j < num6 + num4; j++)
+						binaryReader.BaseStream.Position = nameOffset;
+						pgCount = 0;
+						for (int j = firstIndex; j < firstIndex + entryCount; j++)
 						{
 							binaryReader.BaseStream.Position += 4L;
 							arxForm.fileStructs[j].fileID = binaryReader.ReadInt64();
 							binaryReader.BaseStream.Position += 28L;
 							arxForm.fileStructs[j].timeStamp = binaryReader.ReadInt32();
-							long num11;
-							if (num == 25)
+							long nextName;
+							if (forgeID == 25)
 							{
-								num11 = binaryReader.BaseStream.Position + 144L;
+								nextName = binaryReader.BaseStream.Position + 144L;
 							}
 							else
 							{
-								num11 = binaryReader.BaseStream.Position + 148L;
+								nextName = binaryReader.BaseStream.Position + 148L;
 							}
 							arxForm.fileStructs[j].fileName = "";
 							while ((c = binaryReader.ReadChar()) != '\0')
@@ -648,24 +646,24 @@ namespace ARchive_neXt
 									".",
 									","
 								};
-								string[] array2 = strPath.Split(separator, StringSplitOptions.None);
-								arxForm.fileStructs[j].fileName = array2[array2.Length - 2] + "_" + string.Format(CultureInfo.InvariantCulture, "{0:X4}", arxForm.fileStructs[j].fileDataID);
+								string[] pathParts = strPath.Split(separator, StringSplitOptions.None);
+								arxForm.fileStructs[j].fileName = pathParts[pathParts.Length - 2] + "_" + string.Format(CultureInfo.InvariantCulture, "{0:X4}", arxForm.fileStructs[j].fileDataID);
 							}
 							arxForm.fileStructs[j].fileName = common.returnFilename(arxForm.fileStructs[j].fileName);
-							binaryReader.BaseStream.Position = num11;
+							binaryReader.BaseStream.Position = nextName;
 							if (arxForm.pgMeter)
 							{
-								num9++;
-								if (num9 == arxForm.pgRefresh)
+								pgCount++;
+								if (pgCount == arxForm.pgRefresh)
 								{
-									if (j + 1 != num6 + num4)
+									if (j + 1 != firstIndex + entryCount)
 									{
-										int num12 = (int)((double)(j + 1) / (double)(num6 + num4) * 360.0);
+										int pgVal = (int)((double)(j + 1) / (double)(firstIndex + entryCount) * 360.0);
 										if (arxForm.waitForm != null)
 										{
-											arxWaiting.updateProgress(num12);
+											arxWaiting.updateProgress(pgVal);
 										}
-										num9 = 0;
+										pgCount = 0;
 									}
 								}
 							}
@@ -686,14 +684,14 @@ namespace ARchive_neXt
 		}
 		internal static void readMaterial(TreeNode tNode)
 		{
-			string[] array = new string[]
+			string[] separator = new string[]
 			{
 				","
 			};
-			string empty = string.Empty;
-			empty = common.returnExtension(tNode);
-			string path = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + empty;
-			string[] tagParts = tNode.Tag.ToString().Split(array, StringSplitOptions.None);
+			string ext = string.Empty;
+			ext = common.returnExtension(tNode);
+			string path = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + ext;
+			string[] tagParts = tNode.Tag.ToString().Split(separator, StringSplitOptions.None);
 			int imageIndex = tNode.ImageIndex;
 			long position = Convert.ToInt64(tagParts[2]);
 			FileStream input = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.None);
@@ -764,7 +762,7 @@ namespace ARchive_neXt
 									arxForm.matStruct.unkVector4_2[i].Y = binaryReader.ReadSingle();
 									arxForm.matStruct.unkVector4_2[i].Z = binaryReader.ReadSingle();
 									arxForm.matStruct.unkVector4_2[i].W = binaryReader.ReadSingle();
-									arxForm.matStruct.unkIntA[i] = (int)binaryReader.ReadInt16();
+									arxForm.matStruct.unkIntA[i] = binaryReader.ReadInt16();
 								}
 							}
 							else
@@ -774,9 +772,9 @@ namespace ARchive_neXt
 								arxForm.matStruct.unkRefF[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
 								arxForm.matStruct.unkIntA[i] = binaryReader.ReadInt32();
 								arxForm.matStruct.unkIntB[i] = binaryReader.ReadInt32();
-								arxForm.matStruct.unkIntC[i] = (int)binaryReader.ReadInt16();
+								arxForm.matStruct.unkIntC[i] = binaryReader.ReadInt16();
 								arxForm.matStruct.unkRefG[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
-								arxForm.matStruct.unkIntD[i] = (int)binaryReader.ReadInt16();
+								arxForm.matStruct.unkIntD[i] = binaryReader.ReadInt16();
 								arxForm.matStruct.unkRefI[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
 							}
 							break;
@@ -857,9 +855,9 @@ namespace ARchive_neXt
 							binaryReader.BaseStream.Position += 4L;
 							arxForm.matStruct.unkIntA[j] = binaryReader.ReadInt32();
 							arxForm.matStruct.unkIntB[j] = binaryReader.ReadInt32();
-							arxForm.matStruct.unkIntC[j] = (int)binaryReader.ReadInt16();
+							arxForm.matStruct.unkIntC[j] = binaryReader.ReadInt16();
 							arxForm.matStruct.unkRefG[j] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt64()).PadLeft(16, '0');
-							arxForm.matStruct.unkIntD[j] = (int)binaryReader.ReadInt16();
+							arxForm.matStruct.unkIntD[j] = binaryReader.ReadInt16();
 							arxForm.matStruct.unkRefI[j] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt64()).PadLeft(16, '0');
 							break;
 						default:
@@ -880,151 +878,150 @@ namespace ARchive_neXt
 
 		internal static void readModel(TreeNode tNode)
 		{
-			string[] array = new string[]
+			string[] separator = new string[]
 			{
 				","
 			};
-			string empty = string.Empty;
-			empty = common.returnExtension(tNode);
-			string text = string.Empty;
-			string empty2 = string.Empty;
+			string ext = string.Empty;
+			ext = common.returnExtension(tNode);
+			string signature = string.Empty;
+			string src = string.Empty;
 			arxForm.acModel = default(arxForm.acModelStruct);
 			arxForm.acModel.modelScale = 1f;
 			arxForm.acModel.typeSwitch = 3;
-			string[] array2 = tNode.Tag.ToString().Split(array, StringSplitOptions.None);
+			string[] tagParts = tNode.Tag.ToString().Split(separator, StringSplitOptions.None);
 			// The datafile node keeps the forge version: a viewed model's ImageKey resets its own ImageIndex
 			int imageIndex = tNode.Parent.Parent.ImageIndex;
-			long num;
+			long pointer;
 			if (imageIndex == 25)
 			{
-				num = Convert.ToInt64(array2[2]) + 11L;
+				pointer = Convert.ToInt64(tagParts[2]) + 11L;
 			}
 			else
 			{
-				num = Convert.ToInt64(array2[2]) + 15L;
+				pointer = Convert.ToInt64(tagParts[2]) + 15L;
 			}
-			empty2 = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + empty;
-			FileStream input = new FileStream(empty2, FileMode.Open, FileAccess.Read, FileShare.None);
+			src = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + ext;
+			FileStream input = new FileStream(src, FileMode.Open, FileAccess.Read, FileShare.None);
 			BinaryReader binaryReader = new BinaryReader(input);
 			try
 			{
-				binaryReader.BaseStream.Position = num;
+				binaryReader.BaseStream.Position = pointer;
 				arxForm.acModel.modelType = binaryReader.ReadInt32();
-				string a = array2[1].ToLower();
-				int num2;
-				if (a == "mdl")
+				string modelExt = tagParts[1].ToLower();
+				if (modelExt == "mdl")
 				{
 					binaryReader.BaseStream.Position += 1L;
 					arxForm.acModel.aCount = binaryReader.ReadInt32();
 					if (arxForm.acModel.aCount > 0)
 					{
 						binaryReader.BaseStream.Position += 1L;
-						for (num2 = 0; num2 < 2; num2++)
+						for (int block = 0; block < 2; block++)
 						{
 							binaryReader.BaseStream.Position += 12L;
-							int num8 = binaryReader.ReadInt32();
-							if (num8 > 0)
+							int count = binaryReader.ReadInt32();
+							if (count > 0)
 							{
 								if (imageIndex != 25)
 								{
 									MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 									return;
 								}
-								binaryReader.BaseStream.Position += (long)(num8 * 4);
+								binaryReader.BaseStream.Position += count * 4;
 							}
-							num8 = binaryReader.ReadInt32();
-							binaryReader.BaseStream.Position += (long)(num8 * 4);
-							num8 = binaryReader.ReadInt32();
-							if (num8 > 0)
+							count = binaryReader.ReadInt32();
+							binaryReader.BaseStream.Position += count * 4;
+							count = binaryReader.ReadInt32();
+							if (count > 0)
 							{
 								MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 								return;
 							}
-							num8 = binaryReader.ReadInt32();
-							binaryReader.BaseStream.Position += (long)(num8 * 4);
-							num8 = binaryReader.ReadInt32();
-							binaryReader.BaseStream.Position += (long)num8;
-							num8 = binaryReader.ReadInt32();
-							binaryReader.BaseStream.Position += (long)(num8 * 12);
-							num8 = binaryReader.ReadInt32();
-							binaryReader.BaseStream.Position += (long)(num8 * 12);
-							num8 = binaryReader.ReadInt32();
-							binaryReader.BaseStream.Position += (long)(num8 * 12);
-							num8 = binaryReader.ReadInt32();
-							binaryReader.BaseStream.Position += (long)(num8 * 12);
-							num8 = binaryReader.ReadInt32();
-							if (num8 > 0)
+							count = binaryReader.ReadInt32();
+							binaryReader.BaseStream.Position += count * 4;
+							count = binaryReader.ReadInt32();
+							binaryReader.BaseStream.Position += count;
+							count = binaryReader.ReadInt32();
+							binaryReader.BaseStream.Position += count * 12;
+							count = binaryReader.ReadInt32();
+							binaryReader.BaseStream.Position += count * 12;
+							count = binaryReader.ReadInt32();
+							binaryReader.BaseStream.Position += count * 12;
+							count = binaryReader.ReadInt32();
+							binaryReader.BaseStream.Position += count * 12;
+							count = binaryReader.ReadInt32();
+							if (count > 0)
 							{
 								MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 								return;
 							}
-							num8 = binaryReader.ReadInt32();
-							binaryReader.BaseStream.Position += (long)(num8 * 4);
-							num8 = binaryReader.ReadInt32();
-							if (num8 > 0)
+							count = binaryReader.ReadInt32();
+							binaryReader.BaseStream.Position += count * 4;
+							count = binaryReader.ReadInt32();
+							if (count > 0)
 							{
 								if (imageIndex != 25)
 								{
 									MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 									return;
 								}
-								binaryReader.BaseStream.Position += (long)(num8 * 4);
+								binaryReader.BaseStream.Position += count * 4;
 							}
-							num8 = binaryReader.ReadInt32();
-							if (num8 > 0)
+							count = binaryReader.ReadInt32();
+							if (count > 0)
 							{
 								if (imageIndex != 25)
 								{
 									MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 									return;
 								}
-								binaryReader.BaseStream.Position += (long)(num8 * 16);
+								binaryReader.BaseStream.Position += count * 16;
 							}
-							num8 = binaryReader.ReadInt32();
-							if (num8 > 0)
+							count = binaryReader.ReadInt32();
+							if (count > 0)
 							{
 								if (imageIndex != 25)
 								{
 									MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 									return;
 								}
-								binaryReader.BaseStream.Position += (long)num8;
+								binaryReader.BaseStream.Position += count;
 							}
-							num8 = binaryReader.ReadInt32();
-							if (num8 > 0)
+							count = binaryReader.ReadInt32();
+							if (count > 0)
 							{
 								MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 								return;
 							}
-							num8 = binaryReader.ReadInt32();
-							if (num8 > 0)
+							count = binaryReader.ReadInt32();
+							if (count > 0)
 							{
 								if (imageIndex != 25)
 								{
 									MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 									return;
 								}
-								binaryReader.BaseStream.Position += (long)(num8 * 13);
+								binaryReader.BaseStream.Position += count * 13;
 							}
-							num8 = binaryReader.ReadInt32();
-							if (num8 > 0)
+							count = binaryReader.ReadInt32();
+							if (count > 0)
 							{
 								if (imageIndex != 25)
 								{
 									MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 									return;
 								}
-								binaryReader.BaseStream.Position += (long)(num8 * 8);
+								binaryReader.BaseStream.Position += count * 8;
 							}
-							num8 = binaryReader.ReadInt32();
-							if (num8 > 0)
+							count = binaryReader.ReadInt32();
+							if (count > 0)
 							{
 								if (imageIndex != 25)
 								{
 									MessageBox.Show("Undetermined block of model information.", "Model Read Issue", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 									return;
 								}
-								binaryReader.BaseStream.Position += (long)(num8 * 4);
+								binaryReader.BaseStream.Position += count * 4;
 							}
 							if (imageIndex == 25)
 							{
@@ -1039,7 +1036,7 @@ namespace ARchive_neXt
 					arxForm.acModel.boneCount = binaryReader.ReadInt32();
 					if (arxForm.acModel.boneCount > 0)
 					{
-						for (int num9 = 0; num9 < arxForm.acModel.boneCount; num9++)
+						for (int i = 0; i < arxForm.acModel.boneCount; i++)
 						{
 							if (imageIndex == 25)
 							{
@@ -1059,8 +1056,8 @@ namespace ARchive_neXt
 					{
 						binaryReader.BaseStream.Position += 9L;
 					}
-					text = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
-					if (text == "FC9E1595")
+					signature = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+					if (signature == "FC9E1595")
 					{
 						if (imageIndex == 25)
 						{
@@ -1070,10 +1067,10 @@ namespace ARchive_neXt
 						{
 							binaryReader.BaseStream.Position += 18L;
 						}
-						arxForm.acModel.vertTableSize = (int)binaryReader.ReadByte();
+						arxForm.acModel.vertTableSize = binaryReader.ReadByte();
 						arxForm.acModel.meshCount = binaryReader.ReadInt32();
 						arxForm.acModel.meshData = new arxForm.acMeshStruct[arxForm.acModel.meshCount];
-						for (int num10 = 0; num10 < arxForm.acModel.meshCount; num10++)
+						for (int i = 0; i < arxForm.acModel.meshCount; i++)
 						{
 							if (imageIndex == 25)
 							{
@@ -1083,16 +1080,16 @@ namespace ARchive_neXt
 							{
 								binaryReader.BaseStream.Position += 12L;
 							}
-							arxForm.acModel.meshData[num10].meshTable.X = binaryReader.ReadInt32();
+							arxForm.acModel.meshData[i].meshTable.X = binaryReader.ReadInt32();
 							binaryReader.BaseStream.Position += 4L;
-							arxForm.acModel.meshData[num10].meshTable.Y = binaryReader.ReadInt32();
-							arxForm.acModel.meshData[num10].meshTable.Z = binaryReader.ReadInt32();
-							arxForm.acModel.meshData[num10].meshTable.W = binaryReader.ReadInt32();
+							arxForm.acModel.meshData[i].meshTable.Y = binaryReader.ReadInt32();
+							arxForm.acModel.meshData[i].meshTable.Z = binaryReader.ReadInt32();
+							arxForm.acModel.meshData[i].meshTable.W = binaryReader.ReadInt32();
 							binaryReader.BaseStream.Position += 4L;
 						}
 						arxForm.acModel.shadowCount = binaryReader.ReadInt32();
 						arxForm.acModel.shadowData = new arxForm.acMeshStruct[arxForm.acModel.shadowCount];
-						for (int num11 = 0; num11 < arxForm.acModel.shadowCount; num11++)
+						for (int i = 0; i < arxForm.acModel.shadowCount; i++)
 						{
 							if (imageIndex == 25)
 							{
@@ -1102,15 +1099,15 @@ namespace ARchive_neXt
 							{
 								binaryReader.BaseStream.Position += 12L;
 							}
-							arxForm.acModel.shadowData[num11].meshTable.X = binaryReader.ReadInt32();
+							arxForm.acModel.shadowData[i].meshTable.X = binaryReader.ReadInt32();
 							binaryReader.BaseStream.Position += 4L;
-							arxForm.acModel.shadowData[num11].meshTable.Y = binaryReader.ReadInt32();
-							arxForm.acModel.shadowData[num11].meshTable.Z = binaryReader.ReadInt32();
-							arxForm.acModel.shadowData[num11].meshTable.W = binaryReader.ReadInt32();
+							arxForm.acModel.shadowData[i].meshTable.Y = binaryReader.ReadInt32();
+							arxForm.acModel.shadowData[i].meshTable.Z = binaryReader.ReadInt32();
+							arxForm.acModel.shadowData[i].meshTable.W = binaryReader.ReadInt32();
 							binaryReader.BaseStream.Position += 4L;
 						}
-						int num12 = binaryReader.ReadInt32();
-						arxForm.acModel.vertCount = num12 / arxForm.acModel.vertTableSize;
+						int vertBytes = binaryReader.ReadInt32();
+						arxForm.acModel.vertCount = vertBytes / arxForm.acModel.vertTableSize;
 						arxForm.acModel.vertData = new arxForm.acVertStruct[arxForm.acModel.vertCount];
 						for (int num13 = 0; num13 < arxForm.acModel.vertCount; num13++)
 						{
@@ -1121,10 +1118,10 @@ namespace ARchive_neXt
 								arxForm.acModel.vertData[num13].vertex.X = (float)binaryReader.ReadInt16();
 								arxForm.acModel.vertData[num13].vertex.Y = (float)binaryReader.ReadInt16();
 								arxForm.acModel.vertData[num13].vertex.Z = (float)binaryReader.ReadInt16();
-								float num14 = (float)binaryReader.ReadInt16();
-								arxForm.acModel.vertData[num13].vertex.X /= num14;
-								arxForm.acModel.vertData[num13].vertex.Y /= num14;
-								arxForm.acModel.vertData[num13].vertex.Z /= num14;
+								float scale = binaryReader.ReadInt16();
+								arxForm.acModel.vertData[num13].vertex.X /= scale;
+								arxForm.acModel.vertData[num13].vertex.Y /= scale;
+								arxForm.acModel.vertData[num13].vertex.Z /= scale;
 								binaryReader.BaseStream.Position += 4L;
 								arxForm.acModel.vertData[num13].tVert.X = (float)binaryReader.ReadInt16();
 								arxForm.acModel.vertData[num13].tVert.Y = (float)binaryReader.ReadInt16();
@@ -1135,12 +1132,12 @@ namespace ARchive_neXt
 								arxForm.acModel.vertData[num13].vertex.X = (float)binaryReader.ReadInt16();
 								arxForm.acModel.vertData[num13].vertex.Y = (float)binaryReader.ReadInt16();
 								arxForm.acModel.vertData[num13].vertex.Z = (float)binaryReader.ReadInt16();
-								float num15 = (float)binaryReader.ReadInt16();
+								float scale = binaryReader.ReadInt16();
 								if (imageIndex != 25)
 								{
-									arxForm.acModel.vertData[num13].vertex.X /= num15;
-									arxForm.acModel.vertData[num13].vertex.Y /= num15;
-									arxForm.acModel.vertData[num13].vertex.Z /= num15;
+									arxForm.acModel.vertData[num13].vertex.X /= scale;
+									arxForm.acModel.vertData[num13].vertex.Y /= scale;
+									arxForm.acModel.vertData[num13].vertex.Z /= scale;
 								}
 								arxForm.acModel.vertData[num13].normals.X = (float)binaryReader.ReadInt16();
 								arxForm.acModel.vertData[num13].normals.Y = (float)binaryReader.ReadInt16();
@@ -1155,12 +1152,12 @@ namespace ARchive_neXt
 								arxForm.acModel.vertData[num13].vertex.X = (float)binaryReader.ReadInt16();
 								arxForm.acModel.vertData[num13].vertex.Y = (float)binaryReader.ReadInt16();
 								arxForm.acModel.vertData[num13].vertex.Z = (float)binaryReader.ReadInt16();
-								float num16 = (float)binaryReader.ReadInt16();
+								float scale = binaryReader.ReadInt16();
 								if (imageIndex != 25)
 								{
-									arxForm.acModel.vertData[num13].vertex.X /= num16;
-									arxForm.acModel.vertData[num13].vertex.Y /= num16;
-									arxForm.acModel.vertData[num13].vertex.Z /= num16;
+									arxForm.acModel.vertData[num13].vertex.X /= scale;
+									arxForm.acModel.vertData[num13].vertex.Y /= scale;
+									arxForm.acModel.vertData[num13].vertex.Z /= scale;
 								}
 								arxForm.acModel.vertData[num13].normals.X = (float)binaryReader.ReadInt16();
 								arxForm.acModel.vertData[num13].normals.Y = (float)binaryReader.ReadInt16();
@@ -1175,10 +1172,10 @@ namespace ARchive_neXt
 								arxForm.acModel.vertData[num13].vertex.X = (float)binaryReader.ReadInt16();
 								arxForm.acModel.vertData[num13].vertex.Y = (float)binaryReader.ReadInt16();
 								arxForm.acModel.vertData[num13].vertex.Z = (float)binaryReader.ReadInt16();
-								float num17 = (float)binaryReader.ReadInt16();
-								arxForm.acModel.vertData[num13].vertex.X /= num17;
-								arxForm.acModel.vertData[num13].vertex.Y /= num17;
-								arxForm.acModel.vertData[num13].vertex.Z /= num17;
+								float scale = binaryReader.ReadInt16();
+								arxForm.acModel.vertData[num13].vertex.X /= scale;
+								arxForm.acModel.vertData[num13].vertex.Y /= scale;
+								arxForm.acModel.vertData[num13].vertex.Z /= scale;
 								binaryReader.BaseStream.Position += 6L;
 								arxForm.acModel.vertData[num13].normals.X = (float)binaryReader.ReadInt16();
 								arxForm.acModel.vertData[num13].normals.Y = (float)binaryReader.ReadInt16();
@@ -1237,14 +1234,14 @@ namespace ARchive_neXt
 								return;
 							}
 						}
-						int num18 = binaryReader.ReadInt32();
-						arxForm.acModel.faceCount = num18 / 6;
+						int faceBytes = binaryReader.ReadInt32();
+						arxForm.acModel.faceCount = faceBytes / 6;
 						arxForm.acModel.faceData = new arxForm.acFaceStruct[arxForm.acModel.faceCount];
-						for (int num19 = 0; num19 < arxForm.acModel.faceCount; num19++)
+						for (int i = 0; i < arxForm.acModel.faceCount; i++)
 						{
-							arxForm.acModel.faceData[num19].faceIndex.Y = (int)binaryReader.ReadUInt16();
-							arxForm.acModel.faceData[num19].faceIndex.X = (int)binaryReader.ReadUInt16();
-							arxForm.acModel.faceData[num19].faceIndex.Z = (int)binaryReader.ReadUInt16();
+							arxForm.acModel.faceData[i].faceIndex.Y = binaryReader.ReadUInt16();
+							arxForm.acModel.faceData[i].faceIndex.X = binaryReader.ReadUInt16();
+							arxForm.acModel.faceData[i].faceIndex.Z = binaryReader.ReadUInt16();
 						}
 					}
 					else
@@ -1260,12 +1257,12 @@ namespace ARchive_neXt
 					{
 						binaryReader.BaseStream.Position += 8L;
 					}
-					num2 = binaryReader.ReadInt32();
-					if (num2 > 0)
+					int recordCount = binaryReader.ReadInt32();
+					if (recordCount > 0)
 					{
 						if (imageIndex == 25)
 						{
-							for (int num20 = 0; num20 < num2; num20++)
+							for (int i = 0; i < recordCount; i++)
 							{
 								binaryReader.BaseStream.Position += 14L;
 								if (binaryReader.ReadByte() == 1)
@@ -1277,7 +1274,7 @@ namespace ARchive_neXt
 						}
 						else
 						{
-							binaryReader.BaseStream.Position += (long)(num2 * 69);
+							binaryReader.BaseStream.Position += recordCount * 69;
 						}
 					}
 					binaryReader.BaseStream.Position += 8L;
@@ -1288,28 +1285,28 @@ namespace ARchive_neXt
 					arxForm.acModel.materialCount = binaryReader.ReadInt32();
 					arxForm.acModel.materialId = new string[arxForm.acModel.materialCount];
 					arxForm.materialStruct.materials = new string[arxForm.acModel.materialCount][];
-					for (int num21 = 0; num21 < arxForm.acModel.materialCount; num21++)
+					for (int i = 0; i < arxForm.acModel.materialCount; i++)
 					{
-						arxForm.materialStruct.materials[num21] = new string[3];
+						arxForm.materialStruct.materials[i] = new string[3];
 						binaryReader.BaseStream.Position += 2L;
 						if (imageIndex == 25)
 						{
-							arxForm.acModel.materialId[num21] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+							arxForm.acModel.materialId[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
 						}
 						else
 						{
-							arxForm.acModel.materialId[num21] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt64()).PadLeft(16, '0');
+							arxForm.acModel.materialId[i] = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt64()).PadLeft(16, '0');
 						}
 					}
 				}
-				else if (a == "mdl_s")
+				else if (modelExt == "mdl_s")
 				{
 					arxForm.acModel.softBody = 1;
 					arxForm.acModel.softMesh = default(arxForm.acSoftMeshStruct);
 					binaryReader.BaseStream.Position += 2L;
 					if (imageIndex == 25)
 					{
-						arxForm.acModel.softMesh.HeaderId1 = (long)binaryReader.ReadInt32();
+						arxForm.acModel.softMesh.HeaderId1 = binaryReader.ReadInt32();
 					}
 					else
 					{
@@ -1319,7 +1316,7 @@ namespace ARchive_neXt
 					binaryReader.BaseStream.Position += 2L;
 					if (imageIndex == 25)
 					{
-						arxForm.acModel.softMesh.ObjectId1 = (long)binaryReader.ReadInt32();
+						arxForm.acModel.softMesh.ObjectId1 = binaryReader.ReadInt32();
 					}
 					else
 					{
@@ -1329,7 +1326,7 @@ namespace ARchive_neXt
 					binaryReader.BaseStream.Position += 1L;
 					if (imageIndex == 25)
 					{
-						arxForm.acModel.softMesh.HeaderId2 = (long)binaryReader.ReadInt32();
+						arxForm.acModel.softMesh.HeaderId2 = binaryReader.ReadInt32();
 					}
 					else
 					{
@@ -1339,7 +1336,7 @@ namespace ARchive_neXt
 					binaryReader.BaseStream.Position += 2L;
 					if (imageIndex == 25)
 					{
-						arxForm.acModel.softMesh.ObjectId2 = (long)binaryReader.ReadInt32();
+						arxForm.acModel.softMesh.ObjectId2 = binaryReader.ReadInt32();
 					}
 					else
 					{
@@ -1387,84 +1384,84 @@ namespace ARchive_neXt
 					}
 					arxForm.acModel.softMesh.Count7 = binaryReader.ReadInt32();
 					arxForm.acModel.softMesh.SoftMeshDataBlocks = new arxForm.acSoftMeshBlock20Struct[arxForm.acModel.softMesh.Count7];
-					for (int num3 = 0; num3 < arxForm.acModel.softMesh.Count7; num3++)
+					for (int i = 0; i < arxForm.acModel.softMesh.Count7; i++)
 					{
 						if (imageIndex == 25)
 						{
-							arxForm.acModel.softMesh.SoftMeshDataBlocks[num3].blockID = (long)binaryReader.ReadInt32();
+							arxForm.acModel.softMesh.SoftMeshDataBlocks[i].blockID = binaryReader.ReadInt32();
 						}
 						else
 						{
-							arxForm.acModel.softMesh.SoftMeshDataBlocks[num3].blockID = binaryReader.ReadInt64();
+							arxForm.acModel.softMesh.SoftMeshDataBlocks[i].blockID = binaryReader.ReadInt64();
 						}
-						arxForm.acModel.softMesh.SoftMeshDataBlocks[num3].blockType = binaryReader.ReadInt32();
-						arxForm.acModel.softMesh.SoftMeshDataBlocks[num3].unkShort_1 = binaryReader.ReadInt16();
-						arxForm.acModel.softMesh.SoftMeshDataBlocks[num3].unkShort_2 = binaryReader.ReadInt16();
-						arxForm.acModel.softMesh.SoftMeshDataBlocks[num3].unkFloat_1 = binaryReader.ReadSingle();
+						arxForm.acModel.softMesh.SoftMeshDataBlocks[i].blockType = binaryReader.ReadInt32();
+						arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkShort_1 = binaryReader.ReadInt16();
+						arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkShort_2 = binaryReader.ReadInt16();
+						arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkFloat_1 = binaryReader.ReadSingle();
 						if (imageIndex == 25)
 						{
-							arxForm.acModel.softMesh.SoftMeshDataBlocks[num3].unkID = (long)binaryReader.ReadInt32();
+							arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkID = binaryReader.ReadInt32();
 						}
 						else
 						{
 							binaryReader.BaseStream.Position += 1L;
-							arxForm.acModel.softMesh.SoftMeshDataBlocks[num3].unkID = (long)binaryReader.ReadInt16();
+							arxForm.acModel.softMesh.SoftMeshDataBlocks[i].unkID = binaryReader.ReadInt16();
 						}
 					}
 					arxForm.acModel.softMesh.Count8 = binaryReader.ReadInt32();
 					arxForm.acModel.softMesh.SoftMeshExtendedBlocks8 = new arxForm.acSoftMeshBlock31Struct[arxForm.acModel.softMesh.Count8];
 					arxForm.acModel.softMesh.vertSpan = 31;
-					for (int num4 = 0; num4 < arxForm.acModel.softMesh.Count8; num4++)
+					for (int i = 0; i < arxForm.acModel.softMesh.Count8; i++)
 					{
 						if (imageIndex == 25)
 						{
-							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].blockID = (long)binaryReader.ReadInt32();
+							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].blockID = binaryReader.ReadInt32();
 						}
 						else
 						{
-							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].blockID = binaryReader.ReadInt64();
+							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].blockID = binaryReader.ReadInt64();
 						}
-						arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].blockType = binaryReader.ReadInt32();
-						arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].unkByte_1 = binaryReader.ReadByte();
+						arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].blockType = binaryReader.ReadInt32();
+						arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkByte_1 = binaryReader.ReadByte();
 						if (imageIndex == 27)
 						{
-							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].unkShort_1 = binaryReader.ReadInt16();
+							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkShort_1 = binaryReader.ReadInt16();
 						}
-						arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].unkFloat_1 = binaryReader.ReadSingle();
-						arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].unkUShort_1.X = binaryReader.ReadUInt16();
-						arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].unkUShort_1.Y = binaryReader.ReadUInt16();
-						arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].unkUShort_1.Z = binaryReader.ReadUInt16();
+						arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_1 = binaryReader.ReadSingle();
+						arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkUShort_1.X = binaryReader.ReadUInt16();
+						arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkUShort_1.Y = binaryReader.ReadUInt16();
+						arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkUShort_1.Z = binaryReader.ReadUInt16();
 						if (imageIndex == 25)
 						{
-							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].unkFloat_2.X = binaryReader.ReadSingle();
-							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].unkFloat_2.Y = binaryReader.ReadSingle();
-							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].unkFloat_2.Z = binaryReader.ReadSingle();
+							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.X = binaryReader.ReadSingle();
+							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.Y = binaryReader.ReadSingle();
+							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.Z = binaryReader.ReadSingle();
 						}
 						else
 						{
-							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].unkFloat_2.X = (float)binaryReader.ReadInt16();
-							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].unkFloat_2.Y = (float)binaryReader.ReadInt16();
-							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[num4].unkFloat_2.Z = (float)binaryReader.ReadInt16();
+							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.X = binaryReader.ReadInt16();
+							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.Y = binaryReader.ReadInt16();
+							arxForm.acModel.softMesh.SoftMeshExtendedBlocks8[i].unkFloat_2.Z = binaryReader.ReadInt16();
 						}
 					}
 					arxForm.acModel.softMesh.Count9 = binaryReader.ReadInt32();
 					arxForm.acModel.softMesh.UShortArray9 = new ushort[arxForm.acModel.softMesh.Count9];
-					for (int num5 = 0; num5 < arxForm.acModel.softMesh.Count9; num5++)
+					for (int i = 0; i < arxForm.acModel.softMesh.Count9; i++)
 					{
-						arxForm.acModel.softMesh.UShortArray9[num5] = binaryReader.ReadUInt16();
+						arxForm.acModel.softMesh.UShortArray9[i] = binaryReader.ReadUInt16();
 					}
 					arxForm.acModel.softMesh.Count10 = binaryReader.ReadInt32();
 					arxForm.acModel.softMesh.Vector2Array10 = new Vector2[arxForm.acModel.softMesh.Count10];
-					for (int num6 = 0; num6 < arxForm.acModel.softMesh.Count10; num6++)
+					for (int i = 0; i < arxForm.acModel.softMesh.Count10; i++)
 					{
-						arxForm.acModel.softMesh.Vector2Array10[num6].X = binaryReader.ReadSingle();
-						arxForm.acModel.softMesh.Vector2Array10[num6].Y = binaryReader.ReadSingle();
+						arxForm.acModel.softMesh.Vector2Array10[i].X = binaryReader.ReadSingle();
+						arxForm.acModel.softMesh.Vector2Array10[i].Y = binaryReader.ReadSingle();
 					}
 					arxForm.acModel.softMesh.Count11 = binaryReader.ReadInt32();
 					arxForm.acModel.softMesh.IntArray11 = new int[arxForm.acModel.softMesh.Count11];
-					for (int num7 = 0; num7 < arxForm.acModel.softMesh.Count11; num7++)
+					for (int i = 0; i < arxForm.acModel.softMesh.Count11; i++)
 					{
-						arxForm.acModel.softMesh.IntArray11[num7] = binaryReader.ReadInt32();
+						arxForm.acModel.softMesh.IntArray11[i] = binaryReader.ReadInt32();
 					}
 					arxForm.acModel.softMesh.Count12 = binaryReader.ReadInt32();
 					if (arxForm.acModel.softMesh.Count12 > 0)
@@ -1479,7 +1476,7 @@ namespace ARchive_neXt
 					binaryReader.BaseStream.Position += 1L;
 					if (imageIndex == 25)
 					{
-						arxForm.acModel.softMesh.ObjectId3 = (long)binaryReader.ReadInt32();
+						arxForm.acModel.softMesh.ObjectId3 = binaryReader.ReadInt32();
 					}
 					else
 					{
@@ -1496,69 +1493,68 @@ namespace ARchive_neXt
 		}
 		internal static void readSkeleton(TreeNode tNode)
 		{
-			string[] array = new string[]
+			string[] separator = new string[]
 			{
 				","
 			};
-			string text = string.Empty;
-			string empty = string.Empty;
-			string s = string.Empty;
-			string text2 = string.Empty;
-			text = common.returnExtension(tNode);
-			empty = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + text;
-			string[] array2 = tNode.Tag.ToString().Split(array, StringSplitOptions.None);
+			string ext = string.Empty;
+			string src = string.Empty;
+			string markerID = string.Empty;
+			string checkID = string.Empty;
+			ext = common.returnExtension(tNode);
+			src = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + ext;
+			string[] tagParts = tNode.Tag.ToString().Split(separator, StringSplitOptions.None);
 			int imageIndex = tNode.ImageIndex;
-			long num = Convert.ToInt64(array2[2]);
-			FileStream input = new FileStream(empty, FileMode.Open, FileAccess.Read, FileShare.None);
+			long pointer = Convert.ToInt64(tagParts[2]);
+			FileStream input = new FileStream(src, FileMode.Open, FileAccess.Read, FileShare.None);
 			BinaryReader binaryReader = new BinaryReader(input);
 			try
 			{
-				binaryReader.BaseStream.Position = num + 15L;
+				binaryReader.BaseStream.Position = pointer + 15L;
 				if (imageIndex != 25)
 				{
 					binaryReader.BaseStream.Position += 4L;
 				}
-				int num2 = binaryReader.ReadInt32();
-				arxForm.skeletonStruct = new arxForm.acSkeletonStruct[num2];
-				long[] array3 = new long[num2];
-				for (int i = 0; i < num2; i++)
+				int boneCount = binaryReader.ReadInt32();
+				arxForm.skeletonStruct = new arxForm.acSkeletonStruct[boneCount];
+				long[] boneOffsets = new long[boneCount];
+				for (int i = 0; i < boneCount; i++)
 				{
-					text2 = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
-					while (text2 != "95741049")
+					checkID = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+					while (checkID != "95741049")
 					{
 						binaryReader.BaseStream.Position -= 3L;
-						text2 = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+						checkID = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
 					}
-					array3[i] = binaryReader.BaseStream.Position - 8L;
+					boneOffsets[i] = binaryReader.BaseStream.Position - 8L;
 					if (imageIndex != 25)
 					{
-						array3[i] -= 4L;
+						boneOffsets[i] -= 4L;
 					}
 				}
-				int num3 = 0;
-				long[] array4 = array3;
-				for (int j = 0; j < array4.Length; j++)
+				int boneIndex = 0;
+				for (int j = 0; j < boneOffsets.Length; j++)
 				{
-					long position = array4[j];
+					long position = boneOffsets[j];
 					binaryReader.BaseStream.Position = position;
-					arxForm.skeletonStruct[num3].boneID = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+					arxForm.skeletonStruct[boneIndex].boneID = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
 					if (imageIndex != 25)
 					{
 						binaryReader.BaseStream.Position += 4L;
 					}
-					s = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
-					arxForm.skeletonStruct[num3].linkTo = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
-					if (!(s == "95741049"))
+					markerID = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+					arxForm.skeletonStruct[boneIndex].linkTo = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+					if (!(markerID == "95741049"))
 					{
 						MessageBox.Show("Skeleton error at " + (binaryReader.BaseStream.Position - 4L).ToString(CultureInfo.InvariantCulture), "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 						binaryReader.Close();
 						input.Close();
 						return;
 					}
-					byte b = binaryReader.ReadByte();
-					if (b != 3)
+					byte flag = binaryReader.ReadByte();
+					if (flag != 3)
 					{
-						arxForm.skeletonStruct[num3].parent = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
+						arxForm.skeletonStruct[boneIndex].parent = string.Format(CultureInfo.InvariantCulture, "{0:X4}", binaryReader.ReadInt32()).PadLeft(8, '0');
 						if (imageIndex != 25)
 						{
 							binaryReader.BaseStream.Position += 4L;
@@ -1566,10 +1562,10 @@ namespace ARchive_neXt
 					}
 					else
 					{
-						arxForm.skeletonStruct[num3].parent = "ROOT";
+						arxForm.skeletonStruct[boneIndex].parent = "ROOT";
 					}
-					b = binaryReader.ReadByte();
-					if (b == 2)
+					flag = binaryReader.ReadByte();
+					if (flag == 2)
 					{
 						binaryReader.BaseStream.Position += 4L;
 						if (imageIndex != 25)
@@ -1577,23 +1573,23 @@ namespace ARchive_neXt
 							binaryReader.BaseStream.Position += 4L;
 						}
 					}
-					arxForm.skeletonStruct[num3].boneMatrix.M11 = binaryReader.ReadSingle();
-					arxForm.skeletonStruct[num3].boneMatrix.M12 = binaryReader.ReadSingle();
-					arxForm.skeletonStruct[num3].boneMatrix.M13 = binaryReader.ReadSingle();
-					arxForm.skeletonStruct[num3].boneMatrix.M14 = binaryReader.ReadSingle();
-					arxForm.skeletonStruct[num3].boneMatrix.M21 = binaryReader.ReadSingle();
-					arxForm.skeletonStruct[num3].boneMatrix.M22 = binaryReader.ReadSingle();
-					arxForm.skeletonStruct[num3].boneMatrix.M23 = binaryReader.ReadSingle();
-					arxForm.skeletonStruct[num3].boneMatrix.M24 = binaryReader.ReadSingle();
-					arxForm.skeletonStruct[num3].boneMatrix.M31 = binaryReader.ReadSingle();
-					arxForm.skeletonStruct[num3].boneMatrix.M32 = binaryReader.ReadSingle();
-					arxForm.skeletonStruct[num3].boneMatrix.M33 = binaryReader.ReadSingle();
-					arxForm.skeletonStruct[num3].boneMatrix.M34 = binaryReader.ReadSingle();
-					arxForm.skeletonStruct[num3].boneMatrix.M41 = binaryReader.ReadSingle();
-					arxForm.skeletonStruct[num3].boneMatrix.M42 = binaryReader.ReadSingle();
-					arxForm.skeletonStruct[num3].boneMatrix.M43 = binaryReader.ReadSingle();
-					arxForm.skeletonStruct[num3].boneMatrix.M44 = binaryReader.ReadSingle();
-					num3++;
+					arxForm.skeletonStruct[boneIndex].boneMatrix.M11 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[boneIndex].boneMatrix.M12 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[boneIndex].boneMatrix.M13 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[boneIndex].boneMatrix.M14 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[boneIndex].boneMatrix.M21 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[boneIndex].boneMatrix.M22 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[boneIndex].boneMatrix.M23 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[boneIndex].boneMatrix.M24 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[boneIndex].boneMatrix.M31 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[boneIndex].boneMatrix.M32 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[boneIndex].boneMatrix.M33 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[boneIndex].boneMatrix.M34 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[boneIndex].boneMatrix.M41 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[boneIndex].boneMatrix.M42 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[boneIndex].boneMatrix.M43 = binaryReader.ReadSingle();
+					arxForm.skeletonStruct[boneIndex].boneMatrix.M44 = binaryReader.ReadSingle();
+					boneIndex++;
 				}
 			}
 			finally

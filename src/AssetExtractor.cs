@@ -22,7 +22,7 @@ namespace ARchive_neXt {
             byte[] tmpData = new byte[0];
 
             int height = 0, width = 0, dataSize = 0, dataFormat = 0,
-                headOffset = 15, hDataSize = 0;
+                headOffset = 15, mipCount = 0;
             long imgOffset = 0;
 
             string ext = "", inFilePath = "", outFilePath = "";
@@ -48,15 +48,14 @@ namespace ARchive_neXt {
 
             try {
                 reader.BaseStream.Position = imgOffset;
-                height = reader.ReadInt32();
                 width = reader.ReadInt32();
+                height = reader.ReadInt32();
                 reader.BaseStream.Position += 4;
                 dataFormat = reader.ReadInt32();
                 reader.BaseStream.Position += 8;
-                hDataSize = reader.ReadInt32();
+                mipCount = reader.ReadInt32();
                 reader.BaseStream.Position += 113;
                 dataSize = checkCount(reader, reader.ReadInt32(), 1);
-                tmpData = new byte[dataSize];
                 tmpData = reader.ReadBytes(dataSize);
 
             } catch (Exception ex) {
@@ -79,26 +78,26 @@ namespace ARchive_neXt {
                         writer.Write(Convert.ToChar(fourCC[i]));
                     }
 
-                    writer.Write(Convert.ToInt32(0x7C));
+                    writer.Write(0x7C);
 
-                    writer.Write(Convert.ToInt32(0x000A1007));
-                    writer.Write(Convert.ToInt32(width));
-                    writer.Write(Convert.ToInt32(height));
-                    writer.Write(Convert.ToInt32(dataSize));
-                    writer.Write(Convert.ToInt32(0x00));
+                    writer.Write(0x000A1007);
+                    writer.Write(height);
+                    writer.Write(width);
+                    writer.Write(dataSize);
+                    writer.Write(0x00);
 
-                    writer.Write(Convert.ToInt32(hDataSize));
+                    writer.Write(mipCount);
 
                     for (int i = 0; i < 11; i++) {
-                        writer.Write(Convert.ToInt32(0));
+                        writer.Write(0);
                     }
 
-                    writer.Write(Convert.ToInt32(0x20));
+                    writer.Write(0x20);
 
                     if (dataFormat == 0 || dataFormat == 7) {
-                        writer.Write(Convert.ToInt32(0x40));
+                        writer.Write(0x40);
                     } else {
-                        writer.Write(Convert.ToInt32(0x04));
+                        writer.Write(0x04);
                     }
 
                     pfFourCC = common.returnDXT(dataFormat);
@@ -108,13 +107,13 @@ namespace ARchive_neXt {
                     }
 
                     for (int i = 0; i < 5; i++) {
-                        writer.Write(Convert.ToInt32(0x00));
+                        writer.Write(0x00);
                     }
 
-                    writer.Write(Convert.ToInt32(0x401008));
+                    writer.Write(0x401008);
 
                     for (int i = 0; i < 4; i++) {
-                        writer.Write(Convert.ToInt32(0x00));
+                        writer.Write(0x00);
                     }
 
                     writer.Write(tmpData);
@@ -186,14 +185,14 @@ namespace ARchive_neXt {
                         chunks = reader.ReadInt16();
 
                     ushort[] chunkSize,
-                        chunkSizeComp;
+                        chunkSizeUncomp;
 
-                    chunkSizeComp = new ushort[chunks];
+                    chunkSizeUncomp = new ushort[chunks];
                     chunkSize = new ushort[chunks];
 
                     // Current storage for chunk information
                     for (int i = 0; i < chunks; i++) {
-                        chunkSizeComp[i] = reader.ReadUInt16();
+                        chunkSizeUncomp[i] = reader.ReadUInt16();
                         chunkSize[i] = reader.ReadUInt16();
                     }
 
@@ -217,16 +216,13 @@ namespace ARchive_neXt {
                         byte[] tmpData, uncompData;
                         int tmpInt;
 
-                        tmpData = new byte[chunkSize[i]];
-                        uncompData = new byte[chunkSizeComp[i]];
-
                         tmpInt = reader.ReadInt32();
 
                         // Read the data into a temporary variable
                         tmpData = reader.ReadBytes(chunkSize[i]);
 
-                        if (chunkSize[i] != chunkSizeComp[i]) {
-                            uncompData = ax.Decompress(compTag, tmpData, chunkSizeComp[i]);
+                        if (chunkSize[i] != chunkSizeUncomp[i]) {
+                            uncompData = ax.Decompress(compTag, tmpData, chunkSizeUncomp[i]);
                         } else {
                             uncompData = tmpData;
                         }
@@ -266,21 +262,21 @@ namespace ARchive_neXt {
 
         internal static string[] findMaterial(TreeNode tNode) {
             long ofs;
-            string imgPath = "", idCheck = "", datPath = "";
+            string matPath = "", idCheck = "", ext = "";
             string[] matIDs = new string[] { "NULL", "NULL", "NULL" },
                 split = new string[] { "," };
 
-            datPath = common.returnExtension(tNode);
+            ext = common.returnExtension(tNode);
 
             TreeNode rootNode = common.returnRoot(tNode);
             TreeNode[] foundNodes = new TreeNode[3];
 
             string[] tmpTag = tNode.Tag.ToString().Split(split, StringSplitOptions.None);
-            imgPath = arxForm.tempDir + @"\" + tNode.Parent.Parent.Parent.Text + @"\" + tNode.Parent.Parent.Text + "." + datPath;
+            matPath = arxForm.tempDir + @"\" + tNode.Parent.Parent.Parent.Text + @"\" + tNode.Parent.Parent.Text + "." + ext;
 
             ofs = (Convert.ToInt64(tmpTag[2]) + 27);
 
-            FileStream theFile = new FileStream(imgPath, FileMode.Open, FileAccess.Read, FileShare.None);
+            FileStream theFile = new FileStream(matPath, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader reader = new BinaryReader(theFile);
 
             try {
@@ -480,14 +476,10 @@ namespace ARchive_neXt {
         #region File Read
 
         internal static void readForge(string strPath, TreeNode tNode) {
-            #region *** File Info ***
-
             char tmpChar;
-            int totalFiles, tableCount, l, k, tableOffset;
-            long tableOfs, idOfs, nameOfs, lastTableOfs, ddataOfs;
+            int totalFiles, tableCount, entryCount, firstIndex, tableOffset;
+            long tableOfs, idOfs, nameOfs, headerOfs, ddataOfs;
             string strCheck = "";
-
-            #endregion
 
             FileStream theFile = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader reader = new BinaryReader(theFile);
@@ -499,17 +491,15 @@ namespace ARchive_neXt {
                     strCheck += tmpChar.ToString();
                 }
 
-                #region *** Main Read ***
-
                 // Basic scan to make sure it's a valid .forge
                 if (strCheck.ToLower() == "scimitar") {
                     //Forge ID
                     int forgeID = reader.ReadInt32();
 
                     // Reading the forge file
-                    lastTableOfs = reader.ReadInt64();
+                    headerOfs = reader.ReadInt64();
 
-                    reader.BaseStream.Position = lastTableOfs;
+                    reader.BaseStream.Position = headerOfs;
 
                     totalFiles = checkCount(reader, reader.ReadInt32(), 20);
 
@@ -522,7 +512,7 @@ namespace ARchive_neXt {
                     while (idOfs != -1L) {
                         reader.BaseStream.Position = idOfs;
 
-                        l = reader.ReadInt32();
+                        entryCount = reader.ReadInt32();
 
                         reader.BaseStream.Position += 4;
 
@@ -530,7 +520,7 @@ namespace ARchive_neXt {
 
                         idOfs = reader.ReadInt64();
 
-                        k = reader.ReadInt32();
+                        firstIndex = reader.ReadInt32();
 
                         tableCount = reader.ReadInt32();
 
@@ -540,7 +530,7 @@ namespace ARchive_neXt {
 
                         int counter = 0;
 
-                        for (int i = k; i < (k + l); i++) {
+                        for (int i = firstIndex; i < (firstIndex + entryCount); i++) {
                             arxForm.fileStructs[i] = new arxForm.acFileStruct();
 
                             arxForm.fileStructs[i].forgeID = forgeID;
@@ -550,8 +540,8 @@ namespace ARchive_neXt {
 
                             if (arxForm.pgMeter) {
                                 counter++;
-                                if (counter == arxForm.pgRefresh && i + 1 != k + l) {
-                                    int pg = (int)((double)(i + 1) / (k + l) * 360);
+                                if (counter == arxForm.pgRefresh && i + 1 != firstIndex + entryCount) {
+                                    int pg = (int)((double)(i + 1) / (firstIndex + entryCount) * 360);
                                     if (arxForm.waitForm != null)
                                         arxWaiting.updateProgress(pg);
                                     counter = 0;
@@ -563,7 +553,7 @@ namespace ARchive_neXt {
 
                         counter = 0;
 
-                        for (int i = k; i < (k + l); i++) {
+                        for (int i = firstIndex; i < (firstIndex + entryCount); i++) {
                             tableOffset = reader.ReadInt32();
 
                             // Actually getting the File Hash/ID
@@ -596,8 +586,8 @@ namespace ARchive_neXt {
 
                             if (arxForm.pgMeter) {
                                 counter++;
-                                if (counter == arxForm.pgRefresh && i + 1 != k + l) {
-                                    int pg = (int)((double)(i + 1) / (k + l) * 360);
+                                if (counter == arxForm.pgRefresh && i + 1 != firstIndex + entryCount) {
+                                    int pg = (int)((double)(i + 1) / (firstIndex + entryCount) * 360);
                                     if (arxForm.waitForm != null)
                                         arxWaiting.updateProgress(pg);
                                     counter = 0;
@@ -609,8 +599,6 @@ namespace ARchive_neXt {
                     // Not a .forge
                     MessageBox.Show("Not a valid forge file!", "Not a Valid File", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
-
-                #endregion
             } catch (Exception ex) {
                 MessageBox.Show("Error reading the forge file!\n\n" + ex.Message.ToString() + "\n\n" + ex.StackTrace.ToString(), "Forge File Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
@@ -621,14 +609,14 @@ namespace ARchive_neXt {
 
         internal static void readMaterial(TreeNode tNode) {
             long ofs;
-            string matPath = "", datPath = "";
+            string matPath = "", ext = "";
             string[] split = new string[] { "," };
 
-            datPath = common.returnExtension(tNode);
+            ext = common.returnExtension(tNode);
 
             TreeNode rootNode = common.returnRoot(tNode);
 
-            matPath = arxForm.tempDir + @"\" + tNode.Parent.Parent.Parent.Text + @"\" + tNode.Parent.Parent.Text + "." + datPath;
+            matPath = arxForm.tempDir + @"\" + tNode.Parent.Parent.Parent.Text + @"\" + tNode.Parent.Parent.Text + "." + ext;
 
             string[] tmpTag = tNode.Tag.ToString().Split(split, StringSplitOptions.None);
 
@@ -739,14 +727,14 @@ namespace ARchive_neXt {
         }
 
         internal static void readModel(TreeNode tNode) {
-            int unk, vertCount, faceDataSize;
+            int unk, vertDataSize, faceDataSize;
             long ofs;
-            short skip;
+            short scale;
 
-            string matPath = "", idCheck = "", bNumA = "", datPath = "";
+            string modelPath = "", idCheck = "", modelExt = "", ext = "";
             string[] split = new string[] { "," };
 
-            datPath = common.returnExtension(tNode);
+            ext = common.returnExtension(tNode);
 
             TreeNode rootNode = common.returnRoot(tNode);
 
@@ -756,12 +744,12 @@ namespace ARchive_neXt {
 
             string[] tmpTag = tNode.Tag.ToString().Split(split, StringSplitOptions.None);
 
-            bNumA = tmpTag[1];
+            modelExt = tmpTag[1];
             ofs = (Convert.ToInt64(tmpTag[2]) + 3);
 
-            matPath = arxForm.tempDir + @"\" + tNode.Parent.Parent.Parent.Text + @"\" + tNode.Parent.Parent.Text + "." + datPath;
+            modelPath = arxForm.tempDir + @"\" + tNode.Parent.Parent.Parent.Text + @"\" + tNode.Parent.Parent.Text + "." + ext;
 
-            FileStream theFile = new FileStream(matPath, FileMode.Open, FileAccess.Read, FileShare.None);
+            FileStream theFile = new FileStream(modelPath, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader reader = new BinaryReader(theFile);
 
             try {
@@ -771,7 +759,7 @@ namespace ARchive_neXt {
                 arxForm.acModel.fileType = string.Format("{0:X4}", reader.ReadInt32()).PadLeft(8, '0');
                 arxForm.acModel.modelType = reader.ReadInt32();
 
-                switch (bNumA.ToLower()) {
+                switch (modelExt.ToLower()) {
                     case "mdl":
                         reader.BaseStream.Position += 1;
                         arxForm.acModel.aCount = reader.ReadInt32();
@@ -921,9 +909,9 @@ namespace ARchive_neXt {
                                 reader.BaseStream.Position += 4;
                             }
 
-                            vertCount = checkCount(reader, reader.ReadInt32(), 1);
+                            vertDataSize = checkCount(reader, reader.ReadInt32(), 1);
 
-                            arxForm.acModel.vertCount = (vertCount / arxForm.acModel.vertTableSize);
+                            arxForm.acModel.vertCount = (vertDataSize / arxForm.acModel.vertTableSize);
 
                             arxForm.acModel.vertData = new arxForm.acVertStruct[arxForm.acModel.vertCount];
 
@@ -933,10 +921,10 @@ namespace ARchive_neXt {
                                         arxForm.acModel.vertData[k].vertex.X = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].vertex.Y = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].vertex.Z = reader.ReadInt16();
-                                        skip = reader.ReadInt16();
-                                        arxForm.acModel.vertData[k].vertex.X /= skip;
-                                        arxForm.acModel.vertData[k].vertex.Y /= skip;
-                                        arxForm.acModel.vertData[k].vertex.Z /= skip;
+                                        scale = reader.ReadInt16();
+                                        arxForm.acModel.vertData[k].vertex.X /= scale;
+                                        arxForm.acModel.vertData[k].vertex.Y /= scale;
+                                        arxForm.acModel.vertData[k].vertex.Z /= scale;
                                         reader.BaseStream.Position += 4;
                                         arxForm.acModel.vertData[k].tVert.X = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].tVert.Y = reader.ReadInt16();
@@ -945,10 +933,10 @@ namespace ARchive_neXt {
                                         arxForm.acModel.vertData[k].vertex.X = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].vertex.Y = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].vertex.Z = reader.ReadInt16();
-                                        skip = reader.ReadInt16();
-                                        arxForm.acModel.vertData[k].vertex.X /= skip;
-                                        arxForm.acModel.vertData[k].vertex.Y /= skip;
-                                        arxForm.acModel.vertData[k].vertex.Z /= skip;
+                                        scale = reader.ReadInt16();
+                                        arxForm.acModel.vertData[k].vertex.X /= scale;
+                                        arxForm.acModel.vertData[k].vertex.Y /= scale;
+                                        arxForm.acModel.vertData[k].vertex.Z /= scale;
                                         arxForm.acModel.vertData[k].normals.X = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].normals.Y = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].normals.Z = reader.ReadInt16();
@@ -960,10 +948,10 @@ namespace ARchive_neXt {
                                         arxForm.acModel.vertData[k].vertex.X = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].vertex.Y = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].vertex.Z = reader.ReadInt16();
-                                        skip = reader.ReadInt16();
-                                        arxForm.acModel.vertData[k].vertex.X /= skip;
-                                        arxForm.acModel.vertData[k].vertex.Y /= skip;
-                                        arxForm.acModel.vertData[k].vertex.Z /= skip;
+                                        scale = reader.ReadInt16();
+                                        arxForm.acModel.vertData[k].vertex.X /= scale;
+                                        arxForm.acModel.vertData[k].vertex.Y /= scale;
+                                        arxForm.acModel.vertData[k].vertex.Z /= scale;
                                         arxForm.acModel.vertData[k].normals.X = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].normals.Y = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].normals.Z = reader.ReadInt16();
@@ -975,7 +963,7 @@ namespace ARchive_neXt {
                                         arxForm.acModel.vertData[k].vertex.X = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].vertex.Y = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].vertex.Z = reader.ReadInt16();
-                                        skip = reader.ReadInt16();
+                                        scale = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].normals.X = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].normals.Y = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].normals.Z = reader.ReadInt16();
@@ -995,7 +983,7 @@ namespace ARchive_neXt {
                                         arxForm.acModel.vertData[k].vertex.X = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].vertex.Y = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].vertex.Z = reader.ReadInt16();
-                                        skip = reader.ReadInt16();
+                                        scale = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].normals.X = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].normals.Y = reader.ReadInt16();
                                         arxForm.acModel.vertData[k].normals.Z = reader.ReadInt16();
@@ -1220,15 +1208,15 @@ namespace ARchive_neXt {
             long ofs;
             long[] bOfs;
 
-            string modelPath, idCheck, bNumA;
+            string modelPath, idCheck, ext;
 
             string[] split = new string[] { "," };
 
-            bNumA = common.returnExtension(tNode);
+            ext = common.returnExtension(tNode);
 
             TreeNode rootNode = common.returnRoot(tNode);
 
-            modelPath = arxForm.tempDir + @"\" + tNode.Parent.Parent.Parent.Text + @"\" + tNode.Parent.Parent.Text + "." + bNumA;
+            modelPath = arxForm.tempDir + @"\" + tNode.Parent.Parent.Parent.Text + @"\" + tNode.Parent.Parent.Text + "." + ext;
 
             string[] tmpTag = tNode.Tag.ToString().Split(split, StringSplitOptions.None);
 
@@ -1259,8 +1247,8 @@ namespace ARchive_neXt {
 
                 int j = 0;
 
-                foreach (long junk in bOfs) {
-                    reader.BaseStream.Position = junk;
+                foreach (long boneOfs in bOfs) {
+                    reader.BaseStream.Position = boneOfs;
 
                     arxForm.skeletonStruct[j].boneID = string.Format("{0:X4}", reader.ReadInt32()).PadLeft(8, '0');
 
