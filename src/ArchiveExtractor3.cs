@@ -47,12 +47,12 @@ namespace ARchive_neXt
         {
             bool exists = false;
             bool errFound = false;
-            byte[] ketel = new byte[0];
+            byte[] imageData = new byte[0];
             Int32 width = 0;
             Int32 height = 0;
             Int32 dxt = 0;
             Int32 mipCount = 0;
-            Int32 karl5 = 0;
+            Int32 dataSize = 0;
             Int64 pos = 0;
             String[] dxttype = null;
             String ext = "";
@@ -86,12 +86,12 @@ namespace ARchive_neXt
                 binReadIn.BaseStream.Position += 8;
                 mipCount = binReadIn.ReadInt32();                       //Mipmap count
                 binReadIn.BaseStream.Position += 84;
-                karl5 = binReadIn.ReadInt32();                          //Texture Data length
-                // ketel is replaced by the array that ReadBytes returns. If the file ends early,
-                // that array can be shorter than karl5, while karl5 is still written into the
+                dataSize = binReadIn.ReadInt32();                       //Texture Data length
+                // imageData is replaced by the array that ReadBytes returns. If the file ends
+                // early, that array can be shorter than dataSize, while dataSize is still written into the
                 // header below. If the read fails, nothing is written.
-                ketel = new byte[karl5];
-                ketel = binReadIn.ReadBytes(karl5);
+                imageData = new byte[dataSize];
+                imageData = binReadIn.ReadBytes(dataSize);
             }
             catch (Exception ex)
             {
@@ -131,7 +131,7 @@ namespace ARchive_neXt
                     binWriteOut.Write(width);                               //Write width
                     // The source data length is written as the linear size field. This assumes the
                     // stored bytes are the whole surface, including any mip levels.
-                    binWriteOut.Write((Int32)karl5);                        //Write texture data length
+                    binWriteOut.Write((Int32)dataSize);                     //Write texture data length
                     binWriteOut.Write((Int32)0);                            //Write 0000 to the offset 24
                     binWriteOut.Write((Int32)mipCount);                     //Write mipmap count
                     for (Int32 j = 0; j < 11; j++)                          //Write the rest of the header
@@ -182,7 +182,7 @@ namespace ARchive_neXt
                     }
                     // Pixel data follows directly after the header. Its offset is 128, or 148 when
                     // the extended header was written.
-                    binWriteOut.Write(ketel);
+                    binWriteOut.Write(imageData);
                 }
                 catch (Exception ex)
                 {
@@ -243,8 +243,8 @@ namespace ARchive_neXt
         internal static string createTGA(TreeNode tNode)
         {
             bool exists = false;
-            byte[] ketel = new byte[0];
-            Int32 karl = 0;
+            byte[] imageData = new byte[0];
+            Int32 dataSize = 0;
             Int64 pos = 0;
             String ext = "";
             String inFile = "";
@@ -267,11 +267,11 @@ namespace ARchive_neXt
                 // Unlike createDDS, this read has no catch. A bad offset or truncated file throws to
                 // the caller, after the finally below has closed the input stream.
                 binReadIn.BaseStream.Position = pos;
-                karl = binReadIn.ReadInt32();                           //Texture Image data length
-                ketel = new byte[karl];
-                // ReadBytes can return fewer than karl bytes at the end of the file. Only what was
+                dataSize = binReadIn.ReadInt32();                       //Texture Image data length
+                imageData = new byte[dataSize];
+                // ReadBytes can return fewer than dataSize bytes at the end of the file. Only what was
                 // read is written out.
-                ketel = binReadIn.ReadBytes(karl);
+                imageData = binReadIn.ReadBytes(dataSize);
             }
             finally
             {
@@ -285,7 +285,7 @@ namespace ARchive_neXt
                 BinaryWriter binWriteOut = new BinaryWriter(fileOut);
                 try
                 {
-                    binWriteOut.Write(ketel);
+                    binWriteOut.Write(imageData);
                 }
                 catch (Exception ex)
                 {
