@@ -87,10 +87,9 @@ namespace ARchive_neXt
                 mipCount = binReadIn.ReadInt32();                       //Mipmap count
                 binReadIn.BaseStream.Position += 84;
                 dataSize = binReadIn.ReadInt32();                       //Texture Data length
-                // imageData is replaced by the array that ReadBytes returns. If the file ends
-                // early, that array can be shorter than dataSize, while dataSize is still written into the
-                // header below. If the read fails, nothing is written.
-                imageData = new byte[dataSize];
+                // If the file ends early, the array that ReadBytes returns can be shorter than
+                // dataSize, while dataSize is still written into the header below. If the read
+                // fails, nothing is written.
                 imageData = binReadIn.ReadBytes(dataSize);
             }
             catch (Exception ex)
@@ -268,7 +267,6 @@ namespace ARchive_neXt
                 // the caller, after the finally below has closed the input stream.
                 binReadIn.BaseStream.Position = pos;
                 dataSize = binReadIn.ReadInt32();                       //Texture Image data length
-                imageData = new byte[dataSize];
                 // ReadBytes can return fewer than dataSize bytes at the end of the file. Only what was
                 // read is written out.
                 imageData = binReadIn.ReadBytes(dataSize);
@@ -400,12 +398,11 @@ namespace ARchive_neXt
                     BinaryWriter binOut = new BinaryWriter(fileOut);
                     for (cnt = 0; cnt < Count; cnt++)
                     {
-                        byte[] cmpData = new byte[unkA[cnt]];
-                        byte[] outBuff = new byte[unkB[cnt]];
+                        byte[] outBuff;
                         // Each chunk is preceded by a 4-byte value that is read and discarded. It
                         // must still be consumed to reach the chunk data.
                         Int32 cmpTest = binIn.ReadInt32();
-                        cmpData = binIn.ReadBytes(unkA[cnt]);
+                        byte[] cmpData = binIn.ReadBytes(unkA[cnt]);
                         // A chunk whose stored size equals its expanded size is taken as
                         // uncompressed and copied through. For example, a pair (4096, 4096) copies
                         // 4096 bytes, while (4096, 1733) sends 1733 bytes to the decompressor for
@@ -599,7 +596,7 @@ namespace ARchive_neXt
                     Int16 fileCount = binReadIn.ReadInt16();
                     if (fileCount == 0)
                     {
-                        ContextMenuStrip cm = new ContextMenuStrip();
+                        ContextMenuStrip cm;
                         string str2 = "";
                         string str3 = "";
                         string[] strArray = new string[] { "\\", "." };
