@@ -122,32 +122,32 @@ namespace ARchive_neXt
                         // strings here would throw.
                         binWriteOut.Write(Convert.ToChar(magic[i]));
                     }
-                    binWriteOut.Write((Int32)124);                          //Write 124 to the offset 4
-                    binWriteOut.Write((Int32)659463);                       //Write 659463 to the offset 8
+                    binWriteOut.Write(124);                                 //Write 124 to the offset 4
+                    binWriteOut.Write(659463);                              //Write 659463 to the offset 8
                     // In the DDS header, height is stored before width, the opposite of the order
                     // in which they are read from the record.
                     binWriteOut.Write(height);                              //Write height
                     binWriteOut.Write(width);                               //Write width
                     // The source data length is written as the linear size field. This assumes the
                     // stored bytes are the whole surface, including any mip levels.
-                    binWriteOut.Write((Int32)dataSize);                     //Write texture data length
-                    binWriteOut.Write((Int32)0);                            //Write 0000 to the offset 24
-                    binWriteOut.Write((Int32)mipCount);                     //Write mipmap count
+                    binWriteOut.Write(dataSize);                            //Write texture data length
+                    binWriteOut.Write(0);                                   //Write 0000 to the offset 24
+                    binWriteOut.Write(mipCount);                            //Write mipmap count
                     for (Int32 j = 0; j < 11; j++)                          //Write the rest of the header
                     {
-                        binWriteOut.Write((Int32)0);
+                        binWriteOut.Write(0);
                     }
-                    binWriteOut.Write((Int32)32);                           //Write 32 to the size
+                    binWriteOut.Write(32);                                  //Write 32 to the size
                     // Types 0 and 7 are written with the uncompressed RGB pixel-format flag. Every
                     // other type is written with the four-character-code flag, so returnDXT must
                     // supply a code for it.
                     if ((dxt == 0) || (dxt == 7))                           //Write the pixel type and flags
                     {
-                        binWriteOut.Write((Int32)64);                       //IF DXT type is 0 or 7 this is an uncompressed BGRA texture!
+                        binWriteOut.Write(64);                              //IF DXT type is 0 or 7 this is an uncompressed BGRA texture!
                     }
                     else
                     {
-                        binWriteOut.Write((Int32)4);                        //Else this is a standard DXT Texture >> DXT
+                        binWriteOut.Write(4);                               //Else this is a standard DXT Texture >> DXT
                     }
                     // The pixel format block is fixed at 32 bytes. returnDXT must therefore yield
                     // exactly four one-character strings; any other count shifts every later
@@ -159,12 +159,12 @@ namespace ARchive_neXt
                     }
                     for (Int32 l = 0; l < 5; l++)                           //Write bit count and colour masks
                     {
-                        binWriteOut.Write((Int32)0);
+                        binWriteOut.Write(0);
                     }
-                    binWriteOut.Write((Int32)4198408);                      //Write caps 4198408 to offset 108
+                    binWriteOut.Write(4198408);                             //Write caps 4198408 to offset 108
                     for (Int32 l = 0; l < 4; l++)                           //Write rest of the header
                     {
-                        binWriteOut.Write((Int32)0);
+                        binWriteOut.Write(0);
                     }
                     // Type 8 adds the 20-byte extended header after the standard 128 bytes. Its
                     // fields are, in order: format code, resource dimension, misc flags, array
@@ -173,11 +173,11 @@ namespace ARchive_neXt
                     // bytes as pixel data.
                     if (dxt == 8)                                           //Write the header extension
                     {
-                        binWriteOut.Write((Int32)98);
-                        binWriteOut.Write((Int32)3);
-                        binWriteOut.Write((Int32)0);
-                        binWriteOut.Write((Int32)1);
-                        binWriteOut.Write((Int32)0);
+                        binWriteOut.Write(98);
+                        binWriteOut.Write(3);
+                        binWriteOut.Write(0);
+                        binWriteOut.Write(1);
+                        binWriteOut.Write(0);
                     }
                     // Pixel data follows directly after the header. Its offset is 128, or 148 when
                     // the extended header was written.
