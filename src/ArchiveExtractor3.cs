@@ -310,10 +310,10 @@ namespace ARchive_neXt
         {
             //Data files compressed with LZO-XL are expanded block by block through the ArchiveX library
 
-            ArchiveX.Archive_XLZO ArchiveX_XLZO = new ArchiveX.Archive_XLZO();
-            int cnt, cmd;
+            ArchiveX.Archive_XLZO lzo = new ArchiveX.Archive_XLZO();
+            int cnt, progressCount;
             Int64 pos;
-            string fileID = "", PadString, outString;
+            string fileName = "", groupMarker, outFile;
             String[] strA = new string[] { "," };
             String[] strings = tNode.Tag.ToString().Split(strA, StringSplitOptions.None);
             FileStream fileOut = null;
@@ -334,10 +334,10 @@ namespace ARchive_neXt
                 // "{0:X8}" gives at least eight hex digits, and an Int64 may need up to sixteen.
                 // PadLeft(16) makes the text always 16 characters long, so it can be compared with
                 // the 16-character marker.
-                PadString = string.Format("{0:X8}", binIn.ReadInt64()).PadLeft(16, '0');
+                groupMarker = string.Format("{0:X8}", binIn.ReadInt64()).PadLeft(16, '0');
                 // If the first group marker does not match, nothing is written, the wait form is
                 // closed on its own thread, and the node is left unchanged.
-                if (PadString != "1004FA9957FBAA33")
+                if (groupMarker != "1004FA9957FBAA33")
                 {
                     if (!arxForm.preLoad)
                     {
@@ -355,7 +355,7 @@ namespace ARchive_neXt
 
                 // The end bound is start plus length. A group that begins just before the bound is
                 // still read in full, even if it runs past the bound.
-                while ((PadString == "1004FA9957FBAA33") && (binIn.BaseStream.Position < (Convert.ToInt64(strings[0]) + Convert.ToInt64(strings[2]))))
+                while ((groupMarker == "1004FA9957FBAA33") && (binIn.BaseStream.Position < (Convert.ToInt64(strings[0]) + Convert.ToInt64(strings[2]))))
                 {
                     // Each group header is laid out as 2 skipped bytes, a compression type byte,
                     // two Int16 values, an Int16 chunk count, and 2 more skipped bytes. Then comes
@@ -364,50 +364,50 @@ namespace ARchive_neXt
                     byte compType = binIn.ReadByte();
                     Int16 unk1 = binIn.ReadInt16();
                     Int16 unk2 = binIn.ReadInt16();
-                    // Count is signed. A value above 32767 reads as negative, and the array
+                    // chunkCount is signed. A value above 32767 reads as negative, and the array
                     // allocations below then throw, which ends the expansion through the catch.
-                    Int16 Count = binIn.ReadInt16();
+                    Int16 chunkCount = binIn.ReadInt16();
                     binIn.BaseStream.Position += 2;
-                    ushort[] unkA = new ushort[Count];
-                    ushort[] unkB = new ushort[Count];
-                    for (cnt = 0; cnt < Count; cnt++)
+                    ushort[] storedSizes = new ushort[chunkCount];
+                    ushort[] expandedSizes = new ushort[chunkCount];
+                    for (cnt = 0; cnt < chunkCount; cnt++)
                     {
                         // Each pair stores the expanded size first, then the stored size. Both are
                         // 16-bit, so no chunk exceeds 65535 bytes either way.
-                        unkB[cnt] = binIn.ReadUInt16();
-                        unkA[cnt] = binIn.ReadUInt16();
+                        expandedSizes[cnt] = binIn.ReadUInt16();
+                        storedSizes[cnt] = binIn.ReadUInt16();
                     }
                     // The output name is fixed on the first group and reused, so every group of
                     // one datafile is appended to the same .acu file.
-                    if (fileID == "")
+                    if (fileName == "")
                     {
-                        fileID = tNode.Text;
+                        fileName = tNode.Text;
                     }
-                    fileID = common.returnFilename(fileID);
-                    outString = checkTempPath(arxForm.tempDir + "\\" + tNode.Parent.Text + "\\" + fileID + ".acu");
+                    fileName = common.returnFilename(fileName);
+                    outFile = checkTempPath(arxForm.tempDir + "\\" + tNode.Parent.Text + "\\" + fileName + ".acu");
                     if (!Directory.Exists(arxForm.tempDir + "\\" + tNode.Parent.Text))
                     {
                         Directory.CreateDirectory(arxForm.tempDir + "\\" + tNode.Parent.Text);
                     }
 
-                    cmd = 0;
+                    progressCount = 0;
                     // The file is opened in Append mode, so expanding the same node a second time
                     // adds the data again after the earlier output instead of replacing it. Every
                     // group reopens the file and continues at its end.
-                    fileOut = new FileStream(outString, FileMode.Append, FileAccess.Write, FileShare.None);
+                    fileOut = new FileStream(outFile, FileMode.Append, FileAccess.Write, FileShare.None);
                     BinaryWriter binOut = new BinaryWriter(fileOut);
-                    for (cnt = 0; cnt < Count; cnt++)
+                    for (cnt = 0; cnt < chunkCount; cnt++)
                     {
                         byte[] outBuff;
                         // Each chunk is preceded by a 4-byte value that is read and discarded. It
                         // must still be consumed to reach the chunk data.
                         Int32 cmpTest = binIn.ReadInt32();
-                        byte[] cmpData = binIn.ReadBytes(unkA[cnt]);
+                        byte[] cmpData = binIn.ReadBytes(storedSizes[cnt]);
                         // A chunk whose stored size equals its expanded size is taken as
                         // uncompressed and copied through. For example, a pair (4096, 4096) copies
                         // 4096 bytes, while (4096, 1733) sends 1733 bytes to the decompressor for
                         // a 4096-byte result.
-                        if (unkA[cnt] == unkB[cnt])
+                        if (storedSizes[cnt] == expandedSizes[cnt])
                         {
                             outBuff = cmpData;
                         }
@@ -415,7 +415,7 @@ namespace ARchive_neXt
                         {
                             // The compression type byte from the group header is passed on
                             // unchanged, so a single group may not mix types.
-                            outBuff = ArchiveX_XLZO.Decompress(compType, cmpData, unkB[cnt]);
+                            outBuff = lzo.Decompress(compType, cmpData, expandedSizes[cnt]);
                         }
                         binOut.Write(outBuff);
 
@@ -423,22 +423,22 @@ namespace ARchive_neXt
                         // chunk. It is scaled to 0..360; for example, chunk 50 of 200 gives 90.
                         if (arxForm.pgMeter)
                         {
-                            cmd++;
-                            if ((cmd == arxForm.pgRefresh) && ((cnt + 1) != Count))
+                            progressCount++;
+                            if ((progressCount == arxForm.pgRefresh) && ((cnt + 1) != chunkCount))
                             {
-                                int stateRead = (int)(((double)(cnt + 1) / (double)Count) * 360);
+                                int stateRead = (int)(((double)(cnt + 1) / (double)chunkCount) * 360);
                                 if (arxForm.waitForm != null)
                                 {
                                     arxWaiting.updateProgress(stateRead);
                                 }
-                                cmd = 0;
+                                progressCount = 0;
                             }
                         }
                     }
                     // The next group marker is read straight after the last chunk. The loop
                     // condition then decides whether another group follows. Reading past the end
                     // of the stream throws and is reported by the catch below.
-                    PadString = string.Format("{0:X8}", binIn.ReadInt64()).PadLeft(16, '0');
+                    groupMarker = string.Format("{0:X8}", binIn.ReadInt64()).PadLeft(16, '0');
                     binOut.Flush();
                     binOut.Close();
                     fileOut.Close();
