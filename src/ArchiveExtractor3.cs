@@ -206,7 +206,7 @@ namespace ARchive_neXt
                     // the output file name with the path given next, so the converted file lands
                     // beside the original as "dx9_" plus the original name.
                     string args = "-fl 9.1 -px ";
-                    string tmppath = "";
+                    string prefixArg = "";
                     // The source file is quoted so that folder or node names containing spaces
                     // stay one argument.
                     string fmtflag = " -f BC3_UNORM \"" + outFile + "\"";
@@ -214,12 +214,12 @@ namespace ARchive_neXt
                     // The prefix includes the folder path and ends in "dx9_". texconv appends the
                     // input's own file name to it, which yields the same name that is rebuilt on
                     // the next line.
-                    tmppath = "\"" + arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\dx9_\"";
+                    prefixArg = "\"" + arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\dx9_\"";
                     // From here on, the returned path and the new Tag point to the converted copy,
                     // not to the file just written.
                     outFile = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\dx9_" + tNode.Text + "." + strings[1];
 
-                    cmd = args + tmppath + fmtflag;
+                    cmd = args + prefixArg + fmtflag;
                     // texconv is waited for, so the dx9_ file is complete before a caller opens
                     // it. A failed conversion still leaves that path missing.
                     using (Process p = Process.Start(path, cmd)) p.WaitForExit();
@@ -471,12 +471,12 @@ namespace ARchive_neXt
         {
             Int64 pos;
             string outFile, ext = "", file = "", fileID = "";
-            String[] strText = new string[] { "NULL", "NULL", "NULL" };
+            String[] textures = new string[] { "NULL", "NULL", "NULL" };
             String[] strA = new string[] { "," };
 
             ext = common.returnExtension(tNode);
             TreeNode rootNode = common.returnRoot(tNode);
-            TreeNode[] tnodes = new TreeNode[3];
+            TreeNode[] textureNodes = new TreeNode[3];
             String[] strings = tNode.Tag.ToString().Split(strA, StringSplitOptions.None);
 
             file = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + ext;
@@ -508,33 +508,33 @@ namespace ARchive_neXt
                     {
                         // The three texture IDs are 8 bytes each, separated by 2-byte gaps, starting
                         // 17 bytes into the set record.
-                        strText[i] = string.Format("{0:X4}", binReadIn.ReadInt64()).PadLeft(16, '0');
+                        textures[i] = string.Format("{0:X4}", binReadIn.ReadInt64()).PadLeft(16, '0');
                         binReadIn.BaseStream.Position += 2;
                     }
 
                     for (Int32 x = 0; x < 3; x++)
                     {
-                        if ((strText[x] != "00000000") && (strText[x] != "NULL"))
+                        if ((textures[x] != "00000000") && (textures[x] != "NULL"))
                         {
                             // Textures are searched from the archive root, unlike the set, so they may
                             // sit in any expanded file.
-                            binNodes = rootNode.Nodes.Find(strText[x], true);
+                            binNodes = rootNode.Nodes.Find(textures[x], true);
                             if (binNodes.Length != 0)
                             {
-                                binNodes = rootNode.Nodes.Find(strText[x], true);
+                                binNodes = rootNode.Nodes.Find(textures[x], true);
                                 if (binNodes.Length != 0)
                                 {
-                                    strText[x] = binNodes[0].Text;
-                                    tnodes[x] = binNodes[0];
+                                    textures[x] = binNodes[0].Text;
+                                    textureNodes[x] = binNodes[0];
                                 }
                                 else
                                 {
-                                    strText[x] = "NULL";
+                                    textures[x] = "NULL";
                                 }
                             }
                             else
                             {
-                                strText[x] = "NULL";
+                                textures[x] = "NULL";
                             }
                         }
                     }
@@ -549,25 +549,25 @@ namespace ARchive_neXt
             }
             for (Int32 y = 0; y < 3; y++)
             {
-                if ((strText[y] != "NULL") && (strText[y] != "00000000"))
+                if ((textures[y] != "NULL") && (textures[y] != "00000000"))
                 {
                     // The expected file name is "<texture node text>.DDS" in the texture's folder.
                     // When it already exists it is reused, and the texture node's Tag is left
                     // unchanged.
-                    outFile = arxForm.tempDir + "\\" + tnodes[y].Parent.Parent.Parent.Text + "\\" + strText[y] + ".DDS";
+                    outFile = arxForm.tempDir + "\\" + textureNodes[y].Parent.Parent.Parent.Text + "\\" + textures[y] + ".DDS";
                     if (!(File.Exists(outFile)))
                     {
                         // createDDS rewrites the texture node's Tag. Later lookups of that node
                         // then see the path form, not the offset form.
-                        strText[y] = createDDS(tnodes[y]);
+                        textures[y] = createDDS(textureNodes[y]);
                     }
                     else
                     {
-                        strText[y] = outFile;
+                        textures[y] = outFile;
                     }
                 }
             }
-            return strText;
+            return textures;
         }
 
         /// <summary>
