@@ -578,7 +578,7 @@ namespace ARchive_neXt
         {
             Int32 cnt = 0;
             int rootImageKey = tNode.ImageIndex;
-            char @char;
+            char nameChar;
 
             if (File.Exists(strPath))
             {
@@ -597,23 +597,23 @@ namespace ARchive_neXt
                     if (fileCount == 0)
                     {
                         ContextMenuStrip cm;
-                        string str2 = "";
+                        string resourceType = "";
                         string str3 = "";
-                        string[] strArray = new string[] { "\\", "." };
+                        string[] pathSeparators = new string[] { "\\", "." };
                         TreeNode node = tNode;
                         for (Int32 j = 0; j < 4; j++)
                         {
                             // ReadChar uses the reader's default UTF-8 decoding. The four type
                             // characters are expected to be single-byte, or more than four bytes
                             // are consumed.
-                            str2 = str2 + binReadIn.ReadChar().ToString();
+                            resourceType = resourceType + binReadIn.ReadChar().ToString();
                         }
                         // The node text is taken from the second-to-last piece when splitting on
                         // "\" and ".", which for ".\x\name.ext" is "name". A path with extra dots
                         // in the file name yields only the last dotted part.
-                        String[] strings = strPath.Split(strArray, StringSplitOptions.None);
-                        str3 = str2;
-                        node.Nodes.Add(str2, strings[strings.Length - 2]);
+                        String[] pathParts = strPath.Split(pathSeparators, StringSplitOptions.None);
+                        str3 = resourceType;
+                        node.Nodes.Add(resourceType, pathParts[pathParts.Length - 2]);
                         node.LastNode.Tag = str3;
 
                         // The context menu is chosen from the added child's key, which was set from
@@ -642,9 +642,9 @@ namespace ARchive_neXt
                     }
                     else
                     {
-                        byte flag;
-                        Int32 noFiles = 0;
-                        String[] strings = new String[Convert.ToInt32(fileCount)];
+                        byte hasTable;
+                        Int32 unnamedCount = 0;
+                        String[] fileIDs = new String[Convert.ToInt32(fileCount)];
                         // dataStructs is sized from the signed Int16 count. A negative count
                         // throws here and is reported by the catch.
                         arxForm.dataStructs = new arxForm.acDataStruct[Convert.ToInt32(fileCount)];
@@ -655,7 +655,7 @@ namespace ARchive_neXt
                             // bytes plus a list of 2-byte values whose length is the Int16 count;
                             // for example, count 3 makes a 20-byte entry. The IDs are matched to
                             // records by index in the second pass.
-                            strings[j] = string.Format("{0:X4}", binReadIn.ReadInt64()).PadLeft(16, '0');
+                            fileIDs[j] = string.Format("{0:X4}", binReadIn.ReadInt64()).PadLeft(16, '0');
                             binReadIn.BaseStream.Position += 4;
                             Int16 count = binReadIn.ReadInt16();
                             // A negative count would move the position backwards. Both passes
@@ -679,7 +679,7 @@ namespace ARchive_neXt
                         }
 
                         // The second pass starts right where the first ended. Records are read in
-                        // the same order, so dataStructs[j] pairs with strings[j].
+                        // the same order, so dataStructs[j] pairs with fileIDs[j].
                         for (Int32 j = 0; j < fileCount; j++)
                         {
                             arxForm.dataStructs[j] = new arxForm.acDataStruct();
@@ -687,7 +687,7 @@ namespace ARchive_neXt
                             // the icon index of the archive node it came from.
                             arxForm.dataStructs[j].forgeID = rootImageKey;
 
-                            arxForm.dataStructs[j].dsFileID = strings[j];
+                            arxForm.dataStructs[j].dsFileID = fileIDs[j];
                             arxForm.dataStructs[j].dsDataID = binReadIn.ReadInt32();
                             arxForm.dataStructs[j].dsDataSize = binReadIn.ReadInt32();
                             arxForm.dataStructs[j].dsFileNameSize = binReadIn.ReadInt32();
@@ -698,27 +698,27 @@ namespace ARchive_neXt
                             // every later record.
                             for (Int32 k = 0; k < (arxForm.dataStructs[j].dsFileNameSize); k++)
                             {
-                                @char = (binReadIn.ReadChar());
-                                arxForm.dataStructs[j].dsFileName = (arxForm.dataStructs[j].dsFileName + @char.ToString());
+                                nameChar = (binReadIn.ReadChar());
+                                arxForm.dataStructs[j].dsFileName = (arxForm.dataStructs[j].dsFileName + nameChar.ToString());
                             }
                             if (arxForm.dataStructs[j].dsFileName == "")
                             {
                                 // Empty names get sequential placeholders such as "Unnamed_0000"
                                 // and "Unnamed_0001". The counter only advances on empty names, so
                                 // numbering follows the order of unnamed records in the file.
-                                arxForm.dataStructs[j].dsFileName = "Unnamed_" + noFiles.ToString().PadLeft(4, '0');
-                                noFiles++;
+                                arxForm.dataStructs[j].dsFileName = "Unnamed_" + unnamedCount.ToString().PadLeft(4, '0');
+                                unnamedCount++;
                             }
                             arxForm.dataStructs[j].dsFileName = common.returnFilename(arxForm.dataStructs[j].dsFileName);
                             // The stored pointer is one byte before the flag byte. Readers that
                             // add their own offsets to dsDataPointer depend on this exact base.
                             arxForm.dataStructs[j].dsDataPointer = binReadIn.BaseStream.Position - 1;
-                            flag = binReadIn.ReadByte();
+                            hasTable = binReadIn.ReadByte();
 
                             // A flag of 1 adds a block of 3 padding bytes, a count, and 12 bytes
                             // per entry before the data. For example, a count of 2 skips 3 + 4 +
                             // 24 = 31 bytes.
-                            if (flag == 1)
+                            if (hasTable == 1)
                             {
                                 binReadIn.BaseStream.Position += 3;
                                 Int32 fCount = binReadIn.ReadInt32();
