@@ -767,9 +767,9 @@ namespace ARchive_neXt
         internal static void readForge(String strPath, TreeNode tNode)
         {
             char c;
-            string str = "";
-            Int64 tIndex = 0, rOffset = 0;
-            Int32 fID = 0, fileCount = 0, cnt = 0;
+            string signature = "";
+            Int64 indexOffset = 0, tableOffset = 0;
+            Int32 forgeID = 0, fileCount = 0, cnt = 0;
             FileStream fs = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader br = new BinaryReader(fs);
 
@@ -784,20 +784,20 @@ namespace ARchive_neXt
                 // no zero byte reads to the end and throws, and the catch reports it.
                 while ((c = br.ReadChar()) != '\0')
                 {
-                    str = str + c.ToString();
+                    signature = signature + c.ToString();
                 }
 
                 // The signature test ignores case, so "SCIMITAR" and "scimitar" are both accepted.
-                if (str.ToLower() == "scimitar")
+                if (signature.ToLower() == "scimitar")
                 {
-                    fID = br.ReadInt32();
-                    tIndex = br.ReadInt64();
+                    forgeID = br.ReadInt32();
+                    indexOffset = br.ReadInt64();
 
-                    br.BaseStream.Position = tIndex;
+                    br.BaseStream.Position = indexOffset;
                     fileCount = br.ReadInt32();
                     // The first table offset lies 32 bytes after the total file count.
                     br.BaseStream.Position += 32;
-                    rOffset = br.ReadInt64();
+                    tableOffset = br.ReadInt64();
                     // The array is sized once from the total count. Each table writes the slots
                     // fileIndex to fileIndex + fCount - 1, so tables must not reach past that
                     // total.
@@ -807,15 +807,15 @@ namespace ARchive_neXt
                     // the next table offset, the first slot index, another count, and the name
                     // table offset. A next offset of -1 ends the chain. A chain that loops back on
                     // itself never ends.
-                    while (rOffset != -1)
+                    while (tableOffset != -1)
                     {
-                        br.BaseStream.Position = rOffset;
+                        br.BaseStream.Position = tableOffset;
                         Int32 fCount = br.ReadInt32();
                         br.BaseStream.Position += 4;
                         Int64 fileOffset = br.ReadInt64();
                         // The next table offset is taken before this table's entries are read. The
                         // position jumps below therefore do not disturb the chain.
-                        rOffset = br.ReadInt64();
+                        tableOffset = br.ReadInt64();
                         Int32 fileIndex = br.ReadInt32();
                         Int32 noFiles = br.ReadInt32();
                         Int64 nameOffset = br.ReadInt64();
@@ -827,7 +827,7 @@ namespace ARchive_neXt
                         for (Int32 j = fileIndex; j < (fileIndex + fCount); j++)
                         {
                             arxForm.fileStructs[j] = new arxForm.acFileStruct();
-                            arxForm.fileStructs[j].forgeID = fID;
+                            arxForm.fileStructs[j].forgeID = forgeID;
                             arxForm.fileStructs[j].fileDataPointer = br.ReadInt64();
                             arxForm.fileStructs[j].fileDataID = br.ReadInt64();
                             arxForm.fileStructs[j].fileDataSize = br.ReadInt32();
@@ -867,27 +867,27 @@ namespace ARchive_neXt
                             arxForm.fileStructs[j].timeStamp = br.ReadInt32();
                             // The next record's position is saved before the name is read, because
                             // the zero-terminated name can stop anywhere inside its 148-byte area.
-                            Int64 nameOffs = (br.BaseStream.Position + 148);
+                            Int64 nextNameOffset = (br.BaseStream.Position + 148);
 
                             arxForm.fileStructs[j].fileName = "";
                             // A name with no zero byte within its area keeps reading into the next
-                            // record. The position is then reset from nameOffs anyway.
+                            // record. The position is then reset from nextNameOffset anyway.
                             while ((c = br.ReadChar()) != '\0')
                             {
                                 arxForm.fileStructs[j].fileName = arxForm.fileStructs[j].fileName + c.ToString();
                             }
                             if (arxForm.fileStructs[j].fileName == "")
                             {
-                                string[] strArray = new string[] { "\\", ".", "," };
-                                string[] strArray2 = strPath.Split(strArray, StringSplitOptions.None);
+                                string[] pathSeparators = new string[] { "\\", ".", "," };
+                                string[] pathParts = strPath.Split(pathSeparators, StringSplitOptions.None);
                                 // Unnamed entries are called after the archive's file name plus
                                 // the data ID in hex, such as "name_1A2B" for "...\name.forge".
                                 // The split also cuts at commas, so the part taken is the piece
                                 // just before the last separator.
-                                arxForm.fileStructs[j].fileName = strArray2[strArray2.Length - 2] + "_" + string.Format("{0:X4}", arxForm.fileStructs[j].fileDataID);
+                                arxForm.fileStructs[j].fileName = pathParts[pathParts.Length - 2] + "_" + string.Format("{0:X4}", arxForm.fileStructs[j].fileDataID);
                             }
                             arxForm.fileStructs[j].fileName = common.returnFilename(arxForm.fileStructs[j].fileName);
-                            br.BaseStream.Position = nameOffs;
+                            br.BaseStream.Position = nextNameOffset;
 
                             if (arxForm.pgMeter)
                             {
