@@ -1070,9 +1070,9 @@ namespace ARchive_neXt
         internal static void readModel(TreeNode tNode)
         {
             Int64 pos;
-            Int32 szF = 0, i, j;
+            Int32 indexedFaces = 0, i, j;
             Int32 rtlCount = 0, subCount = 0;
-            string cmLegacyString = "";
+            string bodyMarker = "";
             string resType, ext = "", file = "";
             String[] strA = new string[] { "," };
             int cnt;
@@ -1240,8 +1240,8 @@ namespace ARchive_neXt
                             binReadIn.BaseStream.Position += 41;
                             // The model body is only read when this 4-byte value matches the expected
                             // marker. Anything else stops the read as an error.
-                            cmLegacyString = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
-                            if (cmLegacyString == "FC9E1595")
+                            bodyMarker = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
+                            if (bodyMarker == "FC9E1595")
                             {
                                 binReadIn.BaseStream.Position += 4;
                                 arxForm.acModel.typeSwitch = (binReadIn.ReadInt32());
@@ -1258,27 +1258,27 @@ namespace ARchive_neXt
                                         arxForm.acModel.vertTableSize = binReadIn.ReadInt32();
                                         arxForm.acModel.unkLng2 = binReadIn.ReadInt32();
                                         binReadIn.BaseStream.Position += 24;
-                                        Int32 c1 = binReadIn.ReadInt32();
-                                        Int32 c2 = binReadIn.ReadInt32();
-                                        arxForm.acModel.meshFaceBlocks = new int[c1];
-                                        arxForm.acModel.shadowFaceBlocks = new int[c2];
-                                        for (cnt = 0; cnt < c1; cnt++)
+                                        Int32 meshBlockCount = binReadIn.ReadInt32();
+                                        Int32 shadowBlockCount = binReadIn.ReadInt32();
+                                        arxForm.acModel.meshFaceBlocks = new int[meshBlockCount];
+                                        arxForm.acModel.shadowFaceBlocks = new int[shadowBlockCount];
+                                        for (cnt = 0; cnt < meshBlockCount; cnt++)
                                         {
                                             arxForm.acModel.meshFaceBlocks[cnt] = binReadIn.ReadInt32();
                                         }
-                                        for (cnt = 0; cnt < c2; cnt++)
+                                        for (cnt = 0; cnt < shadowBlockCount; cnt++)
                                         {
                                             arxForm.acModel.shadowFaceBlocks[cnt] = binReadIn.ReadInt32();
                                         }
                                         arxForm.acModel.unkLng = binReadIn.ReadInt32();
                                         arxForm.acModel.UnknownByte = binReadIn.ReadByte();
-                                        Int32 verOffset = binReadIn.ReadInt32();
+                                        Int32 vertBytes = binReadIn.ReadInt32();
                                         // The vertex count is the table's byte length divided by the
                                         // stride; for example, 4000 bytes at stride 20 gives 200
                                         // vertices. A length that is not a multiple of the stride
                                         // drops the remainder, and the following face read starts in
                                         // the wrong place. A stride of 0 throws DivideByZeroException.
-                                        arxForm.acModel.vertCount = verOffset / (Int32)arxForm.acModel.vertTableSize;
+                                        arxForm.acModel.vertCount = vertBytes / (Int32)arxForm.acModel.vertTableSize;
                                         arxForm.acModel.vertData = new arxForm.acVertStruct[arxForm.acModel.vertCount];
                                         for (i = 0; i < arxForm.acModel.vertCount; i++)
                                         {
@@ -1455,10 +1455,10 @@ namespace ARchive_neXt
                                         // The face table length is in bytes, with three 16-bit indices
                                         // per face, so it is divided by 6. For example, 1200 bytes
                                         // gives 200 faces.
-                                        Int32 fceOffset = binReadIn.ReadInt32();
-                                        szF = fceOffset / 6;
-                                        arxForm.acModel.faceData = new arxForm.acFaceStruct[szF];
-                                        for (i = 0; i < szF; i++)
+                                        Int32 faceBytes = binReadIn.ReadInt32();
+                                        indexedFaces = faceBytes / 6;
+                                        arxForm.acModel.faceData = new arxForm.acFaceStruct[indexedFaces];
+                                        for (i = 0; i < indexedFaces; i++)
                                         {
                                             // The first index read is stored in Y and the second in X,
                                             // which swaps the first two corners and so reverses the
@@ -1470,7 +1470,7 @@ namespace ARchive_neXt
                                         // facesUsed counts the faces in the index table. faceCount is
                                         // rebuilt below as the sum of the mesh face counts, and the
                                         // two can differ.
-                                        arxForm.acModel.facesUsed = szF;
+                                        arxForm.acModel.facesUsed = indexedFaces;
                                         arxForm.acModel.CValues = new int[5];
                                         // Five length-prefixed blocks are skipped here. Only their
                                         // lengths are kept, in CValues.
@@ -1547,8 +1547,8 @@ namespace ARchive_neXt
                                             arxForm.acModel.shadowData[i].meshTable.W = binReadIn.ReadInt32();
                                             binReadIn.BaseStream.Position += 4;
                                         }
-                                        Int32 tVertOffset = binReadIn.ReadInt32();
-                                        arxForm.acModel.vertCount = tVertOffset / (Int32)arxForm.acModel.vertTableSize;
+                                        Int32 vertTableBytes = binReadIn.ReadInt32();
+                                        arxForm.acModel.vertCount = vertTableBytes / (Int32)arxForm.acModel.vertTableSize;
                                         arxForm.acModel.vertData = new arxForm.acVertStruct[arxForm.acModel.vertCount];
                                         for (i = 0; i < arxForm.acModel.vertCount; i++)
                                         {
@@ -1630,7 +1630,7 @@ namespace ARchive_neXt
                                                     return;
                                             }
                                         }
-                                        Int32 tFceOffset = binReadIn.ReadInt32();
+                                        Int32 faceTableBytes = binReadIn.ReadInt32();
                                         switch (resType)
                                         {
                                             case "HDMDL":
@@ -1638,10 +1638,10 @@ namespace ARchive_neXt
                                                 // (12 bytes) and MDL faces as three 16-bit indices (6
                                                 // bytes). For example, 2400 bytes is 200 faces for
                                                 // HDMDL but 400 for MDL.
-                                                arxForm.acModel.faceCount = tFceOffset / 12;
+                                                arxForm.acModel.faceCount = faceTableBytes / 12;
                                                 break;
                                             case "MDL":
-                                                arxForm.acModel.faceCount = tFceOffset / 6;
+                                                arxForm.acModel.faceCount = faceTableBytes / 6;
                                                 break;
                                         }
                                         arxForm.acModel.faceData = new arxForm.acFaceStruct[arxForm.acModel.faceCount];
