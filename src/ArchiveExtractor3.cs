@@ -1278,7 +1278,7 @@ namespace ARchive_neXt
                                         // vertices. A length that is not a multiple of the stride
                                         // drops the remainder, and the following face read starts in
                                         // the wrong place. A stride of 0 throws DivideByZeroException.
-                                        arxForm.acModel.vertCount = vertBytes / (Int32)arxForm.acModel.vertTableSize;
+                                        arxForm.acModel.vertCount = vertBytes / arxForm.acModel.vertTableSize;
                                         arxForm.acModel.vertData = new arxForm.acVertStruct[arxForm.acModel.vertCount];
                                         for (i = 0; i < arxForm.acModel.vertCount; i++)
                                         {
@@ -1548,7 +1548,7 @@ namespace ARchive_neXt
                                             binReadIn.BaseStream.Position += 4;
                                         }
                                         Int32 vertTableBytes = binReadIn.ReadInt32();
-                                        arxForm.acModel.vertCount = vertTableBytes / (Int32)arxForm.acModel.vertTableSize;
+                                        arxForm.acModel.vertCount = vertTableBytes / arxForm.acModel.vertTableSize;
                                         arxForm.acModel.vertData = new arxForm.acVertStruct[arxForm.acModel.vertCount];
                                         for (i = 0; i < arxForm.acModel.vertCount; i++)
                                         {
