@@ -1929,10 +1929,10 @@ namespace ARchive_neXt
         internal static void readSkeleton(TreeNode tNode)
         {
             byte skipByte;
-            Int32 aCount;
+            Int32 boneCount;
             Int64 pos;
-            Int64[] sPointer;
-            string boneCount, resType, inFile, ext;
+            Int64[] bonePointers;
+            string signature, blockType, inFile, ext;
             String[] strA = new string[] { "," };
 
             ext = common.returnExtension(tNode);
@@ -1947,47 +1947,47 @@ namespace ARchive_neXt
 
                 // The bone count lies 19 bytes into the record.
                 binReadIn.BaseStream.Position = pos + 19;                                                   //Skeleton Stuff
-                aCount = (binReadIn.ReadInt32());
-                arxForm.skeletonStruct = new arxForm.acSkeletonStruct[aCount];
-                sPointer = new Int64[aCount];
-                for (Int32 i = 0; i < aCount; i++)
+                boneCount = (binReadIn.ReadInt32());
+                arxForm.skeletonStruct = new arxForm.acSkeletonStruct[boneCount];
+                bonePointers = new Int64[boneCount];
+                for (Int32 i = 0; i < boneCount; i++)
                 {
-                    boneCount = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
+                    signature = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
                     // A mismatch steps back 3 bytes after a 4-byte read, so the scan moves forward one
                     // byte at a time. Each search starts where the previous marker ended, so bones are
                     // found in file order.
-                    while (boneCount != "95741049")
+                    while (signature != "95741049")
                     {
                         binReadIn.BaseStream.Position -= 3;
-                        boneCount = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
+                        signature = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
                     }
                     // The bone record starts 12 bytes before the end of the marker. That is 8 bytes
                     // before the marker, where the bone ID and 4 skipped bytes sit.
-                    sPointer[i] = (binReadIn.BaseStream.Position - 12);
+                    bonePointers[i] = (binReadIn.BaseStream.Position - 12);
                 }
 
-                Int32 marker = 0;
-                foreach (Int64 skPointer in sPointer)
+                Int32 boneIndex = 0;
+                foreach (Int64 bonePointer in bonePointers)
                 {
-                    binReadIn.BaseStream.Position = skPointer;
+                    binReadIn.BaseStream.Position = bonePointer;
                     // This read re-checks the marker at a fixed offset from the stored pointer. A
                     // mismatch stops the loop, leaving later entries at their defaults.
-                    arxForm.skeletonStruct[marker].boneID = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
+                    arxForm.skeletonStruct[boneIndex].boneID = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
                     binReadIn.BaseStream.Position += 4;
-                    resType = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
-                    arxForm.skeletonStruct[marker].linkTo = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
-                    if (resType == "95741049")
+                    blockType = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
+                    arxForm.skeletonStruct[boneIndex].linkTo = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
+                    if (blockType == "95741049")
                     {
                         skipByte = (binReadIn.ReadByte());
                         // A value of 3 here marks a bone without a parent. Any other value is followed
                         // by a 4-byte parent ID and 4 skipped bytes.
                         if (skipByte == 3)
                         {
-                            arxForm.skeletonStruct[marker].parent = "ROOT";
+                            arxForm.skeletonStruct[boneIndex].parent = "ROOT";
                         }
                         else
                         {
-                            arxForm.skeletonStruct[marker].parent = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
+                            arxForm.skeletonStruct[boneIndex].parent = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
                             binReadIn.BaseStream.Position += 4;
                         }
                         skipByte = (binReadIn.ReadByte());
@@ -1997,29 +1997,29 @@ namespace ARchive_neXt
                         {
                             binReadIn.BaseStream.Position += 8;
                         }
-                        arxForm.skeletonStruct[marker].boneMatrix.M11 = (binReadIn.ReadSingle());
-                        arxForm.skeletonStruct[marker].boneMatrix.M12 = (binReadIn.ReadSingle());
-                        arxForm.skeletonStruct[marker].boneMatrix.M13 = (binReadIn.ReadSingle());
-                        arxForm.skeletonStruct[marker].boneMatrix.M14 = (binReadIn.ReadSingle());
-                        arxForm.skeletonStruct[marker].boneMatrix.M21 = (binReadIn.ReadSingle());
-                        arxForm.skeletonStruct[marker].boneMatrix.M22 = (binReadIn.ReadSingle());
-                        arxForm.skeletonStruct[marker].boneMatrix.M23 = (binReadIn.ReadSingle());
-                        arxForm.skeletonStruct[marker].boneMatrix.M24 = (binReadIn.ReadSingle());
-                        arxForm.skeletonStruct[marker].boneMatrix.M31 = (binReadIn.ReadSingle());
-                        arxForm.skeletonStruct[marker].boneMatrix.M32 = (binReadIn.ReadSingle());
-                        arxForm.skeletonStruct[marker].boneMatrix.M33 = (binReadIn.ReadSingle());
-                        arxForm.skeletonStruct[marker].boneMatrix.M34 = (binReadIn.ReadSingle());
-                        arxForm.skeletonStruct[marker].boneMatrix.M41 = (binReadIn.ReadSingle());
-                        arxForm.skeletonStruct[marker].boneMatrix.M42 = (binReadIn.ReadSingle());
-                        arxForm.skeletonStruct[marker].boneMatrix.M43 = (binReadIn.ReadSingle());
-                        arxForm.skeletonStruct[marker].boneMatrix.M44 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M11 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M12 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M13 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M14 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M21 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M22 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M23 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M24 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M31 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M32 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M33 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M34 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M41 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M42 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M43 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M44 = (binReadIn.ReadSingle());
                     }
                     else
                     {
                         MessageBox.Show("Skeleton error at " + (binReadIn.BaseStream.Position - 4), "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                         break;
                     }
-                    marker++;
+                    boneIndex++;
                 }
             }
             finally
