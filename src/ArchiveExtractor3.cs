@@ -598,7 +598,6 @@ namespace ARchive_neXt
                     {
                         ContextMenuStrip cm;
                         string resourceType = "";
-                        string str3 = "";
                         string[] pathSeparators = new string[] { "\\", "." };
                         TreeNode node = tNode;
                         for (Int32 j = 0; j < 4; j++)
@@ -612,9 +611,8 @@ namespace ARchive_neXt
                         // "\" and ".", which for ".\x\name.ext" is "name". A path with extra dots
                         // in the file name yields only the last dotted part.
                         String[] pathParts = strPath.Split(pathSeparators, StringSplitOptions.None);
-                        str3 = resourceType;
                         node.Nodes.Add(resourceType, pathParts[pathParts.Length - 2]);
-                        node.LastNode.Tag = str3;
+                        node.LastNode.Tag = resourceType;
 
                         // The context menu is chosen from the added child's key, which was set from
                         // the four type characters. A key that is shorter or longer than the case
