@@ -32,7 +32,7 @@ namespace ARchive_neXt
             string[] dxtType = { "D", "X" };
 
             string[] aTag1 = { ";" };
-            string[] aTag2 = { "," };
+            string[] tagSeparator = { "," };
             string[] acTag;
 
                 // FOURCC character array //
@@ -41,7 +41,7 @@ namespace ARchive_neXt
 
             TreeNode tRoot = common.returnRoot(tNode);
             dFileExt = common.returnExtension(tNode);
-            acTag = tNode.Tag.ToString().Split(aTag2, StringSplitOptions.None);
+            acTag = tNode.Tag.ToString().Split(tagSeparator, StringSplitOptions.None);
             datPath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + dFileExt;
             texPath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Text + "." + acTag[1];
             imgFilePos = Convert.ToInt64(acTag[2]) + 15;
@@ -192,12 +192,12 @@ namespace ARchive_neXt
             string datPath = "";
             string texPath = "";
 
-            string[] aTag2 = { "," };
+            string[] tagSeparator = { "," };
             string[] acTag;
 
             dFileExt = common.returnExtension(tNode);
             TreeNode tRoot = common.returnRoot(tNode);
-            acTag = tNode.Tag.ToString().Split(aTag2, StringSplitOptions.None);
+            acTag = tNode.Tag.ToString().Split(tagSeparator, StringSplitOptions.None);
             datPath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + dFileExt;
             texPath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Text + "." + acTag[1];
             imgFilePos = Convert.ToInt64(acTag[2]) + 39;
@@ -251,8 +251,8 @@ namespace ARchive_neXt
             string strFilePath = "";
             FileStream strmSection = null;
 
-            string[] aTag2 = {","};
-            string[] acTag = tNode.Tag.ToString().Split(aTag2, StringSplitOptions.None);
+            string[] tagSeparator = {","};
+            string[] acTag = tNode.Tag.ToString().Split(tagSeparator, StringSplitOptions.None);
 
             filePos = Convert.ToInt64(acTag[0]);
             FileStream strmDatafile = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.Read);
@@ -363,7 +363,7 @@ namespace ARchive_neXt
             Int64 filePos;
             string matPath, datPath, datafile, fileExt;
             string[] matRefs = {"NULL", "NULL", "NULL"};
-            string[] aTag2 = { "," };
+            string[] tagSeparator = { "," };
             TreeNode[] matNode;
             TreeNode[] imgNode = new TreeNode[3];
             string[] acTag;
@@ -371,7 +371,7 @@ namespace ARchive_neXt
             fileExt = common.returnExtension(tNode);
 
             TreeNode tRoot = common.returnRoot(tNode);
-            acTag = tNode.Tag.ToString().Split(aTag2, StringSplitOptions.None);
+            acTag = tNode.Tag.ToString().Split(tagSeparator, StringSplitOptions.None);
             datPath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + fileExt;
             filePos = Convert.ToInt64(acTag[2]) + 27;
 
@@ -385,7 +385,7 @@ namespace ARchive_neXt
                 if (matNode.Length != 0)
                 {
                     arxForm.arxTexSetName = matNode[0].Text;
-                    acTag = matNode[0].Tag.ToString().Split(aTag2, StringSplitOptions.None);
+                    acTag = matNode[0].Tag.ToString().Split(tagSeparator, StringSplitOptions.None);
                     filePos = Convert.ToInt64(acTag[2]) + 17;
                     datReader.BaseStream.Position = filePos;
 
@@ -453,7 +453,7 @@ namespace ARchive_neXt
             string datafile = "";
             string datPath = "";
             string dFileExt = "";
-            string[] aTag2 = { "," };
+            string[] tagSeparator = { "," };
             string[] acTag;
 
             dFileExt = common.returnExtension(tNode);
@@ -462,7 +462,7 @@ namespace ARchive_neXt
             if (imgNode.Length != 0)
             {
                 datPath = arxForm.tempDir + "\\" + imgNode[0].Parent.Parent.Parent.Text + "\\" + imgNode[0].Parent.Parent.Text + "." + dFileExt;
-                acTag = imgNode[0].Tag.ToString().Split(aTag2, StringSplitOptions.None);
+                acTag = imgNode[0].Tag.ToString().Split(tagSeparator, StringSplitOptions.None);
                 imgFilePos = Convert.ToInt64(acTag[2]) + 15;
 
                 FileStream imgStream = new FileStream(datPath, FileMode.Open, FileAccess.Read, FileShare.None);
@@ -760,14 +760,14 @@ namespace ARchive_neXt
             int tIcon;
             Int64 filePos;
             string datFile, fileExt;
-            string[] aTag2 = { "," };
+            string[] tagSeparator = { "," };
             string[] acTag;
 
             fileExt = common.returnExtension(tNode);
 
             TreeNode tRoot = common.returnRoot(tNode);
             datFile = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + fileExt;
-            acTag = tNode.Tag.ToString().Split(aTag2, StringSplitOptions.None);
+            acTag = tNode.Tag.ToString().Split(tagSeparator, StringSplitOptions.None);
             tIcon = tNode.ImageIndex;
             filePos = Convert.ToInt64(acTag[2]);
 
@@ -906,7 +906,7 @@ namespace ARchive_neXt
             string fileName = "";
             string fileType = "";
             string fileExt = "";
-            string[] aTag2 = { "," };
+            string[] tagSeparator = { "," };
             string[] acTag;
 
             fileExt = common.returnExtension(tNode);
@@ -915,7 +915,7 @@ namespace ARchive_neXt
             arxForm.acModel = new arxForm.acModelStruct();
             arxForm.acModel.modelScale = 1;
             arxForm.acModel.typeSwitch = 3;
-            acTag = tNode.Tag.ToString().Split(aTag2, StringSplitOptions.None);
+            acTag = tNode.Tag.ToString().Split(tagSeparator, StringSplitOptions.None);
             fileType = acTag[1];
             filePos = Convert.ToInt64(acTag[2]) + 3;
 
@@ -1485,14 +1485,14 @@ namespace ARchive_neXt
             Int64 filePos;
             Int64[] nodePtr;
             string fileName, strBuffer, fileType, fileExt;
-            string[] aTag2 = { "," };
+            string[] tagSeparator = { "," };
             string[] acTag;
 
             fileExt = common.returnExtension(tNode);
 
             TreeNode tRoot = common.returnRoot(tNode);
             fileName = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + fileExt;
-            acTag = tNode.Tag.ToString().Split(aTag2, StringSplitOptions.None);
+            acTag = tNode.Tag.ToString().Split(tagSeparator, StringSplitOptions.None);
             filePos = Convert.ToInt64(acTag[2]);
 
                 // Read Skeleton header //
