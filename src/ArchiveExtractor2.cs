@@ -62,7 +62,6 @@ namespace ARchive_neXt
                 datafile = string.Format("{0,8:X8}", imgReader.ReadInt64()).PadLeft(16, '0');
                 imgReader.BaseStream.Position += 61;
                 imgBytes = imgReader.ReadInt32();
-                imgData = new byte[imgBytes];
                 imgData = imgReader.ReadBytes(imgBytes);
                 if (datafile != "0000000000000000")
                 {                                    // Find the top mip in another datafile
@@ -209,7 +208,6 @@ namespace ARchive_neXt
             {
                 imgReader.BaseStream.Position = imgFilePos;
                 imgBytes = imgReader.ReadInt32();
-                imgData = new byte[imgBytes];
                 imgData = imgReader.ReadBytes(imgBytes);
             }
             finally
@@ -306,10 +304,9 @@ namespace ARchive_neXt
                     BinaryWriter wrtrSection = new BinaryWriter(strmSection);
                     for (int i = 0; i < fragCount; i++)
                     {    
-                        byte[] fragInData = new byte[fragInSize[i]];
-                        byte[] fragOutData = new byte[fragOutSize[i]];
+                        byte[] fragOutData;
                         int fragSizeCheck = rdrDatafile.ReadInt32();
-                        fragInData = rdrDatafile.ReadBytes(fragInSize[i]);
+                        byte[] fragInData = rdrDatafile.ReadBytes(fragInSize[i]);
                         if (fragInSize[i] == fragOutSize[i])
                         {
                             fragOutData = fragInData;
@@ -471,7 +468,6 @@ namespace ARchive_neXt
                 {
                     imgReader.BaseStream.Position = imgFilePos;
                     imgBytes = imgReader.ReadInt32();
-                    imgData = new byte[imgBytes];
                     imgData = imgReader.ReadBytes(imgBytes);
 
                     imgReader.BaseStream.Position += 1;
@@ -518,7 +514,7 @@ namespace ARchive_neXt
                     isPacked = rdrDatafile.ReadInt16();                         // Check if the file is a Datafile wrapper
                     if (isPacked == 0)
                     {                                                       // Handles Wrapped File
-                        ContextMenuStrip tMenu = new ContextMenuStrip();
+                        ContextMenuStrip tMenu;
                         string strBuffer = "";
                         string resType = "";
 
