@@ -31,7 +31,6 @@ namespace ARchive_neXt
             string texPath = "";
             string[] dxtType = { "D", "X" };
 
-            string[] aTag1 = { ";" };
             string[] tagSeparator = { "," };
             string[] acTag;
 
