@@ -21,7 +21,7 @@ namespace ARchive_neXt
             int width = 0;
             int height = 0;
             int fourCC = 0;
-            int detDepth = 0;
+            int mipCount = 0;
             int imgBytes = 0;
             Int64 imgFilePos = 0;
 
@@ -56,7 +56,7 @@ namespace ARchive_neXt
                 imgReader.BaseStream.Position += 4;
                 fourCC = imgReader.ReadInt32();
                 imgReader.BaseStream.Position += 8;
-                detDepth = imgReader.ReadInt32();
+                mipCount = imgReader.ReadInt32();
                 imgReader.BaseStream.Position += 12;
                 datafile = string.Format("{0,8:X8}", imgReader.ReadInt64()).PadLeft(16, '0');
                 imgReader.BaseStream.Position += 61;
@@ -94,8 +94,8 @@ namespace ARchive_neXt
                     texWriter.Write(height);
                     texWriter.Write(width);
                     texWriter.Write(imgBytes);
-                    texWriter.Write(0);              // Write mipMap Count, currently 0
-                    texWriter.Write(detDepth);
+                    texWriter.Write(0);              // Depth
+                    texWriter.Write(mipCount);
 
                     for (int i = 0; i < 11; i++)
                     {
@@ -163,13 +163,13 @@ namespace ARchive_neXt
                 {
                     string texConv = Application.StartupPath + "\\" + "texconv.exe";
                     string texArgs = "";
-                    string texOptA = "-fl 9.1 -px ";
-                    string texOptD = "";
-                    string texOptC = " -f BC3_UNORM \"" + texPath + "\"";
-                    texOptD = "\"" + arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + "dx9_\"";
+                    string texOptFlags = "-fl 9.1 -px ";
+                    string texOptPrefix = "";
+                    string texOptSource = " -f BC3_UNORM \"" + texPath + "\"";
+                    texOptPrefix = "\"" + arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + "dx9_\"";
                     texPath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + "dx9_" + tNode.Text + "." + acTag[1];
                     requireInTempDir(texPath);
-                    texArgs = texOptA + texOptD + texOptC;
+                    texArgs = texOptFlags + texOptPrefix + texOptSource;
                     using (Process p = Process.Start(texConv, texArgs)) p.WaitForExit();
                 }
             }
