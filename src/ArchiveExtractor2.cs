@@ -244,7 +244,7 @@ namespace ARchive_neXt
             int pgRef;
             Int64 filePos;
             string fileName = "";
-            string strBuffer = "";
+            string signature = "";
             string strFilePath = "";
             FileStream strmSection = null;
 
@@ -259,8 +259,8 @@ namespace ARchive_neXt
             try
             {
                 rdrDatafile.BaseStream.Position = filePos;
-                strBuffer = string.Format("{0,8:X8}", rdrDatafile.ReadInt64()).PadLeft(16, '0');
-                if (strBuffer != "1004FA9957FBAA33")
+                signature = string.Format("{0,8:X8}", rdrDatafile.ReadInt64()).PadLeft(16, '0');
+                if (signature != "1004FA9957FBAA33")
                 {
                     if (!arxForm.preLoad) { arxForm.waitForm.Invoke(new Action(arxForm.waitForm.Close)); arxForm.waitForm.Dispose(); arxForm.waitForm = null; }
                     rdrDatafile.Close();
@@ -268,10 +268,10 @@ namespace ARchive_neXt
                     MessageBox.Show("This is not a compressed DATAFILE, and its contents are unknown.", "Not a Compressed DATAFILE", MessageBoxButtons.OK, MessageBoxIcon.Information);
                     return;
                 }
-                while ((strBuffer == "1004FA9957FBAA33") && (rdrDatafile.BaseStream.Position < Convert.ToInt64(acTag[0]) + Convert.ToInt64(acTag[2])))
+                while ((signature == "1004FA9957FBAA33") && (rdrDatafile.BaseStream.Position < Convert.ToInt64(acTag[0]) + Convert.ToInt64(acTag[2])))
                 {
                     rdrDatafile.BaseStream.Position += 2;
-                    byte unkByte = rdrDatafile.ReadByte();
+                    byte compressionType = rdrDatafile.ReadByte();
                     short inLength = rdrDatafile.ReadInt16();
                     short outLength = rdrDatafile.ReadInt16();
                     int fragCount = rdrDatafile.ReadInt32();
@@ -312,7 +312,7 @@ namespace ARchive_neXt
                         }
                         else
                         {
-                            fragOutData = lzo.Decompress(unkByte, fragInData, fragOutSize[i]);
+                            fragOutData = lzo.Decompress(compressionType, fragInData, fragOutSize[i]);
                         }
                         wrtrSection.Write(fragOutData);
                         if (arxForm.pgMeter)
@@ -326,7 +326,7 @@ namespace ARchive_neXt
                             }
                         }
                     }
-                    strBuffer = Convert.ToString(string.Format("{0,8:X8}", rdrDatafile.ReadInt64())).PadLeft(16, '0');
+                    signature = Convert.ToString(string.Format("{0,8:X8}", rdrDatafile.ReadInt64())).PadLeft(16, '0');
                     wrtrSection.Flush();
                     wrtrSection.Close();
                     strmSection.Close();
@@ -500,8 +500,8 @@ namespace ARchive_neXt
 
             if (File.Exists(strPath))
             {
-                int fileCount;
-                short isPacked;
+                int pgRef;
+                short entryCount;
                 FileStream strmDatafile = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.None);
                 BinaryReader rdrDatafile = new BinaryReader(strmDatafile);
                 if (!arxForm.preLoad) { arxWaiting.updateMessageLabel("Reading datafile information ..."); }
@@ -510,26 +510,26 @@ namespace ARchive_neXt
 
                 try
                 {
-                    isPacked = rdrDatafile.ReadInt16();                         // Check if the file is a Datafile wrapper
-                    if (isPacked == 0)
+                    entryCount = rdrDatafile.ReadInt16();                       // Check if the file is a Datafile wrapper
+                    if (entryCount == 0)
                     {                                                       // Handles Wrapped File
                         ContextMenuStrip tMenu;
-                        string strBuffer = "";
+                        string resourceType = "";
                         string resType = "";
 
-                        string[] sType = { "\\", "." };
-                        string[] acName;
-                        TreeNode tChild = tNode;
+                        string[] pathSeparators = { "\\", "." };
+                        string[] pathParts;
+                        TreeNode resourceNode = tNode;
 
                         for (int i = 0; i < 4; i++)
                         {
-                            strBuffer += rdrDatafile.ReadChar().ToString();          // Contains the resource type
+                            resourceType += rdrDatafile.ReadChar().ToString();       // Contains the resource type
                         }
-                        acName = strPath.Split(sType, StringSplitOptions.None);
-                        resType = strBuffer;
-                        tChild.Nodes.Add(strBuffer, acName[acName.Length - 2]);
-                        tChild.LastNode.Tag = resType;
-                        switch (tChild.LastNode.Name)
+                        pathParts = strPath.Split(pathSeparators, StringSplitOptions.None);
+                        resType = resourceType;
+                        resourceNode.Nodes.Add(resourceType, pathParts[pathParts.Length - 2]);
+                        resourceNode.LastNode.Tag = resType;
+                        switch (resourceNode.LastNode.Name)
                         {                                              // Handles special decompile requirements for various resource types
                             case "DDS":
                             case "TGA":
@@ -551,42 +551,42 @@ namespace ARchive_neXt
                                 break;
                         }
 
-                        tChild.LastNode.ContextMenuStrip = tMenu;
+                        resourceNode.LastNode.ContextMenuStrip = tMenu;
                     }
                     else
                     {                                                        // Handles DataFile
                         byte isMipMapped;
-                        int unkCounter=0;
+                        int unnamedCount=0;
                         int tRef = 0;
-                        fileCount = 0;
+                        pgRef = 0;
                         int pCount;
 
-                        string[] urcIDs = new string[isPacked];
-                        arxForm.dataStructs = new arxForm.acDataStruct[isPacked];
+                        string[] fileIDs = new string[entryCount];
+                        arxForm.dataStructs = new arxForm.acDataStruct[entryCount];
 
-                        for (int j = 0; j < isPacked; j++)
+                        for (int j = 0; j < entryCount; j++)
                         {
-                            urcIDs[j] = string.Format("{0,4:X4}", rdrDatafile.ReadInt64()).PadLeft(16, '0');
+                            fileIDs[j] = string.Format("{0,4:X4}", rdrDatafile.ReadInt64()).PadLeft(16, '0');
                             rdrDatafile.BaseStream.Position += 4;
                             pCount = rdrDatafile.ReadInt16();
                             rdrDatafile.BaseStream.Position += pCount * 2;
 
                             if (arxForm.pgMeter)                                    // Updates the progress bar
                             {
-                                fileCount++;
-                                if (fileCount == arxForm.pgRefresh && (j + 1) != isPacked)
+                                pgRef++;
+                                if (pgRef == arxForm.pgRefresh && (j + 1) != entryCount)
                                 {
-                                    int pgCount = (int)(((double)(j + 1) / (double)isPacked) * 360);
+                                    int pgCount = (int)(((double)(j + 1) / (double)entryCount) * 360);
                                     if (arxForm.waitForm != null) { arxWaiting.updateProgress(pgCount); }
-                                    fileCount = 0;
+                                    pgRef = 0;
                                 }
                             }
                         }
 
-                        for (int j = 0; j < isPacked; j++)
+                        for (int j = 0; j < entryCount; j++)
                         {
                             arxForm.dataStructs[j] = new arxForm.acDataStruct();
-                            arxForm.dataStructs[j].dsFileID = urcIDs[j];
+                            arxForm.dataStructs[j].dsFileID = fileIDs[j];
                             arxForm.dataStructs[j].dsDataID = rdrDatafile.ReadInt32();
                             arxForm.dataStructs[j].dsDataSize = rdrDatafile.ReadInt32();
                             arxForm.dataStructs[j].dsFileNameSize = rdrDatafile.ReadInt32();
@@ -598,8 +598,8 @@ namespace ARchive_neXt
                             }
                             if (arxForm.dataStructs[j].dsFileName == "")
                             {                                                      // If no name found, create placeholder name
-                                arxForm.dataStructs[j].dsFileName = "Unnamed_" + unkCounter.ToString().PadLeft(4, '0');
-                                unkCounter++;
+                                arxForm.dataStructs[j].dsFileName = "Unnamed_" + unnamedCount.ToString().PadLeft(4, '0');
+                                unnamedCount++;
                             }
                             arxForm.dataStructs[j].dsFileName = common.returnFilename(arxForm.dataStructs[j].dsFileName);
                             arxForm.dataStructs[j].dsDataPointer = rdrDatafile.BaseStream.Position - 1;
@@ -614,12 +614,12 @@ namespace ARchive_neXt
 
                             if (arxForm.pgMeter)                                    // Updates the progress bar
                             {
-                                fileCount++;
-                                if (fileCount == arxForm.pgRefresh && (j + 1) != isPacked)
+                                pgRef++;
+                                if (pgRef == arxForm.pgRefresh && (j + 1) != entryCount)
                                 {
-                                    int pgCount = (int)(((double)(j + 1) / (double)isPacked) * 360);
+                                    int pgCount = (int)(((double)(j + 1) / (double)entryCount) * 360);
                                     if (arxForm.waitForm != null) { arxWaiting.updateProgress(pgCount); }
-                                    fileCount = 0;
+                                    pgRef = 0;
                                 }
                             }
                         }
