@@ -641,9 +641,9 @@ namespace ARchive_neXt
         internal static void readForge(string strPath, TreeNode tNode)
         {
             char strChar;
-            int fileSum, fileCount, forgeID, fileStart, fileTemp, pgRef;
-            Int64 secPtrA, secPtrB, secPtrC, typePtr, typeNext;
-            string strBuffer = "";
+            int totalFiles, fileCount, forgeID, firstIndex, fileTemp, pgRef;
+            Int64 indexPointer, entryTablePointer, nameTablePointer, nextTablePointer, nextNamePointer;
+            string signature = "";
             FileStream strmForge = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader rdrForge = new BinaryReader(strmForge);
             if (!arxForm.preLoad) { arxWaiting.updateMessageLabel("Reading forge file ..."); }
@@ -654,33 +654,33 @@ namespace ARchive_neXt
             {
                 while ((strChar = rdrForge.ReadChar()) != 0)
                 {
-                    strBuffer += strChar.ToString();
+                    signature += strChar.ToString();
                 }
-                if (strBuffer.ToLower() == "scimitar")
+                if (signature.ToLower() == "scimitar")
                 {
                     forgeID = rdrForge.ReadInt32();
 
-                    secPtrA = rdrForge.ReadInt64();
-                    rdrForge.BaseStream.Position = secPtrA;
-                    fileSum = rdrForge.ReadInt32();
+                    indexPointer = rdrForge.ReadInt64();
+                    rdrForge.BaseStream.Position = indexPointer;
+                    totalFiles = rdrForge.ReadInt32();
                     rdrForge.BaseStream.Position += 32;
-                    typePtr = rdrForge.ReadInt64();
+                    nextTablePointer = rdrForge.ReadInt64();
 
-                    arxForm.fileStructs = new arxForm.acFileStruct[fileSum];
-                    while (typePtr != -1)
+                    arxForm.fileStructs = new arxForm.acFileStruct[totalFiles];
+                    while (nextTablePointer != -1)
                     {
-                        rdrForge.BaseStream.Position = typePtr;
+                        rdrForge.BaseStream.Position = nextTablePointer;
                         fileCount = rdrForge.ReadInt32();
                         rdrForge.BaseStream.Position += 4;
-                        secPtrB = rdrForge.ReadInt64();
-                        typePtr = rdrForge.ReadInt64();
-                        fileStart = rdrForge.ReadInt32();
+                        entryTablePointer = rdrForge.ReadInt64();
+                        nextTablePointer = rdrForge.ReadInt64();
+                        firstIndex = rdrForge.ReadInt32();
                         fileTemp = rdrForge.ReadInt32();
-                        secPtrC = rdrForge.ReadInt64();
+                        nameTablePointer = rdrForge.ReadInt64();
 
-                        rdrForge.BaseStream.Position = secPtrB;
+                        rdrForge.BaseStream.Position = entryTablePointer;
                         pgRef = 0;
-                        for (int i = fileStart; i < (fileStart + fileCount); i++)
+                        for (int i = firstIndex; i < (firstIndex + fileCount); i++)
                         {
                             arxForm.fileStructs[i] = new arxForm.acFileStruct();
                             arxForm.fileStructs[i].forgeID = forgeID;
@@ -691,24 +691,24 @@ namespace ARchive_neXt
                             if (arxForm.pgMeter)                                    // Updates the progress bar
                             {
                                 pgRef++;
-                                if (pgRef == arxForm.pgRefresh && (i + 1) != (fileStart + fileCount))
+                                if (pgRef == arxForm.pgRefresh && (i + 1) != (firstIndex + fileCount))
                                 {
-                                    int pgCount = (int)(((double)(i + 1) / (double)(fileStart + fileCount)) * 360);
+                                    int pgCount = (int)(((double)(i + 1) / (double)(firstIndex + fileCount)) * 360);
                                     if (arxForm.waitForm != null) { arxWaiting.updateProgress(pgCount); }
                                     pgRef = 0;
                                 }
                             }
                         }
 
-                        rdrForge.BaseStream.Position = secPtrC;
+                        rdrForge.BaseStream.Position = nameTablePointer;
                         pgRef = 0;
-                        for (int j = fileStart; j < (fileStart + fileCount); j++)
+                        for (int j = firstIndex; j < (firstIndex + fileCount); j++)
                         {
                             rdrForge.BaseStream.Position += 4;
                             arxForm.fileStructs[j].fileID = rdrForge.ReadInt64();
                             rdrForge.BaseStream.Position += 28;
                             arxForm.fileStructs[j].timeStamp = rdrForge.ReadInt32();
-                            typeNext = rdrForge.BaseStream.Position + 148;
+                            nextNamePointer = rdrForge.BaseStream.Position + 148;
                             arxForm.fileStructs[j].fileName = "";
                             while ((strChar = rdrForge.ReadChar()) != 0)          // Read file path
                             {
@@ -716,19 +716,19 @@ namespace ARchive_neXt
                             }
                             if (arxForm.fileStructs[j].fileName == "")            // If no name found, create placeholder name
                             {
-                                string[] fileType = { "\\", ".", "," };
-                                string[] fileName = strPath.Split(fileType, StringSplitOptions.None);
-                                arxForm.fileStructs[j].fileName = (fileName[fileName.Length - 2]) + "_" + string.Format("{0,4:X4}", arxForm.fileStructs[j].fileDataID);
+                                string[] pathSeparators = { "\\", ".", "," };
+                                string[] pathParts = strPath.Split(pathSeparators, StringSplitOptions.None);
+                                arxForm.fileStructs[j].fileName = (pathParts[pathParts.Length - 2]) + "_" + string.Format("{0,4:X4}", arxForm.fileStructs[j].fileDataID);
                             }
                             arxForm.fileStructs[j].fileName = common.returnFilename(arxForm.fileStructs[j].fileName);
-                            rdrForge.BaseStream.Position = typeNext;
+                            rdrForge.BaseStream.Position = nextNamePointer;
 
                             if (arxForm.pgMeter)                                    // Updates the progress bar
                             {
                                 pgRef++;
-                                if (pgRef == arxForm.pgRefresh && (j + 1) != (fileStart + fileCount))
+                                if (pgRef == arxForm.pgRefresh && (j + 1) != (firstIndex + fileCount))
                                 {
-                                    int pgCount = (int)(((double)(j + 1) / (double)(fileStart + fileCount)) * 360);
+                                    int pgCount = (int)(((double)(j + 1) / (double)(firstIndex + fileCount)) * 360);
                                     if (arxForm.waitForm != null) { arxWaiting.updateProgress(pgCount); }
                                     pgRef = 0;
 
