@@ -896,8 +896,8 @@ namespace ARchive_neXt
             int faceBlocks = 0;
             int unkBlock, unkInt, unkShort;
             Int64 filePos;
-            short unkShortLrg;
-            string strBuffer = "";
+            short scale;
+            string blockID = "";
             string fileName = "";
             string fileType = "";
             string fileExt = "";
@@ -1034,8 +1034,8 @@ namespace ARchive_neXt
 
                      // Read MODEL header - Part B //
                 rdrModel.BaseStream.Position += 41;
-                strBuffer = Convert.ToString(string.Format("{0,4:X4}", rdrModel.ReadInt32())).PadLeft(8, '0');
-                if (strBuffer == "FC9E1595")
+                blockID = Convert.ToString(string.Format("{0,4:X4}", rdrModel.ReadInt32())).PadLeft(8, '0');
+                if (blockID == "FC9E1595")
                 {
                     rdrModel.BaseStream.Position += 4;
                     arxForm.acModel.typeSwitch = rdrModel.ReadInt32();
@@ -1073,10 +1073,10 @@ namespace ARchive_neXt
                                         arxForm.acModel.vertData[i].vertex.X = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].vertex.Y = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].vertex.Z = rdrModel.ReadInt16();
-                                        unkShortLrg = rdrModel.ReadInt16();
-                                        arxForm.acModel.vertData[i].vertex.X = arxForm.acModel.vertData[i].vertex.X / unkShortLrg;
-                                        arxForm.acModel.vertData[i].vertex.Y = arxForm.acModel.vertData[i].vertex.Y / unkShortLrg;
-                                        arxForm.acModel.vertData[i].vertex.Z = arxForm.acModel.vertData[i].vertex.Z / unkShortLrg;
+                                        scale = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.X = arxForm.acModel.vertData[i].vertex.X / scale;
+                                        arxForm.acModel.vertData[i].vertex.Y = arxForm.acModel.vertData[i].vertex.Y / scale;
+                                        arxForm.acModel.vertData[i].vertex.Z = arxForm.acModel.vertData[i].vertex.Z / scale;
                                         rdrModel.BaseStream.Position += 4;
                                         arxForm.acModel.vertData[i].tVert.X = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].tVert.Y = rdrModel.ReadInt16();
@@ -1086,10 +1086,10 @@ namespace ARchive_neXt
                                         arxForm.acModel.vertData[i].vertex.X = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].vertex.Y = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].vertex.Z = rdrModel.ReadInt16();
-                                        unkShortLrg = rdrModel.ReadInt16();
-                                        arxForm.acModel.vertData[i].vertex.X = arxForm.acModel.vertData[i].vertex.X / unkShortLrg;
-                                        arxForm.acModel.vertData[i].vertex.Y = arxForm.acModel.vertData[i].vertex.Y / unkShortLrg;
-                                        arxForm.acModel.vertData[i].vertex.Z = arxForm.acModel.vertData[i].vertex.Z / unkShortLrg;
+                                        scale = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.X = arxForm.acModel.vertData[i].vertex.X / scale;
+                                        arxForm.acModel.vertData[i].vertex.Y = arxForm.acModel.vertData[i].vertex.Y / scale;
+                                        arxForm.acModel.vertData[i].vertex.Z = arxForm.acModel.vertData[i].vertex.Z / scale;
                                         arxForm.acModel.vertData[i].normals.X = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].normals.Y = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].normals.Z = rdrModel.ReadInt16();
@@ -1115,10 +1115,10 @@ namespace ARchive_neXt
                                         arxForm.acModel.vertData[i].vertex.X = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].vertex.Y = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].vertex.Z = rdrModel.ReadInt16();
-                                        unkShortLrg = rdrModel.ReadInt16();
-                                        arxForm.acModel.vertData[i].vertex.X = arxForm.acModel.vertData[i].vertex.X / unkShortLrg;
-                                        arxForm.acModel.vertData[i].vertex.Y = arxForm.acModel.vertData[i].vertex.Y / unkShortLrg;
-                                        arxForm.acModel.vertData[i].vertex.Z = arxForm.acModel.vertData[i].vertex.Z / unkShortLrg;
+                                        scale = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.X = arxForm.acModel.vertData[i].vertex.X / scale;
+                                        arxForm.acModel.vertData[i].vertex.Y = arxForm.acModel.vertData[i].vertex.Y / scale;
+                                        arxForm.acModel.vertData[i].vertex.Z = arxForm.acModel.vertData[i].vertex.Z / scale;
                                         arxForm.acModel.vertData[i].normals.X = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].normals.Y = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].normals.Z = rdrModel.ReadInt16();
@@ -1323,10 +1323,10 @@ namespace ARchive_neXt
                                         arxForm.acModel.vertData[i].vertex.X = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].vertex.Y = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].vertex.Z = rdrModel.ReadInt16();
-                                        unkShortLrg = rdrModel.ReadInt16();
-                                        arxForm.acModel.vertData[i].vertex.X = arxForm.acModel.vertData[i].vertex.X / unkShortLrg;
-                                        arxForm.acModel.vertData[i].vertex.Y = arxForm.acModel.vertData[i].vertex.Y / unkShortLrg;
-                                        arxForm.acModel.vertData[i].vertex.Z = arxForm.acModel.vertData[i].vertex.Z / unkShortLrg;
+                                        scale = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.X = arxForm.acModel.vertData[i].vertex.X / scale;
+                                        arxForm.acModel.vertData[i].vertex.Y = arxForm.acModel.vertData[i].vertex.Y / scale;
+                                        arxForm.acModel.vertData[i].vertex.Z = arxForm.acModel.vertData[i].vertex.Z / scale;
                                         arxForm.acModel.vertData[i].normals.X = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].normals.Y = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].normals.Z = rdrModel.ReadInt16();
@@ -1339,10 +1339,10 @@ namespace ARchive_neXt
                                         arxForm.acModel.vertData[i].vertex.X = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].vertex.Y = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].vertex.Z = rdrModel.ReadInt16();
-                                        unkShortLrg = rdrModel.ReadInt16();
-                                        arxForm.acModel.vertData[i].vertex.X = arxForm.acModel.vertData[i].vertex.X / unkShortLrg;
-                                        arxForm.acModel.vertData[i].vertex.Y = arxForm.acModel.vertData[i].vertex.Y / unkShortLrg;
-                                        arxForm.acModel.vertData[i].vertex.Z = arxForm.acModel.vertData[i].vertex.Z / unkShortLrg;
+                                        scale = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.X = arxForm.acModel.vertData[i].vertex.X / scale;
+                                        arxForm.acModel.vertData[i].vertex.Y = arxForm.acModel.vertData[i].vertex.Y / scale;
+                                        arxForm.acModel.vertData[i].vertex.Z = arxForm.acModel.vertData[i].vertex.Z / scale;
                                         arxForm.acModel.vertData[i].normals.X = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].normals.Y = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].normals.Z = rdrModel.ReadInt16();
@@ -1363,10 +1363,10 @@ namespace ARchive_neXt
                                         arxForm.acModel.vertData[i].vertex.X = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].vertex.Y = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].vertex.Z = rdrModel.ReadInt16();
-                                        unkShortLrg = rdrModel.ReadInt16();
-                                        arxForm.acModel.vertData[i].vertex.X = arxForm.acModel.vertData[i].vertex.X / unkShortLrg;
-                                        arxForm.acModel.vertData[i].vertex.Y = arxForm.acModel.vertData[i].vertex.Y / unkShortLrg;
-                                        arxForm.acModel.vertData[i].vertex.Z = arxForm.acModel.vertData[i].vertex.Z / unkShortLrg;
+                                        scale = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.X = arxForm.acModel.vertData[i].vertex.X / scale;
+                                        arxForm.acModel.vertData[i].vertex.Y = arxForm.acModel.vertData[i].vertex.Y / scale;
+                                        arxForm.acModel.vertData[i].vertex.Z = arxForm.acModel.vertData[i].vertex.Z / scale;
                                         arxForm.acModel.vertData[i].normals.X = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].normals.Y = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].normals.Z = rdrModel.ReadInt16();
