@@ -1475,11 +1475,11 @@ namespace ARchive_neXt
 
         internal static void readSkeleton(TreeNode tNode)
         {
-            byte nullByte;
+            byte boneFlag;
             int boneCount;
             Int64 filePos;
-            Int64[] nodePtr;
-            string fileName, strBuffer, fileType, fileExt;
+            Int64[] bonePointers;
+            string fileName, signature, fileType, fileExt;
             string[] tagSeparator = { "," };
             string[] acTag;
 
@@ -1499,30 +1499,30 @@ namespace ARchive_neXt
                 boneCount = rdrSkeleton.ReadInt32();
                 arxForm.skeletonStruct = new arxForm.acSkeletonStruct[boneCount];
 
-                nodePtr = new Int64[boneCount];
+                bonePointers = new Int64[boneCount];
                 for (int i = 0; i < boneCount; i++)
                 {
-                    strBuffer = Convert.ToString(string.Format("{0,4:X4}", rdrSkeleton.ReadInt32())).PadLeft(8, '0');       // Intro of the boneData block 0x95 0x74 0x10 0x49
-                    while (strBuffer != "95741049")
+                    signature = Convert.ToString(string.Format("{0,4:X4}", rdrSkeleton.ReadInt32())).PadLeft(8, '0');       // Intro of the boneData block 0x95 0x74 0x10 0x49
+                    while (signature != "95741049")
                     {
                         rdrSkeleton.BaseStream.Position -= 3;
-                        strBuffer = Convert.ToString(string.Format("{0,4:X4}", rdrSkeleton.ReadInt32())).PadLeft(8, '0');
+                        signature = Convert.ToString(string.Format("{0,4:X4}", rdrSkeleton.ReadInt32())).PadLeft(8, '0');
                     }
-                    nodePtr[i] = rdrSkeleton.BaseStream.Position - 12;
+                    bonePointers[i] = rdrSkeleton.BaseStream.Position - 12;
                 }
-                int k = 0;      // bone count
-                foreach (Int64 boneHead in nodePtr)
+                int k = 0;      // bone index
+                foreach (Int64 bonePointer in bonePointers)
                 {
-                    rdrSkeleton.BaseStream.Position = boneHead;
+                    rdrSkeleton.BaseStream.Position = bonePointer;
                     arxForm.skeletonStruct[k].boneID = Convert.ToString(string.Format("{0,4:X4}", rdrSkeleton.ReadInt32())).PadLeft(8, '0');
                     rdrSkeleton.BaseStream.Position += 4;
-                    strBuffer = Convert.ToString(string.Format("{0,4:X4}", rdrSkeleton.ReadInt32())).PadLeft(8, '0');
+                    signature = Convert.ToString(string.Format("{0,4:X4}", rdrSkeleton.ReadInt32())).PadLeft(8, '0');
                     arxForm.skeletonStruct[k].linkTo = Convert.ToString(string.Format("{0,4:X4}", rdrSkeleton.ReadInt32())).PadLeft(8, '0');
-                    if (strBuffer == "95741049")                        // Intro of the boneData block 0x95 0x74 0x10 0x49
+                    if (signature == "95741049")                        // Intro of the boneData block 0x95 0x74 0x10 0x49
                     {   // Bone Parent // 
-                        nullByte = rdrSkeleton.ReadByte();
+                        boneFlag = rdrSkeleton.ReadByte();
 
-                        if (nullByte == 3)                              // AC Mirage ROOT bone
+                        if (boneFlag == 3)                              // AC Mirage ROOT bone
                         {
                             arxForm.skeletonStruct[k].parent = "ROOT";
                         }
@@ -1532,8 +1532,8 @@ namespace ARchive_neXt
                             rdrSkeleton.BaseStream.Position += 4;
                         }
 
-                        nullByte = rdrSkeleton.ReadByte();
-                        if (nullByte == 2)                              // Revelations ROOT bone has 8 null bytes after BoneLength
+                        boneFlag = rdrSkeleton.ReadByte();
+                        if (boneFlag == 2)                              // Revelations ROOT bone has 8 null bytes after BoneLength
                         {
                             rdrSkeleton.BaseStream.Position += 8;
                         }
