@@ -515,7 +515,6 @@ namespace ARchive_neXt
                     {                                                       // Handles Wrapped File
                         ContextMenuStrip tMenu;
                         string resourceType = "";
-                        string resType = "";
 
                         string[] pathSeparators = { "\\", "." };
                         string[] pathParts;
@@ -526,9 +525,8 @@ namespace ARchive_neXt
                             resourceType += rdrDatafile.ReadChar().ToString();       // Contains the resource type
                         }
                         pathParts = strPath.Split(pathSeparators, StringSplitOptions.None);
-                        resType = resourceType;
                         resourceNode.Nodes.Add(resourceType, pathParts[pathParts.Length - 2]);
-                        resourceNode.LastNode.Tag = resType;
+                        resourceNode.LastNode.Tag = resourceType;
                         switch (resourceNode.LastNode.Name)
                         {                                              // Handles special decompile requirements for various resource types
                             case "DDS":
