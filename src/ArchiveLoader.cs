@@ -13,7 +13,7 @@ namespace ARchive_neXt
         internal static string createDDS(TreeNode tNode)
         {
             bool errFound = false;         // Flags a texture that could not be read
-            bool Tf = false;               // Flags truncation of mipmap levels
+            bool mipsTruncated = false;    // Flags truncation of mipmap levels
             byte[] imageBytes = {};        // Image Byte array
             int texWidth = 0;              // texture width
             int texHeight = 0;             // texture height
@@ -22,7 +22,7 @@ namespace ARchive_neXt
             int texMipMaps = 0;            // texture mipmap count
             long imageStreamPointer = 0;   // Image Stream read pointer
             string fileExt, srcFile, desFile;
-            string[] returnID = {"D", "D", "S", " "};  // DDS magic
+            string[] ddsMagic = {"D", "D", "S", " "};  // DDS magic
             string[] compType = {"D", "X"};            // compression type string
             string[] infoParse = new string[] { ","};
 
@@ -41,8 +41,8 @@ namespace ARchive_neXt
             try
             {
                 imgReader.BaseStream.Position = imageStreamPointer + 10;
-                texHeight = imgReader.ReadInt32();
                 texWidth = imgReader.ReadInt32();
+                texHeight = imgReader.ReadInt32();
                 imgReader.BaseStream.Position += 4;
                 texCompression = imgReader.ReadInt32();
                 imgReader.BaseStream.Position += 8;
@@ -73,7 +73,7 @@ namespace ARchive_neXt
             }
 
             // write image file
-            if (!Tf)
+            if (!mipsTruncated)
             // No truncation of mip maps
             {
                 FileStream desStream = new FileStream(desFile, FileMode.Create, FileAccess.Write, FileShare.None);
@@ -82,9 +82,9 @@ namespace ARchive_neXt
                 {
                     // Write DDS Header
                     // DDS Tag 
-                    for (int i = 0; i < returnID.Length; i++)
+                    for (int i = 0; i < ddsMagic.Length; i++)
                     {
-                        desWriter.Write(Convert.ToChar(returnID[i]));
+                        desWriter.Write(Convert.ToChar(ddsMagic[i]));
                     }
 
                     // DDS_Size
@@ -94,10 +94,10 @@ namespace ARchive_neXt
                     desWriter.Write(659463);
 
                     // DDS_Height
-                    desWriter.Write(texWidth);
+                    desWriter.Write(texHeight);
 
                     // DDS_Width
-                    desWriter.Write(texHeight);
+                    desWriter.Write(texWidth);
 
                     // DDS_Pitch/LinearSize
                     desWriter.Write(texSize);
