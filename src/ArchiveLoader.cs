@@ -180,12 +180,12 @@ namespace ARchive_neXt
         /// <param name="tNode">Datafile node</param>
         internal static void expandDatafile(string strPath, TreeNode tNode)
         {
-            ArchiveX.Archive_XLZO lzoDecrypt = new ArchiveX.Archive_XLZO();
+            ArchiveX.Archive_XLZO lzo = new ArchiveX.Archive_XLZO();
 
             int pgMark;
             long dataPointer;
-            string inText = "";
-            string iFile = "";
+            string signature = "";
+            string fileName = "";
             FileStream outStream = null;
 
             string[] infoParse = new string[] { ","};
@@ -206,8 +206,8 @@ namespace ARchive_neXt
             {
                 // Move to LZO Header
                 datReader.BaseStream.Position = dataPointer + 440;
-                inText = string.Format("{0:X8}", datReader.ReadInt64()).PadLeft(16, '0');
-                if (inText != "1004FA9957FBAA33")
+                signature = string.Format("{0:X8}", datReader.ReadInt64()).PadLeft(16, '0');
+                if (signature != "1004FA9957FBAA33")
                 {
                     // close wait form if not preloading tree
                     if (!arxForm.preLoad)
@@ -225,7 +225,7 @@ namespace ARchive_neXt
                     return;
                 }
 
-                while (inText == "1004FA9957FBAA33") // Found LZO Header, start decoding.
+                while (signature == "1004FA9957FBAA33") // Found LZO Header, start decoding.
                 {
                     // Skip LZO Header Tag (Fxxx)
                     datReader.BaseStream.Position += 2;
@@ -249,17 +249,17 @@ namespace ARchive_neXt
                         blockSize[i] = datReader.ReadUInt16();
                     }
 
-                    if (iFile == "")
+                    if (fileName == "")
                     {
-                        iFile = tNode.Text;
+                        fileName = tNode.Text;
                     }
 
-                    // Clean up iFile
-                    iFile = common.returnFilename(iFile);
+                    // Clean up file name
+                    fileName = common.returnFilename(fileName);
 
                     // Export to Temp Folder
-                    string tFile = arxForm.tempDir + "\\" + tNode.Parent.Text + "\\"
-                        + iFile + ".pop";
+                    string outFile = arxForm.tempDir + "\\" + tNode.Parent.Text + "\\"
+                        + fileName + ".pop";
 
                     if (!Directory.Exists(arxForm.tempDir + "\\" + tNode.Parent.Text))
                     {
@@ -270,7 +270,7 @@ namespace ARchive_neXt
                         pgMark = 0;
                     
                     // Decompress blocks
-                    outStream = new FileStream(tFile, FileMode.Append, FileAccess.Write, FileShare.None);
+                    outStream = new FileStream(outFile, FileMode.Append, FileAccess.Write, FileShare.None);
                     BinaryWriter outWriter = new BinaryWriter(outStream);
                     for (int i = 0; i < colCount; i++)
                     {
@@ -281,7 +281,7 @@ namespace ARchive_neXt
 
                         if (blockSize[i] != blockRaw[i])
                         {
-                            outBytes = lzoDecrypt.Decompress(mode, inBytes, blockRaw[i]);
+                            outBytes = lzo.Decompress(mode, inBytes, blockRaw[i]);
                         }
                         else
                         {
@@ -309,7 +309,7 @@ namespace ARchive_neXt
                     
 
                     // Check for more collections
-                    inText = string.Format("{0:X8}", datReader.ReadInt64()).PadLeft(16, '0');
+                    signature = string.Format("{0:X8}", datReader.ReadInt64()).PadLeft(16, '0');
 
                     outWriter.Flush();
                     outWriter.Close();
