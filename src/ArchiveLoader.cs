@@ -477,7 +477,7 @@ namespace ARchive_neXt
             if (File.Exists(strPath))
             {
                 int pgMark;
-                Int16 returnCount;
+                Int16 entryCount;
 
                 FileStream datStream = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.None);
                 BinaryReader datReader = new BinaryReader(datStream);
@@ -493,11 +493,11 @@ namespace ARchive_neXt
                 try
                 {
                     // Check for raw texture
-                    returnCount = datReader.ReadInt16();
-                    if (returnCount == 0)
+                    entryCount = datReader.ReadInt16();
+                    if (entryCount == 0)
                     {
                         ContextMenuStrip cmSave = new ContextMenuStrip();
-                        string fCheck = "";
+                        string resourceType = "";
                         string fExt;
                         string[] fileSplitter = new String[] {"\\", "."};
 
@@ -505,14 +505,14 @@ namespace ARchive_neXt
                         
                         for (int i = 0; i < 4; i++)
                         {
-                            fCheck = fCheck + datReader.ReadChar();
+                            resourceType = resourceType + datReader.ReadChar();
                         }
 
-                        string[] fileName = strPath.Split(fileSplitter, StringSplitOptions.None);
+                        string[] pathParts = strPath.Split(fileSplitter, StringSplitOptions.None);
 
                         // set extension by header id
-                        fExt = fCheck;
-                        newParent.Nodes.Add(fCheck, fileName[fileName.Length - 2]);
+                        fExt = resourceType;
+                        newParent.Nodes.Add(resourceType, pathParts[pathParts.Length - 2]);
                         newParent.LastNode.Tag = fExt;
 
                         // set context menu
@@ -542,17 +542,17 @@ namespace ARchive_neXt
                         pgMark = 0;
 
                         // counter for unnamed files
-                        int unkCount = 0;
+                        int unnamedCount = 0;
 
                         // check for compression
-                        switch (returnCount)
+                        switch (entryCount)
                         {
                             // Uncompressed
                             default:
                                 // Get File Information
-                                string[] fileID = new string[returnCount];
-                                arxForm.dataStructs = new arxForm.acDataStruct[returnCount];
-                                for (int i = 0; i < returnCount; i++)
+                                string[] fileID = new string[entryCount];
+                                arxForm.dataStructs = new arxForm.acDataStruct[entryCount];
+                                for (int i = 0; i < entryCount; i++)
                                 {
                                     fileID[i] = string.Format("{0:X4}", datReader.ReadInt32()).PadLeft(8, '0');
                                     datReader.BaseStream.Position += 4; // Skip unknown DWORD (all 0)
@@ -561,9 +561,9 @@ namespace ARchive_neXt
                                     if (arxForm.pgMeter)
                                     {
                                         pgMark++;
-                                        if (pgMark == arxForm.pgRefresh && !(i + 1  == returnCount))
+                                        if (pgMark == arxForm.pgRefresh && !(i + 1  == entryCount))
                                         {
-                                            int intState = (int)((double)(i + 1) / (double)returnCount * 360);
+                                            int intState = (int)((double)(i + 1) / (double)entryCount * 360);
                                             
                                             if (arxForm.waitForm != null)
                                             {
@@ -575,7 +575,7 @@ namespace ARchive_neXt
                                 }
 
                                 // Get file name, type, and data pointers
-                                for (int i = 0; i < returnCount; i++)
+                                for (int i = 0; i < entryCount; i++)
                                 {
                                     arxForm.dataStructs[i] = new arxForm.acDataStruct();
                                     arxForm.dataStructs[i].dsFileID = fileID[i];
@@ -592,8 +592,8 @@ namespace ARchive_neXt
 
                                     if (arxForm.dataStructs[i].dsFileName == "")
                                     {
-                                        arxForm.dataStructs[i].dsFileName = "Unnamed_" + unkCount.ToString().PadLeft(4, '0');
-                                        unkCount++;
+                                        arxForm.dataStructs[i].dsFileName = "Unnamed_" + unnamedCount.ToString().PadLeft(4, '0');
+                                        unnamedCount++;
                                     }
 
                                     // Clean up file name
@@ -621,9 +621,9 @@ namespace ARchive_neXt
                                     if (arxForm.pgMeter)
                                     {
                                         pgMark++;
-                                        if (pgMark == arxForm.pgRefresh && !(i + 1 == returnCount))
+                                        if (pgMark == arxForm.pgRefresh && !(i + 1 == entryCount))
                                         {
-                                            int intState = (int)((double)(i + 1) / (double)returnCount * 360);
+                                            int intState = (int)((double)(i + 1) / (double)entryCount * 360);
 
                                             if (arxForm.waitForm != null)
                                             {
