@@ -662,8 +662,8 @@ namespace ARchive_neXt
         {
             char inData;
             int headLength, pgMark, fileCount, dataCount, entryCount;
-            long fileData, fileHeader, namePointer;
-            string dirName = "";
+            long nameTablePointer, fileHeader, indexPointer;
+            string signature = "";
 
             FileStream forgeStream = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader forgeReader = new BinaryReader(forgeStream);
@@ -680,17 +680,17 @@ namespace ARchive_neXt
                 // Check for header
                 while ((inData = forgeReader.ReadChar()) != 00)
                 {
-                    dirName = dirName + inData;
+                    signature = signature + inData;
                 }
 
-                if (dirName.ToLower() == "scimitar")
+                if (signature.ToLower() == "scimitar")
                 {
                     // Skip unknown (non-csn) data
                     forgeReader.BaseStream.Position += 4;
-                    namePointer = forgeReader.ReadInt64();
+                    indexPointer = forgeReader.ReadInt64();
 
                     // Get file count
-                    forgeReader.BaseStream.Position = namePointer;
+                    forgeReader.BaseStream.Position = indexPointer;
                     headLength = forgeReader.ReadInt32();
                     forgeReader.BaseStream.Position += 20;
                     dataCount = forgeReader.ReadInt32();
@@ -701,7 +701,7 @@ namespace ARchive_neXt
                     // Skip to directory information
                     fileCount = forgeReader.ReadInt32();
                     entryCount = forgeReader.ReadInt32();
-                    fileData = forgeReader.ReadInt64();
+                    nameTablePointer = forgeReader.ReadInt64();
                     forgeReader.BaseStream.Position += 8;
 
                     // Get File Information
@@ -746,7 +746,7 @@ namespace ARchive_neXt
                     }
 
                     // Read filenames and info (timestamp?)
-                    forgeReader.BaseStream.Position = fileData;
+                    forgeReader.BaseStream.Position = nameTablePointer;
                     
                     // Reset progress meter
                     pgMark = 0;
@@ -756,7 +756,7 @@ namespace ARchive_neXt
                         arxForm.fileStructs[i].fileID = forgeReader.ReadInt64();
                         forgeReader.BaseStream.Position += 28;
                         arxForm.fileStructs[i].timeStamp = forgeReader.ReadInt32();
-                        long nameReturn = forgeReader.BaseStream.Position + 144;
+                        long nextNamePointer = forgeReader.BaseStream.Position + 144;
 
                         // Read filename
                         arxForm.fileStructs[i].fileName = "";
@@ -769,14 +769,14 @@ namespace ARchive_neXt
                         if (arxForm.fileStructs[i].fileName == "")
                         {
                             string[] fileSplitter = new String[] {"\\", ".", ","};
-                            string[] fileName = strPath.Split(fileSplitter, StringSplitOptions.None);
-                            arxForm.fileStructs[i].fileName = fileName[fileName.Length - 2] + "_" + string.Format("{0:X4}", arxForm.fileStructs[i].fileDataID);
+                            string[] pathParts = strPath.Split(fileSplitter, StringSplitOptions.None);
+                            arxForm.fileStructs[i].fileName = pathParts[pathParts.Length - 2] + "_" + string.Format("{0:X4}", arxForm.fileStructs[i].fileDataID);
                         }
 
                         arxForm.fileStructs[i].fileName = common.returnFilename(arxForm.fileStructs[i].fileName);
 
                         // Return to filename pointer
-                        forgeReader.BaseStream.Position = nameReturn;
+                        forgeReader.BaseStream.Position = nextNamePointer;
                         
                         // Update progress meter
                         if (arxForm.pgMeter)
