@@ -850,11 +850,11 @@ namespace ARchive_neXt
 
         internal static void readModel(TreeNode tNode)
         {
-            int matCount, fcCount, w0;
+            int matCount, fcCount, scale;
             int vertSize, faceSize;
             long infoPointer;
-            long skinData, matData;
-            string inModel, srcFile, fileExt;
+            long skinPointer, matPointer;
+            string blockID, srcFile, fileExt;
             string[] infoParse = new string[] {","};
 
             fileExt = common.returnExtension(tNode);
@@ -1057,11 +1057,11 @@ namespace ARchive_neXt
                 thisReader.BaseStream.Position += 6;
 
                 // read info data and header
-                inModel = string.Format("{0:X4}", 
+                blockID = string.Format("{0:X4}", 
                     thisReader.ReadInt32()).PadLeft(8, '0');
-                if (inModel == "FC9E1595")
+                if (blockID == "FC9E1595")
                 {
-                    matData = thisReader.ReadInt32() + thisReader.BaseStream.Position;   // material ID data pointer
+                    matPointer = thisReader.ReadInt32() + thisReader.BaseStream.Position;   // material ID data pointer
                     thisReader.BaseStream.Position += 4;
                     arxForm.acModel.vertTableSize = thisReader.ReadInt32();
                     vertSize = thisReader.ReadInt32();
@@ -1070,7 +1070,7 @@ namespace ARchive_neXt
                     arxForm.acModel.meshCount = thisReader.ReadInt32();
                     arxForm.acModel.shadowCount = thisReader.ReadInt32();
                 
-                    skinData= thisReader.ReadInt32() + thisReader.BaseStream.Position ;
+                    skinPointer= thisReader.ReadInt32() + thisReader.BaseStream.Position ;
 
                     if (arxForm.acModel.vertTableSize <= 0
                         || !fitsStream(thisReader, vertSize, 1)
@@ -1117,10 +1117,10 @@ namespace ARchive_neXt
                                 arxForm.acModel.vertData[a].vertex.X = thisReader.ReadInt16();
                                 arxForm.acModel.vertData[a].vertex.Y = thisReader.ReadInt16();
                                 arxForm.acModel.vertData[a].vertex.Z = thisReader.ReadInt16();
-                                w0 = thisReader.ReadInt16();
-                                arxForm.acModel.vertData[a].vertex.X = (float)(arxForm.acModel.vertData[a].vertex.X / w0);
-                                arxForm.acModel.vertData[a].vertex.Y = (float)(arxForm.acModel.vertData[a].vertex.Y / w0);
-                                arxForm.acModel.vertData[a].vertex.Z = (float)(arxForm.acModel.vertData[a].vertex.Z / w0);
+                                scale = thisReader.ReadInt16();
+                                arxForm.acModel.vertData[a].vertex.X = (float)(arxForm.acModel.vertData[a].vertex.X / scale);
+                                arxForm.acModel.vertData[a].vertex.Y = (float)(arxForm.acModel.vertData[a].vertex.Y / scale);
+                                arxForm.acModel.vertData[a].vertex.Z = (float)(arxForm.acModel.vertData[a].vertex.Z / scale);
                                 thisReader.BaseStream.Position += 6;
                                 arxForm.acModel.vertData[a].normals.X = thisReader.ReadInt16();
                                 arxForm.acModel.vertData[a].normals.Y = thisReader.ReadInt16();
@@ -1234,7 +1234,7 @@ namespace ARchive_neXt
                 }
 
                 // get texture IDs
-                thisReader.BaseStream.Position = matData;
+                thisReader.BaseStream.Position = matPointer;
                 thisReader.BaseStream.Position += 8;
 
                 // get material ID info size (quantity of material IDs)
@@ -1270,8 +1270,8 @@ namespace ARchive_neXt
             byte boneFlag;
             int boneCount;
             long infoPointer;
-            long[] boneReturn;
-            string inModel, inVal, srcFile, fileExt;
+            long[] bonePointers;
+            string signature, blockType, srcFile, fileExt;
             string[] infoParse = new string[] {","};
 
             fileExt = common.returnExtension(tNode);
@@ -1299,33 +1299,33 @@ namespace ARchive_neXt
                 }
 
                 arxForm.skeletonStruct = new arxForm.acSkeletonStruct[boneCount];
-                boneReturn = new long[boneCount];
+                bonePointers = new long[boneCount];
 
                 for (int i = 0; i < boneCount; i++)
                 {
-                    inModel = string.Format("{0:X4}", thisReader.ReadInt32())
+                    signature = string.Format("{0:X4}", thisReader.ReadInt32())
                         .PadLeft(8, '0');
-                    while (inModel != "95741049")
+                    while (signature != "95741049")
                 
                     {
                         thisReader.BaseStream.Position -= 3;
-                        inModel = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
+                        signature = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
                     }
-                    boneReturn[i] = thisReader.BaseStream.Position - 8;
+                    bonePointers[i] = thisReader.BaseStream.Position - 8;
                 }
 
                 var a = 0;
-                foreach (var returnPoint in boneReturn)
+                foreach (var bonePointer in bonePointers)
                 {
-                    thisReader.BaseStream.Position = returnPoint;
+                    thisReader.BaseStream.Position = bonePointer;
                     arxForm.skeletonStruct[a].boneID = string.Format("{0:X4}",
                         thisReader.ReadInt32()).PadLeft(8, '0');
 
-                    inVal = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
+                    blockType = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
                     arxForm.skeletonStruct[a].linkTo = string.Format("{0:X4}", thisReader.ReadInt32())
                         .PadLeft(8, '0');
 
-                    if (inVal == "95741049")
+                    if (blockType == "95741049")
                     {
                         boneFlag = thisReader.ReadByte();
                         if (boneFlag == 3)
