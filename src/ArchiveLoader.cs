@@ -1118,9 +1118,9 @@ namespace ARchive_neXt
                                 arxForm.acModel.vertData[a].vertex.Y = thisReader.ReadInt16();
                                 arxForm.acModel.vertData[a].vertex.Z = thisReader.ReadInt16();
                                 scale = thisReader.ReadInt16();
-                                arxForm.acModel.vertData[a].vertex.X = (float)(arxForm.acModel.vertData[a].vertex.X / scale);
-                                arxForm.acModel.vertData[a].vertex.Y = (float)(arxForm.acModel.vertData[a].vertex.Y / scale);
-                                arxForm.acModel.vertData[a].vertex.Z = (float)(arxForm.acModel.vertData[a].vertex.Z / scale);
+                                arxForm.acModel.vertData[a].vertex.X = arxForm.acModel.vertData[a].vertex.X / scale;
+                                arxForm.acModel.vertData[a].vertex.Y = arxForm.acModel.vertData[a].vertex.Y / scale;
+                                arxForm.acModel.vertData[a].vertex.Z = arxForm.acModel.vertData[a].vertex.Z / scale;
                                 thisReader.BaseStream.Position += 6;
                                 arxForm.acModel.vertData[a].normals.X = thisReader.ReadInt16();
                                 arxForm.acModel.vertData[a].normals.Y = thisReader.ReadInt16();
