@@ -53,7 +53,6 @@ namespace ARchive_neXt
                 {
                     throw new InvalidDataException("Texture size " + texSize + " exceeds the image data.");
                 }
-                imageBytes = new byte[texSize];
                 imageBytes = imgReader.ReadBytes(texSize);
             }
             catch (Exception ex)
@@ -274,10 +273,9 @@ namespace ARchive_neXt
                     BinaryWriter outWriter = new BinaryWriter(outStream);
                     for (int i = 0; i < colCount; i++)
                     {
-                        byte[] inBytes = new byte[blockSize[i]];
-                        byte[] outBytes = new byte[blockRaw[i]];
+                        byte[] outBytes;
                         int cSize = datReader.ReadInt32();
-                        inBytes = datReader.ReadBytes(blockSize[i]);
+                        byte[] inBytes = datReader.ReadBytes(blockSize[i]);
 
                         if (blockSize[i] != blockRaw[i])
                         {
@@ -496,7 +494,7 @@ namespace ARchive_neXt
                     entryCount = datReader.ReadInt16();
                     if (entryCount == 0)
                     {
-                        ContextMenuStrip cmSave = new ContextMenuStrip();
+                        ContextMenuStrip cmSave;
                         string resourceType = "";
                         string fExt;
                         string[] fileSplitter = new String[] {"\\", "."};
