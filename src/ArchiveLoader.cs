@@ -496,7 +496,6 @@ namespace ARchive_neXt
                     {
                         ContextMenuStrip cmSave;
                         string resourceType = "";
-                        string fExt;
                         string[] fileSplitter = new String[] {"\\", "."};
 
                         TreeNode newParent = tNode;
@@ -509,9 +508,8 @@ namespace ARchive_neXt
                         string[] pathParts = strPath.Split(fileSplitter, StringSplitOptions.None);
 
                         // set extension by header id
-                        fExt = resourceType;
                         newParent.Nodes.Add(resourceType, pathParts[pathParts.Length - 2]);
-                        newParent.LastNode.Tag = fExt;
+                        newParent.LastNode.Tag = resourceType;
 
                         // set context menu
                         switch (newParent.LastNode.Name)
