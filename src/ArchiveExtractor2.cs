@@ -34,8 +34,6 @@ namespace ARchive_neXt
             string[] tagSeparator = { "," };
             string[] acTag;
 
-                // FOURCC character array //
-
             string[] ddsHeader = { "D", "D", "S", " " };
 
             TreeNode tRoot = common.returnRoot(tNode);
@@ -919,7 +917,6 @@ namespace ARchive_neXt
             {
                 rdrModel.BaseStream.Position = filePos;
 
-                    // Read MODEL header - Part A //
                 arxForm.acModel.fileID = Convert.ToString(string.Format("{0,4:X4}", rdrModel.ReadInt64())).PadLeft(16, '0');
                 arxForm.acModel.fileType = Convert.ToString(string.Format("{0,4:X4}", rdrModel.ReadInt32())).PadLeft(8, '0');
                 arxForm.acModel.modelType = rdrModel.ReadInt16();
@@ -1030,7 +1027,6 @@ namespace ARchive_neXt
                     }
                 }
 
-                     // Read MODEL header - Part B //
                 rdrModel.BaseStream.Position += 41;
                 blockID = Convert.ToString(string.Format("{0,4:X4}", rdrModel.ReadInt32())).PadLeft(8, '0');
                 if (blockID == "FC9E1595")

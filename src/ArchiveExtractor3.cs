@@ -1944,7 +1944,7 @@ namespace ARchive_neXt
             {
 
                 // The bone count lies 19 bytes into the record.
-                binReadIn.BaseStream.Position = pos + 19;                                                   //Skeleton Stuff
+                binReadIn.BaseStream.Position = pos + 19;
                 boneCount = (binReadIn.ReadInt32());
                 arxForm.skeletonStruct = new arxForm.acSkeletonStruct[boneCount];
                 bonePointers = new Int64[boneCount];
