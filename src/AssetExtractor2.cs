@@ -211,7 +211,7 @@ namespace ARchive_neXt
                         reader.ReadInt32();
                         byte[] compressed = reader.ReadBytes(compressedSizes[chunk]);
                         if (compressedSizes[chunk] != uncompressedSizes[chunk])
-                            decompressed = lzo.Decompress((short)compressionType, compressed, uncompressedSizes[chunk]);
+                            decompressed = lzo.Decompress(compressionType, compressed, uncompressedSizes[chunk]);
                         else
                             decompressed = compressed;
                         writer.Write(decompressed);
