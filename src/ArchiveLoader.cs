@@ -350,7 +350,7 @@ namespace ARchive_neXt
             string srcFile, texFile, inText, fileExt;
             string[] matList = { "NULL", "NULL", "NULL" };
             string[] infoParse = new string[] { "," };
-            TreeNode[] mNodes = new TreeNode[3];
+            TreeNode[] textureNodes = new TreeNode[3];
 
             fileExt = common.returnExtension(tNode);
             TreeNode rootNode = common.returnRoot(tNode);
@@ -367,13 +367,13 @@ namespace ARchive_neXt
                 thisReader.BaseStream.Position = infoPointer;
 
                 inText = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
-                TreeNode[] tMatName = rootNode.Nodes.Find(inText, true);
-                if (tMatName.Length != 0) // Found material node  
+                TreeNode[] foundNodes = rootNode.Nodes.Find(inText, true);
+                if (foundNodes.Length != 0) // Found material node  
                 {
-                    arxForm.arxTexSetName = tMatName[0].Text;
+                    arxForm.arxTexSetName = foundNodes[0].Text;
 
                     // Read info pointer for material node
-                    infoParse = tMatName[0].Tag.ToString().Split(',');
+                    infoParse = foundNodes[0].Tag.ToString().Split(',');
                     infoPointer = Convert.ToInt64(infoParse[2]) + 10;
                     thisReader.BaseStream.Position = infoPointer;
                     for (int i = 0; i < 3; i++)
@@ -388,20 +388,20 @@ namespace ARchive_neXt
                         if (matList[i] != "00000000" && matList[i] != "NULL")
                         // Node is not zero or null
                         {
-                            tMatName = rootNode.Nodes.Find(matList[i], true);
-                            if (tMatName.Length != 0)
+                            foundNodes = rootNode.Nodes.Find(matList[i], true);
+                            if (foundNodes.Length != 0)
                             // Found node listing
                             {
                                 if (i == 0)
                                 // Set current pane for material information
                                 {
-                                    arxForm.arxMatInfoName = tMatName[0].Text;
+                                    arxForm.arxMatInfoName = foundNodes[0].Text;
                                 }
 
-                                if (tMatName[0].Parent.Text.ToLower() == "material info")
+                                if (foundNodes[0].Parent.Text.ToLower() == "material info")
                                 {
                                     // Read info pointer for material info node
-                                    infoParse = tMatName[0].Tag.ToString().Split(',');
+                                    infoParse = foundNodes[0].Tag.ToString().Split(',');
                                     infoPointer = Convert.ToInt64(infoParse[2]) + 96;
                                     thisReader.BaseStream.Position = infoPointer;
                                     matList[i] = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
@@ -414,15 +414,15 @@ namespace ARchive_neXt
                                 }
 
                                 // Get material node for texture
-                                tMatName = rootNode.Nodes.Find(matList[i], true);
-                                if (tMatName.Length != 0)
+                                foundNodes = rootNode.Nodes.Find(matList[i], true);
+                                if (foundNodes.Length != 0)
                                 {
                                     if (i == 0)
                                     {
-                                        arxForm.arxTexMapName = tMatName[0].Text;
+                                        arxForm.arxTexMapName = foundNodes[0].Text;
                                     }
-                                    matList[i] = tMatName[0].Text;
-                                    mNodes[i] = tMatName[0];
+                                    matList[i] = foundNodes[0].Text;
+                                    textureNodes[i] = foundNodes[0];
                                 }
                                 else
                                 {
@@ -447,10 +447,10 @@ namespace ARchive_neXt
             {
                 if (matList[i] != "NULL" && matList[i] != "00000000")
                 {
-                    texFile = arxForm.tempDir + "\\" + mNodes[i].Parent.Parent.Parent.Text + "\\" + matList[i] + ".DDS";
+                    texFile = arxForm.tempDir + "\\" + textureNodes[i].Parent.Parent.Parent.Text + "\\" + matList[i] + ".DDS";
                     if (!File.Exists(texFile))
                     {
-                        matList[i] = createDDS(mNodes[i]);
+                        matList[i] = createDDS(textureNodes[i]);
                     }
                     else
                     {
