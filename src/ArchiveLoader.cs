@@ -347,7 +347,7 @@ namespace ARchive_neXt
         internal static string[] findMaterial(TreeNode tNode)
         {
             long infoPointer;
-            string srcFile, texFile, inText, fileExt;
+            string srcFile, texFile, materialID, fileExt;
             string[] matList = { "NULL", "NULL", "NULL" };
             string[] infoParse = new string[] { "," };
             TreeNode[] textureNodes = new TreeNode[3];
@@ -366,8 +366,8 @@ namespace ARchive_neXt
             {
                 thisReader.BaseStream.Position = infoPointer;
 
-                inText = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
-                TreeNode[] foundNodes = rootNode.Nodes.Find(inText, true);
+                materialID = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
+                TreeNode[] foundNodes = rootNode.Nodes.Find(materialID, true);
                 if (foundNodes.Length != 0) // Found material node  
                 {
                     arxForm.arxTexSetName = foundNodes[0].Text;
