@@ -21,7 +21,7 @@ namespace ARchive_neXt
             int width = 0;
             int height = 0;
             int fourCC = 0;
-            int detDepth = 0;
+            int mipCount = 0;
             int imgBytes = 0;
             Int64 imgFilePos = 0;
 
@@ -31,17 +31,14 @@ namespace ARchive_neXt
             string texPath = "";
             string[] dxtType = { "D", "X" };
 
-            string[] aTag1 = { ";" };
-            string[] aTag2 = { "," };
+            string[] tagSeparator = { "," };
             string[] acTag;
-
-                // FOURCC character array //
 
             string[] ddsHeader = { "D", "D", "S", " " };
 
             TreeNode tRoot = common.returnRoot(tNode);
             dFileExt = common.returnExtension(tNode);
-            acTag = tNode.Tag.ToString().Split(aTag2, StringSplitOptions.None);
+            acTag = tNode.Tag.ToString().Split(tagSeparator, StringSplitOptions.None);
             datPath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + dFileExt;
             texPath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Text + "." + acTag[1];
             imgFilePos = Convert.ToInt64(acTag[2]) + 15;
@@ -57,12 +54,11 @@ namespace ARchive_neXt
                 imgReader.BaseStream.Position += 4;
                 fourCC = imgReader.ReadInt32();
                 imgReader.BaseStream.Position += 8;
-                detDepth = imgReader.ReadInt32();
+                mipCount = imgReader.ReadInt32();
                 imgReader.BaseStream.Position += 12;
                 datafile = string.Format("{0,8:X8}", imgReader.ReadInt64()).PadLeft(16, '0');
                 imgReader.BaseStream.Position += 61;
                 imgBytes = imgReader.ReadInt32();
-                imgData = new byte[imgBytes];
                 imgData = imgReader.ReadBytes(imgBytes);
                 if (datafile != "0000000000000000")
                 {                                    // Find the top mip in another datafile
@@ -96,8 +92,8 @@ namespace ARchive_neXt
                     texWriter.Write(height);
                     texWriter.Write(width);
                     texWriter.Write(imgBytes);
-                    texWriter.Write(0);              // Write mipMap Count, currently 0
-                    texWriter.Write(detDepth);
+                    texWriter.Write(0);              // Depth
+                    texWriter.Write(mipCount);
 
                     for (int i = 0; i < 11; i++)
                     {
@@ -165,13 +161,13 @@ namespace ARchive_neXt
                 {
                     string texConv = Application.StartupPath + "\\" + "texconv.exe";
                     string texArgs = "";
-                    string texOptA = "-fl 9.1 -px ";
-                    string texOptD = "";
-                    string texOptC = " -f BC3_UNORM \"" + texPath + "\"";
-                    texOptD = "\"" + arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + "dx9_\"";
+                    string texOptFlags = "-fl 9.1 -px ";
+                    string texOptPrefix = "";
+                    string texOptSource = " -f BC3_UNORM \"" + texPath + "\"";
+                    texOptPrefix = "\"" + arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + "dx9_\"";
                     texPath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + "dx9_" + tNode.Text + "." + acTag[1];
                     requireInTempDir(texPath);
-                    texArgs = texOptA + texOptD + texOptC;
+                    texArgs = texOptFlags + texOptPrefix + texOptSource;
                     using (Process p = Process.Start(texConv, texArgs)) p.WaitForExit();
                 }
             }
@@ -192,12 +188,12 @@ namespace ARchive_neXt
             string datPath = "";
             string texPath = "";
 
-            string[] aTag2 = { "," };
+            string[] tagSeparator = { "," };
             string[] acTag;
 
             dFileExt = common.returnExtension(tNode);
             TreeNode tRoot = common.returnRoot(tNode);
-            acTag = tNode.Tag.ToString().Split(aTag2, StringSplitOptions.None);
+            acTag = tNode.Tag.ToString().Split(tagSeparator, StringSplitOptions.None);
             datPath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + dFileExt;
             texPath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Text + "." + acTag[1];
             imgFilePos = Convert.ToInt64(acTag[2]) + 39;
@@ -209,7 +205,6 @@ namespace ARchive_neXt
             {
                 imgReader.BaseStream.Position = imgFilePos;
                 imgBytes = imgReader.ReadInt32();
-                imgData = new byte[imgBytes];
                 imgData = imgReader.ReadBytes(imgBytes);
             }
             finally
@@ -247,12 +242,12 @@ namespace ARchive_neXt
             int pgRef;
             Int64 filePos;
             string fileName = "";
-            string strBuffer = "";
+            string signature = "";
             string strFilePath = "";
             FileStream strmSection = null;
 
-            string[] aTag2 = {","};
-            string[] acTag = tNode.Tag.ToString().Split(aTag2, StringSplitOptions.None);
+            string[] tagSeparator = {","};
+            string[] acTag = tNode.Tag.ToString().Split(tagSeparator, StringSplitOptions.None);
 
             filePos = Convert.ToInt64(acTag[0]);
             FileStream strmDatafile = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.Read);
@@ -262,8 +257,8 @@ namespace ARchive_neXt
             try
             {
                 rdrDatafile.BaseStream.Position = filePos;
-                strBuffer = string.Format("{0,8:X8}", rdrDatafile.ReadInt64()).PadLeft(16, '0');
-                if (strBuffer != "1004FA9957FBAA33")
+                signature = string.Format("{0,8:X8}", rdrDatafile.ReadInt64()).PadLeft(16, '0');
+                if (signature != "1004FA9957FBAA33")
                 {
                     if (!arxForm.preLoad) { arxForm.waitForm.Invoke(new Action(arxForm.waitForm.Close)); arxForm.waitForm.Dispose(); arxForm.waitForm = null; }
                     rdrDatafile.Close();
@@ -271,10 +266,10 @@ namespace ARchive_neXt
                     MessageBox.Show("This is not a compressed DATAFILE, and its contents are unknown.", "Not a Compressed DATAFILE", MessageBoxButtons.OK, MessageBoxIcon.Information);
                     return;
                 }
-                while ((strBuffer == "1004FA9957FBAA33") && (rdrDatafile.BaseStream.Position < Convert.ToInt64(acTag[0]) + Convert.ToInt64(acTag[2])))
+                while ((signature == "1004FA9957FBAA33") && (rdrDatafile.BaseStream.Position < Convert.ToInt64(acTag[0]) + Convert.ToInt64(acTag[2])))
                 {
                     rdrDatafile.BaseStream.Position += 2;
-                    byte unkByte = rdrDatafile.ReadByte();
+                    byte compressionType = rdrDatafile.ReadByte();
                     short inLength = rdrDatafile.ReadInt16();
                     short outLength = rdrDatafile.ReadInt16();
                     int fragCount = rdrDatafile.ReadInt32();
@@ -306,17 +301,16 @@ namespace ARchive_neXt
                     BinaryWriter wrtrSection = new BinaryWriter(strmSection);
                     for (int i = 0; i < fragCount; i++)
                     {    
-                        byte[] fragInData = new byte[fragInSize[i]];
-                        byte[] fragOutData = new byte[fragOutSize[i]];
+                        byte[] fragOutData;
                         int fragSizeCheck = rdrDatafile.ReadInt32();
-                        fragInData = rdrDatafile.ReadBytes(fragInSize[i]);
+                        byte[] fragInData = rdrDatafile.ReadBytes(fragInSize[i]);
                         if (fragInSize[i] == fragOutSize[i])
                         {
                             fragOutData = fragInData;
                         }
                         else
                         {
-                            fragOutData = lzo.Decompress(unkByte, fragInData, fragOutSize[i]);
+                            fragOutData = lzo.Decompress(compressionType, fragInData, fragOutSize[i]);
                         }
                         wrtrSection.Write(fragOutData);
                         if (arxForm.pgMeter)
@@ -330,7 +324,7 @@ namespace ARchive_neXt
                             }
                         }
                     }
-                    strBuffer = Convert.ToString(string.Format("{0,8:X8}", rdrDatafile.ReadInt64())).PadLeft(16, '0');
+                    signature = Convert.ToString(string.Format("{0,8:X8}", rdrDatafile.ReadInt64())).PadLeft(16, '0');
                     wrtrSection.Flush();
                     wrtrSection.Close();
                     strmSection.Close();
@@ -363,7 +357,7 @@ namespace ARchive_neXt
             Int64 filePos;
             string matPath, datPath, datafile, fileExt;
             string[] matRefs = {"NULL", "NULL", "NULL"};
-            string[] aTag2 = { "," };
+            string[] tagSeparator = { "," };
             TreeNode[] matNode;
             TreeNode[] imgNode = new TreeNode[3];
             string[] acTag;
@@ -371,7 +365,7 @@ namespace ARchive_neXt
             fileExt = common.returnExtension(tNode);
 
             TreeNode tRoot = common.returnRoot(tNode);
-            acTag = tNode.Tag.ToString().Split(aTag2, StringSplitOptions.None);
+            acTag = tNode.Tag.ToString().Split(tagSeparator, StringSplitOptions.None);
             datPath = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + fileExt;
             filePos = Convert.ToInt64(acTag[2]) + 27;
 
@@ -385,7 +379,7 @@ namespace ARchive_neXt
                 if (matNode.Length != 0)
                 {
                     arxForm.arxTexSetName = matNode[0].Text;
-                    acTag = matNode[0].Tag.ToString().Split(aTag2, StringSplitOptions.None);
+                    acTag = matNode[0].Tag.ToString().Split(tagSeparator, StringSplitOptions.None);
                     filePos = Convert.ToInt64(acTag[2]) + 17;
                     datReader.BaseStream.Position = filePos;
 
@@ -453,7 +447,7 @@ namespace ARchive_neXt
             string datafile = "";
             string datPath = "";
             string dFileExt = "";
-            string[] aTag2 = { "," };
+            string[] tagSeparator = { "," };
             string[] acTag;
 
             dFileExt = common.returnExtension(tNode);
@@ -462,7 +456,7 @@ namespace ARchive_neXt
             if (imgNode.Length != 0)
             {
                 datPath = arxForm.tempDir + "\\" + imgNode[0].Parent.Parent.Parent.Text + "\\" + imgNode[0].Parent.Parent.Text + "." + dFileExt;
-                acTag = imgNode[0].Tag.ToString().Split(aTag2, StringSplitOptions.None);
+                acTag = imgNode[0].Tag.ToString().Split(tagSeparator, StringSplitOptions.None);
                 imgFilePos = Convert.ToInt64(acTag[2]) + 15;
 
                 FileStream imgStream = new FileStream(datPath, FileMode.Open, FileAccess.Read, FileShare.None);
@@ -471,7 +465,6 @@ namespace ARchive_neXt
                 {
                     imgReader.BaseStream.Position = imgFilePos;
                     imgBytes = imgReader.ReadInt32();
-                    imgData = new byte[imgBytes];
                     imgData = imgReader.ReadBytes(imgBytes);
 
                     imgReader.BaseStream.Position += 1;
@@ -505,8 +498,8 @@ namespace ARchive_neXt
 
             if (File.Exists(strPath))
             {
-                int fileCount;
-                short isPacked;
+                int pgRef;
+                short entryCount;
                 FileStream strmDatafile = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.None);
                 BinaryReader rdrDatafile = new BinaryReader(strmDatafile);
                 if (!arxForm.preLoad) { arxWaiting.updateMessageLabel("Reading datafile information ..."); }
@@ -515,26 +508,24 @@ namespace ARchive_neXt
 
                 try
                 {
-                    isPacked = rdrDatafile.ReadInt16();                         // Check if the file is a Datafile wrapper
-                    if (isPacked == 0)
+                    entryCount = rdrDatafile.ReadInt16();                       // Check if the file is a Datafile wrapper
+                    if (entryCount == 0)
                     {                                                       // Handles Wrapped File
-                        ContextMenuStrip tMenu = new ContextMenuStrip();
-                        string strBuffer = "";
-                        string resType = "";
+                        ContextMenuStrip tMenu;
+                        string resourceType = "";
 
-                        string[] sType = { "\\", "." };
-                        string[] acName;
-                        TreeNode tChild = tNode;
+                        string[] pathSeparators = { "\\", "." };
+                        string[] pathParts;
+                        TreeNode resourceNode = tNode;
 
                         for (int i = 0; i < 4; i++)
                         {
-                            strBuffer += rdrDatafile.ReadChar().ToString();          // Contains the resource type
+                            resourceType += rdrDatafile.ReadChar().ToString();       // Contains the resource type
                         }
-                        acName = strPath.Split(sType, StringSplitOptions.None);
-                        resType = strBuffer;
-                        tChild.Nodes.Add(strBuffer, acName[acName.Length - 2]);
-                        tChild.LastNode.Tag = resType;
-                        switch (tChild.LastNode.Name)
+                        pathParts = strPath.Split(pathSeparators, StringSplitOptions.None);
+                        resourceNode.Nodes.Add(resourceType, pathParts[pathParts.Length - 2]);
+                        resourceNode.LastNode.Tag = resourceType;
+                        switch (resourceNode.LastNode.Name)
                         {                                              // Handles special decompile requirements for various resource types
                             case "DDS":
                             case "TGA":
@@ -556,42 +547,42 @@ namespace ARchive_neXt
                                 break;
                         }
 
-                        tChild.LastNode.ContextMenuStrip = tMenu;
+                        resourceNode.LastNode.ContextMenuStrip = tMenu;
                     }
                     else
                     {                                                        // Handles DataFile
                         byte isMipMapped;
-                        int unkCounter=0;
+                        int unnamedCount=0;
                         int tRef = 0;
-                        fileCount = 0;
+                        pgRef = 0;
                         int pCount;
 
-                        string[] urcIDs = new string[isPacked];
-                        arxForm.dataStructs = new arxForm.acDataStruct[isPacked];
+                        string[] fileIDs = new string[entryCount];
+                        arxForm.dataStructs = new arxForm.acDataStruct[entryCount];
 
-                        for (int j = 0; j < isPacked; j++)
+                        for (int j = 0; j < entryCount; j++)
                         {
-                            urcIDs[j] = string.Format("{0,4:X4}", rdrDatafile.ReadInt64()).PadLeft(16, '0');
+                            fileIDs[j] = string.Format("{0,4:X4}", rdrDatafile.ReadInt64()).PadLeft(16, '0');
                             rdrDatafile.BaseStream.Position += 4;
                             pCount = rdrDatafile.ReadInt16();
                             rdrDatafile.BaseStream.Position += pCount * 2;
 
                             if (arxForm.pgMeter)                                    // Updates the progress bar
                             {
-                                fileCount++;
-                                if (fileCount == arxForm.pgRefresh && (j + 1) != isPacked)
+                                pgRef++;
+                                if (pgRef == arxForm.pgRefresh && (j + 1) != entryCount)
                                 {
-                                    int pgCount = (int)(((double)(j + 1) / (double)isPacked) * 360);
+                                    int pgCount = (int)(((double)(j + 1) / (double)entryCount) * 360);
                                     if (arxForm.waitForm != null) { arxWaiting.updateProgress(pgCount); }
-                                    fileCount = 0;
+                                    pgRef = 0;
                                 }
                             }
                         }
 
-                        for (int j = 0; j < isPacked; j++)
+                        for (int j = 0; j < entryCount; j++)
                         {
                             arxForm.dataStructs[j] = new arxForm.acDataStruct();
-                            arxForm.dataStructs[j].dsFileID = urcIDs[j];
+                            arxForm.dataStructs[j].dsFileID = fileIDs[j];
                             arxForm.dataStructs[j].dsDataID = rdrDatafile.ReadInt32();
                             arxForm.dataStructs[j].dsDataSize = rdrDatafile.ReadInt32();
                             arxForm.dataStructs[j].dsFileNameSize = rdrDatafile.ReadInt32();
@@ -603,8 +594,8 @@ namespace ARchive_neXt
                             }
                             if (arxForm.dataStructs[j].dsFileName == "")
                             {                                                      // If no name found, create placeholder name
-                                arxForm.dataStructs[j].dsFileName = "Unnamed_" + unkCounter.ToString().PadLeft(4, '0');
-                                unkCounter++;
+                                arxForm.dataStructs[j].dsFileName = "Unnamed_" + unnamedCount.ToString().PadLeft(4, '0');
+                                unnamedCount++;
                             }
                             arxForm.dataStructs[j].dsFileName = common.returnFilename(arxForm.dataStructs[j].dsFileName);
                             arxForm.dataStructs[j].dsDataPointer = rdrDatafile.BaseStream.Position - 1;
@@ -619,12 +610,12 @@ namespace ARchive_neXt
 
                             if (arxForm.pgMeter)                                    // Updates the progress bar
                             {
-                                fileCount++;
-                                if (fileCount == arxForm.pgRefresh && (j + 1) != isPacked)
+                                pgRef++;
+                                if (pgRef == arxForm.pgRefresh && (j + 1) != entryCount)
                                 {
-                                    int pgCount = (int)(((double)(j + 1) / (double)isPacked) * 360);
+                                    int pgCount = (int)(((double)(j + 1) / (double)entryCount) * 360);
                                     if (arxForm.waitForm != null) { arxWaiting.updateProgress(pgCount); }
-                                    fileCount = 0;
+                                    pgRef = 0;
                                 }
                             }
                         }
@@ -646,9 +637,9 @@ namespace ARchive_neXt
         internal static void readForge(string strPath, TreeNode tNode)
         {
             char strChar;
-            int fileSum, fileCount, forgeID, fileStart, fileTemp, pgRef;
-            Int64 secPtrA, secPtrB, secPtrC, typePtr, typeNext;
-            string strBuffer = "";
+            int totalFiles, fileCount, forgeID, firstIndex, fileTemp, pgRef;
+            Int64 indexPointer, entryTablePointer, nameTablePointer, nextTablePointer, nextNamePointer;
+            string signature = "";
             FileStream strmForge = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader rdrForge = new BinaryReader(strmForge);
             if (!arxForm.preLoad) { arxWaiting.updateMessageLabel("Reading forge file ..."); }
@@ -659,33 +650,33 @@ namespace ARchive_neXt
             {
                 while ((strChar = rdrForge.ReadChar()) != 0)
                 {
-                    strBuffer += strChar.ToString();
+                    signature += strChar.ToString();
                 }
-                if (strBuffer.ToLower() == "scimitar")
+                if (signature.ToLower() == "scimitar")
                 {
                     forgeID = rdrForge.ReadInt32();
 
-                    secPtrA = rdrForge.ReadInt64();
-                    rdrForge.BaseStream.Position = secPtrA;
-                    fileSum = rdrForge.ReadInt32();
+                    indexPointer = rdrForge.ReadInt64();
+                    rdrForge.BaseStream.Position = indexPointer;
+                    totalFiles = rdrForge.ReadInt32();
                     rdrForge.BaseStream.Position += 32;
-                    typePtr = rdrForge.ReadInt64();
+                    nextTablePointer = rdrForge.ReadInt64();
 
-                    arxForm.fileStructs = new arxForm.acFileStruct[fileSum];
-                    while (typePtr != -1)
+                    arxForm.fileStructs = new arxForm.acFileStruct[totalFiles];
+                    while (nextTablePointer != -1)
                     {
-                        rdrForge.BaseStream.Position = typePtr;
+                        rdrForge.BaseStream.Position = nextTablePointer;
                         fileCount = rdrForge.ReadInt32();
                         rdrForge.BaseStream.Position += 4;
-                        secPtrB = rdrForge.ReadInt64();
-                        typePtr = rdrForge.ReadInt64();
-                        fileStart = rdrForge.ReadInt32();
+                        entryTablePointer = rdrForge.ReadInt64();
+                        nextTablePointer = rdrForge.ReadInt64();
+                        firstIndex = rdrForge.ReadInt32();
                         fileTemp = rdrForge.ReadInt32();
-                        secPtrC = rdrForge.ReadInt64();
+                        nameTablePointer = rdrForge.ReadInt64();
 
-                        rdrForge.BaseStream.Position = secPtrB;
+                        rdrForge.BaseStream.Position = entryTablePointer;
                         pgRef = 0;
-                        for (int i = fileStart; i < (fileStart + fileCount); i++)
+                        for (int i = firstIndex; i < (firstIndex + fileCount); i++)
                         {
                             arxForm.fileStructs[i] = new arxForm.acFileStruct();
                             arxForm.fileStructs[i].forgeID = forgeID;
@@ -696,24 +687,24 @@ namespace ARchive_neXt
                             if (arxForm.pgMeter)                                    // Updates the progress bar
                             {
                                 pgRef++;
-                                if (pgRef == arxForm.pgRefresh && (i + 1) != (fileStart + fileCount))
+                                if (pgRef == arxForm.pgRefresh && (i + 1) != (firstIndex + fileCount))
                                 {
-                                    int pgCount = (int)(((double)(i + 1) / (double)(fileStart + fileCount)) * 360);
+                                    int pgCount = (int)(((double)(i + 1) / (double)(firstIndex + fileCount)) * 360);
                                     if (arxForm.waitForm != null) { arxWaiting.updateProgress(pgCount); }
                                     pgRef = 0;
                                 }
                             }
                         }
 
-                        rdrForge.BaseStream.Position = secPtrC;
+                        rdrForge.BaseStream.Position = nameTablePointer;
                         pgRef = 0;
-                        for (int j = fileStart; j < (fileStart + fileCount); j++)
+                        for (int j = firstIndex; j < (firstIndex + fileCount); j++)
                         {
                             rdrForge.BaseStream.Position += 4;
                             arxForm.fileStructs[j].fileID = rdrForge.ReadInt64();
                             rdrForge.BaseStream.Position += 28;
                             arxForm.fileStructs[j].timeStamp = rdrForge.ReadInt32();
-                            typeNext = rdrForge.BaseStream.Position + 148;
+                            nextNamePointer = rdrForge.BaseStream.Position + 148;
                             arxForm.fileStructs[j].fileName = "";
                             while ((strChar = rdrForge.ReadChar()) != 0)          // Read file path
                             {
@@ -721,19 +712,19 @@ namespace ARchive_neXt
                             }
                             if (arxForm.fileStructs[j].fileName == "")            // If no name found, create placeholder name
                             {
-                                string[] fileType = { "\\", ".", "," };
-                                string[] fileName = strPath.Split(fileType, StringSplitOptions.None);
-                                arxForm.fileStructs[j].fileName = (fileName[fileName.Length - 2]) + "_" + string.Format("{0,4:X4}", arxForm.fileStructs[j].fileDataID);
+                                string[] pathSeparators = { "\\", ".", "," };
+                                string[] pathParts = strPath.Split(pathSeparators, StringSplitOptions.None);
+                                arxForm.fileStructs[j].fileName = (pathParts[pathParts.Length - 2]) + "_" + string.Format("{0,4:X4}", arxForm.fileStructs[j].fileDataID);
                             }
                             arxForm.fileStructs[j].fileName = common.returnFilename(arxForm.fileStructs[j].fileName);
-                            rdrForge.BaseStream.Position = typeNext;
+                            rdrForge.BaseStream.Position = nextNamePointer;
 
                             if (arxForm.pgMeter)                                    // Updates the progress bar
                             {
                                 pgRef++;
-                                if (pgRef == arxForm.pgRefresh && (j + 1) != (fileStart + fileCount))
+                                if (pgRef == arxForm.pgRefresh && (j + 1) != (firstIndex + fileCount))
                                 {
-                                    int pgCount = (int)(((double)(j + 1) / (double)(fileStart + fileCount)) * 360);
+                                    int pgCount = (int)(((double)(j + 1) / (double)(firstIndex + fileCount)) * 360);
                                     if (arxForm.waitForm != null) { arxWaiting.updateProgress(pgCount); }
                                     pgRef = 0;
 
@@ -760,14 +751,14 @@ namespace ARchive_neXt
             int tIcon;
             Int64 filePos;
             string datFile, fileExt;
-            string[] aTag2 = { "," };
+            string[] tagSeparator = { "," };
             string[] acTag;
 
             fileExt = common.returnExtension(tNode);
 
             TreeNode tRoot = common.returnRoot(tNode);
             datFile = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + fileExt;
-            acTag = tNode.Tag.ToString().Split(aTag2, StringSplitOptions.None);
+            acTag = tNode.Tag.ToString().Split(tagSeparator, StringSplitOptions.None);
             tIcon = tNode.ImageIndex;
             filePos = Convert.ToInt64(acTag[2]);
 
@@ -901,12 +892,12 @@ namespace ARchive_neXt
             int faceBlocks = 0;
             int unkBlock, unkInt, unkShort;
             Int64 filePos;
-            short unkShortLrg;
-            string strBuffer = "";
+            short scale;
+            string blockID = "";
             string fileName = "";
             string fileType = "";
             string fileExt = "";
-            string[] aTag2 = { "," };
+            string[] tagSeparator = { "," };
             string[] acTag;
 
             fileExt = common.returnExtension(tNode);
@@ -915,7 +906,7 @@ namespace ARchive_neXt
             arxForm.acModel = new arxForm.acModelStruct();
             arxForm.acModel.modelScale = 1;
             arxForm.acModel.typeSwitch = 3;
-            acTag = tNode.Tag.ToString().Split(aTag2, StringSplitOptions.None);
+            acTag = tNode.Tag.ToString().Split(tagSeparator, StringSplitOptions.None);
             fileType = acTag[1];
             filePos = Convert.ToInt64(acTag[2]) + 3;
 
@@ -926,7 +917,6 @@ namespace ARchive_neXt
             {
                 rdrModel.BaseStream.Position = filePos;
 
-                    // Read MODEL header - Part A //
                 arxForm.acModel.fileID = Convert.ToString(string.Format("{0,4:X4}", rdrModel.ReadInt64())).PadLeft(16, '0');
                 arxForm.acModel.fileType = Convert.ToString(string.Format("{0,4:X4}", rdrModel.ReadInt32())).PadLeft(8, '0');
                 arxForm.acModel.modelType = rdrModel.ReadInt16();
@@ -1037,10 +1027,9 @@ namespace ARchive_neXt
                     }
                 }
 
-                     // Read MODEL header - Part B //
                 rdrModel.BaseStream.Position += 41;
-                strBuffer = Convert.ToString(string.Format("{0,4:X4}", rdrModel.ReadInt32())).PadLeft(8, '0');
-                if (strBuffer == "FC9E1595")
+                blockID = Convert.ToString(string.Format("{0,4:X4}", rdrModel.ReadInt32())).PadLeft(8, '0');
+                if (blockID == "FC9E1595")
                 {
                     rdrModel.BaseStream.Position += 4;
                     arxForm.acModel.typeSwitch = rdrModel.ReadInt32();
@@ -1078,10 +1067,10 @@ namespace ARchive_neXt
                                         arxForm.acModel.vertData[i].vertex.X = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].vertex.Y = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].vertex.Z = rdrModel.ReadInt16();
-                                        unkShortLrg = rdrModel.ReadInt16();
-                                        arxForm.acModel.vertData[i].vertex.X = arxForm.acModel.vertData[i].vertex.X / unkShortLrg;
-                                        arxForm.acModel.vertData[i].vertex.Y = arxForm.acModel.vertData[i].vertex.Y / unkShortLrg;
-                                        arxForm.acModel.vertData[i].vertex.Z = arxForm.acModel.vertData[i].vertex.Z / unkShortLrg;
+                                        scale = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.X = arxForm.acModel.vertData[i].vertex.X / scale;
+                                        arxForm.acModel.vertData[i].vertex.Y = arxForm.acModel.vertData[i].vertex.Y / scale;
+                                        arxForm.acModel.vertData[i].vertex.Z = arxForm.acModel.vertData[i].vertex.Z / scale;
                                         rdrModel.BaseStream.Position += 4;
                                         arxForm.acModel.vertData[i].tVert.X = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].tVert.Y = rdrModel.ReadInt16();
@@ -1091,10 +1080,10 @@ namespace ARchive_neXt
                                         arxForm.acModel.vertData[i].vertex.X = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].vertex.Y = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].vertex.Z = rdrModel.ReadInt16();
-                                        unkShortLrg = rdrModel.ReadInt16();
-                                        arxForm.acModel.vertData[i].vertex.X = arxForm.acModel.vertData[i].vertex.X / unkShortLrg;
-                                        arxForm.acModel.vertData[i].vertex.Y = arxForm.acModel.vertData[i].vertex.Y / unkShortLrg;
-                                        arxForm.acModel.vertData[i].vertex.Z = arxForm.acModel.vertData[i].vertex.Z / unkShortLrg;
+                                        scale = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.X = arxForm.acModel.vertData[i].vertex.X / scale;
+                                        arxForm.acModel.vertData[i].vertex.Y = arxForm.acModel.vertData[i].vertex.Y / scale;
+                                        arxForm.acModel.vertData[i].vertex.Z = arxForm.acModel.vertData[i].vertex.Z / scale;
                                         arxForm.acModel.vertData[i].normals.X = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].normals.Y = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].normals.Z = rdrModel.ReadInt16();
@@ -1120,10 +1109,10 @@ namespace ARchive_neXt
                                         arxForm.acModel.vertData[i].vertex.X = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].vertex.Y = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].vertex.Z = rdrModel.ReadInt16();
-                                        unkShortLrg = rdrModel.ReadInt16();
-                                        arxForm.acModel.vertData[i].vertex.X = arxForm.acModel.vertData[i].vertex.X / unkShortLrg;
-                                        arxForm.acModel.vertData[i].vertex.Y = arxForm.acModel.vertData[i].vertex.Y / unkShortLrg;
-                                        arxForm.acModel.vertData[i].vertex.Z = arxForm.acModel.vertData[i].vertex.Z / unkShortLrg;
+                                        scale = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.X = arxForm.acModel.vertData[i].vertex.X / scale;
+                                        arxForm.acModel.vertData[i].vertex.Y = arxForm.acModel.vertData[i].vertex.Y / scale;
+                                        arxForm.acModel.vertData[i].vertex.Z = arxForm.acModel.vertData[i].vertex.Z / scale;
                                         arxForm.acModel.vertData[i].normals.X = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].normals.Y = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].normals.Z = rdrModel.ReadInt16();
@@ -1328,10 +1317,10 @@ namespace ARchive_neXt
                                         arxForm.acModel.vertData[i].vertex.X = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].vertex.Y = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].vertex.Z = rdrModel.ReadInt16();
-                                        unkShortLrg = rdrModel.ReadInt16();
-                                        arxForm.acModel.vertData[i].vertex.X = arxForm.acModel.vertData[i].vertex.X / unkShortLrg;
-                                        arxForm.acModel.vertData[i].vertex.Y = arxForm.acModel.vertData[i].vertex.Y / unkShortLrg;
-                                        arxForm.acModel.vertData[i].vertex.Z = arxForm.acModel.vertData[i].vertex.Z / unkShortLrg;
+                                        scale = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.X = arxForm.acModel.vertData[i].vertex.X / scale;
+                                        arxForm.acModel.vertData[i].vertex.Y = arxForm.acModel.vertData[i].vertex.Y / scale;
+                                        arxForm.acModel.vertData[i].vertex.Z = arxForm.acModel.vertData[i].vertex.Z / scale;
                                         arxForm.acModel.vertData[i].normals.X = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].normals.Y = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].normals.Z = rdrModel.ReadInt16();
@@ -1344,10 +1333,10 @@ namespace ARchive_neXt
                                         arxForm.acModel.vertData[i].vertex.X = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].vertex.Y = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].vertex.Z = rdrModel.ReadInt16();
-                                        unkShortLrg = rdrModel.ReadInt16();
-                                        arxForm.acModel.vertData[i].vertex.X = arxForm.acModel.vertData[i].vertex.X / unkShortLrg;
-                                        arxForm.acModel.vertData[i].vertex.Y = arxForm.acModel.vertData[i].vertex.Y / unkShortLrg;
-                                        arxForm.acModel.vertData[i].vertex.Z = arxForm.acModel.vertData[i].vertex.Z / unkShortLrg;
+                                        scale = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.X = arxForm.acModel.vertData[i].vertex.X / scale;
+                                        arxForm.acModel.vertData[i].vertex.Y = arxForm.acModel.vertData[i].vertex.Y / scale;
+                                        arxForm.acModel.vertData[i].vertex.Z = arxForm.acModel.vertData[i].vertex.Z / scale;
                                         arxForm.acModel.vertData[i].normals.X = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].normals.Y = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].normals.Z = rdrModel.ReadInt16();
@@ -1368,10 +1357,10 @@ namespace ARchive_neXt
                                         arxForm.acModel.vertData[i].vertex.X = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].vertex.Y = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].vertex.Z = rdrModel.ReadInt16();
-                                        unkShortLrg = rdrModel.ReadInt16();
-                                        arxForm.acModel.vertData[i].vertex.X = arxForm.acModel.vertData[i].vertex.X / unkShortLrg;
-                                        arxForm.acModel.vertData[i].vertex.Y = arxForm.acModel.vertData[i].vertex.Y / unkShortLrg;
-                                        arxForm.acModel.vertData[i].vertex.Z = arxForm.acModel.vertData[i].vertex.Z / unkShortLrg;
+                                        scale = rdrModel.ReadInt16();
+                                        arxForm.acModel.vertData[i].vertex.X = arxForm.acModel.vertData[i].vertex.X / scale;
+                                        arxForm.acModel.vertData[i].vertex.Y = arxForm.acModel.vertData[i].vertex.Y / scale;
+                                        arxForm.acModel.vertData[i].vertex.Z = arxForm.acModel.vertData[i].vertex.Z / scale;
                                         arxForm.acModel.vertData[i].normals.X = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].normals.Y = rdrModel.ReadInt16();
                                         arxForm.acModel.vertData[i].normals.Z = rdrModel.ReadInt16();
@@ -1480,19 +1469,19 @@ namespace ARchive_neXt
 
         internal static void readSkeleton(TreeNode tNode)
         {
-            byte nullByte;
+            byte boneFlag;
             int boneCount;
             Int64 filePos;
-            Int64[] nodePtr;
-            string fileName, strBuffer, fileType, fileExt;
-            string[] aTag2 = { "," };
+            Int64[] bonePointers;
+            string fileName, signature, fileType, fileExt;
+            string[] tagSeparator = { "," };
             string[] acTag;
 
             fileExt = common.returnExtension(tNode);
 
             TreeNode tRoot = common.returnRoot(tNode);
             fileName = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + fileExt;
-            acTag = tNode.Tag.ToString().Split(aTag2, StringSplitOptions.None);
+            acTag = tNode.Tag.ToString().Split(tagSeparator, StringSplitOptions.None);
             filePos = Convert.ToInt64(acTag[2]);
 
                 // Read Skeleton header //
@@ -1504,30 +1493,30 @@ namespace ARchive_neXt
                 boneCount = rdrSkeleton.ReadInt32();
                 arxForm.skeletonStruct = new arxForm.acSkeletonStruct[boneCount];
 
-                nodePtr = new Int64[boneCount];
+                bonePointers = new Int64[boneCount];
                 for (int i = 0; i < boneCount; i++)
                 {
-                    strBuffer = Convert.ToString(string.Format("{0,4:X4}", rdrSkeleton.ReadInt32())).PadLeft(8, '0');       // Intro of the boneData block 0x95 0x74 0x10 0x49
-                    while (strBuffer != "95741049")
+                    signature = Convert.ToString(string.Format("{0,4:X4}", rdrSkeleton.ReadInt32())).PadLeft(8, '0');       // Intro of the boneData block 0x95 0x74 0x10 0x49
+                    while (signature != "95741049")
                     {
                         rdrSkeleton.BaseStream.Position -= 3;
-                        strBuffer = Convert.ToString(string.Format("{0,4:X4}", rdrSkeleton.ReadInt32())).PadLeft(8, '0');
+                        signature = Convert.ToString(string.Format("{0,4:X4}", rdrSkeleton.ReadInt32())).PadLeft(8, '0');
                     }
-                    nodePtr[i] = rdrSkeleton.BaseStream.Position - 12;
+                    bonePointers[i] = rdrSkeleton.BaseStream.Position - 12;
                 }
-                int k = 0;      // bone count
-                foreach (Int64 boneHead in nodePtr)
+                int k = 0;      // bone index
+                foreach (Int64 bonePointer in bonePointers)
                 {
-                    rdrSkeleton.BaseStream.Position = boneHead;
+                    rdrSkeleton.BaseStream.Position = bonePointer;
                     arxForm.skeletonStruct[k].boneID = Convert.ToString(string.Format("{0,4:X4}", rdrSkeleton.ReadInt32())).PadLeft(8, '0');
                     rdrSkeleton.BaseStream.Position += 4;
-                    strBuffer = Convert.ToString(string.Format("{0,4:X4}", rdrSkeleton.ReadInt32())).PadLeft(8, '0');
+                    signature = Convert.ToString(string.Format("{0,4:X4}", rdrSkeleton.ReadInt32())).PadLeft(8, '0');
                     arxForm.skeletonStruct[k].linkTo = Convert.ToString(string.Format("{0,4:X4}", rdrSkeleton.ReadInt32())).PadLeft(8, '0');
-                    if (strBuffer == "95741049")                        // Intro of the boneData block 0x95 0x74 0x10 0x49
+                    if (signature == "95741049")                        // Intro of the boneData block 0x95 0x74 0x10 0x49
                     {   // Bone Parent // 
-                        nullByte = rdrSkeleton.ReadByte();
+                        boneFlag = rdrSkeleton.ReadByte();
 
-                        if (nullByte == 3)                              // AC Mirage ROOT bone
+                        if (boneFlag == 3)                              // AC Mirage ROOT bone
                         {
                             arxForm.skeletonStruct[k].parent = "ROOT";
                         }
@@ -1537,8 +1526,8 @@ namespace ARchive_neXt
                             rdrSkeleton.BaseStream.Position += 4;
                         }
 
-                        nullByte = rdrSkeleton.ReadByte();
-                        if (nullByte == 2)                              // Revelations ROOT bone has 8 null bytes after BoneLength
+                        boneFlag = rdrSkeleton.ReadByte();
+                        if (boneFlag == 2)                              // Revelations ROOT bone has 8 null bytes after BoneLength
                         {
                             rdrSkeleton.BaseStream.Position += 8;
                         }

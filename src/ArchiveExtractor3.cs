@@ -47,12 +47,12 @@ namespace ARchive_neXt
         {
             bool exists = false;
             bool errFound = false;
-            byte[] ketel = new byte[0];
+            byte[] imageData = new byte[0];
             Int32 width = 0;
             Int32 height = 0;
             Int32 dxt = 0;
             Int32 mipCount = 0;
-            Int32 karl5 = 0;
+            Int32 dataSize = 0;
             Int64 pos = 0;
             String[] dxttype = null;
             String ext = "";
@@ -86,12 +86,11 @@ namespace ARchive_neXt
                 binReadIn.BaseStream.Position += 8;
                 mipCount = binReadIn.ReadInt32();                       //Mipmap count
                 binReadIn.BaseStream.Position += 84;
-                karl5 = binReadIn.ReadInt32();                          //Texture Data length
-                // ketel is replaced by the array that ReadBytes returns. If the file ends early,
-                // that array can be shorter than karl5, while karl5 is still written into the
-                // header below. If the read fails, nothing is written.
-                ketel = new byte[karl5];
-                ketel = binReadIn.ReadBytes(karl5);
+                dataSize = binReadIn.ReadInt32();                       //Texture Data length
+                // If the file ends early, the array that ReadBytes returns can be shorter than
+                // dataSize, while dataSize is still written into the header below. If the read
+                // fails, nothing is written.
+                imageData = binReadIn.ReadBytes(dataSize);
             }
             catch (Exception ex)
             {
@@ -123,32 +122,32 @@ namespace ARchive_neXt
                         // strings here would throw.
                         binWriteOut.Write(Convert.ToChar(magic[i]));
                     }
-                    binWriteOut.Write((Int32)124);                          //Write 124 to the offset 4
-                    binWriteOut.Write((Int32)659463);                       //Write 659463 to the offset 8
+                    binWriteOut.Write(124);                                 //Write 124 to the offset 4
+                    binWriteOut.Write(659463);                              //Write 659463 to the offset 8
                     // In the DDS header, height is stored before width, the opposite of the order
                     // in which they are read from the record.
                     binWriteOut.Write(height);                              //Write height
                     binWriteOut.Write(width);                               //Write width
                     // The source data length is written as the linear size field. This assumes the
                     // stored bytes are the whole surface, including any mip levels.
-                    binWriteOut.Write((Int32)karl5);                        //Write texture data length
-                    binWriteOut.Write((Int32)0);                            //Write 0000 to the offset 24
-                    binWriteOut.Write((Int32)mipCount);                     //Write mipmap count
+                    binWriteOut.Write(dataSize);                            //Write texture data length
+                    binWriteOut.Write(0);                                   //Write 0000 to the offset 24
+                    binWriteOut.Write(mipCount);                            //Write mipmap count
                     for (Int32 j = 0; j < 11; j++)                          //Write the rest of the header
                     {
-                        binWriteOut.Write((Int32)0);
+                        binWriteOut.Write(0);
                     }
-                    binWriteOut.Write((Int32)32);                           //Write 32 to the size
+                    binWriteOut.Write(32);                                  //Write 32 to the size
                     // Types 0 and 7 are written with the uncompressed RGB pixel-format flag. Every
                     // other type is written with the four-character-code flag, so returnDXT must
                     // supply a code for it.
                     if ((dxt == 0) || (dxt == 7))                           //Write the pixel type and flags
                     {
-                        binWriteOut.Write((Int32)64);                       //IF DXT type is 0 or 7 this is an uncompressed BGRA texture!
+                        binWriteOut.Write(64);                              //IF DXT type is 0 or 7 this is an uncompressed BGRA texture!
                     }
                     else
                     {
-                        binWriteOut.Write((Int32)4);                        //Else this is a standard DXT Texture >> DXT
+                        binWriteOut.Write(4);                               //Else this is a standard DXT Texture >> DXT
                     }
                     // The pixel format block is fixed at 32 bytes. returnDXT must therefore yield
                     // exactly four one-character strings; any other count shifts every later
@@ -160,12 +159,12 @@ namespace ARchive_neXt
                     }
                     for (Int32 l = 0; l < 5; l++)                           //Write bit count and colour masks
                     {
-                        binWriteOut.Write((Int32)0);
+                        binWriteOut.Write(0);
                     }
-                    binWriteOut.Write((Int32)4198408);                      //Write caps 4198408 to offset 108
+                    binWriteOut.Write(4198408);                             //Write caps 4198408 to offset 108
                     for (Int32 l = 0; l < 4; l++)                           //Write rest of the header
                     {
-                        binWriteOut.Write((Int32)0);
+                        binWriteOut.Write(0);
                     }
                     // Type 8 adds the 20-byte extended header after the standard 128 bytes. Its
                     // fields are, in order: format code, resource dimension, misc flags, array
@@ -174,15 +173,15 @@ namespace ARchive_neXt
                     // bytes as pixel data.
                     if (dxt == 8)                                           //Write the header extension
                     {
-                        binWriteOut.Write((Int32)98);
-                        binWriteOut.Write((Int32)3);
-                        binWriteOut.Write((Int32)0);
-                        binWriteOut.Write((Int32)1);
-                        binWriteOut.Write((Int32)0);
+                        binWriteOut.Write(98);
+                        binWriteOut.Write(3);
+                        binWriteOut.Write(0);
+                        binWriteOut.Write(1);
+                        binWriteOut.Write(0);
                     }
                     // Pixel data follows directly after the header. Its offset is 128, or 148 when
                     // the extended header was written.
-                    binWriteOut.Write(ketel);
+                    binWriteOut.Write(imageData);
                 }
                 catch (Exception ex)
                 {
@@ -207,7 +206,7 @@ namespace ARchive_neXt
                     // the output file name with the path given next, so the converted file lands
                     // beside the original as "dx9_" plus the original name.
                     string args = "-fl 9.1 -px ";
-                    string tmppath = "";
+                    string prefixArg = "";
                     // The source file is quoted so that folder or node names containing spaces
                     // stay one argument.
                     string fmtflag = " -f BC3_UNORM \"" + outFile + "\"";
@@ -215,12 +214,12 @@ namespace ARchive_neXt
                     // The prefix includes the folder path and ends in "dx9_". texconv appends the
                     // input's own file name to it, which yields the same name that is rebuilt on
                     // the next line.
-                    tmppath = "\"" + arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\dx9_\"";
+                    prefixArg = "\"" + arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\dx9_\"";
                     // From here on, the returned path and the new Tag point to the converted copy,
                     // not to the file just written.
                     outFile = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\dx9_" + tNode.Text + "." + strings[1];
 
-                    cmd = args + tmppath + fmtflag;
+                    cmd = args + prefixArg + fmtflag;
                     // texconv is waited for, so the dx9_ file is complete before a caller opens
                     // it. A failed conversion still leaves that path missing.
                     using (Process p = Process.Start(path, cmd)) p.WaitForExit();
@@ -243,8 +242,8 @@ namespace ARchive_neXt
         internal static string createTGA(TreeNode tNode)
         {
             bool exists = false;
-            byte[] ketel = new byte[0];
-            Int32 karl = 0;
+            byte[] imageData = new byte[0];
+            Int32 dataSize = 0;
             Int64 pos = 0;
             String ext = "";
             String inFile = "";
@@ -267,11 +266,10 @@ namespace ARchive_neXt
                 // Unlike createDDS, this read has no catch. A bad offset or truncated file throws to
                 // the caller, after the finally below has closed the input stream.
                 binReadIn.BaseStream.Position = pos;
-                karl = binReadIn.ReadInt32();                           //Texture Image data length
-                ketel = new byte[karl];
-                // ReadBytes can return fewer than karl bytes at the end of the file. Only what was
+                dataSize = binReadIn.ReadInt32();                       //Texture Image data length
+                // ReadBytes can return fewer than dataSize bytes at the end of the file. Only what was
                 // read is written out.
-                ketel = binReadIn.ReadBytes(karl);
+                imageData = binReadIn.ReadBytes(dataSize);
             }
             finally
             {
@@ -285,7 +283,7 @@ namespace ARchive_neXt
                 BinaryWriter binWriteOut = new BinaryWriter(fileOut);
                 try
                 {
-                    binWriteOut.Write(ketel);
+                    binWriteOut.Write(imageData);
                 }
                 catch (Exception ex)
                 {
@@ -312,10 +310,10 @@ namespace ARchive_neXt
         {
             //Data files compressed with LZO-XL are expanded block by block through the ArchiveX library
 
-            ArchiveX.Archive_XLZO ArchiveX_XLZO = new ArchiveX.Archive_XLZO();
-            int cnt, cmd;
+            ArchiveX.Archive_XLZO lzo = new ArchiveX.Archive_XLZO();
+            int cnt, progressCount;
             Int64 pos;
-            string fileID = "", PadString, outString;
+            string fileName = "", groupMarker, outFile;
             String[] strA = new string[] { "," };
             String[] strings = tNode.Tag.ToString().Split(strA, StringSplitOptions.None);
             FileStream fileOut = null;
@@ -336,10 +334,10 @@ namespace ARchive_neXt
                 // "{0:X8}" gives at least eight hex digits, and an Int64 may need up to sixteen.
                 // PadLeft(16) makes the text always 16 characters long, so it can be compared with
                 // the 16-character marker.
-                PadString = string.Format("{0:X8}", binIn.ReadInt64()).PadLeft(16, '0');
+                groupMarker = string.Format("{0:X8}", binIn.ReadInt64()).PadLeft(16, '0');
                 // If the first group marker does not match, nothing is written, the wait form is
                 // closed on its own thread, and the node is left unchanged.
-                if (PadString != "1004FA9957FBAA33")
+                if (groupMarker != "1004FA9957FBAA33")
                 {
                     if (!arxForm.preLoad)
                     {
@@ -357,7 +355,7 @@ namespace ARchive_neXt
 
                 // The end bound is start plus length. A group that begins just before the bound is
                 // still read in full, even if it runs past the bound.
-                while ((PadString == "1004FA9957FBAA33") && (binIn.BaseStream.Position < (Convert.ToInt64(strings[0]) + Convert.ToInt64(strings[2]))))
+                while ((groupMarker == "1004FA9957FBAA33") && (binIn.BaseStream.Position < (Convert.ToInt64(strings[0]) + Convert.ToInt64(strings[2]))))
                 {
                     // Each group header is laid out as 2 skipped bytes, a compression type byte,
                     // two Int16 values, an Int16 chunk count, and 2 more skipped bytes. Then comes
@@ -366,51 +364,50 @@ namespace ARchive_neXt
                     byte compType = binIn.ReadByte();
                     Int16 unk1 = binIn.ReadInt16();
                     Int16 unk2 = binIn.ReadInt16();
-                    // Count is signed. A value above 32767 reads as negative, and the array
+                    // chunkCount is signed. A value above 32767 reads as negative, and the array
                     // allocations below then throw, which ends the expansion through the catch.
-                    Int16 Count = binIn.ReadInt16();
+                    Int16 chunkCount = binIn.ReadInt16();
                     binIn.BaseStream.Position += 2;
-                    ushort[] unkA = new ushort[Count];
-                    ushort[] unkB = new ushort[Count];
-                    for (cnt = 0; cnt < Count; cnt++)
+                    ushort[] storedSizes = new ushort[chunkCount];
+                    ushort[] expandedSizes = new ushort[chunkCount];
+                    for (cnt = 0; cnt < chunkCount; cnt++)
                     {
                         // Each pair stores the expanded size first, then the stored size. Both are
                         // 16-bit, so no chunk exceeds 65535 bytes either way.
-                        unkB[cnt] = binIn.ReadUInt16();
-                        unkA[cnt] = binIn.ReadUInt16();
+                        expandedSizes[cnt] = binIn.ReadUInt16();
+                        storedSizes[cnt] = binIn.ReadUInt16();
                     }
                     // The output name is fixed on the first group and reused, so every group of
                     // one datafile is appended to the same .acu file.
-                    if (fileID == "")
+                    if (fileName == "")
                     {
-                        fileID = tNode.Text;
+                        fileName = tNode.Text;
                     }
-                    fileID = common.returnFilename(fileID);
-                    outString = checkTempPath(arxForm.tempDir + "\\" + tNode.Parent.Text + "\\" + fileID + ".acu");
+                    fileName = common.returnFilename(fileName);
+                    outFile = checkTempPath(arxForm.tempDir + "\\" + tNode.Parent.Text + "\\" + fileName + ".acu");
                     if (!Directory.Exists(arxForm.tempDir + "\\" + tNode.Parent.Text))
                     {
                         Directory.CreateDirectory(arxForm.tempDir + "\\" + tNode.Parent.Text);
                     }
 
-                    cmd = 0;
+                    progressCount = 0;
                     // The file is opened in Append mode, so expanding the same node a second time
                     // adds the data again after the earlier output instead of replacing it. Every
                     // group reopens the file and continues at its end.
-                    fileOut = new FileStream(outString, FileMode.Append, FileAccess.Write, FileShare.None);
+                    fileOut = new FileStream(outFile, FileMode.Append, FileAccess.Write, FileShare.None);
                     BinaryWriter binOut = new BinaryWriter(fileOut);
-                    for (cnt = 0; cnt < Count; cnt++)
+                    for (cnt = 0; cnt < chunkCount; cnt++)
                     {
-                        byte[] cmpData = new byte[unkA[cnt]];
-                        byte[] outBuff = new byte[unkB[cnt]];
+                        byte[] outBuff;
                         // Each chunk is preceded by a 4-byte value that is read and discarded. It
                         // must still be consumed to reach the chunk data.
                         Int32 cmpTest = binIn.ReadInt32();
-                        cmpData = binIn.ReadBytes(unkA[cnt]);
+                        byte[] cmpData = binIn.ReadBytes(storedSizes[cnt]);
                         // A chunk whose stored size equals its expanded size is taken as
                         // uncompressed and copied through. For example, a pair (4096, 4096) copies
                         // 4096 bytes, while (4096, 1733) sends 1733 bytes to the decompressor for
                         // a 4096-byte result.
-                        if (unkA[cnt] == unkB[cnt])
+                        if (storedSizes[cnt] == expandedSizes[cnt])
                         {
                             outBuff = cmpData;
                         }
@@ -418,7 +415,7 @@ namespace ARchive_neXt
                         {
                             // The compression type byte from the group header is passed on
                             // unchanged, so a single group may not mix types.
-                            outBuff = ArchiveX_XLZO.Decompress(compType, cmpData, unkB[cnt]);
+                            outBuff = lzo.Decompress(compType, cmpData, expandedSizes[cnt]);
                         }
                         binOut.Write(outBuff);
 
@@ -426,22 +423,22 @@ namespace ARchive_neXt
                         // chunk. It is scaled to 0..360; for example, chunk 50 of 200 gives 90.
                         if (arxForm.pgMeter)
                         {
-                            cmd++;
-                            if ((cmd == arxForm.pgRefresh) && ((cnt + 1) != Count))
+                            progressCount++;
+                            if ((progressCount == arxForm.pgRefresh) && ((cnt + 1) != chunkCount))
                             {
-                                int stateRead = (int)(((double)(cnt + 1) / (double)Count) * 360);
+                                int stateRead = (int)(((double)(cnt + 1) / (double)chunkCount) * 360);
                                 if (arxForm.waitForm != null)
                                 {
                                     arxWaiting.updateProgress(stateRead);
                                 }
-                                cmd = 0;
+                                progressCount = 0;
                             }
                         }
                     }
                     // The next group marker is read straight after the last chunk. The loop
                     // condition then decides whether another group follows. Reading past the end
                     // of the stream throws and is reported by the catch below.
-                    PadString = string.Format("{0:X8}", binIn.ReadInt64()).PadLeft(16, '0');
+                    groupMarker = string.Format("{0:X8}", binIn.ReadInt64()).PadLeft(16, '0');
                     binOut.Flush();
                     binOut.Close();
                     fileOut.Close();
@@ -474,12 +471,12 @@ namespace ARchive_neXt
         {
             Int64 pos;
             string outFile, ext = "", file = "", fileID = "";
-            String[] strText = new string[] { "NULL", "NULL", "NULL" };
+            String[] textures = new string[] { "NULL", "NULL", "NULL" };
             String[] strA = new string[] { "," };
 
             ext = common.returnExtension(tNode);
             TreeNode rootNode = common.returnRoot(tNode);
-            TreeNode[] tnodes = new TreeNode[3];
+            TreeNode[] textureNodes = new TreeNode[3];
             String[] strings = tNode.Tag.ToString().Split(strA, StringSplitOptions.None);
 
             file = arxForm.tempDir + "\\" + tNode.Parent.Parent.Parent.Text + "\\" + tNode.Parent.Parent.Text + "." + ext;
@@ -511,33 +508,33 @@ namespace ARchive_neXt
                     {
                         // The three texture IDs are 8 bytes each, separated by 2-byte gaps, starting
                         // 17 bytes into the set record.
-                        strText[i] = string.Format("{0:X4}", binReadIn.ReadInt64()).PadLeft(16, '0');
+                        textures[i] = string.Format("{0:X4}", binReadIn.ReadInt64()).PadLeft(16, '0');
                         binReadIn.BaseStream.Position += 2;
                     }
 
                     for (Int32 x = 0; x < 3; x++)
                     {
-                        if ((strText[x] != "00000000") && (strText[x] != "NULL"))
+                        if ((textures[x] != "00000000") && (textures[x] != "NULL"))
                         {
                             // Textures are searched from the archive root, unlike the set, so they may
                             // sit in any expanded file.
-                            binNodes = rootNode.Nodes.Find(strText[x], true);
+                            binNodes = rootNode.Nodes.Find(textures[x], true);
                             if (binNodes.Length != 0)
                             {
-                                binNodes = rootNode.Nodes.Find(strText[x], true);
+                                binNodes = rootNode.Nodes.Find(textures[x], true);
                                 if (binNodes.Length != 0)
                                 {
-                                    strText[x] = binNodes[0].Text;
-                                    tnodes[x] = binNodes[0];
+                                    textures[x] = binNodes[0].Text;
+                                    textureNodes[x] = binNodes[0];
                                 }
                                 else
                                 {
-                                    strText[x] = "NULL";
+                                    textures[x] = "NULL";
                                 }
                             }
                             else
                             {
-                                strText[x] = "NULL";
+                                textures[x] = "NULL";
                             }
                         }
                     }
@@ -552,25 +549,25 @@ namespace ARchive_neXt
             }
             for (Int32 y = 0; y < 3; y++)
             {
-                if ((strText[y] != "NULL") && (strText[y] != "00000000"))
+                if ((textures[y] != "NULL") && (textures[y] != "00000000"))
                 {
                     // The expected file name is "<texture node text>.DDS" in the texture's folder.
                     // When it already exists it is reused, and the texture node's Tag is left
                     // unchanged.
-                    outFile = arxForm.tempDir + "\\" + tnodes[y].Parent.Parent.Parent.Text + "\\" + strText[y] + ".DDS";
+                    outFile = arxForm.tempDir + "\\" + textureNodes[y].Parent.Parent.Parent.Text + "\\" + textures[y] + ".DDS";
                     if (!(File.Exists(outFile)))
                     {
                         // createDDS rewrites the texture node's Tag. Later lookups of that node
                         // then see the path form, not the offset form.
-                        strText[y] = createDDS(tnodes[y]);
+                        textures[y] = createDDS(textureNodes[y]);
                     }
                     else
                     {
-                        strText[y] = outFile;
+                        textures[y] = outFile;
                     }
                 }
             }
-            return strText;
+            return textures;
         }
 
         /// <summary>
@@ -581,7 +578,7 @@ namespace ARchive_neXt
         {
             Int32 cnt = 0;
             int rootImageKey = tNode.ImageIndex;
-            char @char;
+            char nameChar;
 
             if (File.Exists(strPath))
             {
@@ -599,25 +596,23 @@ namespace ARchive_neXt
                     Int16 fileCount = binReadIn.ReadInt16();
                     if (fileCount == 0)
                     {
-                        ContextMenuStrip cm = new ContextMenuStrip();
-                        string str2 = "";
-                        string str3 = "";
-                        string[] strArray = new string[] { "\\", "." };
+                        ContextMenuStrip cm;
+                        string resourceType = "";
+                        string[] pathSeparators = new string[] { "\\", "." };
                         TreeNode node = tNode;
                         for (Int32 j = 0; j < 4; j++)
                         {
                             // ReadChar uses the reader's default UTF-8 decoding. The four type
                             // characters are expected to be single-byte, or more than four bytes
                             // are consumed.
-                            str2 = str2 + binReadIn.ReadChar().ToString();
+                            resourceType = resourceType + binReadIn.ReadChar().ToString();
                         }
                         // The node text is taken from the second-to-last piece when splitting on
                         // "\" and ".", which for ".\x\name.ext" is "name". A path with extra dots
                         // in the file name yields only the last dotted part.
-                        String[] strings = strPath.Split(strArray, StringSplitOptions.None);
-                        str3 = str2;
-                        node.Nodes.Add(str2, strings[strings.Length - 2]);
-                        node.LastNode.Tag = str3;
+                        String[] pathParts = strPath.Split(pathSeparators, StringSplitOptions.None);
+                        node.Nodes.Add(resourceType, pathParts[pathParts.Length - 2]);
+                        node.LastNode.Tag = resourceType;
 
                         // The context menu is chosen from the added child's key, which was set from
                         // the four type characters. A key that is shorter or longer than the case
@@ -645,9 +640,9 @@ namespace ARchive_neXt
                     }
                     else
                     {
-                        byte flag;
-                        Int32 noFiles = 0;
-                        String[] strings = new String[Convert.ToInt32(fileCount)];
+                        byte hasTable;
+                        Int32 unnamedCount = 0;
+                        String[] fileIDs = new String[Convert.ToInt32(fileCount)];
                         // dataStructs is sized from the signed Int16 count. A negative count
                         // throws here and is reported by the catch.
                         arxForm.dataStructs = new arxForm.acDataStruct[Convert.ToInt32(fileCount)];
@@ -658,7 +653,7 @@ namespace ARchive_neXt
                             // bytes plus a list of 2-byte values whose length is the Int16 count;
                             // for example, count 3 makes a 20-byte entry. The IDs are matched to
                             // records by index in the second pass.
-                            strings[j] = string.Format("{0:X4}", binReadIn.ReadInt64()).PadLeft(16, '0');
+                            fileIDs[j] = string.Format("{0:X4}", binReadIn.ReadInt64()).PadLeft(16, '0');
                             binReadIn.BaseStream.Position += 4;
                             Int16 count = binReadIn.ReadInt16();
                             // A negative count would move the position backwards. Both passes
@@ -682,7 +677,7 @@ namespace ARchive_neXt
                         }
 
                         // The second pass starts right where the first ended. Records are read in
-                        // the same order, so dataStructs[j] pairs with strings[j].
+                        // the same order, so dataStructs[j] pairs with fileIDs[j].
                         for (Int32 j = 0; j < fileCount; j++)
                         {
                             arxForm.dataStructs[j] = new arxForm.acDataStruct();
@@ -690,7 +685,7 @@ namespace ARchive_neXt
                             // the icon index of the archive node it came from.
                             arxForm.dataStructs[j].forgeID = rootImageKey;
 
-                            arxForm.dataStructs[j].dsFileID = strings[j];
+                            arxForm.dataStructs[j].dsFileID = fileIDs[j];
                             arxForm.dataStructs[j].dsDataID = binReadIn.ReadInt32();
                             arxForm.dataStructs[j].dsDataSize = binReadIn.ReadInt32();
                             arxForm.dataStructs[j].dsFileNameSize = binReadIn.ReadInt32();
@@ -701,27 +696,27 @@ namespace ARchive_neXt
                             // every later record.
                             for (Int32 k = 0; k < (arxForm.dataStructs[j].dsFileNameSize); k++)
                             {
-                                @char = (binReadIn.ReadChar());
-                                arxForm.dataStructs[j].dsFileName = (arxForm.dataStructs[j].dsFileName + @char.ToString());
+                                nameChar = (binReadIn.ReadChar());
+                                arxForm.dataStructs[j].dsFileName = (arxForm.dataStructs[j].dsFileName + nameChar.ToString());
                             }
                             if (arxForm.dataStructs[j].dsFileName == "")
                             {
                                 // Empty names get sequential placeholders such as "Unnamed_0000"
                                 // and "Unnamed_0001". The counter only advances on empty names, so
                                 // numbering follows the order of unnamed records in the file.
-                                arxForm.dataStructs[j].dsFileName = "Unnamed_" + noFiles.ToString().PadLeft(4, '0');
-                                noFiles++;
+                                arxForm.dataStructs[j].dsFileName = "Unnamed_" + unnamedCount.ToString().PadLeft(4, '0');
+                                unnamedCount++;
                             }
                             arxForm.dataStructs[j].dsFileName = common.returnFilename(arxForm.dataStructs[j].dsFileName);
                             // The stored pointer is one byte before the flag byte. Readers that
                             // add their own offsets to dsDataPointer depend on this exact base.
                             arxForm.dataStructs[j].dsDataPointer = binReadIn.BaseStream.Position - 1;
-                            flag = binReadIn.ReadByte();
+                            hasTable = binReadIn.ReadByte();
 
                             // A flag of 1 adds a block of 3 padding bytes, a count, and 12 bytes
                             // per entry before the data. For example, a count of 2 skips 3 + 4 +
                             // 24 = 31 bytes.
-                            if (flag == 1)
+                            if (hasTable == 1)
                             {
                                 binReadIn.BaseStream.Position += 3;
                                 Int32 fCount = binReadIn.ReadInt32();
@@ -770,9 +765,9 @@ namespace ARchive_neXt
         internal static void readForge(String strPath, TreeNode tNode)
         {
             char c;
-            string str = "";
-            Int64 tIndex = 0, rOffset = 0;
-            Int32 fID = 0, fileCount = 0, cnt = 0;
+            string signature = "";
+            Int64 indexOffset = 0, tableOffset = 0;
+            Int32 forgeID = 0, fileCount = 0, cnt = 0;
             FileStream fs = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader br = new BinaryReader(fs);
 
@@ -787,20 +782,20 @@ namespace ARchive_neXt
                 // no zero byte reads to the end and throws, and the catch reports it.
                 while ((c = br.ReadChar()) != '\0')
                 {
-                    str = str + c.ToString();
+                    signature = signature + c.ToString();
                 }
 
                 // The signature test ignores case, so "SCIMITAR" and "scimitar" are both accepted.
-                if (str.ToLower() == "scimitar")
+                if (signature.ToLower() == "scimitar")
                 {
-                    fID = br.ReadInt32();
-                    tIndex = br.ReadInt64();
+                    forgeID = br.ReadInt32();
+                    indexOffset = br.ReadInt64();
 
-                    br.BaseStream.Position = tIndex;
+                    br.BaseStream.Position = indexOffset;
                     fileCount = br.ReadInt32();
                     // The first table offset lies 32 bytes after the total file count.
                     br.BaseStream.Position += 32;
-                    rOffset = br.ReadInt64();
+                    tableOffset = br.ReadInt64();
                     // The array is sized once from the total count. Each table writes the slots
                     // fileIndex to fileIndex + fCount - 1, so tables must not reach past that
                     // total.
@@ -810,15 +805,15 @@ namespace ARchive_neXt
                     // the next table offset, the first slot index, another count, and the name
                     // table offset. A next offset of -1 ends the chain. A chain that loops back on
                     // itself never ends.
-                    while (rOffset != -1)
+                    while (tableOffset != -1)
                     {
-                        br.BaseStream.Position = rOffset;
+                        br.BaseStream.Position = tableOffset;
                         Int32 fCount = br.ReadInt32();
                         br.BaseStream.Position += 4;
                         Int64 fileOffset = br.ReadInt64();
                         // The next table offset is taken before this table's entries are read. The
                         // position jumps below therefore do not disturb the chain.
-                        rOffset = br.ReadInt64();
+                        tableOffset = br.ReadInt64();
                         Int32 fileIndex = br.ReadInt32();
                         Int32 noFiles = br.ReadInt32();
                         Int64 nameOffset = br.ReadInt64();
@@ -830,7 +825,7 @@ namespace ARchive_neXt
                         for (Int32 j = fileIndex; j < (fileIndex + fCount); j++)
                         {
                             arxForm.fileStructs[j] = new arxForm.acFileStruct();
-                            arxForm.fileStructs[j].forgeID = fID;
+                            arxForm.fileStructs[j].forgeID = forgeID;
                             arxForm.fileStructs[j].fileDataPointer = br.ReadInt64();
                             arxForm.fileStructs[j].fileDataID = br.ReadInt64();
                             arxForm.fileStructs[j].fileDataSize = br.ReadInt32();
@@ -870,27 +865,27 @@ namespace ARchive_neXt
                             arxForm.fileStructs[j].timeStamp = br.ReadInt32();
                             // The next record's position is saved before the name is read, because
                             // the zero-terminated name can stop anywhere inside its 148-byte area.
-                            Int64 nameOffs = (br.BaseStream.Position + 148);
+                            Int64 nextNameOffset = (br.BaseStream.Position + 148);
 
                             arxForm.fileStructs[j].fileName = "";
                             // A name with no zero byte within its area keeps reading into the next
-                            // record. The position is then reset from nameOffs anyway.
+                            // record. The position is then reset from nextNameOffset anyway.
                             while ((c = br.ReadChar()) != '\0')
                             {
                                 arxForm.fileStructs[j].fileName = arxForm.fileStructs[j].fileName + c.ToString();
                             }
                             if (arxForm.fileStructs[j].fileName == "")
                             {
-                                string[] strArray = new string[] { "\\", ".", "," };
-                                string[] strArray2 = strPath.Split(strArray, StringSplitOptions.None);
+                                string[] pathSeparators = new string[] { "\\", ".", "," };
+                                string[] pathParts = strPath.Split(pathSeparators, StringSplitOptions.None);
                                 // Unnamed entries are called after the archive's file name plus
                                 // the data ID in hex, such as "name_1A2B" for "...\name.forge".
                                 // The split also cuts at commas, so the part taken is the piece
                                 // just before the last separator.
-                                arxForm.fileStructs[j].fileName = strArray2[strArray2.Length - 2] + "_" + string.Format("{0:X4}", arxForm.fileStructs[j].fileDataID);
+                                arxForm.fileStructs[j].fileName = pathParts[pathParts.Length - 2] + "_" + string.Format("{0:X4}", arxForm.fileStructs[j].fileDataID);
                             }
                             arxForm.fileStructs[j].fileName = common.returnFilename(arxForm.fileStructs[j].fileName);
-                            br.BaseStream.Position = nameOffs;
+                            br.BaseStream.Position = nextNameOffset;
 
                             if (arxForm.pgMeter)
                             {
@@ -1073,9 +1068,9 @@ namespace ARchive_neXt
         internal static void readModel(TreeNode tNode)
         {
             Int64 pos;
-            Int32 szF = 0, i, j;
+            Int32 indexedFaces = 0, i, j;
             Int32 rtlCount = 0, subCount = 0;
-            string cmLegacyString = "";
+            string bodyMarker = "";
             string resType, ext = "", file = "";
             String[] strA = new string[] { "," };
             int cnt;
@@ -1243,8 +1238,8 @@ namespace ARchive_neXt
                             binReadIn.BaseStream.Position += 41;
                             // The model body is only read when this 4-byte value matches the expected
                             // marker. Anything else stops the read as an error.
-                            cmLegacyString = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
-                            if (cmLegacyString == "FC9E1595")
+                            bodyMarker = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
+                            if (bodyMarker == "FC9E1595")
                             {
                                 binReadIn.BaseStream.Position += 4;
                                 arxForm.acModel.typeSwitch = (binReadIn.ReadInt32());
@@ -1261,27 +1256,27 @@ namespace ARchive_neXt
                                         arxForm.acModel.vertTableSize = binReadIn.ReadInt32();
                                         arxForm.acModel.unkLng2 = binReadIn.ReadInt32();
                                         binReadIn.BaseStream.Position += 24;
-                                        Int32 c1 = binReadIn.ReadInt32();
-                                        Int32 c2 = binReadIn.ReadInt32();
-                                        arxForm.acModel.meshFaceBlocks = new int[c1];
-                                        arxForm.acModel.shadowFaceBlocks = new int[c2];
-                                        for (cnt = 0; cnt < c1; cnt++)
+                                        Int32 meshBlockCount = binReadIn.ReadInt32();
+                                        Int32 shadowBlockCount = binReadIn.ReadInt32();
+                                        arxForm.acModel.meshFaceBlocks = new int[meshBlockCount];
+                                        arxForm.acModel.shadowFaceBlocks = new int[shadowBlockCount];
+                                        for (cnt = 0; cnt < meshBlockCount; cnt++)
                                         {
                                             arxForm.acModel.meshFaceBlocks[cnt] = binReadIn.ReadInt32();
                                         }
-                                        for (cnt = 0; cnt < c2; cnt++)
+                                        for (cnt = 0; cnt < shadowBlockCount; cnt++)
                                         {
                                             arxForm.acModel.shadowFaceBlocks[cnt] = binReadIn.ReadInt32();
                                         }
                                         arxForm.acModel.unkLng = binReadIn.ReadInt32();
                                         arxForm.acModel.UnknownByte = binReadIn.ReadByte();
-                                        Int32 verOffset = binReadIn.ReadInt32();
+                                        Int32 vertBytes = binReadIn.ReadInt32();
                                         // The vertex count is the table's byte length divided by the
                                         // stride; for example, 4000 bytes at stride 20 gives 200
                                         // vertices. A length that is not a multiple of the stride
                                         // drops the remainder, and the following face read starts in
                                         // the wrong place. A stride of 0 throws DivideByZeroException.
-                                        arxForm.acModel.vertCount = verOffset / (Int32)arxForm.acModel.vertTableSize;
+                                        arxForm.acModel.vertCount = vertBytes / arxForm.acModel.vertTableSize;
                                         arxForm.acModel.vertData = new arxForm.acVertStruct[arxForm.acModel.vertCount];
                                         for (i = 0; i < arxForm.acModel.vertCount; i++)
                                         {
@@ -1458,10 +1453,10 @@ namespace ARchive_neXt
                                         // The face table length is in bytes, with three 16-bit indices
                                         // per face, so it is divided by 6. For example, 1200 bytes
                                         // gives 200 faces.
-                                        Int32 fceOffset = binReadIn.ReadInt32();
-                                        szF = fceOffset / 6;
-                                        arxForm.acModel.faceData = new arxForm.acFaceStruct[szF];
-                                        for (i = 0; i < szF; i++)
+                                        Int32 faceBytes = binReadIn.ReadInt32();
+                                        indexedFaces = faceBytes / 6;
+                                        arxForm.acModel.faceData = new arxForm.acFaceStruct[indexedFaces];
+                                        for (i = 0; i < indexedFaces; i++)
                                         {
                                             // The first index read is stored in Y and the second in X,
                                             // which swaps the first two corners and so reverses the
@@ -1473,7 +1468,7 @@ namespace ARchive_neXt
                                         // facesUsed counts the faces in the index table. faceCount is
                                         // rebuilt below as the sum of the mesh face counts, and the
                                         // two can differ.
-                                        arxForm.acModel.facesUsed = szF;
+                                        arxForm.acModel.facesUsed = indexedFaces;
                                         arxForm.acModel.CValues = new int[5];
                                         // Five length-prefixed blocks are skipped here. Only their
                                         // lengths are kept, in CValues.
@@ -1550,8 +1545,8 @@ namespace ARchive_neXt
                                             arxForm.acModel.shadowData[i].meshTable.W = binReadIn.ReadInt32();
                                             binReadIn.BaseStream.Position += 4;
                                         }
-                                        Int32 tVertOffset = binReadIn.ReadInt32();
-                                        arxForm.acModel.vertCount = tVertOffset / (Int32)arxForm.acModel.vertTableSize;
+                                        Int32 vertTableBytes = binReadIn.ReadInt32();
+                                        arxForm.acModel.vertCount = vertTableBytes / arxForm.acModel.vertTableSize;
                                         arxForm.acModel.vertData = new arxForm.acVertStruct[arxForm.acModel.vertCount];
                                         for (i = 0; i < arxForm.acModel.vertCount; i++)
                                         {
@@ -1633,7 +1628,7 @@ namespace ARchive_neXt
                                                     return;
                                             }
                                         }
-                                        Int32 tFceOffset = binReadIn.ReadInt32();
+                                        Int32 faceTableBytes = binReadIn.ReadInt32();
                                         switch (resType)
                                         {
                                             case "HDMDL":
@@ -1641,10 +1636,10 @@ namespace ARchive_neXt
                                                 // (12 bytes) and MDL faces as three 16-bit indices (6
                                                 // bytes). For example, 2400 bytes is 200 faces for
                                                 // HDMDL but 400 for MDL.
-                                                arxForm.acModel.faceCount = tFceOffset / 12;
+                                                arxForm.acModel.faceCount = faceTableBytes / 12;
                                                 break;
                                             case "MDL":
-                                                arxForm.acModel.faceCount = tFceOffset / 6;
+                                                arxForm.acModel.faceCount = faceTableBytes / 6;
                                                 break;
                                         }
                                         arxForm.acModel.faceData = new arxForm.acFaceStruct[arxForm.acModel.faceCount];
@@ -1932,10 +1927,10 @@ namespace ARchive_neXt
         internal static void readSkeleton(TreeNode tNode)
         {
             byte skipByte;
-            Int32 aCount;
+            Int32 boneCount;
             Int64 pos;
-            Int64[] sPointer;
-            string boneCount, resType, inFile, ext;
+            Int64[] bonePointers;
+            string signature, blockType, inFile, ext;
             String[] strA = new string[] { "," };
 
             ext = common.returnExtension(tNode);
@@ -1949,48 +1944,48 @@ namespace ARchive_neXt
             {
 
                 // The bone count lies 19 bytes into the record.
-                binReadIn.BaseStream.Position = pos + 19;                                                   //Skeleton Stuff
-                aCount = (binReadIn.ReadInt32());
-                arxForm.skeletonStruct = new arxForm.acSkeletonStruct[aCount];
-                sPointer = new Int64[aCount];
-                for (Int32 i = 0; i < aCount; i++)
+                binReadIn.BaseStream.Position = pos + 19;
+                boneCount = (binReadIn.ReadInt32());
+                arxForm.skeletonStruct = new arxForm.acSkeletonStruct[boneCount];
+                bonePointers = new Int64[boneCount];
+                for (Int32 i = 0; i < boneCount; i++)
                 {
-                    boneCount = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
+                    signature = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
                     // A mismatch steps back 3 bytes after a 4-byte read, so the scan moves forward one
                     // byte at a time. Each search starts where the previous marker ended, so bones are
                     // found in file order.
-                    while (boneCount != "95741049")
+                    while (signature != "95741049")
                     {
                         binReadIn.BaseStream.Position -= 3;
-                        boneCount = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
+                        signature = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
                     }
                     // The bone record starts 12 bytes before the end of the marker. That is 8 bytes
                     // before the marker, where the bone ID and 4 skipped bytes sit.
-                    sPointer[i] = (binReadIn.BaseStream.Position - 12);
+                    bonePointers[i] = (binReadIn.BaseStream.Position - 12);
                 }
 
-                Int32 marker = 0;
-                foreach (Int64 skPointer in sPointer)
+                Int32 boneIndex = 0;
+                foreach (Int64 bonePointer in bonePointers)
                 {
-                    binReadIn.BaseStream.Position = skPointer;
+                    binReadIn.BaseStream.Position = bonePointer;
                     // This read re-checks the marker at a fixed offset from the stored pointer. A
                     // mismatch stops the loop, leaving later entries at their defaults.
-                    arxForm.skeletonStruct[marker].boneID = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
+                    arxForm.skeletonStruct[boneIndex].boneID = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
                     binReadIn.BaseStream.Position += 4;
-                    resType = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
-                    arxForm.skeletonStruct[marker].linkTo = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
-                    if (resType == "95741049")
+                    blockType = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
+                    arxForm.skeletonStruct[boneIndex].linkTo = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
+                    if (blockType == "95741049")
                     {
                         skipByte = (binReadIn.ReadByte());
                         // A value of 3 here marks a bone without a parent. Any other value is followed
                         // by a 4-byte parent ID and 4 skipped bytes.
                         if (skipByte == 3)
                         {
-                            arxForm.skeletonStruct[marker].parent = "ROOT";
+                            arxForm.skeletonStruct[boneIndex].parent = "ROOT";
                         }
                         else
                         {
-                            arxForm.skeletonStruct[marker].parent = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
+                            arxForm.skeletonStruct[boneIndex].parent = string.Format("{0:X4}", binReadIn.ReadInt32()).PadLeft(8, '0');
                             binReadIn.BaseStream.Position += 4;
                         }
                         skipByte = (binReadIn.ReadByte());
@@ -2000,29 +1995,29 @@ namespace ARchive_neXt
                         {
                             binReadIn.BaseStream.Position += 8;
                         }
-                        arxForm.skeletonStruct[marker].boneMatrix.M11 = (binReadIn.ReadSingle());
-                        arxForm.skeletonStruct[marker].boneMatrix.M12 = (binReadIn.ReadSingle());
-                        arxForm.skeletonStruct[marker].boneMatrix.M13 = (binReadIn.ReadSingle());
-                        arxForm.skeletonStruct[marker].boneMatrix.M14 = (binReadIn.ReadSingle());
-                        arxForm.skeletonStruct[marker].boneMatrix.M21 = (binReadIn.ReadSingle());
-                        arxForm.skeletonStruct[marker].boneMatrix.M22 = (binReadIn.ReadSingle());
-                        arxForm.skeletonStruct[marker].boneMatrix.M23 = (binReadIn.ReadSingle());
-                        arxForm.skeletonStruct[marker].boneMatrix.M24 = (binReadIn.ReadSingle());
-                        arxForm.skeletonStruct[marker].boneMatrix.M31 = (binReadIn.ReadSingle());
-                        arxForm.skeletonStruct[marker].boneMatrix.M32 = (binReadIn.ReadSingle());
-                        arxForm.skeletonStruct[marker].boneMatrix.M33 = (binReadIn.ReadSingle());
-                        arxForm.skeletonStruct[marker].boneMatrix.M34 = (binReadIn.ReadSingle());
-                        arxForm.skeletonStruct[marker].boneMatrix.M41 = (binReadIn.ReadSingle());
-                        arxForm.skeletonStruct[marker].boneMatrix.M42 = (binReadIn.ReadSingle());
-                        arxForm.skeletonStruct[marker].boneMatrix.M43 = (binReadIn.ReadSingle());
-                        arxForm.skeletonStruct[marker].boneMatrix.M44 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M11 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M12 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M13 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M14 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M21 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M22 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M23 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M24 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M31 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M32 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M33 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M34 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M41 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M42 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M43 = (binReadIn.ReadSingle());
+                        arxForm.skeletonStruct[boneIndex].boneMatrix.M44 = (binReadIn.ReadSingle());
                     }
                     else
                     {
                         MessageBox.Show("Skeleton error at " + (binReadIn.BaseStream.Position - 4), "Skeleton Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                         break;
                     }
-                    marker++;
+                    boneIndex++;
                 }
             }
             finally

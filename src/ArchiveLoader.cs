@@ -13,7 +13,7 @@ namespace ARchive_neXt
         internal static string createDDS(TreeNode tNode)
         {
             bool errFound = false;         // Flags a texture that could not be read
-            bool Tf = false;               // Flags truncation of mipmap levels
+            bool mipsTruncated = false;    // Flags truncation of mipmap levels
             byte[] imageBytes = {};        // Image Byte array
             int texWidth = 0;              // texture width
             int texHeight = 0;             // texture height
@@ -22,7 +22,7 @@ namespace ARchive_neXt
             int texMipMaps = 0;            // texture mipmap count
             long imageStreamPointer = 0;   // Image Stream read pointer
             string fileExt, srcFile, desFile;
-            string[] returnID = {"D", "D", "S", " "};  // DDS magic
+            string[] ddsMagic = {"D", "D", "S", " "};  // DDS magic
             string[] compType = {"D", "X"};            // compression type string
             string[] infoParse = new string[] { ","};
 
@@ -41,8 +41,8 @@ namespace ARchive_neXt
             try
             {
                 imgReader.BaseStream.Position = imageStreamPointer + 10;
-                texHeight = imgReader.ReadInt32();
                 texWidth = imgReader.ReadInt32();
+                texHeight = imgReader.ReadInt32();
                 imgReader.BaseStream.Position += 4;
                 texCompression = imgReader.ReadInt32();
                 imgReader.BaseStream.Position += 8;
@@ -53,7 +53,6 @@ namespace ARchive_neXt
                 {
                     throw new InvalidDataException("Texture size " + texSize + " exceeds the image data.");
                 }
-                imageBytes = new byte[texSize];
                 imageBytes = imgReader.ReadBytes(texSize);
             }
             catch (Exception ex)
@@ -73,7 +72,7 @@ namespace ARchive_neXt
             }
 
             // write image file
-            if (!Tf)
+            if (!mipsTruncated)
             // No truncation of mip maps
             {
                 FileStream desStream = new FileStream(desFile, FileMode.Create, FileAccess.Write, FileShare.None);
@@ -82,9 +81,9 @@ namespace ARchive_neXt
                 {
                     // Write DDS Header
                     // DDS Tag 
-                    for (int i = 0; i < returnID.Length; i++)
+                    for (int i = 0; i < ddsMagic.Length; i++)
                     {
-                        desWriter.Write(Convert.ToChar(returnID[i]));
+                        desWriter.Write(Convert.ToChar(ddsMagic[i]));
                     }
 
                     // DDS_Size
@@ -94,10 +93,10 @@ namespace ARchive_neXt
                     desWriter.Write(659463);
 
                     // DDS_Height
-                    desWriter.Write(texWidth);
+                    desWriter.Write(texHeight);
 
                     // DDS_Width
-                    desWriter.Write(texHeight);
+                    desWriter.Write(texWidth);
 
                     // DDS_Pitch/LinearSize
                     desWriter.Write(texSize);
@@ -180,12 +179,12 @@ namespace ARchive_neXt
         /// <param name="tNode">Datafile node</param>
         internal static void expandDatafile(string strPath, TreeNode tNode)
         {
-            ArchiveX.Archive_XLZO lzoDecrypt = new ArchiveX.Archive_XLZO();
+            ArchiveX.Archive_XLZO lzo = new ArchiveX.Archive_XLZO();
 
             int pgMark;
             long dataPointer;
-            string inText = "";
-            string iFile = "";
+            string signature = "";
+            string fileName = "";
             FileStream outStream = null;
 
             string[] infoParse = new string[] { ","};
@@ -206,8 +205,8 @@ namespace ARchive_neXt
             {
                 // Move to LZO Header
                 datReader.BaseStream.Position = dataPointer + 440;
-                inText = string.Format("{0:X8}", datReader.ReadInt64()).PadLeft(16, '0');
-                if (inText != "1004FA9957FBAA33")
+                signature = string.Format("{0:X8}", datReader.ReadInt64()).PadLeft(16, '0');
+                if (signature != "1004FA9957FBAA33")
                 {
                     // close wait form if not preloading tree
                     if (!arxForm.preLoad)
@@ -225,7 +224,7 @@ namespace ARchive_neXt
                     return;
                 }
 
-                while (inText == "1004FA9957FBAA33") // Found LZO Header, start decoding.
+                while (signature == "1004FA9957FBAA33") // Found LZO Header, start decoding.
                 {
                     // Skip LZO Header Tag (Fxxx)
                     datReader.BaseStream.Position += 2;
@@ -249,17 +248,17 @@ namespace ARchive_neXt
                         blockSize[i] = datReader.ReadUInt16();
                     }
 
-                    if (iFile == "")
+                    if (fileName == "")
                     {
-                        iFile = tNode.Text;
+                        fileName = tNode.Text;
                     }
 
-                    // Clean up iFile
-                    iFile = common.returnFilename(iFile);
+                    // Clean up file name
+                    fileName = common.returnFilename(fileName);
 
                     // Export to Temp Folder
-                    string tFile = arxForm.tempDir + "\\" + tNode.Parent.Text + "\\"
-                        + iFile + ".pop";
+                    string outFile = arxForm.tempDir + "\\" + tNode.Parent.Text + "\\"
+                        + fileName + ".pop";
 
                     if (!Directory.Exists(arxForm.tempDir + "\\" + tNode.Parent.Text))
                     {
@@ -270,18 +269,17 @@ namespace ARchive_neXt
                         pgMark = 0;
                     
                     // Decompress blocks
-                    outStream = new FileStream(tFile, FileMode.Append, FileAccess.Write, FileShare.None);
+                    outStream = new FileStream(outFile, FileMode.Append, FileAccess.Write, FileShare.None);
                     BinaryWriter outWriter = new BinaryWriter(outStream);
                     for (int i = 0; i < colCount; i++)
                     {
-                        byte[] inBytes = new byte[blockSize[i]];
-                        byte[] outBytes = new byte[blockRaw[i]];
+                        byte[] outBytes;
                         int cSize = datReader.ReadInt32();
-                        inBytes = datReader.ReadBytes(blockSize[i]);
+                        byte[] inBytes = datReader.ReadBytes(blockSize[i]);
 
                         if (blockSize[i] != blockRaw[i])
                         {
-                            outBytes = lzoDecrypt.Decompress(mode, inBytes, blockRaw[i]);
+                            outBytes = lzo.Decompress(mode, inBytes, blockRaw[i]);
                         }
                         else
                         {
@@ -309,7 +307,7 @@ namespace ARchive_neXt
                     
 
                     // Check for more collections
-                    inText = string.Format("{0:X8}", datReader.ReadInt64()).PadLeft(16, '0');
+                    signature = string.Format("{0:X8}", datReader.ReadInt64()).PadLeft(16, '0');
 
                     outWriter.Flush();
                     outWriter.Close();
@@ -349,10 +347,10 @@ namespace ARchive_neXt
         internal static string[] findMaterial(TreeNode tNode)
         {
             long infoPointer;
-            string srcFile, texFile, inText, fileExt;
+            string srcFile, texFile, materialID, fileExt;
             string[] matList = { "NULL", "NULL", "NULL" };
             string[] infoParse = new string[] { "," };
-            TreeNode[] mNodes = new TreeNode[3];
+            TreeNode[] textureNodes = new TreeNode[3];
 
             fileExt = common.returnExtension(tNode);
             TreeNode rootNode = common.returnRoot(tNode);
@@ -368,14 +366,14 @@ namespace ARchive_neXt
             {
                 thisReader.BaseStream.Position = infoPointer;
 
-                inText = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
-                TreeNode[] tMatName = rootNode.Nodes.Find(inText, true);
-                if (tMatName.Length != 0) // Found material node  
+                materialID = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
+                TreeNode[] foundNodes = rootNode.Nodes.Find(materialID, true);
+                if (foundNodes.Length != 0) // Found material node  
                 {
-                    arxForm.arxTexSetName = tMatName[0].Text;
+                    arxForm.arxTexSetName = foundNodes[0].Text;
 
                     // Read info pointer for material node
-                    infoParse = tMatName[0].Tag.ToString().Split(',');
+                    infoParse = foundNodes[0].Tag.ToString().Split(',');
                     infoPointer = Convert.ToInt64(infoParse[2]) + 10;
                     thisReader.BaseStream.Position = infoPointer;
                     for (int i = 0; i < 3; i++)
@@ -390,20 +388,20 @@ namespace ARchive_neXt
                         if (matList[i] != "00000000" && matList[i] != "NULL")
                         // Node is not zero or null
                         {
-                            tMatName = rootNode.Nodes.Find(matList[i], true);
-                            if (tMatName.Length != 0)
+                            foundNodes = rootNode.Nodes.Find(matList[i], true);
+                            if (foundNodes.Length != 0)
                             // Found node listing
                             {
                                 if (i == 0)
                                 // Set current pane for material information
                                 {
-                                    arxForm.arxMatInfoName = tMatName[0].Text;
+                                    arxForm.arxMatInfoName = foundNodes[0].Text;
                                 }
 
-                                if (tMatName[0].Parent.Text.ToLower() == "material info")
+                                if (foundNodes[0].Parent.Text.ToLower() == "material info")
                                 {
                                     // Read info pointer for material info node
-                                    infoParse = tMatName[0].Tag.ToString().Split(',');
+                                    infoParse = foundNodes[0].Tag.ToString().Split(',');
                                     infoPointer = Convert.ToInt64(infoParse[2]) + 96;
                                     thisReader.BaseStream.Position = infoPointer;
                                     matList[i] = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
@@ -416,15 +414,15 @@ namespace ARchive_neXt
                                 }
 
                                 // Get material node for texture
-                                tMatName = rootNode.Nodes.Find(matList[i], true);
-                                if (tMatName.Length != 0)
+                                foundNodes = rootNode.Nodes.Find(matList[i], true);
+                                if (foundNodes.Length != 0)
                                 {
                                     if (i == 0)
                                     {
-                                        arxForm.arxTexMapName = tMatName[0].Text;
+                                        arxForm.arxTexMapName = foundNodes[0].Text;
                                     }
-                                    matList[i] = tMatName[0].Text;
-                                    mNodes[i] = tMatName[0];
+                                    matList[i] = foundNodes[0].Text;
+                                    textureNodes[i] = foundNodes[0];
                                 }
                                 else
                                 {
@@ -449,10 +447,10 @@ namespace ARchive_neXt
             {
                 if (matList[i] != "NULL" && matList[i] != "00000000")
                 {
-                    texFile = arxForm.tempDir + "\\" + mNodes[i].Parent.Parent.Parent.Text + "\\" + matList[i] + ".DDS";
+                    texFile = arxForm.tempDir + "\\" + textureNodes[i].Parent.Parent.Parent.Text + "\\" + matList[i] + ".DDS";
                     if (!File.Exists(texFile))
                     {
-                        matList[i] = createDDS(mNodes[i]);
+                        matList[i] = createDDS(textureNodes[i]);
                     }
                     else
                     {
@@ -477,7 +475,7 @@ namespace ARchive_neXt
             if (File.Exists(strPath))
             {
                 int pgMark;
-                Int16 returnCount;
+                Int16 entryCount;
 
                 FileStream datStream = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.None);
                 BinaryReader datReader = new BinaryReader(datStream);
@@ -493,27 +491,25 @@ namespace ARchive_neXt
                 try
                 {
                     // Check for raw texture
-                    returnCount = datReader.ReadInt16();
-                    if (returnCount == 0)
+                    entryCount = datReader.ReadInt16();
+                    if (entryCount == 0)
                     {
-                        ContextMenuStrip cmSave = new ContextMenuStrip();
-                        string fCheck = "";
-                        string fExt;
+                        ContextMenuStrip cmSave;
+                        string resourceType = "";
                         string[] fileSplitter = new String[] {"\\", "."};
 
                         TreeNode newParent = tNode;
                         
                         for (int i = 0; i < 4; i++)
                         {
-                            fCheck = fCheck + datReader.ReadChar();
+                            resourceType = resourceType + datReader.ReadChar();
                         }
 
-                        string[] fileName = strPath.Split(fileSplitter, StringSplitOptions.None);
+                        string[] pathParts = strPath.Split(fileSplitter, StringSplitOptions.None);
 
                         // set extension by header id
-                        fExt = fCheck;
-                        newParent.Nodes.Add(fCheck, fileName[fileName.Length - 2]);
-                        newParent.LastNode.Tag = fExt;
+                        newParent.Nodes.Add(resourceType, pathParts[pathParts.Length - 2]);
+                        newParent.LastNode.Tag = resourceType;
 
                         // set context menu
                         switch (newParent.LastNode.Name)
@@ -542,17 +538,17 @@ namespace ARchive_neXt
                         pgMark = 0;
 
                         // counter for unnamed files
-                        int unkCount = 0;
+                        int unnamedCount = 0;
 
                         // check for compression
-                        switch (returnCount)
+                        switch (entryCount)
                         {
                             // Uncompressed
                             default:
                                 // Get File Information
-                                string[] fileID = new string[returnCount];
-                                arxForm.dataStructs = new arxForm.acDataStruct[returnCount];
-                                for (int i = 0; i < returnCount; i++)
+                                string[] fileID = new string[entryCount];
+                                arxForm.dataStructs = new arxForm.acDataStruct[entryCount];
+                                for (int i = 0; i < entryCount; i++)
                                 {
                                     fileID[i] = string.Format("{0:X4}", datReader.ReadInt32()).PadLeft(8, '0');
                                     datReader.BaseStream.Position += 4; // Skip unknown DWORD (all 0)
@@ -561,9 +557,9 @@ namespace ARchive_neXt
                                     if (arxForm.pgMeter)
                                     {
                                         pgMark++;
-                                        if (pgMark == arxForm.pgRefresh && !(i + 1  == returnCount))
+                                        if (pgMark == arxForm.pgRefresh && !(i + 1  == entryCount))
                                         {
-                                            int intState = (int)((double)(i + 1) / (double)returnCount * 360);
+                                            int intState = (int)((double)(i + 1) / (double)entryCount * 360);
                                             
                                             if (arxForm.waitForm != null)
                                             {
@@ -575,7 +571,7 @@ namespace ARchive_neXt
                                 }
 
                                 // Get file name, type, and data pointers
-                                for (int i = 0; i < returnCount; i++)
+                                for (int i = 0; i < entryCount; i++)
                                 {
                                     arxForm.dataStructs[i] = new arxForm.acDataStruct();
                                     arxForm.dataStructs[i].dsFileID = fileID[i];
@@ -592,8 +588,8 @@ namespace ARchive_neXt
 
                                     if (arxForm.dataStructs[i].dsFileName == "")
                                     {
-                                        arxForm.dataStructs[i].dsFileName = "Unnamed_" + unkCount.ToString().PadLeft(4, '0');
-                                        unkCount++;
+                                        arxForm.dataStructs[i].dsFileName = "Unnamed_" + unnamedCount.ToString().PadLeft(4, '0');
+                                        unnamedCount++;
                                     }
 
                                     // Clean up file name
@@ -621,9 +617,9 @@ namespace ARchive_neXt
                                     if (arxForm.pgMeter)
                                     {
                                         pgMark++;
-                                        if (pgMark == arxForm.pgRefresh && !(i + 1 == returnCount))
+                                        if (pgMark == arxForm.pgRefresh && !(i + 1 == entryCount))
                                         {
-                                            int intState = (int)((double)(i + 1) / (double)returnCount * 360);
+                                            int intState = (int)((double)(i + 1) / (double)entryCount * 360);
 
                                             if (arxForm.waitForm != null)
                                             {
@@ -662,8 +658,8 @@ namespace ARchive_neXt
         {
             char inData;
             int headLength, pgMark, fileCount, dataCount, entryCount;
-            long fileData, fileHeader, namePointer;
-            string dirName = "";
+            long nameTablePointer, fileHeader, indexPointer;
+            string signature = "";
 
             FileStream forgeStream = new FileStream(strPath, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader forgeReader = new BinaryReader(forgeStream);
@@ -680,17 +676,17 @@ namespace ARchive_neXt
                 // Check for header
                 while ((inData = forgeReader.ReadChar()) != 00)
                 {
-                    dirName = dirName + inData;
+                    signature = signature + inData;
                 }
 
-                if (dirName.ToLower() == "scimitar")
+                if (signature.ToLower() == "scimitar")
                 {
                     // Skip unknown (non-csn) data
                     forgeReader.BaseStream.Position += 4;
-                    namePointer = forgeReader.ReadInt64();
+                    indexPointer = forgeReader.ReadInt64();
 
                     // Get file count
-                    forgeReader.BaseStream.Position = namePointer;
+                    forgeReader.BaseStream.Position = indexPointer;
                     headLength = forgeReader.ReadInt32();
                     forgeReader.BaseStream.Position += 20;
                     dataCount = forgeReader.ReadInt32();
@@ -701,7 +697,7 @@ namespace ARchive_neXt
                     // Skip to directory information
                     fileCount = forgeReader.ReadInt32();
                     entryCount = forgeReader.ReadInt32();
-                    fileData = forgeReader.ReadInt64();
+                    nameTablePointer = forgeReader.ReadInt64();
                     forgeReader.BaseStream.Position += 8;
 
                     // Get File Information
@@ -746,7 +742,7 @@ namespace ARchive_neXt
                     }
 
                     // Read filenames and info (timestamp?)
-                    forgeReader.BaseStream.Position = fileData;
+                    forgeReader.BaseStream.Position = nameTablePointer;
                     
                     // Reset progress meter
                     pgMark = 0;
@@ -756,7 +752,7 @@ namespace ARchive_neXt
                         arxForm.fileStructs[i].fileID = forgeReader.ReadInt64();
                         forgeReader.BaseStream.Position += 28;
                         arxForm.fileStructs[i].timeStamp = forgeReader.ReadInt32();
-                        long nameReturn = forgeReader.BaseStream.Position + 144;
+                        long nextNamePointer = forgeReader.BaseStream.Position + 144;
 
                         // Read filename
                         arxForm.fileStructs[i].fileName = "";
@@ -769,14 +765,14 @@ namespace ARchive_neXt
                         if (arxForm.fileStructs[i].fileName == "")
                         {
                             string[] fileSplitter = new String[] {"\\", ".", ","};
-                            string[] fileName = strPath.Split(fileSplitter, StringSplitOptions.None);
-                            arxForm.fileStructs[i].fileName = fileName[fileName.Length - 2] + "_" + string.Format("{0:X4}", arxForm.fileStructs[i].fileDataID);
+                            string[] pathParts = strPath.Split(fileSplitter, StringSplitOptions.None);
+                            arxForm.fileStructs[i].fileName = pathParts[pathParts.Length - 2] + "_" + string.Format("{0:X4}", arxForm.fileStructs[i].fileDataID);
                         }
 
                         arxForm.fileStructs[i].fileName = common.returnFilename(arxForm.fileStructs[i].fileName);
 
                         // Return to filename pointer
-                        forgeReader.BaseStream.Position = nameReturn;
+                        forgeReader.BaseStream.Position = nextNamePointer;
                         
                         // Update progress meter
                         if (arxForm.pgMeter)
@@ -850,11 +846,11 @@ namespace ARchive_neXt
 
         internal static void readModel(TreeNode tNode)
         {
-            int matCount, fcCount, w0;
+            int matCount, fcCount, scale;
             int vertSize, faceSize;
             long infoPointer;
-            long skinData, matData;
-            string inModel, srcFile, fileExt;
+            long skinPointer, matPointer;
+            string blockID, srcFile, fileExt;
             string[] infoParse = new string[] {","};
 
             fileExt = common.returnExtension(tNode);
@@ -1057,11 +1053,11 @@ namespace ARchive_neXt
                 thisReader.BaseStream.Position += 6;
 
                 // read info data and header
-                inModel = string.Format("{0:X4}", 
+                blockID = string.Format("{0:X4}", 
                     thisReader.ReadInt32()).PadLeft(8, '0');
-                if (inModel == "FC9E1595")
+                if (blockID == "FC9E1595")
                 {
-                    matData = thisReader.ReadInt32() + thisReader.BaseStream.Position;   // material ID data pointer
+                    matPointer = thisReader.ReadInt32() + thisReader.BaseStream.Position;   // material ID data pointer
                     thisReader.BaseStream.Position += 4;
                     arxForm.acModel.vertTableSize = thisReader.ReadInt32();
                     vertSize = thisReader.ReadInt32();
@@ -1070,7 +1066,7 @@ namespace ARchive_neXt
                     arxForm.acModel.meshCount = thisReader.ReadInt32();
                     arxForm.acModel.shadowCount = thisReader.ReadInt32();
                 
-                    skinData= thisReader.ReadInt32() + thisReader.BaseStream.Position ;
+                    skinPointer= thisReader.ReadInt32() + thisReader.BaseStream.Position ;
 
                     if (arxForm.acModel.vertTableSize <= 0
                         || !fitsStream(thisReader, vertSize, 1)
@@ -1117,10 +1113,10 @@ namespace ARchive_neXt
                                 arxForm.acModel.vertData[a].vertex.X = thisReader.ReadInt16();
                                 arxForm.acModel.vertData[a].vertex.Y = thisReader.ReadInt16();
                                 arxForm.acModel.vertData[a].vertex.Z = thisReader.ReadInt16();
-                                w0 = thisReader.ReadInt16();
-                                arxForm.acModel.vertData[a].vertex.X = (float)(arxForm.acModel.vertData[a].vertex.X / w0);
-                                arxForm.acModel.vertData[a].vertex.Y = (float)(arxForm.acModel.vertData[a].vertex.Y / w0);
-                                arxForm.acModel.vertData[a].vertex.Z = (float)(arxForm.acModel.vertData[a].vertex.Z / w0);
+                                scale = thisReader.ReadInt16();
+                                arxForm.acModel.vertData[a].vertex.X = arxForm.acModel.vertData[a].vertex.X / scale;
+                                arxForm.acModel.vertData[a].vertex.Y = arxForm.acModel.vertData[a].vertex.Y / scale;
+                                arxForm.acModel.vertData[a].vertex.Z = arxForm.acModel.vertData[a].vertex.Z / scale;
                                 thisReader.BaseStream.Position += 6;
                                 arxForm.acModel.vertData[a].normals.X = thisReader.ReadInt16();
                                 arxForm.acModel.vertData[a].normals.Y = thisReader.ReadInt16();
@@ -1234,7 +1230,7 @@ namespace ARchive_neXt
                 }
 
                 // get texture IDs
-                thisReader.BaseStream.Position = matData;
+                thisReader.BaseStream.Position = matPointer;
                 thisReader.BaseStream.Position += 8;
 
                 // get material ID info size (quantity of material IDs)
@@ -1270,8 +1266,8 @@ namespace ARchive_neXt
             byte boneFlag;
             int boneCount;
             long infoPointer;
-            long[] boneReturn;
-            string inModel, inVal, srcFile, fileExt;
+            long[] bonePointers;
+            string signature, blockType, srcFile, fileExt;
             string[] infoParse = new string[] {","};
 
             fileExt = common.returnExtension(tNode);
@@ -1299,33 +1295,33 @@ namespace ARchive_neXt
                 }
 
                 arxForm.skeletonStruct = new arxForm.acSkeletonStruct[boneCount];
-                boneReturn = new long[boneCount];
+                bonePointers = new long[boneCount];
 
                 for (int i = 0; i < boneCount; i++)
                 {
-                    inModel = string.Format("{0:X4}", thisReader.ReadInt32())
+                    signature = string.Format("{0:X4}", thisReader.ReadInt32())
                         .PadLeft(8, '0');
-                    while (inModel != "95741049")
+                    while (signature != "95741049")
                 
                     {
                         thisReader.BaseStream.Position -= 3;
-                        inModel = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
+                        signature = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
                     }
-                    boneReturn[i] = thisReader.BaseStream.Position - 8;
+                    bonePointers[i] = thisReader.BaseStream.Position - 8;
                 }
 
                 var a = 0;
-                foreach (var returnPoint in boneReturn)
+                foreach (var bonePointer in bonePointers)
                 {
-                    thisReader.BaseStream.Position = returnPoint;
+                    thisReader.BaseStream.Position = bonePointer;
                     arxForm.skeletonStruct[a].boneID = string.Format("{0:X4}",
                         thisReader.ReadInt32()).PadLeft(8, '0');
 
-                    inVal = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
+                    blockType = string.Format("{0:X4}", thisReader.ReadInt32()).PadLeft(8, '0');
                     arxForm.skeletonStruct[a].linkTo = string.Format("{0:X4}", thisReader.ReadInt32())
                         .PadLeft(8, '0');
 
-                    if (inVal == "95741049")
+                    if (blockType == "95741049")
                     {
                         boneFlag = thisReader.ReadByte();
                         if (boneFlag == 3)
